@@ -1,0 +1,12 @@
+using PrinoVex.Database.Models;
+using LitePackageExtensions;
+
+namespace PrinoVex.Canteen.Models;
+
+/// <summary>
+/// Holds only the Guid of the item this data refers to.
+/// </summary>
+internal class CanteenMetaData
+{
+	public Guid ItemGuid { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace PrinoVex.Communication
+{
+    internal partial class DeltaSyncClient : SyncClient, Interfaces.IClient
+    {
+    }
+}

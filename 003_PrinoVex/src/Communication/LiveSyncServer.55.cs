@@ -1,0 +1,8 @@
+using PrinoVex.Communication.Models;
+using Newtonsoft.Json;
+
+namespace PrinoVex.Communication;
+
+internal partial class LiveSyncServer
+{
+}

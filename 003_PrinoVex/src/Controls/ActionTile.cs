@@ -1,0 +1,12 @@
+namespace PrinoVex.Controls;
+
+public partial class ActionTile : ContentView
+{
+	/// <summary>
+	/// Loads the tile layout declared in the markup half of this partial class.
+	/// </summary>
+	public ActionTile()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,144 @@
+namespace PrinoVex.Controls;
+
+public partial class CashCalculatorControl : ContentView
+{
+    /// <summary>
+    /// Each count property has a matching value property. Only the count property has a change
+    /// callback, so the paired value is set when the count changes. The default is the float
+    /// literal 0f, which does not match the declared double type.
+    /// </summary>
+    public static readonly BindableProperty FivtyEuroBillsProperty = BindableProperty.Create(nameof(FivtyEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnFivtyEuroBillsChanged);
+
+    public static readonly BindableProperty FivtyEuroValueProperty = BindableProperty.Create(nameof(FivtyEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty TwentyEuroBillsProperty = BindableProperty.Create(nameof(TwentyEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTwentyEuroBillsChanged);
+
+    public static readonly BindableProperty TwentyEuroValueProperty = BindableProperty.Create(nameof(TwentyEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty TenEuroBillsProperty = BindableProperty.Create(nameof(TenEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTenEuroBillsChanged);
+
+    public static readonly BindableProperty TenEuroValueProperty = BindableProperty.Create(nameof(TenEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty FiveEuroBillsProperty = BindableProperty.Create(nameof(FiveEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnFiveEuroBillsChanged);
+
+    public static readonly BindableProperty FiveEuroValueProperty = BindableProperty.Create(nameof(FiveEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty TwoEuroCoinsProperty = BindableProperty.Create(nameof(TwoEuroCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTwoEuroCoinsChanged);
+
+    public static readonly BindableProperty TwoEuroValueProperty = BindableProperty.Create(nameof(TwoEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty OneEuroCoinsProperty = BindableProperty.Create(nameof(OneEuroCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnOneEuroCoinsChanged);
+
+    public static readonly BindableProperty OneEuroValueProperty = BindableProperty.Create(nameof(OneEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty FivtyEuroCentCoinsProperty = BindableProperty.Create(nameof(FivtyEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnFivtyEuroCentCoinsChanged);
+
+    public static readonly BindableProperty FivtyEuroCentValueProperty = BindableProperty.Create(nameof(FivtyEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty TwentyEuroCentCoinsProperty = BindableProperty.Create(nameof(TwentyEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTwentyEuroCentCoinsChanged);
+
+    public static readonly BindableProperty TwentyEuroCentValueProperty = BindableProperty.Create(nameof(TwentyEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty TenEuroCentCoinsProperty = BindableProperty.Create(nameof(TenEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTenEuroCentCoinsChanged);
+
+    public static readonly BindableProperty TenEuroCentValueProperty = BindableProperty.Create(nameof(TenEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty FiveEuroCentCoinsProperty = BindableProperty.Create(nameof(FiveEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnFiveEuroCentCoinsChanged);
+
+    public static readonly BindableProperty FiveEuroCentValueProperty = BindableProperty.Create(nameof(FiveEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    /// <summary>
+    /// SalesTotal and CashCorrectionSOB share the OnTotalsChanged callback, so a change to either
+    /// one runs the same handler.
+    /// </summary>
+    public static readonly BindableProperty SalesTotalProperty = BindableProperty.Create(nameof(SalesTotal), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTotalsChanged);
+
+    public static readonly BindableProperty IdealSalesTotalProperty = BindableProperty.Create(nameof(IdealSalesTotal), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty CreditSalesTotalProperty = BindableProperty.Create(nameof(CreditSalesTotal), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnCreditSalesTotalChanged);
+
+    public static readonly BindableProperty StartAmountProperty = BindableProperty.Create(nameof(StartAmount), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnStartAmountChanged);
+
+    public static readonly BindableProperty TotalCashInRegisterProperty = BindableProperty.Create(nameof(TotalCashInRegister), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    public static readonly BindableProperty StartAmountPreviousReportProperty = BindableProperty.Create(nameof(StartAmountPreviousReport), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnStartAmountPreviousReportChanged);
+
+    public static readonly BindableProperty TotalCashCountedProperty = BindableProperty.Create(nameof(TotalCashCounted), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+
+    /// <summary>
+    /// CashDifference has its own change callback, which runs whenever the difference value is set.
+    /// </summary>
+    public static readonly BindableProperty CashDifferenceProperty = BindableProperty.Create(nameof(CashDifference), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnCashDifferenceChanged);
+
+    public static readonly BindableProperty CashCorrectionSOBProperty = BindableProperty.Create(nameof(CashCorrectionSOB), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTotalsChanged);
+
+    public static readonly BindableProperty CashCorrectionEOBProperty = BindableProperty.Create(nameof(CashCorrectionEOB), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnCashCorrectionEOBChanged);
+
+    private Entry _FocusedEntry;
+
+    /// <summary>
+    /// This flag is available to suppress re-entrant property-change handling while values are
+    /// being updated.
+    /// </summary>
+    private bool _UpdateActive;
+
+    private CancellationTokenSource _CancellationTokenSource;
+
+    /// <summary>
+    /// Raised when a start-of-day correction is requested. The event is null until a handler
+    /// subscribes.
+    /// </summary>
+    public event SoDCorrectionClickedHandler SoDCorrectionClicked;
+
+    /// <summary>
+    /// Values a count of notes by its face value. Only 50, 20, 10 and 5 are recognised; any other
+    /// EuroPCS returns 0 rather than throwing. The switch compares doubles exactly, so a face value
+    /// must arrive as one of these exact numbers.
+    /// </summary>
+    private double CalculateCash(double EuroPCS, double BillsCount)
+    {
+        double num = 0.0;
+        switch (EuroPCS)
+        {
+        case 50:
+            // Example: 3 notes of 50 give 150. No rounding is applied here, so a fractional
+            // BillsCount carries through into the value.
+            num = BillsCount * 50.0;
+            break;
+        case 20:
+            num = BillsCount * 20.0;
+            break;
+        case 10:
+            num = BillsCount * 10.0;
+            break;
+        case 5:
+            num = BillsCount * 5.0;
+            break;
+        }
+
+        return num;
+    }
+
+    /// <summary>
+    /// Values in currency units rounded to whole cents. For a coin of 1.0 or more, the product is
+    /// rounded to a whole unit. Example: CoinPCS 2, CoinsCount 7 gives 14.
+    /// </summary>
+    private double CalculateNumber(double CoinPCS, double CoinsCount)
+    {
+        double num = 0.0;
+        if (CoinPCS >= 1.0)
+        {
+            num = Math.Round(CoinsCount * CoinPCS, 0);
+        }
+        else if (CoinPCS < 1.0)
+        {
+            // The face value is scaled to cents before multiplying so that rounding happens on
+            // whole cents, and the result is divided back. Example: CoinPCS 0.2, CoinsCount 3
+            // gives Math.Round(3 * 20, 0) / 100 = 0.6, which avoids a long fraction such as
+            // 0.6000000000000001 from multiplying 3 * 0.2 directly.
+            num = Math.Round(CoinsCount * (CoinPCS * 100.0), 0) / 100.0;
+        }
+
+        return num;
+    }
+}

@@ -1,0 +1,111 @@
+using Plugin.Fingerprint;
+using PrinoVex.ActionForms;
+using PrinoVex.Controls;
+using PrinoVex.Controls.DropDowns;
+using PrinoVex.Database.Enums;
+using PrinoVex.Database.Models;
+using PrinoVex.Entities;
+using Microsoft.Maui.Controls.Internals;
+
+namespace PrinoVex.ControlsMobile;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class StationTypeControl : ContentView
+{
+    /// <summary>
+    /// All five flags share CheckedChanged, so a change to any one of them saves all five and
+    /// reapplies them to the engine.
+    /// </summary>
+    public static readonly BindableProperty IsStandAloneProperty = BindableProperty.Create("IsStandAlone", typeof(bool), typeof(StationTypeControl), false, BindingMode.TwoWay, null, CheckedChanged);
+    public bool IsStandAlone { get { return (bool)GetValue(IsStandAloneProperty); } set { SetValue(IsStandAloneProperty, value); } }
+
+    public static readonly BindableProperty IsGunCageProperty = BindableProperty.Create("IsGunCage", typeof(bool), typeof(StationTypeControl), false, BindingMode.TwoWay, null, CheckedChanged);
+    public bool IsGunCage { get { return (bool)GetValue(IsGunCageProperty); } set { SetValue(IsGunCageProperty, value); } }
+
+    /// <summary>
+    /// Because this is async void, an exception thrown by Save is not returned to the caller that
+    /// set the property.
+    /// </summary>
+    async static void CheckedChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+
+
+        // The cast fails only if the handler is attached to a type other than StationTypeControl,
+        // in which case nothing is saved.
+        StationTypeControl control = bindable as StationTypeControl;
+        if (control == null) return;
+        await control.Save();
+
+
+    }
+
+
+
+    public static readonly BindableProperty IsAttendanceKioskProperty = BindableProperty.Create("IsAttendanceKiosk", typeof(bool), typeof(StationTypeControl), false, BindingMode.TwoWay, null, CheckedChanged);
+    public bool IsAttendanceKiosk { get { return (bool)GetValue(IsAttendanceKioskProperty); } set { SetValue(IsAttendanceKioskProperty, value); } }
+
+    public static readonly BindableProperty IsCanteenProperty = BindableProperty.Create("IsCanteen", typeof(bool), typeof(StationTypeControl), false, BindingMode.TwoWay, null, CheckedChanged);
+    public bool IsCanteen { get { return (bool)GetValue(IsCanteenProperty); } set { SetValue(IsCanteenProperty, value); } }
+
+    public static readonly BindableProperty IsPaymentProcessorProperty = BindableProperty.Create("IsPaymentProcessor", typeof(bool), typeof(StationTypeControl), false, BindingMode.TwoWay, null, CheckedChanged);
+    public bool IsPaymentProcessor { get { return (bool)GetValue(IsPaymentProcessorProperty); } set { SetValue(IsPaymentProcessorProperty, value); } }
+
+    public StationTypeControl()
+    {
+
+        InitializeComponent();
+        // Load is started without being awaited, so the constructor returns before the saved flags
+        // arrive.
+        Load();
+    }
+    // *****************************************************************************
+    private async Task<Boolean> Load()
+    {
+
+        // Each flag loaded here fires CheckedChanged when its value changes, so loading alone can
+        // rewrite every setting. Flags not yet loaded are saved with their default value of false.
+        Setting? settingStandAlone = await App.Engine.Database.LoadSetting("StandAloneMode");
+        // Only the text "1" counts as true. A missing setting leaves the current value unchanged.
+        if (settingStandAlone != null) IsStandAlone = (settingStandAlone.Value == "1");
+
+        Setting? settingIsGunCage = await App.Engine.Database.LoadSetting("IsGunCage");
+        if (settingIsGunCage != null) IsGunCage = (settingIsGunCage.Value == "1");
+
+        Setting? settingIsAttendanceKisk = await App.Engine.Database.LoadSetting("IsAttendanceKiosk");
+        if (settingIsAttendanceKisk != null) IsAttendanceKiosk = (settingIsAttendanceKisk.Value == "1");
+
+        Setting? settingIsCanteen = await App.Engine.Database.LoadSetting("IsCanteen");
+        if (settingIsCanteen != null) IsCanteen = (settingIsCanteen.Value == "1");
+
+        Setting? settingIsPaymentProcessor = await App.Engine.Database.LoadSetting("IsPaymentProcessor");
+        if (settingIsPaymentProcessor != null) IsPaymentProcessor= (settingIsPaymentProcessor.Value == "1");
+
+        return true;
+    }
+    // *****************************************************************************
+    private async Task<Boolean> Save()
+    {
+        // The key here is "StandAloneMode", not the property name; Load reads the same key.
+        await App.Engine.Database.SaveSetting(new Setting { Key = "StandAloneMode", Value = IsStandAlone ? "1" : "0" });
+        await App.Engine.Database.SaveSetting(new Setting { Key = "IsGunCage", Value = IsGunCage ? "1" : "0" });
+        await App.Engine.Database.SaveSetting(new Setting { Key = "IsAttendanceKiosk", Value = IsAttendanceKiosk ? "1" : "0" });
+        await App.Engine.Database.SaveSetting(new Setting { Key = "IsCanteen", Value = IsCanteen ? "1" : "0" });
+        await App.Engine.Database.SaveSetting(new Setting { Key = "IsPaymentProcessor", Value = IsPaymentProcessor ? "1" : "0" });
+
+        // The engine is updated only after all five settings have been written.
+        App.Engine.SetAsAttendanceKiosk(IsAttendanceKiosk);
+        App.Engine.SetAsGunCage(IsGunCage);
+        App.Engine.SetStandalone(IsStandAlone);
+        App.Engine.SetAsCanteen(IsCanteen);
+        App.Engine.SetAsPaymentProcessor(IsPaymentProcessor);
+
+        return true;
+    }
+
+    private async void ButtonResetWaller_Clicked(object? sender, EventArgs e)
+    {
+        // This runs on a single click with no confirmation.
+        await App.Engine.Database.ResetWallet();
+        return;
+    }
+}

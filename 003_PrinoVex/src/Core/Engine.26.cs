@@ -1,0 +1,112 @@
+using Microsoft.Extensions.Logging;
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace PrinoVex.Core
+{
+    internal partial class Engine
+    {
+        /// <summary>
+        /// Empties the images and temp folders and removes only .zip archives from Logging. A file
+        /// that cannot be deleted is logged and skipped, so one locked file never stops the rest of
+        /// the purge.
+        /// </summary>
+        public async Task PurgeBeforeStart()
+        {
+            try
+            {
+                // CreateDirectory returns the existing directory or creates it, so GetFiles below
+                // never fails on a missing folder.
+                DirectoryInfo _withMemberTempDir = Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "images"));
+                DirectoryInfo _tempDir = Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "temp"));
+                DirectoryInfo _loggingDir = Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "Logging"));
+
+                FileInfo[] files = _withMemberTempDir.GetFiles();
+                for (int i = 0; i < files.Length; i++)
+                {
+                    FileInfo img = files[i];
+                    try
+                    {
+                        img.Delete();
+                        continue;
+                    }
+                    catch (Exception ex2)
+                    {
+                        Exception ex = ex2;
+                        _Log?.LogError(ex, "Error deleting image file during purge.", Array.Empty<object>());
+                        continue;
+                    }
+                }
+                FileInfo[] files2 = _tempDir.GetFiles();
+                for (int i = 0; i < files2.Length; i++)
+                {
+                    FileInfo temp = files2[i];
+                    try
+                    {
+                        temp.Delete();
+                        continue;
+                    }
+                    catch (Exception ex4)
+                    {
+                        Exception ex3 = ex4;
+                        _Log?.LogError(ex3, "Error deleting temp file during purge.", Array.Empty<object>());
+                        continue;
+                    }
+                }
+                // Plain log files are kept. Only zipped archives are removed.
+                FileInfo[] files3 = _loggingDir.GetFiles("*.zip");
+                for (int i = 0; i < files3.Length; i++)
+                {
+                    FileInfo log = files3[i];
+                    try
+                    {
+                        log.Delete();
+                        continue;
+                    }
+                    catch (Exception ex6)
+                    {
+                        Exception ex5 = ex6;
+                        _Log?.LogError(ex5, "Error deleting logging file during purge.", Array.Empty<object>());
+                        continue;
+                    }
+                }
+                _Log?.LogInformation("Purge before start completed.", Array.Empty<object>());
+            }
+            catch (Exception ex8)
+            {
+                Exception ex7 = ex8;
+                _Log?.LogError(ex7, "Error during purge before start.", Array.Empty<object>());
+            }
+        }
+        /// <summary>
+        /// Sets the backup lockout only after LockDb completes, then disposes the connection so the
+        /// database file can be copied. ReleaseDbForBackup must be called afterwards to clear the
+        /// flag and unlock.
+        /// </summary>
+        public async Task LockDbForBackup()
+        {
+            await LockDb();
+            LockoutDbForBackup = true;
+            if (_Database != null)
+            {
+                _Database.Dispose();
+                _Database = null;
+                // Collects and waits for finalizers after Dispose so that file handles still held
+                // by unreachable objects are released before the backup copies the file.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+        }
+
+        /// <summary>
+        /// Clears the lockout flag before unlocking, the reverse of the order used in
+        /// LockDbForBackup.
+        /// </summary>
+        public void ReleaseDbForBackup()
+        {
+            LockoutDbForBackup = false;
+            UnlockDb();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace PrinoVex.Core
+{
+    partial class Engine
+    {
+    }
+}

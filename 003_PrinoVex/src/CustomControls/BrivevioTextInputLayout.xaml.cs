@@ -1,0 +1,25 @@
+using Microsoft.Maui.Controls.Xaml;
+using Syncfusion.Maui.Core;
+
+namespace PrinoVex.CustomControls
+{
+    public partial class BrivevioTextInputLayout : SfTextInputLayout
+    {
+        private static nint[] methodTable;
+
+        /// <summary>
+        /// Applies the XAML markup to this instance; it must run before the styles and visual
+        /// states it defines take effect.
+        /// </summary>
+        private static void LoadLayout(ref int branch, ref int step, ref int reserved, BrivevioTextInputLayout layout)
+        {
+            Microsoft.Maui.Controls.Xaml.Extensions.LoadFromXaml(layout, typeof(BrivevioTextInputLayout));
+            step = 0;
+        }
+
+        /// <summary>
+        /// Static constructor fills methodTable once before first use of the type.
+        /// </summary>
+        static BrivevioTextInputLayout() => InitializeMethodTable();
+    }
+}

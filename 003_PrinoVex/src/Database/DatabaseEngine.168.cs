@@ -1,0 +1,7 @@
+namespace PrinoVex.Database
+{
+    public partial class DatabaseEngine : IDisposable
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using System.Net.NetworkInformation;
+using PrinoVex.Database.Models;
+using SQLite;
+
+namespace PrinoVex.Database;
+
+public partial class DatabaseEngine : IDisposable
+{
+}

@@ -1,0 +1,31 @@
+using SQLite;
+using PrinoVex.Database.Models;
+namespace PrinoVex.Database;
+
+public partial class DatabaseEngine:  IDisposable
+{
+    public async Task<bool> CreateWalletTransactionHistoryTable()
+    {
+        var sqlResul = await _database.CreateTableAsync<WalletTransactionHistory>();
+        // False when the table already existed and was only migrated.
+        var created = sqlResul == CreateTableResult.Created;
+        // Sales history is emptied on every call, even when the table already existed.
+        await _database.DeleteAllAsync<SalesDataHistory>();
+
+        return created;
+    }
+
+    public async Task<bool> RebuildIndexes()
+    {
+        return await UpdateIndexes();
+    }
+
+    public async Task<bool> ClearAttendance()
+    {
+        await _database.DeleteAllAsync<AttendanceHistory>();
+        // Always reports true; a failed delete throws instead.
+        await _database.DeleteAllAsync<Attendance>();
+
+        return true;
+    }
+}

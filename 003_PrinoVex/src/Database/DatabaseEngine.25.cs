@@ -1,0 +1,71 @@
+using PrinoVex.Database.Models;
+using PrinoVex.Services.Logger;
+using Microsoft.Extensions.Logging;
+using SQLite;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+namespace PrinoVex.Database
+{
+    public partial class DatabaseEngine : IDisposable
+    {
+        /// <summary>
+        /// Removes every stored row sharing the given RowGuid, so duplicate rows do not survive;
+        /// the passed instance is used only for its RowGuid.
+        /// </summary>
+        public async Task DeleteAttendance(Attendance attendance)
+        {
+            var records = await _database.Table<Attendance>().Where(r => r.RowGuid.Equals(attendance.RowGuid)).ToListAsync();
+            if ((records?.Count ?? 0) > 1)
+            {
+                _Log.LogInformation("DeleteAttendance() - More then 1 record found for RowGuid: {rowGuid}", attendance.RowGuid);
+                foreach (var record in records!)
+                    await _database.DeleteAsync(record);
+            }
+            // With no match, a fresh Attendance goes to DeleteAsync; with duplicates, the first
+            // row is deleted a second time after the loop.
+            Attendance attendanceRecord = records?.FirstOrDefault() ?? new Attendance();
+            await _database.DeleteAsync(attendanceRecord);
+        }
+
+        public async Task<bool> DeleteCaliber(Guid rowGuid)
+        {
+            var caliber = await GetCaliber(rowGuid);
+            // An empty RowGuid from GetCaliber is read as not found; the caliber is soft-deleted
+            // by IsDeleted rather than removed.
+            if (Guid.Empty == caliber.RowGuid)
+                return false;
+            caliber.IsDeleted = true;
+            await SaveCaliber(caliber, false);
+            return true;
+        }
+
+        /// <summary>
+        /// Any failure, including lookup, is logged and reported as false instead of thrown.
+        /// </summary>
+        public async Task<bool> DeleteCanteenItem(CanteenItems canteenItem)
+        {
+            try
+            {
+                var item = await GetCanteenItemByGuid(canteenItem.RowGuid);
+                item.IsDeleted = true;
+                await SaveCanteenItem(item, false);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                _Log.LogError(ex, "");
+                return false;
+            }
+        }
+
+        public async Task DeleteSytarex(SytarexResults sytarexResult)
+        {
+            // Deletes only when the lookup returned a non-empty RowGuid, so a missing result is
+            // silently ignored.
+            var record = await GetSytarexResult(sytarexResult.RowGuid);
+            if (Guid.Empty != record.RowGuid)
+                await _database.DeleteAsync(record);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using PrinoVex.Database.Models;
+using System;
+
+namespace PrinoVex.Database
+{
+    public partial class DatabaseEngine : IDisposable
+    {
+    }
+}

@@ -1,0 +1,62 @@
+using System.Linq.Expressions;
+using PrinoVex.Database.Models;
+using PrinoVex.MessageBox;
+using PrinoVex.Models;
+using PrinoVex.Providers;
+using SQLite;
+
+namespace PrinoVex.Database;
+
+/// <summary>
+/// Represents a data access layer for interacting with the application's database, providing methods for managing
+/// members, shooters, financial transactions, and administrative records.
+/// </summary>
+public partial class DatabaseEngine : IDisposable
+{
+    #region SytarexCards
+
+    /// <summary>
+    /// Soft-deleted cards are excluded, and all three keys must match.
+    /// </summary>
+    public async Task<List<SytarexCards>> ListSytarexCardsAsync(Guid sytarexTypeRowGuid, Guid memberRowGuid, int sytarexYear) =>
+        await _database.Table<SytarexCards>().Where(i => i.SytarexTypeRowGuid == sytarexTypeRowGuid && i.MemberRowGuid == memberRowGuid && i.SytarexYear == sytarexYear && !i.IsDeleted)
+                .ToListAsync();
+
+    #endregion
+
+    #region SalesData
+
+    public async Task<SalesData> GetSalesDataByMonthAndPaymentType(DateTime date, EnumPaymentType type)
+    {
+        var salesData = (await GetSalesData(date)).Where(MatchesSalesData).ToList();
+        _ = salesData.Count;
+        // When nothing matches, an empty SalesData is returned instead of null.
+        return salesData.FirstOrDefault() ?? new SalesData();
+    }
+
+    public async Task<double> GetSalesDataByMonthAndPaymentTypeSum(DateTime date, EnumPaymentType type)
+    {
+        var salesData = (await GetSalesData(date)).Where(s => s.PaymentType == type).ToList();
+        // An empty month sums to 0.
+        return salesData.Sum(s => (double)s.TotalAmountPaid);
+    }
+
+    #endregion
+
+    #region ShooterDataModel
+
+    /// <summary>
+    /// The whole table is loaded and filtered in memory. Null and empty card numbers are dropped,
+    /// so callers only see real numbers.
+    /// </summary>
+    public async Task<
+        IEnumerable<string>
+    > GetDistinctShooterDataModelCardNosAsync() =>
+        (
+            await _database.Table<ShooterDataModel>().ToListAsync()
+        )
+            .Select(s => s.CardNo)
+            .Where(d => d != null && d != "");
+
+    #endregion
+}

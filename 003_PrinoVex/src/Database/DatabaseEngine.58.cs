@@ -1,0 +1,47 @@
+using PrinoVex.Database.Models;
+using PrinoVex.Database.Models.Migrations;
+using PrinoVex.Interfaces;
+using PrinoVex.ViewModels;
+using SQLite;
+using System.IO.Compression;
+using System.Linq.Expressions;
+using System.Text.Json;
+
+namespace PrinoVex.Database
+{
+    public partial class DatabaseEngine : IDisposable
+    {
+        public async Task<List<string>> GetEmailListModelGastlidAsync()
+        {
+            // The type key passed to GetEmailByType selects which member group's addresses are
+            // returned.
+            return await GetEmailByType("gastlid");
+        }
+
+        /// <summary>
+        /// Returns weapon managers' addresses, despite the generic name.
+        /// </summary>
+        public async Task<List<string>> GetSelectedEmailsAsync()
+        {
+            var dec = new List<string>();
+            // Only members flagged as weapons manager are read, sorted by e-mail; duplicates and
+            // empty addresses are kept as stored.
+            var _resultList = await _database.Table<ShooterDataModel>().OrderBy(i => i.E_Mail).Where(i => i.WeaponsManager).ToListAsync();
+            foreach (var i in _resultList)
+            {
+                dec.Add(i.E_Mail);
+            }
+            return dec;
+        }
+
+        public async Task<List<string>> GetEmailListModelHoofdlidAsync()
+        {
+            return await GetEmailByType("hoofdlid");
+        }
+
+        public async Task<List<string>> GetEmailListModelInschrijvenAsync()
+        {
+            return await GetEmailByType("inschrijf");
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using SQLite;
+using PrinoVex.Database.Models;
+using PrinoVex.Database.Models.Enums;
+using PrinoVex.Database.Models.JsonModels;
+using PrinoVex.Database.Models.Views;
+using PrinoVex.Utils;
+using Microsoft.Extensions.Logging;
+using System.Linq.Expressions;
+using static PrinoVex.Utils.UiUtils;
+
+namespace PrinoVex.Database
+{
+    public partial class DatabaseEngine : IDisposable
+    {
+		/// <summary>
+		/// Returns weapons that are not deleted, not checked out and not in maintenance, sorted by
+		/// Id; any failure yields an empty list.
+		/// </summary>
+		public async Task<List<Weapons>> GetWeaponsByFilters(Guid? caliberTypeRowGuid, Guid? weaponTypeRowGuid, bool? available)
+        {
+            try
+            {
+                var query = _database.Table<Weapons>()
+                    .Where(i => !i.IsDeleted && !i.IsCheckedOut && !i.MaintenanceEnabled);
+
+                var weapons = await query.ToListAsync();
+                // The sort runs in memory after the rows are loaded.
+                return weapons.OrderBy(i => i.Id).ToList();
+            }
+            catch (Exception ex)
+            {
+                // Callers get an empty list, so "no match" and "lookup failed" look the same; only
+                // the log tells them apart.
+                _Log.LogError(ex, "");
+                return new List<Weapons>();
+            }
+        }
+
+        /// <summary>
+        /// Calibre, weapon type and availability must all match exactly; the result order is left
+        /// to the query.
+        /// </summary>
+        public async Task<List<Weapons>> GetWeaponsByFilters(Guid caliberTypeRowGuid, Guid weaponTypeRowGuid, bool available)
+        {
+            try
+            {
+                var query = _database.Table<Weapons>()
+                    .Where(i => i.CaliberTypesRowGuid == caliberTypeRowGuid
+                        && i.WeaponTypesRowGuid == weaponTypeRowGuid
+                        && i.Available == available
+                        && !i.MaintenanceEnabled
+                        && !i.IsCheckedOut);
+
+                return await query.ToListAsync();
+            }
+            catch (Exception ex)
+            {
+                _Log.LogError(ex, "");
+                return new List<Weapons>();
+            }
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using PrinoVex.Helpers;
+using PrinoVex.Database.Models;
+using Microsoft.Extensions.Logging;
+using SQLite;
+
+namespace PrinoVex.Database
+{
+    public partial class DatabaseEngine
+    {
+        /// <summary>
+        /// Results are saved only for a positive card number. A zero or negative number returns
+        /// null rather than an empty record.
+        /// </summary>
+        public async Task<SytarexResults> SaveSytarexResults(SytarexResults sytarexResult, bool FromNetMQ)
+        {
+            try
+            {
+                await LockDb("SaveSytarexResults");
+
+                if (0 < sytarexResult.CardNumber)
+                {
+                    // Checking the level first skips formatting the number when Information
+                    // logging is off.
+                    if (_Log.IsEnabled(LogLevel.Information))
+                    {
+                        _Log.LogInformation(sytarexResult.CardNumber.ToString());
+                    }
+
+                    IsNewerRecordResponse isNewerRecordResponse = await IsNewerRecordAsync(sytarexResult);
+
+                    int returnedCount;
+                    // Newness is not checked here. Only whether the record exists decides between
+                    // update and insert.
+                    if (isNewerRecordResponse.RecordExists)
+                    {
+                        returnedCount = await _database.UpdateAsync((object)sytarexResult);
+                    }
+                    else
+                    {
+                        returnedCount = await _database.InsertAsync((object)sytarexResult);
+                    }
+
+                    UnlockDb("SaveSytarexResults");
+
+                    // An empty result is returned whenever the write did not affect exactly one
+                    // row.
+                    return 1 == returnedCount ? sytarexResult : new SytarexResults();
+                }
+                else
+                {
+                    UnlockDb("SaveSytarexResults");
+
+                    return null;
+                }
+            }
+            catch (Exception ex)
+            {
+                _Log.LogError(ex, "");
+                return new SytarexResults();
+            }
+        }
+    }
+}

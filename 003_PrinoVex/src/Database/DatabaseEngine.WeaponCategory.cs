@@ -1,0 +1,49 @@
+using PrinoVex.Database.Models;
+using Microsoft.Extensions.Logging;
+
+namespace PrinoVex.Database;
+
+public partial class DatabaseEngine
+{
+    /// <summary>
+    /// Saves a category and returns the same object. After an insert its ID holds the generated
+    /// key.
+    /// </summary>
+    public async Task<WeaponCategory> SaveWeaponCategory(WeaponCategory weaponCategory, bool FromNetMQ = false)
+    {
+        if (weaponCategory.ID != 0)
+        {
+            if (FromNetMQ)
+            {
+                if (_Log.IsEnabled(LogLevel.Information))
+                {
+                    _Log.LogInformation("Saveweapon(). Received a weapon with a DB ID whereas expected 0!");
+                }
+                // A category from the queue is always inserted under a local key.
+                weaponCategory.ID = 0;
+            }
+        }
+
+        if (weaponCategory.ID == 0)
+        {
+            await LockDb("SaveWeaponCategory");
+            var affected = await _database.InsertAsync(weaponCategory);
+            UnlockDb("SaveWeapon");
+            if (1 == affected)
+            {
+                App.Engine.MessageQueue.WeaponCategoryUpdated(weaponCategory);
+                return weaponCategory;
+            }
+
+            if (_Log.IsEnabled(LogLevel.Information))
+            {
+                _Log.LogInformation("Unable to SaveWeaponCategory to the database.");
+            }
+        }
+        // This runs for nonzero IDs and when the insert did not affect exactly one row. Its row
+        // count is not checked, and nothing is broadcast.
+        await _database.UpdateAsync(weaponCategory);
+
+        return weaponCategory;
+    }
+}

@@ -1,0 +1,297 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using PrinoVex.Database.Models;
+using PrinoVex.Models;
+using PrinoVex.Services;
+using Microsoft.Extensions.Logging;
+using Microsoft.Maui.Authentication;
+using SQLite;
+using StatusType = PrinoVex.Database.Models.StatusType;
+
+
+namespace PrinoVex.Database;
+
+public partial class DatabaseEngine : IDisposable
+{
+  public delegate void
+    DatabaseRebuilt(SQLiteAsyncConnection db, bool rebuildResult); // delegate declaration
+
+  // Define a delegate type
+  public delegate void StatusMessageChangedHandler(string message); // delegate declaration
+  public event StatusMessageChangedHandler? StatusMessageChanged;    // event declaration
+
+  // Define a delegate type
+  public delegate void
+    UserTagTypeChangedHandler(PrinoVex.Database.Models.UserTagType userTagType);
+    // delegate declaration
+  public event UserTagTypeChangedHandler?
+    UserTagTypeChanged; // event declaration
+
+  public delegate void AdminTagChangedHandler();
+  public event AdminTagChangedHandler SecurityTagChanged;
+
+  public delegate void WeaponsHandoutChanged();
+  public event WeaponsHandoutChanged WeaponsHandoutBarrelChanged;
+  public event WeaponsHandoutChanged WeaponsHandoutUserChanged;
+
+  public delegate void WeaponsHandoutHistoryChanged();
+  public event WeaponsHandoutHistoryChanged WeaponsHandoutHistoryBarrelChanged;
+  public event WeaponsHandoutHistoryChanged WeaponsHandoutHistoryUserChanged;
+
+  public delegate void UsersChangedHandler();
+  public event UsersChangedHandler UsersChanged; // event declaration
+
+  public delegate void MembersChangedHandler();
+  public event MembersChangedHandler MembersChanged; // event declaration
+
+  public delegate void TargetsChanged();
+  public event TargetsChanged TargetChanged; // event declaration
+
+  public delegate void WeaponsChanged();
+  public event WeaponsChanged WeaponChanged; // event declaration
+
+  public delegate void GuestsChangedHandler();
+  public event GuestsChangedHandler GuestsChanged; // event declaration
+
+  public delegate void OnSettingsChangedHandler();
+  public event OnSettingsChangedHandler SettingChanged; // event declaration
+
+  public DatabaseEngine(ILogger<DatabaseEngine> Log, string DbPath)
+  {
+    _Log = Log;
+
+    // The database key comes from the app engine, so that engine must be set up before this
+    // constructor runs.
+    string databasePassword = App.Engine.DatabasePassword;
+
+    _DatabaseConnectionString = new SQLiteConnectionString(
+      DbPath,
+      true,
+      databasePassword,
+      postKeyAction: conn =>
+      {
+        // Registered in the post-key action so the function exists on every connection opened with
+        // this key, before any query can use REGEXP.
+        conn.RegisterFunction("REGEXP", 2, true, (args) =>
+        {
+          string? sArg0 = args[0] as string;
+          string? sArg1 = args[1] as string;
+
+          try
+          {
+            // SQLite calls REGEXP(pattern, text) for "text REGEXP pattern", so the first argument
+            // is the pattern and the second the subject; 1 means match, 0 no match.
+            return System.Text.RegularExpressions.Regex.IsMatch(sArg1, sArg0) ? 1 : 0;
+          } catch
+          {
+            // Any failure inside the match, such as a malformed pattern, yields -1 instead of
+            // throwing into the SQLite call.
+            return -1;
+          }
+        });
+
+      }
+    );
+    _database = OpenEncryptedDatabase();
+
+    if (_Log.IsEnabled(LogLevel.Information))
+      _Log.LogInformation("Database engine initialized successfully");
+  }
+
+  [SuppressMessage("Usage", "CA2254:Template should be a static expression")]
+  public async Task<AmmunitionCategories?> UpdateOrInsertAmmunitionCategories(
+    AmmunitionCategories ammunitionCategory, bool FromNetMQ)
+  {
+    try
+    {
+      // Only records received from other devices go through the age check; local edits always
+      // write.
+      if (FromNetMQ)
+      {
+        // Only insert if it is newer than the local version
+        if (await IsNewerRecord(ammunitionCategory) is IsNewerRecordResponse.Older)
+        {
+          _Log.LogInformation(113802, $"[AmmunitionCategory {ammunitionCategory.RowGuid}] Received AmmunitionCategory is older than device AmmunitionCategory");
+          return null;
+        }
+        _Log.LogInformation(113801, $"[AmmunitionCategory {ammunitionCategory.RowGuid}] Received AmmunitionCategory is newer than device AmmunitionCategory");
+
+        // Marked as synced so the received copy is not treated as a local change awaiting sending.
+        ammunitionCategory.Synced = true;
+      }
+
+      List<AmmunitionCategories> ammunitionCategories;
+
+      using (await QueryLogCommunicator.RequestAccessAsync())
+      {
+        if (_database is null) ammunitionCategories = new List<AmmunitionCategories>();
+        else
+          ammunitionCategories = await _database.Table<AmmunitionCategories>().Where(a => a.RowGuid == ammunitionCategory.RowGuid)
+            .ToListAsync();
+      }
+
+      if (ammunitionCategories.Count == 0)
+      {
+        // Id 0 lets SQLite assign a fresh key instead of reusing an Id that belonged to the
+        // sending device.
+        ammunitionCategory.Id = 0;
+        _Log.LogInformation(113902, $"[AmmunitionCategory {ammunitionCategory.RowGuid}] Inserting AmmunitionCategory");
+        using (await QueryLogCommunicator.RequestAccessAsync())
+        {
+          // Without an open database nothing is stored, yet the record is returned as if written.
+          if (_database is null) return ammunitionCategory;
+          await _database
+            .InsertAsync(ammunitionCategory);
+        }
+
+        return ammunitionCategory;
+      }
+
+      // Matching by RowGuid and taking the local Id keeps one row per RowGuid across devices.
+      ammunitionCategory.Id = ammunitionCategories[0].Id;
+      _Log.LogInformation(113901, $"[AmmunitionCategory {ammunitionCategory.RowGuid}] Updating AmmunitionCategory");
+      using (await QueryLogCommunicator.RequestAccessAsync())
+      {
+        if (_database is null) return ammunitionCategory;
+        await _database.UpdateAsync(ammunitionCategory);
+      }
+
+      return ammunitionCategory;
+    }
+    catch (Exception ex)
+    {
+      _Log.LogError($"[AmmunitionCategory {ammunitionCategory.RowGuid}] Error updating or inserting AmmunitionCategories");
+      _Log.LogError(ex.ToString());
+      // Errors are logged and the input is returned, so callers cannot tell a failed write from a
+      // successful one by the result.
+      return ammunitionCategory;
+    }
+  }
+
+  public async Task<Setting?> UpdateOrInsertSettings(
+    Setting? source, bool FromNetMQ)
+  {
+    try
+    {
+      if (FromNetMQ)
+      {
+        // Unlike other record types, received settings are applied without a newer-than-local
+        // check.
+        source!.Synced = true;
+      }
+
+      List<Setting> settings;
+
+      using (await QueryLogCommunicator.RequestAccessAsync())
+      {
+        // Settings are treated as a single row: the first row found, of any kind, is the one
+        // replaced.
+        if (_database is null) settings = new List<Setting>();
+        else
+          settings = await _database.Table<Setting>()
+            .ToListAsync();
+      }
+
+      if (settings.Count == 0)
+      {
+        source!.Id = 0;
+        _Log.LogInformation(143901, "Inserting Settings");
+        using (await QueryLogCommunicator.RequestAccessAsync())
+        {
+          if (_database is null) return source;
+          await _database.InsertAsync(source);
+          SettingChanged?.Invoke();
+          return source;
+        }
+      }
+
+      // Taking the stored Id means UpdateAsync overwrites the existing settings row rather than
+      // adding another.
+      source!.Id = settings[0].Id;
+      _Log.LogInformation(143901, $"[Setting {settings[0].Id}] Updating Setting");
+      using (await QueryLogCommunicator.RequestAccessAsync())
+      {
+        if (_database is null) return source;
+        await _database.UpdateAsync(source);
+        SettingChanged?.Invoke();
+      }
+
+      return source;
+    }
+    catch (Exception ex)
+    {
+      _Log.LogError("Error updating or inserting Settings");
+      _Log.LogError(ex.ToString());
+      // On failure the caller receives null, whereas the ammunition category path returns its
+      // input.
+      return null;
+    }
+  }
+
+  /// <summary>
+  /// Returns only the records that still need inserting; remote records older than the local copy
+  /// are skipped, and existing ones are updated in place.
+  /// </summary>
+  private async Task<List<WalletTransactionHistory>> FilterLevel(
+    List<WalletTransactionHistory> walletTransactionHistoryList, bool fromNetMQ)
+  {
+    List<WalletTransactionHistory> walletTransactionHistory = new List<WalletTransactionHistory>();
+    
+    foreach (WalletTransactionHistory remoteWalletTransactionHistory in walletTransactionHistoryList)
+    {
+      if (fromNetMQ)
+      {
+        // Only insert if it is newer than the local version
+        if (await IsNewerRecord(remoteWalletTransactionHistory) is IsNewerRecordResponse.Older)
+        {
+          _Log.LogInformation(144302, $"[WalletTransactionHistory {remoteWalletTransactionHistory.RowGuid}] Received WalletTransactionHistory is older than local record");
+          continue;
+        }
+
+        _Log.LogInformation(144301, $"[WalletTransactionHistory {remoteWalletTransactionHistory.RowGuid}] Received WalletTransactionHistory is newer than local record");
+
+        remoteWalletTransactionHistory.Synced = true;
+      }
+
+      List<WalletTransactionHistory> walletTransactionHistories;
+
+      // The access token is held only for the lookup; it is released before the update below takes
+      // it again.
+      using (_ = await QueryLogCommunicator.RequestAccessAsync())
+      {
+        if (_database is null) walletTransactionHistories = new List<WalletTransactionHistory>();
+        else
+          walletTransactionHistories = await _database.Table<WalletTransactionHistory>()
+            .Where(y => y.RowGuid == remoteWalletTransactionHistory.RowGuid)
+            .ToListAsync();
+      }
+      
+      // Records with no local match are not written here; they are returned so the caller can
+      // insert them.
+      if (walletTransactionHistories.Count == 0)
+      {
+        walletTransactionHistory.Add(remoteWalletTransactionHistory);
+        continue;
+      }
+      
+      // Reusing the local Id makes UpdateAsync replace the existing row instead of adding a second
+      // row for the same RowGuid.
+      remoteWalletTransactionHistory.Id = walletTransactionHistories[0].Id;
+      _Log.LogInformation(144401, $"[WalletTransactionHistory {remoteWalletTransactionHistory.RowGuid}] Updating WalletTransactionHistory");
+      using (_ = await QueryLogCommunicator.RequestAccessAsync())
+      {
+        // With no open database the remaining items are dropped and only the records collected so
+        // far are returned.
+        if (_database is null) return walletTransactionHistory;
+
+        await _database.UpdateAsync(remoteWalletTransactionHistory);
+        
+        _Log.LogInformation($"[WalletTransactionHistory {remoteWalletTransactionHistory.RowGuid}] WalletTransactionHistory updated with Id {remoteWalletTransactionHistory.Id}");
+      }
+    }
+
+    return walletTransactionHistory;
+  }
+}

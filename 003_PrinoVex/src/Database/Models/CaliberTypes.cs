@@ -1,0 +1,17 @@
+using PrinoVex.Models;
+
+namespace PrinoVex.Database.Models
+{
+    /// <summary>
+    /// Caliber type model.
+    /// </summary>
+    public class CaliberTypes : BaseModelOld
+    {
+        public string CaliberCode { get; set; } = "";
+        /// <summary>
+        /// Property name is spelled CalibeName; renaming it changes the stored column name.
+        /// </summary>
+        public string CalibeName { get; set; } = "";
+        public EnumCaliberType CaliberType { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+namespace PrinoVex.Database.Models
+{
+    /// <summary>
+    /// Stock change record for a canteen item.
+    /// </summary>
+    internal class CanteenItemsStock_SOD : BaseDbModel
+    {
+        /// <summary>
+        /// Defaults to Guid.Empty, which links to no item until it is set.
+        /// </summary>
+        public Guid CanteenItemsUid { get; set; } = new();
+        /// <summary>
+        /// Unsigned, so a single record cannot express a negative quantity change.
+        /// </summary>
+        public uint QuantityChangeStock { get; set; } = 0;
+    }
+}

@@ -1,0 +1,11 @@
+using PrinoVex.Helper;
+
+namespace PrinoVex.Database.Models;
+
+/// <summary>
+/// Holds only the time of the last app start.
+/// </summary>
+public class LastAppStartData
+{
+    private DateTime _lastAppStart;
+}

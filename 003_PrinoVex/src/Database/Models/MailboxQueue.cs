@@ -1,0 +1,13 @@
+using PrinoVex.Helper;
+
+namespace PrinoVex.Database.Models;
+
+/// <summary>
+/// Mail queue entry with an address, a count and the content.
+/// </summary>
+public class MailboxQueue : BaseModelOld
+{
+    private string _address;
+    private int _count;
+    private string _content;
+}

@@ -1,0 +1,15 @@
+using SQLite;
+
+namespace PrinoVex.Database.Models;
+
+#nullable disable
+
+/// <summary>
+/// SYTAREX card lookup row holding only a name and a description.
+/// </summary>
+[Table(nameof(SytarexCards))]
+public class SytarexCards : DatabaseModelBase
+{
+    public string Name { get; set; }
+    public string Description { get; set; }
+}

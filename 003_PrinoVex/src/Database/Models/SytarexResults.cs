@@ -1,0 +1,15 @@
+using SQLite;
+
+namespace PrinoVex.Database.Models;
+
+#nullable disable
+
+/// <summary>
+/// SYTAREX result row pairing a result text with its maximum value.
+/// </summary>
+[Table(nameof(SytarexResults))]
+public class SytarexResults : DatabaseModelBase
+{
+    public string Result { get; set; }
+    public int MaxValue { get; set; }
+}

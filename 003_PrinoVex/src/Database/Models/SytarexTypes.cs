@@ -1,0 +1,15 @@
+using SQLite;
+
+namespace PrinoVex.Database.Models;
+
+#nullable disable
+
+/// <summary>
+/// SYTAREX type lookup row holding only a name and a description.
+/// </summary>
+[Table(nameof(SytarexTypes))]
+public class SytarexTypes : DatabaseModelBase
+{
+    public string Name { get; set; }
+    public string Description { get; set; }
+}

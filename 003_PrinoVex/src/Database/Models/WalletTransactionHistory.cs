@@ -1,0 +1,44 @@
+namespace PrinoVex.Database.Models;
+
+/// <summary>
+/// Not derived from a base model, so it carries no inherited key or columns of its own.
+/// </summary>
+public class WalletTransactionHistory
+{
+    public Guid MemberRowGuid { get; set; } = Guid.Empty;
+    public DateTime LastChangeDate { get; set; } = DateTime.UtcNow;
+    public bool IsDeleted { get; set; } = false;
+    public string LineItemName { get; set; } = string.Empty;
+    public double Quantity { get; set; } = 0;
+    public double PricePerItem { get; set; } = 0;
+    public uint TransactionId { get; set; } = 0;
+    public Guid LoggedOnUserRowGuid { get; set; } = Guid.Empty;
+    public string MetaData { get; set; } = string.Empty;
+    /// <summary>
+    /// Held as a string, not computed from Quantity times PricePerItem; FromSalesData copies it as
+    /// given.
+    /// </summary>
+    public string TotalPrice { get; set; } = string.Empty;
+    public Guid WalletRowGuid { get; set; } = Guid.NewGuid();
+
+    /// <summary>
+    /// Copies every field from the sales record except WalletRowGuid, which therefore keeps the
+    /// fresh Guid.NewGuid() default rather than any value from the source.
+    /// </summary>
+    public static WalletTransactionHistory FromSalesData(SalesData salesData)
+    {
+        return new WalletTransactionHistory
+        {
+            IsDeleted = salesData.IsDeleted,
+            LastChangeDate = salesData.LastChangeDate,
+            LineItemName = salesData.LineItemName,
+            MemberRowGuid = salesData.MemberRowGuid,
+            PricePerItem = salesData.PricePerItem,
+            Quantity = salesData.Quantity,
+            TotalPrice = salesData.TotalPrice,
+            LoggedOnUserRowGuid = salesData.LoggedOnUserRowGuid,
+            MetaData = salesData.MetaData,
+            TransactionId = salesData.TransactionId
+        };
+    }
+}

@@ -1,0 +1,150 @@
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using PrinoVex.Models;
+using Syncfusion.Maui.ListView;
+
+namespace PrinoVex.GunCage.Controls
+{
+    public partial class SalesReceiptControl : ContentView
+    {
+        public delegate void RemoveItemHandler(SalesReceiptControl source, object item);
+        public event RemoveItemHandler RemoveItemCommand;
+        public static readonly BindableProperty ReceiptItemModelProperty = BindableProperty.Create("ReceiptItemList", typeof(ObservableCollection<ReceiptItem>), typeof(SalesReceiptControl), null, BindingMode.TwoWay);
+        public static readonly BindableProperty SalesDateTextProperty = BindableProperty.Create("SalesDateText", typeof(string), typeof(SalesReceiptControl), null, BindingMode.TwoWay);
+        /// <summary>
+        /// The default is read once, when the type's static fields are set up, so
+        /// App.Engine.ClubSettings must already exist before the first control is created.
+        /// </summary>
+        public static readonly BindableProperty AddressProperty = BindableProperty.Create("Address", typeof(string), typeof(SalesReceiptControl), App.Engine.ClubSettings.Address, BindingMode.TwoWay);
+        public static readonly BindableProperty ZipCityProperty = BindableProperty.Create("ZipCity", typeof(string), typeof(SalesReceiptControl), null, BindingMode.TwoWay);
+        public static readonly BindableProperty TotalSalesProperty = BindableProperty.Create("TotalSales", typeof(double), typeof(SalesReceiptControl), null, BindingMode.TwoWay);
+        public static readonly BindableProperty LabelFontSizeProperty = BindableProperty.Create("LabelFontSize", typeof(double), typeof(SalesReceiptControl), 12.0, BindingMode.TwoWay);
+        public ObservableCollection<ReceiptItem> ReceiptItemList
+        {
+            get
+            {
+                return (ObservableCollection<ReceiptItem>)base.GetValue(ReceiptItemModelProperty);
+            }
+            set
+            {
+                if (ReceiptItemList != null) // unsubscribe the handler first
+                {
+                    ReceiptItemList.CollectionChanged -= ReceiptItemList_CollectionChanged;
+                }
+
+                this.SetValue(ReceiptItemModelProperty, value);
+                if (ReceiptItemList != null) // only need to subscribe once, after a new ReceiptItemList is set
+                {
+                    ReceiptItemList.CollectionChanged += ReceiptItemList_CollectionChanged;
+                }
+            }
+        }
+        public string SalesDateText
+        {
+            get
+            {
+                return (string)base.GetValue(SalesDateTextProperty);
+            }
+            set
+            {
+                this.SetValue(SalesDateTextProperty, value);
+            }
+        }
+        public string Address
+        {
+            get
+            {
+                return (string)base.GetValue(AddressProperty);
+            }
+            set
+            {
+                this.SetValue(AddressProperty, value);
+            }
+        }
+        public string ZipCity
+        {
+            get
+            {
+                return (string)base.GetValue(ZipCityProperty);
+            }
+            set
+            {
+                this.SetValue(ZipCityProperty, value);
+            }
+        }
+        public double TotalSales
+        {
+            get
+            {
+                return (double)base.GetValue(TotalSalesProperty);
+            }
+            set
+            {
+                this.SetValue(TotalSalesProperty, value);
+            }
+        }
+        public double LabelFontSize
+        {
+            get
+            {
+                return (double)base.GetValue(LabelFontSizeProperty);
+            }
+            set
+            {
+                this.SetValue(LabelFontSizeProperty, value);
+            }
+        }
+        public SalesReceiptControl()
+        {
+            this.InitializeComponent();
+            // Runs after InitializeComponent and overwrites Address and ZipCity with the club
+            // settings, so callers who want other values must set them after construction.
+            LoadClubAddress();
+        }
+
+        private async void LoadClubAddress()
+        {
+            ZipCity = App.Engine.ClubSettings.ZipCode + " " + App.Engine.ClubSettings.City;
+            Address = App.Engine.ClubSettings.Address;
+        }
+
+        /// <summary>
+        /// Fires for adds, removes, replaces and resets of the list, but not for edits inside an
+        /// existing ReceiptItem, so such edits leave the total unchanged until the list itself
+        /// changes.
+        /// </summary>
+        private void ReceiptItemList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            UpdateSalesTotal();
+        }
+
+        private void UpdateSalesTotal()
+        {
+            // Rebuilds the total from zero on every change rather than adjusting it, so removals
+            // and clears come out right and an empty list gives 0. For example, items priced 2.50
+            // and 4.00 give 6.50.
+            this.TotalSales = 0;
+            foreach (var item in ReceiptItemList)
+            {
+                this.TotalSales += item.TotalPrice;
+            }            
+        }
+
+        public void RemoveItemBtnClicked(SalesReceiptControl source, object item)
+        {
+            // Only an SfListView sender is handled; any other object is silently ignored.
+            var listView = item as SfListView;
+            if (listView == null)
+            {
+                return;
+            }
+            // With nothing selected, handlers get a new empty ReceiptItem rather than null.
+            if (listView.SelectedItem is not ReceiptItem selectedItem)
+            {
+                selectedItem = new ReceiptItem();
+            }
+            // The control passes itself as the source, not the source argument it was given.
+            RemoveItemCommand?.Invoke(this, selectedItem);
+        }
+    }
+}

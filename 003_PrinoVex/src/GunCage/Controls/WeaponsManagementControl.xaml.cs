@@ -1,0 +1,325 @@
+using System.IO;
+using PrinoVex.Core;
+using PrinoVex.Core.Helpers;
+using PrinoVex.Database.Models;
+using PrinoVex.Helpers;
+using PrinoVex.Models;
+using PrinoVex.Services;
+using Microsoft.Extensions.Logging;
+using Microsoft.Maui.Storage;
+using Syncfusion.Maui.Core;
+using Syncfusion.Maui.ListView;
+using System.Collections.ObjectModel;
+
+namespace PrinoVex.GunCage.Controls;
+
+public partial class WeaponsManagementControl : ContentView
+{
+  private readonly ILogger<WeaponsManagementControl> _Log;
+
+  #region Constructor
+  public WeaponsManagementControl()
+  {
+    _Log = PlatformService.GetService<ILogger<WeaponsManagementControl>>();
+    this.InitializeComponent();
+
+    PopulateWeaponCategoryList();
+    PopulateWeaponTypeList();
+    PopulateCaliberList();
+    PopulateCaliberTypeList();
+  }
+  #endregion
+
+  #region Bindable Properties
+  /// <summary>
+  /// Registered as WeaponsModel while the wrapper property is WeaponsList; bindings must use the
+  /// registered name.
+  /// </summary>
+  public static readonly BindableProperty WeaponsModelProperty = BindableProperty.Create(nameof(WeaponsModel), typeof(ObservableCollection<WeaponsModel>), typeof(WeaponsManagementControl), null);
+
+  public static readonly BindableProperty CaliberModelProperty = BindableProperty.Create(nameof(CaliberModel), typeof(ObservableCollection<CaliberModel>), typeof(WeaponsManagementControl), null);
+
+  public static readonly BindableProperty WeaponCategoryModelProperty = BindableProperty.Create(nameof(WeaponCategoryModel), typeof(ObservableCollection<WeaponCategoryModel>), typeof(WeaponsManagementControl), null);
+
+  public static readonly BindableProperty WeaponTypeListProperty = BindableProperty.Create(nameof(WeaponTypeList), typeof(ObservableCollection<WeaponTypes>), typeof(WeaponsManagementControl), null);
+
+  public static readonly BindableProperty CaliberTypeListProperty = BindableProperty.Create(nameof(CaliberTypeList), typeof(ObservableCollection<CaliberTypes>), typeof(WeaponsManagementControl), null);
+
+  /// <summary>
+  /// Registered under the name SelectedWeapon although the field is WeaponModelProperty. Bindings
+  /// in XAML use the registered name.
+  /// </summary>
+  public static readonly BindableProperty WeaponModelProperty = BindableProperty.Create(nameof(SelectedWeapon), typeof(WeaponsModel), typeof(WeaponsManagementControl), null);
+
+  public static readonly BindableProperty WeaponPhotoProperty = BindableProperty.Create(nameof(WeaponPhoto), typeof(ImageSource), typeof(WeaponsManagementControl), null);
+
+  /// <summary>
+  /// Defaults to 0, the first item, before any list is loaded.
+  /// </summary>
+  public static readonly BindableProperty SelectedCaliberIndexProperty = BindableProperty.Create(nameof(SelectedCaliberIndex), typeof(int), typeof(WeaponsManagementControl), 0);
+
+  public static readonly BindableProperty WeaponCategoryIndexProperty = BindableProperty.Create(nameof(WeaponCategoryIndex), typeof(int), typeof(WeaponsManagementControl), 0);
+
+  #endregion
+
+  #region Public properties
+  public string? _FileName;
+
+  private string _Base64Image;
+
+  /// <summary>
+  /// Every assignment rebuilds WeaponPhoto. A null, empty or whitespace string shows the
+  /// placeholder image; anything else is decoded as Base64.
+  /// </summary>
+  private string Base64Image
+  {
+    get => _Base64Image;
+    set
+    {
+      _Base64Image = value;
+      if (string.IsNullOrWhiteSpace(_Base64Image))
+      {
+        WeaponPhoto = Engine.NoPersonImage;
+      }
+      else
+      {
+        WeaponPhoto = ConversionHelper.Base64ToImage(_Base64Image);
+      }
+    }
+  }
+  #endregion
+
+  #region Events
+  private void ListViewWeapons_SelectionChanged(object sender, Syncfusion.Maui.ListView.ItemSelectionChangedEventArgs e)
+  {
+    if (sender is SfListView listView)
+    {
+      // With no item selected, a fresh WeaponsModel stands in, so the field copies below never
+      // read from null and the form resets to a blank weapon.
+      SelectedWeapon = listView.SelectedItem as WeaponsModel ?? GetNewWeapon();
+
+      EntryWeaponVendor.Text = SelectedWeapon.WeaponVendor;
+      EntryWeaponModel.Text = SelectedWeapon.WeaponModel;
+      EntryWeaponRegistration.Text = SelectedWeapon.WeaponRegistration;
+      EntryWeaponClubNumber.Text = SelectedWeapon.WeaponClubNumber.ToString();
+      CheckBoxMaintenance.IsChecked = SelectedWeapon.MaintenanceEnabled;
+      CheckBoxIsCheckedOut.IsChecked = SelectedWeapon.IsCheckedOut;
+      EntryBarcode.Text = SelectedWeapon.Barcode;
+
+      // Combo boxes are matched by RowGuid, not by reference. A weapon whose guid is absent from
+      // the list leaves that combo with no selection.
+      comboBoxCaliber.SelectedItem = CaliberList.FirstOrDefault(p => p.RowGuid == SelectedWeapon.CaliberRowGuid);
+      comboBoxWeaponCategory.SelectedItem = WeaponCategoryList.FirstOrDefault(p => p.RowGuid == SelectedWeapon.WeaponCategoryRowGuid);
+      comboBoxWeaponType.SelectedItem = WeaponTypeList.FirstOrDefault(p => p.RowGuid == SelectedWeapon.WeaponTypeRowGuid);
+      comboBoxCaliberType.SelectedItem = CaliberTypeList.FirstOrDefault(p => p.RowGuid == SelectedWeapon.CaliberTypeRowGuid);
+
+      // Assigning through the property, not the field, so WeaponPhoto is refreshed along with the
+      // stored string.
+      Base64Image = SelectedWeapon.Base64Image;
+    }
+  }
+
+  private async void UploadPhoto_Clicked(object sender, EventArgs e)
+  {
+    try
+    {
+      var result = await PickAndShow(new PickOptions
+      {
+        PickerTitle = PickerTitle(),
+        FileTypes = PrinoVex.Core.Engine.MediaFileTypes
+      });
+      // A null result means nothing was picked, so the current photo is left unchanged.
+      if (result != null)
+      {
+        await using var stream = File.Open(result.FullPath, FileMode.Open);
+        MemoryStream ms = new MemoryStream();
+        stream.CopyTo(ms);
+        Base64Image = ConversionHelper.ImageToBase64(ms);
+      }
+    }
+    catch (Exception exception)
+    {
+      _Log.LogError(exception, "Exception in method  ImageWeaponPhoto_Clicked");
+    }
+  }
+
+  private void ButtonSave_OnClicked(object sender, EventArgs e)
+  {
+    try
+    {
+      _ = new WeaponsPage
+      {
+        BindingContext = SelectedWeapon
+      };
+
+      // The photo picked since selection exists only in Base64Image until this line copies it onto
+      // the selected weapon.
+      SelectedWeapon.Base64Image = Base64Image;
+    }
+    catch (Exception exception)
+    {
+      _Log.LogError(exception, "Exception in method  SaveWeapon");
+    }
+  }
+
+  private void ButtonDelete_OnClicked(object sender, EventArgs e)
+  {
+    try
+    {
+      // Clearing the selection leaves bound elements seeing null for SelectedWeapon.
+      SelectedWeapon = null;
+    }
+    catch (Exception exception)
+    {
+      _Log.LogError(exception, "Exception in method  DeleteWeapon");
+    }
+  }
+
+  private void ButtonCancel_OnClicked(object sender, EventArgs e)
+  {
+    try
+    {
+      // Same as delete: the selection is cleared and bound elements see null.
+      SelectedWeapon = null;
+    }
+    catch (Exception exception)
+    {
+      _Log.LogError(exception, "Exception in method  CancelWeapon");
+    }
+  }
+  #endregion
+
+  #region Private methods
+  private async void PopulateCaliberTypeList()
+  {
+    GetCaliberTypeList();
+  }
+
+  private async void PopulateWeaponTypeList()
+  {
+    GetWeaponTypeList();
+  }
+
+  private async void PopulateCaliberList()
+  {
+    GetCaliberList();
+  }
+
+  private async void PopulateWeaponCategoryList()
+  {
+    GetWeaponCategoryList();
+  }
+
+  /// <summary>
+  /// Each call returns a separate instance, so blank forms never share state.
+  /// </summary>
+  private static WeaponsModel GetNewWeapon()
+  {
+    return new WeaponsModel();
+  }
+
+  private async Task<FileResult> PickAndShow(PickOptions options)
+  {
+    try
+    {
+      var result = await FilePicker.Default.PickAsync(options);
+      if (result != null)
+      {
+        LoadWeaponPhoto(result.FullPath);
+      }
+
+      return result;
+    }
+    catch (Exception ex)
+    {
+      _Log.LogError(ex, "Exception in method  PickAndShow");
+    }
+
+    // Null here means either the user cancelled or picking failed; callers treat both the same
+    // way.
+    return null;
+  }
+
+  private void LoadWeaponPhoto(string fileName)
+  {
+    // The path is recorded even when it is blank; only a non-blank path is read.
+    _FileName = fileName;
+    if (!string.IsNullOrWhiteSpace(_FileName))
+    {
+      try
+      {
+        using var stream = new FileStream(_FileName, FileMode.Open, FileAccess.Read);
+        using var ms = new MemoryStream();
+        stream.CopyTo(ms);
+        Base64Image = ConversionHelper.ImageToBase64(ms);
+      }
+      catch (Exception)
+      {
+        // An unreadable file clears the photo to the placeholder rather than keeping the previous
+        // image.
+        Base64Image = string.Empty;
+      }
+    }
+  }
+  #endregion
+
+  #region Member Variables
+  /// <summary>
+  /// All list and selection properties are backed by bindable properties, so XAML bindings see
+  /// every assignment.
+  /// </summary>
+  private ObservableCollection<WeaponsModel> WeaponsList
+  {
+    get => (ObservableCollection<WeaponsModel>)GetValue(WeaponsModelProperty);
+    set => SetValue(WeaponsModelProperty, value);
+  }
+
+  private ObservableCollection<WeaponCategoryModel> WeaponCategoryList
+  {
+    get => (ObservableCollection<WeaponCategoryModel>)GetValue(WeaponCategoryModelProperty);
+    set => SetValue(WeaponCategoryModelProperty, value);
+  }
+
+  private ObservableCollection<WeaponTypes> WeaponTypeList
+  {
+    get => (ObservableCollection<WeaponTypes>)GetValue(WeaponTypeListProperty);
+    set => SetValue(WeaponTypeListProperty, value);
+  }
+
+  private ObservableCollection<CaliberModel> CaliberList
+  {
+    get => (ObservableCollection<CaliberModel>)GetValue(CaliberModelProperty);
+    set => SetValue(CaliberModelProperty, value);
+  }
+
+  private ObservableCollection<CaliberTypes> CaliberTypeList
+  {
+    get => (ObservableCollection<CaliberTypes>)GetValue(CaliberTypeListProperty);
+    set => SetValue(CaliberTypeListProperty, value);
+  }
+
+  private WeaponsModel SelectedWeapon
+  {
+    get => (WeaponsModel)GetValue(WeaponModelProperty);
+    set => SetValue(WeaponModelProperty, value);
+  }
+
+  private ImageSource WeaponPhoto
+  {
+    get => (ImageSource)GetValue(WeaponPhotoProperty);
+    set => SetValue(WeaponPhotoProperty, value);
+  }
+
+  private int SelectedCaliberIndex
+  {
+    get => (int)GetValue(SelectedCaliberIndexProperty);
+    set => SetValue(SelectedCaliberIndexProperty, value);
+  }
+
+  private int WeaponCategoryIndex
+  {
+    get => (int)GetValue(WeaponCategoryIndexProperty);
+    set => SetValue(WeaponCategoryIndexProperty, value);
+  }
+  #endregion
+}

@@ -1,0 +1,210 @@
+using System.Collections.ObjectModel;
+using PrinoVex.Models;
+using PrinoVex.GunCage.PageViewModels;
+using Microsoft.Extensions.Logging;
+using Syncfusion.Maui.ListView;
+
+namespace PrinoVex.GunCage;
+
+public partial class StartOfDayAmmunitionPage : ContentPage
+{
+    event FinishedHandler Finished;
+    readonly  ILogger<StartOfDayAmmunitionPage> _Log;
+    private   readonly StartOfDayAmmunitionPageViewModel _PageViewModel;
+    private   PrinoVex.Controls.NumericControl NumericCtrl;
+    private   SfListView listViewAmmunitionCheck;
+
+    public StartOfDayAmmunitionPage()
+	{
+        InitializeComponent();
+        
+        _Log = Program.Get<ILogger<StartOfDayAmmunitionPage>>();
+        _Log.LogDebug(nameof(StartOfDayAmmunitionPage) + ".InitializeComponent : Done");
+        
+        // The view model is created after InitializeComponent so this instance replaces the one
+        // set there as BindingContext.
+        _PageViewModel = new StartOfDayAmmunitionPageViewModel();
+        _PageViewModel.LoadingDone += _PageViewModel_LoadingDone;
+        _PageViewModel.LoadingStarted += _PageViewModel_LoadingStarted;
+
+        BindingContext = _PageViewModel;
+        _Log.LogDebug(nameof(StartOfDayAmmunitionPage) + ".BindingContext: Done");
+        
+        // Loading starts on a thread-pool thread straight from the constructor, so it runs before
+        // the page appears and off the UI thread.
+        Task.Run(OnAppearingAsync);
+}
+
+    private void InitializeComponent()
+    {
+        Resources = new ResourceDictionary
+        {
+            { "currencyConverter", new PrinoVex.Converters.CurrencyToDouble() }
+        };
+
+        Title = "Munitie voorraad controle";
+        NavigationPage.SetHasBackButton(this, false);
+        Shell.SetBackButtonBehavior(this, new BackButtonBehavior { IsVisible = false, IsEnabled = false });
+        BindingContext = new StartOfDayAmmunitionPageViewModel();
+
+        var grid = new Grid
+        {
+            Padding = new Thickness(10),
+            RowDefinitions = { new RowDefinition(GridLength.Star) },
+            ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) }
+        };
+
+        NumericCtrl = new PrinoVex.Controls.NumericControl
+        {
+            Padding = new Thickness(20),
+            VerticalOptions = LayoutOptions.Center
+        };
+        Grid.SetRow(NumericCtrl, 0);
+        Grid.SetColumn(NumericCtrl, 1);
+        grid.Children.Add(NumericCtrl);
+
+        listViewAmmunitionCheck = new SfListView
+        {
+            AutoFitMode = AutoFitMode.DynamicHeight,
+            IsScrollingEnabled = true,
+            IsStickyHeader = true,
+            HeaderTemplate = new DataTemplate(CreateHeaderTemplate),
+            ItemTemplate = new DataTemplate(CreateItemTemplate)
+        };
+        Grid.SetRow(listViewAmmunitionCheck, 0);
+        Grid.SetColumn(listViewAmmunitionCheck, 0);
+        listViewAmmunitionCheck.SetBinding(SfListView.ItemsSourceProperty, new Binding(nameof(StartOfDayAmmunitionPageViewModel.AmmunitionList)));
+        grid.Children.Add(listViewAmmunitionCheck);
+
+        Content = grid;
+    }
+    
+    private void _PageViewModel_LoadingStarted()
+    {
+        _Log.LogDebug($"{nameof(_PageViewModel_LoadingStarted)} : Page is in loading mode");
+        
+    }
+    
+    
+    private void _PageViewModel_LoadingDone()
+    {
+        _Log.LogDebug($"{nameof(_PageViewModel_LoadingDone)} : Page is NOT in loading mode");
+        
+    }
+    
+
+    async Task OnAppearingAsync()
+    {
+        _Log.LogDebug($"{nameof(OnAppearingAsync)} : Calling procedure LoadJgnDataList");
+        
+        try
+        {
+            await LoadAmmunitionsList();
+            
+        }
+        catch (Exception ex)
+        {
+            
+        }
+            
+    }
+
+
+    protected async Task LoadAmmunitionsList()
+    {
+        ObservableCollection<PrinoVex.Models.AmmunitionModel> AllItems = DataStore.AmmunitionTypesList;
+
+        // An empty DataStore list means nothing is cached yet, so the types are read from the
+        // database instead.
+        if (AllItems.Count==0)
+        {
+            _Log.LogDebug($"Loading AmmunitionMoveItems :: DataStore.AmmunitionTypesList iss empty, loading data");
+            AllItems = Database.DataBasics.ListAmmunitions();
+            _Log.LogDebug($"Loading AmmunitionMoveItems :: Done :: Count {AllItems.Count}");
+            
+        }
+        
+        foreach (PrinoVex.Models.AmmunitionModel item in AllItems)
+        {
+            await AddAmmunitionCheckItem(item);
+            _Log.LogDebug($"Loading AmmunitionMoveItems :: Added Ammunition {item.Description} to the stock check list");
+        }
+        
+        // The list is rebuilt sorted by Description, so the displayed order never depends on the
+        // order of DataStore or the database result.
+        _PageViewModel.AmmunitionList = new ObservableCollection<AmmunitionModel>(AllItems.OrderBy(p => p.Description));
+        
+        listViewAmmunitionCheck.ItemsSource = _PageViewModel.AmmunitionList;
+    }
+
+    private async Task AddAmmunitionCheckItem(AmmunitionModel AmmunitionM)
+    {
+        _Log.LogDebug($"{nameof(AddAmmunitionCheckItem)} : Instantiating ammunition");
+        
+        _Log.LogDebug($"{nameof(AddAmmunitionCheckItem)} : Preloading the control done");
+    }
+
+    /// <summary>
+    /// The stock write is started without awaiting, so the confirmation dialog shows at once and
+    /// can close the page before the write has finished.
+    /// </summary>
+    private Task ProcessStockCount(PrinoVex.Controls.NumericControl NumericCtrl)
+    {
+        Task.Run(() => WriteStockMovementAsync(NumericCtrl));
+        ConfirmAndClose();
+
+        return Task.CompletedTask;
+    }
+
+    private void ClosePage()
+    {
+        Navigation.PopAsync();
+    }
+
+    private async Task WriteStockMovementAsync(PrinoVex.Controls.NumericControl NumericCtrl)
+    {
+        _Log.LogDebug($"{nameof(WriteStockMovementAsync)} : Start");
+        
+        // Only counts of 1 or more are written; zero or negative values end here without a
+        // movement.
+        if (NumericCtrl.Value < 1)
+        {
+            _Log.LogDebug($"{nameof(WriteStockMovementAsync)} : Numeric control value is less than 1 : Exit");
+           return;
+        }
+        
+        try
+        {
+            // The control's BindingContext must be an AmmunitionModel; any other context makes the
+            // cast throw inside this try.
+            AmmunitionModel ammo = (AmmunitionModel)NumericCtrl.BindingContext;
+            
+            _Log.LogDebug($"{nameof(WriteStockMovementAsync)} : Writing stock data for ammunition {ammo.Description}");
+    
+            // The true flag and the counted value are passed unchanged to the model's stock
+            // movement.
+            await ammo.WriteStockMovement(true, NumericCtrl.Value);
+            _Log.LogInformation($"Logged stock data for ammunition {ammo.Description}");
+            
+        }
+        catch (Exception ex)
+        {
+            
+        }
+    }
+
+    private async void ConfirmAndClose()
+    {
+        var answer = await DisplayAlert("Voorraad bijwerken", "Heeft zojuist geteld en weten alles zeker?", "Ja", "Nee");
+        
+        // Answering "Nee" leaves the page open; the stock write has already been started either
+        // way.
+        if (answer)
+        {
+            ClosePage();
+        }
+        
+    }
+
+    delegate void FinishedHandler();
+}

@@ -1,0 +1,19 @@
+using PrinoVex.Security.Api;
+using PrinoVex.TrainingSessionsPage;
+using PrinoVex.Weapons;
+
+namespace PrinoVex.Models;
+
+/// <summary>
+/// Besides range kinds, also records visits for coffee only and cancelled sessions.
+/// </summary>
+public enum EnumRangeType
+{
+    not_set,
+    Handgun,
+    Rifle,
+    Rifle25Mtr,
+    JustForCoffee,
+    Cancelled
+
+}

@@ -1,0 +1,10 @@
+namespace PrinoVex.Models;
+
+/// <summary>
+/// Carries the outcome of a restore plus this device's roles to keep.
+/// </summary>
+public class RestoreResultsArgs : ConsoleCommand
+{
+    public bool IsGunCage { get; set; }
+    public bool IsAttendanceKiosk { get; set; }
+}

@@ -1,0 +1,72 @@
+using System;
+
+namespace PrinoVex.PaymentProcessor
+{
+    public partial class MollieIDealEventArgs : EventArgs
+    {
+        /// <summary>
+        /// Payment details carried to handlers when a payment changes state; fields are read and
+        /// written through the static accessors below.
+        /// </summary>
+        private EnumPaymentStatus status;
+
+        private bool isPaid;
+
+        private bool isHandled;
+
+        private static nint[] stubs;
+
+        /// <summary>
+        /// Runs once, before any accessor or instance of this class is used.
+        /// </summary>
+        static MollieIDealEventArgs() => ToFourDigitYearBeginFinallyBlock();
+        /// <summary>
+        /// Sets the handled marker; the paid marker and the status are separate fields and are not
+        /// changed here.
+        /// </summary>
+        private static void SetIsHandled(ref int state, ref int next, ref int step, MollieIDealEventArgs target, bool value)
+        {
+            target.isHandled = value;
+            next = 0;
+        }
+
+        private static bool GetIsPaid(ref int state, ref int next, ref int step, MollieIDealEventArgs target)
+        {
+            var result = target.isPaid;
+            next = 0;
+            return result;
+        }
+
+        private static void SetIsPaid(ref int state, ref int next, ref int step, MollieIDealEventArgs target, bool value)
+        {
+            target.isPaid = value;
+            next = 0;
+        }
+
+        /// <summary>
+        /// This getter sets next to 2, unlike the other accessors in this class, which set it to 0.
+        /// </summary>
+        private static EnumPaymentStatus GetStatus(ref int state, ref int next, ref int step, MollieIDealEventArgs target)
+        {
+            var result = target.status;
+            next = 2;
+            return result;
+        }
+
+        private static bool GetIsHandled(ref int state, ref int next, ref int step, MollieIDealEventArgs target)
+        {
+            var result = target.isHandled;
+            next = 0;
+            return result;
+        }
+
+        /// <summary>
+        /// Status and isPaid are stored independently; setting one never updates the other.
+        /// </summary>
+        private static void SetStatus(ref int state, ref int next, ref int step, MollieIDealEventArgs target, EnumPaymentStatus value)
+        {
+            target.status = value;
+            next = 0;
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Threading.Tasks;
+using Syncfusion.Pdf;
+using Syncfusion.Pdf.Graphics;
+using Syncfusion.Pdf.Grid;
+
+namespace PrinoVex.PdfReports
+{
+    internal partial class GunCageSalesReport
+    {
+        /// <summary>
+        /// Draws one subtotal row at yOffset and returns the y just below it, so the caller can
+        /// place the next element there.
+        /// </summary>
+        public async Task<float> CreateAmmunitionSalesTable(DateTime date, PdfPage page, float yOffset)
+        {
+            PdfGrid table = new();
+            PdfGridStyle newStyle = new PdfGridStyle
+            {
+                Font = _PdfHelper.GetFont(7.0f, PdfFontStyle.Bold),
+                CellPadding = new PdfPaddings(2, 2, 2, 2),
+            };
+            table.Style = newStyle;
+
+            // Only columns 1 to 3 get a fixed width, so column 0 takes whatever width is left.
+            table.Columns.Add(4);
+            table.Columns[1].Width = 72;
+            table.Columns[2].Width = 72;
+            table.Columns[3].Width = 72;
+
+            var row0 = table.Rows.Add();
+            var stringformatRight = new PdfStringFormat
+            {
+                Alignment = PdfTextAlignment.Right,
+            };
+
+            row0.Cells[0].Value = "SUBTOTAAL";
+            row0.Cells[0].StringFormat = stringformatRight;
+
+            var cell1 = row0.Cells[1];
+            var outherConvBy = _c2d;
+            // The amount columns go in the order ideal, credit, cash.
+            cell1.Value = outherConvBy.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, Models.EnumPaymentType.ideal), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+
+            row0.Cells[1].StringFormat = stringformatRight;
+            var cell4 = row0.Cells[2];
+            outherConvBy = _c2d;
+            cell4.Value = outherConvBy.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, Models.EnumPaymentType.credit), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+
+            row0.Cells[2].StringFormat = stringformatRight;
+            var cell2 = row0.Cells[3];
+            outherConvBy = _c2d;
+            cell2.Value = outherConvBy.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, Models.EnumPaymentType.cash), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+
+            row0.Cells[3].StringFormat = stringformatRight;
+            Syncfusion.Drawing.RectangleF result = table.Draw(page, new Syncfusion.Drawing.PointF(10, yOffset)).Bounds;
+            return result.Height + yOffset;
+        }
+
+        /// <summary>
+        /// Returns whole units sold for one ammunition item on the given date, summed over cash,
+        /// credit and ideal.
+        /// </summary>
+        public async Task<uint> GetAmmunitionAmountByCategoryId(Guid ammunitionRowGuid, DateTime date, string Filter1)
+        {
+            var getCachedAmount = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, Models.EnumPaymentType.cash, Filter1);
+            var ammunitionAmount = getCachedAmount;
+            uint convUInt = ammunitionAmount;
+            var ammunition = await App.Engine.Database.GetAmmunitionByGuid(ammunitionRowGuid);
+            // Integer division drops partial units for each payment method on its own. If
+            // AmountPerUnit is 0, this throws DivideByZeroException.
+            convUInt = convUInt / ammunition.AmountPerUnit;
+            var getCachedAmountCredit = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, Models.EnumPaymentType.credit, Filter1);
+            var ammunitionAmountCredit = getCachedAmountCredit;
+            uint ammunitionAmountCreditIdeal = ammunitionAmountCredit;
+            ammunition = await App.Engine.Database.GetAmmunitionByGuid(ammunitionRowGuid);
+            ammunitionAmountCreditIdeal = ammunitionAmountCreditIdeal / ammunition.AmountPerUnit;
+            var getCachedAmountIdeal = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, Models.EnumPaymentType.ideal, Filter1);
+            var ammunitionAmountIdeal = getCachedAmountIdeal;
+            uint ammunitionAmountCashIdeal = ammunitionAmountIdeal;
+            ammunition = await App.Engine.Database.GetAmmunitionByGuid(ammunitionRowGuid);
+            ammunitionAmountCashIdeal = ammunitionAmountCashIdeal / ammunition.AmountPerUnit;
+
+            // Each quotient is truncated before the sum. With AmountPerUnit 50, cash 30 and credit
+            // 30 give 0 + 0 = 0, not 60 / 50 = 1. In the default unchecked context, this uint sum
+            // wraps on overflow.
+            uint noAmmo = convUInt + ammunitionAmountCreditIdeal + ammunitionAmountCashIdeal;
+            return noAmmo;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using PrinoVex.Database.Models;
+
+namespace PrinoVex.PdfReports.Models
+{
+    public class GunCageSalesReport
+    {
+        /// <summary>
+        /// One table row; the property order sets the column order in the PDF grid.
+        /// </summary>
+        public class ReportData
+        {
+            public Ammunition Ammo { get; set; }
+            /// <summary>
+            /// Unsigned, so a sold count can never be negative.
+            /// </summary>
+            public uint Sold { get; set; }
+            public double iDeal { get; set; }
+            public double Contant { get; set; }
+            public string Remaining { get; set; }
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using PrinoVex.Core;
+using PrinoVex.Models;
+using Microsoft.Extensions.Logging;
+using Syncfusion.Pdf;
+using Syncfusion.Pdf.Graphics;
+using Syncfusion.Pdf.Parsing;
+using System;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace PrinoVex.PdfReports
+{
+  internal class MultiPageReport
+  {
+    private readonly ILogger<MultiPageReport> _Log;
+    private PdfResult _Result;
+    private PdfDocument _Document;
+
+    public PdfDocument Document => _Document;
+
+    public async Task<PdfResult> SavePdfAsync(string fileName, DateTime date)
+    {
+      try
+      {
+        // The date adds eight digits, so "Sales" becomes "Sales_" plus yyyyMMdd plus ".pdf".
+        _Result.FileFolderPath = Path.Combine(Engine.GetPdfPath, fileName + "_" + date.ToString("yyyyMMdd") + ".pdf");
+        // FileMode.Create overwrites an existing report with the same name and date.
+        using (FileStream stream = File.Open(_Result.FileFolderPath, FileMode.Create))
+        {
+          _Document.Save(stream);
+        }
+        _Result.Success = true;
+      }
+      catch (Exception ex)
+      {
+        if (_Log.IsEnabled(LogLevel.Error))
+        {
+          _Log.LogError(ex, "");
+        }
+        _Result.Success = false;
+      }
+      finally
+      {
+        // Runs even when saving fails, so the document is closed after every call and cannot be
+        // saved again.
+        _Document.Close(true);
+      }
+      return _Result;
+    }
+  }
+}

@@ -1,0 +1,63 @@
+using Syncfusion.Pdf;
+using Microsoft.Extensions.Logging;
+using Syncfusion.Pdf.Grid;
+using PrinoVex.Converters;
+using PrinoVex.Database.Models;
+using PrinoVex.Models;
+
+namespace PrinoVex.PdfReports
+{
+    partial class PistolRangeReport
+    {
+        readonly ILogger<PistolRangeReport> _Log;
+        Helpers.PdfHelper _PdfHelper;
+        CurrencyToDouble _c2d;
+        int _HeaderCount = 0;
+        float _TableRiffleRange_YOffset = 0;
+        float _TablePistolRange_YOffset = 0;
+        int _TotalQuantityRifleRange = 0;
+
+        readonly List<AttendanceHistory> _Attendees;
+
+        static List<AttendanceHistory> GetAttendees(DateTime date)
+        {
+            List<AttendanceHistory> attendees = new List<AttendanceHistory>();
+            // The query runs on a pool thread and is waited on synchronously, so the caller blocks
+            // until the day's records are loaded.
+            var t = Task.Run(async () =>
+            {
+                attendees = await App.Engine.Database.GetAllAttendenceHistory(date.Date);
+            });
+            t.Wait();
+            return attendees;
+        }
+
+        static List<AttendanceHistory> GetAttendeesByFilter(Guid caliberTypeRowGuid, List<Guid> weaponTypesFilter, List<EnumRangeType> rangeTypeFilter, PistolRangeReport circularRangeReport)
+        {
+            var attendandees = circularRangeReport._Attendees.Where(s => weaponTypesFilter.Contains(s.WeaponTypeRowGuid) && s.CaliberTypeRowGuid == caliberTypeRowGuid
+                                                                    && rangeTypeFilter.Contains(s.RangeType) && true).ToList();
+            return attendandees;
+        }
+
+        static double GetHoursInTimeBlock(int startHour, ref TimeSpan duration, SortedList<int, DateTime> timeSlots)
+        {
+            // Slot keys are hour*100 plus minutes, so hour 9 maps to 900. Each matching slot
+            // counts as half an hour.
+            int start = startHour * 100;
+            // Only whole hours of the duration count; a 2h30 block starting at 9 covers keys 900
+            // to 1099, and the minutes are dropped.
+            int end = start + duration.Hours * 100;
+            return timeSlots.Keys.Where(k => k >= start && k < end).Count() * 0.5;
+        }
+
+        void SkipHeaderCells(object sender, PdfGridBeginCellLayoutEventArgs e)
+        {
+            // The counter persists across grids and cells, so once it passes headers times
+            // columns, no later cell is skipped.
+            _HeaderCount++;
+            PdfGrid _grid = sender as PdfGrid ?? new PdfGrid();
+            if (_HeaderCount <= _grid.Headers.Count * _grid.Columns.Count)
+                e.Skip = true;
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System.Runtime.InteropServices;
+using bpac;
+using PrinoVex.Printers.Interfaces;
+using PrinoVex.Printers.Models;
+using BRIVEVIOParent = PrinoVex.Printers.Interfaces.BrivevioPrinterDriverInterface;
+using Microsoft.Extensions.Logging;
+
+
+namespace PrinoVex.Platforms.Windows.Printers
+{
+
+    internal partial class BrivevioBrotherLabelPrinter : BRIVEVIOParent, IDisposable
+    {
+
+        private readonly ILogger<BrivevioBrotherLabelPrinter> _logger;
+        public event BrivevioPrinterDriverInterface.OnDriverErrorHandler? DriverError;
+        private List<string> LabelElements;
+
+        private Task _ProcessPrintJobs;
+        private object PrintQueueLock;
+        private List<PrintLabelData> PrintQueue;
+
+        private readonly PrinterDetails _Settings;
+
+        private bool _printerReady = false;
+        private bool _isBusy;
+        private PrintLabelData _labelData;
+        private CancellationTokenSource _cancellationTokenSource;
+        private object _BpacDocument = null;
+        private readonly SemaphoreSlim _SempaphoreSlim_PrintQueue;
+
+        public void Dispose()
+        {
+            if (_BpacDocument is not null)
+            {
+                // The document field is typed object, so it is cast back to the b-PAC Document for
+                // the COM release; nulling it afterwards makes a second Dispose do nothing.
+                Marshal.ReleaseComObject((Document)_BpacDocument);
+                _BpacDocument = null;
+            }
+        }
+
+        public BrivevioBrotherLabelPrinter(ILogger<BrivevioBrotherLabelPrinter> Logger) : base()
+        {
+            _logger = Logger;
+            _cancellationTokenSource = new CancellationTokenSource();
+            PrintQueueLock = new Object();
+            PrintQueue = [];
+            LabelElements = [];
+            // Initial and maximum count of one allows a single holder of the print queue at a
+            // time.
+            _SempaphoreSlim_PrintQueue = new SemaphoreSlim(1, 1);
+        }
+
+        public bool PrinterReady => _printerReady;
+
+        public bool IsBusy
+        {
+            get => _isBusy;
+            set => _isBusy = value;
+        }
+
+        private List<PrintLabelData> GetPrintQueue()
+        {
+            return PrintQueue;
+        }
+
+        private void ReleasePrintQueue()
+        {
+            // Releases the single slot of the semaphore created with a count of one.
+            _SempaphoreSlim_PrintQueue.Release();
+        }
+
+        private void HandlePrinted(int nStatus, object objectValue)
+        {
+            // Logs the raw status code and value only; nothing here changes printer state.
+            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(_logger, "Printer status returned: " + nStatus.ToString(), Array.Empty<object>());
+            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(_logger, "Printer value returned: " + objectValue?.ToString(), Array.Empty<object>());
+        }
+
+        private void Stop()
+        {
+            // Cancelling first signals queued work to stop before the queue is emptied, so no job
+            // is started from a list being cleared.
+            _cancellationTokenSource.Cancel();
+            // The queue is cleared without taking PrintQueueLock or the semaphore.
+            PrintQueue.Clear();
+            Microsoft.Extensions.Logging.LoggerExtensions.LogInformation(_logger, "Terminated Brother labeling services", Array.Empty<object>());
+        }
+
+        public void Shutdown()
+        {
+            Stop();
+        }
+    }
+}

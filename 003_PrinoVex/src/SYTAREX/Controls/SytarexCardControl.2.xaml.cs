@@ -1,0 +1,13 @@
+using PrinoVex.Interfaces;
+using System.Net.Http;
+
+namespace PrinoVex.SYTAREX.Controls;
+
+public partial class SytarexCardControl : ContentView
+{
+	public SytarexCardControl()
+	{
+		// Builds the XAML layout; the card stays hidden until IsVisible is set.
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,58 @@
+using PrinoVex.Database.Models;
+using PrinoVex.Models;
+using Microsoft.Extensions.Logging;
+
+namespace PrinoVex.Send;
+
+internal partial class MailTemplates
+{
+    private readonly ILogger<MailTemplates> _Log;
+
+    /// <summary>
+    /// Builds the board notification for moving rounds from the source to the destination
+    /// ammunition type. Because amount is a uint it cannot be negative, and N0 adds group
+    /// separators in the current culture, so 1200 shows as "1.200" or "1,200".
+    /// </summary>
+    public async Task DoransactionNotificationWeaponLogging(
+        Guid AmmunitionSourceRowGuid,
+        Guid AmmunitionDestinationRowGuid,
+        uint amount)
+    {
+        var BccAddresses = new List<string>();
+
+        var BccMailServicesSettings_ = await App.Engine.Database.LoadSetting("BccMailServicesSettings");
+
+        // An empty RowGuid means no stored BccMailServicesSettings row exists, so no extra
+        // blind-copy address is added.
+        if (Guid.Empty != BccMailServicesSettings_.RowGuid)
+        {
+            // A blank or whitespace-only address is skipped rather than added as an empty
+            // recipient.
+            if (!string.IsNullOrWhiteSpace(BccMailServicesSettings_.BccMailServicesSettings.BccAddress))
+            {
+                BccAddresses.Add(BccMailServicesSettings_.BccMailServicesSettings.BccAddress);
+            }
+        }
+
+        var ToAddresses = new List<string>();
+        ToAddresses.AddRange(await App.Engine.GetBoardEmailAddresses());
+
+        var Arr = await App.Engine.GetBoardEmailAddresses();
+        BccAddresses.AddRange(Arr);
+
+        var SourceAmmunition = await App.Engine.Database.GetAmmunitionByGuid(AmmunitionSourceRowGuid);
+        var DestinationAmmunition = await App.Engine.Database.GetAmmunitionByGuid(AmmunitionDestinationRowGuid);
+        // Each calibre is looked up through its ammunition's CaliberRowGuid, so both ammunition
+        // rows must be loaded before these lookups.
+        var SourceCaliber = await App.Engine.Database.GetCaliberByRowGuid(SourceAmmunition.CaliberRowGuid);
+        var DestinationCaliber = await App.Engine.Database.GetCaliberByRowGuid(DestinationAmmunition.CaliberRowGuid);
+        var message = new BrivevioEmailMessage
+        {
+            Subject = "Melding: Munitie voorraad wijzigingen bij BRIVEVIO 'Voorbeeld' Voorbeeldstad op " + DateTime.Now.ToString("dd-MM-yyyy"),
+            Body = $"Het volgende bericht dient ter informatie aan de PrinoVex:{Environment.NewLine}{SourceAmmunition.Name} ({SourceCaliber.Name}){Environment.NewLine}Is verplaatst naar: {DestinationAmmunition.Name} ({DestinationCaliber.Name}){Environment.NewLine}Het Aantal Patronen: {amount:N0}{Environment.NewLine}{DateTime.Now:dd-MM-yyyy HH:mm:ss}",
+            To = ToAddresses,
+            Bcc = BccAddresses,
+            BodyFormat = Microsoft.Maui.ApplicationModel.Communication.EmailBodyFormat.Html
+        };
+    }
+}

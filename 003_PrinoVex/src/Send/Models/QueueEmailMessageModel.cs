@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace PrinoVex.Send.Models
+{
+    /// <summary>
+    /// Holds one queued e-mail: recipient lists, copies, subject and body.
+    /// </summary>
+    class QueueEmailMessageModel
+    {
+        public List<string> To { get; set; }
+
+        public string Body { get; set; }
+        public string Subject { get; set; }
+        public List<string> CC { get; set; }
+        public List<string> BCC { get; set; }
+    }
+}

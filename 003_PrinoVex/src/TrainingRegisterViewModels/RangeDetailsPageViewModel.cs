@@ -1,0 +1,65 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using PrinoVex.Models;
+
+namespace PrinoVex.TrainingRegisterViewModels
+{
+    internal partial class RangeDetailsPageViewModel : ObservableObject
+    {
+        /// <summary>
+        /// Each flag drives one step of the booking screen; the generator adds a property that
+        /// notifies bindings, so steps appear or hide as soon as a flag changes.
+        /// </summary>
+        [ObservableProperty]
+        bool handgunRangeUsageControlIsVisible;
+
+        [ObservableProperty]
+        bool rifleRangeUsageControlIsVisible;
+
+        [ObservableProperty]
+        bool amountOfRoundsControlIsVisible;
+
+        [ObservableProperty]
+        MemberData memberData;
+
+        [ObservableProperty]
+        RangeBooking rangeBooking;
+
+        [ObservableProperty]
+        bool rangeTimeCtrlIsVisible;
+
+        [ObservableProperty]
+        bool rifleCaliberSelectionControlIsVisible;
+
+        [ObservableProperty]
+        bool handgunCaliberSelectionControlIsVisible;
+
+        /// <summary>
+        /// Generated property names keep the field spelling, so bindings must use
+        /// LargeHandgunDisciplineControleIsVisible and its siblings as written.
+        /// </summary>
+        [ObservableProperty]
+        bool largeHandgunDisciplineControleIsVisible;
+
+        [ObservableProperty]
+        bool smallHandgunDisciplineControleIsVisible;
+
+        [ObservableProperty]
+        bool smallRifleDisciplineControleIsVisible;
+
+        [ObservableProperty]
+        bool largeRifleDisciplineControleIsVisible;
+
+        [ObservableProperty]
+        bool gridRangeSelectionIsVisible;
+
+        /// <summary>
+        /// All flags default to false, so every step and both buttons start hidden until set.
+        /// </summary>
+        [ObservableProperty]
+        bool buttonNextIsVisible;
+
+        [ObservableProperty]
+        bool buttonBackIsVisible;
+
+    }
+}

@@ -1,0 +1,8 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace PrinoVex.ViewModels;
+
+internal partial class EmailQueuePageViewModel : ObservableObject
+{
+
+}

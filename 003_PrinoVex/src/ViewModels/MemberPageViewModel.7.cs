@@ -1,0 +1,78 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using PrinoVex.Database.Models;
+using PrinoVex.GunCage.Controls;
+using PrinoVex.UtilitiesAndHelpers;
+
+namespace PrinoVex.ViewModels
+{
+    public partial class MemberPageViewModel : ObservableObject
+    {
+        /// <summary>
+        /// Steps forward by member number. Search results, when present, take priority over the
+        /// whole member list.
+        /// </summary>
+        [RelayCommand]
+        private async Task GetNextMember()
+        {
+            if (SearchResults.Count > 0)
+                await GetNextFromSearchResults();
+            else
+            {
+                ShooterDataModel nextMember = await App.Engine.Database.GetNextMember(MemberData.Lid_nr, ShowDeletedItems);
+
+                // An ID of 0 means there is no next member, so the current record stays on screen
+                // unchanged.
+                if (nextMember.ID != 0)
+                {
+                    DataLoading(true);
+                    await MemberDataUpdate(nextMember);
+                    DataLoading(false);
+                    ComboMemberIDVisible = false;
+                    EntryMemberIDVisible = true;
+                }
+            }
+        }
+
+        [RelayCommand]
+        private async Task GetPreviousMember()
+        {
+            if (SearchResults.Count > 0)
+                await GetPreviousFromSearchResults();
+            else
+            {
+                // Unlike the forward step, the result is shown without checking its ID.
+                ShooterDataModel previousMember = await App.Engine.Database.GetPreviousMember(MemberData.Lid_nr, ShowDeletedItems);
+
+                DataLoading(true);
+                await MemberDataUpdate(previousMember);
+                DataLoading(false);
+                ComboMemberIDVisible = false;
+                EntryMemberIDVisible = true;
+            }
+        }
+
+        [RelayCommand]
+        private async Task GetMemberCount()
+        {
+            ShooterDataModel member = new();
+
+            // With active search results, a fresh empty model is loaded instead of a count from
+            // the database.
+            DataLoading(true);
+
+            if (SearchResults.Count > 0)
+                await MemberDataUpdate(member);
+            else if (ShowDeletedItems)
+                await MemberDataUpdate(await App.Engine.Database.GetMemberCountDeleted());
+            else
+                await MemberDataUpdate(await App.Engine.Database.GetMemberCount());
+
+            // Each step ends with the member number field in display mode rather than the
+            // selection list.
+            ComboMemberIDVisible = false;
+            EntryMemberIDVisible = true;
+            DataLoading(false);
+        }
+    }
+}

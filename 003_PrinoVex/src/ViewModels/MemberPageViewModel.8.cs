@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging.Messages;
+using PrinoVex.Biovergunning;
+using PrinoVex.Database.Models;
+using PrinoVex.Magazine;
+using PrinoVex.Permissions;
+using PrinoVex.Shooting.Disciplines;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Dispatching;
+
+namespace PrinoVex.ViewModels
+{
+    public partial class MemberPageViewModel : ObservableObject
+    {
+        [ObservableProperty]
+        public partial bool ComboMemberIDVisible { set; get; } = false;
+        [ObservableProperty]
+        public partial bool EntryMemberIDVisible { set; get; } = true;
+
+        /// <summary>
+        /// Reloads after reactivating so the page shows the restored data.
+        /// </summary>
+        public async Task<bool> ReactivateMemberAsync()
+        {
+            await App.Engine.Database.ReactivateMemberData(MemberData.RowGuid);
+            await LoadData();
+            return true;
+        }
+
+        public async Task<bool> GetActiveMemberAsync()
+        {
+            // Lid_nr 0 means no member number is set, so nothing is saved and the pickers stay as
+            // they are.
+            if (MemberData.Lid_nr == 0)
+            {
+                return false;
+            }
+
+            ShooterDataModel data = await MemberData.ToDb();
+            await MemberDataUpdate(data);
+
+            // Hides the picker during the refresh; RefreshAvailableMembers swaps it back.
+            ComboMemberIDVisible = false;
+            EntryMemberIDVisible = true;
+
+            // Refresh Available members
+            await RefreshAvailableMembers();
+
+            return true;
+        }
+
+        public async Task RefreshAvailableMembers()
+        {
+            IEnumerable<int> available_members = await App.Engine.Database.GetAvailableMemberIDs();
+
+            // Clearing and refilling runs on the main thread because the picker is bound to
+            // AvailableMembers; it is queued, not awaited, so the loop below may still be pending
+            // when this method returns.
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                AvailableMembers.Clear();
+                foreach (int member in available_members)
+                {
+                    AvailableMembers.Add(member);
+                }
+            });
+
+            // Awaited so the picker is shown only after the list refill has been queued ahead of
+            // it on the main thread; both run in that order.
+            await MainThread.InvokeOnMainThreadAsync(() =>
+            {
+                // Now everything is setup
+                ComboMemberIDVisible = true;
+                EntryMemberIDVisible = false;
+            });
+
+        }
+    }
+}

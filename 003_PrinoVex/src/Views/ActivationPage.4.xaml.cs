@@ -1,0 +1,44 @@
+using PrinoVex.Core;
+using PrinoVex.Helpers;
+using Microsoft.Maui.Controls;
+using Newtonsoft.Json;
+
+namespace PrinoVex.Views;
+
+public partial class ActivationPage : ContentPage
+{
+    private async Task<bool> CreateGlobalFunctions(string dbPassword)
+    {
+        var security = new BrivevioSecurity();
+        var e = security.Encrypt("<application-security-key>", dbPassword);
+		using var msEncrypted = new MemoryStream();
+		using var sw = new StreamWriter(msEncrypted);
+		sw.Write(e.Data);
+		// Push buffered text into the stream before rewinding it.
+		sw.Flush();
+		// Rewind so EncryptFile reads the written data from the start rather than from the end of
+		// the stream.
+		msEncrypted.Seek(0, SeekOrigin.Begin);
+
+		var jsonEncryption = JsonConvert.SerializeObject(e);
+		using (var swEncryption = new StreamWriter(Path.Combine(Engine.GetBrivevioPath, "Database.dec")))
+		{
+			swEncryption.Write(jsonEncryption);
+			swEncryption.Flush();
+		}
+		
+		var e1 = await security.EncryptFile("<application-file-password>", msEncrypted, Path.Combine(Engine.GetBrivevioPath, "Database.enc"));
+        
+        // Store the name relative to the Brivevio folder. The extra 1 drops the separator, so this
+        // assumes FileName begins with that path.
+        e1.FileName = e1.FileName.Substring(Engine.GetBrivevioPath.Length + 1);
+        
+        var jsonString = JsonConvert.SerializeObject(e1);
+        using (var sw2 = new StreamWriter(Path.Combine(Engine.GetBrivevioPath, "Database.key")))
+        {
+            sw2.Write(jsonString);
+            sw2.Flush();
+        }
+        return true;
+}
+}

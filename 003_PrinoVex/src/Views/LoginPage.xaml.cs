@@ -1,0 +1,457 @@
+using CourseLibraryMobile.Dialogs;
+using PrinoVex.Controls;
+using PrinoVex.CustomControls;
+using PrinoVex.Interfaces;
+using PrinoVex.Models;
+using PrinoVex.ViewModels;
+using Microsoft.Extensions.Logging;
+
+namespace PrinoVex.Views;
+
+public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
+{
+    private readonly ILogger<LoginPage> _Logger;
+    /// <summary>
+    /// The order of these members matters: login routing compares their numbers against Settings
+    /// (3). GunCage=0, MemberPage=1 and SytarexPage=2 sit below it, financial_management=4 and
+    /// WeaponsManagement=5 above it. Reordering or inserting members changes which branch a login
+    /// takes.
+    /// </summary>
+    public enum EnumLoginDestination
+    {
+        GunCage,
+        MemberPage,
+        SytarexPage,
+        Settings,
+        financial_management,
+        WeaponsManagement
+    }
+    private EnumLoginDestination _loginDestination = EnumLoginDestination.GunCage;
+    private readonly LoginPageViewModel _PageViewModel;
+
+    #region all code here will only be used when the kiosk is started as GunCage. All other code further below will only be used in any other situation
+
+    public LoginPage(ILogger<LoginPage> logger)
+    {
+        InitializeComponent();
+        _Logger = logger;
+        // Must run after InitializeComponent, because the XAML sets the binding context. Any other
+        // binding context type stops construction here.
+        _PageViewModel = (BindingContext as LoginPageViewModel) ?? throw new ArgumentNullException($"{nameof(BindingContext)} is not of type {nameof(LoginPageViewModel)}");
+
+        AuthenticationCtrl.OnAuthenticated += AuthenticationCtrl_OnAuthenticated;
+
+        // The engine is renewed before this page subscribes, so the handlers below attach to the
+        // new instance.
+        App.Engine.InstantiateNew();
+        App.Engine.OnRolesChanged += Engine_OnRolesChanged;
+        App.Engine.OnEngineStarted += Engine_OnEngineStarted;
+        App.Engine.OnDeltaSyncStatusUpdate += Engine_OnDeltaSyncStatusUpdate;
+        App.Engine.OnDbStatusMessageChanged += Engine_OnDbStatusMessageChanged;
+        App.Engine.OnStartBusyIndicator += Engine_OnStartBusyIndicator;
+        App.Engine.OnStopBusyIndicator += Engine_OnStopBusyIndicator;
+
+        // only applicable on mobile devices
+        if (DeviceInfo.Current.Platform == DevicePlatform.Android || DeviceInfo.Current.Platform == DevicePlatform.iOS)
+        {
+            CommunicationStatusCtrl.IsVisible = true;
+        }
+
+        OnDispose += LoginPage_OnDispose;
+
+        // Seeds the role flags once; later changes arrive through OnRolesChanged.
+        UpdateRoles();
+    }
+
+    private void UpdateRoles()
+    {
+        // Copies every role flag, so the view model shows the same roles as the engine.
+        _PageViewModel.IsGunCage = App.Engine.IsGunCage;
+        _PageViewModel.IsAttendanceKiosk = App.Engine.IsAttendanceKiosk;
+        _PageViewModel.IsCanteen = App.Engine.IsCanteen;
+        _PageViewModel.IsWorkstation = App.Engine.IsWorkstation;
+        _PageViewModel.IsGunCageDisplay = App.Engine.IsGunCageDisplay;
+    }
+    
+    /// <summary>
+    /// Gun cage login needs no privileged access, unlike members, competitions, weapons and
+    /// finance.
+    /// </summary>
+    private async void ImageButtonGunCage_Clicked(object? sender, EventArgs e)
+    {
+        AuthenticationCtrl.PrivilegedAccessRequired = false;
+        AuthenticationCtrl.KioskModeIsVisible = false;
+        _PageViewModel.GridAuthenticationIsVisible = true;
+        AuthenticationCtrl.SetFocus();
+        _PageViewModel.GridButtonsIsVisible = false;
+        _loginDestination = EnumLoginDestination.GunCage;
+        _PageViewModel.AuthorizationType = _loginDestination.ToString();
+    }
+
+    private async void ImageButtonMemberPage_Clicked(object? sender, EventArgs e)
+    {
+        AuthenticationCtrl.PrivilegedAccessRequired = true;
+        AuthenticationCtrl.KioskModeIsVisible = false;
+        _PageViewModel.GridAuthenticationIsVisible = true;
+        AuthenticationCtrl.SetFocus();
+        _PageViewModel.GridButtonsIsVisible = false;
+        _loginDestination = EnumLoginDestination.MemberPage;
+        _PageViewModel.AuthorizationType = _loginDestination.ToString();
+    }
+
+    private async void ImageButtonSytarex_Clicked(object? sender, EventArgs e)
+    {
+        AuthenticationCtrl.PrivilegedAccessRequired = true;
+        AuthenticationCtrl.KioskModeIsVisible = false;
+        _PageViewModel.GridAuthenticationIsVisible = true;
+        AuthenticationCtrl.SetFocus();
+        _PageViewModel.GridButtonsIsVisible = false;
+        _loginDestination = EnumLoginDestination.SytarexPage;
+        _PageViewModel.AuthorizationType = _loginDestination.ToString();
+    }
+
+    private async void ImageButtonKioskMode_Clicked(object? sender, EventArgs e)
+    {
+        AuthenticationCtrl.PrivilegedAccessRequired = false;
+        AuthenticationCtrl.KioskModeIsVisible = true;
+        _PageViewModel.GridAuthenticationIsVisible = true;
+        AuthenticationCtrl.SetFocus();
+        _PageViewModel.GridButtonsIsVisible = false;
+        // The kiosk-style buttons set Settings but leave AuthorizationType unchanged, so the view
+        // model keeps whatever the last destination button wrote there.
+        _loginDestination = EnumLoginDestination.Settings; // enums are sequential. KioskMode starts at enums.settings + 1
+    }
+
+    private async void ImageButtonGunCageDisplay_Clicked(object? sender, EventArgs e)
+    {
+        AuthenticationCtrl.PrivilegedAccessRequired = false;
+        AuthenticationCtrl.KioskModeIsVisible = false;
+        _PageViewModel.GridAuthenticationIsVisible = true;
+        AuthenticationCtrl.SetFocus();
+        _PageViewModel.GridButtonsIsVisible = false;
+        // This button sets MemberPage, the same destination as the member button, but with no
+        // privileged access required.
+        _loginDestination = EnumLoginDestination.MemberPage; // enums are sequential. KioskMode starts at enums.settings + 1
+    }
+
+    private async void ImageButtonCanteen_Clicked(object? sender, EventArgs e)
+    {
+        AuthenticationCtrl.PrivilegedAccessRequired = false;
+        AuthenticationCtrl.KioskModeIsVisible = false;
+        // Only the canteen button resets the control before showing it.
+        AuthenticationCtrl.ResetControl();
+        _PageViewModel.GridAuthenticationIsVisible = true;
+        AuthenticationCtrl.SetFocus();
+        _PageViewModel.GridButtonsIsVisible = false;
+        _loginDestination = EnumLoginDestination.Settings; // enums are sequential. KioskMode starts at enums.settings + 1
+    }
+
+    private async void ImageButtonWeaponsManagement_Clicked(object? sender, EventArgs e)
+    {
+        AuthenticationCtrl.PrivilegedAccessRequired = true;
+        AuthenticationCtrl.KioskModeIsVisible = false;
+        _PageViewModel.GridAuthenticationIsVisible = true;
+        AuthenticationCtrl.SetFocus();
+        _PageViewModel.GridButtonsIsVisible = false;
+        _loginDestination = EnumLoginDestination.WeaponsManagement;
+        _PageViewModel.AuthorizationType = _loginDestination.ToString();
+    }
+
+    private async void ImageButtonFinancialManagement_Clicked(object? sender, EventArgs e)
+    {
+        AuthenticationCtrl.PrivilegedAccessRequired = true;
+        AuthenticationCtrl.KioskModeIsVisible = false;
+        _PageViewModel.GridAuthenticationIsVisible = true;
+        AuthenticationCtrl.SetFocus();
+        _PageViewModel.GridButtonsIsVisible = false;
+        _loginDestination = EnumLoginDestination.financial_management;
+        _PageViewModel.AuthorizationType = _loginDestination.ToString();
+    }
+
+    private async void ImageButtonShutdownApp_Clicked(object? sender, EventArgs e)
+    {
+        // Closes the whole application, not just this page.
+        await ((App)App.Current).ShutdownApplication();
+    }
+
+    #endregion
+    
+    // Kiosk mode indicating the change/update/steps of the database
+    private void Engine_OnDbStatusMessageChanged(string message)
+    {
+        // Database status messages reuse the busy indicator; an empty message hides it.
+        IndicateBusy(message);
+    }
+
+    private void Engine_OnStopBusyIndicator()
+    {
+        // Engine events may arrive off the UI thread, so the view model change is dispatched.
+        Dispatcher.Dispatch(() =>
+        {
+            _PageViewModel.BusyIndicatorRunning = false;
+        });
+    }
+
+    /// <summary>
+    /// Just generalizing the actions required when the authentication was successful
+    /// </summary>
+    private void EngineStarted()
+    {
+        // after Engine is instantiated when markings are uploaded and start the Engine again
+        Engine_OnEngineStarted();
+    }
+
+    /// <summary>
+    /// Runs when the authentication control reports success. Where it goes depends on the chosen
+    /// destination and on whether privileged access was granted.
+    /// </summary>
+    private async void AuthenticationCtrl_OnAuthenticated(AuthenticationResponse response, bool privilegedAccess)
+    {
+        // enums are sequential. KioskMode starts at enums.settings + 1
+        if ((privilegedAccess && (int)_loginDestination > ((int)EnumLoginDestination.Settings)) ||
+            (!privilegedAccess && (int)_loginDestination < ((int)EnumLoginDestination.Settings)))
+        {
+            // The user must be assigned before EngineStarted runs, because the start steps and the
+            // target page depend on the logged-on user.
+            await App.Engine.AssignLoggedOnUser(response.EmployeeProfile, response.AccessToken!); // initiate PIN processing, and continue with the after authenticate steps
+
+            // Reruns the engine start steps (database prepare or upgrade, role routing) now that a
+            // user is assigned.
+            EngineStarted();
+
+            _PageViewModel.BusyIndicatorRunning = false;
+
+            switch (_loginDestination)
+            {
+                case EnumLoginDestination.GunCage:
+
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        Routing.GoToAsync(nameof(HomePage), new Dictionary<string, object>
+                        {
+                            [nameof(LoginPageViewModel.IsGunCage)] = App.Engine.IsGunCage,
+                            [nameof(LoginPageViewModel.IsAttendanceKiosk)] = App.Engine.IsAttendanceKiosk,
+                            [nameof(LoginPageViewModel.IsCanteen)] = App.Engine.IsCanteen,
+                            [nameof(LoginPageViewModel.IsWorkstation)] = App.Engine.IsWorkstation,
+                            [nameof(LoginPageViewModel.IsGunCageDisplay)] = App.Engine.IsGunCageDisplay
+                        });
+                    });
+                    _PageViewModel.BusyIndicatorRunning = false;
+                    // Each successful path clears the entry status, so a return to this page
+                    // starts with an empty status.
+                    AuthenticationCtrl.Reset(clearEntryStatus: true);
+                    break;
+
+                case EnumLoginDestination.MemberPage:
+
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        Routing.GoToAsync(nameof(MemberPage));
+                    });
+                    _PageViewModel.BusyIndicatorRunning = false;
+                    AuthenticationCtrl.Reset(clearEntryStatus: true);
+                    break;
+
+                case EnumLoginDestination.SytarexPage:
+
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        Routing.GoToAsync(nameof(SytarexPage));
+                    });
+                    _PageViewModel.BusyIndicatorRunning = false;
+                    AuthenticationCtrl.Reset(clearEntryStatus: true);
+                    break;
+
+                case EnumLoginDestination.Settings:
+
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        Routing.GoToAsync(nameof(SettingsPage));
+                    });
+                    _PageViewModel.BusyIndicatorRunning = false;
+                    AuthenticationCtrl.Reset(clearEntryStatus: true);
+                    break;
+
+                case EnumLoginDestination.financial_management:
+
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        Routing.GoToAsync(nameof(FinancialManagementPage));
+                    });
+                    _PageViewModel.BusyIndicatorRunning = false;
+                    AuthenticationCtrl.Reset(clearEntryStatus: true);
+                    break;
+
+                case EnumLoginDestination.WeaponsManagement:
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        Routing.GoToAsync(nameof(WeaponsManagementPage));
+                    });
+                    _PageViewModel.BusyIndicatorRunning = false;
+                    AuthenticationCtrl.Reset(clearEntryStatus: true);
+                    break;
+            }
+        }
+        // KioskModePage
+        else if(privilegedAccess && (int)_loginDestination < ((int)EnumLoginDestination.Settings))
+        {
+            await MainThread.InvokeOnMainThreadAsync(() =>
+            {
+                Routing.GoToAsync(nameof(KioskModePage));
+            });
+            _PageViewModel.BusyIndicatorRunning = false;
+            // Unlike the other exits, this clears the typed username and password, so nothing
+            // stays filled in after entering kiosk mode.
+            AuthenticationCtrl.ResetAndEraseUsernameAndPassword();
+        }
+        else
+        {
+            _PageViewModel.BusyIndicatorRunning = false;
+            AuthenticationCtrl.Reset(clearEntryStatus: true);
+        }
+    }
+    
+    private void IndicateBusy(string title)
+    {
+        MainThread.BeginInvokeOnMainThread(() =>
+        {
+            _PageViewModel.BusyIndicatorTitle = title;
+            // An empty or whitespace title stops the indicator, so an engine message of that kind
+            // clears the busy state.
+            _PageViewModel.BusyIndicatorRunning =
+                !string.IsNullOrWhiteSpace(_PageViewModel.BusyIndicatorTitle);
+        });
+    }
+
+    private async void Engine_OnStartBusyIndicator(string title)
+    {
+        IndicateBusy(title);
+    }
+
+    /// <summary>
+    /// Update Upgrade progress
+    /// </summary>
+    private async void Engine_OnDeltaSyncStatusUpdate(int step, int totalSteps, string? stepTitle, string? itemTitle,
+        int itemIndex, int itemStepTotal)
+    {
+        // Only step, total and the two titles reach the view model; itemIndex and itemStepTotal
+        // are not shown.
+        await MainThread.InvokeOnMainThreadAsync((() =>
+        {
+            _PageViewModel.CurrentStep = step;
+            _PageViewModel.TotalSteps = totalSteps;
+            _PageViewModel.CurrentStepTitle = stepTitle;
+            _PageViewModel.CurrentStepItemTitle = itemTitle;
+        }));
+    }
+    
+    private async void Engine_OnEngineStarted()
+    {
+        await MainThread.InvokeOnMainThreadAsync(async () =>
+        {
+            // cannot start further without go connection
+            if (App.Engine.ConnectionInformation != null)
+            {
+                // Prepopulating takes precedence; the upgrade runs only when no prepopulation is
+                // needed and it has not completed yet.
+                if (App.Engine.DbPrepopulateDataNeeded)
+                {
+                    PopupUpgradeDb.IsOpen = true;
+                    // Gives the upgrade popup 200 ms to appear before the data creation starts.
+                    await Task.Delay(200); // need a delay to give the popup some time to show
+                    App.Engine.CreateAdministrationData();
+                }
+                else if (!App.Engine.DbUpgradeCompleted)
+                {
+                    await App.Engine.UpgradeDb();
+                }
+            
+                // Gun cage 
+                if (App.Engine.IsGunCage)
+                {
+                    // Gun cage opens the home page; every other role opens the attendance kiosk
+                    // here, whatever its flags say.
+                    Routing.GoToAsync(nameof(HomePage));
+                    UpdateRoles();
+                    AuthenticationCtrl.Reset(clearEntryStatus: true);
+                }
+                // attendance kiosk
+                else
+                {
+                    Routing.GoToAsync(nameof(AttendanceKioskPage));
+                }
+            }
+        });        
+    }
+    
+    /// <summary>
+    /// Roles, thus GunCage, kiosk, canteen, workstation etc, may have changed. Load pages according to the information of this record
+    /// </summary>
+    private void Engine_OnRolesChanged()
+    {
+        UpdateRoles();
+
+        LoadPageIfSinglePurpose();
+    }
+
+    private void LoginPage_OnDispose(ContentPage page)
+    {
+        // The communication status control is disposed together with the page.
+        CommunicationStatusCtrl.Dispose();
+    }
+
+    private async void LoadPageIfSinglePurpose()
+    {
+        // Writes the tenant and kiosk name to the console for each role change.
+        Console.WriteLine($"\t{nameof(LoginPage)}.{nameof(LoadPageIfSinglePurpose)} {App.Engine.TenantContext.TenantName}:{App.Engine.KioskName}");
+        
+        await MainThread.InvokeOnMainThreadAsync(() =>
+        {
+            // Pages open only once the database needs no prepopulation and its upgrade is done;
+            // otherwise this page stays.
+            if (!App.Engine.DbPrepopulateDataNeeded && App.Engine.DbUpgradeCompleted)
+            {
+                // Gun cage 
+                if (App.Engine.IsGunCage)
+                {
+                    Routing.GoToAsync(nameof(HomePage));
+                }
+                // attendance kiosk
+                else if(App.Engine.IsAttendanceKiosk)
+                {
+                    Routing.GoToAsync(nameof(AttendanceKioskPage));
+                }
+                // Canteen kiosk
+                else if(App.Engine.IsCanteen)
+                {
+                    Routing.GoToAsync(nameof(CanteenPage));
+                }
+                // Workstation
+                else if(App.Engine.IsWorkstation)
+                {
+                    Routing.GoToAsync(nameof(WorkstationPage));
+                }
+                // Gun cage Display
+                else if(App.Engine.IsGunCageDisplay)
+                {
+                    // hack a bit to maximize the Display Guncage
+                    AppVersionCtrl.ToggleFullScreen();
+                    // The second toggle undoes the first; the pair is used to make the display go
+                    // full size.
+                    AppVersionCtrl.ToggleFullScreen();
+                    Routing.GoToAsync(nameof(DisplayGunCagePage));
+                }
+            }
+        });
+
+        // workaround for UI thread not set properly
+        await MainThread.InvokeOnMainThreadAsync(() =>
+        {
+            GridFullPage.IsEnabled = true;
+            PopupUpgradeDb.Dismiss();
+            PopupUpgradeDb.IsOpen = false;
+            SettingsRowCtrl.IsEnabled = true;
+        });
+
+    }
+}

@@ -1,0 +1,12 @@
+using PrinoVex.Database.TableMappings;
+
+namespace PrinoVex.Views;
+
+public partial class MemberPage : ContentPage
+{
+	public MemberPage(User user)
+	{
+		// Builds the controls declared in the page's XAML before any use.
+		InitializeComponent();
+	}
+}
