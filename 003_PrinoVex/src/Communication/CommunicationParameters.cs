@@ -10,4 +10,14 @@ public class CommunicationParameters
     /// Fixed 300000 ms, five minutes, apart from the adjustable 5000 ms default above.
     /// </summary>
     public const int ConstNetMQReceiveTimeout = 300000;
+    /// <summary>
+    /// Milliseconds between two keep-alive requests of a connected sync client.
+    /// </summary>
+    public const int ConstKeepAliveInterval = 10000;
+
+    /// <summary>
+    /// The NetMQ endpoint a server binds: this station's sync address (its setting) and the
+    /// service's port.
+    /// </summary>
+    public static string ServerEndpoint(System.Net.IPAddress address, int port) => "@tcp://" + address + ":" + port;
 }

@@ -6,11 +6,11 @@ namespace PrinoVex.Communication;
 /// </summary>
 internal class CommunicationPorts
 {
-    public static ushort PoortPcBrilelor { get; } = 5014;
+    public static ushort MobileAnnouncePort { get; } = 5014;
 
-    public static ushort PoortCas { get; } = 5012;
+    public static ushort PaymentProcessorPort { get; } = 5012;
 
-    public static ushort PoortBrilelorBasis { get; } = 5013;
+    public static ushort DeltaSyncPort { get; } = 5013;
 
-    public static ushort PoortPcEventlog { get; } = 5015;
+    public static ushort LiveSyncPort { get; } = 5015;
 }

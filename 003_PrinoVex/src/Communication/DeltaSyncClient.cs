@@ -1,6 +1,8 @@
 using PrinoVex.Communication.Models;
+using PrinoVex.Database.Models;
 using System.Net;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 
 namespace PrinoVex.Communication;
 
@@ -10,14 +12,106 @@ internal partial class DeltaSyncClient : SyncClient, IClient
 
     public DeltaSyncClient()
     {
-        _Log = DeviceInstance.GetLogger<DeltaSyncClient>();
+        _Log = App.Engine.LoggerFactory.CreateLogger<DeltaSyncClient>();
         App.Engine.Log(LogLevel.Information, "Uitvoeren van Delta sync client", _LocalIP, _RemoteIP);
     }
 
     #region interface IClient
 
     public event DeltaSyncCompletedHandler? Completed;
+
+    public event DeltaSyncCompletedHandler? OnDeltaSyncCompleted;
+
+    /// <summary>
+    /// True once every reply up to ConnectionClose has been stored.
+    /// </summary>
+    public bool DeltaSyncCompleted { get; private set; }
     #endregion
+
+    private int _Count;
+    private event EventHandler? CompletedEvent;
+    private event EventHandler? ConnectedEvent;
+    private event EventHandler? ReceiveCompletedEvent;
+
+    /// <summary>
+    /// Stores each reply of the server: the rows of the table the request named, saved as
+    /// received from the network so that they are not sent on again.
+    /// </summary>
+    protected override async Task ProcessResponse((string, bool) result)
+    {
+        try
+        {
+            var message = Receive(result.Item1);
+            if (App.Engine.CommunicationsPassword.CompareTo(message.AuthenticationToken) != 0)
+            {
+                _Log.LogDebug("({ip}) DeltaSync_Client: Authentication token mismatch.", _RemoteIP);
+                return;
+            }
+
+            _Count++;
+            var db = App.Engine.Database;
+            switch (message.RequestID)
+            {
+                case "Response_ConnectionOpen":
+                    ConnectedEvent?.Invoke(this, EventArgs.Empty);
+                    break;
+                case "Response_ConnectionClose":
+                    CompletedEvent?.Invoke(this, EventArgs.Empty);
+                    ReceiveCompletedEvent?.Invoke(this, EventArgs.Empty);
+                    break;
+                case "Response_GetAvailableMemberGuids":
+                    await LoadMemberDataAsync(JsonConvert.DeserializeObject<List<MemberChangedDateResponse>>(message.Data) ?? new());
+                    break;
+                case "Response_GetMemberData":
+                case "Response_GetMemberDataBlock10":
+                    await SaveShooterData(message.Data);
+                    break;
+                case "Response_GetWalletTransactionHistory":
+                    App.Engine.PP_UpdateWalletTransactionHistory(Rows<WalletTransactionHistory>(message), true);
+                    break;
+                case "Response_GetSalesDataHistory":
+                    foreach (var item in Rows<SalesDataHistory>(message)) App.Engine.PP_UpdateSalesDataHistory(item, true);
+                    break;
+                case "Response_GetAttendanceHistory": foreach (var item in Rows<AttendanceHistory>(message)) await db.SaveAttendanceHistory(item, true); break;
+                case "Response_GetCallibers": foreach (var item in Rows<Caliber>(message)) await db.SaveCaliber(item, true); break;
+                case "Response_GetCalliberTypes": foreach (var item in Rows<CaliberTypes>(message)) await db.SaveCaliberType(item, true); break;
+                case "Response_GetAmmunitionCategories": foreach (var item in Rows<AmmunitionCategories>(message)) await db.SaveAmmunitionCategory(item, true); break;
+                case "Response_GetAmmunition": foreach (var item in Rows<Ammunition>(message)) await db.SaveAmmunition(item, true); break;
+                case "Response_GetAttendanceStartingFrom": foreach (var item in Rows<Attendance>(message)) await db.SaveAttendance(item, true); break;
+                case "Response_GetAttendanceStatusType": foreach (var item in Rows<AttendanceStatusType>(message)) await db.SaveAttendanceStatusType(item, true); break;
+                case "Response_GetMemberCategories": foreach (var item in Rows<MemberCategories>(message)) await db.SaveMemberCategories(item, true); break;
+                case "Response_GetTarget": foreach (var item in Rows<Target>(message)) await db.SaveTarget(item, true); break;
+                case "Response_GetUserRoles": foreach (var item in Rows<UserRoles>(message)) await db.SaveUserRole(item, true); break;
+                case "Response_GetWeaponCategory": foreach (var item in Rows<WeaponCategory>(message)) await db.SaveWeaponCategory(item, true); break;
+                case "Response_GetWeaponTypes": foreach (var item in Rows<WeaponTypes>(message)) await db.SaveWeaponType(item, true); break;
+                case "Response_GetWeapons": foreach (var item in Rows<Weapons>(message)) await db.SaveWeaponAsync(item, true); break;
+                case "Response_GetCanteenItems": foreach (var item in Rows<CanteenItems>(message)) await db.SaveCanteenItem(item, true); break;
+                case "Response_GetIntroduceeRegistered": foreach (var item in Rows<IntroduceeRegister>(message)) await db.SaveIntroduceeRegister(item, true); break;
+                case "Response_GetWeaponHandoutHistory": foreach (var item in Rows<WeaponsHandoutHistory>(message)) await db.SaveWeaponsHandoutHistory(item, true); break;
+                case "Response_GetSytarexCards": foreach (var item in Rows<SytarexCards>(message)) await db.SaveSytarexCards(item, true); break;
+                case "Response_GetSytarexTypes": foreach (var item in Rows<SytarexTypes>(message)) await db.SaveSytarexTypes(item, true); break;
+                case "Response_GetSytarexResults": foreach (var item in Rows<SytarexResults>(message)) await db.SaveSytarexResults(item, true); break;
+                case "Response_GetSettingsFromPaymentProcessor": foreach (var item in Rows<Setting>(message)) await db.SaveSetting(item, true); break;
+                case "Response_GetUserSettings": foreach (var item in Rows<UserSettings>(message)) await db.SaveUserSettings(item, true); break;
+                case "Response_GetUserTagTypes": foreach (var item in Rows<UserTagTypes>(message)) await db.SaveUserTagTypes(item, true); break;
+                case "Response_GetUserTags": foreach (var item in Rows<UserTags>(message)) await db.SaveUserTags(item, true); break;
+                default:
+                    _Log.LogDebug("({ip}) {requestId}: {data}", _RemoteIP, message.RequestID, message.Data);
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            _Log.LogError(ex, "({ip}) DeltaSync_Client: reply could not be stored.", _RemoteIP);
+        }
+        finally
+        {
+            _ReadyForNextcommand = true;
+        }
+    }
+
+    private static List<T> Rows<T>(ClientServerRequestResponse message)
+        => string.IsNullOrEmpty(message.Data) ? new List<T>() : JsonConvert.DeserializeObject<List<T>>(message.Data) ?? new List<T>();
 
     #region Call Back Functions
 
@@ -49,12 +143,14 @@ internal partial class DeltaSyncClient : SyncClient, IClient
         
         App.Engine.DeltaSyncReceiveCompleted();
 
+        DeltaSyncCompleted = true;
         Completed?.Invoke(this, EventArgs.Empty);
+        OnDeltaSyncCompleted?.Invoke(this, EventArgs.Empty);
     }
     #endregion
 
     #region IClient Implementation
-    public async Task ClientAsync(IPAddress ip, int port, CancellationToken token)
+    protected override async Task ClientAsync(IPAddress ip, int port, CancellationToken token)
     {
         // Handlers are attached on every call and never detached here, so calling this method
         // twice on one instance runs each callback twice.
@@ -282,12 +378,12 @@ internal partial class DeltaSyncClient : SyncClient, IClient
     /// Splits the member ids into block requests and queues them together with one final request
     /// for the rest.
     /// </summary>
-    void LoadMemberDataAsync(List<MemberChangedDateResponse> memberIDs)
+    Task LoadMemberDataAsync(List<MemberChangedDateResponse> memberIDs)
     {
-        // The work runs on a pool thread and is not awaited, so the caller returns before the
-        // member requests are queued. They reach the queue later, in one batch through
-        // AddListToQueue.
-        Task.Run(async () =>
+        // The work runs on a pool thread; the reply handler awaits it, so the member requests are
+        // queued, in one batch at the front, before the next queued request (ConnectionClose at
+        // the latest) is sent.
+        return Task.Run(async () =>
         {
             int counter = 1;
             List<MemberChangedDateResponse> update = new List<MemberChangedDateResponse>();
@@ -331,7 +427,7 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                 StatusMessage = $"({counter * 10}/{memberIDs.Count}) Leden synchroniseren..."
             });
 
-            AddListToQueue(requests);
+            InsertInQueue(requests);
         });
     }
     #endregion

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 
-using PrinoVex.Communication.Messages;
 using PrinoVex.Communication.Models;
 using PrinoVex.Helpers;
 
@@ -33,12 +32,120 @@ internal partial class DnsProcessor
     /// </param>
     public delegate void HostDetectedHandler(DnsProcessor source, BrivevioDnsServerResponse ConnectionDetails);
 
-    public event HostDetectedHandler HostDetected;
+    public event HostDetectedHandler? HostDetected;
 
     /// <summary>
     ///     <inheritdoc cref="ILogger"/>
     /// </summary>
     private readonly ILogger<DnsProcessor> _Log;
+
+    private static DnsProcessor? _Instance;
+
+    /// <summary>
+    ///     The one processor every reader hands its announcements to.
+    /// </summary>
+    public static DnsProcessor Instance => _Instance ??= new DnsProcessor();
+
+    private DnsProcessor()
+    {
+        _Log = App.Engine.LoggerFactory.CreateLogger<DnsProcessor>();
+    }
+
+    private delegate void AnnounceStep(ref int nextState, ref int exitCode, ref int spare, ref DefaultInterpolatedStringHandler logMessage, DnsResponderAnnounce message, IPAddress sourceServer, DnsProcessor processor, string hostName);
+
+    private delegate void ResponseStep(ref int nextState, ref int exitCode, ref int spare, ref BrivevioDnsServerResponse response, DnsResponderAnnounce message, IPAddress sourceServer, string hostName, DnsProcessor processor);
+
+    /// <summary>
+    ///     Turns one announcement into a response per service it offers (delta sync, live sync,
+    ///     payment processor, mobile announce), unless it is our own or of another app version.
+    /// </summary>
+    public void ProcessAnnounce(DnsResponderAnnounce message, IPAddress sourceServer, string hostName)
+    {
+        int nextState = 0, exitCode = -1, spare = 0;
+        var logMessage = new DefaultInterpolatedStringHandler();
+        while (exitCode < 0)
+        {
+            AnnounceStep step = nextState switch
+            {
+                0 => CheckMessagePresent,
+                7 => ExitAnnouncementEarly,
+                8 => CheckOwnAddress,
+                9 => ExitAnnouncementSkipped,
+                10 => CheckAppVersion,
+                11 => ExitAnnouncementLate,
+                12 => CheckDebugLogging,
+                13 or 14 => CheckDeltaSyncServer,
+                15 => AnnounceDeltaSyncAndCheckLiveSync,
+                16 => CheckLiveSyncServer,
+                17 => AnnounceLiveSyncAndCheckPayment,
+                18 => CheckPaymentProcessor,
+                19 => AnnouncePaymentAndCheckMobileAnnounce,
+                20 => CheckMobileAnnounceProcessor,
+                21 => AnnounceMobileAnnounceAndFinish,
+                _ => ExitAnnouncementCompleted,
+            };
+            if (nextState == 13)
+                _Log.LogDebug("Announcement of {hostName} ({ip}): {features}", hostName, sourceServer, message.Features);
+            step(ref nextState, ref exitCode, ref spare, ref logMessage, message, sourceServer, this, hostName);
+        }
+    }
+
+    private void AnnounceDeltaSyncServer(DnsResponderAnnounce message, IPAddress sourceServer, string hostName) => RunResponseStep(SendDeltaSyncResponse, message, sourceServer, hostName);
+
+    private void AnnounceLiveSyncServer(DnsResponderAnnounce message, IPAddress sourceServer, string hostName) => RunResponseStep(SendLiveSyncResponse, message, sourceServer, hostName);
+
+    private void AnnouncePaymentProcessor(DnsResponderAnnounce message, IPAddress sourceServer, string hostName) => RunResponseStep(SendPaymentProcessorResponse, message, sourceServer, hostName);
+
+    private void RunResponseStep(ResponseStep step, DnsResponderAnnounce message, IPAddress sourceServer, string hostName)
+    {
+        int nextState = 0, exitCode = -1, spare = 0;
+        var response = new BrivevioDnsServerResponse();
+        step(ref nextState, ref exitCode, ref spare, ref response, message, sourceServer, hostName, this);
+    }
+
+    private void AnnounceMobileAnnounceProcessor(DnsResponderAnnounce message, IPAddress sourceServer, string hostName)
+    {
+        int nextState = 23, exitCode = -1, spare = 0;
+        var response = new BrivevioDnsServerResponse();
+        while (exitCode < 0)
+        {
+            switch (nextState)
+            {
+                case 23: CheckIosPlatform(ref nextState, ref exitCode, ref spare, ref response, this, message, sourceServer, hostName); break;
+                case 24: LogMobileAnnounceUnsupported(ref nextState, ref exitCode, ref spare, ref response, this, message, sourceServer, hostName); break;
+                case 27: CheckDebugLoggingForMobileAnnounce(ref nextState, ref exitCode, ref spare, ref response, this, message, sourceServer, hostName); break;
+                case 25:
+                    _Log.LogDebug("Mobile announce processor {hostName} ({ip}).", hostName, sourceServer);
+                    goto case 26;
+                case 26: SendMobileAnnounceResponse(ref nextState, ref exitCode, ref spare, ref response, this, message, sourceServer, hostName); break;
+                default: ExitMobileAnnounce(ref nextState, ref exitCode, ref spare, ref response, this, message, sourceServer, hostName); break;
+            }
+        }
+    }
+
+    /// <summary>
+    ///     Raises HostDetected for a response with valid connection details that is not our own.
+    /// </summary>
+    private void ProcessResponse(BrivevioDnsServerResponse response, IPAddress sourceServer)
+    {
+        int nextState = 31, exitCode = -1, spare = 0;
+        while (exitCode < 0)
+        {
+            switch (nextState)
+            {
+                case 31: CheckConnectionDetails(ref nextState, ref exitCode, ref spare, response, sourceServer, this); break;
+                case 32: ExitResponseInvalid(ref nextState, ref exitCode, ref spare, response, sourceServer, this); break;
+                case 33: CheckResponseFromOwnAddress(ref nextState, ref exitCode, ref spare, response, sourceServer, this); break;
+                case 34: ExitResponseOwnAddress(ref nextState, ref exitCode, ref spare, response, sourceServer, this); break;
+                default: RaiseHostDetected(ref nextState, ref exitCode, ref spare, response, sourceServer, this); break;
+            }
+        }
+    }
+
+    /// <summary>
+    ///     Drops every listener; a reader that starts later subscribes again.
+    /// </summary>
+    public void Stop() => HostDetected = null;
 
     private static void CheckLiveSyncServer(ref int nextState, ref int exitCode, ref int spare, ref DefaultInterpolatedStringHandler logMessage, DnsResponderAnnounce message, IPAddress sourceServer, DnsProcessor processor, string hostName)
     {
@@ -227,7 +334,7 @@ internal partial class DnsProcessor
     {
         // Only responses whose connection details pass validation (state 33) go on to the
         // own-address check; others end at state 32 without raising HostDetected.
-        nextState = response.ValidateConenctionDetails() ? 33 : 32;
+        nextState = response.IsValid() ? 33 : 32;
     }
 
     private static void AnnounceMobileAnnounceAndFinish(ref int nextState, ref int exitCode, ref int spare, ref DefaultInterpolatedStringHandler logMessage, DnsResponderAnnounce message, IPAddress sourceServer, DnsProcessor processor, string hostName)
@@ -323,5 +430,33 @@ internal partial class DnsProcessor
         // without sending a response.
         processor._Log.LogDebug("Mobile announce processor is ONLY supported on Apple iOS devices. Skipping.");
         exitCode = 0;
+    }
+}
+
+/// <summary>
+/// Address checks for the discovery of the other stations.
+/// </summary>
+internal static class NetworkHelper
+{
+    /// <summary>
+    /// True when the address is this station's own sync address (its setting), so that the
+    /// station does not take its own announcement for another one.
+    /// </summary>
+    public static bool IsOwnIP(IPAddress address) => address.Equals(App.Engine.LocalIP);
+
+    /// <summary>
+    /// True when both IPv4 addresses lie in the subnet that the mask gives the first one.
+    /// </summary>
+    public static bool IsInSubnet(IPAddress address, IPAddress mask, IPAddress other)
+    {
+        byte[] a = address.GetAddressBytes(), m = mask.GetAddressBytes(), o = other.GetAddressBytes();
+        if (a.Length != 4 || m.Length != 4 || o.Length != 4)
+            return false;
+        for (var i = 0; i < 4; i++)
+        {
+            if ((a[i] & m[i]) != (o[i] & m[i]))
+                return false;
+        }
+        return true;
     }
 }

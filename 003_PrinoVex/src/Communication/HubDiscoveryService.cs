@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using CommunityToolkit.Maui.Core.Extensions;
 using PrinoVex.Communication.Models;
 using PrinoVex.Database.Models;
 using PrinoVex.Discovery;
@@ -20,11 +19,12 @@ namespace PrinoVex.Communication;
 /// Tracks peer installations found on the local network and keeps one delta-sync, live-update or
 /// payment-processor client per announced host entry. Data changes and wallet requests made here
 /// are forwarded to those clients. Every member returns early when the app runs stand-alone.
+/// (The part of the CommunicationManager that the message queue starts.)
 /// </summary>
-internal class HubDiscoveryService
+internal partial class CommunicationManager
 {
-  private readonly ILogger<HubDiscoveryService> _Log =
-    App.Engine.LoggerFactory.CreateLogger<HubDiscoveryService>();
+  private readonly ILogger<CommunicationManager> _Log =
+    App.Engine.LoggerFactory.CreateLogger<CommunicationManager>();
 
   private readonly TriggerOnDelayCompleted triggerOnDelayCompleted;
   private BrivevioDnsResponder? _brivevioDnsResponder = new();
@@ -38,12 +38,12 @@ internal class HubDiscoveryService
 
   private ObservableCollection<BrivevioDnsServerResponse> _hostAddresses = new();
   private ObservableCollection<DeltaSyncClient> _syncProcesses = new();
-  private ObservableCollection<LiveUpdateClient> _liveProcesses = new();
+  private ObservableCollection<LiveSyncClient> _liveProcesses = new();
   private ObservableCollection<PaymentProcessorClient> _PaymentProcessorProcesses = new();
 
   private CancellationTokenSource cancelTokenSource = new();
 
-  public HubDiscoveryService()
+  public CommunicationManager()
   {
     triggerOnDelayCompleted = new TriggerOnDelayCompleted();
     triggerOnDelayCompleted.OnDelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
@@ -105,7 +105,7 @@ internal class HubDiscoveryService
         }
         case DnsResponderAnnounce.eMessageType.live_sync_port:
         {
-          var syncProcess = _liveProcesses.FirstOrDefault(x => x.IsConnection(connection)) ?? new LiveUpdateClient();
+          var syncProcess = _liveProcesses.FirstOrDefault(x => x.IsConnection(connection)) ?? new LiveSyncClient();
           syncProcess.Stop();
           break;
         }
@@ -155,14 +155,14 @@ internal class HubDiscoveryService
       {
         case DnsResponderAnnounce.eMessageType.live_sync_port:
         {
-          var liveUpdate = new LiveUpdateClient();
+          var liveUpdate = new LiveSyncClient();
           // The disconnect handler is attached only after Start returns on the worker thread.
           Task.Run(() =>
           {
             liveUpdate.Start((BrivevioDnsServerResponse)item, cancelTokenSource.Token);
-            liveUpdate.OnDisconnected += (LiveUpdateClient s, EventArgs e) =>
+            liveUpdate.OnDisconnected += (s, e) =>
             {
-              _liveProcesses.Remove(s);
+              _liveProcesses.Remove(liveUpdate);
               s.Stop();
               // A forced purge removes every host entry, not only this one. Each peer must then be
               // announced or detected again before it is reconnected.
@@ -180,7 +180,7 @@ internal class HubDiscoveryService
               !App.Engine.IsHubProcessor)
           {
             // Connect to announced localhost. Windows could make a recursive call....
-            liveUpdate.RequestLiveUpdateClientConnect();
+            liveUpdate.RequestClientToConnect("Request_LUC_Connect");
           }
 
           break;
@@ -193,16 +193,16 @@ internal class HubDiscoveryService
           Task.Run(() =>
           {
             deltaSyncClient.Start((BrivevioDnsServerResponse)item, cancelTokenSource.Token);
-            deltaSyncClient.OnDisconnected += (DeltaSyncClient s, EventArgs e) =>
+            deltaSyncClient.OnDisconnected += (s, e) =>
             {
-              _syncProcesses.Remove(s);
+              _syncProcesses.Remove(deltaSyncClient);
               s.Stop();
               App.Engine.ConnectedDeltaSyncClientCount(_syncProcesses.Count);
             };
           });
 
           // Completion removes the client from the list and reports the delta sync as done.
-          deltaSyncClient.OnCompleted += this.DeltaSync_OnCompleted;
+          deltaSyncClient.Completed += this.DeltaSync_OnCompleted;
           deltaSyncClient.OnDeltaSyncCompleted += (s, e) =>
           {
             for (var i = 0; i < _syncProcesses.Count; i++)
@@ -221,7 +221,7 @@ internal class HubDiscoveryService
               Microsoft.Maui.Devices.DeviceInfo.Current.Platform == Microsoft.Maui.Devices.DevicePlatform.Android ||
               !App.Engine.IsHubProcessor)
           {
-            deltaSyncClient.RequestDeltaSyncClientConnect();
+            deltaSyncClient.RequestClientToConnect("Request_DSC_Connect");
           }
 
           break;
@@ -243,7 +243,7 @@ internal class HubDiscoveryService
             paymentProcessorClient.Start((BrivevioDnsServerResponse)item, cancelTokenSource.Token);
             paymentProcessorClient.OnDisconnected += (s, e) =>
             {
-              _PaymentProcessorProcesses.Remove(s);
+              _PaymentProcessorProcesses.Remove(paymentProcessorClient);
               s.Stop();
               App.Engine.ConnectedPaymentProcessorClientCount(_PaymentProcessorProcesses.Count);
             };
@@ -257,7 +257,7 @@ internal class HubDiscoveryService
             if (Microsoft.Maui.Devices.DeviceInfo.Current.Platform == Microsoft.Maui.Devices.DevicePlatform.iOS ||
                 Microsoft.Maui.Devices.DeviceInfo.Current.Platform == Microsoft.Maui.Devices.DevicePlatform.Android)
             {
-              paymentProcessorClient.RequestPaymentProcessorClientConnect();
+              paymentProcessorClient.RequestClientToConnect("Request_PPC_Connect");
             }
           }
           break;
@@ -280,7 +280,7 @@ internal class HubDiscoveryService
         _Log.LogInformation(" " + ipAddress.Address.ToString());
 
         // The subnet is built from the address and its IPv4 mask.
-        if (System.Net.IPNetwork2.Parse(ipAddress.Address, ipAddress.IPv4Mask).Contains(item.IP!))
+        if (NetworkHelper.IsInSubnet(ipAddress.Address, ipAddress.IPv4Mask, item.ClientIP!))
         {
           return true;
         }
@@ -339,7 +339,7 @@ internal class HubDiscoveryService
     // Every return path below must release the semaphore, or all later list access blocks.
     _listSemaphore.WaitOne();
     foreach (var item in _hostAddresses
-               .Where(x => x.IP!.Equals(connectionDetails.IP) &&
+               .Where(x => x.ClientIP!.Equals(connectionDetails.ClientIP) &&
                                    x.MessageType.Equals(connectionDetails.MessageType))
                .ToList())
     {
@@ -348,7 +348,7 @@ internal class HubDiscoveryService
       if (item.FingerPrint.CompareTo(connectionDetails.FingerPrint) == 0)
       {
         item.LastSeen = DateTime.Now;
-        _Log.LogInformation("Connection updated: " + item.HostName + "( " + item.IP!.ToString() + " ).");
+        _Log.LogInformation("Connection updated: " + item.HostName + "( " + item.ClientIP!.ToString() + " ).");
         _listSemaphore.Release();
         return;
       }
@@ -370,7 +370,7 @@ internal class HubDiscoveryService
     _listSemaphore.Release();
 
     _Log.LogInformation(
-        "New host detected: " + connectionDetails.HostName + " - IP: " + connectionDetails.IP?.ToString() + " - Port: " + connectionDetails.Port.ToString() + " - MessageType: " + connectionDetails.MessageType.ToString());
+        "New host detected: " + connectionDetails.HostName + " - IP: " + connectionDetails.ClientIP?.ToString() + " - Port: " + connectionDetails.Port.ToString() + " - MessageType: " + connectionDetails.MessageType.ToString());
   }
 
   /// <summary>
@@ -380,7 +380,7 @@ internal class HubDiscoveryService
   private void PurgeStaleConnections(BrivevioDnsServerResponse connectionDetails)
   {
     foreach (var item in _hostAddresses
-               .Where(x => x.IP!.Equals(connectionDetails.IP) && x.MessageType.Equals(connectionDetails.MessageType))
+               .Where(x => x.ClientIP!.Equals(connectionDetails.ClientIP) && x.MessageType.Equals(connectionDetails.MessageType))
                .ToList())
     {
       if (item.FingerPrint.CompareTo(connectionDetails.FingerPrint) != 0)
@@ -421,7 +421,7 @@ internal class HubDiscoveryService
 
     foreach (var liveUpdateClient in _liveProcesses)
     {
-      liveUpdateClient.DeleteMember(item);
+      liveUpdateClient.DeleteMemberID(item);
     }
 
     _listSemaphore.Release();
@@ -438,7 +438,7 @@ internal class HubDiscoveryService
     foreach (var liveUpdateClient in _liveProcesses)
     {
 
-      liveUpdateClient.MemberDataUpdated(item);
+      liveUpdateClient.UpdateMemberData(item);
     }
 
     _listSemaphore.Release();
@@ -448,14 +448,14 @@ internal class HubDiscoveryService
   /// Handles a peer that connects directly. It returns false for a null request, unreadable
   /// connection details or a different version.
   /// </summary>
-  internal bool ClientConnects(ClientConnectBase? req)
+  internal bool ConnectBackRequest(ClientConnectBase? req)
   {
     if (req == null)
     {
       return false;
     }
 
-    var con = BrivevioDnsServerResponse.From(req);
+    var con = BrivevioDnsServerResponse.Create(req);
 
     // get connection details
     if (con == null)
@@ -512,7 +512,7 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
       liveUpdateClient.WeaponCategoryUpdated(item);
     }
@@ -528,7 +528,7 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
       liveUpdateClient.CaliberUpdated(item);
     }
@@ -544,7 +544,7 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
       liveUpdateClient.WeaponUpdated(item);
     }
@@ -560,9 +560,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.AmmunitionCategories(item);
+      liveUpdateClient.UpdateAmmunitionCategories(item);
     }
 
     this._listSemaphore.Release();
@@ -576,9 +576,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.AmmunitionUpdated(item);
+      liveUpdateClient.UpdateAmmunition(item);
     }
 
     this._listSemaphore.Release();
@@ -592,9 +592,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.TargetUpdated(item);
+      liveUpdateClient.UpdateTarget(item);
     }
 
     this._listSemaphore.Release();
@@ -608,7 +608,7 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
       liveUpdateClient.SalesDataUpdated(item);
     }
@@ -616,7 +616,7 @@ internal class HubDiscoveryService
     this._listSemaphore.Release();
   }
 
-  internal void WalletTransactionHistoryUpdated(WalletTransactionHistory item)
+  internal void WalletTransactionHistoryUpdated(List<WalletTransactionHistory> item)
   {
     if (App.Engine.IsStandAlone)
     {
@@ -624,9 +624,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.WalletTransactionHistoryUpdated(item);
+      liveUpdateClient.UpdateWalletTransactionHistory(item);
     }
 
     this._listSemaphore.Release();
@@ -640,7 +640,7 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
       liveUpdateClient.SalesDataHistoryUpdated(item);
     }
@@ -656,9 +656,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.AttendanceHistoryUpdated(item);
+      liveUpdateClient.UpdateAttendanceHistory(item);
     }
 
     this._listSemaphore.Release();
@@ -672,9 +672,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.CaliberTypesUpdated(item);
+      liveUpdateClient.UpdateCaliberTypes(item);
     }
 
     this._listSemaphore.Release();
@@ -688,9 +688,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.WeaponTypesUpdated(item);
+      liveUpdateClient.UpdateWeaponTypes(item);
     }
 
     this._listSemaphore.Release();
@@ -705,7 +705,7 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
       liveUpdateClient.AttendanceStatusTypeUpdated(item);
     }
@@ -721,7 +721,7 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
       liveUpdateClient.MemberCategoryUpdated(item);
     }
@@ -737,9 +737,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.UserRoleUpdate(item);
+      liveUpdateClient.UpdateUserRole(item);
     }
 
     this._listSemaphore.Release();
@@ -755,7 +755,7 @@ internal class HubDiscoveryService
     AddConnetion(new BrivevioDnsServerResponse()
     {
       HostName = iPAddress.ToString(),
-      IP = iPAddress,
+      ClientIP = iPAddress,
       MessageType = DnsResponderAnnounce.eMessageType.delta_sync_port,
       Port = port,
     });
@@ -764,7 +764,7 @@ internal class HubDiscoveryService
     AddConnetion(new BrivevioDnsServerResponse()
     {
       HostName = iPAddress.ToString(),
-      IP = iPAddress,
+      ClientIP = iPAddress,
       MessageType = DnsResponderAnnounce.eMessageType.live_sync_port,
       Port = port,
     });
@@ -772,7 +772,7 @@ internal class HubDiscoveryService
     AddConnetion(new BrivevioDnsServerResponse()
     {
       HostName = iPAddress.ToString(),
-      IP = iPAddress,
+      ClientIP = iPAddress,
       MessageType = DnsResponderAnnounce.eMessageType.payment_processor_port,
       Port = port,
     });
@@ -786,9 +786,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.AttendanceStatusTypeUpdate(item);
+      liveUpdateClient.UpdateAttendanceStatusType(item);
     }
 
     this._listSemaphore.Release();
@@ -802,9 +802,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.CanteenItemsUpdated(item);
+      liveUpdateClient.UpdateCanteenItems(item);
     }
 
     this._listSemaphore.Release();
@@ -818,7 +818,7 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
       liveUpdateClient.EndOfDay();
     }
@@ -865,7 +865,7 @@ internal class HubDiscoveryService
     this._listSemaphore.WaitOne();
     foreach (PaymentProcessorClient? paymentProcessor in this._PaymentProcessorProcesses)
     {
-      paymentProcessor.PP_GetWallet(memberRowGuid);
+      paymentProcessor.GetWallet(memberRowGuid);
     }
 
     this._listSemaphore.Release();
@@ -875,7 +875,7 @@ internal class HubDiscoveryService
   /// Follows the same single-processor routing as PP_GetWallet, but is handled synchronously on the
   /// local path.
   /// </summary>
-  internal void PP_SaveWalletTransactionHistory(WalletTransactionHistory walletTransactionHistory)
+  internal void PP_SaveWalletTransactionHistory(List<WalletTransactionHistory> walletTransactionHistory)
   {
     if (App.Engine.IsStandAlone)
     {
@@ -905,7 +905,7 @@ internal class HubDiscoveryService
     this._listSemaphore.WaitOne();
     foreach (PaymentProcessorClient? paymentProcessor in this._PaymentProcessorProcesses)
     {
-      paymentProcessor.PP_SaveWalletTransactionHistory(walletTransactionHistory);
+      paymentProcessor.SaveWalletTransactionHistory(walletTransactionHistory);
     }
 
     this._listSemaphore.Release();
@@ -944,7 +944,7 @@ internal class HubDiscoveryService
     this._listSemaphore.WaitOne();
     foreach (PaymentProcessorClient? paymentProcessor in this._PaymentProcessorProcesses)
     {
-      paymentProcessor.PP_SaveSalesDataHistory(salesDataHistory);
+      paymentProcessor.SaveSalesDataHistory(salesDataHistory);
     }
 
     this._listSemaphore.Release();
@@ -958,9 +958,9 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
-      liveUpdateClient.PP_WalletUpdated(wallet);
+      liveUpdateClient.UpdateWallet(wallet);
     }
 
     this._listSemaphore.Release();
@@ -974,7 +974,7 @@ internal class HubDiscoveryService
     }
 
     this._listSemaphore.WaitOne();
-    foreach (LiveUpdateClient liveUpdateClient in this._liveProcesses)
+    foreach (LiveSyncClient liveUpdateClient in this._liveProcesses)
     {
       liveUpdateClient.SaveSalesDataHistory(salesDataHistory);
     }
@@ -1048,14 +1048,145 @@ internal class HubDiscoveryService
 
     // ToList takes a snapshot, so changes to the list during the loop do not break enumeration.
     foreach (var item in _hostAddresses
-               .Where(x => x.IP!.Equals(ip) &&
+               .Where(x => x.ClientIP!.Equals(ip) &&
                                    x.MessageType.Equals(messageType))
                .ToList())
     {
       _listSemaphore.WaitOne();
       item.LastSeen = DateTime.Now;
       _listSemaphore.Release();
-      _Log.LogInformation("Connection updated: " + item.HostName + "( " + item.IP!.ToString() + " ).");
+      _Log.LogInformation("Connection updated: " + item.HostName + "( " + item.ClientIP!.ToString() + " ).");
     }
+  }
+
+  /// <summary>
+  /// Hands one change to every connected live sync client, as the update methods above do.
+  /// </summary>
+  private void ForEachLiveClient(Action<LiveSyncClient> send)
+  {
+    if (App.Engine.IsStandAlone)
+    {
+      return;
+    }
+
+    _listSemaphore.WaitOne();
+    foreach (var liveUpdateClient in _liveProcesses)
+    {
+      send(liveUpdateClient);
+    }
+
+    _listSemaphore.Release();
+  }
+
+  internal void WeaponHandoutHistoryUpdated(WeaponsHandoutHistory item) => ForEachLiveClient(c => c.UpdatedWeaponHandoutHistory(item));
+
+  internal void UserTagUpdated(UserTags item) => ForEachLiveClient(c => c.UpdateUserTag(item));
+
+  internal void IntroduceeRegisterUpdate(IntroduceeRegister item) => ForEachLiveClient(c => c.UpdatedIntroduceeRegister(item));
+
+  internal void UserTagTypeUpdated(UserTagTypes item) => ForEachLiveClient(c => c.UpdateUserTagType(item));
+
+  internal void UserSettingsUpdated(UserSettings item) => ForEachLiveClient(c => c.UpdateUserSettings(item));
+
+  internal void SytarexResultUpdated(SytarexResults item) => ForEachLiveClient(c => c.UpdateSytarexResults(item));
+
+  internal void SytarexCardUpdated(SytarexCards item) => ForEachLiveClient(c => c.UpdateSytarexCard(item));
+
+  internal void SytarexTypesUpdated(SytarexTypes item) => ForEachLiveClient(c => c.UpdateSytarexTypes(item));
+
+  internal void GunCageDisplayMemberData(Guid rowGuid) => ForEachLiveClient(c => c.GunCageDisplayMemberDataUpdated(rowGuid));
+
+  internal void GunCageDisplayWeaponData(Guid rowGuid) => ForEachLiveClient(c => c.GunCageDisplayWeaponDataUpdated(rowGuid));
+
+  internal void GunCageDisplayUpdateShoppingBasket(string shoppingBasket) => ForEachLiveClient(c => c.GunCageDisplayUpdateShoppingBasket(shoppingBasket));
+
+  internal void GunCageDisplayMolliePayment(MolliePaymentUpdate paymentResult) => ForEachLiveClient(c => c.GunCageDisplayMolliePayment(paymentResult));
+
+  internal void GunCageDisplayAlertMesssage(DisplayAlertMessage message) => ForEachLiveClient(c => c.GunCageDisplayAlertMessage(message));
+
+  internal void UpdateSetting(Setting setting) => ForEachLiveClient(c => c.SettingUpdate(setting));
+
+  internal void GetCanteenReport() => ForEachLiveClient(c => c.GetCanteenReport());
+
+  /// <summary>
+  /// Asks every connected station to close its connections to us.
+  /// </summary>
+  internal void ShutdownClients() => ForEachLiveClient(c => c.ShutdownClient());
+
+  /// <summary>
+  /// Tells each station we are connected to that this one closes (CCDTAS), gives the queues a
+  /// moment to send it, then stops every client.
+  /// </summary>
+  internal async Task ShutdownApplication()
+  {
+    if (App.Engine.IsStandAlone)
+    {
+      return;
+    }
+
+    var clients = _syncProcesses.Cast<SyncClient>().Concat(_liveProcesses).Concat(_PaymentProcessorProcesses).ToList();
+    foreach (var client in clients)
+    {
+      client.ShutdownApplication();
+    }
+
+    for (var wait = 0; wait < 20 && clients.Any(c => c.QueueCount > 0); wait++)
+    {
+      await Task.Delay(100);
+    }
+
+    Stop();
+  }
+
+  /// <summary>
+  /// Delta sync is announced again, e.g. once a payment processor has gone.
+  /// </summary>
+  internal void EnableDeltaSyncDiscovery()
+  {
+    if (_brivevioDnsResponder != null)
+    {
+      _brivevioDnsResponder.DeltaSyncServerEnabled = true;
+    }
+  }
+
+  /// <summary>
+  /// A station closed its connection to one of our servers: its entry is aged past the idle
+  /// window, so the purge stops our client to it and it is connected again once it announces.
+  /// </summary>
+  internal void RemoveServerClientConnection(ClientServerRequest request, DnsResponderAnnounce.eMessageType messageType)
+  {
+    foreach (var item in _hostAddresses.Where(x => x.ClientIP.Equals(request.LocalIP) && x.MessageType.Equals(messageType)).ToList())
+    {
+      item.LastSeen = DateTime.MinValue;
+    }
+
+    PurgeIdleHostConnections();
+  }
+
+  internal void ServerClientConnectionClosed(ClientServerRequest request, DnsResponderAnnounce.eMessageType messageType)
+  {
+    _Log.LogInformation("Connection closed by " + request.LocalIP + " (" + messageType + ").");
+  }
+
+  internal void ServerClientConnectionOpened(ClientServerRequest request, DnsResponderAnnounce.eMessageType messageType)
+  {
+    KeepAlivereceived(request.LocalIP, messageType);
+  }
+
+  internal void ClientKeepAliveRequest(ClientServerRequest request, DnsResponderAnnounce.eMessageType messageType) => KeepAlivereceived(request.LocalIP, messageType);
+
+  internal void ClientKeepAliveResponse(System.Net.IPAddress ipAddress, ClientServerRequestResponse response, DnsResponderAnnounce.eMessageType messageType) => KeepAlivereceived(ipAddress, messageType);
+
+  /// <summary>
+  /// An announcement that reached us over the mobile announce server instead of multicast DNS.
+  /// </summary>
+  internal void MobileAnnounceReceived(ClientServerRequest request) => _dnsReader?.ProcessClientServerRequest(request);
+
+  /// <summary>
+  /// No mobile announce clients are connected from here: that processor runs on iOS only.
+  /// </summary>
+  internal void MobileAnnounce(string message)
+  {
+    _Log.LogDebug("Mobile announce not sent, no mobile announce clients: " + message);
   }
 }

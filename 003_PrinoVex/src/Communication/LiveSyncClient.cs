@@ -13,7 +13,7 @@ namespace PrinoVex.Communication
 {
     internal class LiveSyncClient : SyncClient, IClient
     {
-        private readonly ILogger<LiveSyncClient> _Log;
+        private readonly ILogger<LiveSyncClient> _Log = App.Engine.LoggerFactory.CreateLogger<LiveSyncClient>();
 
         #region "Queue Requests"
 
@@ -360,6 +360,15 @@ namespace PrinoVex.Communication
             QueueRequest("GetCanteenReport", string.Empty);
         }
 
+        public void SalesDataUpdated(SalesData salesData)
+        {
+            if (App.Engine.IsStandAlone)
+                return;
+
+            _Log.LogDebug("({ip}) Adding to queue: SalesDataUpdated", _RemoteIP);
+            QueueRequest("SalesDataUpdated", JsonConvert.SerializeObject(salesData));
+        }
+
         public void UpdateUserSettings(UserSettings settings)
         {
             if (App.Engine.IsStandAlone)
@@ -423,7 +432,7 @@ namespace PrinoVex.Communication
         /// <summary>
         /// The tuple's first item is the raw reply text. The second item is not used here.
         /// </summary>
-        private async Task ProcessMessage((string, bool) result)
+        protected override async Task ProcessResponse((string, bool) result)
         {
             ClientServerRequestResponse message = Receive(result.Item1);
             // Receive yields null when the raw text cannot be turned into a response. Such input
@@ -571,7 +580,7 @@ namespace PrinoVex.Communication
         /// instance is called through LiveSyncClient. A hub processor queues Request_LUC_Connect
         /// before the connection loop starts, so it is the first request sent once connected.
         /// </summary>
-        public new async Task Client(IPAddress ip, int port, CancellationToken token)
+        protected override async Task ClientAsync(IPAddress ip, int port, CancellationToken token)
         {
             if (App.Engine.IsHubProcessor)
             {

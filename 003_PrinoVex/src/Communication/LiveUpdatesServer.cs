@@ -12,6 +12,7 @@ using System.Timers;
 using Timer = System.Timers.Timer;
 using System;
 using PrinoVex.Database.Models;
+using PrinoVex.Models;
 
 namespace PrinoVex.Communication;
 
@@ -22,16 +23,26 @@ namespace PrinoVex.Communication;
 /// reply. A response socket strictly alternates receive and send, so each request must get exactly
 /// one reply before the next receive can succeed.
 /// </summary>
-internal class LiveUpdatesServer : IDisposable
+internal partial class LiveSyncServer : IDisposable
 {
     /// <summary>
     /// The member number sent with this event is 0 after a delete, so handlers cannot tell which
     /// member was removed and should reload.
     /// </summary>
-    public delegate void MemberDataChangedHandler(LiveUpdatesServer source, int memberID);
     public event MemberDataChangedHandler? MemberDataChanged;
-    public delegate void AttendanceDataChangedHandler(LiveUpdatesServer source, Attendance attendance);
     public event AttendanceDataChangedHandler? AttendanceDataChanged;
+    public event UpdateGunCageDisplayMemberDataHandler? OnUpdateGunCageDisplayMemberData;
+    public event UpdateGunCageDisplayWeaponDataHandler? OnUpdateGunCageDisplayWeaponData;
+    public event UpdateGunCageDisplayShoppingBasketHandler? OnUpdateGunCageDisplayShoppingBasket;
+    public event UpdateGunCageDisplayMolliePaymentHandler? OnUpdateGunCageDisplayMolliePayment;
+    public event UpdateGunCageDisplayAlertMesssageHandler? OnUpdateGunCageDisplayAlertMesssage;
+    public event SaveSettingHandler? OnSaveSetting;
+    public event CCDTASRequestHandler? OnCCDTAS;
+
+    /// <summary>
+    /// Set by ShutdownApplication; later requests are answered with Response_Application_Shutdown.
+    /// </summary>
+    private bool _ApplicationShutdownRequested = false;
 
     /// <summary>
     /// The timer's Elapsed handler is attached only in Start and detached in Stop, and the handler
@@ -39,7 +50,7 @@ internal class LiveUpdatesServer : IDisposable
     /// </summary>
     private readonly Timer KeepAliveTimer;
     private BrivevioCrypto _BrivevioCrypto = new BrivevioCrypto();
-    private readonly ILogger<LiveUpdatesServer> _Log = App.Engine.LoggerFactory.CreateLogger<LiveUpdatesServer>();
+    private readonly ILogger<LiveSyncServer> _Log = App.Engine.LoggerFactory.CreateLogger<LiveSyncServer>();
 
     /// <summary>
     /// Set when a frame has arrived and cleared when its reply has been handled. The receive loop
@@ -51,7 +62,7 @@ internal class LiveUpdatesServer : IDisposable
     /// The timer is enabled as soon as it is built, every 5 seconds and repeating, even before
     /// Start attaches a handler.
     /// </summary>
-    public LiveUpdatesServer()
+    public LiveSyncServer()
     {
         KeepAliveTimer = new Timer
         {
@@ -108,7 +119,7 @@ internal class LiveUpdatesServer : IDisposable
     {
         // The "@" prefix binds rather than connects, so this side listens on all interfaces on the
         // live sync port.
-        server = new ResponseSocket("@tcp://*:" + CommunicationPorts.LiveSyncPort.ToString());
+        server = new ResponseSocket(CommunicationParameters.ServerEndpoint(App.Engine.LocalIP, CommunicationPorts.LiveSyncPort));
 
         // Cancellation is checked only between requests. A receive that is still waiting does not
         // see the token, so shutdown waits for one more frame.
@@ -199,6 +210,11 @@ internal class LiveUpdatesServer : IDisposable
             }
 
             _Log.LogInformation($"LiveSync_Server: Processing request: {request.Request}");
+            if (_ApplicationShutdownRequested)
+            {
+                Acknowledge("Application_Shutdown", "The application is shutting down, no further requests will be processed.");
+                return;
+            }
             // The request name selects the record type to deserialize from Data. Reply IDs are
             // "Response_" plus the request name, and the same ID is passed to the encryption as
             // the message ID.
@@ -220,7 +236,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveMember(memberData);
+                        var result2 = await App.Engine.Database.SaveMember(memberData, true);
                         // When this instance is the hub, it forwards the record returned by the
                         // database save rather than the incoming copy, so clients receive what was
                         // actually stored.
@@ -275,10 +291,10 @@ internal class LiveUpdatesServer : IDisposable
                         var response = String.Empty;
                         // If Data does not parse, the request falls back to a default connect
                         // request instead of failing, and the message queue decides the outcome.
-                        var clientRequest = JsonConvert.DeserializeObject<RequestLiveUpdateClientConnect>(request.Data) ?? new RequestLiveUpdateClientConnect();
+                        var clientRequest = JsonConvert.DeserializeObject<RequestLiveSyncClientConnect>(request.Data) ?? new RequestLiveSyncClientConnect();
                         try
                         {
-                            var result3 = App.Engine.MessageQueue.ConnectClient(clientRequest);
+                            var result3 = App.Engine.MessageQueue.ConnectBackRequest(clientRequest);
                             response = result3 ? "success" : "failed";
                         }
                         catch(Exception ex)
@@ -313,7 +329,7 @@ internal class LiveUpdatesServer : IDisposable
                         }
 
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAttendance(attendanceData);
+                        var result2 = await App.Engine.Database.SaveAttendance(attendanceData, true);
                         // The reply shows the incoming record's RowGuid and change date, not those
                         // of the saved result.
                         response = $"Succesfully updated / added: {attendanceData.RowGuid} ( change date: {attendanceData.LastChangeDate:yyyyMMdd})";
@@ -344,7 +360,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveWeaponCategory(weaponCat);
+                        var result2 = await App.Engine.Database.SaveWeaponCategory(weaponCat, true);
 
                         response = $"Succesfully updated / added: {weaponCat.RowGuid} ( change date: {weaponCat.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -370,7 +386,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveCaliber(caliber);
+                        var result2 = await App.Engine.Database.SaveCaliber(caliber, true);
 
                         response = $"Succesfully updated / added: {caliber.RowGuid} ( change date: {caliber.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -396,7 +412,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveWeapon(weapon);
+                        var result2 = await App.Engine.Database.SaveWeapon(weapon, true);
 
                         response = $"Succesfully updated / added: {weapon.RowGuid} ( change date: {weapon.LastChangeDate:yyyyMMdd})";
                         // The weapon save returns a wrapper, and only its Weapon member is
@@ -424,7 +440,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAmmunitionCategory(ammuCat);
+                        var result2 = await App.Engine.Database.SaveAmmunitionCategory(ammuCat, true);
 
                         response = $"Succesfully updated / added: {ammuCat.RowGuid} ( change date: {ammuCat.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -450,7 +466,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAmmunition(ammo);
+                        var result2 = await App.Engine.Database.SaveAmmunition(ammo, true);
 
                         response = $"Succesfully updated / added: {ammo.RowGuid} ( change date: {ammo.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -476,7 +492,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveTarget(target);
+                        var result2 = await App.Engine.Database.SaveTarget(target, true);
 
                         response = $"Succesfully updated / added: {target.RowGuid} ( change date: {target.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -491,7 +507,7 @@ internal class LiveUpdatesServer : IDisposable
                 case "UpdateWalletTransactionHistory":
                     {
                         var response = "";
-                        var walet = JsonConvert.DeserializeObject<WalletTransactionHistory>(request.Data);
+                        var walet = JsonConvert.DeserializeObject<List<WalletTransactionHistory>>(request.Data);
                         if (walet == null)
                         {
                             Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
@@ -502,9 +518,9 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        App.Engine.PP_UpdateWalletTransactionHistory(walet);
+                        App.Engine.PP_UpdateWalletTransactionHistory(walet, true);
 
-                        response = $"Succesfully updated / added: {walet.RowGuid} ( change date: {walet.LastChangeDate:yyyyMMdd})";
+                        response = $"Succesfully updated / added: {walet.Count} wallet transactions";
                         // The incoming object is forwarded as is, because no saved copy is
                         // returned.
                         if (App.Engine.IsHubProcessor)
@@ -530,7 +546,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        App.Engine.PP_UpdateSalesDataHistory(sales);
+                        App.Engine.PP_UpdateSalesDataHistory(sales, true);
 
                         response = $"Succesfully updated / added: {sales.RowGuid} ( change date: {sales.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -556,11 +572,11 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAttendanceHistory(history);
+                        var result2 = await App.Engine.Database.SaveAttendanceHistory(history, true);
 
                         response = $"Succesfully updated / added: {history.RowGuid} ( change date: {history.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.AttendanceHistoryDataUpdated(result2);
+                            App.Engine.MessageQueue.AttendanceHistoryUpdated(result2);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -582,7 +598,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveCaliberType(caliber);
+                        var result2 = await App.Engine.Database.SaveCaliberType(caliber, true);
 
                         response = $"Succesfully updated / added: {caliber.RowGuid} ( change date: {caliber.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -608,7 +624,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result3 = await App.Engine.Database.SaveWeaponType(weaponType);
+                        var result3 = await App.Engine.Database.SaveWeaponType(weaponType, true);
 
                         response = $"Succesfully updated / added: {weaponType.RowGuid} ( change date: {weaponType.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -634,7 +650,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAttendanceStatusType(attendanceStatusType);
+                        var result2 = await App.Engine.Database.SaveAttendanceStatusType(attendanceStatusType, true);
 
                         response = $"Succesfully updated / added: {attendanceStatusType.RowGuid} ( change date: {attendanceStatusType.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -660,7 +676,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveMemberCategories(memberCat);
+                        var result2 = await App.Engine.Database.SaveMemberCategories(memberCat, true);
 
                         response = $"Succesfully updated / added: {memberCat.RowGuid} ( change date: {memberCat.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -686,7 +702,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveUserRole(userRole);
+                        var result2 = await App.Engine.Database.SaveUserRole(userRole, true);
 
                         response = $"Succesfully updated / added: {userRole.RowGuid} ( change date: {userRole.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -712,7 +728,7 @@ internal class LiveUpdatesServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveCanteenItem(item);
+                        var result2 = await App.Engine.Database.SaveCanteenItem(item, true);
 
                         response = $"Succesfully updated / added: {item.RowGuid} ( change date: {item.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -724,6 +740,73 @@ internal class LiveUpdatesServer : IDisposable
                         }), "Response_" + request.Request);
                         break;
                     }
+                case "ConnectionOpen":
+                    Acknowledge(request.Request, "Succesfully opened the live sync connection");
+                    break;
+                case "CCDTAS":
+                case "ShutdownClient":
+                    Acknowledge(request.Request, "Receive a " + request.Request + " message( message date: " + request.Data + ")");
+                    OnCCDTAS?.Invoke(App.Engine.MessageQueue, request, DnsResponderAnnounce.eMessageType.live_sync_port);
+                    break;
+                case "UpdateGunCageDisplayMemberData":
+                    Acknowledge(request.Request, request.Data);
+                    OnUpdateGunCageDisplayMemberData?.Invoke(this, JsonConvert.DeserializeObject<Guid>(request.Data));
+                    break;
+                case "UpdateGunCageDisplayWeaponData":
+                    Acknowledge(request.Request, request.Data);
+                    OnUpdateGunCageDisplayWeaponData?.Invoke(this, JsonConvert.DeserializeObject<Guid>(request.Data));
+                    break;
+                case "UpdateGunCageDisplayShoppingBasket":
+                    Acknowledge(request.Request, string.Empty);
+                    OnUpdateGunCageDisplayShoppingBasket?.Invoke(this, JsonConvert.DeserializeObject<List<ReceiptItem>>(request.Data) ?? new());
+                    break;
+                case "UpdateGunCageDisplayMolliePayment":
+                    Acknowledge(request.Request, string.Empty);
+                    OnUpdateGunCageDisplayMolliePayment?.Invoke(this, JsonConvert.DeserializeObject<MolliePaymentUpdate>(request.Data) ?? new());
+                    break;
+                case "UpdateGunCageDisplayAlertMesssage":
+                    Acknowledge(request.Request, string.Empty);
+                    OnUpdateGunCageDisplayAlertMesssage?.Invoke(this, JsonConvert.DeserializeObject<DisplayAlertMessage>(request.Data) ?? new());
+                    break;
+                case "SettingUpdate":
+                    {
+                        var setting = await App.Engine.Database.SaveSetting(JsonConvert.DeserializeObject<Setting>(request.Data) ?? new(), true);
+                        Acknowledge(request.Request, string.Empty);
+                        if (setting != null)
+                            OnSaveSetting?.Invoke(this, setting);
+                        break;
+                    }
+                case "SaveSalesDataHistory":
+                    App.Engine.PP_UpdateSalesDataHistory(JsonConvert.DeserializeObject<SalesDataHistory>(request.Data) ?? new(), true);
+                    Acknowledge(request.Request, string.Empty);
+                    break;
+                case "SalesDataUpdated":
+                    await Store<SalesData>(request, x => App.Engine.Database.SaveSalesData(x, true));
+                    break;
+                case "UpdatedIntroduceeRegister":
+                    await Store<IntroduceeRegister>(request, x => App.Engine.Database.SaveIntroduceeRegister(x, true));
+                    break;
+                case "UpdatedWeaponHandoutHistory":
+                    await Store<WeaponsHandoutHistory>(request, x => App.Engine.Database.SaveWeaponsHandoutHistory(x, true));
+                    break;
+                case "UpdateSytarexTypes":
+                    await Store<SytarexTypes>(request, x => App.Engine.Database.SaveSytarexTypes(x, true));
+                    break;
+                case "UpdateSytarexResults":
+                    await Store<SytarexResults>(request, x => App.Engine.Database.SaveSytarexResults(x, true));
+                    break;
+                case "UpdateSytarexCard":
+                    await Store<SytarexCards>(request, x => App.Engine.Database.SaveSytarexCards(x, true));
+                    break;
+                case "UpdateUserSettings":
+                    await Store<UserSettings>(request, x => App.Engine.Database.SaveUserSettings(x, true));
+                    break;
+                case "UpdateUserTagType":
+                    await Store<UserTagTypes>(request, x => App.Engine.Database.SaveUserTagTypes(x, true));
+                    break;
+                case "UpdateUserTag":
+                    await Store<UserTags>(request, x => App.Engine.Database.SaveUserTags(x, true));
+                    break;
                 case "EndOfDay":
                     {
                         var response = String.Empty;
@@ -809,7 +892,7 @@ internal class LiveUpdatesServer : IDisposable
     {
         // The frame is ciphertext encrypted with the shared password. Decrypting it with any other
         // password is expected to fail or produce unusable text.
-        var json = _BrivevioCrypto.DecryptString(data, App.Engine.CommunicationsPassword);
+        var json = BrivevioCrypto.DecryptString(data, App.Engine.CommunicationsPassword);
         App.Engine.LiveSyncSendCompleted();
         // A body that is literally "null" yields an empty request rather than null, so the
         // caller's checks still receive an object.
@@ -824,10 +907,33 @@ internal class LiveUpdatesServer : IDisposable
     {
         App.Engine.LiveSyncReceiving();
         // The null-conditional drops the reply without error if the socket has not been created.
-        server?.SendFrame(_BrivevioCrypto.EncryptString(data, App.Engine.CommunicationsPassword, messsageID));
+        server?.SendFrame(BrivevioCrypto.EncryptString(data, App.Engine.CommunicationsPassword, messsageID));
         App.Engine.LiveSyncReceiveCompleted();
         App.Engine.LiveSyncSending();
     }
+
+    /// <summary>
+    /// The reply to a handled request: "Response_" plus the request name, with its data.
+    /// </summary>
+    private void Acknowledge(string request, string data)
+    {
+        Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
+        {
+            RequestID = "Response_" + request,
+            Data = data
+        }), "Response_" + request);
+    }
+
+    /// <summary>
+    /// Stores a record received from another station (not sent on again) and acknowledges it.
+    /// </summary>
+    private async Task Store<T>(ClientServerRequest request, Func<T, Task> save) where T : new()
+    {
+        await save(JsonConvert.DeserializeObject<T>(request.Data) ?? new T());
+        Acknowledge(request.Request, string.Empty);
+    }
+
+    public void ShutdownApplication() => _ApplicationShutdownRequested = true;
 
     private ResponseSocket? server;
     private void KeepAliveTimer_Elapsed(object? sender, ElapsedEventArgs e)

@@ -12,7 +12,7 @@ namespace PrinoVex.Communication;
 
 internal partial class MobileAnnounceClient : SyncClient, IClient
 {
-	private readonly ILogger<MobileAnnounceClient> _Log;
+	private readonly ILogger<MobileAnnounceClient> _Log = App.Engine.LoggerFactory.CreateLogger<MobileAnnounceClient>();
 
 	public new void SendAsync(string command)
 	{
@@ -41,11 +41,11 @@ internal partial class MobileAnnounceClient : SyncClient, IClient
 		return ClientAsync(ip, port, token);
 	}
 
-	public new async Task ClientAsync(System.Net.IPAddress ip, int port, CancellationToken token)
+	protected override async Task ClientAsync(System.Net.IPAddress ip, int port, CancellationToken token)
 	{
 		if (App.Engine.IsHubProcessor)
 		{
-			await ConnectionOpenAsync(ip, port, token);
+			await base.ClientAsync(ip, port, token);
 		}
 		else
 		{
@@ -53,11 +53,11 @@ internal partial class MobileAnnounceClient : SyncClient, IClient
 
 			Debugger.Break();
 
-			await ConnectionOpenAsync(ip, port, token);
+			await base.ClientAsync(ip, port, token);
 		}
 	}
 
-	public async Task ProcessResponseAsync((string, bool) result)
+	protected override async Task ProcessResponse((string, bool) result)
 	{
 		App.Engine.MobileAnnounceReceivingData();
 

@@ -21,7 +21,7 @@ namespace PrinoVex.Communication
         /// </summary>
         public delegate void CCDTASHandler(MobileAnnounceServer source, ClientServerRequest args);
 
-        public event CCDTASHandler? CCDTAS;
+        public event CCDTASRequestHandler? OnCCDTAS;
 
         private ResponseSocket? _ResponseSocket;
         /// <summary>
@@ -38,8 +38,7 @@ namespace PrinoVex.Communication
 
         public MobileAnnounceServer()
         {
-            var _LoggerServer = LoggerServerFactory.Create(() => { return new MobileAnnounceServer(); });
-            _Log = LoggerServerFactory.CreateLogger<MobileAnnounceServer>(_LoggerServer);
+            _Log = App.Engine.LoggerFactory.CreateLogger<MobileAnnounceServer>();
         }
 
         /// <summary>
@@ -97,9 +96,9 @@ namespace PrinoVex.Communication
         /// </summary>
         private async Task ServerAsync(CancellationToken token)
         {
-            // In NetMQ the "@" prefix binds the socket on all interfaces rather than connecting
-            // out.
-            _ResponseSocket = new ResponseSocket("@tcp://*:" + CommunicationPorts.MobileAnnouncePort);
+            // In NetMQ the "@" prefix binds the socket rather than connecting out, here on this
+            // station's sync address.
+            _ResponseSocket = new ResponseSocket(CommunicationParameters.ServerEndpoint(App.Engine.LocalIP, CommunicationPorts.MobileAnnouncePort));
             _Log.LogInformation("MobileAnnounceServer is listening for requests on port {port}.", CommunicationPorts.MobileAnnouncePort);
 
             try
@@ -257,7 +256,7 @@ namespace PrinoVex.Communication
                                 RequestID = "Response_" + request.Request,
                                 Data = closeConnectionResponse
                             }), "Response_" + request.Request);
-                        App.Engine.MessageQueue.ConnectionClosed(request, DnsResponderAnnounce.eMessageType.mobile_announce_port);
+                        App.Engine.MessageQueue.ServerClientConnectionClosed(request, DnsResponderAnnounce.eMessageType.mobile_announce_port);
                         break;
                     }
                     case "KeepAlive":
@@ -288,7 +287,7 @@ namespace PrinoVex.Communication
                             }), "Response_" + request.Request);
                         // Raised synchronously on the server thread after the reply is sent.
                         // Subscribers block the next receive until they return.
-                        CCDTAS?.Invoke(this, request);
+                        OnCCDTAS?.Invoke(App.Engine.MessageQueue, request, DnsResponderAnnounce.eMessageType.mobile_announce_port);
                         break;
                     }
                     case "MobileAnnounce":
@@ -382,7 +381,7 @@ namespace PrinoVex.Communication
         /// <summary>
         /// If this is invoked the announce server will refuse new requests.
         /// </summary>
-        public void ShutDown()
+        public void ShutdownApplication()
             => _ApplicationShutdownRequested = true;
     }
 }

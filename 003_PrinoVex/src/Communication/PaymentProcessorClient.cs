@@ -1,4 +1,3 @@
-using PrinoVex.Classes;
 using PrinoVex.Communication.Models;
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
@@ -14,9 +13,9 @@ namespace PrinoVex.Communication
     /// </summary>
     internal class PaymentProcessorClient: SyncClient, IClient
     {
-        private readonly ILogger<PaymentProcessorClient> _Log;
+        private readonly ILogger<PaymentProcessorClient> _Log = App.Engine.LoggerFactory.CreateLogger<PaymentProcessorClient>();
 
-        protected override async Task CycleThroughRequests(ValueTuple<string, bool> result)
+        protected override async Task ProcessResponse(ValueTuple<string, bool> result)
         {
             App.Engine.PaymentProcessorReceivingData();
             try
@@ -157,7 +156,7 @@ namespace PrinoVex.Communication
             App.Engine.PaymentProcessorSendCompleted();
         }
 
-        public async Task ClientAsync(IPAddress ip, int port, CancellationToken token)
+        protected override async Task ClientAsync(IPAddress ip, int port, CancellationToken token)
         {
             // The connect request is queued before the base connection starts, so it is the first
             // message sent once connected.

@@ -16,7 +16,7 @@ internal class PaymentProcessorServer
     private CancellationTokenSource _Cts = new();
     private bool _ApplicationShutdownRequested = false;
 
-    private readonly ILogger<PaymentProcessorServer> _Log;
+    private readonly ILogger<PaymentProcessorServer> _Log = App.Engine.LoggerFactory.CreateLogger<PaymentProcessorServer>();
     private readonly System.Timers.Timer _KeepAliveTimer = new();
 
     #endregion
@@ -26,7 +26,7 @@ internal class PaymentProcessorServer
 
     public delegate void CCDTASHandler(PaymentProcessorServer source, ClientServerRequest args);
 
-    public event CCDTASHandler? CCDTAS;
+    public event CCDTASRequestHandler? OnCCDTAS;
 
     #endregion
 
@@ -36,7 +36,7 @@ internal class PaymentProcessorServer
 
     public async Task StartServerAsync(CancellationToken token)
     {
-        this._ResponseSocket = new ResponseSocket(@"@tcp://*:" + CommunicationPorts.PaymentProcessorPort);
+        this._ResponseSocket = new ResponseSocket(CommunicationParameters.ServerEndpoint(App.Engine.LocalIP, CommunicationPorts.PaymentProcessorPort));
 
         if (_Log.IsEnabled(LogLevel.Information))
         {
@@ -311,7 +311,7 @@ internal class PaymentProcessorServer
                                     }),
                                  "Response_" + request.Request);
 
-                            CCDTAS?.Invoke(this, request);
+                            OnCCDTAS?.Invoke(App.Engine.MessageQueue, request, DnsResponderAnnounce.eMessageType.payment_processor_port);
 
                             break;
                         }
@@ -374,8 +374,9 @@ internal class PaymentProcessorServer
         }
 
         // StartServerAsync is started without being awaited, so this method returns before the
-        // socket is bound and its exceptions are not observed here.
-        Task.Run(() => { StartServerAsync(token); });
+        // socket is bound and its exceptions are not observed here. NetMQ's async receive runs
+        // on the runtime that blocks this pool thread.
+        Task.Run(() => { using var runtime = new NetMQRuntime(); runtime.Run(StartServerAsync(token)); });
 
         // Only the handler is attached; the timer is neither given an interval nor started here.
         _KeepAliveTimer.Elapsed += KeepAliveTimer_Elapsed;
@@ -383,6 +384,15 @@ internal class PaymentProcessorServer
         return Task.CompletedTask;
     }
 
+
+    public void Start(CancellationToken token) => ServerAsync(token);
+
+    public void Stop() => ReleaseReferences();
+
+    /// <summary>
+    /// Later requests are refused with a shutdown reply.
+    /// </summary>
+    public void ShutdownApplication() => _ApplicationShutdownRequested = true;
 
     /// <summary>
     /// Detaches the keep-alive handler and disposes the keep-alive timer.

@@ -60,6 +60,38 @@ internal abstract class SyncClient
     /// </summary>
     protected abstract Task ProcessResponse((string, bool) data);
 
+    protected SyncClient()
+    {
+        _Log = App.Engine.LoggerFactory.CreateLogger<SyncClient>();
+        _KeepAliveTimer = new TriggerOnDelayCompleted();
+        _NoDataReceivedTrigger = new TriggerOnDelayCompleted();
+        _WaitingForDataTokenSource = new CancellationTokenSource();
+        _Cts = new CancellationTokenSource();
+        _RequestsSemaphore = new Semaphore(1, 1);
+        _requests = new List<ClientServerRequest>();
+    }
+
+    /// <summary>
+    /// Connects to the service a discovered host announced and starts sending the queue; the
+    /// token stops the client.
+    /// </summary>
+    public void Start(BrivevioDnsServerResponse server, CancellationToken token)
+    {
+        _RemoteIP = server.ClientIP;
+        _FingerPrint = server.FingerPrint;
+        token.Register(Stop);
+        StartClientAsync(server.Port, server.FingerPrint);
+    }
+
+    /// <summary>
+    /// Hooks for the derived clients to show sending on the status bar.
+    /// </summary>
+    protected virtual void SendStarted() { }
+
+    protected virtual void SendCompleted() { }
+
+    protected ClientServerRequestResponse Receive(string data) => DecryptResponse(data);
+
     public void StartClientAsync(IPAddress ip, int port)
     {
         try
@@ -80,7 +112,7 @@ internal abstract class SyncClient
             Debugger.Break();
         }
     }
-    private async Task ClientAsync(IPAddress ip, int port, CancellationToken token)
+    protected virtual async Task ClientAsync(IPAddress ip, int port, CancellationToken token)
     {
         _RemotePort = port;
         string connect_string = "tcp://" + ip.ToString() + ":" + _RemotePort.ToString();
@@ -242,14 +274,14 @@ internal abstract class SyncClient
         if (result == null) result = new ClientServerRequestResponse("");
         return result;
     }
-    protected bool IsOwnResponse(BrivevioDnsServerResponse response)
+    public bool IsConnection(BrivevioDnsServerResponse response)
     {
         // A response belongs to this client only when both the client address and the fingerprint
         // match; an address match alone is not enough.
         if (response.ClientIP.Equals(_RemoteIP)) return _FingerPrint.Equals(response.FingerPrint);
         return false;
     }
-    public void AddToQueue(ClientServerRequest request, bool insertFirst)
+    public void AddToQueue(ClientServerRequest request, bool insertFirst = false)
     {
         if (App.Engine.IsStandAlone == true) return;
         // Once termination is requested the queue only drains; new messages are dropped so the
@@ -301,6 +333,7 @@ internal abstract class SyncClient
         _requests.Remove(result);
         _RequestsSemaphore.Release();
         result.LocalIP = _LocalIP;
+        result.Version = App.Engine.CurrentVersion();
         _Log.LogDebug("(" + _RemoteIP?.ToString() + ") Removed from the queue: " + result.Request);
         return result;
     }
@@ -364,11 +397,12 @@ internal abstract class SyncClient
             App.Engine.DeltaSyncSendCompleted();
         }
     }
-    public void SendConnectRequest(string request)
+    public void RequestClientToConnect(string request)
     {
         if (App.Engine.IsStandAlone == true) return;
         var addresses = new List<IPAddress>();
-        foreach (var address in MulticastService.GetIPAddresses())
+        // The address asked to connect back to is this station's sync address from its settings.
+        foreach (var address in new[] { App.Engine.LocalIP })
         {
             _Log.LogInformation("IP address {address}", address);
             // Only IPv4 addresses are announced, each local address once, and one connect request
@@ -432,11 +466,11 @@ internal abstract class SyncClient
         // the next after ConstKeepAliveInterval.
         _KeepAliveTimer.SetDelay(CommunicationParameters.ConstKeepAliveInterval);
     }
-    private void KeepAliveTimer_OnDelayCompleted()
+    private void KeepAliveTimer_OnDelayCompleted(TriggerOnDelayCompleted source, EventArgs args)
     {
         KeepAlive();
     }
-    private void NoDataReceivedTrigger_OnDelayCompleted()
+    private void NoDataReceivedTrigger_OnDelayCompleted(TriggerOnDelayCompleted source, EventArgs args)
     {
         // The source is replaced after cancelling because a cancelled source cannot be reset, and
         // the next request needs a live token for its wait and continuation.

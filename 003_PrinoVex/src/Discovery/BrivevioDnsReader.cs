@@ -76,28 +76,25 @@ namespace PrinoVex.Discovery
                             }
                         }
                     }
+                }
 
-                    // Only IPv4 records count; when several are present, the last A record
-                    // supplies both address and name.
-                    foreach (var addressRecord in e.Message.Answers.OfType<AddressRecord>())
+                // Only IPv4 records count; when several are present, the last A record
+                // supplies both address and name.
+                foreach (var addressRecord in e.Message.Answers.OfType<AddressRecord>())
+                {
+                    if (addressRecord.Type == DnsType.A)
                     {
-                        if (addressRecord.Type == DnsType.A)
-                        {
-                            ip = addressRecord.Address;
-                            value = addressRecord.CanonicalName;
-                        }
+                        ip = addressRecord.Address;
+                        value = addressRecord.CanonicalName;
                     }
+                }
 
-                    // Runs once per answer record, passing the most recently parsed announce or an
-                    // empty default when none matched yet.
-                    _DnsProcessor.ProcessAnnounce(brivevioAnnounce, ip, value);
-                    if (null != e.ServiceInstanceName)
-                    {
-                        _mdns.SendQuery(e.ServiceInstanceName, DnsClass.IN, DnsType.SRV);
-                        // With a named instance the method ends after the first answer record, so
-                        // ProcessAnnounce runs only once.
-                        return;
-                    }
+                // Runs once, after all answer records, with the announce parsed from the TXT
+                // record or an empty default when there was none.
+                _DnsProcessor.ProcessAnnounce(brivevioAnnounce, ip, value);
+                if (null != e.ServiceInstanceName)
+                {
+                    _mdns.SendQuery(e.ServiceInstanceName, DnsClass.IN, DnsType.SRV);
                 }
             }
         }
@@ -172,9 +169,17 @@ namespace PrinoVex.Discovery
             _mdns.Start();
         }
 
+        /// <summary>
+        /// Asks the network for the stations offering the PrinoVex service; their answers arrive
+        /// through ServiceInstanceDiscovered.
+        /// </summary>
+        public void LocateBrivevioWindowsApp()
+        {
+            _sd.QueryServiceInstances("_PrinoVex._tcp");
+        }
+
         void RegisterHandlers()
         {
-            _mdns.Start();
             _mdns.NetworkInterfaceDiscovered += _mdns_NetworkInterfaceDiscovered;
             _sd.ServiceDiscovered += _sd_ServiceDiscovered;
             _sd.ServiceInstanceDiscovered += _sd_ServiceInstanceDiscovered;

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.NetworkInformation;
+using PrinoVex.Communication;
 using PrinoVex.Communication.Models;
 using PrinoVex.Helpers;
 using Makaretu.Dns;
@@ -19,7 +20,7 @@ internal class BrivevioDnsResponder
     /// <summary>
     /// Logger
     /// </summary>
-    private readonly ILogger<BrivevioDnsResponder> _Log;
+    private readonly ILogger<BrivevioDnsResponder> _Log = App.Engine.LoggerFactory.CreateLogger<BrivevioDnsResponder>();
 
     /// <summary>
     /// Timer for sending announcement
@@ -36,7 +37,7 @@ internal class BrivevioDnsResponder
     /// </summary>
     private ServiceDiscovery _ServiceDiscovery;
 
-    private bool _DeltaSyncServerEnabled;
+    private bool _DeltaSyncServerEnabled = true;
     private ServiceProfile _ServiceProfile;
     
     
@@ -46,10 +47,10 @@ internal class BrivevioDnsResponder
     /// </summary>
     public BrivevioDnsResponder()
     {
-        IEnumerable<IPAddress> address = MulticastService.GetLinkLocalAddresses();
+        // This station's sync address, from its settings.
+        IEnumerable<IPAddress> address = new[] { App.Engine.LocalIP };
 
-        // Instance "sync" of type "_PrinoVex._tcp" on the delta-sync port, bound to the link-local
-        // addresses found at construction.
+        // Instance "sync" of type "_PrinoVex._tcp" on the delta-sync port, bound to that address.
         _ServiceProfile = new ServiceProfile(
             "sync", 
             "_PrinoVex._tcp",
@@ -70,7 +71,7 @@ internal class BrivevioDnsResponder
     /// Start announcing this service
     /// </summary>
     /// <param name="cancellationToken">The cancellation token</param>
-    public void Start(CancellationToken cancellationToken)
+    public void Start(CancellationToken cancellationToken = default)
     {
         _MulticastService?.QueryReceived += (_, eventArgs) =>
         {
@@ -110,6 +111,7 @@ internal class BrivevioDnsResponder
                 (int) CommunicationPorts.MobileAnnouncePort,
             },
             AppVersion = App.Engine.CurrentVersion(),
+            CID = App.Engine.GetUniqueInstanceID,
         };
 
         if (_ServiceProfile == null)
@@ -133,7 +135,7 @@ internal class BrivevioDnsResponder
         _SendAnnouncementTimer.SetDelay(5000);
     }
 
-    private void BrivevioDnsResponder_OnDelayCompleted(TriggerOnDelayCompleted sender)
+    private void BrivevioDnsResponder_OnDelayCompleted(TriggerOnDelayCompleted sender, EventArgs args)
     {
         try
         {
@@ -157,7 +159,7 @@ internal class BrivevioDnsResponder
             if (DeviceInfo.Platform == DevicePlatform.iOS)
             {
                 var txtRecord = _ServiceProfile.Resources.OfType<TXTRecord>().FirstOrDefault() ?? new TXTRecord();
-                App.Engine.MessageQueue.Announce(txtRecord.Strings.LastOrDefault() ?? string.Empty);
+                App.Engine.MessageQueue.MobileAnnounce(txtRecord.Strings.LastOrDefault() ?? string.Empty);
             }
         }
         finally

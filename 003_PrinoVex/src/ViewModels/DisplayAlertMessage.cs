@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using PrinoVex.Models;
 using Microsoft.Maui.Graphics;
 
-namespace PrinoVex.ViewModels;
+namespace PrinoVex.Communication.Models;
 
 public partial class DisplayAlertMessage : ObservableObject
 {

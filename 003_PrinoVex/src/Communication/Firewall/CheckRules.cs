@@ -1,3 +1,5 @@
+// Windows firewall rules for the sync ports: the Windows host's (NetFwTypeLib), built only there.
+#if WINDOWS
 namespace PrinoVex.Communication.Firewall;
 
 using PrinoVex.Communication.Models;
@@ -91,3 +93,4 @@ internal class CheckRules {
         }
     }
 }
+#endif

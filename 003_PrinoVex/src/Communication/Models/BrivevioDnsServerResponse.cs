@@ -1,5 +1,5 @@
 using System;
-using DnsResponderAnnounce;
+using static PrinoVex.Communication.Models.DnsResponderAnnounce;
 using Microsoft.Extensions.Logging;
 using System.Net;
 
@@ -49,6 +49,18 @@ namespace PrinoVex.Communication.Models
         public string Version { get; set; }
 
         public EnumDeltaSyncState DeltaSyncState { get; set; }
+
+        /// <summary>
+        /// Who announced this host; a changed identity means the host was restarted.
+        /// </summary>
+        public string HostIdentity { get; set; } = string.Empty;
+
+        public bool SubscribeToNotifications { get; set; }
+
+        /// <summary>
+        /// Seconds since 1970 at the host's latest announcement, compared by the idle check.
+        /// </summary>
+        public int LastSecCounter { get; set; }
 
         /// <summary>
         /// Creates a new <see cref="BrivevioDnsServerResponse"/> from the data of a connecting client.
@@ -127,6 +139,11 @@ namespace PrinoVex.Communication.Models
         public static bool IsLocalAddress(IPAddress clientIP)
         {
             byte[] ip = clientIP.GetAddressBytes();
+            // A loopback address is this machine itself, where two stations may run side by side.
+            if (ip[0] == 127)
+            {
+                return true;
+            }
             if (ip[0] == 10)
             {
                 return true;

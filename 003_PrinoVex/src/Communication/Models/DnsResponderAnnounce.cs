@@ -4,7 +4,7 @@ using PrinoVex.Communication;
 
 namespace PrinoVex.Communication.Models
 {
-    partial class DnsResponderAnnounce
+    internal partial class DnsResponderAnnounce
     {
         /// <summary>
         /// Wire values for the announced port kinds. Outside this file these numbers may be sent or
@@ -36,6 +36,69 @@ namespace PrinoVex.Communication.Models
         /// used.
         /// </summary>
         static DnsResponderAnnounce() { AllowDecimalPointTypeCode(); }
+
+        private static void AllowDecimalPointTypeCode() { }
+
+        // One bit of Features per role the announcing station offers.
+        private const byte DeltaSyncServerBit = 1, LiveSyncServerBit = 2, HubProcessorBit = 4, PaymentProcessorBit = 8, MobileAnnounceProcessorBit = 16;
+
+        private void SetFeature(byte bit, bool value) => Features = (byte)(value ? Features | bit : Features & ~bit);
+
+        public byte Features { get => _featureByte; set => _featureByte = value; }
+
+        public List<int> Ports { get => _portList ??= new List<int>(); set => _portList = value; }
+
+        public string AppVersion { get => _version; set => _version = value; }
+
+        public bool DeltaSyncServer { get => IsDeltaSyncServer(); set => SetFeature(DeltaSyncServerBit, value); }
+
+        public bool LveSyncServer { get => IsLiveSyncServer(); set => SetFeature(LiveSyncServerBit, value); }
+
+        public bool HubProcessor { get => (Features & HubProcessorBit) != 0; set => SetFeature(HubProcessorBit, value); }
+
+        public bool PaymentProcessor { get => IsPaymentProcessor(); set => SetFeature(PaymentProcessorBit, value); }
+
+        public bool MobileAnnounceProcessor { get => IsMobileAnnounceProcessor(); set => SetFeature(MobileAnnounceProcessorBit, value); }
+
+        public bool IsDeltaSyncServer() => (Features & DeltaSyncServerBit) != 0;
+
+        public bool IsLiveSyncServer() => (Features & LiveSyncServerBit) != 0;
+
+        public bool IsPaymentProcessor() => (Features & PaymentProcessorBit) != 0;
+
+        public bool IsMobileAnnounceProcessor() => (Features & MobileAnnounceProcessorBit) != 0;
+
+        public int GetDeltaSyncPort() => CommunicationPorts.DeltaSyncPort;
+
+        public int GetLiveSyncPort() => CommunicationPorts.LiveSyncPort;
+
+        public int GetPaymentProcessorPort() => CommunicationPorts.PaymentProcessorPort;
+
+        public int GetMobileAnnouncePort() => CommunicationPorts.MobileAnnouncePort;
+
+        /// <summary>
+        /// The service a client of this type talks to.
+        /// </summary>
+        public static eMessageType GetMessageType(SyncClient client) => client switch
+        {
+            DeltaSyncClient => eMessageType.delta_sync_port,
+            LiveSyncClient => eMessageType.live_sync_port,
+            PaymentProcessorClient => eMessageType.payment_processor_port,
+            MobileAnnounceClient => eMessageType.mobile_announce_port,
+            _ => eMessageType.not_defined,
+        };
+
+        /// <summary>
+        /// The port of the service a client of this type talks to; 0 when none applies.
+        /// </summary>
+        public static int GetPort(SyncClient client) => GetMessageType(client) switch
+        {
+            eMessageType.delta_sync_port => CommunicationPorts.DeltaSyncPort,
+            eMessageType.live_sync_port => CommunicationPorts.LiveSyncPort,
+            eMessageType.payment_processor_port => CommunicationPorts.PaymentProcessorPort,
+            eMessageType.mobile_announce_port => CommunicationPorts.MobileAnnouncePort,
+            _ => 0,
+        };
         /// <summary>
         /// Throws ArgumentOutOfRangeException when Ports is empty, so callers are expected to pass
         /// through BranchOnHasPorts first.

@@ -7,9 +7,9 @@ namespace PrinoVex.Communication.Models;
 /// </summary>
 internal class MemberChangedDateResponse
 {
-    public int MemberId { get; set; }
+    public int Lid_NR { get; set; }
 
-    public DateTime ChangedDate { get; set; }
+    public DateTime lastChangedDate { get; set; }
 
-    public Guid MemberGuid { get; set; }
+    public Guid MemberRowGuid { get; set; }
 }

@@ -1,5 +1,5 @@
 using PrinoVex;
-using DnsResponderAnnounce;
+using static PrinoVex.Communication.Models.DnsResponderAnnounce;
 using System;
 using System.Net;
 
@@ -15,7 +15,7 @@ namespace PrinoVex.Communication.Models
     /// Local time, not UTC; compare only with DateTime.Now.
     /// </summary>
     private DateTime _LastChange = DateTime.Now;
-    private eMessageType _MessageType = eMessageType.NONE;
+    private eMessageType _MessageType = eMessageType.not_defined;
 
     public IPAddress RemoteIP
     {
