@@ -19,7 +19,7 @@ namespace PrinoVex.Communication;
 /// Tracks peer installations found on the local network and keeps one delta-sync, live-update or
 /// payment-processor client per announced host entry. Data changes and wallet requests made here
 /// are forwarded to those clients. Every member returns early when the app runs stand-alone.
-/// (The part of the CommunicationManager that the message queue starts.)
+/// The message queue starts it as its communication manager.
 /// </summary>
 internal partial class CommunicationManager
 {
@@ -481,6 +481,9 @@ internal partial class CommunicationManager
     {
       this._dnsReader.Stop();
     }
+
+    // This station is no longer announced once its servers stop.
+    _brivevioDnsResponder?.Stop();
 
 
     // This one source feeds every client started here. It is not replaced, so a client started

@@ -78,7 +78,6 @@ internal abstract class SyncClient
     public void Start(BrivevioDnsServerResponse server, CancellationToken token)
     {
         _RemoteIP = server.ClientIP;
-        _FingerPrint = server.FingerPrint;
         token.Register(Stop);
         StartClientAsync(server.Port, server.FingerPrint);
     }
