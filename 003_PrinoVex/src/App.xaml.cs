@@ -17,7 +17,13 @@ namespace PrinoVex
 		private MainWindow? _AppMainWindow;
 		private bool _EngineStarted;
 
-		public static Engine Engine => _engine;
+		internal static Engine Engine => _engine;
+
+		/// <summary>
+		/// The logger factory the app was built with; pages and controls create their loggers
+		/// from it.
+		/// </summary>
+		public static ILoggerFactory Logger { get; private set; } = null!;
 
 		public App(ILogger<App> logger, ILoggerFactory loggerFactory, PowerMonitorHelper powerMonitorHelper)
 		{
@@ -26,6 +32,7 @@ namespace PrinoVex
 			_Log = logger;
 			_Log.LogCritical($"App constructor called.");
 
+			Logger = loggerFactory;
 			Engine.SetLogFactory(loggerFactory);
 
 			JsonLoadSettings();
@@ -84,6 +91,11 @@ namespace PrinoVex
 		{
 			_IsShuttingDown = true;
 		}
+
+		/// <summary>
+		/// Shuts the application down through the engine (the sync servers first).
+		/// </summary>
+		public Task ShutdownApplication() => Engine.ShutdownApplication();
 
 		public static async void ExitApplication()
 		{
@@ -155,7 +167,7 @@ namespace PrinoVex
 
 			if (await Engine.IsLicenseValid())
 			{
-				Engine.VolatileData.AppSleep();
+				Engine.VolatileData.Sleep();
 				await Engine.MessageQueue.Suspend(false);
 			}
 		}
@@ -185,6 +197,20 @@ namespace PrinoVex
 				Engine.StartApplication();
 				_EngineStarted = true;
 			}
+		}
+
+		/// <summary>
+		/// Lets go of the window and power events once the main window is gone.
+		/// </summary>
+		private void CleanUp()
+		{
+			if (_AppMainWindow is not null)
+			{
+				_AppMainWindow.Activated -= Window_Activated;
+				_AppMainWindow.Destroying -= Window_Destroying;
+			}
+			_PowerMonitorHelper.SuspendingHandler = null;
+			_PowerMonitorHelper.ResumingHandler = null;
 		}
 
 		private void Window_Destroying(object? sender, EventArgs e)

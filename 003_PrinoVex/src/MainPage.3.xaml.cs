@@ -1,7 +1,6 @@
 using PrinoVex.ControlsMobile;
 using PrinoVex.CustomControls;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.Datawarehouse;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
 using Microsoft.Maui.Graphics;

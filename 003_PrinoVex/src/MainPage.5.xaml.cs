@@ -2,7 +2,6 @@ using System.IO.Compression;
 using PrinoVex.CustomControls;
 using PrinoVex.Core;
 using PrinoVex.Helpers;
-using System.Runtime.InteropServices.WindowsRuntime;
 using PrinoVex.Models;
 using PrinoVex.Services;
 using PrinoVex.Views;

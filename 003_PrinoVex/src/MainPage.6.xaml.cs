@@ -2,27 +2,16 @@ namespace PrinoVex;
 
 using Camera.MAUI;
 using Core;
-using CustomControls;
-using global::Models;
-using Maui.Controls.Sample;
-using Maui.Controls.Sample.ViewModels;
-using Microsoft.Maui.Cryptography;
 using Microsoft.Maui.Storage;
 using Microsoft.Win32;
-using Models.MediaPlayer;
 using Plugin.Maui.Biometric;
 using Syncfusion.Pdf.Grid;
-using Cryptography = Cryptography.Cryptography;
 using Database.Helpers;
 using Database.Models;
-using Database.Models.Mail;
 using Models;
-using static Core.Config;
 using static System.DateTime;
 
 
-using static EasyDevv.Access;
-using Timer = Maui.Controls.Sample.ViewModels.Timer;
 using System.IO;
 
 public partial class MainPage

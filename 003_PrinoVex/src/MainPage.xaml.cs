@@ -1,8 +1,5 @@
 using PrinoVex.ControlsMobile;
 using PrinoVex.CustomControls;
-using PrinoVex.DataBaseControllers;
-using PrinoVex.LogicControllers;
-using PrinoVex.Models.Controls;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;
 using Plugin.Maui.Biometric;

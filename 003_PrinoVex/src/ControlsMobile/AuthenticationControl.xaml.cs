@@ -1,5 +1,4 @@
 using Camera.MAUI.ZXingHelper;
-using PrinoVex.Core.DTAP;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;

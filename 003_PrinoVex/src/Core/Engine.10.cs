@@ -17,7 +17,7 @@ internal partial class Engine
         }
     }
 
-    public async Task InitializeAsync()
+    public async Task StartApplication()
     {
         string StartupLog = string.Empty;
         try

@@ -1,4 +1,3 @@
-using PrinoVex.Core.Models;
 using PrinoVex.Database;
 using PrinoVex.Database.DbEventArgs;
 using PrinoVex.Database.Models;

@@ -1,5 +1,4 @@
 using PrinoVex.Helpers;
-using PrinoVex.Helpers.Models;
 using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Core;

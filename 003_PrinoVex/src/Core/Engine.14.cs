@@ -1,4 +1,3 @@
-using PrinoVex.Clients;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;
 

@@ -1,8 +1,4 @@
 using PrinoVex.Helpers;
-using PrinoVex.Helpers.Database;
-using PrinoVex.Helpers.Extensions;
-using PrinoVex.Helpers.Models;
-using PrinoVex.Helpers.Services;
 using PrinoVex.Models;
 using PrinoVex.PdfReports;
 using PrinoVex.Views;

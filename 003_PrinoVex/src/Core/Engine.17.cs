@@ -2,9 +2,7 @@ using Syncfusion.Pdf;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using PrinoVex.DAL;
 using PrinoVex.Models;
-using PrinoVex.DAL.Models;
 using PrinoVex.PdfReports;
 
 namespace PrinoVex.Core

@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Threading.Tasks;
-using PrinoVex.Core.Printer;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;

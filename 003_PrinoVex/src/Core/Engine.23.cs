@@ -1,18 +1,13 @@
-using PrinoVex.AI;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Licensing;
 using PrinoVex.Models;
 using PrinoVex.Pages;
-using PrinoVex.Payments.Enumerators;
-using PrinoVex.Payments.Interfaces;
 using PrinoVex.Printers;
-using PrinoVex.Printers.Interfaces;
 using PrinoVex.Printers.Models;
 using System.Net.NetworkInformation;
 using System.Security.Cryptography;
-using PrinoVex.Notifications;
 using System.Xml.Serialization;
 
 namespace PrinoVex.Core;
@@ -51,7 +46,7 @@ internal partial class Engine
 			// after a failure.
 			OnStartBusyIndicator?.Invoke(this, "Zoeken printers...");
 
-			var findPrinters = await _LabelPrinter.ListPrinters();
+			var findPrinters = await _LabelPrinter.GetAvailabilePrinters();
 
 			OnStopBusyIndicator?.Invoke(this, "");
 

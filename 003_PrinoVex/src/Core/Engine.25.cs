@@ -1,10 +1,5 @@
-using PrinoVex.Barcodes;
-using PrinoVex.Core.API;
-using PrinoVex.Core.Data;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
-using PrinoVex.Extensions;
-using PrinoVex.Hardware;
 using PrinoVex.SYTAREX;
 using PrinoVex.SYTAREX.Models;
 using PrinoVex.Models;
@@ -15,7 +10,6 @@ using System.IO.Compression;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
-using Utilities;
 
 namespace PrinoVex.Core
 {

@@ -125,15 +125,6 @@ namespace PrinoVex.Core
         public int TotalLiveSyncReceivedDataCount { get => tpx; set => tpx = value; }
         public int TotalLiveSyncSendCompletedCount { get => tpz; set => tpz = value; }
 
-        /// <summary>
-        /// Read-only views over fields; callers cannot replace the key, the logger factory or the
-        /// backup lock flag through these properties.
-        /// </summary>
-        public string MollieKey => _MollieKey;
-
-        public ILoggerFactory LogFactory => _LogFactory;
-
-        public bool LockoutDbForBackup => _lockoutDbForBackup;
 
         /// <summary>
         /// Fixed to false for the Windows build of this partial class.
@@ -153,7 +144,6 @@ namespace PrinoVex.Core
         /// </summary>
         public static ImageSource MenuImage => ImageSource.FromFile("menu.png");
         public static ImageSource ShoppingBasketImage => ImageSource.FromFile("shopping_basket.png");
-        public static ImageSource ActivationImage => ImageSource.FromFile("activation.jpg");
         #endregion
 
         #region Methods

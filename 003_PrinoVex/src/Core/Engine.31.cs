@@ -1,6 +1,5 @@
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
-using PrinoVex.Helpers.Models;
 using PrinoVex.Interfaces;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;

@@ -39,24 +39,7 @@ namespace PrinoVex.Core
         /// Backing values are static, so every Engine instance reads and writes the same counts;
         /// only the instance setters raise the change events.
         /// </summary>
-        private static int _LiveSyncClientDiscoveredCount { get; set; } = 0;
-        private static int _DeltaSyncClientDiscoveredCount { get; set; } = 0;
         private static int _PaymentProcessorConnectedClientCount { get; set; } = 0;
-        public int LiveSyncClientDiscoveredCount
-        {
-			get { return _LiveSyncClientDiscoveredCount; }
-            // Raises top on every assignment, even when the new value equals the old one;
-            // subscribers must tolerate repeated notifications.
-            set { _LiveSyncClientDiscoveredCount = value; top?.Invoke(this, EventArgs.Empty); } 
-        }
-
-        public int DeltaSyncClientDiscoveredCount
-        {
-            get { return _DeltaSyncClientDiscoveredCount; }
-            // Raises toq after storing, so handlers reading DeltaSyncClientDiscoveredCount see the
-            // new value.
-            set { _DeltaSyncClientDiscoveredCount = value; toq?.Invoke(this, EventArgs.Empty); }
-        }
         public int PaymentProcessorConnectedClientCount
         {
             get { return _PaymentProcessorConnectedClientCount; }
@@ -89,22 +72,5 @@ namespace PrinoVex.Core
 
         #endregion Events
 
-        /// <summary>
-        /// Created lazily on first read; a value assigned through the setter is used instead, and a
-        /// null assignment makes the next read create a new one.
-        /// </summary>
-        public EmailService EmailService
-        {
-            get
-            {
-                if (_emailService == null)
-                    _emailService = new EmailService();
-                // Start runs on every read, not only after creation, so callers get a started
-                // service but Start must cope with being called repeatedly.
-                _emailService.Start(_CtsEmailService.Token);
-                return _emailService;
-            }
-            set { _emailService = value; }
-        }
     }
 }

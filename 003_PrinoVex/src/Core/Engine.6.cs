@@ -27,29 +27,12 @@ namespace PrinoVex.Core
             }
         }
 
-        /// <summary>
-        /// The logo shown by the application.
-        /// </summary>
-        public static ImageSource Logo => ImageSource.FromFile("brivevio_marine_logo.png");
 
         /// <summary>
         /// The unique identifier of this engine instance.
         /// </summary>
         public Guid UniqueInstanceID => _UniqueInstanceID;
 
-        /// <summary>
-        /// The current version of the application.
-        /// </summary>
-        public string CurrentVersion => _CurrentVersion;
-
-        /// <summary>
-        /// The number of workstation clients found during discovery.
-        /// </summary>
-        public int PaymentProcessorClientDiscoveredCount
-        {
-            get => tpw;
-            set => tpw = value;
-        }
 
         /// <summary>
         /// The number of delta sync client peers discovered better known as the number of stations.
@@ -113,10 +96,6 @@ namespace PrinoVex.Core
             }
         }
 
-        /// <summary>
-        /// Get the password for the database
-        /// </summary>
-        public string DatabasePassword => _DatabasePassword;
 
         /// <summary>
         /// Sets the number of payment processor clients found and signals the change.

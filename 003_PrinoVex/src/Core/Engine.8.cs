@@ -86,7 +86,6 @@ namespace PrinoVex.Core
         #region Properties        
         public static Microsoft.Maui.Controls.ImageSource MemberCardImage => Microsoft.Maui.Controls.ImageSource.FromFile("address_card_duotone_solid.png");
 
-        public static Microsoft.Maui.Controls.ImageSource BackgroundImage => Microsoft.Maui.Controls.ImageSource.FromFile("marineschepen.jpg");
 
         public static Microsoft.Maui.Controls.ImageSource OkIcon => Microsoft.Maui.Controls.ImageSource.FromFile("ok_icon.png");
 
@@ -96,7 +95,6 @@ namespace PrinoVex.Core
 
         public bool IsPaymentProcessor => _IsPaymentProcessor;
 
-        public string? CommunicationsPassword => _CommunicationsPassword;
 
         public bool ReportRangeUsage
         {
@@ -118,7 +116,6 @@ namespace PrinoVex.Core
             set => tqi = value;
         }
 
-        public MemberData LoggedOnUser => _LoggedOnUserList.Last();
         #endregion
 
         #region Settings
@@ -163,11 +160,6 @@ namespace PrinoVex.Core
             return _LoggedOnUserList.Last();
         }
 
-        public void RemoveLoggedOnUser(MemberData user)
-        {
-            _LoggedOnUserList.Remove(user);
-            ton?.Invoke(this, EventArgs.Empty);
-        }
         #endregion
 
         #region Database security

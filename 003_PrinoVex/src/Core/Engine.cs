@@ -26,16 +26,14 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.ApplicationModel;
 
 using PrinoVex.Helpers;
-using PrinoVex.Communication.Models;
 using PrinoVex.Common;
+using PrinoVex.Communication.Models;
+using PrinoVex.Core.CoreEventArgs;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
-using PrinoVex.Extensions;
-using PrinoVex.Managers;
 using PrinoVex.Models;
 using PrinoVex.Printers.Models;
 using PrinoVex.Services;
-using PrinoVex.UserControls;
 
 namespace PrinoVex.Core
 {
@@ -113,7 +111,28 @@ namespace PrinoVex.Core
             }
         }
 
+        /// <summary>
+        /// The engine App creates: it records when the program started and prepares the parts
+        /// that hold no files or connections yet.
+        /// </summary>
+        public Engine(DateTime startupTime) : this()
+        {
+            this._StartupTime = startupTime;
+            this._UniqueInstanceID = Guid.NewGuid();
+            this._LoggedOnUserList = [new MemberData()];
+            this._SemaphoreSlim_DbLock = new SemaphoreSlim(1, 1);
+            this._60SecondCycle = new TriggerOnDelayCompleted(60000);
+            this._60SecondCycle.OnDelayCompleted += On60SecondsTimerElapsed;
+            this._CtsEmailService = new CancellationTokenSource();
+            this._settings = new Models.Settings();
+            this._startupErrors = [];
+            this._syncLock = new object();
+        }
+
         partial void SetPredicate();
+        partial void SetDefaultSettings();
+        partial void InitializeSyncManager();
+        partial void ShutdownSyncManager();
 
         #region Public Properties
         public string ShutdownArguments
@@ -253,7 +272,11 @@ namespace PrinoVex.Core
         /// </summary>
         private void SetApplicationVersion()
         {
+#if WINDOWS
             var version = global::Windows.ApplicationModel.Package.Current.Id.Version;
+#else
+            var version = typeof(Engine).Assembly.GetName().Version ?? new Version(1, 0, 0, 0);
+#endif
 
             string reversion = version.Revision.ToString();
 
@@ -269,107 +292,107 @@ namespace PrinoVex.Core
         #endregion
 
         #region Delegates
-        public delegate void OnStartBusyIndicatorHandler(object sender, PrinoVex.Common.BrivevioEventArgs e);
+        public delegate void OnStartBusyIndicatorHandler(Engine source, string title);
         public event OnStartBusyIndicatorHandler OnStartBusyIndicator;
 
-        public delegate void OnStopBusyIndicatorHandler(object sender, EventArgs e);
+        public delegate void OnStopBusyIndicatorHandler(Engine source, string title);
         public event OnStopBusyIndicatorHandler OnStopBusyIndicator;
 
-        public delegate void DbStatusMessageChanged(object sender, string message);
-        public event DbStatusMessageChanged dbStatusMessageChanged;
+        public delegate void DbStatusMessageChanged(object source, string message);
+        public event DbStatusMessageChanged OnDbStatusMessageChanged;
 
-        public delegate void EngineStarted(object sender, EventArgs e);
-        public event EngineStarted engineStarted;
+        public delegate void EngineStarted(Engine source, EventArgs args);
+        public event EngineStarted OnEngineStarted;
 
-        public delegate void RolesChanged(object sender, EventArgs e);
-        public event RolesChanged rolesChanged;
+        public delegate void RolesChanged(Engine source, EventArgs args);
+        public event RolesChanged OnRolesChanged;
 
-        public delegate void LoggedOnUserChanged(object sender, EventArgs e);
-        public event LoggedOnUserChanged loggedOnUserChanged;
+        public delegate void LoggedOnUserChanged(Engine source, EventArgs args);
+        public event LoggedOnUserChanged OnLoggedOnUserChanged;
 
-        public delegate void TotalDiscoveredClientCountChanged(object sender, EventArgs e);
-        public event TotalDiscoveredClientCountChanged totalDiscoveredClientCountChanged;
+        public delegate void TotalDiscoveredClientCountChanged(Engine source, EventArgs args);
+        public event TotalDiscoveredClientCountChanged OnTotalDiscoveredClientCountChanged;
 
-        public delegate void LiveSyncClientCountChanged(object sender, EventArgs e);
-        public event LiveSyncClientCountChanged liveSyncClientCountChanged;
+        public delegate void LiveSyncClientCountChanged(Engine source, EventArgs args);
+        public event LiveSyncClientCountChanged OnLiveSyncClientCountChanged;
 
-        public delegate void DeltaSyncClientCountChanged(object sender, EventArgs e);
-        public event DeltaSyncClientCountChanged deltaSyncClientCountChanged;
+        public delegate void DeltaSyncClientCountChanged(Engine source, EventArgs args);
+        public event DeltaSyncClientCountChanged OnDeltaSyncClientCountChanged;
 
-        public delegate void PaymentProcessorClientCountChanged(object sender, EventArgs e);
-        public event PaymentProcessorClientCountChanged paymentProcessorClientCountChanged;
+        public delegate void PaymentProcessorClientCountChanged(Engine source, EventArgs args);
+        public event PaymentProcessorClientCountChanged OnPaymentProcessorClientCountChanged;
 
-        public delegate void LiveSyncServerClientCountChangedChanged(object sender, EventArgs e);
-        public event LiveSyncServerClientCountChangedChanged liveSyncServerClientCountChanged;
+        public delegate void LiveSyncServerClientCountChangedChanged(Engine source, EventArgs args);
+        public event LiveSyncServerClientCountChangedChanged OnLiveSyncServerClientCountChanged;
 
-        public delegate void DeltaSyncServerClientCountChanged(object sender, EventArgs e);
-        public event DeltaSyncServerClientCountChanged deltaSyncServerClientCountChanged;
+        public delegate void DeltaSyncServerClientCountChanged(Engine source, EventArgs args);
+        public event DeltaSyncServerClientCountChanged OnDeltaSyncServerClientCountChanged;
 
-        public delegate void PaymentProcessorServerClientCountChanged(object sender, EventArgs e);
-        public event PaymentProcessorServerClientCountChanged paymentProcessorServerClientCountChanged;
+        public delegate void PaymentProcessorServerClientCountChanged(Engine source, EventArgs args);
+        public event PaymentProcessorServerClientCountChanged OnPaymentProcessorServerClientCountChanged;
 
-        public delegate void DeltaSyncStatusUpdateHandler(object sender, PrinoVex.Communication.Models.DeltaSyncMessageEventArgs e);
-        public event DeltaSyncStatusUpdateHandler deltaSyncStatusUpdated;
+        public delegate void DeltaSyncStatusUpdateHandler(Engine source, string message);
+        public event DeltaSyncStatusUpdateHandler OnDeltaSyncStatusUpdate;
 
-        public delegate void DeltaSyncReceivingHandler(object sender, EventArgs e);
-        public event DeltaSyncReceivingHandler deltaSyncReceivingData;
+        public delegate void DeltaSyncReceivingHandler(Engine source, EventArgs args);
+        public event DeltaSyncReceivingHandler OnDeltaSyncReceiving;
 
-        public delegate void DeltaSyncReceiveCompletedHandler(object sender, EventArgs e);
-        public event DeltaSyncReceiveCompletedHandler deltaSyncReceiveCompleted;
+        public delegate void DeltaSyncReceiveCompletedHandler(Engine source, EventArgs args);
+        public event DeltaSyncReceiveCompletedHandler OnDeltaSyncReceiveCompleted;
 
-        public delegate void DeltaSyncSendingHandler(object sender, EventArgs e);
-        public event DeltaSyncSendingHandler deltaSyncSendingData;
+        public delegate void DeltaSyncSendingHandler(Engine source, EventArgs args);
+        public event DeltaSyncSendingHandler OnDeltaSyncSending;
 
-        public delegate void DeltaSyncSendCompletedHandler(object sender, EventArgs e);
-        public event DeltaSyncSendCompletedHandler deltaSyncSendCompleted;
+        public delegate void DeltaSyncSendCompletedHandler(Engine source, EventArgs args);
+        public event DeltaSyncSendCompletedHandler OnDeltaSyncSendCompleted;
 
-        public delegate void LiveSyncReceivingHandler(object sender, EventArgs e);
-        public event LiveSyncReceivingHandler liveSyncReceivingData;
+        public delegate void LiveSyncReceivingHandler(Engine source, EventArgs args);
+        public event LiveSyncReceivingHandler OnLiveSyncReceiving;
 
-        public delegate void LiveSyncReceiveCompletedHandler(object sender, EventArgs e);
-        public event LiveSyncReceiveCompletedHandler liveSyncReceiveCompleted;
+        public delegate void LiveSyncReceiveCompletedHandler(Engine source, EventArgs args);
+        public event LiveSyncReceiveCompletedHandler OnLiveSyncReceiveCompleted;
 
-        public delegate void LiveSyncSendingHandler(object sender, EventArgs e);
-        public event LiveSyncSendingHandler liveSyncSendingData;
+        public delegate void LiveSyncSendingHandler(Engine source, EventArgs args);
+        public event LiveSyncSendingHandler OnLiveSyncSending;
 
-        public delegate void LiveSyncSendCompletedHandler(object sender, EventArgs e);
-        public event LiveSyncSendCompletedHandler liveSyncSendCompleted;
+        public delegate void LiveSyncSendCompletedHandler(Engine source, EventArgs args);
+        public event LiveSyncSendCompletedHandler OnLiveSyncSendCompleted;
 
-        public delegate void PaymentProcessorReceivingDataHandler(object sender, EventArgs e);
-        public event PaymentProcessorReceivingDataHandler paymentProcessorReceivingData;
+        public delegate void PaymentProcessorReceivingDataHandler(Engine source, EventArgs args);
+        public event PaymentProcessorReceivingDataHandler OnPaymentProcessorReceivingData;
 
-        public delegate void PaymentProcessorReceiveCompletedHandler(object sender, EventArgs e);
-        public event PaymentProcessorReceiveCompletedHandler paymentProcessorReceiveCompleted;
+        public delegate void PaymentProcessorReceiveCompletedHandler(Engine source, EventArgs args);
+        public event PaymentProcessorReceiveCompletedHandler OnPaymentProcessorReceiveCompleted;
 
-        public delegate void PaymentProcessorSendingDataHandler(object sender, EventArgs e);
-        public event PaymentProcessorSendingDataHandler paymentProcessorSendingData;
+        public delegate void PaymentProcessorSendingDataHandler(Engine source, EventArgs args);
+        public event PaymentProcessorSendingDataHandler OnPaymentProcessorSendingData;
 
-        public delegate void PaymentProcessorSendCompletedHandler(object sender, EventArgs e);
-        public event PaymentProcessorSendCompletedHandler paymentProcessorSendCompleted;
+        public delegate void PaymentProcessorSendCompletedHandler(Engine source, EventArgs args);
+        public event PaymentProcessorSendCompletedHandler OnPaymentProcessorSendCompleted;
 
-        public delegate void DatabaseReceivingDataHandler(object sender, EventArgs e);
-        public event DatabaseReceivingDataHandler databaseReceivingData;
+        public delegate void DatabaseReceivingDataHandler(Engine source, EventArgs args);
+        public event DatabaseReceivingDataHandler OnDatabaseReceivingData;
 
-        public delegate void DatabaseReceiveCompletedHandler(object sender, EventArgs e);
-        public event DatabaseReceiveCompletedHandler databaseReceiveCompleted;
+        public delegate void DatabaseReceiveCompletedHandler(Engine source, EventArgs args);
+        public event DatabaseReceiveCompletedHandler OnDatabaseReceiveCompleted;
 
-        public delegate void DatabaseSendingDataHandler(object sender, EventArgs e);
-        public event DatabaseSendingDataHandler databaseSendingData;
+        public delegate void DatabaseSendingDataHandler(Engine source, EventArgs args);
+        public event DatabaseSendingDataHandler OnDatabaseSendingData;
 
-        public delegate void DatabaseSendCompletedHandler(object sender, EventArgs e);
-        public event DatabaseSendCompletedHandler databaseSendCompleted;
+        public delegate void DatabaseSendCompletedHandler(Engine source, EventArgs args);
+        public event DatabaseSendCompletedHandler OnDatabaseSendCompleted;
 
-        public delegate void WalletChanged(object sender, EventArgs e);
-        public event WalletChanged walletChanged;
+        public delegate void WalletChanged(Engine source, Wallet wallet);
+        public event WalletChanged OnWalletChanged;
 
-        public delegate void PP_WalletChanged(object sender, EventArgs e);
-        public event PP_WalletChanged pp_walletChanged;
+        public delegate void PP_WalletChanged(Engine source, WalletEventArgs args);
+        public event PP_WalletChanged On_PP_WalletChanged;
 
-        public delegate void WalletTransactionHistoryChanged(object sender, EventArgs e);
-        public event WalletTransactionHistoryChanged walletTransactionHistoryChanged;
+        public delegate void WalletTransactionHistoryChanged(Engine source, WalletTransactionHistoryEventArgs args);
+        public event WalletTransactionHistoryChanged OnWalletTransactionHistoryChanged;
 
-        public delegate void PP_SalesDataHistoryChanged(object sender, EventArgs e);
-        public event PP_SalesDataHistoryChanged pp_salesDataHistoryChanged;
+        public delegate void PP_SalesDataHistoryChanged(Engine source, SalesDataHistoryEventArgs args);
+        public event PP_SalesDataHistoryChanged On_PP_SalesDataHistoryChanged;
         #endregion
 
         /// <summary>
@@ -421,8 +444,8 @@ namespace PrinoVex.Core
                                 using (_SemaphoreSlim_DbLock.Lock())
                                 {
                                     this._Database = new DatabaseEngine(dbFileName, this.GetDatabasePassword());
-                                    this._Database.dbStatusMessageChanged += (sender, e)
-                                        => dbStatusMessageChanged?.Invoke(sender, e);
+                                    this._Database.OnDbStatusMessageChanged += (sender, e)
+                                        => OnDbStatusMessageChanged?.Invoke(sender, e);
                                 }
 
                                 this._Log.LogInformation($"database connected. info: file: '{dbFileName}'");
@@ -432,7 +455,7 @@ namespace PrinoVex.Core
                             catch (Exception ex)
                             {
                                 this._Log.LogColor(ex, $"database connection is FAIL. error: '{ex.Message}'");
-                                this.engineStarted.Invoke(this, new EventArgs());
+                                this.OnEngineStarted.Invoke(this, new EventArgs());
                                 return;
                             }
 
@@ -503,7 +526,7 @@ namespace PrinoVex.Core
                             Start60SecondTimer();
 
                             // Going
-                            this.engineStarted.Invoke(this, new EventArgs());
+                            this.OnEngineStarted.Invoke(this, new EventArgs());
 
                             break;
                         }
@@ -533,7 +556,7 @@ namespace PrinoVex.Core
         {
             if (OnStartBusyIndicator != null)
             {
-                OnStartBusyIndicator(this, e);
+                OnStartBusyIndicator(this, e.Message);
             }
         }
 
@@ -541,7 +564,7 @@ namespace PrinoVex.Core
         {
             if (OnStopBusyIndicator != null)
             {
-                OnStopBusyIndicator(this, e);
+                OnStopBusyIndicator(this, string.Empty);
             }
         }
 
@@ -566,17 +589,17 @@ namespace PrinoVex.Core
         public void SetLiveSyncConnectedClientCount(int count)
         {
             this.LiveSyncConnectedClientCount = count;
-            this.liveSyncClientCountChanged?.Invoke(this, EventArgs.Empty);
+            this.OnLiveSyncClientCountChanged?.Invoke(this, EventArgs.Empty);
         }
 
         public void RaisePaymentProcessorSendingData()
         {
-            this.paymentProcessorSendingData?.Invoke(this, EventArgs.Empty);
+            this.OnPaymentProcessorSendingData?.Invoke(this, EventArgs.Empty);
         }
 
         public void RaiseLiveSyncReceiveCompleted()
         {
-            this.liveSyncReceiveCompleted?.Invoke(this, EventArgs.Empty);
+            this.OnLiveSyncReceiveCompleted?.Invoke(this, EventArgs.Empty);
         }
 
         #region Events
@@ -588,7 +611,7 @@ namespace PrinoVex.Core
 
         public void RefreshLoggedOnUser()
         {
-            this.loggedOnUserChanged(this, new EventArgs());
+            this.OnLoggedOnUserChanged(this, new EventArgs());
         }
 
         public bool CanLogOnLoggedOnUser(int id, string username, string password)
@@ -691,5 +714,220 @@ namespace PrinoVex.Core
         #region Log Manager
 
         #endregion Log Manager
+    
+        #region Members of the pieces Engine.3, .5, .6 and .8 (those pieces repeat this file)
+        /// <summary>
+        /// Read-only views over fields; callers cannot replace the key, the logger factory or the
+        /// backup lock flag through these properties.
+        /// </summary>
+        public string MollieKey => _MollieKey;
+
+        public ILoggerFactory LogFactory => _LogFactory;
+
+        public bool LockoutDbForBackup => _lockoutDbForBackup;
+        public static ImageSource ActivationImage => ImageSource.FromFile("activation.jpg");
+        private static int _LiveSyncClientDiscoveredCount { get; set; } = 0;
+        private static int _DeltaSyncClientDiscoveredCount { get; set; } = 0;
+        public int LiveSyncClientDiscoveredCount
+        {
+			get { return _LiveSyncClientDiscoveredCount; }
+            // Raises OnLiveSyncClientCountChanged on every assignment, even when the new value equals the old one;
+            // subscribers must tolerate repeated notifications.
+            set { _LiveSyncClientDiscoveredCount = value; OnLiveSyncClientCountChanged?.Invoke(this, EventArgs.Empty); } 
+        }
+
+        public int DeltaSyncClientDiscoveredCount
+        {
+            get { return _DeltaSyncClientDiscoveredCount; }
+            // Raises OnDeltaSyncClientCountChanged after storing, so handlers reading DeltaSyncClientDiscoveredCount see the
+            // new value.
+            set { _DeltaSyncClientDiscoveredCount = value; OnDeltaSyncClientCountChanged?.Invoke(this, EventArgs.Empty); }
+        }
+        /// <summary>
+        /// Created lazily on first read; a value assigned through the setter is used instead, and a
+        /// null assignment makes the next read create a new one.
+        /// </summary>
+        public EmailService EmailService
+        {
+            get
+            {
+                if (_emailService == null)
+                    _emailService = new EmailService();
+                // Start runs on every read, not only after creation, so callers get a started
+                // service but Start must cope with being called repeatedly.
+                _emailService.Start(_CtsEmailService.Token);
+                return _emailService;
+            }
+            set { _emailService = value; }
+        }
+        /// <summary>
+        /// The logo shown by the application.
+        /// </summary>
+        public static ImageSource Logo => ImageSource.FromFile("brivevio_marine_logo.png");
+        /// <summary>
+        /// The current version of the application.
+        /// </summary>
+        public string CurrentVersion => _CurrentVersion;
+
+        /// <summary>
+        /// The number of workstation clients found during discovery.
+        /// </summary>
+        private int tpw;
+        public int PaymentProcessorClientDiscoveredCount
+        {
+            get => tpw;
+            set => tpw = value;
+        }
+        /// <summary>
+        /// Get the password for the database
+        /// </summary>
+        public string DatabasePassword => _DatabasePassword;
+        public static Microsoft.Maui.Controls.ImageSource BackgroundImage => Microsoft.Maui.Controls.ImageSource.FromFile("marineschepen.jpg");
+        public string? CommunicationsPassword => _CommunicationsPassword;
+        public MemberData LoggedOnUser => _LoggedOnUserList.Last();
+        public void RemoveLoggedOnUser(MemberData user)
+        {
+            _LoggedOnUserList.Remove(user);
+            OnLoggedOnUserChanged?.Invoke(this, EventArgs.Empty);
+        }
+        #endregion
+    
+        #region Start, stop and passwords (written from the callers: App, MainWindow, LoginPage, Engine.33)
+        /// <summary>
+        /// The folder that holds the database, settings, keys and logs: Documents/Brivevio.
+        /// </summary>
+        public static string GetBrivevioPath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Brivevio");
+
+        public Models.Settings ClubSettings => this._settings;
+
+        public DatabaseEngine Database => this._Database;
+
+        public MessageQueue MessageQueue => this._messageQueue;
+
+        public ILogger Logger => this._Log;
+
+        /// <summary>
+        /// Created on first use, so nothing reads the database before the licence check lets App
+        /// resume it.
+        /// </summary>
+        public VolatileDataModel VolatileData => this._NonVolatileData ??= new VolatileDataModel();
+
+        public void SetLogFactory(ILoggerFactory loggerFactory)
+        {
+            this._LogFactory = loggerFactory;
+            this._Log = loggerFactory.CreateLogger<Engine>();
+            this._messageQueue ??= new MessageQueue();
+        }
+
+        public static void WriteLog(string message)
+        {
+            App.Engine._Log?.LogInformation("{Message}", message);
+        }
+
+        /// <summary>
+        /// The licence decides whether the background services may run (App.OnStart, OnResume,
+        /// OnSleep and StartApplication).
+        /// </summary>
+        public Task<bool> IsLicenseValid() => new Licensing.License().IsValid();
+
+        /// <summary>
+        /// Refreshes the communications password from the stored Communications key.
+        /// </summary>
+        public async Task CommunicationsPasswordRefresh()
+        {
+            var ck = await BrivevioCrypto.GetCommunicationsKey();
+            if (string.IsNullOrEmpty(ck))
+            {
+                this._Log?.LogInformation("Communications password is empty. Please check your installation.");
+            }
+            this._CommunicationsPassword = ck;
+        }
+
+        /// <summary>
+        /// Refreshes the database password from the stored Database key. An empty key is only
+        /// logged.
+        /// </summary>
+        public async Task DatabasePasswordRefresh()
+        {
+            var dbp = await BrivevioCrypto.GetDatabaseKey();
+            if (string.IsNullOrEmpty(dbp))
+            {
+                this._Log?.LogInformation("Database password is empty. Please check your installation.");
+            }
+            this._DatabasePassword = dbp;
+        }
+
+        /// <summary>
+        /// Opens the encrypted database in Documents/Brivevio with the database password, once.
+        /// </summary>
+        public void InstantiateNew()
+        {
+            string dbFileName = Path.Combine(GetBrivevioPath, "BrivevioAdmin.db3");
+            if (this._Database is not null || !File.Exists(dbFileName)) return;
+
+            using (_SemaphoreSlim_DbLock.Lock())
+            {
+                this._Database = new DatabaseEngine(dbFileName, this.DatabasePassword);
+                this._Database.dbStatusMessageChanged += (sender, e) => OnDbStatusMessageChanged?.Invoke(sender, e);
+            }
+        }
+
+        public Task LoadDefaultSettings() => this.LoadSettings();
+
+        /// <summary>
+        /// Makes the member who passed the area login the logged-on user, as the last entry of the
+        /// list that LoggedOnUser reads.
+        /// </summary>
+        public void AssignLoggedOnUser(MemberData member)
+        {
+            lock (this._syncLock)
+            {
+                this._LoggedOnUserList.Add(member);
+            }
+            OnLoggedOnUserChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private bool DbStartCompleted;
+
+        /// <summary>
+        /// The clients connected to this station's own delta sync, live sync and payment servers.
+        /// </summary>
+        public int DeltaSyncServerClientCount { get; private set; }
+        public int LiveSyncServerClientCount { get; private set; }
+        public int PaymentProcessorServerClientCount { get; private set; }
+
+        public bool IsApplicationShuttingDown() => this._ShutdownInitiated;
+
+        public void SyncClientStatusUpdate(string message)
+        {
+            OnDeltaSyncStatusUpdate?.Invoke(this, message);
+        }
+
+        /// <summary>
+        /// Stops the timers, the e-mail service and the message queue for good.
+        /// </summary>
+        public async Task Stop()
+        {
+            this._60SecondCycle.Cancel();
+            this._CtsEmailService.Cancel();
+            this._InternetCheck?.Dispose();
+            if (this._messageQueue is not null)
+                await this._messageQueue.Suspend(true);
+        }
+
+        /// <summary>
+        /// Shuts the sync servers down through the message queue, then stops the engine and
+        /// closes the application.
+        /// </summary>
+        public async Task ShutdownApplication()
+        {
+            this._ShutdownInitiated = true;
+            App.SetShuttingDown();
+            if (this._messageQueue is not null)
+                await this._messageQueue.ShutdownApplication();
+            await this.Stop();
+            App.ExitApplication();
+        }
+        #endregion
     }
 }

@@ -1,6 +1,4 @@
-using PrinoVex.Data;
 using PrinoVex.Database.Models;
-using PrinoVex.License;
 using Newtonsoft.Json;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
@@ -11,7 +9,6 @@ using System.Collections.Concurrent;
 using System.Drawing.Text;
 using System.Net.Mail;
 using System.Net.NetworkInformation;
-using System.Printing;
 using System.Threading.Tasks;
 
 namespace PrinoVex.Core

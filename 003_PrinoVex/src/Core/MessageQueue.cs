@@ -61,6 +61,39 @@ namespace PrinoVex.Core
         private MobileAnnounceServer _MobileAnnounceServer;
         private readonly ILogger<MessageQueue> _logger;
         private EnumMessageQueueState _state;
+        private readonly System.Collections.Concurrent.ConcurrentQueue<Message> _startupMessages = new();
+
+        public MessageQueue()
+        {
+            _logger = App.Engine.LogFactory.CreateLogger<MessageQueue>();
+        }
+
+        /// <summary>
+        /// Queues a startup call for the engine; the flag asks for it to go to the front, which
+        /// this queue does not do.
+        /// </summary>
+        public void AddMessage(Message message, bool priority)
+        {
+            _startupMessages.Enqueue(message);
+        }
+
+        /// <summary>
+        /// Takes the next startup call; an empty queue throws "queue_is_empty", which the engine
+        /// reads as the end of the queue.
+        /// </summary>
+        public Message GetMessage()
+        {
+            if (_startupMessages.TryDequeue(out Message? message)) return message;
+            throw new InvalidOperationException("queue_is_empty");
+        }
+
+        /// <summary>
+        /// Closes the communication manager's connections while it still exists.
+        /// </summary>
+        public async Task TerminateAllConnections()
+        {
+            await (_CommunicationManager?.ShutdownApplication() ?? Task.CompletedTask);
+        }
 
         /// <summary>
         /// The serverType argument is ignored here. The port type is fixed to the server this

@@ -6,6 +6,20 @@ namespace PrinoVex.Helpers
 {
     public static class TaskExtensions
     {
+        /// <summary>
+        /// Waits for the semaphore and hands back a scope that releases it when disposed.
+        /// </summary>
+        public static IDisposable Lock(this System.Threading.SemaphoreSlim semaphore)
+        {
+            semaphore.Wait();
+            return new SemaphoreScope(semaphore);
+        }
+
+        private sealed class SemaphoreScope(System.Threading.SemaphoreSlim semaphore) : IDisposable
+        {
+            public void Dispose() => semaphore.Release();
+        }
+
         public static void Forget(this Task task)
         {
             // Pending or faulted tasks are awaited so their exception is observed, never rethrown;

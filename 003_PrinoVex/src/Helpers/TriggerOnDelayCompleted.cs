@@ -6,6 +6,23 @@ namespace PrinoVex.Helpers
     {
         private readonly System.Timers.Timer _Timer;
 
+        public TriggerOnDelayCompleted() : this(1000) { }
+
+        /// <summary>
+        /// The timer fires once per start; interval is the default delay in milliseconds.
+        /// </summary>
+        public TriggerOnDelayCompleted(int interval)
+        {
+            _Timer = new System.Timers.Timer(interval) { AutoReset = false };
+            _Timer.Elapsed += (_, _) => RaiseDelayCompleted();
+        }
+
+        public void SetDelay(int interval) => Restart(interval);
+
+        public void Cancel() => Stop();
+
+        public event Action? OnDelayCompleted;
+
         public void Restart(int interval)
         {
             // Stopping first discards elapsed time so the delay restarts in full; interval is
@@ -22,6 +39,7 @@ namespace PrinoVex.Helpers
         private void RaiseDelayCompleted()
         {
             DelayCompleted?.Invoke(this, null!);
+            OnDelayCompleted?.Invoke();
         }
 
         public void Stop()

@@ -7,7 +7,15 @@ using static PrinoVex.Models.VolatileDataModel;
 
 namespace PrinoVex.Models
 {
-	public class VolatileDataModel
+	/// <summary>
+	/// The engine's view of the volatile data (Engine.GetVolatileData).
+	/// </summary>
+	public interface IVolatileData
+	{
+		bool IsLoggedIn { get; set; }
+	}
+
+	public class VolatileDataModel : IVolatileData
 	{
 		public delegate void ResumeApp(object source, EventArgs args);
 		public event ResumeApp? OnUpdate;

@@ -1,8 +1,6 @@
 using CommunityToolkit.Mvvm.DependencyInjection;
-using PrinoVex.Constants;
 using PrinoVex.Controls;
 using PrinoVex.Interfaces;
-using PrinoVex.Localization;
 using PrinoVex.Services;
 using PrinoVex.ViewModels;
 using Newtonsoft.Json.Linq;

@@ -1,9 +1,7 @@
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
 using PrinoVex.ViewsMobile;
-using PrinoVex.ViewsWindows;
 using Microsoft.Extensions.Logging;
-using AuthenticationException = PrinoVex.Models.AuthenticationException;
 
 namespace PrinoVex.Views;
 

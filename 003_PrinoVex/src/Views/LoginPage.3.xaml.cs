@@ -1,7 +1,6 @@
 using System;
 using PrinoVex.CustomControls;
 using PrinoVex.Interfaces;
-using PrinoVex.Operations;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 

@@ -1,9 +1,6 @@
 using PrinoVex.Converters;
 using PrinoVex.CustomControls;
-using PrinoVex.Extensions;
-using PrinoVex.Handlers;
 using PrinoVex.Interfaces;
-using PrinoVex.Managers;
 using PrinoVex.Services;
 using PrinoVex.ViewModels;
 

@@ -1,9 +1,7 @@
 using Camera.MAUI;
 using PrinoVex.Controls;
 using PrinoVex.CustomControls;
-using PrinoVex.Helper;
 using PrinoVex.Interfaces;
-using PrinoVex.Migrations;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.LifecycleEvents;

@@ -1,8 +1,6 @@
-using PrinoVex.Classes.Acl;
 using PrinoVex.CustomControls;
 using PrinoVex.Helpers;
 using PrinoVex.Interfaces;
-using PrinoVex.Models.Enums;
 
 namespace PrinoVex.Views;
 

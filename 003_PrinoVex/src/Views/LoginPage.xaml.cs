@@ -1,4 +1,3 @@
-using CourseLibraryMobile.Dialogs;
 using PrinoVex.Controls;
 using PrinoVex.CustomControls;
 using PrinoVex.Interfaces;

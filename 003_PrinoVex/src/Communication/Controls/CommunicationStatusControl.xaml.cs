@@ -1,14 +1,6 @@
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using PrinoVex.Core;
-using PrinoVex.Core.Data;
-using PrinoVex.Core.Data.Database.Models.Settings;
-using PrinoVex.Core.Data.Dtos;
-using PrinoVex.Core.Enums;
-using PrinoVex.Core.Models.Database.Communication;
-using PrinoVex.Core.Services;
-using PrinoVex.Core.Dtos;
-using PrinoVex.Core.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Views;
 using Microsoft.Extensions.Logging;
@@ -20,7 +12,6 @@ using Clipboard = Microsoft.Maui.ApplicationModel.DataTransfer.Clipboard;
 using View = Microsoft.Maui.Controls.View;
 
 using File = System.IO.File;
-using RectangleF = Microsoft.Maui.Graphics.RectangleF;
 
 namespace PrinoVex.Communication.Controls;
 
@@ -448,14 +439,13 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// <summary>
     /// Called when the Engine invokes the OnLiveSyncClientCountChanged event
     /// </summary>
-    private void Engine_OnLiveSyncClientCountChanged(int clientCount, string address, string id)
+    private void Engine_OnLiveSyncClientCountChanged(Engine source, EventArgs args)
     {
-        // The event's count, address and id are ignored. The engine properties are the single
-        // source for the displayed numbers.
+        // The engine properties are the single source for the displayed numbers.
         UpdateLiveSyncCounters();
     }
 
-    private void Engine_OnDeltaSyncClientCountChanged(int clientCount, string address, string id)
+    private void Engine_OnDeltaSyncClientCountChanged(Engine source, EventArgs args)
     {
         // Only the connected count is refreshed here. DeltaSyncClientDiscoveredCount is not set by
         // any handler in this control.
@@ -480,7 +470,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the LiveSync client/server is receiving data from the dedicated server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnLiveSyncReceiving()
+    private void Engine_OnLiveSyncReceiving(Engine source, EventArgs args)
     {
         // The timer is armed before the color changes, so a burst of activity events keeps the
         // light lit. The matching reset handler turns it gray 100 ms after arming.
@@ -494,7 +484,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the LiveSync client/server has finished receiving all data from the dedicated server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnLiveSyncReceiveCompleted()
+    private void Engine_OnLiveSyncReceiveCompleted(Engine source, EventArgs args)
     {
         // Completion resets the light at once without waiting for the timer. Because the color
         // change is queued, a green posted just before can still be applied after this gray.
@@ -505,7 +495,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the LiveSync client/server is sending data to the dedicated server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnLiveSyncSending()
+    private void Engine_OnLiveSyncSending(Engine source, EventArgs args)
     {
         _LiveSyncColorTimerSend.SetDelay(100);
         MainThread.BeginInvokeOnMainThread(() => LiveSyncSendingDataColor = Colors.LightGreen);
@@ -515,7 +505,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the LiveSync client/server has finished sending all data to the dedicated server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnLiveSyncSendCompleted()
+    private void Engine_OnLiveSyncSendCompleted(Engine source, EventArgs args)
     {
         MainThread.BeginInvokeOnMainThread(() => LiveSyncSendingDataColor = Colors.Gray);
     }
@@ -523,16 +513,17 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
 
     /// <summary>
     /// This is async void for the event signature. The restart question is asked every time the
-    /// allowed client count changes. The restartRequired argument is not consulted.
+    /// engine reports a changed role.
     /// </summary>
-    private async void Engine_OnRolesChanged(int clients, bool restartRequired)
+    private async void Engine_OnRolesChanged(Engine source, EventArgs args)
     {
+        int clients = source.TotalDiscoveredClientCount;
         string message =
             $"Het aantal Remote Clients waarmee deze server verbonden mag zijn is gewijzigd naar {clients}.\r\n\r\nWilt je de applicatie opnieuw opstarten?";
-        MessageBoxResult result = await Tools.MessageBoxShowYesNo(message, "Information");
+        bool result = await App.Page.DisplayAlertAsync("Information", message, "Ja", "Nee");
         // Only an explicit Yes shuts the application down. Any other result leaves it running with
         // the new count.
-        if (result == MessageBoxResult.Yes) await App.Engine.ShutdownApplication();
+        if (result) await App.Engine.ShutdownApplication();
     }
     
     
@@ -556,7 +547,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
         PaymentProcessorConnectedCount = App.Engine.PaymentProcessorConnectedClientCount;
     }
 
-    private void Engine_OnPaymentProcessorClientCountChanged(int clientCount, string address, string id)
+    private void Engine_OnPaymentProcessorClientCountChanged(Engine source, EventArgs args)
     {
         UpdatePaymentProcessorCount();
     }
@@ -576,7 +567,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the DeltaSync client/server is receiving data from the dedicated server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnDeltaSyncReceiving()
+    private void Engine_OnDeltaSyncReceiving(Engine source, EventArgs args)
     {
         _DeltaSyncColorTimerReceive.SetDelay(100);
         MainThread.BeginInvokeOnMainThread(() => DeltaSyncReceivingDataColor = Colors.LightGreen);
@@ -586,7 +577,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the DeltaSync client/server has finished receiving all data from the dedicated server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnDeltaSyncReceiveCompleted()
+    private void Engine_OnDeltaSyncReceiveCompleted(Engine source, EventArgs args)
     {
         MainThread.BeginInvokeOnMainThread(() => DeltaSyncReceivingDataColor = Colors.Gray);
     }
@@ -595,7 +586,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the DeltaSync client/server is sending data to the dedicated server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnDeltaSyncSending()
+    private void Engine_OnDeltaSyncSending(Engine source, EventArgs args)
     {
         _DeltaSyncColorTimerSend.SetDelay(100);
         MainThread.BeginInvokeOnMainThread(() => DeltaSyncSendingDataColor = Colors.LightGreen);
@@ -605,7 +596,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the DeltaSync client/server has finished sending all data to the dedicated server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnDeltaSyncSendCompleted()
+    private void Engine_OnDeltaSyncSendCompleted(Engine source, EventArgs args)
     {
         MainThread.BeginInvokeOnMainThread(() => DeltaSyncSendingDataColor = Colors.Gray);
     }
@@ -619,7 +610,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the PaymentProcessor is receiving data.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnPaymentProcessorReceivingData()
+    private void Engine_OnPaymentProcessorReceivingData(Engine source, EventArgs args)
     {
         // Payment activity uses yellow instead of the sync green, so it can be told apart from
         // sync traffic.
@@ -631,7 +622,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the PaymentProcessor has finished receiving all data.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnPaymentProcessorReceiveCompleted()
+    private void Engine_OnPaymentProcessorReceiveCompleted(Engine source, EventArgs args)
     {
         MainThread.BeginInvokeOnMainThread(() => PaymentProcessorActivityColor = Colors.Gray);
     }
@@ -640,7 +631,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the PaymentProcessor is sending data.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnPaymentProcessorSendingData()
+    private void Engine_OnPaymentProcessorSendingData(Engine source, EventArgs args)
     {
         _PaymentProcessorColorTimerReceive.SetDelay(100);
         MainThread.BeginInvokeOnMainThread(() => PaymentProcessorActivityColor = Colors.Yellow);
@@ -650,7 +641,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the PaymentProcessor has finished sending all data.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnPaymentProcessorSendCompleted()
+    private void Engine_OnPaymentProcessorSendCompleted(Engine source, EventArgs args)
     {
         MainThread.BeginInvokeOnMainThread(() => PaymentProcessorActivityColor = Colors.Gray);
     }
@@ -663,7 +654,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the database service is receiving data from the database server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnDatabaseReceivingData()
+    private void Engine_OnDatabaseReceivingData(Engine source, EventArgs args)
     {
         _DatabaseColorTimerReceive.SetDelay(100);
         // Database receive shows light blue and database send shows yellow, on one shared light.
@@ -675,7 +666,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the database service has finished receiving all data from the database server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnDatabaseReceiveCompleted()
+    private void Engine_OnDatabaseReceiveCompleted(Engine source, EventArgs args)
     {
         MainThread.BeginInvokeOnMainThread(() => DatabaseActivityColor = Colors.Gray);
     }
@@ -684,7 +675,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the database service is sending data to the database server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnDatabaseSendingData()
+    private void Engine_OnDatabaseSendingData(Engine source, EventArgs args)
     {
         _DatabaseColorTimerReceive.SetDelay(100);
         MainThread.BeginInvokeOnMainThread(() => DatabaseActivityColor = Colors.Yellow);
@@ -694,7 +685,7 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     /// Called when the database service has finished sending all data to the database server.
     /// Updates the activity indicator on the UI
     /// </summary>
-    private void Engine_OnDatabaseSendCompleted()
+    private void Engine_OnDatabaseSendCompleted(Engine source, EventArgs args)
     {
         MainThread.BeginInvokeOnMainThread(() => DatabaseActivityColor = Colors.Gray);
     }
@@ -703,25 +694,24 @@ public partial class CommunicationStatusControl : ContentView, IDisposable
     #endregion Database event handlers
 
     /// <summary>
-    /// The count argument is ignored and the engine property is read instead. This matches the
-    /// other count handlers.
+    /// The engine property is read, as in the other count handlers.
     /// </summary>
-    private void Engine_OnTotalDiscoveredClientCountChanged(int count)
+    private void Engine_OnTotalDiscoveredClientCountChanged(Engine source, EventArgs args)
     {
         DiscoveredClientCount = App.Engine.TotalDiscoveredClientCount;
     }
 
-    private void Engine_OnDeltaSyncServerClientCountChanged(int count)
+    private void Engine_OnDeltaSyncServerClientCountChanged(Engine source, EventArgs args)
     {
         DeltaSyncServerClientCount = App.Engine.DeltaSyncServerClientCount;
     }
 
-    private void Engine_OnLiveSyncServerClientCountChanged(int count)
+    private void Engine_OnLiveSyncServerClientCountChanged(Engine source, EventArgs args)
     {
         LiveSyncServerClientCount = App.Engine.LiveSyncServerClientCount;
     }
 
-    private void Engine_OnPaymentProcessorServerClientCountChanged(int count)
+    private void Engine_OnPaymentProcessorServerClientCountChanged(Engine source, EventArgs args)
     {
         PaymentProcessorServerClientCount = App.Engine.PaymentProcessorServerClientCount;
     }
