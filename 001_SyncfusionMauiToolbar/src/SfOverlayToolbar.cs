@@ -4,7 +4,8 @@ using Syncfusion.Maui.Core;
 using Syncfusion.Maui.Core.Internals;
 using Syncfusion.Maui.Graphics.Internals;
 using Syncfusion.Maui.Popup;
-using static Microsoft.Maui.Controls.LayoutExtensions;
+using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
+using static Microsoft.Maui.Layouts.LayoutExtensions;
 
 namespace Syncfusion.Maui.Toolbar
 {

@@ -10,6 +10,7 @@ using Syncfusion.Maui.Core.Internals;
 using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 using LongPressEventArgs = Syncfusion.Maui.Core.Internals.LongPressEventArgs;
 using PointerDeviceType = Syncfusion.Maui.Core.Internals.PointerDeviceType;
+using ILayout = Microsoft.Maui.ILayout;
 
 namespace Syncfusion.Maui.Toolbar
 {
@@ -42,6 +43,7 @@ IsRTL = toolbar.IsRTL;
 AddChildren();
 toolbarTooltip = new ToolbarTooltip(this.toolbar);
 DrawingOrder = DrawingOrder.BelowContent;
+UpdateGroupingState(toolbar.EnableLiquidGlassEffect);
 }
 
 /// <summary>
@@ -79,7 +81,7 @@ if (toolbar == null)
 return;
 
 SfToolbarItem? toolbarItem = ToolbarHelper.GetSelectedToolbarItem(e.TouchPoint, toolbar, view, false);
-ToolbarItemPointerActions action = e.Action;
+ToolbarItemPointerActions action = (ToolbarItemPointerActions)e.Action;
 View? currentItemView = ToolbarHelper.GetView(toolbarItem);
 
 // A disabled item under the pointer clears tooltip and hover state and ends handling, so no press,
@@ -306,8 +308,8 @@ UpdateGroupingState(toolbar.EnableLiquidGlassEffect);
 }
 
 // In multi-row mode the caller inserts the children itself; adding them here would insert them
-// twice.
-if (!isMultiRow)
+// twice. A change of grouping state has added them already.
+if (!isMultiRow && Children.Count == 0)
 {
 AddChildren();
 }
@@ -816,7 +818,18 @@ return contentSize;
 /// <returns>The content size.</returns>
 protected override Size ArrangeContent(Rect bounds)
 {
+if (IsGroupingEnabled)
+{
+ArrangeGroupedItems(bounds);
+}
+else
+{
 ArrangeToolbarItems(bounds);
+}
+if (toolbar?.CornerRadius > 0)
+{
+ClipToolbar(new RectF(0, 0, (float)bounds.Width, (float)bounds.Height));
+}
 return bounds.Size;
 }
 
@@ -1189,6 +1202,55 @@ ToolbarHelper.AddLayoutChildren(toolbar.CenterItems, toolbar, null, this);
 if (toolbar.TrailingItems != null)
 {
 ToolbarHelper.AddLayoutChildren(toolbar.TrailingItems, toolbar, null, this);
+}
+
+if (IsGroupingEnabled)
+{
+AddGroupLayouts();
+}
+}
+
+/// <summary>
+/// Grouped mode: each section's items are split at their separators into groups, each item view
+/// moves into its group, and the separators themselves give way to a wider gap between groups.
+/// </summary>
+private void AddGroupLayouts()
+{
+if (toolbar?.ToolbarItems == null)
+{
+return;
+}
+double itemSpacing = Math.Max(0, toolbar.ItemSpacing);
+int sequenceIndex = 0;
+foreach (var section in OrderItemsByAlignment(toolbar.ToolbarItems).GroupBy(GetItemAlignment))
+{
+    var groups = BuildGroups(section.ToList()).ToList();
+    for (int index = 0; index < groups.Count; index++)
+    {
+        var (items, separator) = groups[index];
+        // A separator between two groups keeps the room it takes in the plain layout: its
+        // thickness with the spacing on both sides.
+        double gap = separator != null && index < groups.Count - 1 ? 2 * itemSpacing + separator.StrokeThickness : double.NaN;
+        var group = new ToolbarGroupLayout(this, toolbar, items, sequenceIndex++, gap);
+        groupLayouts.Add(group);
+        base.Children.Add(group);
+        if (!double.IsNaN(gap))
+        {
+            groupedSeparatorWidth += gap - itemSpacing;
+        }
+        foreach (var item in items)
+        {
+            itemGroupMapping[item] = group;
+            AddToolbarView(item, GetItemView(item));
+        }
+    }
+    foreach (var separator in section.OfType<SeparatorToolbarItem>())
+    {
+        if (separator.DefaultView != null)
+        {
+            base.Children.Remove(separator.DefaultView);
+        }
+    }
 }
 }
 

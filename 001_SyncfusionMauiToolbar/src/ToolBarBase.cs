@@ -808,9 +808,9 @@ namespace Syncfusion.Maui.Toolbar
         /// <summary>
         /// Arranges the Back Icon and content area within the toolbar bounds based on the orientation.
         /// </summary>
-        internal void ArrangeBackIconAndContent(Graphics.Rect bounds, bool isHorizontal)
+        internal void ArrangeBackIconAndContent(Microsoft.Maui.Graphics.Rect bounds, bool isHorizontal)
         {
-            Graphics.Rect childBounds;
+            Microsoft.Maui.Graphics.Rect childBounds;
             double x, y, width, height;
             OverlayToolbarBackIconPosition backIconAlignment = OverlayToolbarBackIconPosition.Start;
 
@@ -843,7 +843,7 @@ namespace Syncfusion.Maui.Toolbar
                         y = backIconAlignment == OverlayToolbarBackIconPosition.Start ? bounds.Y : (bounds.Height - height);
                     }
 
-                    childBounds = new Graphics.Rect(x, y, width, height);
+                    childBounds = new Microsoft.Maui.Graphics.Rect(x, y, width, height);
                 }
                 else if (child is SfInteractiveScrollView || child is SfToolbarLayout)
                 {
@@ -870,7 +870,7 @@ namespace Syncfusion.Maui.Toolbar
                         height = bounds.Height - BackButtonSize - dividedLineStrokeThickness;
                     }
 
-                    childBounds = new Graphics.Rect(x, y, width, height);
+                    childBounds = new Microsoft.Maui.Graphics.Rect(x, y, width, height);
                 }
                 else if (child is SfOverlayToolbar)
                 {
@@ -889,7 +889,7 @@ namespace Syncfusion.Maui.Toolbar
                         width = bounds.Width;
                         height = bounds.Height;
                     }
-                    childBounds = new Graphics.Rect(x, y, width, height);
+                    childBounds = new Microsoft.Maui.Graphics.Rect(x, y, width, height);
                 }
                 else
                 {
@@ -1165,10 +1165,10 @@ namespace Syncfusion.Maui.Toolbar
             });
         }
 
-        private void InitializeToolbarLayout()
+        internal void InitializeToolbarLayout()
         {
             ToolbarLayout = new SfToolbarLayout(this);
-            LayoutOptions? options = ToolbarHelper.GetLayoutOptions(ToolbarItemAlignment.Center);
+            LayoutOptions options = ToolbarHelper.GetLayoutOptions(ToolbarItemAlignment.Center);
             // Only a horizontal SfToolbar parent gets horizontal centering. Any other parent,
             // including none, gets the vertical arrangement.
             if (Parent is SfToolbar toolbar && toolbar.Orientation == ToolbarOrientation.Horizontal)

@@ -46,7 +46,9 @@ namespace Syncfusion.Maui.Core.Internals
     public enum SfIcon
     {
         Back,
+        Forward,
         Close,
+        More,
     }
 
     /// <summary>Shows one built-in icon with an optional caption.</summary>

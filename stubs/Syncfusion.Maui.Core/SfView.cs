@@ -18,6 +18,10 @@ namespace Syncfusion.Maui.Core
     /// </summary>
     public class SfView : Layout
     {
+        private IList<View>? children;
+
+        /// <summary>The child views, as views (the layout's own list holds them).</summary>
+        public new IList<View> Children => children ??= new ViewList(this);
         /// <summary>Whether the view's drawing is painted above or below its children.</summary>
         public DrawingOrder DrawingOrder { get; set; } = DrawingOrder.AboveContent;
 
@@ -84,6 +88,35 @@ namespace Syncfusion.Maui.Core
             Frame = this.ComputeFrame(bounds);
             CrossPlatformArrange(new Rect(0, 0, Frame.Width, Frame.Height));
             return Frame.Size;
+        }
+
+        private sealed class ViewList(Layout layout) : IList<View>
+        {
+            public int Count => layout.Count;
+
+            public bool IsReadOnly => false;
+
+            public View this[int index] { get => (View)layout[index]; set => layout[index] = value; }
+
+            public int IndexOf(View item) => layout.IndexOf(item);
+
+            public void Insert(int index, View item) => layout.Insert(index, item);
+
+            public void RemoveAt(int index) => layout.RemoveAt(index);
+
+            public void Add(View item) => layout.Add(item);
+
+            public void Clear() => layout.Clear();
+
+            public bool Contains(View item) => layout.Contains(item);
+
+            public void CopyTo(View[] array, int arrayIndex) => layout.Cast<View>().ToArray().CopyTo(array, arrayIndex);
+
+            public bool Remove(View item) => layout.Remove(item);
+
+            public IEnumerator<View> GetEnumerator() => layout.Cast<View>().GetEnumerator();
+
+            System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
         private sealed class ContentLayoutManager : LayoutManager
