@@ -98,7 +98,11 @@ internal static class UiTestPlatform
 
         public bool IsRunning { get; private set; }
 
-        public event EventHandler? Tick;
+        public event EventHandler? Tick
+        {
+            add { }
+            remove { }
+        }
 
         public void Start() => IsRunning = true;
 
