@@ -124,39 +124,39 @@ namespace Syncfusion.Maui.Toolbar
             => Content?.Measure(widthConstraint, heightConstraint) ?? Size.Zero;
     }
 
-    /// <summary>A separator's line, across the toolbar.</summary>
-    internal class SeparatorView : SfView
+    /// <summary>A separator's line, across the toolbar, in the separator's stroke and thickness.</summary>
+    internal class SeparatorView : Syncfusion.Maui.Core.Internals.SeparatorView
     {
         private SeparatorToolbarItem? item;
 
         internal SeparatorView(SeparatorToolbarItem item, IToolbarView toolbar, bool isDefaultView)
+            : base(toolbar.Orientation == ToolbarOrientation.Horizontal)
         {
             this.item = item;
             Toolbar = toolbar;
-            DrawingOrder = DrawingOrder.BelowContent;
+            Color = item.Stroke;
+            item.PropertyChanged += OnItemPropertyChanged;
         }
 
         internal IToolbarView? Toolbar { get; private set; }
 
+        protected override double Thickness => item?.StrokeThickness ?? 1;
+
         internal void Dispose()
         {
+            if (item != null)
+                item.PropertyChanged -= OnItemPropertyChanged;
             item = null;
             Toolbar = null;
         }
 
-        protected override Size MeasureContent(double widthConstraint, double heightConstraint)
+        private void OnItemPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            double thickness = item?.StrokeThickness ?? 1;
-            bool horizontal = Toolbar?.Orientation != ToolbarOrientation.Vertical;
-            return horizontal
-                ? new Size(thickness, double.IsFinite(heightConstraint) ? heightConstraint : 0)
-                : new Size(double.IsFinite(widthConstraint) ? widthConstraint : 0, thickness);
-        }
-
-        protected override void OnDraw(ICanvas canvas, RectF dirtyRect)
-        {
-            canvas.FillColor = item?.Stroke ?? Colors.Gray;
-            canvas.FillRectangle(dirtyRect);
+            if (e.PropertyName == SeparatorToolbarItem.StrokeProperty.PropertyName && item != null)
+            {
+                Color = item.Stroke;
+                InvalidateDrawable();
+            }
         }
     }
 

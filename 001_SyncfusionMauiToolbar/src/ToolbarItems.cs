@@ -79,7 +79,7 @@ namespace Syncfusion.Maui.Toolbar
     public class SeparatorToolbarItem : BaseToolbarItem
     {
         public static readonly BindableProperty StrokeProperty =
-            BindableProperty.Create(nameof(Stroke), typeof(Color), typeof(SeparatorToolbarItem), Color.FromArgb("#CAC4D0"), propertyChanged: (b, o, n) => ((SeparatorToolbarItem)b).DefaultView?.InvalidateDrawable());
+            BindableProperty.Create(nameof(Stroke), typeof(Color), typeof(SeparatorToolbarItem), Color.FromArgb("#CAC4D0"));
 
         public static readonly BindableProperty StrokeThicknessProperty =
             BindableProperty.Create(nameof(StrokeThickness), typeof(double), typeof(SeparatorToolbarItem), 1.0, propertyChanged: OnStrokeThicknessChanged);

@@ -86,6 +86,34 @@ namespace Syncfusion.Maui.Core.Internals
         public double ScrollY { get; }
     }
 
+    /// <summary>A thin line: vertical (across a row) or horizontal (across a column).</summary>
+    public class SeparatorView : SfView
+    {
+        public SeparatorView(bool isVertical)
+        {
+            IsVertical = isVertical;
+            DrawingOrder = DrawingOrder.BelowContent;
+        }
+
+        public bool IsVertical { get; set; }
+
+        public Color Color { get; set; } = Color.FromArgb("#CAC4D0");
+
+        /// <summary>The line's thickness.</summary>
+        protected virtual double Thickness => 1;
+
+        protected override Size MeasureContent(double widthConstraint, double heightConstraint)
+            => IsVertical
+                ? new Size(Thickness, double.IsFinite(heightConstraint) ? heightConstraint : 0)
+                : new Size(double.IsFinite(widthConstraint) ? widthConstraint : 0, Thickness);
+
+        protected override void OnDraw(ICanvas canvas, RectF dirtyRect)
+        {
+            canvas.FillColor = Color;
+            canvas.FillRectangle(dirtyRect);
+        }
+    }
+
     /// <summary>Shows its content at its own size, shifted by the scroll offsets.</summary>
     public class SfInteractiveScrollView : SfContentView
     {

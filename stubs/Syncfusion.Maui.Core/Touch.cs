@@ -1,6 +1,6 @@
 // Stand-in for Syncfusion.Maui.Core (not served here): touch and gesture listeners. A view keeps
 // the listeners registered on it; the platform's part (or a test) hands pointer events to them
-// through RaiseTouch and RaiseLongPress.
+// through RaiseTouch, RaiseLongPress and RaiseDoubleTap.
 using System.Runtime.CompilerServices;
 
 namespace Syncfusion.Maui.Core.Internals
@@ -51,6 +51,35 @@ namespace Syncfusion.Maui.Core.Internals
         public Point TouchPoint { get; }
     }
 
+    public class TapEventArgs
+    {
+        public TapEventArgs(Point tapPoint, int noOfTaps)
+        {
+            TapPoint = tapPoint;
+            NoOfTaps = noOfTaps;
+        }
+
+        public Point TapPoint { get; }
+
+        public int NoOfTaps { get; }
+    }
+
+    public enum KeyboardKey
+    {
+        None,
+        Control,
+        CommandSquareImage,
+    }
+
+    public class KeyEventArgs
+    {
+        public KeyEventArgs(KeyboardKey key) => Key = key;
+
+        public KeyboardKey Key { get; }
+
+        public bool Handled { get; set; }
+    }
+
     public interface ITouchListener
     {
         void OnTouch(PointerEventArgs e);
@@ -63,6 +92,11 @@ namespace Syncfusion.Maui.Core.Internals
     public interface ILongPressGestureListener : IGestureListener
     {
         void OnLongPress(LongPressEventArgs e);
+    }
+
+    public interface IDoubleTapGestureListener : IGestureListener
+    {
+        void OnDoubleTap(TapEventArgs e);
     }
 
     public static class TouchListenerExtensions
@@ -116,6 +150,14 @@ namespace Syncfusion.Maui.Core.Internals
             if (GestureListeners.TryGetValue(view, out var listeners))
                 foreach (var listener in listeners.OfType<ILongPressGestureListener>().ToList())
                     listener.OnLongPress(e);
+        }
+
+        /// <summary>The platform's part: hands a double tap on the view to its double-tap listeners.</summary>
+        public static void RaiseDoubleTap(this IView view, TapEventArgs e)
+        {
+            if (GestureListeners.TryGetValue(view, out var listeners))
+                foreach (var listener in listeners.OfType<IDoubleTapGestureListener>().ToList())
+                    listener.OnDoubleTap(e);
         }
     }
 }
