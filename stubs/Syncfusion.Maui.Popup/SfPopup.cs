@@ -18,6 +18,11 @@ namespace Syncfusion.Maui.Popup
         AlignBottomRight,
     }
 
+    /// <summary>Event data of a change of the popup's visibility (the app names the type).</summary>
+    public class VisibilityChangedEventArgs : EventArgs
+    {
+    }
+
     public class PopupStyle
     {
         public double CornerRadius { get; set; } = 4;

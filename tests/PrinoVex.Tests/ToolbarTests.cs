@@ -53,6 +53,31 @@ public class ToolbarTests
     }
 
     [Fact]
+    public void SelectionModes_SingleDeselectClearsOnASecondTap_MultipleTogglesEachItem()
+    {
+        var bold = new SfToolbarItem { Text = "Bold" };
+        var italic = new SfToolbarItem { Text = "Italic" };
+        var single = Toolbar(400, t => t.SelectionMode = ToolbarSelectionMode.SingleDeselect, bold, italic);
+        Tap(bold);
+        Assert.Same(bold, single.SelectedItem);
+        Tap(bold);
+        Assert.Null(single.SelectedItem);
+
+        var underline = new SfToolbarItem { Text = "Underline" };
+        var strike = new SfToolbarItem { Text = "Strike" };
+        var multiple = Toolbar(400, t => t.SelectionMode = ToolbarSelectionMode.Multiple, underline, strike);
+        IList<SfToolbarItem>? selected = null;
+        multiple.SelectionChanged += (s, e) => selected = e.NewToolbarItems;
+        Tap(underline);
+        Tap(strike);
+        Assert.Equal([underline, strike], multiple.SelectedItems);
+        Assert.Equal([underline, strike], selected);
+        Tap(underline);
+        Assert.Equal([strike], multiple.SelectedItems);
+        Assert.Equal([strike], selected);
+    }
+
+    [Fact]
     public void ExtendedMode_KeepsRoomForTheExtendIconExceptForTheLastItem_AndMovesTheRestToTheExtendedRow()
     {
         // Items are 54.5 wide; with the padding of 20 and spacing 16 the third ends at 215.5.
