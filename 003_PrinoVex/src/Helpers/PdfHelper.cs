@@ -1,7 +1,9 @@
 using System.Reflection;
 using System.Security.Cryptography;
 using Microsoft.Extensions.Logging;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.Maui.Storage;
+using PrinoVex.Models;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Parsing;
@@ -16,9 +18,9 @@ public class PdfHelper
 {
     public async Task<float> PrintFooter(PdfDocument pdfDocument, float yOffset)
     {
-        // The footer takes the bounds of the bottom template, and it is only applied once it is
-        // assigned back at the end.
-        PdfPageTemplateElement footer = new(pdfDocument.Template.Bottom.Bounds);
+        // The footer takes the bounds of the bottom template (two 12-point lines across the page
+        // when the document has none yet), and it is only applied once it is assigned back at the end.
+        PdfPageTemplateElement footer = new(pdfDocument.Template.Bottom?.Bounds ?? new RectangleF(0, 0, pdfDocument.Pages[0].GetClientSize().Width, 24));
         PdfGraphics footerGraphics = footer.Graphics;
         PdfStringFormat centerFormat = new()
         {
@@ -331,7 +333,7 @@ public class PdfHelper
         return textElement.Font.MeasureString(text);
     }
 
-    public SizeF PrintData(PdfPage pdfPage, ref float yOffset, string text, float x, float fontSize = 10, PdfBrush? brush = null, bool newLine = true, bool bold = false)
+    public SizeF PrintData(PdfPage pdfPage, ref float yOffset, string text, float x, float fontSize = 10, PdfBrush? brush = null, bool newLine = true, bool bold = false, bool underline = false)
     {
         // A null brush means black.
         if (brush == null) brush = PdfBrushes.Black;
@@ -347,7 +349,7 @@ public class PdfHelper
         };
 
         PdfTextElement element = new() { StringFormat = normalStringFormat, Text = text, Brush = brush };
-        element.Font = bold ? GetFontBold(fontSize) : GetFont(fontSize);
+        element.Font = GetFont(fontSize, (bold ? PdfFontStyle.Bold : PdfFontStyle.Regular) | (underline ? PdfFontStyle.Underline : PdfFontStyle.Regular));
         RectangleF resultBound = element.Draw(pdfPage,
             new RectangleF(new PointF(x, yOffset), pdfPage.Graphics.ClientSize), layoutFormat).Bounds;
         int height = Convert.ToInt32(Math.Round(resultBound.Bottom - yOffset));
@@ -368,6 +370,62 @@ public class PdfHelper
     public SizeF EmptyLine(PdfPage page, ref float yOffset, int size = 10)
     {
         return NormalTextRow(page, ref yOffset, " ", true, false, size);
+    }
+
+    /// <summary>
+    /// A centred bold header line; returns the offset below it.
+    /// </summary>
+    public float HeaderTextRowCentered(PdfPage page, ref float yOffset, string text)
+    {
+        CenterTextRow(page, ref yOffset, text, true, true, 13);
+        return yOffset;
+    }
+
+    /// <summary>
+    /// Column cells are written left to right on one line, each at the running x and the given
+    /// width; the cell that reaches the right edge of the page ends the line.
+    /// </summary>
+    private float _columnX;
+
+    public void BoldTextRow(PdfPage page, ref float yOffset, string text, ref float width) => ColumnCell(page, ref yOffset, text, width, true);
+
+    public void RegularTextRow(PdfPage page, ref float yOffset, string text, ref float width) => ColumnCell(page, ref yOffset, text, width, false);
+
+    private void ColumnCell(PdfPage page, ref float yOffset, string text, float width, bool bold)
+    {
+        PrintData(page, ref yOffset, text ?? string.Empty, _columnX, 10, null, false, bold);
+        _columnX += width;
+        if (_columnX + 10.5f < page.GetClientSize().Width) return;
+        _columnX = 0;
+        yOffset += GetFont(10).Height;
+    }
+
+    /// <summary>
+    /// The member's name, number and address, and a line to sign on; returns the offset below it.
+    /// </summary>
+    public async Task<float> SignatureMemberDetails(PdfDocument pdfDocument, float yOffset, PdfSection pdfSection, PdfPage pdfPage, MemberData member)
+    {
+        LabelValueRow(pdfPage, ref yOffset, "Naam:", member?.FullName);
+        LabelValueRow(pdfPage, ref yOffset, "Lidnummer:", member?.Lid_nr.ToString());
+        LabelValueRow(pdfPage, ref yOffset, "Adres:", member?.Adres + " " + member?.PC + " " + member?.Woonplaats);
+        LabelValueRow(pdfPage, ref yOffset, "Datum:", DateTime.Now.ToString("dd-MM-yyyy HH:mm"));
+        EmptyRow(pdfPage, ref yOffset);
+        LabelValueRow(pdfPage, ref yOffset, "Handtekening:", "____________________________________");
+        EmptyRow(pdfPage, ref yOffset);
+        return yOffset;
+    }
+
+    /// <summary>
+    /// The weapon's club number, make, model, calibre and registration; returns the offset below it.
+    /// </summary>
+    public async Task<float> WeaponDetails(PdfDocument pdfDocument, float yOffset, PdfSection pdfSection, PdfPage pdfPage, WeaponsModel weapon)
+    {
+        LabelValueRow(pdfPage, ref yOffset, "Clubnummer:", weapon?.WeaponClubNumber.ToString());
+        LabelValueRow(pdfPage, ref yOffset, "Merk en model:", weapon?.WeaponVendor + " " + weapon?.WeaponModel);
+        LabelValueRow(pdfPage, ref yOffset, "Kaliber:", weapon?.CaliberName);
+        LabelValueRow(pdfPage, ref yOffset, "Registratie:", weapon?.WeaponRegistration);
+        EmptyRow(pdfPage, ref yOffset);
+        return yOffset;
     }
 
     public static void PrintLines(PdfPage page, ref float yOffset)

@@ -56,7 +56,7 @@ internal class CanteenChecklistReport
     /// </summary>
     private SizeF AddChecklistItem(PdfPage page, ref float yOffset, DateTime datum, string itemText, List<CheckBoxCanteenDetails> checkboxStates, bool check)
     {
-        Syncfusion.Drawing.SizeF checkboxSize = _PdfHelper.NormalTextRow(page, ref yOffset, 10, itemText, bold: true, underline: true);
+        Syncfusion.Drawing.SizeF checkboxSize = _PdfHelper.PrintData(page, ref yOffset, itemText, 10, bold: true, underline: true);
         yOffset += 10;
         // De breedte is nu bepaalt door de lengte van de naam van de
         // langste categorie.
@@ -121,9 +121,9 @@ internal class CanteenChecklistReport
 
     async Task<float> Signature(PdfPage page, float yOffset, DateTime date)
     {
-        _PdfHelper.HeaderTextRow(page, ref yOffset, "Paraaf Verkoper van Dienst", page.GetClientSize().Width - 250);
+        PdfHelper.DrawHeader(page, "Paraaf Verkoper van Dienst", page.GetClientSize().Width - 250, ref yOffset);
         yOffset += 40;
-        _PdfHelper.HeaderTextRow(page, ref yOffset, "__________________________", page.GetClientSize().Width - 250);
+        PdfHelper.DrawHeader(page, "__________________________", page.GetClientSize().Width - 250, ref yOffset);
         return yOffset;
     }
 

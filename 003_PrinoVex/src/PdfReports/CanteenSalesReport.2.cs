@@ -142,18 +142,18 @@ namespace PrinoVex.PdfReports
             }
 
             // The spacer's 10 is passed through to the helper; its unit is not defined here.
-            _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+            _PdfHelper.EmptyRow(page, ref yOffset, 10);
             // The initials line is written on the current page only when the spacer left the page
             // count unchanged.
             if (nrOfPages == document.Pages.Count)
             {
-                _PdfHelper.RightAllignedNormalRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
+                _PdfHelper.RightTextRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
             }
             else
             {
                 page = document.Pages.Add();
                 yOffset = 0;
-                _PdfHelper.RightAllignedNormalRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
+                _PdfHelper.RightTextRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
             }
 
             // The offset refers to whichever page is last in the document.

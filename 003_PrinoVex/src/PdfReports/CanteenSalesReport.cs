@@ -137,7 +137,7 @@ namespace PrinoVex.PdfReports
                 yOffset = 0;
             }
 
-            _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+            _PdfHelper.EmptyRow(page, ref yOffset, 10);
             if (numberOfPages != document.Pages.Count)
             {
                 page = document.Pages[document.Pages.Count - 1];
@@ -149,7 +149,7 @@ namespace PrinoVex.PdfReports
             // page. It is placed last so that it closes the report.
             temp = new PdfDocument();
             tempPage = temp.Pages.Add();
-            _PdfHelper.RightAllignedNormalRow(tempPage, ref height, "Paraaf Bestuurslid van Dienst");
+            _PdfHelper.RightTextRow(tempPage, ref height, "Paraaf Bestuurslid van Dienst");
             temp.Close();
             pageSize = page.GetClientSize();
             pagedHeight = pageSize.Height;
@@ -159,7 +159,7 @@ namespace PrinoVex.PdfReports
                 page = document.Pages.Add();
                 yOffset = 0;
             }
-            _PdfHelper.RightAllignedNormalRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
+            _PdfHelper.RightTextRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
 
             return yOffset;
         }
@@ -198,7 +198,7 @@ namespace PrinoVex.PdfReports
             // The amount to put in the safe is the negated sum of cash corrections only; other
             // payment types are left out. For example, cash corrections of −50 and −20 give
             // "70.00". "F2" formats using the current culture.
-            _PdfHelper.RightAllignedNormalRow(page, ref result, ((decimal)(rows.Where(x => x.Correction.PaymentType == EnumPaymentType.cash).Sum(x => x.Correction.Amount) * -1)).ToString("F2"));
+            _PdfHelper.RightTextRow(page, ref result, ((decimal)(rows.Where(x => x.Correction.PaymentType == EnumPaymentType.cash).Sum(x => x.Correction.Amount) * -1)).ToString("F2"));
             return result;
         }
 
@@ -511,7 +511,7 @@ namespace PrinoVex.PdfReports
             SizeF textSize1 = font.MeasureString(pageNumber);
             float offset = page.Graphics.ClientSize.Width - (2 * textSize1.Width) - 24;
 
-            _PdfHelper.RightAllignedNormalRow(page, ref yOffset, pageNumber);
+            _PdfHelper.RightTextRow(page, ref yOffset, pageNumber);
         }
 
         public async Task AddCashinfo(PdfPageBase page, RectangleF boundsF, float yOffset, DateTime date)

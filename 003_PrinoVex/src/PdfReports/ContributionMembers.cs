@@ -42,7 +42,7 @@ namespace PrinoVex.PdfReports
         pdfPage = section.Pages.Add();
 
         var graphics = pdfPage.Graphics;
-        pdfHelper.EncryptPDF(document);
+        pdfHelper.ProtectDocument(document);
 
         PdfFont normalFont = new PdfStandardFont(PdfFontFamily.Helvetica, 20f);
         PdfFont underlinedFont = new PdfStandardFont(PdfFontFamily.Helvetica, 30f, PdfFontStyle.Bold | PdfFontStyle.Underline);
@@ -52,7 +52,7 @@ namespace PrinoVex.PdfReports
         y = 0;
         // The header sets the starting y; every later row reads and advances y by reference, so
         // rows must stay in drawing order.
-        pdfHelper.AddHeaderImageContribution(document, ref y, section);
+        PdfHelper.PrintContributionHeader(document, section, ref y);
 
         string fullname = string.Empty;
 
@@ -70,26 +70,26 @@ namespace PrinoVex.PdfReports
         pdfHelper.NormalTextRow(pdfPage, ref y, data.Roepnaam + fullname + data.Naam);
         pdfHelper.NormalTextRow(pdfPage, ref y, data.Adres);
         pdfHelper.NormalTextRow(pdfPage, ref y, data.PC + " " + data.Woonplaats);
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
-        pdfHelper.RightAllignedNormalRow(pdfPage, ref y, "Voorstad, " + DateTime.Now.ToString("dd-MM-yyyy"));
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
+        pdfHelper.RightTextRow(pdfPage, ref y, "Voorstad, " + DateTime.Now.ToString("dd-MM-yyyy"));
+        pdfHelper.EmptyRow(pdfPage, ref y);
 
         // The letter invoices the coming year, so a letter made in 2025 is headed with 2026, while
         // the payment and cancellation deadlines below use the current year.
         pdfHelper.UnderlineTextRow(pdfPage, ref y, "Onderwerp: Contributie SV “Voorbeeld” Voorstad " + (DateTime.Now.Year + 1));
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
         pdfHelper.NormalTextRow(pdfPage, ref y, "Geachte " + data.Roepnaam + fullname + data.Naam + ",");
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
         pdfHelper.NormalTextRow(pdfPage, ref y, "Hierbij ontvangt u de factuur voor de contributie van de schietvereniging voor " + (DateTime.Now.Year + 1) + ". Wij verzoeken u vriendelijk om de onderstaande informatie goed door te nemen.");
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
         pdfHelper.NormalTextRow(pdfPage, ref y, "Contributiebetaling", true, true, 10);
-        pdfHelper.BulletPointTextRow(pdfPage, ref y, "\t•\tBedrag:", "\t\t\t\t\t " + data.Contributie);
+        pdfHelper.LabelTextRow(pdfPage, ref y, "\t•\tBedrag:", "\t\t\t\t\t " + data.Contributie);
         // The due date is 1 December of the year the letter is made, not of the year being
         // invoiced.
-        pdfHelper.BulletPointTextRow(pdfPage, ref y, "\t•\tBetalen vóór:", "\t\t\t1 december " + DateTime.Now.Year);
-        pdfHelper.BulletPointTextRow(pdfPage, ref y, "\t•\tRekeningnummer:", "\t" + App.Engine.ClubSettings.BankAccountNumber + " t.n.v. " + App.Engine.ClubSettings.BankAccountName);
+        pdfHelper.LabelTextRow(pdfPage, ref y, "\t•\tBetalen vóór:", "\t\t\t1 december " + DateTime.Now.Year);
+        pdfHelper.LabelTextRow(pdfPage, ref y, "\t•\tRekeningnummer:", "\t" + App.Engine.ClubSettings.BankAccountNumber + " t.n.v. " + App.Engine.ClubSettings.BankAccountName);
 
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
 
         pdfHelper.NormalTextRow(pdfPage, ref y, "Lidmaatschap opzeggen?", true, true, 10);
 
@@ -100,25 +100,25 @@ namespace PrinoVex.PdfReports
                                                 EmailHelper.ConvertEmailListToString(membersAdminEmails.ToList()) + ") ontvangen vóór 15 november " + DateTime.Now.Year +
                                                 ". Bij te late opzegging wordt uw lidmaatschap automatisch doorgezet naar het volgende jaar (cf. HHR punt 23.10). U dient dan alsnog de contributie te voldoen.  ");
 
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
 
         pdfHelper.NormalTextRow(pdfPage, ref y, "Te laat met betalen?", true, true, 10);
         pdfHelper.NormalTextRow(pdfPage, ref y, "Indien de betaling niet op tijd is ontvangen, zijn wij genoodzaakt uw KNSA - lidmaatschap op te zeggen.U kunt zich na betaling opnieuw inschrijven, maar hier zijn extra kosten aan verbonden.");
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
 
         pdfHelper.NormalTextRow(pdfPage, ref y, "Met vriendelijke groet,");
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
 
         var treasurerName = await App.Engine.GetTreasurerName();
         pdfHelper.NormalTextRow(pdfPage, ref y, treasurerName);
         pdfHelper.NormalTextRow(pdfPage, ref y, "Penningmeester SV “Voorbeeld” Voorstad");
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
-        pdfHelper.EmptyRowNormal(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
+        pdfHelper.EmptyRow(pdfPage, ref y);
         pdfHelper.NormalTextRow(pdfPage, ref y, "Deze brief is in een geautomatiseerd proces aangemaakt en wordt derhalve niet ondertekend.");
         // The footer returns the final y, which is kept although nothing after it draws.
-        y = await pdfHelper.AddFooterContribution(document, y, section);
+        y = await pdfHelper.PrintFooter(document, y);
 
         // The file name holds the member id, the names with slashes replaced, and the current
         // year, so a second run in the same year overwrites the earlier letter.

@@ -103,18 +103,18 @@ namespace PrinoVex.PdfReports
             //===================================================
             //	Header image and title
             //===================================================
-            _PdfHelper.AddHeaderImageContribution(pdfDocument, ref yOffSet, pdfSection);
+            PdfHelper.PrintContributionHeader(pdfDocument, pdfSection, ref yOffSet);
             // This resets the offset to 20 points above the vertical middle of the first page's
             // client area, placing the title block mid-page whatever the header image used.
             yOffSet = pdfDocument.Pages[0].GetClientSize().Height / 2f - 20f;
-            _PdfHelper.CenteredTextRow(pdfPage, ref yOffSet, App.Engine.ClubSettings.Name, true, true, 30);
-            _PdfHelper.CenteredTextRow(pdfPage, ref yOffSet, "Financieel rapport - " + _FinancialYear.ToString(), true, true, 30);
-            _PdfHelper.EmptyRowNormal(pdfPage, ref yOffSet);
-            _PdfHelper.DrawHorizontalLine(pdfPage, ref yOffSet);
-            _PdfHelper.CenteredTextRow(pdfPage, ref yOffSet, "Gegenereerd door: PrinoVex", true, false, 10);
+            _PdfHelper.CenterTextRow(pdfPage, ref yOffSet, App.Engine.ClubSettings.Name, true, true, 30);
+            _PdfHelper.CenterTextRow(pdfPage, ref yOffSet, "Financieel rapport - " + _FinancialYear.ToString(), true, true, 30);
+            _PdfHelper.EmptyRow(pdfPage, ref yOffSet);
+            PdfHelper.PrintLines(pdfPage, ref yOffSet);
+            _PdfHelper.CenterTextRow(pdfPage, ref yOffSet, "Gegenereerd door: PrinoVex", true, false, 10);
 
             // The footer helper returns the next offset, which becomes this method's result.
-            yOffSet = await _PdfHelper.AddFooterContribution(pdfDocument, yOffSet, pdfSection);
+            yOffSet = await _PdfHelper.PrintFooter(pdfDocument, yOffSet);
             return yOffSet;
         }
         public async Task CreateFinacialDetailedPage(PdfDocument pdfDocument, PdfSection pdfSection, PdfPage pdfPage)
@@ -123,10 +123,10 @@ namespace PrinoVex.PdfReports
             //	Detailed overview of salse
             //===================================================
             float yOffset = 0;
-            _PdfHelper.HeaderTextRow(pdfPage, ref yOffset, $"Detail overzicht van de telkamer en kantine.");
-            _PdfHelper.EmptyRowNormal(pdfPage, ref yOffset);
+            PdfHelper.DrawHeader(pdfPage, $"Detail overzicht van de telkamer en kantine.", 0, ref yOffset);
+            _PdfHelper.EmptyRow(pdfPage, ref yOffset);
             _PdfHelper.NormalTextRow(pdfPage, ref yOffset, "Deze pagina bevat de samengevoegde omzetcijfers uit de kantine en de telkamer. Hier worden de individuele opbrengsten per dag/weken/maand per locatie in een duidelijk overzicht van de totale inkomsten die via deze twee verdienpunten zijn gerealiseerd in het betreffende boekjaar.");
-            _PdfHelper.EmptyRowNormal(pdfPage, ref yOffset);
+            _PdfHelper.EmptyRow(pdfPage, ref yOffset);
 
             // Detail rows are drawn in the order the database returns them. The table starts below
             // the intro text.
@@ -152,22 +152,22 @@ namespace PrinoVex.PdfReports
             // to get the positive year balance. For example, a stored sum of -1234.50 prints as "€
             // 1234.50".
             totalSalesBalance = totalSalesBalance - totalSalesBalanceEntity.TotalPriceSum;
-            _PdfHelper.HeaderTextRow(pdfPage, ref yOffset, $"Totaal overzicht van de telkamer en kantine.");
-            _PdfHelper.EmptyRowNormal(pdfPage, ref yOffset);
+            PdfHelper.DrawHeader(pdfPage, $"Totaal overzicht van de telkamer en kantine.", 0, ref yOffset);
+            _PdfHelper.EmptyRow(pdfPage, ref yOffset);
             _PdfHelper.NormalTextRow(pdfPage, ref yOffset, "Deze pagina bevat de samengevoegde omzetcijfers uit de kantine en de telkamer. Hier worden de individuele opbrengsten per dag/weken/maand per locatie samengevoegd tot een totaalbedrag, waardoor een duidelijk overzicht ontstaat van de totale inkomsten die via deze twee verdienpunten zijn gerealiseerd in het betreffende boekjaar.");
-            _PdfHelper.EmptyRowNormal(pdfPage, ref yOffset);
+            _PdfHelper.EmptyRow(pdfPage, ref yOffset);
 
             // The category table returns its bottom offset, so the notes that follow are placed
             // below it.
             yOffset = await InsertSalesPerCategoryTable(pdfPage, yOffset);
-            _PdfHelper.EmptyRowNormal(pdfPage, ref yOffset);
+            _PdfHelper.EmptyRow(pdfPage, ref yOffset);
 
             _PdfHelper.NormalTextRow(pdfPage, ref yOffset, "Aangezien de PrinoVex geintroduceerd is dit jaar, zit er een verschil in het overzicht kaarten, kantine en munitieverkoop. Dit is ontstaan doordat het database model nog in onwikkeling was. Hierdoor is een € 20,-- verschil ontstaan in de munitie verkoop en  € 0,70 in de kaartverkoop. Kaartverkoop is inclusief vlaggetjes en munitieboekjes. Voor de kantineverkoop is het € 5,00 verschil.");
-            _PdfHelper.EmptyRowNormal(pdfPage, ref yOffset);
+            _PdfHelper.EmptyRow(pdfPage, ref yOffset);
             _PdfHelper.NormalTextRow(pdfPage, ref yOffset, "De detail overzicht van kaarten, munitie en kantine verkoop is correct aangezien deze op product gefiltered zijn ipv op locatie. De locatie parameter is pas later toegevoegd aan het database model. Volgend kalenderjaar zal dit verschil niet meer voorkomen. (Extra details kunnen worden opgevraagd bij de ICT beheerder BRIVEVIO).");
-            _PdfHelper.EmptyRowNormal(pdfPage, ref yOffset);
+            _PdfHelper.EmptyRow(pdfPage, ref yOffset);
             _PdfHelper.NormalTextRow(pdfPage, ref yOffset, $"Op deze pagina worden tevens de totale kasafsluitingen (totaal afgeroerd van de kas) samengevoegd. Elk afzonderlijk kasdossier – inclusief de openings- en sluitingsbalansen – wordt per dag/wekelijkse en maandelijkse periode opgeteld, waardoor een volledig overzicht ontstaat van het bruto kasbedrag dat gedurende het boekjaar in de kantine en telkamer is verzameld.\r\n\r\nDe totale, afgeronde kasbalans over het gehele boekjaar bedraagt {string.Format("€ {0:F2}",totalSalesBalance)}. Deze som omvat alle dagelijkse, wekelijkse en maandelijkse kasafsluitingen in zowel de kantine als de telkamer, zodat de volledige bruto kaspositie in één overzichtelijk getal wordt weergegeven.");
-            _PdfHelper.EmptyRowNormal(pdfPage, ref yOffset);
+            _PdfHelper.EmptyRow(pdfPage, ref yOffset);
 
             // The full summary list is drawn here, and cash skim rows are filtered out inside the
             // table method.

@@ -66,8 +66,8 @@ namespace PrinoVex.PdfReports
             yOffset = EmptyRow(page, yOffset);
             yOffset = await GetSalesSummary(page, yOffset, date);
             // Leaves a gap of 10 before the board member's sign-off line, which comes last.
-            _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
-            _PdfHelper.RightAllignedNormalRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
+            _PdfHelper.EmptyRow(page, ref yOffset, 10);
+            _PdfHelper.RightTextRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
 
             return yOffset;
         }

@@ -29,8 +29,8 @@ namespace PrinoVex.PdfReports
             PdfFont fontTitle = new PdfStandardFont(PdfFontFamily.Helvetica, 30, PdfFontStyle.Regular);
             PdfFont fontSubtitle = new PdfStandardFont(PdfFontFamily.Helvetica, 20);
 
-            _PdfHelper.AddHeaderImageContribution(pdfDocument, ref yOffSet, pdfSection);
-            yOffSet = await _PdfHelper.AddFooterContribution(pdfDocument, yOffSet, pdfSection);
+            PdfHelper.PrintContributionHeader(pdfDocument, pdfSection, ref yOffSet);
+            yOffSet = await _PdfHelper.PrintFooter(pdfDocument, yOffSet);
 
             return yOffSet;
         }

@@ -41,17 +41,17 @@ internal class MemberFinancialOverview
             float y = 0;
             PdfHelper hlp = new PdfHelper();
             hlp.HeaderTextRowCentered(page, ref y, "Rapportage Schietvereniging Voorbeeld");
-            hlp.EmptyRowNormal(page, ref y, 10);
+            hlp.EmptyRow(page, ref y, 10);
             // The second empty row leaves vertical room for the logo drawn in the page header.
-            hlp.EmptyRowNormal(page, ref y, 10); // just to make sure the seal has room to fit.
+            hlp.EmptyRow(page, ref y, 10); // just to make sure the seal has room to fit.
             SizeF sizeDT = hlp.NormalTextRow(page, ref y, "DATUM:______________");
             float sizeY = y - 2;
             // The date is written on a copy of y, two points higher, so it sits on the underline
             // of "DATUM" without moving the main row position.
-            hlp.NormalTextRow(page, ref sizeY, (float)(sizeDT.Width - 67), DateTime.Now.ToString("dd-MM-yyyy"));
+            hlp.PrintData(page, ref sizeY, DateTime.Now.ToString("dd-MM-yyyy"), (float)(sizeDT.Width - 67));
             // Continues on the same row as the date label, starting after its width; the returned
             // width is added to sizeDT but never read.
-            sizeDT.Width += (hlp.NormalTextRow(page, ref y, sizeDT.Width, "Contributie overzicht leden")).Width;
+            sizeDT.Width += (hlp.PrintData(page, ref y, "Contributie overzicht leden", sizeDT.Width)).Width;
             // The header template is assigned before the logo is drawn into it; drawing into it
             // later still shows on the page because the document is only saved afterwards.
             doc.Template.Top = headerTemplate;

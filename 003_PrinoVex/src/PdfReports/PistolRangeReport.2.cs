@@ -89,7 +89,7 @@ namespace PrinoVex.PdfReports
             #region partij informatie
 
             // Voeg de kopregel toe
-            _PdfHelper.NormalTextRow(page, ref yOffset, 0f, Appconstants.Partijlokaalsluitproces, false, true, 15);
+            _PdfHelper.PrintData(page, ref yOffset, Appconstants.Partijlokaalsluitproces, 0f, 15, null, false, true);
 
             // Haal de BRIVEVIO logo op
             byte[] brivevioLogo = await FileHandling.GetDataFromAssets(Appconstants.BrivevioBmpPath);
@@ -720,7 +720,7 @@ namespace PrinoVex.PdfReports
                 if (availableSpace > 400)
                 {
                     // Voeg de aantekeningen toe
-                    _PdfHelper.NormalTextRow(firstCellResult.Page, ref yOffset, 0f, "Aantekeningen:", false, true);
+                    _PdfHelper.PrintData(firstCellResult.Page, ref yOffset, "Aantekeningen:", 0f, 10, null, false, true);
 
                     // Maak de horizontale lijntjes voor de aantekeningen
                     yOffset -= 5f;
@@ -752,7 +752,7 @@ namespace PrinoVex.PdfReports
                     yOffset += heightPercentage * 30;
 
                     // Voeg de aantekeningen toe
-                    _PdfHelper.NormalTextRow(firstCellResult.Page, ref yOffset, 0f, "Aantekeningen:", false, true);
+                    _PdfHelper.PrintData(firstCellResult.Page, ref yOffset, "Aantekeningen:", 0f, 10, null, false, true);
                 }
 
                 #endregion
@@ -777,7 +777,7 @@ namespace PrinoVex.PdfReports
         private async Task<float> GenerateRemainderRight(PdfPage page, float yOffset, DateTime date)
         {
             // Maak de witruimte tussen het polygonenveld en de tabel
-            _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+            _PdfHelper.EmptyRow(page, ref yOffset, 10);
 
             // Haal de grootte op van het loopboek
             SizeF clientSize = page.Graphics.ClientSize;
@@ -786,15 +786,15 @@ namespace PrinoVex.PdfReports
             float width = clientSize.Width / 9;
 
             // Maak de kopregel van de tabel
-            _PdfHelper.NormalTextRow(page, ref yOffset, (width * 4), "Bijzonderheden:", false, true, 10, null);
+            _PdfHelper.PrintData(page, ref yOffset, "Bijzonderheden:", (width * 4), 10, null, false, true);
             // The width is split into ninths. "Bijzonderheden" and the writing lines start at 4/9
             // and "Handtekening" at 8/9. For a width of 900 that is x = 400 and x = 800.
-            _PdfHelper.NormalTextRow(page, ref yOffset, (width * 8), "Handtekening:", true, true, 10, null);
-            _PdfHelper.NormalTextRow(page, ref yOffset, (width * 4), "____________________________________________________________", true, true, 10, null);
-            _PdfHelper.NormalTextRow(page, ref yOffset, (width * 4), "____________________________________________________________", true, true, 10, null);
-            _PdfHelper.NormalTextRow(page, ref yOffset, (width * 4), "____________________________________________________________", true, true, 10, null);
-            _PdfHelper.NormalTextRow(page, ref yOffset, (width * 4), "____________________________________________________________", true, true, 10, null);
-            _PdfHelper.NormalTextRow(page, ref yOffset, (width * 4), "____________________________________________________________", true, true, 10, null);
+            _PdfHelper.PrintData(page, ref yOffset, "Handtekening:", (width * 8), 10, null, true, true);
+            _PdfHelper.PrintData(page, ref yOffset, "____________________________________________________________", (width * 4), 10, null, true, true);
+            _PdfHelper.PrintData(page, ref yOffset, "____________________________________________________________", (width * 4), 10, null, true, true);
+            _PdfHelper.PrintData(page, ref yOffset, "____________________________________________________________", (width * 4), 10, null, true, true);
+            _PdfHelper.PrintData(page, ref yOffset, "____________________________________________________________", (width * 4), 10, null, true, true);
+            _PdfHelper.PrintData(page, ref yOffset, "____________________________________________________________", (width * 4), 10, null, true, true);
 
             // Sla de gebruikte formulierruimte op in een globale variabele
             _TablePistolRange_YOffset = yOffset;

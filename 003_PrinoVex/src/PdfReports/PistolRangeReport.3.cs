@@ -38,7 +38,7 @@ partial class PistolRangeReport {
 			// table lands.
 			this._TableRiffleRange_YOffset = yOffset;
 
-			sizeF = this._PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+			sizeF = this._PdfHelper.EmptyRow(page, ref yOffset, 10);
 
 			//Titel
 			sizeF = this._PdfHelper.NormalTextRow(page, ref yOffset, this.verFontSize * 4, "Wapentype", bold: true, verDataStringSize: 10, pdfBrush: PdfBrushes.Red);
@@ -66,7 +66,7 @@ partial class PistolRangeReport {
 			sizeF.Width += this._PdfHelper.NormalTextRow(page, ref yOffset, this.verFontSize * 4 + sizeF.Width, "GKG:", verDataStringSize: 10).Width + 2;
 			sizeF.Width += this._PdfHelper.NormalTextRow(page, ref yOffset, this.verFontSize * 4 + sizeF.Width, "groot kaliber geweer (groter dan .22 / 5.6mm)", true, false, 10).Width;
 
-			sizeF = this._PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+			sizeF = this._PdfHelper.EmptyRow(page, ref yOffset, 10);
 
 			float yOffsetAfter = yOffset;
 

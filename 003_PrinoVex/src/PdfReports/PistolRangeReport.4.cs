@@ -20,7 +20,7 @@ internal partial class PistolRangeReport
 	/// </summary>
 	public async Task<float> GenerateReportPistolRange(PdfPage page, float yOffset, DateTime date)
 	{
-		_PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+		_PdfHelper.EmptyRow(page, ref yOffset, 10);
 		yOffset = await HeaderTablePistolRange(page, yOffset, date);
 		yOffset = await Header2TablePistolRange(page, yOffset, date);
 		yOffset = await Header3TablePistolRange(page, yOffset, date);
@@ -32,7 +32,7 @@ internal partial class PistolRangeReport
 	public async Task<float> Header2TablePistolRange(PdfPage page, float yOffset, DateTime date)
 	{
 		_PdfHelper.HeaderTextRowCentered(page, ref yOffset, "Bijzonderhedenlijst betalende gebruikers Schermenschietbaan");
-		_PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+		_PdfHelper.EmptyRow(page, ref yOffset, 10);
 
 		// Create table and columns for your left side data.
 		var pageSizeF = page.Graphics.ClientSize;
@@ -65,7 +65,7 @@ internal partial class PistolRangeReport
 	private async Task<float> Header3TablePistolRange(PdfPage page, float yOffset, DateTime date)
 	{
 		_PdfHelper.HeaderTextRowCentered(page, ref yOffset, "Overzicht gebruik schieten pistoolbaan");
-		_PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+		_PdfHelper.EmptyRow(page, ref yOffset, 10);
 
 		// Create table and columns for your left side data.
 		var pageSizeF = page.Graphics.ClientSize;

@@ -48,29 +48,29 @@ namespace PrinoVex.PdfReports
 
                 float yOffset = 0;
                 _PdfHelper.HeaderTextRowCentered(page, ref yOffset, "SCHIETREGISTER SCHIETVERENIGING \"VOORBEELD\" VOORBEELDSTAD");
-                _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
-                _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+                _PdfHelper.EmptyRow(page, ref yOffset, 10);
+                _PdfHelper.EmptyRow(page, ref yOffset, 10);
 
-                SizeF size = _PdfHelper.NormalTextRow(page, ref yOffset, 10, "DATUM:___________", false, false, 7, null);
+                SizeF size = _PdfHelper.PrintData(page, ref yOffset, "DATUM:___________", 10, 7, null, false, false);
                 // size.Width tracks the running x position along this row. Each label's width is
                 // added so the next label starts after it.
                 size.Width += 10;
                 // valueOffset sits 2 points above the label row, so the filled-in values appear
                 // just above the underscore lines on the same row.
                 float valueOffset = yOffset - 2;
-                _PdfHelper.NormalTextRow(page, ref valueOffset, size.Width - 40, DateTime.Now.ToString("dd-MM-yyyy"), false, false, 7, null);
-                size.Width += _PdfHelper.NormalTextRow(page, ref yOffset, size.Width, "BESTUURSLID / LID:___________________________________________", false, false, 7, null).Width;
+                _PdfHelper.PrintData(page, ref valueOffset, DateTime.Now.ToString("dd-MM-yyyy"), size.Width - 40, 7, null, false, false);
+                size.Width += _PdfHelper.PrintData(page, ref yOffset, "BESTUURSLID / LID:___________________________________________", size.Width, 7, null, false, false).Width;
                 // The name is placed 150 points back from the end of the board member label, so it
                 // lands on that label's underline.
-                _PdfHelper.NormalTextRow(page, ref valueOffset, size.Width - 150, App.Engine.LoggedOnUser.FullName, false, false, 7, null);
-                size.Width += _PdfHelper.NormalTextRow(page, ref yOffset, size.Width, "PARAAF:______________", true, false, 7, null).Width;
+                _PdfHelper.PrintData(page, ref valueOffset, App.Engine.LoggedOnUser.FullName, size.Width - 150, 7, null, false, false);
+                size.Width += _PdfHelper.PrintData(page, ref yOffset, "PARAAF:______________", size.Width, 7, null, true, false).Width;
                 yOffset += 20;
 
                 // GetAttendance must run before the loop below. It fills _membersWithGuests with
                 // every attendee who has introducees and leaves those members out of its own
                 // table, so each member appears only once.
                 yOffset = await GetAttendance(page, yOffset, date);
-                _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+                _PdfHelper.EmptyRow(page, ref yOffset, 10);
 
                 // Each member with guests goes through a dry run first: GetGuests draws the member
                 // row and the guest table on a throwaway page, so the returned end position can be
@@ -99,7 +99,7 @@ namespace PrinoVex.PdfReports
                     // The same block is drawn again, this time on the real page, from the possibly
                     // reset offset.
                     yOffset = await GetGuests(page, yOffset, date, memberGuestData);
-                    _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+                    _PdfHelper.EmptyRow(page, ref yOffset, 10);
                 }
 
                 // The caller gets the last page used, which may differ from the first page when

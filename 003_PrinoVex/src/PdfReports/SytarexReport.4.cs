@@ -33,7 +33,7 @@ namespace PrinoVex.PdfReports
                         yOffSet = 25;
                     yOffSet = await GenerateReportForSytarexType(pdfPage, yOffSet, speciality, item, sytarexYear);
                     // Adds a 10-point gap before the next report.
-                    _PdfHelper.EmptyRowNormal(pdfPage, ref yOffSet, 10);
+                    _PdfHelper.EmptyRow(pdfPage, ref yOffSet, 10);
                 }                
             }            
         }

@@ -120,10 +120,10 @@ internal partial class WeaponLoanFlyer
 	private async Task<float> CreateDetailPage(PdfDocument pdfDocument, float yOffSet, PdfSection pdfSection)
 	{
 		// add header image
-		_PdfHelper.AddHeaderImageContribution(pdfDocument, ref yOffSet, pdfSection);
+		PdfHelper.PrintContributionHeader(pdfDocument, pdfSection, ref yOffSet);
 
 		// The footer helper returns the y position reached after the footer.
-		yOffSet = await _PdfHelper.AddFooterContribution(pdfDocument, yOffSet, pdfSection);
+		yOffSet = await _PdfHelper.PrintFooter(pdfDocument, yOffSet);
 
 		return yOffSet;
 	}

@@ -89,12 +89,12 @@ internal class WeaponsHandoutOverviewReport
             yOffset = await GetWeaponsHistoryHeader2(page, yOffset, date);
             yOffset = await GetWeaponsHistory(page, yOffset, date);
             // A 10-point gap separates this section from the next.
-            _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+            _PdfHelper.EmptyRow(page, ref yOffset, 10);
 
             yOffset = await GetWeaponsHistoryHeader1_CheckedOut(page, yOffset, date);
             yOffset = await GetWeaponsHistoryHeader2_CheckedOut(page, yOffset, date);
             yOffset = await GetWeaponsHistory_CheckedOut(page, yOffset, date);
-            _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+            _PdfHelper.EmptyRow(page, ref yOffset, 10);
 
             yOffset = await GetWeaponsHistoryHeader1_Maintenance(page, yOffset, date);
             yOffset = await GetWeaponsHistory_Maintenance(page, yOffset, date);
