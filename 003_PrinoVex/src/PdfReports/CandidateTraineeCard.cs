@@ -17,7 +17,7 @@ namespace PrinoVex.PdfReports
         /// Fills the packaged form template and saves it. Success is true only if every step up to
         /// the save completed.
         /// </summary>
-        public async Task<PdfResult> GetPdfBackgroundImage(CandidateTraineeCardDataModel data)
+        public static async Task<PdfResult> GenerateFromForm(CandidateTraineeCardDataModel data)
         {
             var result = new PdfResult();
             // Load the PDF template from the app package

@@ -17,7 +17,7 @@ namespace PrinoVex.PdfReports;
 internal class CanteenChecklistReport
 {
     private readonly Microsoft.Extensions.Logging.ILogger<CanteenChecklistReport> _Log = App.Logger<CanteenChecklistReport>();
-    private PdfHelper _PdfHelper;
+    private PdfHelper _PdfHelper = new();
     private CurrencyToDouble _c2d = new CurrencyToDouble();
 
     float _Lid_Nr_Width;
@@ -127,7 +127,7 @@ internal class CanteenChecklistReport
         return yOffset;
     }
 
-    public async Task<PdfPage> CanteenCheckList(PdfDocument document, DateTime date, List<bool> checkedItems)
+    public async Task<PdfPage> GenerateFromForm(PdfDocument document, DateTime date, List<bool> checkedItems)
     {
         try
         {

@@ -17,13 +17,13 @@ namespace PrinoVex.PdfReports
         private readonly ILogger<FinancialYEReport> _log;
 
         private Int32 _FinancialYear;
-        private PdfHelper _PdfHelper;
+        private PdfHelper _PdfHelper = new();
         private CurrencyToDouble _c2d;
 
         //===================================================
         //	Finissäle Samenvatting kaart verkoop
         //===================================================
-        public async Task<PdfResult> Run()
+        public async Task<PdfResult> Generate()
         {
             PdfResult pdfResult = new PdfResult();
             PdfDocument pdfDocument = new PdfDocument();

@@ -72,7 +72,7 @@ internal class GuestMembershipCard
         return result;
     }
 
-    public async Task<PdfResult> BuildFromTemplateAsync(GuestMembershipCardDataModel data)
+    public async Task<PdfResult> GenerateFromForm(GuestMembershipCardDataModel data)
     {
         var result = new PdfResult();
 

@@ -86,7 +86,7 @@ internal class GuestMembershipCardBack
         return pdfResult;
     }
 
-    public static async Task<PdfResult> CreateGuestMembershipCardAsync()
+    public static async Task<PdfResult> GenerateFromForm()
     {
         PdfResult pdfResult = new PdfResult();
 

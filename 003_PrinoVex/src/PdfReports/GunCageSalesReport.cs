@@ -15,8 +15,8 @@ using Syncfusion.Pdf.Grid;
 /// </summary>
 internal partial class GunCageSalesReport
 {
-    private readonly ILogger<GunCageSalesReport> _Log;
-    private PdfHelper _PdfHelper;
+    private readonly ILogger<GunCageSalesReport> _Log = App.Engine.LoggerFactory.CreateLogger<GunCageSalesReport>();
+    private PdfHelper _PdfHelper = new();
     private CurrencyToDouble _c2d = new();
 
     /// <summary>

@@ -15,10 +15,10 @@ namespace PrinoVex.PdfReports
     internal class LoanWeaponHandIn
     {
 
-        private readonly ILogger<LoanWeaponHandIn> _Log;
+        private readonly ILogger<LoanWeaponHandIn> _Log = App.Engine.LoggerFactory.CreateLogger<LoanWeaponHandIn>();
 
 
-        private PdfHelper _PdfHelper;
+        private PdfHelper _PdfHelper = new();
 
         /// <summary>
         /// The title and subtitle fonts are built here but are never drawn by this method.
@@ -35,7 +35,7 @@ namespace PrinoVex.PdfReports
             return yOffSet;
         }
 
-        public async Task<PdfResult> PrintPdf(WeaponsModel weapon, MemberData weaponsManager, MemberData memberdata)
+        public async Task<PdfResult> Generate(WeaponsModel weapon, MemberData weaponsManager, MemberData memberdata)
         {
             var PdfResult = new PdfResult();
             using (PdfDocument pdfDocument = new PdfDocument())

@@ -12,7 +12,7 @@ namespace PrinoVex.PdfReports;
 
 internal class MemberFinancialOverview
 {
-    readonly ILogger<MemberFinancialOverview> _Log;
+    readonly ILogger<MemberFinancialOverview> _Log = App.Engine.LoggerFactory.CreateLogger<MemberFinancialOverview>();
 
     /// <summary>
     /// Generates a member financial overview PDF and returns a <see cref="PdfResult"/> containing the output path.
@@ -20,7 +20,7 @@ internal class MemberFinancialOverview
     /// <returns>
     /// A task that produces a <see cref="PdfResult"/> where <c>Success</c> indicates whether generation succeeded and <c>FileFolderPath</c> contains the saved PDF path.
     /// </returns>
-    async Task<PdfResult> GenerateReport()
+    public async Task<PdfResult> GenerateFromForm()
     {
         var spreadsheetMembersList = await App.Engine.Database.GetAllMembers();
         List<ShooterDataModel> databaseMembersList = spreadsheetMembersList;

@@ -13,9 +13,9 @@ namespace PrinoVex.PdfReports
 {
     internal class MembershipCard
     {
-        private readonly ILogger<MembershipCard> _Log;
+        private readonly ILogger<MembershipCard> _Log = App.Engine.LoggerFactory.CreateLogger<MembershipCard>();
 
-        public async Task<PdfResult> CreateMemberShipcard(MembershipCardData data)
+        public async Task<PdfResult> GenerateFromForm(MembershipCardData data)
         {
             using Stream inputStream = await FileSystem.OpenAppPackageFileAsync("Lidmaatschapskaart.pdf");
 

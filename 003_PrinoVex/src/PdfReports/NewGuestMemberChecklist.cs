@@ -13,7 +13,7 @@ namespace PrinoVex.PdfReports
     {
         private readonly ILogger<NewGuestMemberChecklist> _Log = logger;
 
-        public async Task<PdfResult> Genereren(NewGuestMemberChecklistDataModel data)
+        public async Task<PdfResult> GenerateFromForm(NewGuestMemberChecklistDataModel data)
         {
             var dataResult = new PdfResult();
             try

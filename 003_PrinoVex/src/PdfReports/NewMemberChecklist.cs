@@ -13,9 +13,9 @@ namespace PrinoVex.PdfReports;
 ///================ NewMemberChecklist =================///
 internal class NewMemberChecklist
 {
-    private readonly ILogger<NewMemberChecklist> _Log;
+    private readonly ILogger<NewMemberChecklist> _Log = App.Engine.LoggerFactory.CreateLogger<NewMemberChecklist>();
 
-    public async Task<PdfResult> VoegBasisInformatieToe(NewMemberChecklistDataModel data)
+    public async Task<PdfResult> GenerateFromForm(NewMemberChecklistDataModel data)
     {
         var pdfResult = new PdfResult();
 

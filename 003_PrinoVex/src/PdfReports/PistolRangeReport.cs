@@ -9,8 +9,8 @@ namespace PrinoVex.PdfReports
 {
     partial class PistolRangeReport
     {
-        readonly ILogger<PistolRangeReport> _Log;
-        Helpers.PdfHelper _PdfHelper;
+        readonly ILogger<PistolRangeReport> _Log = App.Engine.LoggerFactory.CreateLogger<PistolRangeReport>();
+        Helpers.PdfHelper _PdfHelper = new();
         CurrencyToDouble _c2d;
         int _HeaderCount = 0;
         float _TableRiffleRange_YOffset = 0;

@@ -20,7 +20,7 @@ namespace PrinoVex.PdfReports;
 internal partial class SytarexReport
 {
     private readonly ILogger<SytarexReport> _Log = PrinoVex.Helpers.LogHelper.CreateLogger<SytarexReport>();
-    private PdfHelper _PdfHelper;
+    private PdfHelper _PdfHelper = new();
 
     /// <summary>
     /// Draws every cell itself, because e.Skip is set on both paths. Cells below index 16 are

@@ -16,7 +16,7 @@ namespace PrinoVex.PdfReports;
 /// </summary>
 class TraineeMembershipCard
 {
-    private readonly ILogger<TraineeMembershipCard> _Log;
+    private readonly ILogger<TraineeMembershipCard> _Log = App.Engine.LoggerFactory.CreateLogger<TraineeMembershipCard>();
     /// <summary>
     /// Older layout: draws the headings on a blank A5 landscape page. All labels after the title
     /// share the point (0, 0), so they print on top of each other.
@@ -72,7 +72,7 @@ class TraineeMembershipCard
     /// Fills the bundled template BrivevioAspirantLidmaatschap.pdf with the trainee's data and photo
     /// and saves it under the PDF folder. Any failure returns Success = false instead of throwing.
     /// </summary>
-    public async Task<PdfResult> CreateTraineeMembership(TraineeMembershipCardDataModel data)
+    public async Task<PdfResult> GenerateFromForm(TraineeMembershipCardDataModel data)
     {
         PdfResult result = new PdfResult();
         PdfLoadedDocument? loadedDocument = null;

@@ -14,7 +14,7 @@ namespace PrinoVex.PdfReports
 {
     class TraineeMembershipCardBack
     {
-        private readonly ILogger<TraineeMembershipCardBack> _Log;
+        private readonly ILogger<TraineeMembershipCardBack> _Log = App.Engine.LoggerFactory.CreateLogger<TraineeMembershipCardBack>();
         /// <summary>
         /// Returns void, so callers cannot await it or observe failures; errors only reach the log.
         /// </summary>
@@ -84,7 +84,7 @@ namespace PrinoVex.PdfReports
         /// Copies the bundled template unchanged into the yearly output file; the form fields are
         /// read but not filled.
         /// </summary>
-        public async Task<PdfResult> AddMemberFoto()
+        public async Task<PdfResult> GenerateFromForm()
         {
             PdfResult pdfResult = new();
             using System.IO.Stream inputStream = await FileSystem.OpenAppPackageFileAsync("BrivevioAspirantLidmaatschapAchterkant.pdf");

@@ -12,11 +12,11 @@ namespace PrinoVex.PdfReports;
 
 internal partial class WeaponLoanFlyer
 {
-	private readonly ILogger<WeaponLoanFlyer> _Log;
-	private PdfHelper _PdfHelper;
+	private readonly ILogger<WeaponLoanFlyer> _Log = App.Engine.LoggerFactory.CreateLogger<WeaponLoanFlyer>();
+	private PdfHelper _PdfHelper = new();
 
 	#region Weapons flyer collection report generation
-	public async Task<PdfResult> WeaponLoanFlyerAsync(WeaponsModel weapon, MemberData weaponsManager, MemberData memberdata)
+	public async Task<PdfResult> Generate(WeaponsModel weapon, MemberData weaponsManager, MemberData memberdata)
 	{
 		PdfResult PdfResult = new();
 

@@ -9,7 +9,7 @@ namespace PrinoVex.Send;
 
 internal class IntegratedClient()
 {
-	private readonly ILogger<IntegratedClient> _Log;
+	private readonly ILogger<IntegratedClient> _Log = App.Engine.LoggerFactory.CreateLogger<IntegratedClient>();
 	private readonly BrivevioEmailMessage eMailMessage;
 
 	public async Task<bool> SendEmailAsync()

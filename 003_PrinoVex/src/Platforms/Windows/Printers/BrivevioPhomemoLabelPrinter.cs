@@ -15,7 +15,7 @@ namespace PrinoVex.Platforms.Windows.Printers
         private readonly PrinterDetails _settings;
         private bool _printerReady;
 
-        private readonly ILogger<BrivevioPhomemoLabelPrinter> _logger;
+        private readonly ILogger<BrivevioPhomemoLabelPrinter> _logger = App.Engine.LoggerFactory.CreateLogger<BrivevioPhomemoLabelPrinter>();
 
         private PrintLabelData _labelData;
         private bool _isPrinting;
