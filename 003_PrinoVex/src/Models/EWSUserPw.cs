@@ -46,5 +46,13 @@ namespace PrinoVex.Models
         /// The email account.
         /// </value>
         public string EmailAccount { get; set; }
+
+        /// <summary>
+        /// The OAuth 2.0 tokens of the login, who issued them and how the login authenticates.
+        /// </summary>
+        public string AccessToken { get; set; }
+        public string RefreshToken { get; set; }
+        public string OAuthProvider { get; set; }
+        public string AuthenticationType { get; set; }
     }
 }

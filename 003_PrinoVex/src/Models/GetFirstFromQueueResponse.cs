@@ -8,7 +8,7 @@ internal partial class GetFirstFromQueueResponse {
 	/// Holds whether taking the first queue item worked; the other three fields carry that item's
 	/// queue entry, message and mailbox queue.
 	/// </summary>
-	private bool success;
+	internal bool success;
 	private Queue queue;
 	private QueueEmailMessageModel emailMessage;
 	private MailboxQueue mailboxQueue;
@@ -69,4 +69,16 @@ internal partial class GetFirstFromQueueResponse {
 	/// Runs once per type before first use, ahead of any of the static accessors below.
 	/// </summary>
 	static GetFirstFromQueueResponse() => InitializeStatics();
+
+	/// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+	private static void InitializeStatics() { }
+
+	/// <summary>The queue row the item was read from.</summary>
+	public Queue source { get => queue; set => queue = value; }
+
+	/// <summary>The mail the item carries.</summary>
+	public QueueEmailMessageModel Message { get => emailMessage; set => emailMessage = value; }
+
+	/// <summary>The decrypted mailbox entry of the item.</summary>
+	public MailboxQueue MailboxQueue { get => mailboxQueue; set => mailboxQueue = value; }
 }

@@ -43,4 +43,13 @@ public partial class PdfResult
     /// Static initialiser, run once per type.
     /// </summary>
     static PdfResult() => elemdescFuncKeys();
+
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void elemdescFuncKeys() { }
+
+    /// <summary>Whether the report was written.</summary>
+    public bool Success { get => flag1; set => flag1 = value; }
+
+    /// <summary>Where the report was written.</summary>
+    public string? FileFolderPath { get => text1; set => text1 = value; }
 }

@@ -17,6 +17,15 @@ public partial class XlsxResult
         DiscretionaryAclsetMonthDayPattern();
     }
 
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void DiscretionaryAclsetMonthDayPattern() { }
+
+    /// <summary>Whether the workbook was written.</summary>
+    public bool Success { get => succeeded; set => succeeded = value; }
+
+    /// <summary>Where the workbook was written.</summary>
+    public string FileFolderPath { get => message; set => message = value; }
+
     private static void SetMessageStep(ref int state, ref int exit, ref int resume, XlsxResult target, string value)
     {
         target.message = value;

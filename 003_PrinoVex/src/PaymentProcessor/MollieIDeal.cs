@@ -21,7 +21,7 @@ internal class MollieIDeal : IDisposable
     #region Variables
 
     private readonly ILogger<MollieIDeal> _Log = App.Engine.LoggerFactory.CreateLogger<MollieIDeal>();
-    private CancellationTokenSource _Mollie_CTS;
+    private CancellationTokenSource _Mollie_CTS = new();
 
     public event PaymentStatus? PaymentStatusChanged;
     private string _PaymentResponseID;

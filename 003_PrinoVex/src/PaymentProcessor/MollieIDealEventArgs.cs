@@ -20,6 +20,18 @@ namespace PrinoVex.PaymentProcessor
         /// Runs once, before any accessor or instance of this class is used.
         /// </summary>
         static MollieIDealEventArgs() => ToFourDigitYearBeginFinallyBlock();
+
+        /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+        private static void ToFourDigitYearBeginFinallyBlock() { }
+
+        /// <summary>The payment's status as the payment service reported it.</summary>
+        public EnumPaymentStatus Status { get => status; set => status = value; }
+
+        /// <summary>Whether the payment was paid.</summary>
+        public bool PaymentCompleted { get => isPaid; set => isPaid = value; }
+
+        /// <summary>Whether the payment has ended (failed, expired or cancelled) without being paid.</summary>
+        public bool Terminated { get => isHandled; set => isHandled = value; }
         /// <summary>
         /// Sets the handled marker; the paid marker and the status are separate fields and are not
         /// changed here.

@@ -1,5 +1,4 @@
 using PrinoVex.Models;
-using PrinoVex.Models.Settings;
 
 namespace PrinoVex.PaymentProcessor
 {
@@ -10,7 +9,7 @@ namespace PrinoVex.PaymentProcessor
     /// yet rather than as open. The other members follow in declared order, so inserting one shifts
     /// every later numeric value.
     /// </summary>
-    public enum ePaymentStatus
+    public enum EnumPaymentStatus
     {
         /// <summary>
         /// Payment does not exist yet

@@ -16,7 +16,7 @@ namespace PrinoVex.PdfReports
 {
     internal class ContributionGuests
     {
-        public static async Task<PdfResult> Create(MemberData data, string s_Lid)
+        public static async Task<PdfResult> Generate(MemberData data, string s_Lid)
         {
             PdfResult result = new PdfResult();
 

@@ -17,7 +17,7 @@ namespace PrinoVex.PdfReports
     /// Builds next year's fee letter for one member and saves it under the PDF folder; never
     /// throws, failures are logged and reported through Success = false.
     /// </summary>
-    public static async Task<PdfResult> GetContributionMemberPDFReport(MemberData data, string s_Lid)
+    public static async Task<PdfResult> Generate(MemberData data, string s_Lid)
     {
       var _pdfResult = new PdfResult();
       PdfDocument document = new PdfDocument();

@@ -7,6 +7,9 @@ public class BrivevioEmailMessage : EmailMessage
 
 	private string _ApplicationName;
 
+	/// <summary>The sender's address.</summary>
+	public string From { get; set; }
+
 	/// <summary>
 	/// Plain field with no change notification, unlike the settings models.
 	/// </summary>

@@ -7,10 +7,10 @@ using System.Net.Mail;
 
 namespace PrinoVex.Send;
 
-internal class IntegratedClient()
+internal class IntegratedClient(BrivevioEmailMessage emailMessage, string replyTo)
 {
 	private readonly ILogger<IntegratedClient> _Log = App.Engine.LoggerFactory.CreateLogger<IntegratedClient>();
-	private readonly BrivevioEmailMessage eMailMessage;
+	private readonly BrivevioEmailMessage eMailMessage = emailMessage;
 
 	public async Task<bool> SendEmailAsync()
 	{

@@ -44,7 +44,7 @@ namespace PrinoVex.Send
                     return new ApplicationException("Function LastError not implemented for unknown mail service!?!");
             }
         }
-        public async Task<bool> Versturen(BrivevioEmailMessage emailMessage, string replyTo, string eMailType)
+        public async Task<bool> SendMessage(BrivevioEmailMessage emailMessage, string replyTo, string eMailType)
         {
             if (string.IsNullOrEmpty(eMailType))
                 eMailType = "Default mail client";
@@ -52,19 +52,19 @@ namespace PrinoVex.Send
             {
                 case "Default mail client":
                     {
-                        // On Android the message is converted to a plain message carrying the
-                        // reply-to address before the device mail app receives it.
+                        // On Android the message is converted to a plain copy before the device
+                        // mail app receives it.
                         if (DeviceInfo.Platform == DevicePlatform.Android)
-                            emailMessage = new BrivevioPlainMessage(emailMessage, replyTo);
+                            emailMessage = new BrivevioPlainMessage(emailMessage);
                         var ic = new IntegratedClient(emailMessage, replyTo);
-                        return await ic.Send();
+                        return await ic.SendEmailAsync();
                     }
                 case "SMTP":
                     {
                         var sm = new SmtpMailServer(emailMessage, "");
                         var result = await sm.Send();
                         if (!result)
-                            this._LastError = sm.GetLastError();
+                            this._LastError = sm.LastError;
                         return result;
                     }
                 case "Office365EWS":
@@ -72,7 +72,7 @@ namespace PrinoVex.Send
                         var sm = new Office365EWS(emailMessage);
                         var result = await sm.Send();
                         if (!result)
-                            this._LastError = sm.GetLastError();
+                            this._LastError = sm.LastError;
                         return result;
                     }
             }

@@ -8,6 +8,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using EASendMail;
 using PrinoVex.Models;
+using PrinoVex.Database.Models;
+using Newtonsoft.Json;
 
 namespace PrinoVex.Send;
 
@@ -15,7 +17,7 @@ namespace PrinoVex.Send;
 
 internal class Office365EWS
 {
-    private readonly ILogger<Office365EWS> _Log;
+    private readonly ILogger<Office365EWS> _Log = App.Engine.LoggerFactory.CreateLogger<Office365EWS>();
 
     private const string clientID = "YOUR-CLIENT-ID";
 
@@ -117,7 +119,7 @@ internal class Office365EWS
             _Config.RefreshToken = refreshToken;
             // The mailbox user is the sender address of the message, not an identity read from the
             // token.
-            _Config.UserName = this._EmailMessage.From;
+            _Config.Username = this._EmailMessage.From;
             _Config.OAuthProvider = "Outlook365";
             _Config.AuthenticationType = "OAuth2";
             return _Config;
@@ -136,7 +138,7 @@ internal class Office365EWS
         // Blocks the calling thread for two seconds before the browser opens; the listener is not
         // started until after the browser call returns.
         Thread.Sleep(2000);
-        await MainNew.OpenBrowser(authorizationRequest);
+        await Microsoft.Maui.ApplicationModel.Browser.OpenAsync(authorizationRequest);
 
         try
         {
@@ -225,6 +227,24 @@ internal class Office365EWS
         this._Log.LogInformation("The email has been submitted to server successfully!");
 
         return true;
+    }
+
+    public Exception GetLastError() => _LastError;
+
+    /// <summary>
+    /// Sends the message through Exchange with the login stored in the "Office365EWSEmailSettings"
+    /// setting; false, with the error in GetLastError, when there is none or sending fails.
+    /// </summary>
+    public async Task<bool> Send()
+    {
+        Setting setting = await App.Engine.Database.LoadSetting("Office365EWSEmailSettings");
+        Office365EWSEmailSettingsModel login = setting.RowGuid == Guid.Empty ? null : JsonConvert.DeserializeObject<Office365EWSEmailSettingsModel>(setting.Value);
+        if (login == null)
+        {
+            _LastError = new ApplicationException("No Office 365 settings");
+            return false;
+        }
+        return SendEmail(login.Username, login.Password);
     }
 
     public bool SendEmail(string userName, string password)

@@ -131,7 +131,7 @@ namespace PrinoVex.Send
 			StatusUpdate?.Invoke(this, "Wait to complete.");
 			System.Threading.Tasks.Task.WaitAll([.. mailTasks]);
 			// The mail service is told about new items only after the queue inserts are awaited.
-			App.Engine.EmailService.NewItemsAddedToTheQueue();
+			App.Engine.EmailService.ClearAllDelays();
 		}
 	}
 }

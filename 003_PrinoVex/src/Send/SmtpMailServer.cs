@@ -27,6 +27,12 @@ namespace PrinoVex.Send
 
         public Exception LastError => _LastError;
 
+        public SmtpMailServer(BrivevioEmailMessage emailMessage, string replyTo)
+        {
+            eMailMessage = emailMessage;
+            _ReplyTo = replyTo;
+        }
+
         public async Task<bool> Send()
         {
             try

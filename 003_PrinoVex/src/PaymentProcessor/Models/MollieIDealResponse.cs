@@ -13,4 +13,8 @@ public class MollieIDealResponse {
     /// </summary>
     public bool Available { get; set; }
     public string IssuerName { get; set; } = string.Empty;
+    /// <summary>The payment page to send the payer to, when one was made.</summary>
+    public string iDealLink { get; set; } = string.Empty;
+    public bool iDealLinkValid { get; set; }
+    public string ErrorMessage { get; set; } = string.Empty;
 }

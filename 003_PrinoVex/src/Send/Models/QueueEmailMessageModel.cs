@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace PrinoVex.Send.Models
 {
     /// <summary>
-    /// Holds one queued e-mail: recipient lists, copies, subject and body.
+    /// Holds one queued e-mail: recipient lists, copies, subject, body and attachments.
     /// </summary>
     class QueueEmailMessageModel
     {
@@ -12,6 +12,8 @@ namespace PrinoVex.Send.Models
         public string Body { get; set; }
         public string Subject { get; set; }
         public List<string> CC { get; set; }
-        public List<string> BCC { get; set; }
+        public List<string> Bcc { get; set; }
+        /// <summary>Each attachment as a QueueAttachementModel in JSON.</summary>
+        public List<string> Attachments { get; set; } = new();
     }
 }
