@@ -9,10 +9,15 @@ namespace bpac
     /// <summary>A label that went to the printer: the template, the text of each object and the copies.</summary>
     public sealed record PrintedLabel(string Printer, string Template, IReadOnlyDictionary<string, string> Objects, int Copies);
 
-    public partial class Object
+    public partial interface IObject
     {
-        public Object(string name) { Name = name; }
-        public string Name { get; }
+        string Name { get; }
+        string Text { get; set; }
+    }
+
+    internal sealed class LabelObject(string name) : IObject
+    {
+        public string Name { get; } = name;
         public string Text { get; set; } = "";
     }
 
@@ -33,7 +38,7 @@ namespace bpac
 
     public partial class Document : Interfaces.IDocument
     {
-        private readonly Dictionary<string, Object> _objects = [];
+        private readonly Dictionary<string, IObject> _objects = [];
         private string? _template;
         private int _copies;
 
@@ -49,7 +54,8 @@ namespace bpac
         }
 
         public bool Close() { _template = null; return true; }
-        public Object GetObject(string name) => _objects.TryGetValue(name, out Object? o) ? o : _objects[name] = new Object(name);
+        public IObject GetObject(string name) => _objects.TryGetValue(name, out IObject? o) ? o : _objects[name] = new LabelObject(name);
+        public IEnumerable<IObject> Objects => _objects.Values;
         public string GetMediaName() => Printer.GetMediaName();
         public string[] GetInformation() => [Printer.Name, _template ?? ""];
         public bool SetMediaByName(string mediaName, bool fit) => true;

@@ -1,8 +1,6 @@
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
-using PrinoVex.Models.Api.Responses;
-using PrinoVex.Rest.Requests;
 using PrinoVex.Send.Models;
 using Microsoft.Extensions.Logging;
 using Mollie.Api.Client;

@@ -16,7 +16,7 @@ public class LabelPrintQueue
 {
     private readonly ILogger<LabelPrintQueue> _logger = App.Engine.LoggerFactory.CreateLogger<LabelPrintQueue>();
     private BrivevioPrinterDriverInterface _BrivevioPrinterDriverInterface;
-    public async Task<List<PrinterDetails>> GetAvailabilePrinters()
+    public async Task<List<PrinterDetails>> ListPrinters()
     {
         var printers = new List<PrinterDetails>();
         // Use Phomemo device enumerator
@@ -63,13 +63,13 @@ public class LabelPrintQueue
     /// <summary>
     /// Returns an empty list for unsupported printer types as well as on failure.
     /// </summary>
-    public async Task<List<string>> GetAvailableLabels(PrinterDetails printer)
+    public async Task<List<string>> ListLabelTypes(PrinterDetails printer)
     {
         try
         {
             switch (printer.PrinterType)
             {
-                case PrinterDetails.ePrinterType.PhomemoM110:
+                case PrinterDetails.ePrinterType.Phomemo:
                     // A driver is created only when none is cached; an existing cached driver is
                     // reused whichever printer is passed.
                     if (_BrivevioPrinterDriverInterface == null)
@@ -101,14 +101,14 @@ public class LabelPrintQueue
         return Task.FromResult(false);
     }
 
-    public async Task PrintLabel(PrintLabelData printLabelData, PrinterDetails printer)
+    public async Task Print(PrintLabelData printLabelData, PrinterDetails printer)
     {
         try
         {
             // This could be different code for different printer models
             switch (printer.PrinterType)
             {
-                case PrinterDetails.ePrinterType.PhomemoM110:
+                case PrinterDetails.ePrinterType.Phomemo:
                     if (_BrivevioPrinterDriverInterface == null)
                         _BrivevioPrinterDriverInterface = new BrivevioPhomemoLabelPrinter(printer);
                     // The cached driver is shared across brands, so a driver of the other brand is

@@ -1,5 +1,4 @@
 using PrinoVex.Database;
-using PrinoVex.Tools;
 using Microsoft.Maui.Devices;
 
 namespace PrinoVex.Send
@@ -72,7 +71,7 @@ namespace PrinoVex.Send
                         var sm = new Office365EWS(emailMessage);
                         var result = await sm.Send();
                         if (!result)
-                            this._LastError = sm.LastError;
+                            this._LastError = sm.GetLastError();
                         return result;
                     }
             }

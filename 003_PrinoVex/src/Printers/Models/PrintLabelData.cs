@@ -15,4 +15,13 @@ public partial class PrintLabelData : ObservableObject
     [ObservableProperty] private SytarexTypeModel sytarexType;
 
     [ObservableProperty] private MemberData memberData;
+
+    /// <summary>
+    /// What the label shows: the member, the result, the SYTAREX type, and the member's id in the
+    /// QR code.
+    /// </summary>
+    public string ItemName => MemberData?.FullName;
+    public string ItemNumber => SytarexResult?.Result;
+    public string Location => SytarexType?.Name;
+    public string Uniqueidentifier => MemberData?.RowGuid.ToString();
 }

@@ -13,6 +13,11 @@ public class PrinterDetails
         Phomemo
     }
 
+    /// <summary>
+    /// A printer not yet known: no name, no type.
+    /// </summary>
+    public PrinterDetails() { }
+
     public PrinterDetails(string name, string model, bool isNetwork, string address, string printerType)
     {
         Name = name;
@@ -56,6 +61,13 @@ public class PrinterDetails
     public bool IsNetwork { get; set; }
 
     public string Address { get; set; }
+
+    /// <summary>
+    /// The label type in use, named "&lt;width&gt;x&lt;height&gt;" in millimetres, e.g. "40x30".
+    /// </summary>
+    public string LabelType { get; set; }
+
+    public bool printerEnabled { get; set; }
 
     /// <summary>
     /// Returns the name so a list or picker bound to these objects shows it.

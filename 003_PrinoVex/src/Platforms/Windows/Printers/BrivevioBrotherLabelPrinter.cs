@@ -29,7 +29,7 @@ namespace PrinoVex.Platforms.Windows.Printers
         private object _BpacDocument = null;
         private readonly SemaphoreSlim _SempaphoreSlim_PrintQueue;
 
-        public void Dispose()
+        public override void Dispose()
         {
             if (_BpacDocument is not null)
             {
@@ -50,6 +50,52 @@ namespace PrinoVex.Platforms.Windows.Printers
             // Initial and maximum count of one allows a single holder of the print queue at a
             // time.
             _SempaphoreSlim_PrintQueue = new SemaphoreSlim(1, 1);
+        }
+
+        public BrivevioBrotherLabelPrinter(PrinterDetails settings) : this(App.Engine.LoggerFactory.CreateLogger<BrivevioBrotherLabelPrinter>())
+        {
+            _Settings = settings;
+        }
+
+        private static string TemplateFolder => Path.Combine(PrinoVex.Core.Engine.GetBrivevioPath, "PrinterTemplates", "Brother");
+
+        /// <summary>
+        /// The printer is ready when its label template is there and b-PAC reports it installed;
+        /// without a label type the first template is taken.
+        /// </summary>
+        public override async Task GetStarted()
+        {
+            if (string.IsNullOrEmpty(_Settings.LabelType))
+                _Settings.LabelType = (await GetAvailableLabels()).FirstOrDefault() ?? string.Empty;
+            _printerReady = File.Exists(Path.Combine(TemplateFolder, _Settings.LabelType + ".lbx"))
+                && (await GetAvailabilePrinters()).Any(p => p.Name == _Settings.Name);
+        }
+
+        public override Task<List<PrinterDetails>> GetAvailabilePrinters()
+        {
+            object[] installed = new Document().Printer.GetInstalledPrinters() as object[] ?? [];
+            return Task.FromResult(installed.Select(p => new PrinterDetails { Name = p as string ?? string.Empty, PrinterType = PrinterDetails.ePrinterType.Brother }).ToList());
+        }
+
+        /// <summary>
+        /// The names of the .lbx templates in the Brother template folder.
+        /// </summary>
+        public override Task<List<string>> GetAvailableLabels()
+        {
+            Directory.CreateDirectory(TemplateFolder);
+            return Task.FromResult(new DirectoryInfo(TemplateFolder).GetFiles("*.lbx").Select(f => Path.GetFileNameWithoutExtension(f.Name)).ToList());
+        }
+
+        /// <summary>
+        /// Prints each label on the template of the label type, with the label's code in its
+        /// "code" object; false when the printer is not ready.
+        /// </summary>
+        public override async Task<bool> PrintCellLabelAsync(SortedList<int, PrintLabelData> labels)
+        {
+            if (!_printerReady) return false;
+            foreach (PrintLabelData label in labels.Values)
+                await BrivevioPhomemoLabelPrinterEngine.Instance.PrinterLabel(Path.Combine(TemplateFolder, _Settings.LabelType + ".lbx"), label.Uniqueidentifier);
+            return true;
         }
 
         public bool PrinterReady => _printerReady;

@@ -18,7 +18,7 @@ namespace PrinoVex.Platforms.Windows.Printers
         /// while enumerating is logged and whatever was collected so far is returned, never an
         /// exception.
         /// </summary>
-        public async Task<List<PrinterDetails>> GetPrinters()
+        public override async Task<List<PrinterDetails>> GetAvailabilePrinters()
         {
             List<PrinterDetails> result = [];
             try
@@ -26,7 +26,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                 foreach (string printerName in PrinterSettings.InstalledPrinters.Cast<string>().ToList())
                 {
                     if (printerName.ToLower().Contains("m110") || printerName.ToLower().Contains("m220"))
-                        result.Add(new(printerName));
+                        result.Add(new() { Name = printerName, PrinterType = PrinterDetails.ePrinterType.Phomemo });
                 }
             }
             catch (Exception ex)
@@ -36,7 +36,7 @@ namespace PrinoVex.Platforms.Windows.Printers
             return result;
         }
 
-        private async Task<List<string>> GetAvailableLabels()
+        public override async Task<List<string>> GetAvailableLabels()
         {
             await DownloadLabels();
             List<string> result = [];
@@ -67,7 +67,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                 return;
             try
             {
-                List<PrinterDetails> printers = await GetPrinters();
+                List<PrinterDetails> printers = await GetAvailabilePrinters();
                 // Printing is enabled only when at least one matching printer is present.
                 _printerReady = printers.Count > 0;
                 if (!_printerReady)

@@ -43,15 +43,5 @@ namespace PrinoVex.Platforms.Windows.Printers
             else
                 _logger.LogInformation("Phomemo labeling services unavailable.");
         }
-
-        private async Task LockPrintQueue()
-        {
-            // Polls with a 1 ms wait and 100 ms async delays, so the caller's thread is never
-            // blocked for long while waiting for exclusive access to the print queue.
-            while (!_SempaphoreSlim_PrintQueue.Wait(1))
-            {
-                await Task.Delay(100);
-            }
-        }
     }
 }

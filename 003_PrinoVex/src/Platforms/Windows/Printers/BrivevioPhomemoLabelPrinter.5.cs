@@ -10,7 +10,7 @@ namespace PrinoVex.Platforms.Windows.Printers
 {
     internal partial class BrivevioPhomemoLabelPrinter : BrivevioPrinterDriverInterface, IDisposable
     {
-        public override async Task<bool> PrintCellLabel(SortedList<int, PrintLabelData> labels)
+        public override async Task<bool> PrintCellLabelAsync(SortedList<int, PrintLabelData> labels)
         {
             foreach (PrintLabelData label in labels.Values)
             {
@@ -23,7 +23,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                 }
                 finally
                 {
-                    UnlockPrintQueue();
+                    ReleasePrintQueue();
                 }
                 _logger.LogInformation("UnLocking the Phomemo printer queue - PrintCellLabel");
             }
@@ -55,10 +55,10 @@ namespace PrinoVex.Platforms.Windows.Printers
                         PaperSize ps = printDocument.PrinterSettings.PaperSizes[i];
                         _logger.LogInformation("Available paper size: " + ps.PaperName);
                     }
-                    // CellFormat must read "<width>x<height>" in whole millimetres; a missing part
+                    // The label type must read "<width>x<height>" in whole millimetres; a missing part
                     // or non-number stops the whole batch, and labels already printed stay
                     // printed.
-                    string[] split = _labelData.CellFormat.Split("x");
+                    string[] split = _settings.LabelType.Split("x");
                     Size size = new();
                     try
                     {
@@ -85,7 +85,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                     // overwritten before printing.
                     printDocument.DefaultPageSettings.Landscape = true;
                     // Send label file to printer
-                    printDocument.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(MyPrintDocument1_PrintPage);
+                    printDocument.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(OnPrintPage);
                     printDocument.Print();
                 }
                 return true;

@@ -1,6 +1,5 @@
 using PrinoVex.Printers.Interfaces;
 using PrinoVex.Printers.Models;
-using PrinoVex.Printers.PrinterTypes;
 using Microsoft.Extensions.Logging;
 using System.Drawing;
 using System.Drawing.Printing;
@@ -22,6 +21,65 @@ namespace PrinoVex.Platforms.Windows.Printers
         private List<string> LabelElements;
 
         public event OnDriverErrorHandler OnDriverError;
+
+        /// <summary>
+        /// How long the print loop waits while the printer is not ready or nothing is queued.
+        /// </summary>
+        private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(1);
+        private bool NewLabelAdded;
+
+        public BrivevioPhomemoLabelPrinter(PrinterDetails settings)
+        {
+            _settings = settings;
+        }
+
+        /// <summary>
+        /// Finds the printers and starts the print loop.
+        /// </summary>
+        public override async Task GetStarted()
+        {
+            await Initialize();
+            await ConnectPrinter();
+        }
+
+        /// <summary>
+        /// The label templates come with the installation; this only makes sure their folder exists.
+        /// </summary>
+        private Task DownloadLabels()
+        {
+            Directory.CreateDirectory(Path.Combine(PrinoVex.Core.Engine.GetBrivevioPath, "PrinterTemplates", "Phomemo"));
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Takes every queued label off the queue and prints it; with nothing queued it waits
+        /// RetryDelay.
+        /// </summary>
+        private async Task ProcessPrintQueue()
+        {
+            SortedList<int, PrintLabelData> labels = [];
+            lock (PrintQueueLock)
+            {
+                foreach (PrintLabelData label in _PrintQueue) labels.Add(labels.Count, label);
+                _PrintQueue.Clear();
+            }
+            if (labels.Count == 0)
+            {
+                await Task.Delay(RetryDelay);
+                return;
+            }
+            await PrintQueuedLabels(labels);
+        }
+
+        private async Task LockPrintQueue()
+        {
+            // Polls with a 1 ms wait and 100 ms async delays, so the caller's thread is never
+            // blocked for long while waiting for exclusive access to the print queue.
+            while (!_SempaphoreSlim_PrintQueue.Wait(1))
+            {
+                await Task.Delay(100);
+            }
+        }
 
         private bool IsPrinting
         {
@@ -63,8 +121,7 @@ namespace PrinoVex.Platforms.Windows.Printers
         {
             List<string> devices = new List<string>();
 
-            var printers = new System.Drawing.Printing.PrinterSettings()
-                .InstalledPrinters;
+            var printers = System.Drawing.Printing.PrinterSettings.InstalledPrinters;
 
             for(int i = 0; i < printers.Count; i++)
             {
@@ -273,7 +330,7 @@ namespace PrinoVex.Platforms.Windows.Printers
         /// Only clears the ready flag, which makes Run fall back to waiting RetryDelay; the token
         /// source is not cancelled here.
         /// </summary>
-        public void Dispose()
+        public override void Dispose()
         {
             if (_printerReady)
             {

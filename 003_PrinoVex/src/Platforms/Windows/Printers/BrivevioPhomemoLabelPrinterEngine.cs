@@ -2,7 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using System.Drawing.Imaging;
-using BPAC;
+using bpac;
 
 namespace PrinoVex.Platforms.Windows.Printers;
 

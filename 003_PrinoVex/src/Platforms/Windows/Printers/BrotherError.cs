@@ -13,6 +13,9 @@ namespace PrinoVex.Platforms.Windows.Printers
         /// </summary>
         static BrotherError() => opExplicitAllocateNativeOverlapped();
 
+        /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+        private static void opExplicitAllocateNativeOverlapped() { }
+
         /// <summary>
         /// Every step has the same four-parameter shape so it can sit in one table: a branch step
         /// writes next and returns null, and a message step writes exit and returns text.
