@@ -10,6 +10,8 @@ using Syncfusion.Drawing;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Grid;
 using Syncfusion.Pdf.Graphics;
+using Color = Syncfusion.Drawing.Color;
+using PointF = Syncfusion.Drawing.PointF;
 using ReportData = PrinoVex.PdfReports.Models.AmmunitionSalesReport.ReportData;
 
 namespace PrinoVex.PdfReports;

@@ -11,6 +11,8 @@ using PrinoVex.Models;
 using PrinoVex.Views.Events;
 using static PrinoVex.Models.Event;
 using Syncfusion.Pdf.Parsing;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.PdfReports;
 

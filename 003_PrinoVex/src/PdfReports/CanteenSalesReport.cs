@@ -11,6 +11,9 @@ using Syncfusion.Pdf.Grid;
 using System.IO;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
+using Color = Syncfusion.Drawing.Color;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.PdfReports
 {
@@ -222,7 +225,7 @@ namespace PrinoVex.PdfReports
             // = 184.5, at the top of the page (y 0). y is not used here.
             float x = 595 - (3 * 72), y = 842 - 100;
 
-            PdfFont font = new PdfStandardFont(PdfFontFamily.TimesRoman, Shared.FontHelper.NormalFont, Syncfusion.Pdf.PdfFontStyle.Italic);
+            PdfFont font = new PdfStandardFont(PdfFontFamily.TimesRoman, Shared.FontHelper.NormalFont, PdfFontStyle.Italic);
             SizeF textSize = font.MeasureString(pageNumber);
 
             testPage.Graphics.DrawString(pageNumber, new PdfStandardFont(PdfFontFamily.TimesRoman, Shared.FontHelper.NormalFont), PdfBrushes.Black, x / 2 - 5, 0);

@@ -1,8 +1,9 @@
 using Microsoft.Maui.Layouts;
 using Syncfusion.Drawing;
 using Syncfusion.Pdf.Grid;
+using SizeF = Syncfusion.Drawing.SizeF;
 using UIColor = Syncfusion.Drawing.Color;
-using PdfColor = Syncfusion.Pdf.PdfColor;
+using PdfColor = Syncfusion.Pdf.Graphics.PdfColor;
 
 namespace PrinoVex.PdfReports
 {
@@ -19,6 +20,11 @@ namespace PrinoVex.PdfReports
         /// Static accessors take the instance explicitly; first and third are passed by reference
         /// but never read or written here.
         /// </summary>
+        /// <summary>Where the row's mark goes: the row's width and the height of its text line.</summary>
+        public SizeF Position { get => _viewSize; set => _viewSize = value; }
+
+        public bool Checked { get => _isChecked; set => _isChecked = value; }
+
         private static SizeF GetViewSize(ref int first, ref int state, ref int third, CheckBoxCanteenDetails target)
         {
             SizeF size = target._viewSize;

@@ -9,6 +9,7 @@ using Syncfusion.Pdf.Parsing;
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {

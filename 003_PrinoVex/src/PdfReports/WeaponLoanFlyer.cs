@@ -7,6 +7,7 @@ using Syncfusion.Drawing;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Parsing;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports;
 

@@ -10,6 +10,7 @@ using Microsoft.Maui.Storage;
 using Syncfusion.XlsIO;
 using System.Collections.ObjectModel;
 using System.Reflection;
+using IApplication = Syncfusion.XlsIO.IApplication;
 
 namespace PrinoVex.XlsReports
 {

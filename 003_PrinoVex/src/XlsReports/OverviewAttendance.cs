@@ -5,6 +5,7 @@ using PrinoVex.Popups;
 using PrinoVex.Core;
 using PrinoVex.Services;
 using Syncfusion.XlsIO;
+using IApplication = Syncfusion.XlsIO.IApplication;
 
 namespace PrinoVex.XlsReports;
 

@@ -4,6 +4,7 @@ using PrinoVex.Models;
 using PrinoVex.Services;
 using Microsoft.Maui.Storage;
 using Syncfusion.XlsIO;
+using IApplication = Syncfusion.XlsIO.IApplication;
 
 namespace PrinoVex.XlsReports;
 

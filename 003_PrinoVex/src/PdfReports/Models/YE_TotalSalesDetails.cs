@@ -3,21 +3,21 @@ using System;
 namespace PrinoVex.PdfReports.Models
 {
     /// <summary>
-    /// Holds a name with its attachment price; defaults are an empty name and zero price.
+    /// Holds a sales line name with its total price; defaults are an empty name and zero price.
     /// </summary>
     public class YE_TotalSales
     {
         string joinName = "";
-        public string JoinName
+        public string LineItemName
         { get => joinName; set => joinName = value; }
 
         double attachmentPrice = 0.00;
-        public double AttachmentPrice
+        public double TotalPriceSum
         { get => attachmentPrice; set => attachmentPrice = value; }
     }
 
     /// <summary>
-    /// One sales line with an invite date, name, regular and partner price and a count; Count is
+    /// One sales line with a date, name, price per item, total price and a count; Count is
     /// unsigned, so it cannot go negative.
     /// </summary>
     public class YE_TotalSalesDetails
@@ -27,7 +27,7 @@ namespace PrinoVex.PdfReports.Models
         { get => inviteDate; set => inviteDate = value; }
 
         string joinName = "";
-        public string JoinName
+        public string LineItemName
         { get => joinName; set => joinName = value; }
 
         double price = 0.00;
@@ -35,7 +35,7 @@ namespace PrinoVex.PdfReports.Models
         { get => price; set => price = value; }
 
         double partnerPrice = 0.00;
-        public double PartnerPrice
+        public double TotalPrice
         { get => partnerPrice; set => partnerPrice = value; }
 
         uint count = 0;
