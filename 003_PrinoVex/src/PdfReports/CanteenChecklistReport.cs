@@ -11,13 +11,15 @@ using PrinoVex.Models;
 using PrinoVex.Views.Events;
 using static PrinoVex.Models.Event;
 using Syncfusion.Pdf.Parsing;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.PdfReports;
 
 internal class CanteenChecklistReport
 {
     private readonly Microsoft.Extensions.Logging.ILogger<CanteenChecklistReport> _Log = App.Logger<CanteenChecklistReport>();
-    private PdfHelper _PdfHelper;
+    private PdfHelper _PdfHelper = new();
     private CurrencyToDouble _c2d = new CurrencyToDouble();
 
     float _Lid_Nr_Width;
@@ -56,7 +58,7 @@ internal class CanteenChecklistReport
     /// </summary>
     private SizeF AddChecklistItem(PdfPage page, ref float yOffset, DateTime datum, string itemText, List<CheckBoxCanteenDetails> checkboxStates, bool check)
     {
-        Syncfusion.Drawing.SizeF checkboxSize = _PdfHelper.NormalTextRow(page, ref yOffset, 10, itemText, bold: true, underline: true);
+        Syncfusion.Drawing.SizeF checkboxSize = _PdfHelper.PrintData(page, ref yOffset, itemText, 10, bold: true, underline: true);
         yOffset += 10;
         // De breedte is nu bepaalt door de lengte van de naam van de
         // langste categorie.
@@ -121,13 +123,13 @@ internal class CanteenChecklistReport
 
     async Task<float> Signature(PdfPage page, float yOffset, DateTime date)
     {
-        _PdfHelper.HeaderTextRow(page, ref yOffset, "Paraaf Verkoper van Dienst", page.GetClientSize().Width - 250);
+        PdfHelper.DrawHeader(page, "Paraaf Verkoper van Dienst", page.GetClientSize().Width - 250, ref yOffset);
         yOffset += 40;
-        _PdfHelper.HeaderTextRow(page, ref yOffset, "__________________________", page.GetClientSize().Width - 250);
+        PdfHelper.DrawHeader(page, "__________________________", page.GetClientSize().Width - 250, ref yOffset);
         return yOffset;
     }
 
-    public async Task<PdfPage> CanteenCheckList(PdfDocument document, DateTime date, List<bool> checkedItems)
+    public async Task<PdfPage> GenerateFromForm(PdfDocument document, DateTime date, List<bool> checkedItems)
     {
         try
         {

@@ -19,13 +19,19 @@ namespace PrinoVex.Send
     {
         const string eSENDEMAILFREEKEY = "YOUR-EASENDMAIL-LICENSE-KEY";
 
-        private readonly ILogger<SmtpMailServer> _Log;
+        private readonly ILogger<SmtpMailServer> _Log = App.Engine.LoggerFactory.CreateLogger<SmtpMailServer>();
 
         private readonly BrivevioEmailMessage eMailMessage;
         private readonly string _ReplyTo;
         private Exception _LastError;
 
         public Exception LastError => _LastError;
+
+        public SmtpMailServer(BrivevioEmailMessage emailMessage, string replyTo)
+        {
+            eMailMessage = emailMessage;
+            _ReplyTo = replyTo;
+        }
 
         public async Task<bool> Send()
         {
