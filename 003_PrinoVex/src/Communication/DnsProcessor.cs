@@ -163,7 +163,7 @@ internal partial class DnsProcessor
     {
         // Any difference in version, newer or older, routes to state 11, so only servers running
         // exactly the same app version go on to be processed.
-        nextState = App.Engine.CurrentVersion().CompareTo(message.AppVersion) != 0 ? 11 : 12;
+        nextState = App.Engine.CurrentVersion.CompareTo(message.AppVersion) != 0 ? 11 : 12;
     }
 
     private static void CheckMobileAnnounceProcessor(ref int nextState, ref int exitCode, ref int spare, ref DefaultInterpolatedStringHandler logMessage, DnsResponderAnnounce message, IPAddress sourceServer, DnsProcessor processor, string hostName)
@@ -264,7 +264,7 @@ internal partial class DnsProcessor
         // server's CID as fingerprint and the sender's address as client IP.
         response = new BrivevioDnsServerResponse()
         {
-            Version = App.Engine.CurrentVersion(),
+            Version = App.Engine.CurrentVersion,
             MessageType = DnsResponderAnnounce.eMessageType.delta_sync_port,
             Port = message.GetDeltaSyncPort(),
             FingerPrint = message.CID,
@@ -289,7 +289,7 @@ internal partial class DnsProcessor
     {
         response = new BrivevioDnsServerResponse()
         {
-            Version = App.Engine.CurrentVersion(),
+            Version = App.Engine.CurrentVersion,
             MessageType = DnsResponderAnnounce.eMessageType.mobile_announce_port,
             Port = message.GetMobileAnnouncePort(),
             FingerPrint = message.CID,
@@ -304,7 +304,7 @@ internal partial class DnsProcessor
     {
         response = new BrivevioDnsServerResponse()
         {
-            Version = App.Engine.CurrentVersion(),
+            Version = App.Engine.CurrentVersion,
             MessageType = DnsResponderAnnounce.eMessageType.live_sync_port,
             Port = message.GetLiveSyncPort(),
             FingerPrint = message.CID,
@@ -394,7 +394,7 @@ internal partial class DnsProcessor
     {
         response = new BrivevioDnsServerResponse()
         {
-            Version = App.Engine.CurrentVersion(),
+            Version = App.Engine.CurrentVersion,
             MessageType = DnsResponderAnnounce.eMessageType.payment_processor_port,
             Port = message.GetPaymentProcessorPort(),
             FingerPrint = message.CID,

@@ -46,7 +46,7 @@ internal partial class CommunicationManager
   public CommunicationManager()
   {
     triggerOnDelayCompleted = new TriggerOnDelayCompleted();
-    triggerOnDelayCompleted.OnDelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
+    triggerOnDelayCompleted.DelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
     // The purge runs every 15 s against a 1 minute LastSeen window. A peer that goes silent is
     // therefore dropped between about 60 and 75 s after it was last seen.
     triggerOnDelayCompleted.SetDelay(15000);
@@ -464,7 +464,7 @@ internal partial class CommunicationManager
     }
 
     // if incompatible exit
-    if (App.Engine.CurrentVersion().CompareTo(con.Version) != 0)
+    if (App.Engine.CurrentVersion.CompareTo(con.Version) != 0)
     {
       return false;
     }

@@ -160,9 +160,9 @@ namespace PrinoVex.Communication
                     App.Engine.MobileAnnounceSendCompleted();
                     return;
                 }
-                else if (App.Engine.CurrentVersion().CompareTo(request.Version) != 0)
+                else if (App.Engine.CurrentVersion.CompareTo(request.Version) != 0)
                 {
-                    _Log.LogInformation("Request has wrong message version:{version}", request.Version + " expected: " + App.Engine.CurrentVersion());
+                    _Log.LogInformation("Request has wrong message version:{version}", request.Version + " expected: " + App.Engine.CurrentVersion);
 
                     _ResponseSocket.SendFrame(JsonConvert.SerializeObject(
                         new ClientServerRequestResponse(request.AuthenticationToken)

@@ -332,7 +332,7 @@ internal abstract class SyncClient
         _requests.Remove(result);
         _RequestsSemaphore.Release();
         result.LocalIP = _LocalIP;
-        result.Version = App.Engine.CurrentVersion();
+        result.Version = App.Engine.CurrentVersion;
         _Log.LogDebug("(" + _RemoteIP?.ToString() + ") Removed from the queue: " + result.Request);
         return result;
     }
@@ -423,7 +423,7 @@ internal abstract class SyncClient
                     MessageType = DnsResponderAnnounce.GetMessageType(this),
                     Port = DnsResponderAnnounce.GetPort(this),
                     FingerPrint = App.Engine.GetUniqueInstanceID,
-                    Version = App.Engine.CurrentVersion()
+                    Version = App.Engine.CurrentVersion
                 }),
                 StatusMessage = "Synchronisatie loopt..."
             }, false);
@@ -465,11 +465,11 @@ internal abstract class SyncClient
         // the next after ConstKeepAliveInterval.
         _KeepAliveTimer.SetDelay(CommunicationParameters.ConstKeepAliveInterval);
     }
-    private void KeepAliveTimer_OnDelayCompleted(TriggerOnDelayCompleted source, EventArgs args)
+    private void KeepAliveTimer_OnDelayCompleted()
     {
         KeepAlive();
     }
-    private void NoDataReceivedTrigger_OnDelayCompleted(TriggerOnDelayCompleted source, EventArgs args)
+    private void NoDataReceivedTrigger_OnDelayCompleted()
     {
         // The source is replaced after cancelling because a cancelled source cannot be reset, and
         // the next request needs a live token for its wait and continuation.

@@ -110,7 +110,7 @@ internal class BrivevioDnsResponder
                 (int) CommunicationPorts.PaymentProcessorPort,
                 (int) CommunicationPorts.MobileAnnouncePort,
             },
-            AppVersion = App.Engine.CurrentVersion(),
+            AppVersion = App.Engine.CurrentVersion,
             CID = App.Engine.GetUniqueInstanceID,
         };
 
@@ -130,7 +130,7 @@ internal class BrivevioDnsResponder
         _MulticastService?.Start();
         // Announcements repeat by re-arming this one-shot delay after each tick.
         _SendAnnouncementTimer = new TriggerOnDelayCompleted();
-        _SendAnnouncementTimer.OnDelayCompleted += BrivevioDnsResponder_OnDelayCompleted;
+        _SendAnnouncementTimer.DelayCompleted += BrivevioDnsResponder_OnDelayCompleted;
         // announce every 5 seconds
         _SendAnnouncementTimer.SetDelay(5000);
     }

@@ -27,7 +27,7 @@ namespace PrinoVex.Communication.Models
             ClientIP = IPAddress.None;
             Port = 0;
             MessageType = eMessageType.not_defined;
-            Version = App.Engine.CurrentVersion();
+            Version = App.Engine.CurrentVersion;
         }
 
         public string HostName
@@ -81,7 +81,7 @@ namespace PrinoVex.Communication.Models
                 newObject.Port = clientConnectbase.Port;
                 newObject.MessageType = clientConnectbase.MessageType;
                 newObject.FingerPrint = clientConnectbase.FingerPrint;
-                newObject.Version = App.Engine.CurrentVersion();
+                newObject.Version = App.Engine.CurrentVersion;
                 result = newObject;
             }
             catch (Exception e)
