@@ -3,9 +3,7 @@ using PrinoVex.Converters;
 using PrinoVex.Core;
 using PrinoVex.Core.CoreEventArgs;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.Reports;
 using PrinoVex.Models;
-using PrinoVex.Models.Payments;
 
 namespace PrinoVex.Database;
 

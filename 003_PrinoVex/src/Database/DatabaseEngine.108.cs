@@ -3,14 +3,6 @@ using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Services;
-using Mollie.Api;
-using Mollie.Api.Models.Payment;
-using Mollie.Api.Models.Payment.Request;
-using Mollie.Api.Models.Payment.Request.PaymentSpecificParameters;
-using Mollie.Api.Models.Payment.Response;
-using Mollie.Api.Models.PaymentMethod;
-using Mollie.Api.Models.PaymentMethod.Activate;
-using Mollie.Api.Models.PaymentMethod.Request;
 using SQLite;
 using System.Linq.Expressions;
 

@@ -1,10 +1,8 @@
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
-using Mollie.Api.Models.Payment;
 using Newtonsoft.Json;
 using SQLite;
 using System.Net.Mail;
-using WinRT;
 
 namespace PrinoVex.Database
 {

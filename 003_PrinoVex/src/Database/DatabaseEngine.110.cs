@@ -1,4 +1,3 @@
-using PrinoVex.Database.Contracts;
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
 using SQLite;

@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using PrinoVex.Shared.Constants;
 using SQLite;
 
 namespace PrinoVex.Database;

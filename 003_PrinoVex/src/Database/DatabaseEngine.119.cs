@@ -6,7 +6,6 @@ using Microsoft.Maui.Storage;
 using SQLite;
 using System.Diagnostics;
 using System.Security.Cryptography.X509Certificates;
-using Windows.System;
 using static PrinoVex.Helpers.FotoHelper;
 using ColumnAttribute = SQLite.ColumnAttribute;
 using TableAttribute = SQLite.TableAttribute;

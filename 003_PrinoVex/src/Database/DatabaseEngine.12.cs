@@ -1,8 +1,6 @@
-using Azure;
 using PrinoVex.Database.Models;
 using PrinoVex.Platforms.Windows.Printers;
 using PrinoVex.Services;
-using PrinoVex.Tools.Printing;
 using Microsoft.Extensions.Logging;
 using SQLite;
 using System;

@@ -3,8 +3,6 @@ using SQLite;
 using System.Threading.Tasks;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
-using PrinoVex.Database.Models.StaticModels;
-using static PrinoVex.Database.Models.StaticModels.StaticUser;
 
 #if WINDOWS
 using PrinoVex.Platforms.Windows.Printers;

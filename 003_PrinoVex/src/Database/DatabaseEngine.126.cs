@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PrinoVex.Database.Models;
-using EACrm.Database.Models;
 
 namespace PrinoVex.Database
 {

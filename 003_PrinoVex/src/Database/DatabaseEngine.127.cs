@@ -1,10 +1,7 @@
 namespace PrinoVex.Database;
 
 using Microsoft.Maui.Storage;
-using PrinoVex.Database.Enums;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Interfaces;
-using SqlTransaction = SQLite.SQLiteTransaction;
 
 public partial class DatabaseEngine : IDisposable {
 /// <summary>

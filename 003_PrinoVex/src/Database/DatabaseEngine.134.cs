@@ -1,11 +1,7 @@
-using PrinoVex.Globals;
 using PrinoVex.Services;
-using PrinoVex.Administration;
 using PrinoVex.Database.Models;
 using PrinoVex.Platforms.Windows.Printers;
-using Font = PrinoVex.Administration.Typografy.Font;
 using Color = Microsoft.Maui.Graphics.Color;
-using PrinoVex.Administration.Typografy;
 
 namespace PrinoVex.Database;
 

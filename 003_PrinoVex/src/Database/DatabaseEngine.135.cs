@@ -4,11 +4,7 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using PrinoVex.Database.DbEventArgs;
 using PrinoVex.Database.Models;
-using PrinoVex.Features.Email.Models;
-using PrinoVex.Handlers;
 using Microsoft.Extensions.Logging;
-using SharedDatabaseLibrary.SharedDbEventArgs;
-using SharedDatabaseLibrary.SharedModels;
 using SQLite;
 
 namespace PrinoVex.Database;
@@ -698,7 +694,7 @@ public partial class DatabaseEngine : IDisposable
     /// <typeparam name="T">Model to load</typeparam>
     /// <param name="query">Optional: sql query to use for Where clause</param>
     /// <returns></returns>
-    public List<T>? LoadSynchronous<T>(string? query = null) where T : BaseModel, new()
+    public List<T>? LoadSynchronous<T>(string? query = null) where T : DatabaseModelBase, new()
     {
         List<T>? result;
         if (query is null)

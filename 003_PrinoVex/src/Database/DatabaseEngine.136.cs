@@ -6,10 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using PrinoVex.Database.DbEventArgs;
-using PrinoVex.Database.DbEventArgs.InvoiceRecipientInvoice;
 using PrinoVex.Database.Models;
-using PrinoVex.Helper;
-using PrinoVex.UserManagement.Data;
 
 namespace PrinoVex.Database
 {

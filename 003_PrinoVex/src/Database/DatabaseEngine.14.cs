@@ -2,12 +2,6 @@ using System.Linq.Expressions;
 using PrinoVex.Database.Models;
 using SQLite;
 using AttendanceStatusType = PrinoVex.Database.Models.AttendanceStatusType;
-using BoatHelpDot = PrinoVex.Database.Models.BoatHelpDot;
-using BoatHelpDotTemplate = PrinoVex.Database.Models.BoatHelpDotTemplate;
-using BoatPart = PrinoVex.Database.Models.BoatPart;
-using BoatPartDefect = PrinoVex.Database.Models.BoatPartDefect;
-using BoatPartSpecification = PrinoVex.Database.Models.BoatPartSpecification;
-using ClothingNumber = PrinoVex.Database.Models.ClothingNumber;
 
 namespace PrinoVex.Database
 {

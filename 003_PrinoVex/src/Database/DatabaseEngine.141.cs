@@ -1,4 +1,3 @@
-using PrinoVex.Database.Interfaces;
 using PrinoVex.Database.Models;
 using System.Linq.Expressions;
 

@@ -1,16 +1,11 @@
 using PrinoVex.Database;
-using PrinoVex.Database.Entities;
 using PrinoVex.Database.Models;
-using globals;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Syncfusion.Maui.Core;
 using System;
 using System.Linq.Expressions;
 using System.Text;
 using System.Threading.Tasks;
-using static globals.Globals;
-using static globals.MyConverters;
 
 namespace PrinoVex.Database
 {

@@ -4,9 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using PrinoVex.Database.Models;
-using PrinoVex.Repository;
-using PrinoVex.Utils.Logger;
-using PrinoVex.Utils.Serializers;
 using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database;

@@ -1,4 +1,3 @@
-using PrinoVex.Database.Importers;
 using PrinoVex.Database.Models;
 using Microsoft.Maui.Storage;
 using SQLite;

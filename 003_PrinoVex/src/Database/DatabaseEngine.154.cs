@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Structures;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using SQLite;

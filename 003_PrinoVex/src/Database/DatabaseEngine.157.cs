@@ -1,15 +1,11 @@
 using System;
 using System.Data.SqlTypes;
-using PrinoVex.Database.Annotations;
 using PrinoVex.Database.Models;
-using Syncfusion.XlsIO.Implementation;
-using PrinoVex.Database.Abstractions;
 using PrinoVex.Database.DbEventArgs;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Dispatching;
 using Microsoft.VisualBasic;
 using SQLite;
-using Syncfusion.Data.Extensions;
 
 namespace PrinoVex.Database;
 
@@ -19,8 +15,6 @@ public partial class DatabaseEngine
     #region Messageing and Information
 
     #region Attendance
-
-    public event AttendanceChanged? OnAttendanceChanged;
 
     /// <summary>
     /// FromNetMQ marks a record received from the message queue, which is then not rebroadcast to

@@ -8,11 +8,7 @@ using SQLite;
 using System;
 using System.Security.Cryptography;
 using Microsoft.Maui.Platform;
-using PrinoVex.AccessControl;
-using PrinoVex.Database.Migration;
-using PrinoVex.Web.Shared.Models;
 using PrinoVex.Database.DbEventArgs;
-using PrinoVex.Printing;
 
 namespace PrinoVex.Database
 {

@@ -2,14 +2,7 @@ using PrinoVex.Database.Models;
 using SQLite;
 using Microsoft.Extensions.Logging;
 using System.Threading.Tasks;
-using ExceptionHandling = PrinoVex.Platforms.Windows.ExceptionHandling;
-using Windows.Media.Capture;
 using Newtonsoft.Json;
-using Microsoft.UI.Dispatching;
-using Windows.Devices.Printers;
-using Windows.Graphics.Printing.OptionDetails;
-using Windows.Graphics.Printing.Workflow;
-using Windows.Graphics.Printing;
 
 namespace PrinoVex.Database {
     public partial class DatabaseEngine : IDisposable {

@@ -1,7 +1,6 @@
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Syncfusion.Maui.Picker;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection.Metadata;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using PrinoVex.Database.Models;
-using PrinoVexSourceCode.Localization;
 using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database

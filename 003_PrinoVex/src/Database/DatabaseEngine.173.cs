@@ -1,14 +1,10 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using PrinoVex.Database.Models;
-using PrinoVex.General;
-using PrinoVex.General.Utility;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SharedModels.Communication;
 using SQLite;
 using static PrinoVex.Database.DatabaseEngine;
-using PrinoVex.General.AppPage.Validation;
 namespace PrinoVex.Database;
 
 public partial class DatabaseEngine

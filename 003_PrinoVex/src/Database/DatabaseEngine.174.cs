@@ -1,12 +1,8 @@
 using CommunityToolkit.Mvvm.Messaging;
-using PrinoVex.Database.CustomMessages;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using Microsoft.Extensions.Logging;
-using Syncfusion.XlsIO.Parser.Biff_Records;
 using System.Diagnostics;
-using Windows.Media.Capture;
-using Windows.Storage;
 
 namespace PrinoVex.Database
 {

@@ -3,7 +3,7 @@ using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database
 {
-    public partial class DatabaseEngine() : IDisposable
+    public partial class DatabaseEngine : IDisposable
     {
 
         public async Task<ShooterDataModel> SaveMember(ShooterDataModel shooterDataModel, bool FromNetMQ = false)

@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using PrinoVex.Database.Context;
 using PrinoVex.Database.Models;
 using PrinoVex.Services;
 using Microsoft.Extensions.Logging;

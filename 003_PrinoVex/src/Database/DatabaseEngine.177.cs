@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using PrinoVex.Features.GetCustOrdNotPaidOpenSolarInvDef;
 using Microsoft.Extensions.Logging;
 using SQLite;
 
@@ -85,7 +84,7 @@ namespace PrinoVex.Database
 
             if (_Log.IsEnabled(LogLevel.Information))
                 _Log.LogInformation("Save Sales Data History - As a Payment Processor.");
-            return await InsertSalesDataHistory(salesDataHistory, false);
+            return await InsertSalesDataHistory(salesDataHistory);
         }
     }
 }

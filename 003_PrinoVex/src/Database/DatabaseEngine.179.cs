@@ -1,10 +1,5 @@
 using System.Security.Cryptography;
 using PrinoVex.Database.Models;
-using PrinoVex.Extensions;
-using PrinoVex.Shared.Database;
-using PrinoVex.Shared.Exceptions.Repositories;
-using PrinoVex.Shared.Extenions;
-using PrinoVex.Shared.Helpers;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.Storage;

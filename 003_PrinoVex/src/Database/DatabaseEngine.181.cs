@@ -1,42 +1,22 @@
 using System.Net;
 using System.Runtime.InteropServices;
-using Camera.MAUI.ZXingHelper;
-using PrinoVex.AppGlobal;
 using PrinoVex.Converters;
 using PrinoVex.Database.Models;
 using Makaretu.Dns;
 using Microsoft.Extensions.Logging;
-using Microsoft.UI.Xaml.Controls;
-using Mollie.Api.Models.Onboarding;
-using Plugin.Maui.Audio;
-using static PrinoVex.Localization._AppResources;
-using static PrinoVex.AppGlobal.Enums;
-using static PrinoVex.AppGlobal.FilesAndSettings;
 using static PrinoVex.Database.Models.Settings;
-using static PrinoVex.Pages.PrintingLabels;
-using static PrinoVex.Pages.SyncSettings;
-using static PrinoVex.Languages.Languages;
-using static PrinoVex.Logging.Log;
-using PrinoVex.DataStructures;
 using PrinoVex.Interfaces;
 using PrinoVex.Pages;
 using PrinoVex.Printers;
-using PrinoVex.Printers.Windows;
 using PrinoVex.Services;
-using PrinoVex.SyncDatabaseConnections;
-using PrinoVex.Tools;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.UI.Input;
-using Microsoft.UI.Windowing;
 using SQLite;
 using System.IO.Compression;
 using System.Net.Sockets;
 using System.Threading.Channels;
-using Windows.Foundation;
 using static System.Environment;
 using static System.Net.HttpStatusCode;
 using Exception = System.Exception;
-using static PrinoVex.AppGlobal.Globals;
 
 namespace PrinoVex.Database
 {

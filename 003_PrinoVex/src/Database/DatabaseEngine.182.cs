@@ -9,20 +9,12 @@ public partial class DatabaseEngine : IDisposable
 {
 	#region Constants
 
-	public class LockEntry
-	{
-		public string LockOwner { get; set; } = "";
-		public DateTime LockTime { get; set; } = DateTime.Now;
-	}
 
     #endregion
 	#region Global & Local Variables
 	
-    public bool DatabaseLocked { get; set; }
-	public ConcurrentDictionary<string, LockEntry> LockOwners { get; set; } = [];
 	public SQLiteAsyncConnection _database { get; set; }
 	public string DatabasePath { get; set; } = "";
-	public int _TryCount = 0;
 	
 	#endregion
     #region Public/Private Subroutines And Functions

@@ -2,13 +2,7 @@ using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Extensions.Logging;
-using PrinoVex.Common.Extensions;
-using PrinoVex.Common.Models.FotoVideoPlanning.Rooster;
-using PrinoVex.Common.Models.Planning;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.TasksAndPractices;
-using PrinoVex.Database.Models.Training;
-using PrinoVex.Database.Models.VOG;
 
 namespace PrinoVex.Database;
 

@@ -1,7 +1,5 @@
-using Syncfusion.Maui.Core;
 using PrinoVex.Database.Models;
 using SQLite;
-using Microsoft.UI.Windowing;
 using Microsoft.Extensions.Logging;
 
 

@@ -3,12 +3,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using PrinoVex.Communication;
-using PrinoVex.Communication.BrivevioDiscovery;
-using PrinoVex.Communication.BrivevioDiscovery.MessageTypes;
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
-using Mollie.Api.Models.Mandate;
-using Mollie.Api.Models.Organization;
 using Newtonsoft.Json;
 using static SQLite.SQLite3;
 // ReSharper disable ReplaceAsyncWithTaskDelay

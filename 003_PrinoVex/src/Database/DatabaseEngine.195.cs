@@ -1,19 +1,10 @@
 using PrinoVex.Database.Models;
 using FluentFTP.Helpers;
 using Microsoft.Extensions.Logging;
-using NewRelic.MobileClient.Android;
 using SQLite;
 using System.Threading.Tasks;
-using static PrinoVex.Database.Models.BarcodeGetResponse;
-using static Microsoft.Extensions.Logging.EventSource.LoggingEventSource;
 using System;
-using Microsoft.Extensions.Configuration.UserSecrets;
-using PrinoVex.Cleaning.Dayschedule.Views;
 using System.Security.AccessControl;
-using PrinoVex.Logging;
-using PrinoVex.ExceptionHandling;
-using EmailService;
-using WinRT;
 using static System.Runtime.InteropServices.JavaScript.JSType;
 
 namespace PrinoVex.Database

@@ -1,4 +1,3 @@
-using Syncfusion.Maui.Inputs;
 using System.Net.Sockets;
 using Font = Microsoft.Maui.Graphics.Font;
 using SQLite;

@@ -1,8 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using PrinoVex.Database.Exceptions;
 using PrinoVex.Database.Models;
-using PrinoVex.Factories;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 

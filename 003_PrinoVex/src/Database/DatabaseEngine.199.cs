@@ -3,11 +3,7 @@ using System.IO.Compression;
 using System.Net.Mail;
 using System.Threading.Tasks;
 using PrinoVex.Database.Models;
-using PrinoVex.Exceptions;
-using PrinoVex.Security;
 using Microsoft.Extensions.Logging;
-using Microsoft.UI.Xaml.Input;
-using Syncfusion.Maui.Picker;
 
 namespace PrinoVex.Database;
 

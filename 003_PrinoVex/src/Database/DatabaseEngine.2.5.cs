@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using Syncfusion.XlsIO;
 using System.Threading.Tasks;
 
 namespace PrinoVex.Database

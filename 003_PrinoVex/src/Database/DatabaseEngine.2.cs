@@ -1,6 +1,4 @@
-using PrinoVex.Database.Db;
 using PrinoVex.Database.DbEventArgs;
-using PrinoVex.Database.Exceptions;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
@@ -8,7 +6,6 @@ using PrinoVex.Services;
 using Microsoft.Extensions.Logging;
 using SQLite;
 using System.Security.Cryptography;
-using Collections = PrinoVex.Database.Models.Collections;
 namespace PrinoVex.Database;
 
 /// <summary>

@@ -1,24 +1,13 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using PrinoVex.Database.Models;
-using PrinoVex.Loyalty;
 using PrinoVex.Models;
-using PrinoVex.Models.Complexity;
-using PrinoVex.MollieAPI;
 using PrinoVex.Printers;
-using PrinoVex.ReceiptPrint;
 using PrinoVex.Send;
-using PrinoVex.Settlement;
-using PrinoVex.Settlement.IncCollection;
-using PrinoVex.SmartPay;
-using PrinoVex.SmartPay.HTTPMessages;
-using PrinoVex.StockManagement;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.Controls;
 using Newtonsoft.Json.Linq;
-using Syncfusion.XlsIO;
 using System.Collections.ObjectModel;
-using Windows.Devices.Enumeration.Pnp;
 
 namespace PrinoVex.Database
 {

@@ -5,16 +5,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
 using PrinoVex.Controls;
-using PrinoVex.Core.Services;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.RequestParameters;
-using PrinoVex.Database.Static;
-using PrinoVex.Functions;
-using PrinoVex.Functions.IO;
-using PrinoVex.Search;
 using Microsoft.Extensions.Logging;
 using SQLite;
-using WinRT;
 using Timer = System.Timers.Timer;
 
 namespace PrinoVex.Database;

@@ -1,14 +1,7 @@
-using Camera.MAUI;
-using Camera.MAUI.ZXingHelper;
-using PrinoVex.Database.Converters;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.Security;
 using Makaretu.Dns;
 using Microsoft.Extensions.Logging;
-using Microsoft.UI.Text;
 using Newtonsoft.Json;
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Graphics;
 using System.Security.Policy;
 
 namespace PrinoVex.Database

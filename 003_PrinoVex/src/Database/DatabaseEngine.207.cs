@@ -1,9 +1,6 @@
 using SQLite;
 using PrinoVex.Database.Models;
 using System.Collections.Concurrent;
-using Microsoft.UI.Dispatching;
-using PrinoVex.Sync;
-using PrinoVex.Sync.Models;
 
 #if WINDOWS
 using Microsoft.UI.Xaml;

@@ -1,4 +1,3 @@
-using Syncfusion.Maui.Core;
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
 

@@ -1,10 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using PrinoVex.Database.Models;
-using PrinoVex.Encryption;
 using PrinoVex.Interfaces;
-using PrinoVex.Resources.Text;
 using SQLite;
+using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database;
 

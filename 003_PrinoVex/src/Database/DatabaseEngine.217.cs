@@ -1,4 +1,3 @@
-using PrinoVex.Database.Enums;
 using SQLite;
 using PrinoVex.Database.Models;
 using PrinoVex.Enums;

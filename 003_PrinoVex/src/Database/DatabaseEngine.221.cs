@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using SQLite;
 using SQLitePCL;
-using PrinoVex.Common;
 using PrinoVex.Database.Models;
 
 namespace PrinoVex.Database

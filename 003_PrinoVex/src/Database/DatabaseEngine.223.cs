@@ -1,7 +1,5 @@
 using PrinoVex.Database.Models;
-using PrinoVex.Diagnostics;
 using PrinoVex.Shared;
-using PrinoVex.Utilities;
 using SQLite;
 using System.Collections.Concurrent;
 

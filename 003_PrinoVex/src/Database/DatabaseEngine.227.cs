@@ -1,16 +1,12 @@
 using PrinoVex.Classes;
 using PrinoVex.Database.Models;
-using Plugin.Maui.Biometric;
 using SQLite;
 using System.Text;
-using Syncfusion.Pdf;
 using System;
 using System.IO;
 using PrinoVex.Database;
-using Syncfusion.Compression.Zip;
 using Common.Logging;
 using System.ComponentModel.DataAnnotations;
-using Plugin.Maui.Audio;
 using System.Threading;
 using Microsoft.Extensions.Logging.Abstractions;
 using System.Data;

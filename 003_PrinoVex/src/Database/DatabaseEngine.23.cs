@@ -2,7 +2,6 @@ using System.Net.NetworkInformation;
 using PrinoVex.Database.Models;
 using PrinoVex.Platforms.Windows.Printers;
 using Microsoft.Extensions.Logging;
-using Plugin.Maui.Biometric;
 using SQLite;
 using System;
 using System.Collections.Generic;

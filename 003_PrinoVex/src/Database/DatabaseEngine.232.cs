@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using PrinoVex.Management;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Networking;
 using SQLite;

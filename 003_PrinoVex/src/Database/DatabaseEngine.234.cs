@@ -1,7 +1,4 @@
-using PrinoVex.Database.Interfaces;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Tables;
-using PrinoVex.SharedLib;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using SQLite;

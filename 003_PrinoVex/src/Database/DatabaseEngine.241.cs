@@ -1,11 +1,10 @@
 using Microsoft.Extensions.Logging;
 using SQLite;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.Dto;
 
 namespace PrinoVex.Database;
 
-public partial class DatabaseEngine(ILogger<DatabaseEngine> _Log) : IDisposable
+public partial class DatabaseEngine : IDisposable
 {
     private readonly string dbPath = "database.db3";
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using PrinoVex.Database.Models;
-using PrinoVex.Utilities;
 using Microsoft.Extensions.Logging;
 using SQLite;
 

@@ -9,13 +9,7 @@ using static System.Net.WebRequestMethods;
 using Microsoft.Maui.ApplicationModel;
 using SQLite;
 using PrinoVex.Database;
-using PrinoVex.Reporting;
-using static PrinoVex.Helpers.SYTAREXLabelsPrintHelper;
-using static PrinoVex.Views.SytarexImpoterView;
-using static PrinoVex.Views.SYTAREX_Rechten;
-using Windows.System;
-using static PrinoVex.Helpers.TraceLogger;
-using static PrinoVex.Core.Platforms.Windows.BpacLabelPrinter;
+using Microsoft.Extensions.Logging;
 
 
 namespace PrinoVex.Database

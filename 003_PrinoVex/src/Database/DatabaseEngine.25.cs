@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using PrinoVex.Services.Logger;
 using Microsoft.Extensions.Logging;
 using SQLite;
 using System;

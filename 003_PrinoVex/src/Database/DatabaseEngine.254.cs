@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using EASendMail;
 using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using SQLite;

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using PrinoVex.Database.Models;
-using PrinoVex.DataBase.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Services;
 using CoreUtils = global::PrinoVex.Database.Models.CoreUtils;

@@ -2,19 +2,13 @@ using SQLite;
 using PrinoVex.Database.Models;
 using PrinoVex.Database.DbEventArgs;
 using PrinoVex.Interfaces;
-using PrinoVex.Logging;
 using Microsoft.Extensions.Logging;
-using PrinoVex.Config;
 
 namespace PrinoVex.Database;
 
 public partial class DatabaseEngine : IDisposable
 {
-    public delegate void DatabaseShutdownHandler(DatabaseEngine source, EventArgs args);
-
     public event DatabaseShutdownHandler DatabaseShutdownEvent = delegate { };
-
-    public delegate void UserTagChangedHandler(DatabaseEngine source, Guid UserTagRowGuid);
 
     public event UserTagChangedHandler UserTagChangedEvent = delegate { };
 
@@ -26,11 +20,9 @@ public partial class DatabaseEngine : IDisposable
 
     public event GuestsChangedHandler GuestsChangedEvent = delegate { };
 
-    public delegate void StatusMessageChangedHandler(DatabaseEngine source, string message);
+    public delegate void StatusMessageChangedHandler(string message); // delegate declaration
 
     public event StatusMessageChangedHandler StatusMessageChangedEvent = delegate { };
-
-    public delegate void StartCompleted(DatabaseEngine source, StartCompletedEventArgs args);
 
     public event StartCompleted StartCompletedEvent = delegate { };
 
@@ -38,11 +30,8 @@ public partial class DatabaseEngine : IDisposable
     
     public event WeaponsChanged WeaponsChangedEvent = delegate { };
 
-    public delegate void AmmunitionChanged(DatabaseEngine source, Ammunition ammunition);
-
     public event AmmunitionChanged AmmunitionChangedEvent = delegate { };
 
-    public delegate void CanteenItemsChanged(DatabaseEngine source, EventArgs args);
     
     public event CanteenItemsChanged CanteenItemsChangedEvent = delegate { };
 
@@ -50,7 +39,6 @@ public partial class DatabaseEngine : IDisposable
     
     public event TargetsChanged TargetsChangedEvent = delegate { };
 
-    public delegate void SalesDataChanged(DatabaseEngine source, EventArgs args);
     
     public event SalesDataChanged SalesDataChangedEvent = delegate { };
 
@@ -58,15 +46,11 @@ public partial class DatabaseEngine : IDisposable
 
     public event WeaponsHandoutHistoryChanged WeaponsHandoutHistoryChangedEvent = delegate { };
 
-    public delegate void SytarexResultsChanged(DatabaseEngine source, SytarexResults sytarexResult);
-
     public event SytarexResultsChanged SytarexResultsChangedEvent = delegate { };
 
     public delegate void OnSettingsChangedHandler(DatabaseEngine source, Setting setting);
 
     public event OnSettingsChangedHandler OnSettingsChangedEvent = delegate { };
-
-    public delegate void DbIsObsoleteHandler(DatabaseEngine source, EventArgs args);
 
     public event DbIsObsoleteHandler DatabaseIsObsoleteEvent = delegate { };
 

@@ -1,8 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using PrinoVex.Database.Models;
-using PrinoVex.Logic;
-using PrinoVex.Util;
 using SQLite;
 using System.IO.Hashing;
 

@@ -1,4 +1,3 @@
-using PrinoVex.Constants;
 using PrinoVex.Database.Models;
 using SQLite;
 

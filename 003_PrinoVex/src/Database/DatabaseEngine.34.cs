@@ -6,7 +6,7 @@ using SQLite;
 namespace PrinoVex.Database;
 
 
-public partial class DatabaseEngine(SQLiteAsyncConnection _database, ILogger<DatabaseEngine> _Log) : IDisposable
+public partial class DatabaseEngine : IDisposable
 {
     public async Task<bool> SavePistolHandgunMagazine(PistolHandgunMagazine model)
     {

@@ -14,7 +14,6 @@ using SQLite;
 
 using PrinoVex.Database.Models;
 using PrinoVex.Enums;
-using PrinoVex.MauiComunity;
 
 using FluentFTP;
 using FluentFTP.Helpers;

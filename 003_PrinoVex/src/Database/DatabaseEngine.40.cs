@@ -1,12 +1,8 @@
-using Azure;
-using Azure.AI.Vision.ImageAnalysis;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.Enum;
 using PrinoVex.Models;
 using FluentFTP;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Controls;
-using Plugin.Maui.Biometric;
 using SQLite;
 using System.Linq.Expressions;
 

@@ -1,6 +1,5 @@
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
-using MobileDatabaseEngine;
 using Newtonsoft.Json;
 using SQLite;
 

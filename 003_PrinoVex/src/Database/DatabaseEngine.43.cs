@@ -1,12 +1,7 @@
 #region Using Directives
 
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.Administration;
-using PrinoVex.Database.Models.Objects;
-using PrinoVex.Database.Models.Tenders;
 using PrinoVex.Helpers;
-using PrinoVex.Services.Api;
-using PrinoVex.Services.Auth;
 using Microsoft.Extensions.Logging;
 using SQLite;
 using System;

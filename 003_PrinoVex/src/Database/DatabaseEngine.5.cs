@@ -5,9 +5,7 @@ using Microsoft.Extensions.Logging;
 using PrinoVex.Database.Models;
 using PrinoVex.Enums;
 using PrinoVex.Models;
-using PrinoVex.ViewModels.Settings;
 using SQLite;
-using static PrinoVex.AttendanceOverview.AttendanceOverview;
 using static SQLite.SQLite3;
 
 namespace PrinoVex.Database;

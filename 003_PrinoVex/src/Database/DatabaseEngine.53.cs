@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 
 using SQLite;
 
-using Syncfusion.Maui.Inputs;
 
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;

@@ -1,8 +1,6 @@
 using System.Linq.Expressions;
 using PrinoVex.Database.Models;
-using PrinoVex.MessageBox;
 using PrinoVex.Models;
-using PrinoVex.Providers;
 using SQLite;
 
 namespace PrinoVex.Database;

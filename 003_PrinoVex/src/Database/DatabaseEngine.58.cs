@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.Migrations;
 using PrinoVex.Interfaces;
 using PrinoVex.ViewModels;
 using SQLite;

@@ -1,10 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
-using PrinoVex.Common.Enums;
-using PrinoVex.Common.Messages;
-using PrinoVex.Configuration;
-using PrinoVex.Database.Fields;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.ValueConverters;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;
 using SQLite;

@@ -1,10 +1,9 @@
 using PrinoVex.Database.Models;
-using PrinoVex.FolderSync;
-using PrinoVex.Resources.Strings;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database;
 public partial class DatabaseEngine

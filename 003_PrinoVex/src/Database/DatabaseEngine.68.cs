@@ -1,4 +1,3 @@
-using Azure.AI.Vision.ImageAnalysis;
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Dispatching;

@@ -6,9 +6,6 @@ using System.Threading.Tasks;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;
-using Syncfusion.XlsIO;
-using Syncfusion.XlsIO.Implementation;
-using PrinoVex.src.Model;
 
 namespace PrinoVex.Database
 {

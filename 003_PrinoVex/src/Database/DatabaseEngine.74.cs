@@ -1,7 +1,6 @@
 using PrinoVex.Database.Models;
 using SQLite;
 using System.Reflection.Metadata.Ecma335;
-using static PrinoVex.Database.Models.Enums;
 
 namespace PrinoVex.Database
 {

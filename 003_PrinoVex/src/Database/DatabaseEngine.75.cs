@@ -9,8 +9,6 @@ using Microsoft.Maui.Controls;
 using PrinoVex.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.Maui.Storage;
-using PrinoVex.Database.Views;
-using PrinoVex.Database.Broadcast;
 
 namespace PrinoVex.Database;
 

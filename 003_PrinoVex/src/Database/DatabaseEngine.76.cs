@@ -3,16 +3,12 @@ using SQLite;
 using System.Linq.Expressions;
 using System;
 using Microsoft.Extensions.Logging;
-using PrinoVex.Common.Extensions;
-using PrinoVex.Common.Helpers;
-using PrinoVex.Common.Interfaces;
-using PrinoVex.Common.Models;
 using PrinoVex.Database.Models;
 
 namespace PrinoVex.Database;
 
 
-public partial class DatabaseEngine(string? databaseFilePath = null) : IDisposable
+public partial class DatabaseEngine : IDisposable
 {
 
     public async Task<double> TotalSalesAmountOfToday_VP()

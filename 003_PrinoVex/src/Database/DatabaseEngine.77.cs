@@ -2,7 +2,7 @@ using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using SQLite;
-using static PrinoVex.Database.Tables;
+using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database;
 

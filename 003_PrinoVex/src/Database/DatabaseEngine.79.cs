@@ -1,5 +1,3 @@
-using PrinoVex.Common;
-using PrinoVex.Common.Models;
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
 using SQLite;

@@ -9,7 +9,7 @@ namespace  PrinoVex.Database;
 /// <summary>
 /// Represents the central database engine responsible for managing SQLite database initialization, table creation, user authentication, role resolution, and user settings.
 /// </summary>
-public partial class DatabaseEngine(ILogger<DatabaseEngine> Log) : IDisposable
+public partial class DatabaseEngine : IDisposable
 {
     private readonly ILogger<DatabaseEngine> _Log = Log;
 

@@ -1,6 +1,7 @@
 using PrinoVex.Database.Models;
 using PrinoVex.Database.Options;
 using SQLite; 
+using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database;
 

@@ -4,8 +4,6 @@ using PrinoVex.Database.Models;
 using PrinoVex.Database.Options;
 using Microsoft.Extensions.Logging;
 using SQLite;
-using Syncfusion.Maui.Picker;
-using Windows.System;
 
 namespace PrinoVex.Database;
 

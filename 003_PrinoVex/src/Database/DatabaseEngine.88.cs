@@ -8,11 +8,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PrinoVex.Database.Models;
-using PrinoVex.Definitions;
 using Microsoft.Extensions.Logging;
 using SQLite;
-using static PrinoVex.Definitions.ReusableVariables;
-using IdentUsers = PrinoVex.Database.Models.IdentUsers;
 
 namespace PrinoVex.Database;
 

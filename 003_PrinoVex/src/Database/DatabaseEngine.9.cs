@@ -1,17 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
-using PrinoVex.Catalog;
-using PrinoVex.Catalog.Models;
-using PrinoVex.Database.Core;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
-using PrinoVex.Shooter;
-using Mollie;
 using SQLite;
-using Syncfusion.XlsIO;
 using System.Security.Cryptography;
 using System.Text.Json;
-using static Iso.v2022._005._001._08.GenericIdentification32;
 
 namespace PrinoVex.Database
 {

@@ -1,10 +1,8 @@
 using System.Linq;
-using PrinoVex.Database.Logging;
 using PrinoVex.Database.Models;
 using PrinoVex.Platforms.Windows.Printers;
 using Microsoft.Extensions.Logging;
 using SQLite;
-using Syncfusion.Maui.Core.Carousel;
 
 namespace PrinoVex.Database
 {

@@ -1,12 +1,7 @@
 using SQLite;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.Enums;
-using PrinoVex.Database.Models.JsonModels;
-using PrinoVex.Database.Models.Views;
-using PrinoVex.Utils;
 using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;
-using static PrinoVex.Utils.UiUtils;
 
 namespace PrinoVex.Database
 {

@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Alerts;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Printers;

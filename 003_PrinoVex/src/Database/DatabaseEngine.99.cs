@@ -51,11 +51,5 @@ namespace PrinoVex.Database {
                 return false;
             return true;
         }
-        public void Dispose() {
-            // The connection is closed before it is disposed.
-            _database.GetConnection().Close();
-            _database.GetConnection().Dispose();
-            GC.SuppressFinalize(this);
-        }
     }
 }

@@ -1,6 +1,5 @@
 using PrinoVex.Database.DbEventArgs;
 using PrinoVex.Database.Models;
-using PrinoVex.Logging;
 using Microsoft.Extensions.Logging;
 using SQLite;
 
@@ -8,8 +7,6 @@ namespace PrinoVex.Database;
 
 public partial class DatabaseEngine
 {
-    public delegate void AttendanceChanged(DatabaseEngine source, AttendanceChangedEventArgs args);
-
     /// <summary>
     /// Starting from an empty delegate lets the event be raised with no subscriber and no null
     /// check.

@@ -1,6 +1,5 @@
 using PrinoVex.Database.DbEventArgs;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Models.Interface;
 using Microsoft.Extensions.Logging;
 using SQLite;
 using System.Linq;
@@ -78,6 +77,73 @@ namespace PrinoVex.Database
                     knockKnocks(KnockSwitches.Attendance, null);
                 }
             }
+        }
+
+        /// <summary>
+        /// Gets the attendance status type data.
+        /// </summary>
+        /// <param name="rowGuid">The row unique identifier.</param>
+        /// <returns>AttendanceStatusType object.</returns>
+        public async Task<AttendanceStatusType> GetAttendanceStatusTypeAsync(Guid rowGuid)
+        {
+            try
+            {
+                // All matches are loaded rather than just the first, so that duplicate GUIDs can be
+                // counted and reported.
+                var results = await _database!.Table<AttendanceStatusType>().Where(i => i.RowGuid == rowGuid).ToListAsync();
+
+                // Duplicates are only logged, never treated as an error, and the first returned row
+                // wins.
+                if (results.Count > 1 && _Log.IsEnabled(LogLevel.Information))
+                {
+                    _Log.LogInformation("Duplicate GUID's detected in AttendanceStatusType database.");
+                }
+
+                // A missing row yields a fresh empty AttendanceStatusType rather than null, so callers
+                // always get an object and must tell "not found" apart by its contents.
+                return results.FirstOrDefault() ?? new AttendanceStatusType();
+            }
+            // ReSharper disable once CatchAllClause
+            catch (Exception exception)
+            {
+                _Log.LogError(exception, "");
+            }
+
+            // This is reached only after an exception, which gives the same empty record as "not
+            // found".
+            return new AttendanceStatusType();
+        }
+
+        /// <summary>
+        /// Gets the attendance status type data.
+        /// </summary>
+        /// <returns>List of AttendanceStatusType objects.</returns>
+        public async Task<List<AttendanceStatusType>> GetAttendanceStatusTypeListAsync()
+        {
+            // Unlike the single lookups, there is no catch here, so database exceptions reach the
+            // caller.
+            return await _database!.Table<AttendanceStatusType>().ToListAsync();
+        }
+
+        /// <summary>
+        /// Gets the attendance status type by name.
+        /// </summary>
+        /// <param name="search">The search.</param>
+        /// <returns>AttendanceStatusType object.</returns>
+        public async Task<AttendanceStatusType?> GetAttendanceStatusTypeByNameAsync(string? search)
+        {
+            try
+            {
+                var results = (await _database!.Table<AttendanceStatusType>().Where(i => i.Description == search).ToListAsync()).FirstOrDefault() ?? new AttendanceStatusType();
+                return results;
+            }
+            // ReSharper disable once CatchAllClause
+            catch (Exception exception)
+            {
+                _Log.LogError(exception, "GetAttendanceStatusTypeByName resulted in an exception.");
+            }
+
+            return new AttendanceStatusType();
         }
     }
 }

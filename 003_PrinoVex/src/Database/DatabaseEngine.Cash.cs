@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using PrinoVex.Platforms.Windows.Camera;
 using PrinoVex.Services;
 using Microsoft.Extensions.Logging;
 using SQLite;

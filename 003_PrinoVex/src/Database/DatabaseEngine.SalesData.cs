@@ -6,13 +6,6 @@ namespace PrinoVex.Database;
 
 public partial class DatabaseEngine
 {
-	public async Task<List<SalesData>> GetSales()
-	{
-		// Loads every sale row with no filter, so the result grows with the whole table.
-		var sales = await _database.Table<SalesData>().ToListAsync();
-		return sales;
-	}
-
 	public async Task<List<UserActionModel>> GetActionsForSale(string id)
 	{
 		// Matches actions on ShootingInvitationID, which holds the sale ID; an unknown ID yields

@@ -1,7 +1,6 @@
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Syncfusion.Maui.ListView;
 using System.Data;
 using System.Linq.Expressions;
 

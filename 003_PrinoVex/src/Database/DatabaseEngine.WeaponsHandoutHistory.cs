@@ -1,15 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using PrinoVex.Database.Models.DatabaseView;
 using PrinoVex.Models;
 using PrinoVex.Services;
-using PrinoVex.Tools;
-using PrinoVex.Views.Popup;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using static PrinoVex.Database.Models.SaveWeaponHandoutHistoryResponse;
-using Common = PrinoVex.Tools.Common;
 using WeaponsHandoutHistory = PrinoVex.Database.Models.WeaponsHandoutHistory;
 
 namespace PrinoVex.Database

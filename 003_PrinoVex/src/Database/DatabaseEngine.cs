@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using PrinoVex.Database.DbEventArgs;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
 using PrinoVex.Services;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Authentication;
 using SQLite;
-using StatusType = PrinoVex.Database.Models.StatusType;
 
 
 namespace PrinoVex.Database;
@@ -19,12 +19,12 @@ public partial class DatabaseEngine : IDisposable
     DatabaseRebuilt(SQLiteAsyncConnection db, bool rebuildResult); // delegate declaration
 
   // Define a delegate type
-  public delegate void StatusMessageChangedHandler(string message); // delegate declaration
+  public delegate void StatusMessageChangedHandler(DatabaseEngine source, string message);
   public event StatusMessageChangedHandler? StatusMessageChanged;    // event declaration
 
   // Define a delegate type
   public delegate void
-    UserTagTypeChangedHandler(PrinoVex.Database.Models.UserTagType userTagType);
+    UserTagTypeChangedHandler(PrinoVex.Database.Models.UserTagTypes userTagType);
     // delegate declaration
   public event UserTagTypeChangedHandler?
     UserTagTypeChanged; // event declaration
@@ -57,6 +57,17 @@ public partial class DatabaseEngine : IDisposable
 
   public delegate void OnSettingsChangedHandler();
   public event OnSettingsChangedHandler SettingChanged; // event declaration
+
+  public delegate void DatabaseShutdownHandler(DatabaseEngine source, EventArgs args);
+  public delegate void UserTagChangedHandler(DatabaseEngine source, Guid UserTagRowGuid);
+  public delegate void StartCompleted(DatabaseEngine source, StartCompletedEventArgs args);
+  public delegate void AmmunitionChanged(DatabaseEngine source, Ammunition ammunition);
+  public delegate void CanteenItemsChanged(DatabaseEngine source, EventArgs args);
+  public delegate void SalesDataChanged(DatabaseEngine source, EventArgs args);
+  public delegate void SytarexResultsChanged(DatabaseEngine source, SytarexResults sytarexResult);
+  public delegate void DbIsObsoleteHandler(DatabaseEngine source, EventArgs args);
+  public delegate void AttendanceChanged(DatabaseEngine source, AttendanceChangedEventArgs args);
+  public event AttendanceChanged? OnAttendanceChanged;
 
   public DatabaseEngine(ILogger<DatabaseEngine> Log, string DbPath)
   {
@@ -293,5 +304,56 @@ public partial class DatabaseEngine : IDisposable
     }
 
     return walletTransactionHistory;
+  }
+
+  public void Dispose() {
+    // The connection is closed before it is disposed.
+    _database.GetConnection().Close();
+    _database.GetConnection().Dispose();
+    GC.SuppressFinalize(this);
+  }
+
+  /// <summary>
+  /// يقوم بتحديث فئة عضو مع التحقق من الطابع الزمني وإرجاع الفئة المحدثة.
+  /// </summary>
+  /// <param name="memberCategory">بيانات فئة العضو.</param>
+  /// <param name="FromNetMQ">يحدد إذا كان الطلب من خدمة رسائل خارجية.</param>
+  /// <returns>كائن فئة الأعضاء المحدث.</returns>
+  public async Task<MemberCategories?> SaveMemberCategories(MemberCategories memberCategory, bool FromNetMQ = false)
+  {
+    memberCategory.LastChangeDate = DateTime.Now;
+
+    IsNewerRecordResponse response = await IsNewerRecord(memberCategory, FromNetMQ);
+    if (FromNetMQ && response.IsNewerRecord)
+    {
+      return memberCategory;
+    }
+
+    await LockDb("SaveMemberCategories");
+    int result = 0;
+
+    if (memberCategory.ID != 0 && FromNetMQ)
+    {
+      if (_Log.IsEnabled(LogLevel.Information))
+        _Log.LogInformation("SaveMemberCategories(). Received a member category with a DB ID whereas expected 0!");
+
+      if (_Log.IsEnabled(LogLevel.Information))
+        _Log.LogInformation("SaveMemberCategories(). Reset the ID to 0 for MemberCategoryID: {member_catehory}", memberCategory.ID);
+      memberCategory.ID = 0;
+    }
+
+    if (memberCategory.ID == 0)
+    {
+      memberCategory.RowGuid = Guid.NewGuid();
+      result = await _database.InsertAsync(memberCategory);
+    }
+    else
+    {
+      result = await _database.UpdateAsync(memberCategory);
+    }
+
+    UnlockDb("SaveMemberCategories");
+    App.Engine.MessageQueue.MemberCategoryUpdated(memberCategory);
+    return memberCategory;
   }
 }

@@ -2,12 +2,19 @@ using System.Linq;
 using System.Linq.Expressions;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
-using PrinoVex.Models.VolatileDataModel;
+using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database;
 
 public partial class DatabaseEngine
 {
+    public async Task<List<SalesData>> GetSales()
+    {
+        // Loads every sale row with no filter, so the result grows with the whole table.
+        var sales = await _database.Table<SalesData>().ToListAsync();
+        return sales;
+    }
+
     public async Task<double> GetTotalCardSales(EnumPaymentType type, DateTime date)
     {
         // The second argument to GetSalesData is passed as true; its effect is defined elsewhere,
@@ -45,7 +52,7 @@ public partial class DatabaseEngine
         }
     }
 
-    public async Task<TimedEvents?> GetTimedEventAsync(VolatileDataModel.eTimedEvents eventID)
+    public async Task<TimedEvents?> GetTimedEvent(VolatileDataModel.eTimedEvents eventID)
     {
         // Returns null when no record has this event kind, and the first row if several do.
         return await _database!.Table<TimedEvents>().Where(i => i.EventID == eventID).FirstOrDefaultAsync();

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using PrinoVex.Database.Models; 
+using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database;
 

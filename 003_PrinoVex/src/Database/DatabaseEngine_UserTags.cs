@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using PrinoVex.Database.Models; 
 using PrinoVex.Database.Options;
+using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Database;
 

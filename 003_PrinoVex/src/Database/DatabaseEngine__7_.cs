@@ -76,6 +76,16 @@ namespace PrinoVex.Database
         private CaliberTypes _SmallCaliber;
         private CaliberTypes _LargeCaliber;
 
+        public class LockEntry
+        {
+            public string LockOwner { get; set; } = "";
+            public DateTime LockTime { get; set; } = DateTime.Now;
+        }
+
+        public bool DatabaseLocked { get; set; }
+        public System.Collections.Concurrent.ConcurrentDictionary<string, LockEntry> LockOwners { get; set; } = [];
+        public int _TryCount = 0;
+
         #endregion Instance Level Variables
     }
 }

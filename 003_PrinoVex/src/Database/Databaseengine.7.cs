@@ -5,18 +5,14 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using PrinoVex.Database.DbEventArgs;
-using PrinoVex.Database.Enums;
 using PrinoVex.Database.Models;
 using PrinoVex.Database.Options;
-using PrinoVex.Database.Services;
 using PrinoVex.Enums;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
-using PrinoVex.Models.Structs;
 using PrinoVex.Views;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Storage;
-using Microsoft.UI.Text;
 using Newtonsoft.Json;
 using SQLite;
 

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using SQLite;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Providers;
 using PrinoVex.Services;
 using Microsoft.Extensions.Logging;
 using System.Linq.Expressions;

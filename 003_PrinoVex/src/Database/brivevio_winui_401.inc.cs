@@ -1,6 +1,5 @@
 using PrinoVex.Database;
 
-using PrinoVex.Exceptions;
 
 using PrinoVex.Helpers;
 
@@ -16,9 +15,7 @@ using Microsoft.Maui.Controls;
 
 using Microsoft.Maui.Graphics;
 
-using Plugin.Maui.Biometric;
 
-using Syncfusion.Maui.Inputs;
 
 using System;
 
@@ -32,11 +29,8 @@ using System.Threading;
 
 using System.Threading.Tasks;
 
-using Windows.ApplicationModel.DataTransfer;
 
-using Windows.ApplicationModel.Email;
 
-using static PrinoVex.Constants.Constants;
 namespace PrinoVex.Database
 {
 internal class DbSecurity

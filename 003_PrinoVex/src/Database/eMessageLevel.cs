@@ -1,4 +1,3 @@
-using PrinoVex.Http.Api;
 using FluentFTP;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Graphics.Platform;

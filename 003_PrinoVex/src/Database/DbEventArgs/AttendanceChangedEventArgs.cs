@@ -28,5 +28,13 @@ namespace PrinoVex.Database.DbEventArgs
         /// Static constructor fills methodTable once, before any member of this type is first used.
         /// </summary>
         static AttendanceChangedEventArgs() => InitializeMethodTable();
+
+        public Models.Attendance Attendance
+        {
+            get => attendance;
+            set => attendance = value;
+        }
+
+        private static void InitializeMethodTable() => methodTable = [];
     }
 }

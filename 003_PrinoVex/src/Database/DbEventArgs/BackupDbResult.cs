@@ -80,5 +80,31 @@ namespace PrinoVex.Database.DbEventArgs
         /// Static constructor fills methodTable once, before any member of this type is first used.
         /// </summary>
         static BackupDbResult() => InitializeMethodTable();
+
+        public bool Success
+        {
+            get => success;
+            set => success = value;
+        }
+
+        public string Source
+        {
+            get => source;
+            set => source = value;
+        }
+
+        public string Destination
+        {
+            get => destination;
+            set => destination = value;
+        }
+
+        public string Error
+        {
+            get => error;
+            set => error = value;
+        }
+
+        private static void InitializeMethodTable() => methodTable = [];
     }
 }

@@ -46,5 +46,19 @@ namespace PrinoVex.Database.DbEventArgs
         /// Static constructor fills methodTable once before first use of the type.
         /// </summary>
         static StartCompletedEventArgs() => InitializeMethodTable();
+
+        public bool Success
+        {
+            get => success;
+            set => success = value;
+        }
+
+        public bool FirstRun
+        {
+            get => firstRun;
+            set => firstRun = value;
+        }
+
+        private static void InitializeMethodTable() => methodTable = [];
     }
 }

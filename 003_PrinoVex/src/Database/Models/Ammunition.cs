@@ -22,4 +22,9 @@ public class Ammunition : DatabaseModelBase
     public int ReOrderDay { get; set; }
     public bool IsHollowPointBullet { get; set; }
     public bool IsPractiseBullet { get; set; }
+    public string Description { get; set; }
+    public Guid CaliberRowGuid { get; set; }
+    public Guid AmmunitionCategoryRowGuid { get; set; }
+    public bool IsForSale { get; set; }
+    public int DisplayOrder { get; set; }
 }

@@ -5,7 +5,7 @@ namespace PrinoVex.Database.Models
     /// <summary>
     /// Ammunition category with a prefix, a name and a speed limit.
     /// </summary>
-    public class AmmunitionCategories : BaseModelOld
+    public class AmmunitionCategories : DatabaseModelBase
     {
         private string _prefix;
         private string _naam;
@@ -21,5 +21,13 @@ namespace PrinoVex.Database.Models
         public bool selected { get { return _selected; } set { _selected = value; } }
         public string naam { get { return _naam; } set { _naam = value; } }
         public string prefix { get { return _prefix; } set { _prefix = value; } }
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public bool IsForSale { get; set; }
+        public int StockLevel { get; set; }
+        public Guid CaliberRowGuid { get; set; }
+        
+        [SQLite.Ignore]
+        public int AmmunitionCategoryID => ID;
     }
 }

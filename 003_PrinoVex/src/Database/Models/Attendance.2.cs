@@ -7,7 +7,7 @@ namespace PrinoVex.Database.Models
     /// <summary>
     /// A member's attendance at a range: entry and exit times, the range slot, and what was shot.
     /// </summary>
-    public class Attendance : BaseModelOld
+    public partial class Attendance
     {
         private Guid _member_row_guid;
         /// <summary>

@@ -9,7 +9,7 @@ namespace PrinoVex.Database.Models;
 /// One attendance record of a member on a date.
 /// </summary>
 [Table(nameof(Attendance))]
-public class Attendance : DatabaseModelBase, IMemberRelation
+public partial class Attendance : DatabaseModelBase, IMemberRelation
 {
     public int MemberId { get; set; }
     public DateTime Date { get; set; }

@@ -6,7 +6,7 @@ namespace PrinoVex.Database.Models
     /// <summary>
     /// History copy of an attendance record; it inherits every column from Attendance.
     /// </summary>
-    internal class AttendanceHistory : Attendance
+    public class AttendanceHistory : Attendance
     {
         /// <summary>
         /// A parameterless constructor so SQLite-net can create rows when it reads them.

@@ -8,7 +8,7 @@ namespace PrinoVex.Database.Models;
 /// Attendance status definition; MinimumUserLevel 0 leaves it open to every user level.
 /// </summary>
 [Table(nameof(AttendanceStatusType))]
-public class AttendanceStatusType : DatabaseModelBase
+public partial class AttendanceStatusType : DatabaseModelBase
 {
     public string Description { get; set; }
     public string ShortDescription { get; set; }

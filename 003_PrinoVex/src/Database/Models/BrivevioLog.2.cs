@@ -3,14 +3,14 @@ namespace PrinoVex.Database.Models
     /// <summary>
     /// Log entry model with timestamp, level, and message.
     /// </summary>
-    public class BrivevioLog : BaseModelOld
+    public partial class BrivevioLog
     {
         /// <summary>
         /// A field, not a property, unlike the other members here.
         /// </summary>
         public DateTime LogDateTime = new();
         public string LogString { get; set; } = "";
-        public eMessageLevel MessageLevel { get; set; } = eMessageLevel.INFO;
+        public eMessageLevel MessageLevel { get; set; } = eMessageLevel.Informational;
 
         public string Print()
         {

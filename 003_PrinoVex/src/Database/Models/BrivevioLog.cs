@@ -9,7 +9,7 @@ namespace PrinoVex.Database.Models;
 /// Log entry recording which user and member an event concerns, and when it happened.
 /// </summary>
 [Table(nameof(BrivevioLog))]
-public class BrivevioLog : DatabaseModelBase, IMemberRelation
+public partial class BrivevioLog : DatabaseModelBase, IMemberRelation
 {
     public string UserName { get; set; }
     public int MemberId { get; set; }

@@ -14,4 +14,9 @@ public class Caliber : DatabaseModelBase
     public bool Active { get; set; }
     public int CaliberType { get; set; }
     public bool IsCreateDefaultAmmo { get; set; }
+    /// <summary>
+    /// Defaults to an empty string, so an unset code is "" rather than null.
+    /// </summary>
+    public string Code { get; set; } = "";
+    public string Description { get; set; }
 }

@@ -5,7 +5,7 @@ namespace PrinoVex.Database.Models
     /// <summary>
     /// Caliber type model.
     /// </summary>
-    public class CaliberTypes : BaseModelOld
+    public class CaliberTypes : DatabaseModelBase
     {
         public string CaliberCode { get; set; } = "";
         /// <summary>

@@ -4,7 +4,7 @@ namespace PrinoVex.Database.Models
     /// Canteen item for display in the app.
     /// Contains information about products sold in the canteen with their prices and stock levels.
     /// </summary>
-    internal class CanteenItems : BaseModelOld
+    public partial class CanteenItems
     {
         public string ProductName { get; set; } = "";          // Name of the product (e.g., "GROTE BROOD HEEL", "SPUITBUSJES KLEIN 50 CENT")
         /// <summary>

@@ -3,7 +3,7 @@ namespace PrinoVex.Database.Models
     /// <summary>
     /// Stock change record for a canteen item.
     /// </summary>
-    internal class CanteenItemsStock_SOD : BaseDbModel
+    public partial class CanteenItemsStock_SOD
     {
         /// <summary>
         /// Defaults to Guid.Empty, which links to no item until it is set.

@@ -8,7 +8,7 @@ namespace PrinoVex.Database.Models;
 /// Canteen stock row; CanteenItem refers to an item by integer key.
 /// </summary>
 [Table(nameof(CanteenItemsStock_SOD))]
-public class CanteenItemsStock_SOD : DatabaseModelBase
+public partial class CanteenItemsStock_SOD : DatabaseModelBase
 {
     public int CanteenItem { get; set; }
     public int Balance { get; set; }

@@ -3,7 +3,7 @@ namespace PrinoVex.Database.Models
     /// <summary>
     /// Database version database model, older database version are not removed.
     /// </summary>
-    public class DatabaseVersion : IComparable
+    public partial class DatabaseVersion : IComparable
     {
         public int MajorVersion { get; set; } = 0;
         public int MinorVersion { get; set; } = 0;

@@ -5,7 +5,7 @@ namespace PrinoVex.Database.Models;
 /// <summary>
 /// Guest register entry; the two dates and the reference Guid are kept alongside free-text fields.
 /// </summary>
-public class IntroduceeRegister : BaseDbModel
+public class IntroduceeRegister : DatabaseModelBase
 {
     private DateTime _firstDate;
     private DateTime _secondDate;
@@ -19,4 +19,6 @@ public class IntroduceeRegister : BaseDbModel
     private string _text7;
     private string _text8;
     private string _text9;
+    public Guid MemberRowGuid { get; set; }
+    public DateTime EntryDate { get; set; }
 }

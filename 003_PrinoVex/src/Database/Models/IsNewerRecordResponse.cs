@@ -1,4 +1,3 @@
-using PrinoVex.Helper;
 using Newtonsoft.Json;
 
 namespace PrinoVex.Database.Models;
@@ -10,4 +9,32 @@ public class IsNewerRecordResponse
 {
     private bool _isNewerRecord;
     private bool _recordFound;
+
+    public bool RecordExists
+    {
+        get => _recordFound;
+        set => _recordFound = value;
+    }
+
+    public bool IsNewerRecord
+    {
+        get => _isNewerRecord;
+        set => _isNewerRecord = value;
+    }
+
+    /// <summary>
+    /// The key of the local copy, when there is one.
+    /// </summary>
+    public int LocalID { get; set; }
+
+    /// <summary>
+    /// The answer when the local copy is the newer one, so the received record is not stored.
+    /// </summary>
+    public sealed class Older : IsNewerRecordResponse
+    {
+        public Older()
+        {
+            RecordExists = true;
+        }
+    }
 }

@@ -1,4 +1,3 @@
-using PrinoVex.Helper;
 
 namespace PrinoVex.Database.Models;
 
@@ -8,4 +7,5 @@ namespace PrinoVex.Database.Models;
 public class LastAppStartData
 {
     private DateTime _lastAppStart;
+    public DateTime LastAppStartDate { get => _lastAppStart; set => _lastAppStart = value; }
 }

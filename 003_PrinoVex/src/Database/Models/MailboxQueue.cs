@@ -1,11 +1,10 @@
-using PrinoVex.Helper;
 
 namespace PrinoVex.Database.Models;
 
 /// <summary>
 /// Mail queue entry with an address, a count and the content.
 /// </summary>
-public class MailboxQueue : BaseModelOld
+public class MailboxQueue : DatabaseModelBase
 {
     private string _address;
     private int _count;

@@ -3,7 +3,7 @@ namespace PrinoVex.Database.Models;
 /// <summary>
 /// Member category with a name, a picture URL and a document count.
 /// </summary>
-public class MemberCategories : BaseDbModel
+public partial class MemberCategories
 {
     private string _categoryName;
 

@@ -8,7 +8,7 @@ namespace PrinoVex.Database.Models;
 /// Member category; a null fee means no amount is set.
 /// </summary>
 [Table(nameof(MemberCategories))]
-public class MemberCategories : DatabaseModelBase
+public partial class MemberCategories : DatabaseModelBase
 {
     public string Name { get; set; }
     public decimal? AbonnementsGeld { get; set; }

@@ -9,7 +9,7 @@ namespace PrinoVex.Database.Models;
 /// Queue entry of a member for a range.
 /// </summary>
 [Table(nameof(Queue))]
-public class Queue : DatabaseModelBase,
+public partial class Queue : DatabaseModelBase,
     IMemberRelation
 {
     /// <summary>
@@ -26,4 +26,5 @@ public class Queue : DatabaseModelBase,
     /// </summary>
     public int WaitingPosition { get; set; }
     public bool OnTheSpot { get; set; }
+    public string Type { get => _queueName; set => _queueName = value; }
 }

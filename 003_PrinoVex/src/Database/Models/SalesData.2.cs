@@ -1,5 +1,4 @@
 using PrinoVex.Communication.Models;
-using PrinoVex.Database.Models.OutgoingModels;
 using SQLite;
 using System;
 

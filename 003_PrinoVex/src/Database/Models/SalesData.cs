@@ -3,9 +3,9 @@ using PrinoVex.Models;
 namespace PrinoVex.Database.Models;
 
 /// <summary>
-/// One sales line; quantity is unsigned, so it cannot go below zero.
+/// One sales line.
 /// </summary>
-public class SalesData : BaseModelOld
+public class SalesData : DatabaseModelBase
 {
     private string _lineItemName;
     private double _firstAmount;
@@ -17,4 +17,15 @@ public class SalesData : BaseModelOld
     private string _firstText;
     private string _secondText;
     private ReceiptItem.eItemType _itemType;
+
+    public string LineItemName { get => _lineItemName; set => _lineItemName = value; }
+    public int Quantity { get; set; }
+    public double PricePerItem { get; set; }
+    public double TotalPrice { get; set; }
+    public EnumPaymentType PaymentType { get => _paymentType; set => _paymentType = value; }
+    public ReceiptItem.eItemType ItemType { get => _itemType; set => _itemType = value; }
+    public Guid MemberRowGuid { get; set; }
+    public Guid LoggedOnUserRowGuid { get; set; }
+    public string MetaData { get; set; }
+    public string TransactionId { get; set; }
 }

@@ -1,4 +1,3 @@
-using PrinoVex.Helper;
 
 namespace PrinoVex.Database.Models;
 
@@ -19,4 +18,14 @@ public class SaveWeaponHandoutHistoryResponse
     private eSaveStatus _saveStatus;
 
     private WeaponsHandoutHistory _handoutHistory;
+
+    public SaveWeaponHandoutHistoryResponse()
+    {
+    }
+
+    public SaveWeaponHandoutHistoryResponse(eSaveStatus status) => _saveStatus = status;
+
+    public eSaveStatus Status { get => _saveStatus; set => _saveStatus = value; }
+
+    public WeaponsHandoutHistory WeaponHandout { get => _handoutHistory; set => _handoutHistory = value; }
 }

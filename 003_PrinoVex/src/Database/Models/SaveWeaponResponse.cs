@@ -17,4 +17,8 @@ public class SaveWeaponResponse
     private eSaveStatus _saveStatus;
 
     private Weapons _weapon;
+
+    public eSaveStatus Status { get => _saveStatus; set => _saveStatus = value; }
+
+    public Weapons Weapon { get => _weapon; set => _weapon = value; }
 }

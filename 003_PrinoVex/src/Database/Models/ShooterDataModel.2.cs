@@ -2,7 +2,7 @@ using System;
 
 namespace PrinoVex.Database.Models;
 
-public partial class ShooterDataModel : BaseModelOld
+public partial class ShooterDataModel
 {
     /// <summary>
     /// The fields below hold one member's details as plain text, dates, whole numbers and yes/no

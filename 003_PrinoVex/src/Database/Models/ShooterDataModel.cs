@@ -1,7 +1,6 @@
 using PrinoVex.Database.Models.Abstraction;
 using SQLite;
 
-using static PrinoVex.Side_Functions;
 using PrinoVex.Services;
 
 namespace PrinoVex.Database.Models;
@@ -12,13 +11,14 @@ namespace PrinoVex.Database.Models;
 /// Member record; it also describes clubs through the IsClub flags.
 /// </summary>
 [Table(nameof(ShooterDataModel))]
-public class ShooterDataModel : DatabaseModelBase,
+public partial class ShooterDataModel : DatabaseModelBase,
     IMemberRelation
 {
     /// <summary>
     /// The private setter means IV can only be replaced from inside this class; each new instance
     /// gets a fresh value.
     /// </summary>
+    [Ignore]
     public TextHelpers.ByteIV IV { get; private set; } = new();
     public string Name { get; set; }
     public string Address { get; set; }
@@ -66,4 +66,7 @@ public class ShooterDataModel : DatabaseModelBase,
     public string MarketPlaceCode { get; set; }
     public string ExtraInformation { get; set; }
     public bool MlaLicensed { get; set; } = false;
+    public int Lid_NR { get; set; }
+    
+    private static void ResourceSetPacket() => methodOffsets = [];
 }

@@ -1,7 +1,7 @@
 namespace PrinoVex.Database.Models
 {
 
-    public class SytarexCards : BaseDbModel
+    public partial class SytarexCards
     {
         /// <summary>
         /// All three links default to Guid.Empty until they are set.

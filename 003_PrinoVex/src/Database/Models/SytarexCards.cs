@@ -8,8 +8,12 @@ namespace PrinoVex.Database.Models;
 /// SYTAREX card lookup row holding only a name and a description.
 /// </summary>
 [Table(nameof(SytarexCards))]
-public class SytarexCards : DatabaseModelBase
+public partial class SytarexCards : DatabaseModelBase
 {
     public string Name { get; set; }
     public string Description { get; set; }
+    public Guid SytarexTypeRowGuid { get; set; }
+    public Guid MemberRowGuid { get; set; }
+    public Guid CaliberRowGuid { get; set; }
+    public int SytarexYear { get; set; }
 }

@@ -3,7 +3,7 @@ namespace PrinoVex.Database.Models
     /// <summary>
     /// Model for SYTAREX results.
     /// </summary>
-    public class SytarexResults : BaseDbModel
+    public partial class SytarexResults
     {
         public Guid CaliberTypeUid { get; set; } = new();
         public Guid CaliberUid { get; set; } = new();

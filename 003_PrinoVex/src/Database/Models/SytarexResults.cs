@@ -8,8 +8,12 @@ namespace PrinoVex.Database.Models;
 /// SYTAREX result row pairing a result text with its maximum value.
 /// </summary>
 [Table(nameof(SytarexResults))]
-public class SytarexResults : DatabaseModelBase
+public partial class SytarexResults : DatabaseModelBase
 {
     public string Result { get; set; }
     public int MaxValue { get; set; }
+    public Guid SytarexTypeRowGuid { get; set; }
+    public Guid SytarexCardRowGuid { get; set; }
+    public Guid MemberRowGuid { get; set; }
+    public int CardNumber { get; set; }
 }

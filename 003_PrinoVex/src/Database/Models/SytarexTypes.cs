@@ -12,4 +12,11 @@ public class SytarexTypes : DatabaseModelBase
 {
     public string Name { get; set; }
     public string Description { get; set; }
+    public string Code { get; set; } = "";
+    /// <summary>
+    /// Guid.Empty here means no parent has been set.
+    /// </summary>
+    public Guid LinkToParentUid { get; set; } = new();
+    public bool Obsolete { get; set; } = false;
+    public bool MultipleCalibersAllowed { get; set; }
 }

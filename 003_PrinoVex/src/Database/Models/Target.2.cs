@@ -1,7 +1,7 @@
 namespace PrinoVex.Database.Models;
 
 [Serializable]
-public class Target : BaseModelOld
+public partial class Target
 {
     /// <summary>
     /// Target is classified by three separate flags that the code does not keep mutually exclusive.

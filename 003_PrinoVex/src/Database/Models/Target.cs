@@ -8,9 +8,15 @@ namespace PrinoVex.Database.Models;
 /// Target type with free-text size, description and website.
 /// </summary>
 [Table(nameof(Target))]
-public class Target : DatabaseModelBase
+public partial class Target : DatabaseModelBase
 {
     public string Dimensions { get; set; }
     public string Description { get; set; }
     public string Website { get; set; }
+    public string TargetName { get; set; }
+    public double Price { get; set; }
+    public string Barcode { get; set; }
+    public bool IsVisible { get; set; }
+    public bool IsReadOnly { get; set; }
+    public bool IsProtected { get; set; }
 }

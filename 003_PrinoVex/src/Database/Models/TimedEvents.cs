@@ -1,3 +1,4 @@
+using PrinoVex.Models;
 using SQLite;
 
 namespace PrinoVex.Database.Models;
@@ -12,4 +13,7 @@ public class TimedEvents : DatabaseModelBase
 {
     public int TypeOfEvent { get; set; }
     public DateTime DelayedDateOfExecution { get; set; }
+    public VolatileDataModel.eTimedEvents EventID { get; set; }
+    public DateTime EventLastShown { get; set; }
+    public TimeSpan MaxAge { get; set; }
 }

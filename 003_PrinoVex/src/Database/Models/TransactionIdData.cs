@@ -5,7 +5,7 @@ namespace PrinoVex.Database.Models;
 /// <summary>
 /// Each inserted row exists only to hand out a new unique ID; the record adds no fields.
 /// </summary>
-public record TransactionIdData : BaseModelOld
+public class TransactionIdData : DatabaseModelBase
 {
     
 }

@@ -7,7 +7,7 @@ namespace PrinoVex.Database.Models;
 #nullable disable
 
 [Serializable]
-public class UserRoles : BaseModelOld
+public class UserRoles : DatabaseModelBase
 {
     public string Name { get; set; }
     public string ConstName { get; set; }
@@ -16,4 +16,7 @@ public class UserRoles : BaseModelOld
     /// Nullable checks are disabled here, so these strings may be null.
     /// </summary>
     public int IDRole { get; set; }
+    public string RoleName { get; set; }
+    public string RoleDescription { get; set; }
+    public int RoleLevel { get; set; }
 }

@@ -4,7 +4,7 @@ using SQLite;
 namespace PrinoVex.Database.Models;
 
 [Serializable]
-public class UserSettings : BaseDbModel
+public partial class UserSettings
 {
     public string Value { get; set; } = string.Empty;
     public int Type { get; set; } = 0;

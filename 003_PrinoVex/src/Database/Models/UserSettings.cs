@@ -1,4 +1,3 @@
-using PrinoVex.Model;
 using SQLite;
 
 namespace PrinoVex.Database.Models;
@@ -9,7 +8,7 @@ namespace PrinoVex.Database.Models;
 /// Per-user settings row; the initializers give a newly created row its defaults.
 /// </summary>
 [Table(nameof(UserSettings))]
-public class UserSettings : DatabaseModelBase
+public partial class UserSettings : DatabaseModelBase
 {
     /// <summary>
     /// New settings start with the light theme and the blue accent.
@@ -31,4 +30,5 @@ public class UserSettings : DatabaseModelBase
     public string HashedPassword { get; set; }
     public string Salt { get; set; }
     public string SecondaryEmailAddress { get; set; }
+    public int Lid_NR { get; set; }
 }

@@ -3,7 +3,7 @@ using SQLite;
 namespace PrinoVex.Database.Models;
 
 [Serializable]
-public class UserTagTypes: BaseDbModel
+public class UserTagTypes: DatabaseModelBase
 {
     /// <summary>
     /// ConstName = the Nickname for use in the programming code. i.e: For "Administrator" it will be "Admin"
@@ -18,4 +18,7 @@ public class UserTagTypes: BaseDbModel
     /// Defaults to zero when no role is given.
     /// </summary>
     public int IdRole { get; set; } = 0;
+    public string Description { get; set; } = string.Empty;
+    public string Abbreviation { get; set; } = string.Empty;
+    public int DisplayOrder { get; set; }
 }

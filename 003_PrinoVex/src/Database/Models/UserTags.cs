@@ -1,7 +1,7 @@
 namespace PrinoVex.Database.Models;
 
 [Serializable]
-public class UserTags : BaseDbModel
+public class UserTags : DatabaseModelBase
 {
     /// <summary>
     /// Both links default to new Guids, so they match nothing until set.

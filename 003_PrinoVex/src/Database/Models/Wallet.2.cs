@@ -1,4 +1,3 @@
-using PrinoVex.Database.Interfaces;
 using SQLite;
 
 namespace PrinoVex.Database.Models;
@@ -6,7 +5,7 @@ namespace PrinoVex.Database.Models;
 /// <summary>
 /// Keeps track of all transaction data of the supply store
 /// </summary>
-public class Wallet : BaseModelOld
+public partial class Wallet
 {
     /// <summary>
     /// The price payed

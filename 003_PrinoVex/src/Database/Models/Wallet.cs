@@ -9,7 +9,7 @@ namespace PrinoVex.Database.Models;
 /// Member wallet row; Balance is a double, so amounts are stored in binary floating point.
 /// </summary>
 [Table(nameof(Wallet))]
-public class Wallet : DatabaseModelBase, IMemberRelation, IWalletRelation
+public partial class Wallet : DatabaseModelBase, IMemberRelation, IWalletRelation
 {
     public int MemberId { get; set; }
     public double Balance { get; set; }
@@ -18,4 +18,5 @@ public class Wallet : DatabaseModelBase, IMemberRelation, IWalletRelation
     /// MinValue marks a wallet that has never had a payment reminder.
     /// </summary>
     public DateTime LastPaymentReminder { get; set; } = DateTime.MinValue;
+    public Guid MemberRowGuid { get; set; }
 }

@@ -1,9 +1,9 @@
 namespace PrinoVex.Database.Models;
 
 /// <summary>
-/// Not derived from a base model, so it carries no inherited key or columns of its own.
+/// One wallet transaction line; key, RowGuid and sync flag come from the base model.
 /// </summary>
-public class WalletTransactionHistory
+public class WalletTransactionHistory : DatabaseModelBase
 {
     public Guid MemberRowGuid { get; set; } = Guid.Empty;
     public DateTime LastChangeDate { get; set; } = DateTime.UtcNow;
@@ -11,14 +11,13 @@ public class WalletTransactionHistory
     public string LineItemName { get; set; } = string.Empty;
     public double Quantity { get; set; } = 0;
     public double PricePerItem { get; set; } = 0;
-    public uint TransactionId { get; set; } = 0;
+    public string TransactionId { get; set; } = string.Empty;
     public Guid LoggedOnUserRowGuid { get; set; } = Guid.Empty;
     public string MetaData { get; set; } = string.Empty;
     /// <summary>
-    /// Held as a string, not computed from Quantity times PricePerItem; FromSalesData copies it as
-    /// given.
+    /// Not computed from Quantity times PricePerItem; FromSalesData copies it as given.
     /// </summary>
-    public string TotalPrice { get; set; } = string.Empty;
+    public double TotalPrice { get; set; } = 0;
     public Guid WalletRowGuid { get; set; } = Guid.NewGuid();
 
     /// <summary>

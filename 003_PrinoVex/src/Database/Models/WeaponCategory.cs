@@ -11,4 +11,11 @@ namespace PrinoVex.Database.Models;
 public class WeaponCategory : DatabaseModelBase
 {
     public string Name { get; set; }
+    public string Notation { get; set; } = string.Empty;
+    /// <summary>
+    /// Zero is the default, so a category with no limit set applies none.
+    /// </summary>
+    public int AgeLimit { get; set; } = 0;
+    public string Description { get; set; }
+    public int ExperienceLevel { get; set; }
 }

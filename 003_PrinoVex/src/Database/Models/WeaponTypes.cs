@@ -4,11 +4,13 @@ using SQLite;
 namespace PrinoVex.Database.Models;
 
 // WeaponTypes
-public class WeaponTypes : BaseModelOld
+public class WeaponTypes : DatabaseModelBase
 {
 	//Type code
 	private string _type;
 
 	//Type description
 	private string _description;
+    public string Name { get; set; }
+    public string Description { get; set; }
 }

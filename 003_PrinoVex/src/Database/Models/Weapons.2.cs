@@ -3,7 +3,7 @@ using SQLite;
 namespace PrinoVex.Database.Models;
 
 [Serializable]
-public class Weapons : BaseModelOld
+public partial class Weapons
 {
     public string Bow { get; set; } = string.Empty;
     public int Numeral { get; set; } = 0;

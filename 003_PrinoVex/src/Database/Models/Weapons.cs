@@ -9,7 +9,7 @@ namespace PrinoVex.Database.Models;
 /// Weapon row that also serves the ownership and caliber relation contracts.
 /// </summary>
 [Table(nameof(Weapons))]
-public class Weapons : DatabaseModelBase,
+public partial class Weapons : DatabaseModelBase,
     IWeaponOwnership,
     ICaliberRelation
 {
@@ -33,4 +33,13 @@ public class Weapons : DatabaseModelBase,
     public int RivmLokatie { get; set; }
     public int WeaponHandoutStatus { get; set; }
     public DateTime ArchivedDate { get; set; }
+    public bool Available { get; set; }
+    public bool IsCheckedOut { get; set; }
+    public bool MaintenanceEnabled { get; set; }
+    public Guid MemberRowGuid { get; set; }
+    public string Status { get; set; }
+    public string Barcode { get; set; }
+    public int WeaponClubNumber { get; set; }
+    public Guid WeaponsHandoutHistoryRowGuid { get; set; }
+    public int WapenID { get; set; }
 }

@@ -5,7 +5,7 @@ using PrinoVex.Database.MetaData;
 namespace PrinoVex.Database.Models;
 
 // Weapon handout history model
-public class WeaponsHandoutHistory : BaseModelOld
+public partial class WeaponsHandoutHistory
 {
 	// Link to Weapons
 	private Guid _weaponsId;

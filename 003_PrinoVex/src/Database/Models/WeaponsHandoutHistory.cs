@@ -9,7 +9,7 @@ namespace PrinoVex.Database.Models;
 /// One weapon handout or transfer, tracked step by step through the boolean flags.
 /// </summary>
 [Table(nameof(WeaponsHandoutHistory))]
-public class WeaponsHandoutHistory : DatabaseModelBase,
+public partial class WeaponsHandoutHistory : DatabaseModelBase,
     IMemberRelation
 {
     public int MemberId { get; set; }
@@ -38,4 +38,9 @@ public class WeaponsHandoutHistory : DatabaseModelBase,
     public bool PinVerified { get; set; }
     public bool IsOutsideBrivevioTransfer { get; set; }
     public bool MemberCardCheck { get; set; }
+    public Guid WeaponsRowGuid { get; set; }
+    public Guid MemberRowGuid { get; set; }
+    public Guid HandoutLoggedOnUser { get; set; }
+    public DateTime HandinDate { get; set; }
+    public bool IsCleaned { get; set; }
 }

@@ -8,7 +8,7 @@ namespace PrinoVex.Database.Options;
 /// <summary>
 /// Optional filter for canteen item queries; when it is off, the query is left as it is.
 /// </summary>
-internal class CanteenItemsFilterOptions
+public class CanteenItemsFilterOptions
 {
     private bool _deleted_items_filter;
 

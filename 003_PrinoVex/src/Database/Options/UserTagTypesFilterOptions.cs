@@ -8,7 +8,7 @@ namespace PrinoVex.Database.Options;
 /// <summary>
 /// Optional filter for user tag type queries; when it is off, the query is returned unchanged.
 /// </summary>
-internal class UserTagTypesFilterOptions
+public class UserTagTypesFilterOptions
 {
     private bool _deleted_items_filter;
 

@@ -8,7 +8,7 @@ namespace PrinoVex.Database.Options;
 /// <summary>
 /// Optional filter for user tag queries; when it is off, deleted tags stay in the results.
 /// </summary>
-internal class UserTagsFilterOptions
+public class UserTagsFilterOptions
 {
     private bool _deleted_items_filter;
 
