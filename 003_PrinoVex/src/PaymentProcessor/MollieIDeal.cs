@@ -20,8 +20,8 @@ internal class MollieIDeal : IDisposable
 {
     #region Variables
 
-    private readonly ILogger<MollieIDeal> _Log;
-    private CancellationTokenSource _Mollie_CTS;
+    private readonly ILogger<MollieIDeal> _Log = App.Engine.LoggerFactory.CreateLogger<MollieIDeal>();
+    private CancellationTokenSource _Mollie_CTS = new();
 
     public event PaymentStatus? PaymentStatusChanged;
     private string _PaymentResponseID;

@@ -11,6 +11,9 @@ using Syncfusion.Pdf.Grid;
 using System.IO;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
+using Color = Syncfusion.Drawing.Color;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.PdfReports
 {
@@ -137,7 +140,7 @@ namespace PrinoVex.PdfReports
                 yOffset = 0;
             }
 
-            _PdfHelper.EmptyRowNormal(page, ref yOffset, 10);
+            _PdfHelper.EmptyRow(page, ref yOffset, 10);
             if (numberOfPages != document.Pages.Count)
             {
                 page = document.Pages[document.Pages.Count - 1];
@@ -149,7 +152,7 @@ namespace PrinoVex.PdfReports
             // page. It is placed last so that it closes the report.
             temp = new PdfDocument();
             tempPage = temp.Pages.Add();
-            _PdfHelper.RightAllignedNormalRow(tempPage, ref height, "Paraaf Bestuurslid van Dienst");
+            _PdfHelper.RightTextRow(tempPage, ref height, "Paraaf Bestuurslid van Dienst");
             temp.Close();
             pageSize = page.GetClientSize();
             pagedHeight = pageSize.Height;
@@ -159,7 +162,7 @@ namespace PrinoVex.PdfReports
                 page = document.Pages.Add();
                 yOffset = 0;
             }
-            _PdfHelper.RightAllignedNormalRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
+            _PdfHelper.RightTextRow(page, ref yOffset, "Paraaf Bestuurslid van Dienst");
 
             return yOffset;
         }
@@ -198,7 +201,7 @@ namespace PrinoVex.PdfReports
             // The amount to put in the safe is the negated sum of cash corrections only; other
             // payment types are left out. For example, cash corrections of −50 and −20 give
             // "70.00". "F2" formats using the current culture.
-            _PdfHelper.RightAllignedNormalRow(page, ref result, ((decimal)(rows.Where(x => x.Correction.PaymentType == EnumPaymentType.cash).Sum(x => x.Correction.Amount) * -1)).ToString("F2"));
+            _PdfHelper.RightTextRow(page, ref result, ((decimal)(rows.Where(x => x.Correction.PaymentType == EnumPaymentType.cash).Sum(x => x.Correction.Amount) * -1)).ToString("F2"));
             return result;
         }
 
@@ -222,7 +225,7 @@ namespace PrinoVex.PdfReports
             // = 184.5, at the top of the page (y 0). y is not used here.
             float x = 595 - (3 * 72), y = 842 - 100;
 
-            PdfFont font = new PdfStandardFont(PdfFontFamily.TimesRoman, Shared.FontHelper.NormalFont, Syncfusion.Pdf.PdfFontStyle.Italic);
+            PdfFont font = new PdfStandardFont(PdfFontFamily.TimesRoman, Shared.FontHelper.NormalFont, PdfFontStyle.Italic);
             SizeF textSize = font.MeasureString(pageNumber);
 
             testPage.Graphics.DrawString(pageNumber, new PdfStandardFont(PdfFontFamily.TimesRoman, Shared.FontHelper.NormalFont), PdfBrushes.Black, x / 2 - 5, 0);
@@ -511,7 +514,7 @@ namespace PrinoVex.PdfReports
             SizeF textSize1 = font.MeasureString(pageNumber);
             float offset = page.Graphics.ClientSize.Width - (2 * textSize1.Width) - 24;
 
-            _PdfHelper.RightAllignedNormalRow(page, ref yOffset, pageNumber);
+            _PdfHelper.RightTextRow(page, ref yOffset, pageNumber);
         }
 
         public async Task AddCashinfo(PdfPageBase page, RectangleF boundsF, float yOffset, DateTime date)

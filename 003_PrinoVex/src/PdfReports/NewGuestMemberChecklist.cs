@@ -6,6 +6,7 @@ using Syncfusion.Pdf.Interactive;
 using Syncfusion.Pdf.Parsing;
 using PrinoVex.Core;
 using PrinoVex.Models;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {
@@ -13,7 +14,7 @@ namespace PrinoVex.PdfReports
     {
         private readonly ILogger<NewGuestMemberChecklist> _Log = logger;
 
-        public async Task<PdfResult> Genereren(NewGuestMemberChecklistDataModel data)
+        public async Task<PdfResult> GenerateFromForm(NewGuestMemberChecklistDataModel data)
         {
             var dataResult = new PdfResult();
             try

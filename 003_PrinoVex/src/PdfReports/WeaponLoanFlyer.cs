@@ -7,16 +7,17 @@ using Syncfusion.Drawing;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Parsing;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports;
 
 internal partial class WeaponLoanFlyer
 {
-	private readonly ILogger<WeaponLoanFlyer> _Log;
-	private PdfHelper _PdfHelper;
+	private readonly ILogger<WeaponLoanFlyer> _Log = App.Engine.LoggerFactory.CreateLogger<WeaponLoanFlyer>();
+	private PdfHelper _PdfHelper = new();
 
 	#region Weapons flyer collection report generation
-	public async Task<PdfResult> WeaponLoanFlyerAsync(WeaponsModel weapon, MemberData weaponsManager, MemberData memberdata)
+	public async Task<PdfResult> Generate(WeaponsModel weapon, MemberData weaponsManager, MemberData memberdata)
 	{
 		PdfResult PdfResult = new();
 
@@ -120,10 +121,10 @@ internal partial class WeaponLoanFlyer
 	private async Task<float> CreateDetailPage(PdfDocument pdfDocument, float yOffSet, PdfSection pdfSection)
 	{
 		// add header image
-		_PdfHelper.AddHeaderImageContribution(pdfDocument, ref yOffSet, pdfSection);
+		PdfHelper.PrintContributionHeader(pdfDocument, pdfSection, ref yOffSet);
 
 		// The footer helper returns the y position reached after the footer.
-		yOffSet = await _PdfHelper.AddFooterContribution(pdfDocument, yOffSet, pdfSection);
+		yOffSet = await _PdfHelper.PrintFooter(pdfDocument, yOffSet);
 
 		return yOffSet;
 	}
