@@ -1,11 +1,16 @@
-// Stand-in for the control vendor's licence registration (Syncfusion.Licensing). It is the vendor's
-// registration of its own key, not the app's licence check: it checks nothing and grants nothing.
-namespace Syncfusion.Licensing;
-
-public static class SyncfusionLicenseProvider
+// Stand-in for Syncfusion.Licensing (not served here): the app registers its key; the controls'
+// licence check (Syncfusion.Maui.Core's LicenseHelper) validates none.
+namespace Syncfusion.Licensing
 {
-    /// <summary>Takes the key the app registers at start-up and does nothing with it.</summary>
-    public static void RegisterLicense(string licenseKey)
+    public enum Platform
     {
+        MAUI,
+    }
+
+    public static class SyncfusionLicenseProvider
+    {
+        public static string? RegisteredKey { get; private set; }
+
+        public static void RegisterLicense(string licenseKey) => RegisteredKey = licenseKey;
     }
 }

@@ -15,10 +15,10 @@ namespace PrinoVex.PdfReports
     internal class LoanWeaponHandIn
     {
 
-        private readonly ILogger<LoanWeaponHandIn> _Log;
+        private readonly ILogger<LoanWeaponHandIn> _Log = App.Engine.LoggerFactory.CreateLogger<LoanWeaponHandIn>();
 
 
-        private PdfHelper _PdfHelper;
+        private PdfHelper _PdfHelper = new();
 
         /// <summary>
         /// The title and subtitle fonts are built here but are never drawn by this method.
@@ -29,13 +29,13 @@ namespace PrinoVex.PdfReports
             PdfFont fontTitle = new PdfStandardFont(PdfFontFamily.Helvetica, 30, PdfFontStyle.Regular);
             PdfFont fontSubtitle = new PdfStandardFont(PdfFontFamily.Helvetica, 20);
 
-            _PdfHelper.AddHeaderImageContribution(pdfDocument, ref yOffSet, pdfSection);
-            yOffSet = await _PdfHelper.AddFooterContribution(pdfDocument, yOffSet, pdfSection);
+            PdfHelper.PrintContributionHeader(pdfDocument, pdfSection, ref yOffSet);
+            yOffSet = await _PdfHelper.PrintFooter(pdfDocument, yOffSet);
 
             return yOffSet;
         }
 
-        public async Task<PdfResult> PrintPdf(WeaponsModel weapon, MemberData weaponsManager, MemberData memberdata)
+        public async Task<PdfResult> Generate(WeaponsModel weapon, MemberData weaponsManager, MemberData memberdata)
         {
             var PdfResult = new PdfResult();
             using (PdfDocument pdfDocument = new PdfDocument())
