@@ -18,7 +18,17 @@ namespace PrinoVex.PdfReports
 
     public PdfDocument Document => _Document;
 
-    public async Task<PdfResult> SavePdfAsync(string fileName, DateTime date)
+    /// <summary>
+    /// An empty document whose pages take the given orientation.
+    /// </summary>
+    public MultiPageReport(PdfPageOrientation orientation = PdfPageOrientation.Portrait)
+    {
+      _Result = new PdfResult();
+      _Document = new PdfDocument();
+      _Document.PageSettings.Orientation = orientation;
+    }
+
+    public async Task<PdfResult> SaveDocument(string fileName, DateTime date)
     {
       try
       {
