@@ -28,6 +28,10 @@ public class SfTabItem : ContentView
 {
     public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(string), typeof(SfTabItem), string.Empty);
     public static readonly BindableProperty TextColorProperty = BindableProperty.Create(nameof(TextColor), typeof(Color), typeof(SfTabItem));
+    public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(double), typeof(SfTabItem), 14d);
+
+    /// <summary>True while the tab view shows this item.</summary>
+    public bool IsSelected { get; internal set; }
 
     public string Header
     {
@@ -63,6 +67,8 @@ public class SfTabView : ContentView
     public bool EnableSwiping { get; set; } = true;
     public TabWidthMode TabWidthMode { get; set; }
     public TabIndicatorPlacement IndicatorPlacement { get; set; }
+    public Brush? IndicatorBackground { get; set; }
+    public double TabBarSize { get; set; } = 48;
 
     public int SelectedIndex
     {
@@ -82,7 +88,12 @@ public class SfTabView : ContentView
         ShowSelected();
     }
 
-    private void ShowSelected() => _content.Content = SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
+    private void ShowSelected()
+    {
+        for (var i = 0; i < Items.Count; i++)
+            Items[i].IsSelected = i == SelectedIndex;
+        _content.Content = SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null;
+    }
 
     private void OnSelectedIndexChanged(int oldIndex, int newIndex)
     {
