@@ -12,7 +12,6 @@ using Microsoft.Maui.Graphics;
 using Grid = Microsoft.Maui.Controls.Grid;
 using Image = Microsoft.Maui.Controls.Image;
 using Border = Microsoft.Maui.Controls.Border;
-using RotateTransform = Microsoft.Maui.Controls.RotateTransform;
 using FontAttributes = Microsoft.Maui.Controls.FontAttributes;
 using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 using System.Runtime.CompilerServices;

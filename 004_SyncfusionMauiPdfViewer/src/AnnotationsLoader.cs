@@ -18,7 +18,6 @@ namespace Syncfusion.Maui.PdfViewer
     using Syncfusion.Pdf.IO;
     using Syncfusion.Pdf.Parsing;
     using Syncfusion.Pdf.Primitives;
-    using FormField = Syncfusion.Maui.PdfViewer.FormField;
     using Rect = Microsoft.Maui.Graphics.Rect;
     using Size = Syncfusion.Drawing.SizeF;
 

@@ -15,7 +15,7 @@ namespace Syncfusion.Maui.PdfViewer
     using Microsoft.Maui.Graphics;
     using Microsoft.Maui.Controls.Shapes;
     using System.Windows.Input;
-    using PointerEventArgs = Syncfusion.Maui.Core.PointerEventArgs;
+    using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 
     /// <summary>
     /// Class FreeTextColorPalette.

@@ -1,5 +1,6 @@
 using Microsoft.Maui.Controls.Shapes;
 using Syncfusion.Maui.Core.Internals;
+using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 using System;
 using System.Linq.Expressions;
 

@@ -15,6 +15,7 @@ using Syncfusion.Maui.Core;
 using Syncfusion.Maui.Core.Annotations;
 using Syncfusion.Maui.Core.Compat;
 using Syncfusion.Maui.Core.Internals;
+using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 using Syncfusion.Maui.Core.Platform;
 using Syncfusion.Pdf;
 namespace Syncfusion.Maui.PdfViewer

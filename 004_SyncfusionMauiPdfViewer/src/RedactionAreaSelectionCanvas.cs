@@ -1,5 +1,6 @@
 using Syncfusion.Maui.Core.Annotations;
 using Syncfusion.Maui.Core.Internals;
+using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 
 namespace Syncfusion.Maui.PdfViewer
 {

@@ -52,8 +52,6 @@ using Path = Syncfusion.Drawing.GraphicsPath;
 using FontStyle = Syncfusion.Drawing.FontStyle;
 #else
 using Microsoft.Maui.Graphics.Platform;
-using FontStyle = Microsoft.Maui.Graphics.FontStyle;
-using Path = Microsoft.Maui.Graphics.WindingPath;
 #endif
 #if ANDROID
 using WebKit;

@@ -10,6 +10,7 @@ using Syncfusion.Maui.Core;
 using Syncfusion.Maui.Core.Internals;
 using Syncfusion.Maui.Themes;
 using Syncfusion.Pdf;
+using Syncfusion.Pdf.Parsing;
 using Point = Microsoft.Maui.Graphics.Point;
 using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 namespace Syncfusion.Maui.PdfViewer

@@ -8,10 +8,12 @@ using Syncfusion.Maui.PdfViewer;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
+#if WINDOWS
 using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Graphics.Imaging;
 using Windows.Storage.Streams;
 using UIElement = Microsoft.UI.Xaml.UIElement;
+#endif
 
 namespace Syncfusion.Maui.PdfViewer
 {
@@ -275,6 +277,7 @@ namespace Syncfusion.Maui.PdfViewer
             {
                 // A view with zero size, or one without a native UIElement, cannot be rendered, so
                 // nothing is captured and the old Stream is kept.
+#if WINDOWS
                 if (stamp.View.Width > 0 && stamp.View.Height > 0 && stamp.View.Handler?.PlatformView is UIElement customView)
                 {
                     {
@@ -321,6 +324,7 @@ namespace Syncfusion.Maui.PdfViewer
                         }
                     }
                 }
+#endif
             }
         }
 
@@ -333,7 +337,9 @@ namespace Syncfusion.Maui.PdfViewer
             if (annotation is StampAnnotation stamp)
             {
                 Border? border = stamp.View as Border;
+#if WINDOWS
                 if (border?.Content is Label { Handler: { PlatformView: UIElement customView } } label)
+#endif
                 {
                     // Render the UI element into the bitmap
                     var renderBitmap = new RenderTargetBitmap();
@@ -373,6 +379,7 @@ namespace Syncfusion.Maui.PdfViewer
             }
         }
 
+#if WINDOWS
         /// <summary>
         /// Resizes an image to the specified dimensions (width, height) and returns the resized image as a stream.
         /// </summary>
@@ -426,5 +433,6 @@ namespace Syncfusion.Maui.PdfViewer
                 return finalStream;
             }
         }
+#endif
     }
 }

@@ -40,10 +40,11 @@ public partial class PdfLoadedDocument : PdfDocumentBase
 
     public PdfLoadedPageCollection Pages { get; }
     private PdfLoadedForm? _form;
-    public PdfLoadedForm? Form => _form ??= Document.AcroForm is null ? null : new PdfLoadedForm(this);
+    public PdfLoadedForm? Form => _form ??= Document.Internals.Catalog.Elements.ContainsKey("/AcroForm") ? new PdfLoadedForm(this) : null;
 
     public override void Save(Stream stream)
     {
+        OnSaving();
         foreach (PdfLoadedPage page in Pages.Loaded)
         {
             if (page.Graphics.Ops.Count == 0) continue;
@@ -52,6 +53,7 @@ public partial class PdfLoadedDocument : PdfDocumentBase
             page.Graphics.Ops.Clear();
         }
         Finish(Document, stream);
+        OnSaved();
     }
 
     public override void Close(bool completely) { if (completely) Document.Dispose(); }
