@@ -19,6 +19,7 @@ using Syncfusion.Pdf.Parsing;
 using Microsoft.Maui.Controls.Xaml;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
+using Path = Microsoft.Maui.Controls.Shapes.Path;
 
 namespace Syncfusion.Maui.PdfViewer
 {
@@ -1346,7 +1347,7 @@ namespace Syncfusion.Maui.PdfViewer
                     {
                         if (view is ShapeDrawableView shape)
                         {
-                            shape.BorderStyle = polygon.BorderStyle;
+                            shape.BorderStyle = (Syncfusion.Maui.Core.Annotations.BorderStyle)polygon.BorderStyle;
                         }
 
                         view.InvalidateDrawable();
@@ -1375,7 +1376,7 @@ namespace Syncfusion.Maui.PdfViewer
                 {
                     if (view is ShapeDrawableView shapeView)
                     {
-                        shapeView.BorderStyle = square.BorderStyle;
+                        shapeView.BorderStyle = (Syncfusion.Maui.Core.Annotations.BorderStyle)square.BorderStyle;
                     }
 
                     view.InvalidateDrawable();

@@ -58,7 +58,7 @@ namespace Syncfusion.Maui.PdfViewer
                     if ((annotation.FlattenOnSave || isPrinting) && !annotation.Hidden)
                         temp.Flatten = true;
                     PdfBorderEffect effect = temp.BorderEffect;
-                    effect.Style = rectangle.BorderStyle;
+                    effect.Style = (PdfBorderEffectStyle)rectangle.BorderStyle;
                     effect.Intensity = 2f;
                     temp.BorderEffect = effect;
                     if (!string.IsNullOrEmpty(annotation.Author))
@@ -88,7 +88,7 @@ namespace Syncfusion.Maui.PdfViewer
                         temp.Border.BorderLineWidth = (int)rectangle.BorderWidth;
 
                         PdfBorderEffect effect = temp.BorderEffect;
-                        effect.Style = rectangle.BorderStyle;
+                        effect.Style = (PdfBorderEffectStyle)rectangle.BorderStyle;
                         effect.Intensity = 2f;
                         temp.BorderEffect = effect;
 
@@ -125,7 +125,7 @@ namespace Syncfusion.Maui.PdfViewer
                             loadedRectangleAnnotation.Border.Width = (int)rectangle.BorderWidth;
                             loadedRectangleAnnotation.LineBorder.BorderLineWidth = (int)rectangle.BorderWidth;
                             PdfBorderEffect effect = loadedRectangleAnnotation.BorderEffect;
-                            effect.Style = rectangle.BorderStyle;
+                            effect.Style = (PdfBorderEffectStyle)rectangle.BorderStyle;
                             effect.Intensity = 2f;
                             loadedRectangleAnnotation.BorderEffect = effect;
 
@@ -495,7 +495,7 @@ namespace Syncfusion.Maui.PdfViewer
                         temp.Border.BorderWidth = (int)polygonAnnotation.BorderWidth;
                         temp.PolygonPoints = annotationPoints;
                         PdfBorderEffect effect = temp.BorderEffect;
-                        effect.Style = polygonAnnotation.BorderStyle;
+                        effect.Style = (PdfBorderEffectStyle)polygonAnnotation.BorderStyle;
                         effect.Intensity = 2f;
                         temp.BorderEffect = effect;
                     }
@@ -698,7 +698,7 @@ namespace Syncfusion.Maui.PdfViewer
                     else
                     {
                         var temp = new PdfRubberStampAnnotation(bounds);
-                        temp.Icon = rubberStampAnnotation.StampType;
+                        temp.Icon = (PdfRubberStampAnnotationIcon)rubberStampAnnotation.StampType;
                         temp.Rotate = angle;
                         if (annotation.FlattenOnSave || isPrinting && temp != null)
                         {
@@ -723,7 +723,7 @@ namespace Syncfusion.Maui.PdfViewer
                             {
                                 Stream stream = rubberStampAnnotation.Stream;
                                 PdfBitmap img = new PdfBitmap(stream);
-                                temp.Rotate = loadedPage.Rotation;
+                                temp.Rotate = (PdfAnnotationRotateAngle)loadedPage.Rotation;
                                 temp.Appearance.Normal.Graphics.DrawImage(img, new RectangleF(0, 0, annotation.BoundingBox.Width, annotation.BoundingBox.Height));
                             }
                         }
@@ -942,7 +942,7 @@ namespace Syncfusion.Maui.PdfViewer
                 {
                     var popup = new PdfPopupAnnotation(r)
                     {
-                        Icon = stickyNoteAnnotation.Icon,
+                        Icon = (PdfPopupIcon)stickyNoteAnnotation.Icon,
                     };
 
                     if (!string.IsNullOrEmpty(annotation.Author))
@@ -1060,7 +1060,7 @@ namespace Syncfusion.Maui.PdfViewer
                     if ((annotation.FlattenOnSave || isPrinting) && !annotation.Hidden)
                         measure.Flatten = true;
                     measure.Text = stickyNote.Text;
-                    measure.Icon = stickyNote.Icon;
+                    measure.Icon = (PdfPopupIcon)stickyNote.Icon;
                     ClearAllComments(measure.Comments);
 
                     if (!string.IsNullOrEmpty(annotation.Author))
@@ -1097,7 +1097,7 @@ namespace Syncfusion.Maui.PdfViewer
 
                     FreeTextAnnotation freeTextAnnotation = (FreeTextAnnotation)annotation;
                     free.Font = new PdfStandardFont(PdfFontFamily.Helvetica, (float)freeTextAnnotation.FontSize);
-                    free.Rotate = loadedPage.Rotation;
+                    free.Rotate = (PdfAnnotationRotateAngle)loadedPage.Rotation;
                     free.TextMarkupColor = pdfAnnotation.Color;
                     // colorA holds the fill alpha at this point. A fully transparent fill is
                     // written as transparent rather than as a zero-alpha copy of the RGB values.

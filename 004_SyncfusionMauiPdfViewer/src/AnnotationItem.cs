@@ -585,6 +585,7 @@ namespace Syncfusion.Maui.PdfViewer
             {
                 // The pointer events are wired only when the native view is a WinUI
                 // FrameworkElement; on other platforms there is no hover.
+#if WINDOWS
                 var platformView = this.Handler.PlatformView as Microsoft.UI.Xaml.FrameworkElement;
                 if (platformView != null)
                 {
@@ -593,6 +594,7 @@ namespace Syncfusion.Maui.PdfViewer
                     platformView.PointerEntered += (s, e) => ApplyHoverState(true);
                     platformView.PointerExited += (s, e) => ApplyHoverState(false);
                 }
+#endif
             }
         }
 

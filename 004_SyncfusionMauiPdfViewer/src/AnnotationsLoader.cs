@@ -1841,7 +1841,7 @@ namespace Syncfusion.Maui.PdfViewer
                     // keeps width and height.
                     rect = (RectF)AdjustForStickyRotation(loadedPage.Size.Width, loadedPage.Size.Height, loadedPage.Rotation, rect);
                     // The current width of sticky note tool-tip is 75.0F which may be changed in upcoming release.
-                    annotation = new StickyNoteAnnotation(pageNumber, rect, loadedPopup.Text!, loadedPopup.Icon);
+                    annotation = new StickyNoteAnnotation(pageNumber, rect, loadedPopup.Text!, (StickyNoteIcon)loadedPopup.Icon);
 
                     var cultures = CultureInfo.CurrentCulture;
                     // The date is formatted with the current culture's short date and time
@@ -2128,16 +2128,16 @@ namespace Syncfusion.Maui.PdfViewer
                 {
                     var borderStyle = squareAnnotation.BorderStyle;
                     if (loadedAnnotation is PdfLoadedRectangleAnnotation loadedRectangle)
-                        borderStyle = loadedRectangle.BorderEffect.Style;
+                        borderStyle = (BorderStyle)loadedRectangle.BorderEffect.Style;
                     else if (loadedAnnotation is PdfLoadedSquareAnnotation loadedSquare)
-                        borderStyle = loadedSquare.BorderEffect.Style;
+                        borderStyle = (BorderStyle)loadedSquare.BorderEffect.Style;
                     squareAnnotation.SetBorderStyleWithoutNotification(borderStyle);
                 }
                 else if (shapeAnnotation is PolygonAnnotation polygonAnnotation)
                 {
                     var borderStyle = polygonAnnotation.BorderStyle;
                     if (loadedAnnotation is PdfLoadedPolygonAnnotation loadedPolygon)
-                        borderStyle = loadedPolygon.BorderEffect.Style;
+                        borderStyle = (BorderStyle)loadedPolygon.BorderEffect.Style;
                     polygonAnnotation.SetBorderStyleWithoutNotification(borderStyle);
                 }
             }

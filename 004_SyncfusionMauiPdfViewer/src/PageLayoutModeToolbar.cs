@@ -248,11 +248,11 @@ namespace Syncfusion.Maui.PdfViewer
                     {
                         // Items are centred and keyed by the dictionary key, which UpdateSelection
                         // and the tap handler compare against "ContinuousPage" and "PageByPage".
+                        icon.HorizontalOptions = LayoutOptions.Center;
+                        icon.VerticalOptions = LayoutOptions.Start;
                         toolbarItems.Add(new SfToolbarItem()
                         {
                             View = icon,
-                            HorizontalOptions = LayoutOptions.Center,
-                            VerticalOptions = LayoutOptions.Start,
                             Alignment = ToolbarItemAlignment.Center,
                             Name = item.Key,
                         });

@@ -1,6 +1,7 @@
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
 using Syncfusion.Maui.Themes;
+using Syncfusion.Maui.Toolbar;
 namespace Syncfusion.Maui.PdfViewer
 {
     /// <summary>

@@ -2082,7 +2082,7 @@ namespace Syncfusion.Maui.PdfViewer
                     break;
                 default:
                     // Any item other than Copy is passed on as a markup type.
-                    m_textInfoManager?.RequestTextMarkup(e.Item);
+                    m_textInfoManager?.RequestTextMarkup((string)e.Item);
                     break;
             }
         }

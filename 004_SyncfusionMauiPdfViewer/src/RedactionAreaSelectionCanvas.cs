@@ -65,11 +65,11 @@ namespace Syncfusion.Maui.PdfViewer
         /// <summary>
         /// Gets a default type of the border.
         /// </summary>
-        protected override BorderStyle BorderStyle
+        protected override Syncfusion.Maui.Core.Annotations.BorderStyle BorderStyle
         {
             get
             {
-                return BorderStyle.Solid;
+                return Syncfusion.Maui.Core.Annotations.BorderStyle.Solid;
             }
         }
         #endregion

@@ -24,9 +24,6 @@ using Syncfusion.Maui.PdfViewer.Rendering;
 using RenderingTask = Syncfusion.Maui.PdfViewer.Rendering.PdfRenderingTask<Microsoft.Maui.Graphics.PdfiumSf.PdfRenderer>;
 #else
 #if PdfToImageConverter
-using Syncfusion.Maui.PdfViewer.PdfToImageRendering;
-using PdfRenderer = Syncfusion.Maui.PdfViewer.PdfToImageRendering.PdfRenderer;
-using RenderingTask = Syncfusion.Maui.PdfViewer.Rendering.PdfRenderingTask<Syncfusion.Maui.PdfViewer.PdfToImageRendering.PdfRenderer>;
 #else
 using RenderingTask = Syncfusion.Maui.PdfViewer.Rendering.PdfRenderingTask<Microsoft.Maui.Graphics.PdfRenderer>;
 #endif

@@ -2,7 +2,6 @@ using System;
 using Syncfusion.Maui.Buttons.Internals;
 using Syncfusion.Maui.Core.Internals;
 using Syncfusion.Maui.Toolbar;
-using static Syncfusion.Maui.PdfViewer.SfPdfViewerToolbarSettings;
 
 namespace Syncfusion.Maui.PdfViewer
 {

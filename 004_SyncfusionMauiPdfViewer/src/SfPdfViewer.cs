@@ -36,7 +36,7 @@ namespace Syncfusion.Maui.PdfViewer
             {
                 PopulateDocumentOutline(m_documentManager.LoadedDocument.Bookmarks);
             }
-                return documentOutline ?? new List<OutlineElement>();
+                return documentOutline ?? (IReadOnlyList<OutlineElement>)new List<OutlineElement>();
             }
         }
 
@@ -707,7 +707,7 @@ namespace Syncfusion.Maui.PdfViewer
 
         private void OnViewportPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(PdfViewerViewportManager.CurrentPageNumber))
+            if (e.PropertyName == nameof(ViewportManager.CurrentPageNumber))
             {
                 if (m_viewportManager != null)
                     PageNumber = m_viewportManager.CurrentPageNumber;

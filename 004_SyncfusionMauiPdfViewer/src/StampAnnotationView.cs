@@ -339,7 +339,6 @@ namespace Syncfusion.Maui.PdfViewer
                 Border? border = stamp.View as Border;
 #if WINDOWS
                 if (border?.Content is Label { Handler: { PlatformView: UIElement customView } } label)
-#endif
                 {
                     // Render the UI element into the bitmap
                     var renderBitmap = new RenderTargetBitmap();
@@ -376,6 +375,7 @@ namespace Syncfusion.Maui.PdfViewer
                         }
                     }
                 }
+#endif
             }
         }
 

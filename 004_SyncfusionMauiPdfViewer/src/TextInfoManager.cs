@@ -9,6 +9,7 @@ using Microsoft.Maui.Graphics;
 using Syncfusion.Drawing;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Parsing;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace Syncfusion.Maui.PdfViewer
 {

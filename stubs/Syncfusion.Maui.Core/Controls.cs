@@ -119,19 +119,22 @@ namespace Syncfusion.Maui.Core.Internals
     {
         public ScrollOrientation Orientation { get; set; } = ScrollOrientation.Horizontal;
 
-        public double ScrollX { get; private set; }
+        public double ScrollX { get; protected set; }
 
-        public double ScrollY { get; private set; }
+        public double ScrollY { get; protected set; }
 
         public event EventHandler<ScrollChangedEventArgs>? ScrollChanged;
+
+        /// <summary>The size the content takes up; a zooming view takes the zoomed size.</summary>
+        protected virtual Size ScrollExtent => Content?.DesiredSize ?? Size.Zero;
 
         /// <summary>Scrolls to the offsets, kept within the content's extent.</summary>
         public Task ScrollToAsync(double x, double y, bool animated)
         {
-            var content = Content?.DesiredSize ?? Size.Zero;
+            var content = ScrollExtent;
             ScrollX = Math.Clamp(x, 0, Math.Max(0, content.Width - Width));
             ScrollY = Math.Clamp(y, 0, Math.Max(0, content.Height - Height));
-            Content?.Arrange(new Rect(-ScrollX, -ScrollY, content.Width, content.Height));
+            Content?.Arrange(new Rect(-ScrollX, -ScrollY, Content.DesiredSize.Width, Content.DesiredSize.Height));
             ScrollChanged?.Invoke(this, new ScrollChangedEventArgs(ScrollX, ScrollY));
             return Task.CompletedTask;
         }

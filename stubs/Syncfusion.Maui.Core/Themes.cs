@@ -17,7 +17,7 @@ namespace Syncfusion.Maui.Themes
     public static class ThemeElement
     {
         /// <summary>Merges the control's theme dictionary into the application's resources, once per dictionary type.</summary>
-        public static void InitializeThemeResources(Element element, string controlKey)
+        public static void InitializeThemeResources(this Element element, string controlKey)
         {
             if (element is not IParentThemeElement parent || Application.Current is not { } application)
                 return;

@@ -20,6 +20,7 @@ namespace Syncfusion.Maui.Core.Internals
         Touch,
         Mouse,
         Stylus,
+        Pen,
     }
 
     /// <summary>A pointer event at a point in the coordinates of the view that listens.</summary>
@@ -69,6 +70,16 @@ namespace Syncfusion.Maui.Core.Internals
         None,
         Control,
         CommandSquareImage,
+        Delete,
+        PageUp,
+        PageDown,
+        Home,
+        End,
+        Add,
+        Subtract,
+        F,
+        Y,
+        Z,
     }
 
     public class KeyEventArgs

@@ -49,7 +49,7 @@ namespace Syncfusion.Maui.ListView
         public object? SelectedItem => _listView.SelectedItem;
     }
 
-    public class SfListView : ContentView
+    public partial class SfListView : ContentView
     {
         public static readonly BindableProperty ItemsSourceProperty = Forward(nameof(ItemsSource), typeof(IEnumerable), ItemsView.ItemsSourceProperty);
         public static readonly BindableProperty ItemTemplateProperty = Forward(nameof(ItemTemplate), typeof(DataTemplate), ItemsView.ItemTemplateProperty);

@@ -6,7 +6,7 @@ using SkiaSharp;
 
 namespace Syncfusion.Maui.PdfToImageConverter;
 
-public class PdfToImageConverter : IDisposable
+public partial class PdfToImageConverter : IDisposable
 {
     private byte[]? _document;
     private readonly string? _password;

@@ -14,12 +14,12 @@ public class SliderThumbStyle
     public Brush? Fill { get; set; }
 }
 
-public class SliderThumbOverlayStyle
+public partial class SliderThumbOverlayStyle
 {
     public Brush? Fill { get; set; }
 }
 
-public class SfSlider : Slider
+public partial class SfSlider : Slider
 {
     private SliderTrackStyle? _trackStyle;
     private SliderThumbStyle? _thumbStyle;

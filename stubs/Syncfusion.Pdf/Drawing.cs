@@ -19,7 +19,7 @@ public struct SizeF
     public bool IsEmpty => Width == 0 && Height == 0;
 }
 
-public struct RectangleF
+public partial struct RectangleF
 {
     public RectangleF(float x, float y, float width, float height) { X = x; Y = y; Width = width; Height = height; }
     public RectangleF(PointF location, SizeF size) : this(location.X, location.Y, size.Width, size.Height) { }

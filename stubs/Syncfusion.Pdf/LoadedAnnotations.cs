@@ -171,8 +171,10 @@ public class PdfLoadedFileLinkAnnotation : PdfLoadedAnnotation
 /// <summary>A place in the document: a page and a point on it from the page's top left.</summary>
 public partial class PdfDestination
 {
-    internal PdfDestination(PdfPageBase page, PointF location) { Page = page; Location = location; }
+    internal PdfDestination(PdfPageBase page, int pageIndex, PointF location) { Page = page; PageIndex = pageIndex; Location = location; }
     public PdfPageBase Page { get; }
+    /// <summary>The page's index in the document (0-based).</summary>
+    public int PageIndex { get; }
     public PointF Location { get; }
 
     /// <summary>Reads an explicit destination [page /XYZ left top zoom], a named one, or a GoTo action's.</summary>
@@ -193,7 +195,7 @@ public partial class PdfDestination
         double height = loaded.Size.Height;
         double top = array.Elements.Count > 3 && array.Elements[3] is X.PdfNumber ? array.Elements.GetReal(3) : height;
         double left = array.Elements.Count > 2 && array.Elements[2] is X.PdfNumber ? array.Elements.GetReal(2) : 0;
-        return new PdfDestination(loaded, new PointF((float)left, (float)(height - top)));
+        return new PdfDestination(loaded, document.Pages.Cast<X.PdfPage>().ToList().IndexOf(page), new PointF((float)left, (float)(height - top)));
     }
 }
 

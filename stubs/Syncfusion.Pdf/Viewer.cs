@@ -263,3 +263,6 @@ namespace Syncfusion.Pdf.Interactive
         }
     }
 }
+
+// A namespace the viewer names in a using directive without calling anything in it.
+namespace Syncfusion.Pdf.Annotations { internal static class NamespaceMarker { } }
