@@ -101,9 +101,9 @@ namespace Syncfusion.Maui.PdfViewer
                 foreach (TextLine line in lines.TextLine)
                     found.AddRange(FindInLine(line, text, comparison, options.HasFlag(TextSearchOptions.WholeWords)).Select(r => new Rect(r.X * multiplier, r.Y * multiplier, r.Width * multiplier, r.Height * multiplier)));
                 SearchResults.CurrentParsedPageIndex = page;
+                MatchCollection[page] = found;
                 if (found.Count > 0)
                 {
-                    MatchCollection[page] = found;
                     for (int i = 0; i < found.Count; i++)
                         Matches.Add((page, i));
                     if (CurrentIndex < 0)

@@ -11,7 +11,7 @@ namespace Syncfusion.Maui.PdfViewer
     internal class ViewportManager : INotifyPropertyChanged
     {
         private double zoomFactor = 1;
-        private int currentPageNumber = 1;
+        private int currentPageNumber;
         private List<int> visiblePages = [];
         private double lastScrollY;
         private long lastScrollTicks;
@@ -208,7 +208,7 @@ namespace Syncfusion.Maui.PdfViewer
             PagesBoundsInfo = null;
             PageCount = 0;
             HorizontalOffset = VerticalOffset = null;
-            currentPageNumber = 1;
+            CurrentPageNumber = 0;
         }
 
         private void OnPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));

@@ -1,0 +1,144 @@
+using Syncfusion.Maui.PdfViewer;
+using Syncfusion.Pdf;
+using Syncfusion.Pdf.Graphics;
+using PdfDocument = Syncfusion.Pdf.PdfDocument;
+using PdfPigDocument = UglyToad.PdfPig.PdfDocument;
+using PointF = Syncfusion.Drawing.PointF;
+
+namespace PrinoVex.Tests;
+
+/// <summary>The PDF viewer (part 004) on a document made for the test: pages, search, annotations saved, redaction.</summary>
+public class PdfViewerTests
+{
+    /// <summary>Three pages; page n says "Page n" at the top and page 2 also "apricot", page 3 "secret code 1234" below it.</summary>
+    internal static byte[] MakeDocument()
+    {
+        using var document = new PdfDocument();
+        var font = new PdfStandardFont(PdfFontFamily.Helvetica, 14);
+        for (int i = 1; i <= 3; i++)
+        {
+            PdfPage page = document.Pages.Add();
+            page.Graphics.DrawString($"Page {i}", font, PdfBrushes.Black, new PointF(40, 40));
+            if (i == 2)
+                page.Graphics.DrawString("The apricot tree", font, PdfBrushes.Black, new PointF(40, 100));
+            if (i == 3)
+                page.Graphics.DrawString("secret code 1234", font, PdfBrushes.Black, new PointF(40, 100));
+        }
+        using var stream = new MemoryStream();
+        document.Save(stream);
+        return stream.ToArray();
+    }
+
+    /// <summary>A viewer on the test platform, laid out, with the document loaded.</summary>
+    internal static SfPdfViewer LoadedViewer(byte[] document)
+    {
+        UiTestPlatform.UseImmediateDispatcher();
+        var viewer = new SfPdfViewer();
+        UiTestPlatform.Attach(viewer);
+        TreeLayout.AttachTree(viewer);
+        UiTestPlatform.Layout(viewer, 800, 1000);
+        bool loaded = false;
+        viewer.DocumentLoaded += (_, _) => loaded = true;
+        viewer.LoadDocument(new MemoryStream(document));
+        for (int i = 0; i < 100 && !loaded; i++)
+            Thread.Sleep(50);
+        Assert.True(loaded, "the document did not load");
+        return viewer;
+    }
+
+    [Fact]
+    public void LoadedDocumentReportsItsPages()
+    {
+        SfPdfViewer viewer = LoadedViewer(MakeDocument());
+
+        Assert.Equal(3, viewer.PageCount);
+        Assert.Equal(1, viewer.PageNumber);
+    }
+
+    [Fact]
+    public async Task TextSearchFindsTheWordOnItsPage()
+    {
+        SfPdfViewer viewer = LoadedViewer(MakeDocument());
+
+        TextSearchResult? result = await viewer.SearchTextAsync("apricot");
+
+        Assert.NotNull(result);
+        Assert.Equal(1, result.TotalMatchesCount);
+        Assert.Equal(1, result.CurrentMatchIndex);
+        Assert.Equal(2, viewer.PageNumber);
+    }
+
+    [Fact]
+    public void AnAnnotationAddedAndSavedIsInTheSavedFile()
+    {
+        SfPdfViewer viewer = LoadedViewer(MakeDocument());
+        var square = new SquareAnnotation(new RectF(50, 200, 120, 80), 2) { Color = Colors.Red, BorderWidth = 2 };
+
+        viewer.AddAnnotation(square);
+        using var saved = new MemoryStream();
+        viewer.SaveDocument(saved);
+
+        using var read = PdfPigDocument.Open(saved.ToArray());
+        var annotations = read.GetPage(2).GetAnnotations();
+        Assert.Contains(annotations, a => a.Type == UglyToad.PdfPig.Annotations.AnnotationType.Square);
+        Assert.Empty(read.GetPage(1).GetAnnotations());
+    }
+
+    [Fact]
+    public async Task ARedactionTakesTheTextAway()
+    {
+        SfPdfViewer viewer = LoadedViewer(MakeDocument());
+
+        // The page's drawing area starts inside its 40-point margins: the line is at about y 140.
+        viewer.AddRedactionMark(new RedactionMark(new RectF(30, 130, 400, 30), 3));
+        await viewer.RedactAsync();
+        using var saved = new MemoryStream();
+        viewer.SaveDocument(saved);
+
+        using var read = PdfPigDocument.Open(saved.ToArray());
+        string text = read.GetPage(3).Text;
+        Assert.DoesNotContain("secret", text);
+        Assert.Contains("Page 3", text);
+    }
+}
+
+/// <summary>
+/// Handlers for the views inside a control under test: a layout or content view measures and
+/// arranges its children as a platform's layout would, other views take no room.
+/// </summary>
+internal static class TreeLayout
+{
+    private static readonly IMauiContext Context = new MauiContext(new Microsoft.Extensions.DependencyInjection.ServiceCollection()
+        .AddSingleton<Microsoft.Maui.Animations.IAnimationManager>(new Microsoft.Maui.Animations.AnimationManager(new Microsoft.Maui.Animations.Ticker()))
+        .BuildServiceProvider());
+
+    public static void AttachTree(IView view)
+    {
+        if (view.Handler is null && view is VisualElement element)
+        {
+            var handler = new TreeHandler();
+            handler.SetMauiContext(Context);
+            element.Handler = handler;
+        }
+        if (view is Microsoft.Maui.ILayout layout)
+            foreach (IView child in layout)
+                AttachTree(child);
+        else if (view is IContentView content && content.PresentedContent is { } presented)
+            AttachTree(presented);
+    }
+
+    private sealed class TreeHandler() : Microsoft.Maui.Handlers.ViewHandler<IView, object>(ViewMapper)
+    {
+        protected override object CreatePlatformView() => new();
+
+        public override Size GetDesiredSize(double widthConstraint, double heightConstraint) =>
+            VirtualView is ICrossPlatformLayout layout ? layout.CrossPlatformMeasure(widthConstraint, heightConstraint) : Size.Zero;
+
+        public override void PlatformArrange(Rect frame)
+        {
+            if (VirtualView is ICrossPlatformLayout layout)
+                layout.CrossPlatformArrange(new Rect(Point.Zero, frame.Size));
+        }
+    }
+}
+
