@@ -14,6 +14,8 @@ namespace Syncfusion.Maui.PdfViewer
         {
             annotationsLoader = new AnnotationsLoader();
             m_textInfoManager = new TextInfoManager();
+            m_textInfoManager.SelectionChanged += (_, _) =>
+                TextSelectionChanged?.Invoke(this, new TextSelectionChangedEventArgs(m_textInfoManager.CurrentSelectionPageNumber, m_textInfoManager.SelectedText.ToString()));
             InitializeComponent();
             CheckViewportManagerReady();
             CheckDocumentManagerReady();
