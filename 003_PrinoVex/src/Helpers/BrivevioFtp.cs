@@ -13,7 +13,7 @@ namespace PrinoVex.Helpers
     {
         public delegate void CompletedHandler(BrivevioFtp source, BrivevioFtpArguments args);
         public event CompletedHandler? Completed;
-        private readonly ILogger<BrivevioFtp> _Log = App.Engine.LoggerFactory.CreateLogger<BrivevioFtp>();
+        private readonly ILogger<BrivevioFtp> _Log = App.Engine.LogFactory.CreateLogger<BrivevioFtp>();
         private Task? _FtpTask;
         private readonly BrivevioFtpArguments _BrivevioFtpArguments;
         private FtpSettings _FtpSettings;

@@ -26,7 +26,7 @@ internal class QueueHelper
             return await ProcessResponse(response);
         }
 
-        ILogger<QueueHelper> logger = App.Engine.LoggerFactory.CreateLogger<QueueHelper>();
+        ILogger<QueueHelper> logger = App.Engine.LogFactory.CreateLogger<QueueHelper>();
         if (logger.IsEnabled(LogLevel.Debug))
         {
             logger.LogDebug("Nothing was available in the queue when requesting for GetFirstFromQueue from " + queueName);
@@ -64,7 +64,7 @@ internal class QueueHelper
     /// </summary>
     public static async Task<GetFirstFromQueueResponse> ProcessResponse(GetFirstFromQueueResponse response)
     {
-        ILogger<QueueHelper> logger = App.Engine.LoggerFactory.CreateLogger<QueueHelper>();
+        ILogger<QueueHelper> logger = App.Engine.LogFactory.CreateLogger<QueueHelper>();
         EncryptionResponse encryptedData = JsonConvert.DeserializeObject<EncryptionResponse>(response.source.Data);
         if (encryptedData == null)
         {

@@ -20,7 +20,7 @@ internal class MollieIDeal : IDisposable
 {
     #region Variables
 
-    private readonly ILogger<MollieIDeal> _Log = App.Engine.LoggerFactory.CreateLogger<MollieIDeal>();
+    private readonly ILogger<MollieIDeal> _Log = App.Engine.LogFactory.CreateLogger<MollieIDeal>();
     private CancellationTokenSource _Mollie_CTS = new();
 
     public event PaymentStatus? PaymentStatusChanged;

@@ -15,7 +15,7 @@ using Syncfusion.Pdf.Grid;
 /// </summary>
 internal partial class GunCageSalesReport
 {
-    private readonly ILogger<GunCageSalesReport> _Log = App.Engine.LoggerFactory.CreateLogger<GunCageSalesReport>();
+    private readonly ILogger<GunCageSalesReport> _Log = App.Engine.LogFactory.CreateLogger<GunCageSalesReport>();
     private PdfHelper _PdfHelper = new();
     private CurrencyToDouble _c2d = new();
 

@@ -15,7 +15,7 @@ namespace PrinoVex.PdfReports
     internal class LoanWeaponHandIn
     {
 
-        private readonly ILogger<LoanWeaponHandIn> _Log = App.Engine.LoggerFactory.CreateLogger<LoanWeaponHandIn>();
+        private readonly ILogger<LoanWeaponHandIn> _Log = App.Engine.LogFactory.CreateLogger<LoanWeaponHandIn>();
 
 
         private PdfHelper _PdfHelper = new();

@@ -14,7 +14,7 @@ namespace PrinoVex.PdfReports;
 
 internal class MemberFinancialOverview
 {
-    readonly ILogger<MemberFinancialOverview> _Log = App.Engine.LoggerFactory.CreateLogger<MemberFinancialOverview>();
+    readonly ILogger<MemberFinancialOverview> _Log = App.Engine.LogFactory.CreateLogger<MemberFinancialOverview>();
 
     /// <summary>
     /// Generates a member financial overview PDF and returns a <see cref="PdfResult"/> containing the output path.

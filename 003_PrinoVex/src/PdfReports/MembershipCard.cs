@@ -13,7 +13,7 @@ namespace PrinoVex.PdfReports
 {
     internal class MembershipCard
     {
-        private readonly ILogger<MembershipCard> _Log = App.Engine.LoggerFactory.CreateLogger<MembershipCard>();
+        private readonly ILogger<MembershipCard> _Log = App.Engine.LogFactory.CreateLogger<MembershipCard>();
 
         public async Task<PdfResult> GenerateFromForm(MembershipCardData data)
         {

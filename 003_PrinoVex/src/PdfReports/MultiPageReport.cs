@@ -12,7 +12,7 @@ namespace PrinoVex.PdfReports
 {
   internal class MultiPageReport
   {
-    private readonly ILogger<MultiPageReport> _Log = App.Engine.LoggerFactory.CreateLogger<MultiPageReport>();
+    private readonly ILogger<MultiPageReport> _Log = App.Engine.LogFactory.CreateLogger<MultiPageReport>();
     private PdfResult _Result;
     private PdfDocument _Document;
 

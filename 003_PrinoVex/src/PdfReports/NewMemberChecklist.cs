@@ -14,7 +14,7 @@ namespace PrinoVex.PdfReports;
 ///================ NewMemberChecklist =================///
 internal class NewMemberChecklist
 {
-    private readonly ILogger<NewMemberChecklist> _Log = App.Engine.LoggerFactory.CreateLogger<NewMemberChecklist>();
+    private readonly ILogger<NewMemberChecklist> _Log = App.Engine.LogFactory.CreateLogger<NewMemberChecklist>();
 
     public async Task<PdfResult> GenerateFromForm(NewMemberChecklistDataModel data)
     {

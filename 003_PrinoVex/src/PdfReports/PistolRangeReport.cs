@@ -9,7 +9,7 @@ namespace PrinoVex.PdfReports
 {
     partial class PistolRangeReport
     {
-        readonly ILogger<PistolRangeReport> _Log = App.Engine.LoggerFactory.CreateLogger<PistolRangeReport>();
+        readonly ILogger<PistolRangeReport> _Log = App.Engine.LogFactory.CreateLogger<PistolRangeReport>();
         Helpers.PdfHelper _PdfHelper = new();
         CurrencyToDouble _c2d;
         int _HeaderCount = 0;

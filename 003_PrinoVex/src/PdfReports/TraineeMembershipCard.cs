@@ -17,7 +17,7 @@ namespace PrinoVex.PdfReports;
 /// </summary>
 class TraineeMembershipCard
 {
-    private readonly ILogger<TraineeMembershipCard> _Log = App.Engine.LoggerFactory.CreateLogger<TraineeMembershipCard>();
+    private readonly ILogger<TraineeMembershipCard> _Log = App.Engine.LogFactory.CreateLogger<TraineeMembershipCard>();
     /// <summary>
     /// Older layout: draws the headings on a blank A5 landscape page. All labels after the title
     /// share the point (0, 0), so they print on top of each other.

@@ -15,7 +15,7 @@ namespace PrinoVex.PdfReports
 {
     class TraineeMembershipCardBack
     {
-        private readonly ILogger<TraineeMembershipCardBack> _Log = App.Engine.LoggerFactory.CreateLogger<TraineeMembershipCardBack>();
+        private readonly ILogger<TraineeMembershipCardBack> _Log = App.Engine.LogFactory.CreateLogger<TraineeMembershipCardBack>();
         /// <summary>
         /// Returns void, so callers cannot await it or observe failures; errors only reach the log.
         /// </summary>

@@ -13,7 +13,7 @@ namespace PrinoVex.PdfReports;
 
 internal partial class WeaponLoanFlyer
 {
-	private readonly ILogger<WeaponLoanFlyer> _Log = App.Engine.LoggerFactory.CreateLogger<WeaponLoanFlyer>();
+	private readonly ILogger<WeaponLoanFlyer> _Log = App.Engine.LogFactory.CreateLogger<WeaponLoanFlyer>();
 	private PdfHelper _PdfHelper = new();
 
 	#region Weapons flyer collection report generation

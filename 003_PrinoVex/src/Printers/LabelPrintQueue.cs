@@ -14,7 +14,7 @@ namespace PrinoVex.Printers;
 /// </summary>
 public class LabelPrintQueue
 {
-    private readonly ILogger<LabelPrintQueue> _logger = App.Engine.LoggerFactory.CreateLogger<LabelPrintQueue>();
+    private readonly ILogger<LabelPrintQueue> _logger = App.Engine.LogFactory.CreateLogger<LabelPrintQueue>();
     private BrivevioPrinterDriverInterface _BrivevioPrinterDriverInterface;
     public async Task<List<PrinterDetails>> ListPrinters()
     {

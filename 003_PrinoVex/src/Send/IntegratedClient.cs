@@ -9,7 +9,7 @@ namespace PrinoVex.Send;
 
 internal class IntegratedClient(BrivevioEmailMessage emailMessage, string replyTo)
 {
-	private readonly ILogger<IntegratedClient> _Log = App.Engine.LoggerFactory.CreateLogger<IntegratedClient>();
+	private readonly ILogger<IntegratedClient> _Log = App.Engine.LogFactory.CreateLogger<IntegratedClient>();
 	private readonly BrivevioEmailMessage eMailMessage = emailMessage;
 
 	public async Task<bool> SendEmailAsync()

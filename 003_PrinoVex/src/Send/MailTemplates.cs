@@ -6,7 +6,7 @@ namespace PrinoVex.Send;
 
 internal partial class MailTemplates
 {
-    private readonly ILogger<MailTemplates> _Log = App.Engine.LoggerFactory.CreateLogger<MailTemplates>();
+    private readonly ILogger<MailTemplates> _Log = App.Engine.LogFactory.CreateLogger<MailTemplates>();
 
     /// <summary>
     /// Builds the board notification for moving rounds from the source to the destination

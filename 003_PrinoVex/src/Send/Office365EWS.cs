@@ -17,7 +17,7 @@ namespace PrinoVex.Send;
 
 internal class Office365EWS
 {
-    private readonly ILogger<Office365EWS> _Log = App.Engine.LoggerFactory.CreateLogger<Office365EWS>();
+    private readonly ILogger<Office365EWS> _Log = App.Engine.LogFactory.CreateLogger<Office365EWS>();
 
     private const string clientID = "YOUR-CLIENT-ID";
 

@@ -17,7 +17,7 @@ namespace PrinoVex.Send
 		public delegate void StatusUpdateHandler(SendContribution source, string status);
 
 		public event StatusUpdateHandler? StatusUpdate;
-		private readonly ILogger<SendContribution> _Log = App.Engine.LoggerFactory.CreateLogger<SendContribution>();
+		private readonly ILogger<SendContribution> _Log = App.Engine.LogFactory.CreateLogger<SendContribution>();
 
 		public async Task Run()
 		{

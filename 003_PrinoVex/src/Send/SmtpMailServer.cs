@@ -19,7 +19,7 @@ namespace PrinoVex.Send
     {
         const string eSENDEMAILFREEKEY = "YOUR-EASENDMAIL-LICENSE-KEY";
 
-        private readonly ILogger<SmtpMailServer> _Log = App.Engine.LoggerFactory.CreateLogger<SmtpMailServer>();
+        private readonly ILogger<SmtpMailServer> _Log = App.Engine.LogFactory.CreateLogger<SmtpMailServer>();
 
         private readonly BrivevioEmailMessage eMailMessage;
         private readonly string _ReplyTo;

@@ -52,7 +52,7 @@ namespace PrinoVex.Platforms.Windows.Printers
             _SempaphoreSlim_PrintQueue = new SemaphoreSlim(1, 1);
         }
 
-        public BrivevioBrotherLabelPrinter(PrinterDetails settings) : this(App.Engine.LoggerFactory.CreateLogger<BrivevioBrotherLabelPrinter>())
+        public BrivevioBrotherLabelPrinter(PrinterDetails settings) : this(App.Engine.LogFactory.CreateLogger<BrivevioBrotherLabelPrinter>())
         {
             _Settings = settings;
         }

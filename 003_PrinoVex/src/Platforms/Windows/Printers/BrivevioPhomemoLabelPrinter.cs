@@ -14,7 +14,7 @@ namespace PrinoVex.Platforms.Windows.Printers
         private readonly PrinterDetails _settings;
         private bool _printerReady;
 
-        private readonly ILogger<BrivevioPhomemoLabelPrinter> _logger = App.Engine.LoggerFactory.CreateLogger<BrivevioPhomemoLabelPrinter>();
+        private readonly ILogger<BrivevioPhomemoLabelPrinter> _logger = App.Engine.LogFactory.CreateLogger<BrivevioPhomemoLabelPrinter>();
 
         private PrintLabelData _labelData;
         private bool _isPrinting;
