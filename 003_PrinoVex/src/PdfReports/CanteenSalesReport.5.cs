@@ -6,7 +6,7 @@ using PrinoVex.PdfReports.Models;
 
 namespace PrinoVex.PdfReports
 {
-    internal class CanteenSalesReport
+    internal partial class CanteenSalesReport
     {
         public static async Task<float> RunAndGetFilepath(DateTime date)
         {

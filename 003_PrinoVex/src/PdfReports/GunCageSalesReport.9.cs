@@ -11,7 +11,7 @@ using ReportData = PrinoVex.PdfReports.Models.GunCageSalesReport.ReportData;
 
 namespace PrinoVex.PdfReports;
 
-internal class GunCageSalesReport : BaseDayReport
+internal partial class GunCageSalesReport : BaseDayReport
 {
     /// <summary>
     /// Draws three grids on the page in order: ammunition sales, the BOB till totals per payment

@@ -11,7 +11,7 @@ using Syncfusion.Pdf.Tables;
 
 namespace PrinoVex.PdfReports;
 
-class PistolRangeReport
+partial class PistolRangeReport
 {
     /// <summary>
     /// Adds one page holding a gray top bar and the totals grid. It always returns true; failures

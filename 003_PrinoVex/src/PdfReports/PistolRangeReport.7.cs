@@ -10,7 +10,7 @@ using ReportData = PrinoVex.PdfReports.Models.PistolRangeReport.ReportData;
 
 namespace PrinoVex.PdfReports;
 
-internal class PistolRangeReport
+internal partial class PistolRangeReport
 {
     /// <summary>
     /// Builds today's bullet-trap report for three pistol ranges, saves it as a PDF and returns the

@@ -13,7 +13,7 @@ using System.Diagnostics;
 
 namespace PrinoVex.PdfReports;
 
-internal class SytarexReport
+internal partial class SytarexReport
 {
     private readonly ILogger _Log;
 

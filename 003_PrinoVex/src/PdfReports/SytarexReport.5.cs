@@ -15,7 +15,7 @@ using Syncfusion.Pdf.Tables;
 
 namespace PrinoVex.PdfReports
 {
-    class SytarexReport
+    partial class SytarexReport
     {
 
         public async Task GenerateReport(PdfDocument pdfDoc, PdfSection pdfSection, int sytarexYear)

@@ -13,7 +13,7 @@ using PrinoVex.Models;
 
 namespace PrinoVex.PdfReports
 {
-    internal class SytarexReport
+    internal partial class SytarexReport
     {
         /// <summary>
         /// Builds the report at outputPath and returns the number of card rows written; an empty

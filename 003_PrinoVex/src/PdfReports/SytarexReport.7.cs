@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace PrinoVex.PdfReports
 {
-    internal class SytarexReport
+    internal partial class SytarexReport
     {
         /// <summary>
         /// Creates an SYTAREX competition report PDF for the specified record type.

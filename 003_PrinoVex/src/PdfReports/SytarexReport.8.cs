@@ -15,7 +15,7 @@ using SytarexRow = PrinoVex.PdfReports.Models.SytarexReport.SytarexRow;
 
 namespace PrinoVex.PdfReports
 {
-    internal class SytarexReport
+    internal partial class SytarexReport
     {
         /// <summary>
         /// Returns the next free y position. numberOfMaxRow is accepted but not read in this

@@ -13,7 +13,7 @@ namespace PrinoVex.PdfReports;
 /// Builds a one-page portrait report for a date with up to three sections: weapons handed out,
 /// weapons taken in, and maintenance. A section with no rows draws nothing, not even its title.
 /// </summary>
-internal class WeaponsHandoutOverviewReport
+internal partial class WeaponsHandoutOverviewReport
 {
     readonly ILogger<WeaponsHandoutOverviewReport> _Log = IPlatformApplication.Current!.Services.GetService<ILogger<WeaponsHandoutOverviewReport>>()!;
 

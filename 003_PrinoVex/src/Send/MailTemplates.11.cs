@@ -8,7 +8,7 @@ using static PrinoVex.Tools.Defaults;
 
 namespace PrinoVex.Send;
 
-internal class MailTemplates
+internal partial class MailTemplates
 {
     /// <summary>
     /// Builds a receipt e-mail and stores it in the mailbox queue rather than sending it.

@@ -8,7 +8,7 @@ namespace PrinoVex.Send
     /// <summary>
     /// Bestemd voor (voorafgedefinieerde) mailtemplates en inhoud daarvoor
     /// </summary>
-    class MailTemplates
+    partial class MailTemplates
     {
         #region Opbouw van bonrapportages
 

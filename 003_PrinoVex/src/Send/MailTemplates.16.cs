@@ -8,7 +8,7 @@ using System.Net;
 using System.Text;
 
 namespace PrinoVex.Send;
-internal class MailTemplates
+internal partial class MailTemplates
 {
     private static string Encode(object? value)
     {

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace PrinoVex.Send
 {
-    internal class MailTemplates
+    internal partial class MailTemplates
     {
         /// <summary>
         /// Sends the given message to every selected member, one mail per address. Each address is

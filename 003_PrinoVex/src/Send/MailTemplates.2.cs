@@ -9,7 +9,7 @@ namespace PrinoVex.Send;
 
 internal partial class MailTemplates
 {
-	public static async Task SendAmmunitionCorrectionMail(Guid AmmunitionSourceRowGuid, Guid AmmunitionDestinationRowGuid, uint amount)
+	public static async Task SendAmmunitionCorrection(Guid AmmunitionSourceRowGuid, Guid AmmunitionDestinationRowGuid, uint amount)
 	{
 		Ammunition source = await App.Engine.Database.GetAmmunitionByGuid(AmmunitionSourceRowGuid);
 		Ammunition destination = await App.Engine.Database.GetAmmunitionByGuid(AmmunitionDestinationRowGuid);

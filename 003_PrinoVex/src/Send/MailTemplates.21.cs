@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 
 namespace PrinoVex.Send;
 
-class MailTemplates
+partial class MailTemplates
 {
     public async Task SendWeaponShortage(string message)
     {

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace PrinoVex.Send
 {
-    internal class MailTemplates
+    internal partial class MailTemplates
     {
 
 
@@ -16,7 +16,7 @@ namespace PrinoVex.Send
         /// Builds an HTML notice comparing the old and new ammunition stock and queues it for the
         /// stock managers, with board members in blind copy.
         /// </summary>
-        public static async Task BccMunitionScreeningChanges(AmmunitionModel oldAmmunition, AmmunitionModel newAmmunition)
+        public static async Task SendAmmunitionSettingsChangeAsync(AmmunitionModel oldAmmunition, AmmunitionModel newAmmunition)
         {
 
             List<string> bcc = new List<string>();

@@ -102,7 +102,7 @@ namespace PrinoVex.Send
         /// Queues a too-much-cash notice to the treasurers only; without a settings row it still
         /// sends, just with no BCC.
         /// </summary>
-        public async Task Send_CashToMuchNotification(string location, double cash, DateTime date)
+        public static async Task SendCashAlertEmail(string location, double cash, DateTime date)
         {
             List<string> bcc = new List<string>();
             var setting = await App.Engine.Database.LoadSetting("BccMailServicesSettings");

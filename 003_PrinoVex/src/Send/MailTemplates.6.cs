@@ -9,7 +9,7 @@ using BrivevioEmailMessage = PrinoVex.Send.Models.BrivevioEmailMessage;
 using Microsoft.Maui.ApplicationModel.Communication;
 namespace PrinoVex.Send;
 
-internal class MailTemplates
+internal partial class MailTemplates
 {
 	/// <summary>
 	/// Builds a treasurer notice for a cash correction and queues it; nothing is sent here. The two

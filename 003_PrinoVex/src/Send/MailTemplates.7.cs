@@ -83,7 +83,7 @@ internal partial class MailTemplates
   /// Queues a notice about a large cash correction. SOD writes "begin" into the text, and every
   /// other type writes "einde".
   /// </summary>
-  public static async Task CashAdjustedOnLargeAmount(GlobalDefaults.eChashManagementTypes chashManagementTypes, string location, double cash, DateTime date)
+  public static async Task SendCashCorrectionAlertEmail(string location, double cash, DateTime date, GlobalDefaults.eChashManagementTypes chashManagementTypes)
   {
     // Both cash and date are formatted with the current culture, and the date is written day
     // first.

@@ -18,7 +18,7 @@ namespace PrinoVex.Send
     /// Builds warning e-mails about blocked weapon hand-outs and queues them instead of sending
     /// them directly.
     /// </summary>
-    class MailTemplates
+    partial class MailTemplates
     {
         /// <summary>
         /// Stuur een melding als er wordt geprobeerd een wapen mee te geven aan iemand voor een wedstrijd die geen beheerder is.

@@ -15,7 +15,7 @@ namespace PrinoVex.Send;
 
 #nullable disable
 
-internal class Office365EWS
+internal partial class Office365EWS
 {
     private readonly ILogger<Office365EWS> _Log = App.Engine.LogFactory.CreateLogger<Office365EWS>();
 

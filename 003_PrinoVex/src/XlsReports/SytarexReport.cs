@@ -8,7 +8,7 @@ using IApplication = Syncfusion.XlsIO.IApplication;
 
 namespace PrinoVex.XlsReports;
 
-internal class SytarexReport
+internal partial class SytarexReport
 {
     public static async Task<XlsxResult> AddWeeksIsContextful()
     {

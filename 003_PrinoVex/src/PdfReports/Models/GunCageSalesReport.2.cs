@@ -1,11 +1,11 @@
 namespace PrinoVex.PdfReports.Models
 {
-    internal class GunCageSalesReport
+    internal partial class GunCageSalesReport
     {
         /// <summary>
         /// Holds one table line: name, unit count, unit price and line total.
         /// </summary>
-        public class ReportData
+        public partial class ReportData
         {
             public string Soort { get; set; }
 

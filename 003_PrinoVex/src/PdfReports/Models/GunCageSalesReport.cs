@@ -2,12 +2,12 @@ using PrinoVex.Database.Models;
 
 namespace PrinoVex.PdfReports.Models
 {
-    public class GunCageSalesReport
+    public partial class GunCageSalesReport
     {
         /// <summary>
         /// One table row; the property order sets the column order in the PDF grid.
         /// </summary>
-        public class ReportData
+        public partial class ReportData
         {
             public Ammunition Ammo { get; set; }
             /// <summary>

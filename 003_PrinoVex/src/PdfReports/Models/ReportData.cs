@@ -8,7 +8,7 @@ namespace PrinoVex.PdfReports.Models
         /// One row of pistol range report data: a member id, name and range number, all defaulting
         /// to zero or empty.
         /// </summary>
-        internal class ReportData
+        internal partial class ReportData
         {
             int memberid = 0;
             public int MemberId
