@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.ComponentModel.__Internals;
 
 namespace PrinoVex.XlsReports.Models;
 
@@ -95,9 +94,9 @@ public partial class ReportParameters : CommunityToolkit.Mvvm.ComponentModel.Obs
 
     private static void WriteFieldInfo(ref int state, ref int result, ref int unused, ReportParameters owner, System.Reflection.FieldInfo value)
     {
-        owner.OnPropertyChanging(__KnownINotifyPropertyChangingArgs.FieldInfo);
+        owner.OnPropertyChanging(nameof(FieldInfo));
         owner.fieldInfo = value;
-        owner.OnPropertyChanged(__KnownINotifyPropertyChangedArgs.FieldInfo);
+        owner.OnPropertyChanged(nameof(FieldInfo));
         result = 0;
     }
 
@@ -105,9 +104,9 @@ public partial class ReportParameters : CommunityToolkit.Mvvm.ComponentModel.Obs
     {
         // Changing is raised before the field is written and Changed after it. Listeners on
         // Changing still read the old name, and listeners on Changed read the new one.
-        owner.OnPropertyChanging(__KnownINotifyPropertyChangingArgs.FieldName);
+        owner.OnPropertyChanging(nameof(FieldName));
         owner.fieldName = value;
-        owner.OnPropertyChanged(__KnownINotifyPropertyChangedArgs.FieldName);
+        owner.OnPropertyChanged(nameof(FieldName));
         result = 0;
     }
 
@@ -147,9 +146,9 @@ public partial class ReportParameters : CommunityToolkit.Mvvm.ComponentModel.Obs
     {
         // The order around the write follows the same rule as for FieldName: notify Changing,
         // store the value, then notify Changed.
-        owner.OnPropertyChanging(__KnownINotifyPropertyChangingArgs.IsSelected);
+        owner.OnPropertyChanging(nameof(IsSelected));
         owner.isSelected = value;
-        owner.OnPropertyChanged(__KnownINotifyPropertyChangedArgs.IsSelected);
+        owner.OnPropertyChanged(nameof(IsSelected));
         result = 0;
     }
 
@@ -170,4 +169,7 @@ public partial class ReportParameters : CommunityToolkit.Mvvm.ComponentModel.Obs
     }
 
     static ReportParameters() => InitializeTypeState();
+
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void InitializeTypeState() { }
 }
