@@ -19,6 +19,18 @@ namespace PrinoVex.XlsReports
         private List<ReportParameters> ReportFields;
 
         /// <summary>
+        /// Every field of T as a column to choose from, none chosen yet; the name drops the leading
+        /// underscore of a backing field.
+        /// </summary>
+        public List<ReportParameters> GetAllAvailableAttributes<T>()
+        {
+            ReportFields = typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Select(field => new ReportParameters { FieldInfo = field, FieldName = field.Name.TrimStart('_') })
+                .ToList();
+            return ReportFields;
+        }
+
+        /// <summary>
         /// Builds the member sheet from the selected fields, saves it to the report folder and
         /// opens it. Only fields with IsSelected set become columns, in collection order.
         /// </summary>

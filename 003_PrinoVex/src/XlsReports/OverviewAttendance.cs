@@ -14,14 +14,14 @@ internal class OverviewAttendance
 	/// <summary>
 	/// Shows the category picker and returns without waiting for a choice.
 	/// </summary>
-	public static async Task OpenPopupAsync()
+	public static async Task Generate()
 	{
 		GetMemberCategory popup = new();
 		popup.HeaderTitle = "Aanwezigheidsoverzicht van ...";
 		popup.Show();
 		// The handler is attached after Show; Generate runs only once a category is chosen, and
 		// its result is discarded.
-		popup.OnMemberCategorySelected += async delegate (object? sender, MemberCategories membercategories)
+		popup.OnMemberCategorySelected += async delegate (GetMemberCategory sender, MemberCategories membercategories)
 		{
 			popup.Dismiss();
 			await Generate(membercategories.RowGuid);

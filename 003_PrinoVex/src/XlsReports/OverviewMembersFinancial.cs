@@ -14,7 +14,7 @@ internal class OverviewMembersFinancial
     public OverviewMembersFinancial() { }
 
     //add all financial member
-    internal async Task<XlsxResult> MembersFinancial()
+    public static async Task<XlsxResult> Generate()
     {
         // The result is only marked successful at the end, after the file has been handed to the
         // save service.
@@ -61,7 +61,7 @@ internal class OverviewMembersFinancial
         foreach (var shooter in members)
         {
             //get the member
-            var member = await Models.MemberData.Convert(shooter);
+            var member = await PrinoVex.Models.MemberData.Convert(shooter);
 
             //set data
             xlsWorksheet.Range[$"A{row}"].Number = shooter.Lid_NR;

@@ -10,7 +10,7 @@ namespace PrinoVex.XlsReports;
 
 internal partial class SytarexReport
 {
-    public static async Task<XlsxResult> AddWeeksIsContextful()
+    public static async Task<XlsxResult> Generate()
     {
         var xlsxResult = new XlsxResult();
 
