@@ -5,6 +5,7 @@ using PrinoVex.PdfReports.Models;
 using PrinoVex.Database.Models;
 using Microsoft.Maui.Storage;
 using Syncfusion.Drawing;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {

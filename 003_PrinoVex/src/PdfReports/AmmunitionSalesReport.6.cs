@@ -8,6 +8,7 @@ using Syncfusion.Pdf.Lists;
 using Syncfusion.Pdf.Parsing;
 using Syncfusion.Pdf.Tables;
 using Syncfusion.Drawing;
+using PointF = Syncfusion.Drawing.PointF;
 using ReportData = PrinoVex.PdfReports.Models.AmmunitionSalesReport.ReportData;
 
 namespace PrinoVex.PdfReports;

@@ -9,6 +9,7 @@ using System;
 using System.Globalization;
 using System.Text;
 using System.Threading.Tasks;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {

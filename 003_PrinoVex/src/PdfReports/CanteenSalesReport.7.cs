@@ -5,6 +5,7 @@ using Syncfusion.Pdf.Grid;
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {

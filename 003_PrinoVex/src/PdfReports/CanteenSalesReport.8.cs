@@ -5,6 +5,7 @@ using Syncfusion.Pdf.Grid;
 using PrinoVex.Converters;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports;
 

@@ -7,6 +7,7 @@ using PrinoVex.Converters;
 using PrinoVex.Models;
 using PrinoVex.Helpers;
 using System.Drawing.Printing;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {

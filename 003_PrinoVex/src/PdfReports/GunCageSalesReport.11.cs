@@ -7,6 +7,7 @@ using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Grid;
 using System.Globalization;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports;
 

@@ -9,6 +9,7 @@ using Syncfusion.Drawing;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Grid;
+using PointF = Syncfusion.Drawing.PointF;
 using ReportData = PrinoVex.PdfReports.Models.GunCageSalesReport.ReportData;
 
 namespace PrinoVex.PdfReports

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Threading.Tasks;
 using PrinoVex.Data;
 using PrinoVex.Converters;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {

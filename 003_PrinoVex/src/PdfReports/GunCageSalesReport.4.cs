@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using SizeF = Syncfusion.Drawing.SizeF;
 using static PrinoVex.PdfReports.CorrectieReport;
 
 namespace PrinoVex.PdfReports

@@ -8,6 +8,7 @@ using Syncfusion.Pdf.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using PointF = Syncfusion.Drawing.PointF;
 using ReportData = PrinoVex.PdfReports.Models.GunCageSalesReport.ReportData;
 
 namespace PrinoVex.PdfReports;

@@ -7,6 +7,8 @@ using Syncfusion.Pdf.Grid;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 using ReportData = PrinoVex.PdfReports.Models.PistolRangeReport.ReportData;
 
 namespace PrinoVex.PdfReports

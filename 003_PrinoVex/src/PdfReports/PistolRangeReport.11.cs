@@ -9,6 +9,7 @@ using Syncfusion.Pdf.Grid;
 using PrinoVex.Services;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
+using PointF = Syncfusion.Drawing.PointF;
 using static PrinoVex.Helpers.EnumHelpers;
 
 namespace PrinoVex.PdfReports

@@ -11,6 +11,7 @@ using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.PdfReports.Models;
 using PrinoVex.Services;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {

@@ -5,6 +5,8 @@ using Syncfusion.Pdf;
 using Syncfusion.Pdf.Grid;
 using Syncfusion.Pdf.Graphics;
 using System.Threading.Tasks;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.PdfReports
 {

@@ -8,6 +8,7 @@ using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Grid;
 using System;
+using SizeF = Syncfusion.Drawing.SizeF;
 using static PrinoVex.PdfReports.PdfHelper;
 
 namespace PrinoVex.PdfReports;

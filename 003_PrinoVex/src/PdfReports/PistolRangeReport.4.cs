@@ -7,6 +7,7 @@ using Syncfusion.Drawing;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Grid;
+using PointF = Syncfusion.Drawing.PointF;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 
 namespace PrinoVex.PdfReports;

@@ -10,6 +10,8 @@ using PrinoVex.Database.Models;
 using PrinoVex.Models;
 using PrinoVex.PdfReports.Models;
 using PrinoVex.WpfPages.Models;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 using ReportData = PrinoVex.PdfReports.Models.PistolRangeReport.ReportData;
 
 namespace PrinoVex.PdfReports;

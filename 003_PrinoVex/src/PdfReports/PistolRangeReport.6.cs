@@ -8,6 +8,8 @@ using Syncfusion.Pdf.Graphics;
 using Color = Syncfusion.Drawing.Color;
 using ReportData = PrinoVex.PdfReports.Models.PistolRangeReport.ReportData;
 using Syncfusion.Pdf.Tables;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.PdfReports;
 

@@ -6,6 +6,9 @@ using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.PdfReports.Models;
+using Color = Syncfusion.Drawing.Color;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 using ReportData = PrinoVex.PdfReports.Models.PistolRangeReport.ReportData;
 
 namespace PrinoVex.PdfReports;

@@ -8,6 +8,8 @@ using PrinoVex.Database.Tables;
 using PrinoVex.Models;
 using PrinoVex.PdfReports.Models;
 using Syncfusion.Pdf.Graphics;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 using PdfColor = Syncfusion.Pdf.Graphics.PdfColor;
 using ReportData = PrinoVex.PdfReports.Models.PistolRangeReport.ReportData;
 

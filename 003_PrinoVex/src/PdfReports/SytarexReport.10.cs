@@ -10,6 +10,7 @@ using Syncfusion.Pdf.Grid;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Parsing;
 using System.Diagnostics;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.PdfReports;
 

@@ -10,6 +10,7 @@ using PrinoVex.Helpers;
 using PrinoVex.Database.Models;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using Color = Syncfusion.Drawing.Color;
 
 namespace PrinoVex.PdfReports;
 internal partial class SytarexReport

@@ -10,6 +10,7 @@ using Syncfusion.Pdf.Graphics;
 using PrinoVex.PdfReports.Models;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {

@@ -11,6 +11,8 @@ using Syncfusion.Pdf.Grid;
 using PrinoVex.PdfReports.Models;
 using PrinoVex.Database.Models;
 using Syncfusion.Pdf.Tables;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 using SytarexRow = PrinoVex.PdfReports.Models.SytarexReport.SytarexRow;
 
 namespace PrinoVex.PdfReports

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
+using PointF = Syncfusion.Drawing.PointF;
 using SytarexRow = PrinoVex.PdfReports.Models.SytarexReport.SytarexRow;
 
 namespace PrinoVex.PdfReports;

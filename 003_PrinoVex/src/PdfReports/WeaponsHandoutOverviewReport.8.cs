@@ -9,6 +9,7 @@ using Syncfusion.Pdf.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {
