@@ -205,11 +205,13 @@ namespace PrinoVex.PdfReports
             return result;
         }
 
-        public async Task<byte[]> Build(DateTime date)
+        /// <summary>
+        /// Adds the day's canteen sales to the document and returns the page the report ends on.
+        /// </summary>
+        public async Task<PdfPage> GenerateFromForm(PdfDocument document, DateTime date)
         {
             List<CanteenSalesModel> sales = await App.Engine.GetSoldItems(date);
            
-            PdfDocument document = new PdfDocument();
             PdfPage page = await GetInitialPage(document, date);
             int numberOfPages = document.Pages.Count;
 
@@ -256,6 +258,13 @@ namespace PrinoVex.PdfReports
             // Balances are stored every time a report is built, after drawing and before saving. A
             // failure while drawing means nothing is stored.
             await SaveSales(sales);
+            return page;
+        }
+
+        public async Task<byte[]> Build(DateTime date)
+        {
+            PdfDocument document = new PdfDocument();
+            await GenerateFromForm(document, date);
 
             MemoryStream s = new MemoryStream();
 

@@ -59,3 +59,30 @@ namespace PrinoVex.PdfReports
     }
   }
 }
+
+namespace PrinoVex.Core
+{
+  /// <summary>
+  /// Where the reports are written, and the end-of-day canteen reports the canteen menu asks for.
+  /// </summary>
+  internal partial class Engine
+  {
+    /// <summary>The folder the PDF reports are written to (Documents/Brivevio/Pdf), made when missing.</summary>
+    public static string GetPdfPath => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "Pdf")).FullName;
+
+    /// <summary>The folder the spreadsheet exports are written to (Documents/Brivevio/Xls), made when missing.</summary>
+    public static string GetXlsPath => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "Xls")).FullName;
+
+    /// <summary>
+    /// The end-of-day canteen reports in one file: the checklist with the given answers, then the
+    /// day's sales.
+    /// </summary>
+    public async Task<PdfResult> GenerateCanteenReportsAsync(DateTime reportingDate, List<bool> checks)
+    {
+      PdfReports.MultiPageReport report = new(PdfPageOrientation.Portrait);
+      await new PdfReports.CanteenChecklistReport().GenerateFromForm(report.Document, reportingDate.Date, checks);
+      await new PdfReports.CanteenSalesReport().GenerateFromForm(report.Document, reportingDate.Date);
+      return await report.SaveDocument("CanteenChecklist", reportingDate);
+    }
+  }
+}
