@@ -26,6 +26,7 @@ public static class MauiProgram
 				fonts.AddFont("font_Awesome_7_pro_regular_400.otf", "AwRegularProSolid");
                 fonts.AddFont("font_awesome_7_duotone_regular_400.otf", "AwRegularProDuoTone");
             })
+#if WINDOWS
             .ConfigureLifecycleEvents(lifecycle =>
             {
                 lifecycle.AddWindows(windows =>
@@ -33,7 +34,9 @@ public static class MauiProgram
                     {
                         HandleAppActions((activationArguments.Data as Windows.ApplicationModel.Activation.LaunchActivatedEventArgs)?.Arguments);
                     }));
-            });
+            })
+#endif
+            ;
 
 		builder.Services.AddSingleton(Plugin.Maui.Audio.AudioManager.Current);
 		builder.Services.AddSingleton(Plugin.Maui.Biometric.BiometricAuthenticationService.Default);
@@ -46,6 +49,7 @@ public static class MauiProgram
 
 		builder.Services.AddSingleton<PowerMonitorHelper>();
 
+#if WINDOWS
         //to prevent keyboard from showing for readonly fields on Windows 
         if (DeviceInfo.Current.Platform == DevicePlatform.WinUI)
         {
@@ -76,10 +80,11 @@ public static class MauiProgram
             });
         });
 
+#endif
 
         builder.ConfigureLifecycleEvents(events =>
         {
-#if DEBUG
+#if DEBUG && WINDOWS
             events.AddWindows(windowsLifecycleBuilder =>
             {
                 windowsLifecycleBuilder.OnWindowCreated(window =>
@@ -111,10 +116,12 @@ public static class MauiProgram
         }
     }
 
+#if WINDOWS
     private static void HandleAppActions(string? args)
     {
         HandleAppAction(Microsoft.Maui.ApplicationModel.AppActionsHelper.GetAppActionId(args));
     }
+#endif
 
     private static void HandleAppAction(AppAction appAction)
     {

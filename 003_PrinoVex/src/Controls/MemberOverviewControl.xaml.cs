@@ -93,6 +93,8 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
         set => SetValue(BusyIndicatorIsBusyProperty, value);
     }
 
+    public MemberData GetMemberData() => MemberData;
+
     public MemberData? MemberData
     {
         get => (MemberData?)GetValue(MemberDataProperty);

@@ -1,7 +1,9 @@
 using System;
+#if WINDOWS
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using WinRT.Interop;
+#endif
 
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -31,6 +33,7 @@ public partial class AppVersionControl : ContentView
 
 	//==========
 
+#if WINDOWS
 	AppWindow GetAppWindow(MauiWinUIWindow aWindow)
 	{
 		var WindowId = Win32Interop.GetWindowIdFromWindow(WindowNative.GetWindowHandle(aWindow));
@@ -49,10 +52,12 @@ public partial class AppVersionControl : ContentView
 		return GetAppWindow(window).Presenter as OverlappedPresenter;
 	}
 
+#endif
 	//==========
 
-	void ToggleFullScreen()
+	internal void ToggleFullScreen()
 	{
+#if WINDOWS
 		OverlappedPresenter? presenter = GetPresenter();
 		if (presenter == null)
 			return;
@@ -72,8 +77,10 @@ public partial class AppVersionControl : ContentView
 			presenter.SetBorderAndTitleBar(true, false);
 			presenter.Maximize();
 		}
+#endif
 	}
 
+#if WINDOWS
 	//==========
 
 	void ToggleMaximizable()
@@ -91,4 +98,5 @@ public partial class AppVersionControl : ContentView
 		if (presenter != null)
 			presenter.IsMinimizable = !presenter.IsMinimizable;
 	}
+#endif
 }

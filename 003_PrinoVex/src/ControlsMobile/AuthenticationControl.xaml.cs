@@ -15,6 +15,12 @@ namespace PrinoVex.ControlsMobile
         private readonly ILogger<AuthenticationControl> _Log;
         public delegate void OnAuthenticatedHandler(AuthenticationControl source, AuthenticationResponse response);
         public event OnAuthenticatedHandler OnDidAuthenticate;
+
+        /// <summary>
+        /// Raised with OnDidAuthenticate on success, with whether privileged access was asked for
+        /// (LoginPage routes on it).
+        /// </summary>
+        public event Action<AuthenticationResponse, bool>? OnAuthenticated;
         /// <summary>
         /// Two separate triggers are used, one after registration and one after Restart, so the two
         /// delays do not overwrite each other.
@@ -50,6 +56,41 @@ namespace PrinoVex.ControlsMobile
             BindableProperty.Create(nameof(AuthorizationType), typeof(string), typeof(AuthenticationControl), "", BindingMode.TwoWay);
         public static readonly BindableProperty PrivilegedAccessRequiredProperty =
             BindableProperty.Create(nameof(PrivilegedAccessRequired), typeof(bool), typeof(AuthenticationControl), false, BindingMode.TwoWay);
+
+    /// <summary>
+    /// The register control hands the identified member on; the buttons log in, cancel or start
+    /// kiosk mode. The delay after registering starts the authorization, the one after Restart
+    /// clears the panel.
+    /// </summary>
+    public AuthenticationControl()
+    {
+        InitializeComponent();
+        _Log = App.Logger.CreateLogger<AuthenticationControl>();
+
+        _TriggerOnDelayCompleted = new TriggerOnDelayCompleted();
+        _TriggerOnDelayCompleted.OnDelayCompleted += () => MainThread.BeginInvokeOnMainThread(StartAuthorization);
+        _TriggerOnRestart = new TriggerOnDelayCompleted();
+        _TriggerOnRestart.OnDelayCompleted += () => MainThread.BeginInvokeOnMainThread(() => Reset());
+
+        RegisterMemberCtrl.OnMemberIdSubmitted += MemberIdentified;
+        ButtonLogin.Clicked += (_, _) => Login();
+        ButtonCancel.Clicked += (_, _) => Cancel();
+        ButtonKioskMode.Clicked += (_, _) => StartKioskMode();
+        BorderKioskMode.SetBinding(IsVisibleProperty, new Binding(nameof(KioskModeIsVisible), source: this));
+    }
+
+    private void PrepareForAuthorization() => ButtonLogin.IsEnabled = false;
+
+    private void FinishAuthorization() => ButtonLogin.IsEnabled = true;
+
+    private void PrepareForAuthorized() => ButtonCancel.IsEnabled = false;
+
+    private void FinishAuthorized() => ButtonCancel.IsEnabled = true;
+
+    /// <summary>
+    /// A code that identified nobody: the label shows until the restart delay clears the panel.
+    /// </summary>
+    private void PrepareForRestart() => LabelInvalidCode.IsVisible = true;
 
     private async Task Authorize()
     {
@@ -160,7 +201,9 @@ namespace PrinoVex.ControlsMobile
             // LoggedOnUser is set before the event fires so that handlers already see the new
             // user.
             App.Engine.LoggedOnUser = MemberData;
-            OnDidAuthenticate?.Invoke(this, new AuthenticationResponse { Authenticated = true, Username = MemberData.FullName });
+            AuthenticationResponse response = new() { Authenticated = true, Username = MemberData.FullName, EmployeeProfile = MemberData };
+            OnDidAuthenticate?.Invoke(this, response);
+            OnAuthenticated?.Invoke(response, PrivilegedAccessRequired);
         }
         finally
         {
@@ -283,10 +326,12 @@ namespace PrinoVex.ControlsMobile
         OnDidAuthenticate?.Invoke(this, new AuthenticationResponse { Authenticated = false });
     }
 
-    public async void Reset()
+    public async void Reset(bool clearEntryStatus = true)
     {
         await Clear();
     }
+
+    public void ResetAndEraseUsernameAndPassword() => Reset();
 
     public async void StartKioskMode()
     {

@@ -107,6 +107,29 @@ internal partial class Engine
 
 internal partial class Engine
 {
+    #region Settings Manager
+    private bool _settingsChanged;
+
+    public async Task<PdfResult> RequestCanteenReport(DateTime reportingDate, List<bool> opt)
+    {
+        try
+        {
+            // Get tax report for kitchen & canteen separately...
+            var reportResult = await GenerateCanteenChecklist(reportingDate, opt);
+
+            return new PdfResult
+            {
+                PdfReport = reportResult.PdfReport
+            };
+        }
+
+        catch (Exception ex)
+        {
+            throw ex;
+        }
+    }
+    #endregion
+
     public static async Task<PdfResult> GenerateCanteenChecklist(DateTime reportingDate, List<bool> checklistItems)
     {
         using MultiPageReport report = new();

@@ -3,7 +3,6 @@ using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Licensing;
 using PrinoVex.Models;
-using PrinoVex.Pages;
 using PrinoVex.Printers;
 using PrinoVex.Printers.Models;
 using System.Net.NetworkInformation;
@@ -23,7 +22,7 @@ internal partial class Engine
 	{
 		// The licence is always checked first, so its result is awaited even when a password is
 		// missing.
-		var isValidLicense = await License.IsValid();
+		var isValidLicense = await new License().IsValid();
 
 		if (string.IsNullOrEmpty(CommunicationsPassword))
 		{

@@ -14,7 +14,7 @@ internal partial class Engine
     {
         // Clean up old data without waiting for it.
         //
-        PurgeBeforeStart().FireAndForget();
+        PurgeBeforeStart().Forget();
 
         // Refresh the passwords.
         //
@@ -36,7 +36,7 @@ internal partial class Engine
 
         //  Check the connection.
         //
-        _InternetCheck?.CheckForConnectivity();
+        VerifyInternetConnectivity();
 
         // Runs after the settings, printer and queue are up, so each open attendance gets the
         // current time as its exit date and a reminder per record. The status names must match the
@@ -55,7 +55,7 @@ internal partial class Engine
 
         // Let everyone know the engine has started.
         //
-        Started?.Invoke(this, EventArgs.Empty);
+        OnEngineStarted?.Invoke(this, EventArgs.Empty);
     }
 
     private async Task CheckEndOfDayAtAppStart()
@@ -98,7 +98,7 @@ internal partial class Engine
 
             // Also send out the reminders.
             //
-            SendReminder(attendance);
+            SendMailNotLoggedOut(attendance);
         }
     }
 }

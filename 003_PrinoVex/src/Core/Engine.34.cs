@@ -97,5 +97,144 @@ namespace PrinoVex.Core
 
 			return true;
 		}
+
+		/// <summary>
+		/// Method to process incoming messages from our message queue.
+		/// This will trigger our start up methods to coordinate
+		/// event handling.
+		/// </summary>
+		private void ProcessStartupQueueOnMessageReceived()
+		{
+		    while (true)
+		    {
+		        Message message = null;
+
+		        try
+		        {
+		            message = _messageQueue.GetMessage();
+		            _Log.LogInformation("startup method call receieved. info: function: '{method}' | success: '{sucess}'", message.Method, message.ProcessResult == ProcessResult.Success);
+		        }
+		        catch (Exception ex)
+		        {
+		            if (!ex.Message.Equals("queue_is_empty"))
+		            {
+		                _Log.LogError($"unable to retrieve startup message. error: '{ex.Message}'");
+		                return;
+		            }
+		            else
+		            {
+		                return;
+		            }
+		        }
+
+		        switch (message.Method)
+		        {
+		            case MethodCall.StartScreenInitialized:
+		                {
+		                    // Verify required file/folder exists
+		                    VerifyPdfLogExportFolderExist();
+
+		                    // Verify backup folder exists
+		                    VerifyBackupFolderExist();
+
+		                    // Verify MIDI file got deployed to take client care of.
+		                    VerifyMidiFileDeployed();
+
+		                    string dbFileName = this._DbSecurity.GetDbUserFile();
+
+		                    try
+		                    {
+		                        using (_SemaphoreSlim_DbLock.Lock())
+		                        {
+		                            this._Database = new DatabaseEngine(dbFileName, this.DatabasePassword);
+		                            this._Database.StatusMessageChanged += (sender, e)
+		                                => OnDbStatusMessageChanged?.Invoke(sender, e);
+		                        }
+
+		                        this._Log.LogInformation($"database connected. info: file: '{dbFileName}'");
+		                        _Log.LogInformation($"database time: '{this._Database.GetUtc().ToLocalTime()}'");
+
+		                    }
+		                    catch (Exception ex)
+		                    {
+		                        this._Log.LogColor(ex, $"database connection is FAIL. error: '{ex.Message}'");
+		                        this.OnEngineStarted.Invoke(this, new EventArgs());
+		                        return;
+		                    }
+
+		                    Task.Run(async () =>
+		                    {
+		                        try
+		                        {
+		                            await VerifyDatabaseTransactionTablesAsync();
+
+		                            await this._Database.RemoveDuplicateCompletedVariableCostRecordAsync();
+		                        }
+		                        catch (Exception ex)
+		                        {
+		                            this._Log.LogColor(ex, ex);
+		                        }
+		                    }).ConfigureAwait(false);
+
+		                    if (this._isAttendanceKiosk == false)
+		                    {
+		                        try
+		                        {
+		                            Task.Run(async () =>
+		                            {
+		                                await InitializePrinterManagerAsync().ConfigureAwait(false);
+
+		                                await StartEmailServiceAsync().ConfigureAwait(false);
+		                            }).ConfigureAwait(false);
+
+		                        }
+		                        catch (Exception ex)
+		                        {
+		                            this._Log.LogError(ex.Message);
+		                        }
+		                    }
+
+		                    if (this._IsPaymentProcessor == true)
+		                    {
+		                        try
+		                        {
+		                            this._Log.LogInformation("attempting to initialize mollie switchboard...");
+
+		                            if (!this._emailService.Sender_Email.Contains("club-mail.example"))
+		                            {
+		                                throw new Exception($"Mollie Switchboard initialization FAIL. error: 'Settings failed profile check.'");
+		                            }
+		                        }
+		                        catch (Exception ex)
+		                        {
+		                            this._Log.LogError($"mollie switchboard initialized FAIL. error: '{ex.Message}'");
+		                        }
+		                    }
+		                    else
+		                    {
+		                        this._Log.LogInformation("mollie switchboard initialized SKIPPED. info: 'This is not a payment processor client'");
+		                    }
+
+		                    try
+		                    {
+		                        this.VerifyInternetConnectivity();
+		                    }
+		                    catch (Exception ex)
+		                    {
+
+		                    }
+
+		                    // Start our periodic timers:
+		                    StartHeartbeatTimer();
+		                    Start60SecondTimer();
+
+		                    // Going
+		                    this.OnEngineStarted.Invoke(this, new EventArgs());
+
+		                    break;
+		                }
+		        }
+		    }
+		}
 	}
 }

@@ -118,40 +118,6 @@ namespace PrinoVex.Core
 
         #endregion
 
-        #region Settings
-        public static List<string> GetMasterSettingKeys()
-        {
-            return
-            [
-                "FtpServer",
-                "FtpUsername",
-                "FtpPassword",
-                "FtpDatabaseUploadLocation",
-                "FtpSytarexUploadLocation",
-                "SMTPEmailSettings",
-                "BccMailServicesSettings",
-                "eMailType",
-                "MollieActivated",
-                "MollieApiKeyTest",
-                "MollieApiKeyProduction",
-                "MollieWebSuccess",
-                "TreasurerDefaultEmailEnabled",
-                "SecretaryDefaultEmailEnabled",
-                "ChairmanDefaultEmailEnabled",
-                "CWandMDefaultEmailEnabled",
-                "BoardDefaultEmailEnabled",
-                "MembersAdminDefaultEmailEnabled",
-                "TreasurerDefaultEmail",
-                "SecretaryDefaultEmail",
-                "ChairmanDefaultEmail",
-                "CWandMDefaultEmail",
-                "BoardDefaultEmail",
-                "MembersAdminDefaultEmail",
-                "CubName",
-                "ReportRangeUsage",
-            ];
-        }
-        #endregion
 
         #region Logged on users
         public MemberData AddLoggedOnUser()

@@ -63,6 +63,7 @@ namespace PrinoVex.Core
         private bool _IsPaymentProcessor;
         private bool _isAttendanceKiosk;
         private bool _IsIdealEnabled;
+        private bool _MollieEnabled;
         private string _MollieKey;
         private string _MollieWebSuccess;
         private string _CurrentVersion;
@@ -395,145 +396,6 @@ namespace PrinoVex.Core
         public event PP_SalesDataHistoryChanged On_PP_SalesDataHistoryChanged;
         #endregion
 
-        /// <summary>
-        /// Method to process incoming messages from our message queue.
-        /// This will trigger our start up methods to coordinate
-        /// event handling.
-        /// </summary>
-        private void ProcessStartupQueueOnMessageReceived()
-        {
-            while (true)
-            {
-                Message message = null;
-
-                try
-                {
-                    message = _messageQueue.GetMessage();
-                    _Log.LogInformation("startup method call receieved. info: function: '{method}' | success: '{sucess}'", message.Method, message.ProcessResult == ProcessResult.Success);
-                }
-                catch (Exception ex)
-                {
-                    if (!ex.Message.Equals("queue_is_empty"))
-                    {
-                        _Log.LogError($"unable to retrieve startup message. error: '{ex.Message}'");
-                        return;
-                    }
-                    else
-                    {
-                        return;
-                    }
-                }
-
-                switch (message.Method)
-                {
-                    case MethodCall.StartScreenInitialized:
-                        {
-                            // Verify required file/folder exists
-                            VerifyPdfLogExportFolderExist();
-
-                            // Verify backup folder exists
-                            VerifyBackupFolderExist();
-
-                            // Verify MIDI file got deployed to take client care of.
-                            VerifyMidiFileDeployed();
-
-                            string dbFileName = this._DbSecurity.GetDbUserFile();
-
-                            try
-                            {
-                                using (_SemaphoreSlim_DbLock.Lock())
-                                {
-                                    this._Database = new DatabaseEngine(dbFileName, this.GetDatabasePassword());
-                                    this._Database.OnDbStatusMessageChanged += (sender, e)
-                                        => OnDbStatusMessageChanged?.Invoke(sender, e);
-                                }
-
-                                this._Log.LogInformation($"database connected. info: file: '{dbFileName}'");
-                                _Log.LogInformation($"database time: '{this._Database.GetUtc().ToLocalTime()}'");
-
-                            }
-                            catch (Exception ex)
-                            {
-                                this._Log.LogColor(ex, $"database connection is FAIL. error: '{ex.Message}'");
-                                this.OnEngineStarted.Invoke(this, new EventArgs());
-                                return;
-                            }
-
-                            Task.Run(async () =>
-                            {
-                                try
-                                {
-                                    await VerifyDatabaseTransactionTablesAsync();
-
-                                    await this._Database.RemoveDuplicateCompletedVariableCostRecordAsync();
-                                }
-                                catch (Exception ex)
-                                {
-                                    this._Log.LogColor(ex, ex);
-                                }
-                            }).ConfigureAwait(false);
-
-                            if (this._isAttendanceKiosk == false)
-                            {
-                                try
-                                {
-                                    Task.Run(async () =>
-                                    {
-                                        await InitializePrinterManagerAsync().ConfigureAwait(false);
-
-                                        await StartEmailServiceAsync().ConfigureAwait(false);
-                                    }).ConfigureAwait(false);
-
-                                }
-                                catch (Exception ex)
-                                {
-                                    this._Log.LogError(ex.Message);
-                                }
-                            }
-
-                            if (this._IsPaymentProcessor == true)
-                            {
-                                try
-                                {
-                                    this._Log.LogInformation("attempting to initialize mollie switchboard...");
-
-                                    if (!this._emailService.Sender_Email.Contains("club-mail.example"))
-                                    {
-                                        throw new Exception($"Mollie Switchboard initialization FAIL. error: 'Settings failed profile check.'");
-                                    }
-                                }
-                                catch (Exception ex)
-                                {
-                                    this._Log.LogError($"mollie switchboard initialized FAIL. error: '{ex.Message}'");
-                                }
-                            }
-                            else
-                            {
-                                this._Log.LogInformation("mollie switchboard initialized SKIPPED. info: 'This is not a payment processor client'");
-                            }
-
-                            try
-                            {
-                                this.VerifyInternetConnectivity();
-                            }
-                            catch (Exception ex)
-                            {
-
-                            }
-
-                            // Start our periodic timers:
-                            StartHeartbeatTimer();
-                            Start60SecondTimer();
-
-                            // Going
-                            this.OnEngineStarted.Invoke(this, new EventArgs());
-
-                            break;
-                        }
-                }
-            }
-        }
-
         public void AddQueueMessage(Message message)
         {
             _messageQueue.AddMessage(message, false);
@@ -644,56 +506,6 @@ namespace PrinoVex.Core
         }
         #endregion Profile Manager
 
-        #region Settings Manager
-        private bool _settingsChanged;
-
-        public async Task<PdfResult> RequestCanteenReport(DateTime reportingDate, List<bool> opt)
-        {
-            try
-            {
-                // Get tax report for kitchen & canteen separately...
-                var reportResult = this.CreateCanteenReportTax(reportingDate, opt);
-
-                return new PdfResult
-                {
-                    PdfReport = reportResult.PdfReport
-                };
-            }
-
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-        }
-        #endregion
-
-        #region Database Manager
-        public void AddCashPayment(int memberId, uint productId, uint quantity, decimal price, string note, bool paymentProcessorOnline)
-        {
-            this.AddVariablePayment(memberId, productId, quantity, price, note, PaymentMethodTypes.Cash, paymentProcessorOnline);
-        }
-
-        public void AddWalletPayment(int memberId, uint productId, uint quantity, decimal price, string note, bool paymentProcessorOnline)
-        {
-            if (paymentProcessorOnline)
-            {
-                var result = this.AcceptedMollieWalletTransaction(memberId, productId, "", "", price, note);
-                if (result.IsSuccess)
-                {
-                    this.AddVariablePayment(memberId, productId, quantity, price, note, PaymentMethodTypes.Wallet, paymentProcessorOnline);
-                }
-                else
-                {
-                    throw new Exception("Unable to accept Mollie wallet transaction. Please try again.");
-                }
-            }
-            else
-            {
-                this.AddVariablePayment(memberId, productId, quantity, price, note, PaymentMethodTypes.Wallet, paymentProcessorOnline);
-            }
-        }
-        #endregion
-
         #region Mail Manager
         /// <summary>
         /// Method to return a valid email service or throw error if mail client is now working.
@@ -716,6 +528,43 @@ namespace PrinoVex.Core
         #endregion Log Manager
     
         #region Members of the pieces Engine.3, .5, .6 and .8 (those pieces repeat this file)
+        public static List<string> GetMasterSettingKeys()
+        {
+            return
+            [
+                "FtpServer",
+                "FtpUsername",
+                "FtpPassword",
+                "FtpDatabaseUploadLocation",
+                "FtpSytarexUploadLocation",
+                "SMTPEmailSettings",
+                "BccMailServicesSettings",
+                "eMailType",
+                "MollieActivated",
+                "MollieApiKeyTest",
+                "MollieApiKeyProduction",
+                "MollieWebSuccess",
+                "TreasurerDefaultEmailEnabled",
+                "SecretaryDefaultEmailEnabled",
+                "ChairmanDefaultEmailEnabled",
+                "CWandMDefaultEmailEnabled",
+                "BoardDefaultEmailEnabled",
+                "MembersAdminDefaultEmailEnabled",
+                "TreasurerDefaultEmail",
+                "SecretaryDefaultEmail",
+                "ChairmanDefaultEmail",
+                "CWandMDefaultEmail",
+                "BoardDefaultEmail",
+                "MembersAdminDefaultEmail",
+                "CubName",
+                "ReportRangeUsage",
+            ];
+        }
+
+        /// <summary>
+        /// The setting keys that are shared with the other stations (MessageQueue.UpdateSetting).
+        /// </summary>
+        public List<string> SettingsToSync => GetMasterSettingKeys();
         /// <summary>
         /// Read-only views over fields; callers cannot replace the key, the logger factory or the
         /// backup lock flag through these properties.
@@ -724,7 +573,7 @@ namespace PrinoVex.Core
 
         public ILoggerFactory LogFactory => _LogFactory;
 
-        public bool LockoutDbForBackup => _lockoutDbForBackup;
+        public bool LockoutDbForBackup { get => _lockoutDbForBackup; set => _lockoutDbForBackup = value; }
         public static ImageSource ActivationImage => ImageSource.FromFile("activation.jpg");
         private static int _LiveSyncClientDiscoveredCount { get; set; } = 0;
         private static int _DeltaSyncClientDiscoveredCount { get; set; } = 0;
@@ -752,10 +601,10 @@ namespace PrinoVex.Core
             get
             {
                 if (_emailService == null)
-                    _emailService = new EmailService();
+                    _emailService = new EmailService(App.Logger.CreateLogger<EmailService>());
                 // Start runs on every read, not only after creation, so callers get a started
                 // service but Start must cope with being called repeatedly.
-                _emailService.Start(_CtsEmailService.Token);
+                _emailService.StartProcessor(_CtsEmailService.Token);
                 return _emailService;
             }
             set { _emailService = value; }
@@ -784,7 +633,18 @@ namespace PrinoVex.Core
         public string DatabasePassword => _DatabasePassword;
         public static Microsoft.Maui.Controls.ImageSource BackgroundImage => Microsoft.Maui.Controls.ImageSource.FromFile("marineschepen.jpg");
         public string? CommunicationsPassword => _CommunicationsPassword;
-        public MemberData LoggedOnUser => _LoggedOnUserList.Last();
+        public MemberData LoggedOnUser
+        {
+            get => _LoggedOnUserList.Last();
+            set
+            {
+                lock (this._syncLock)
+                {
+                    this._LoggedOnUserList.Add(value);
+                }
+                OnLoggedOnUserChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
         public void RemoveLoggedOnUser(MemberData user)
         {
             _LoggedOnUserList.Remove(user);
@@ -868,23 +728,56 @@ namespace PrinoVex.Core
             using (_SemaphoreSlim_DbLock.Lock())
             {
                 this._Database = new DatabaseEngine(dbFileName, this.DatabasePassword);
-                this._Database.dbStatusMessageChanged += (sender, e) => OnDbStatusMessageChanged?.Invoke(sender, e);
+                this._Database.StatusMessageChanged += (sender, e) => OnDbStatusMessageChanged?.Invoke(sender, e);
             }
         }
 
         public Task LoadDefaultSettings() => this.LoadSettings();
 
         /// <summary>
-        /// Makes the member who passed the area login the logged-on user, as the last entry of the
-        /// list that LoggedOnUser reads.
+        /// Makes the member who passed the area login the logged-on user and starts the login
+        /// session (Models/VolatileDataModel: 120 minutes).
         /// </summary>
-        public void AssignLoggedOnUser(MemberData member)
+        public async Task AssignLoggedOnUser(object? profile, string? accessToken)
         {
-            lock (this._syncLock)
+            if (profile is MemberData member && !ReferenceEquals(this.LoggedOnUser, member))
             {
-                this._LoggedOnUserList.Add(member);
+                this.LoggedOnUser = member;
             }
-            OnLoggedOnUserChanged?.Invoke(this, EventArgs.Empty);
+            this.VolatileData.IsLoggedIn = true;
+            await Task.CompletedTask;
+        }
+
+        public static ImageSource SettingsButtonImage => ImageSource.FromFile("settings.png");
+
+        /// <summary>
+        /// The club this installation belongs to, and this station's name.
+        /// </summary>
+        public record Tenant(string TenantName);
+        public Tenant TenantContext => new(this.ClubSettings.Name);
+        public string KioskName => Environment.MachineName;
+
+        /// <summary>
+        /// The open database file; null until the database is opened.
+        /// </summary>
+        public string? ConnectionInformation => this._Database is null ? null : Path.Combine(GetBrivevioPath, "BrivevioAdmin.db3");
+
+        /// <summary>
+        /// Set when the open database holds no administration data yet (a new install).
+        /// </summary>
+        public bool DbPrepopulateDataNeeded { get; private set; }
+        public bool DbUpgradeCompleted { get; private set; }
+
+        public async void CreateAdministrationData()
+        {
+            await this._Database.PopulateDbFirstInstall();
+            this.DbPrepopulateDataNeeded = false;
+        }
+
+        public async Task UpgradeDb()
+        {
+            await this._Database.UpgradeDatabase();
+            this.DbUpgradeCompleted = true;
         }
 
         private bool DbStartCompleted;
@@ -928,6 +821,81 @@ namespace PrinoVex.Core
             await this.Stop();
             App.ExitApplication();
         }
+        #endregion
+    
+        #region Roles and startup steps (written from the callers: Engine.23, Engine.26, the startup queue)
+        private bool _showUserTags;
+
+        public bool ShowUserTags => this._showUserTags;
+
+        public void SetStandalone(bool value) => this._isStandAlone = value;
+
+        public void SetReportRangeUsage(bool value) => this._reportRangeUsage = value;
+
+        public void SetShowUserTags(bool value) => this._showUserTags = value;
+
+        /// <summary>
+        /// Each role setter raises OnRolesChanged, so the pages re-read all role flags.
+        /// </summary>
+        public void SetAsCanteen(bool value) { this._IsCanteen = value; OnRolesChanged?.Invoke(this, EventArgs.Empty); }
+        public void SetAsGunCageDisplay(bool value) { this._IsGunCageDisplay = value; OnRolesChanged?.Invoke(this, EventArgs.Empty); }
+        public void SetAsWorkstation(bool value) { this._IsWorkstation = value; OnRolesChanged?.Invoke(this, EventArgs.Empty); }
+        public void SetAsPaymentProcessor(bool value) { this._IsPaymentProcessor = value; OnRolesChanged?.Invoke(this, EventArgs.Empty); }
+        public void SetAsGunCage(bool value) { this._isGunCage = value; OnRolesChanged?.Invoke(this, EventArgs.Empty); }
+        public void SetAsAttendanceKiosk(bool value) { this._isAttendanceKiosk = value; OnRolesChanged?.Invoke(this, EventArgs.Empty); }
+
+        private void ExceptionHandling(Exception ex)
+        {
+            this._Log?.LogError(ex, "{Message}", ex.Message);
+        }
+
+        /// <summary>
+        /// Holds the database lock (for a backup) until UnlockDb.
+        /// </summary>
+        private Task LockDb() => this._SemaphoreSlim_DbLock.WaitAsync();
+
+        private void UnlockDb() => this._SemaphoreSlim_DbLock.Release();
+
+        private void VerifyPdfLogExportFolderExist() => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "PdfLogExport"));
+
+        private void VerifyBackupFolderExist() => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "Backup"));
+
+        /// <summary>
+        /// The client's alarm sounds ship as MIDI files in Documents/Brivevio; a missing one is
+        /// logged.
+        /// </summary>
+        private void VerifyMidiFileDeployed()
+        {
+            if (!Directory.EnumerateFiles(GetBrivevioPath, "*.mid").Any())
+                this._Log?.LogWarning("No MIDI file deployed in '{Path}'.", GetBrivevioPath);
+        }
+
+        private Task VerifyDatabaseTransactionTablesAsync() => this._Database.CreateTablesAsync();
+
+        private Task InitializePrinterManagerAsync() => this.InitializeLabelPrinter();
+
+        /// <summary>
+        /// Reading EmailService creates and starts the mail queue pump.
+        /// </summary>
+        private Task StartEmailServiceAsync()
+        {
+            _ = this.EmailService;
+            return Task.CompletedTask;
+        }
+
+        private void VerifyInternetConnectivity()
+        {
+            this._InternetCheck ??= new CheckForInternetHelper();
+            this._InternetCheck.UpdateInternetConnected();
+            this._isInternetAvailable = this._InternetCheck.IsInternetConnected;
+        }
+
+        /// <summary>
+        /// The heartbeat and the 60 second cycle are one timer (On60SecondsTimerElapsed).
+        /// </summary>
+        private void StartHeartbeatTimer() => this._60SecondCycle.SetDelay(60000);
+
+        private void Start60SecondTimer() => this._60SecondCycle.SetDelay(60000);
         #endregion
     }
 }

@@ -64,6 +64,33 @@ namespace PrinoVex.Core
 
         }
 
+        #region Database Manager
+        public void AddCashPayment(int memberId, uint productId, uint quantity, decimal price, string note, bool paymentProcessorOnline)
+        {
+            this.AddVariablePayment(memberId, productId, quantity, price, note, PaymentMethodTypes.Cash, paymentProcessorOnline);
+        }
+
+        public void AddWalletPayment(int memberId, uint productId, uint quantity, decimal price, string note, bool paymentProcessorOnline)
+        {
+            if (paymentProcessorOnline)
+            {
+                var result = this.AcceptedMollieWalletTransaction(memberId, productId, "", "", price, note);
+                if (result.IsSuccess)
+                {
+                    this.AddVariablePayment(memberId, productId, quantity, price, note, PaymentMethodTypes.Wallet, paymentProcessorOnline);
+                }
+                else
+                {
+                    throw new Exception("Unable to accept Mollie wallet transaction. Please try again.");
+                }
+            }
+            else
+            {
+                this.AddVariablePayment(memberId, productId, quantity, price, note, PaymentMethodTypes.Wallet, paymentProcessorOnline);
+            }
+        }
+        #endregion
+
         private async Task              WaitForDbLock()
         {
             // Returns only once the semaphore has been acquired, so the caller then holds the lock

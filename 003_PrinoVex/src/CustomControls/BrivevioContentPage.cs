@@ -108,10 +108,27 @@ namespace PrinoVex.CustomControls
 
         static BrivevioContentPage() => InitializeMethodTable();
 
+        private static void InitializeMethodTable() => methodTable = [];
+
         /// <summary>
         /// Handler signature for the page's disposing notification; the sender is the page being
         /// disposed.
         /// </summary>
         public delegate void DisposeHandler(BrivevioContentPage source, EventArgs args);
+
+        /// <summary>
+        /// Raised once the page is disposed, so its owner can let go of what the page holds.
+        /// </summary>
+        public event DisposeHandler OnDispose
+        {
+            add => disposing += value;
+            remove => disposing -= value;
+        }
+
+        public void Dispose()
+        {
+            disposing?.Invoke(this, EventArgs.Empty);
+            GC.SuppressFinalize(this);
+        }
     }
 }

@@ -37,6 +37,11 @@ internal partial class BrivevioCrypto
     }
 
     /// <summary>
+    /// Reads a stored key: Documents/Brivevio/{name}.key, .enc and .dec (see FileDecryptedAsync).
+    /// </summary>
+    private static Task<string> GetKey(string name) => FileDecryptedAsync(name);
+
+    /// <summary>
     /// Encrypts a text and returns the encryption response as JSON.
     /// </summary>
     /// <param name="plainText">The text to encrypt.</param>
@@ -45,7 +50,7 @@ internal partial class BrivevioCrypto
     /// <returns>The serialized encryption response.</returns>
     public static string EncryptString(string plainText, string privateKey, string plainTextData)
     {
-        var response = new BrivevioSecurity().Encrypt(plainText, privateKey);
+        var response = new BrivevioSecurity().EncryptString(plainText, privateKey);
 
         // This value is set after encryption and is not part of the encrypted data.
         response.PlainTextData = plainTextData;
@@ -67,7 +72,7 @@ internal partial class BrivevioCrypto
         StringEncryptionResponse response = Newtonsoft.Json.JsonConvert.DeserializeObject<StringEncryptionResponse>(encryptedJson)
                                             ?? new StringEncryptionResponse();
 
-        return security.Decrypt(privateKey, response.Data, response.Base64IV, response.Base64Salt);
+        return security.LoadStringFromBase64(response.Base64IV, response.Base64Salt, response.Data, privateKey);
     }
 
     /// <summary>
@@ -127,12 +132,12 @@ internal partial class BrivevioCrypto
         {
             // The file named inside the ".key" package is decrypted into memory, with its CRC hash
             // passed along with the IV and salt.
-            await security.DecryptFile(
+            await security.DecryptFileToStreamAsync(
+                Path.Combine(Core.Engine.GetBrivevioPath, fileResponse.FileName),
+                memoryStream,
                 "<FILE_ENCRYPTION_KEY>",
                 fileResponse.Base64IV,
                 fileResponse.Base64Salt,
-                Path.Combine(Core.Engine.GetBrivevioPath, fileResponse.FileName),
-                memoryStream,
                 fileResponse.CrcHash);
 
             // The IV and salt for the second decryption come from the companion ".dec" file, while
@@ -151,11 +156,11 @@ internal partial class BrivevioCrypto
             // a second, string-level decryption.
             var bytesString = Encoding.ASCII.GetString(bytes);
 
-            decryptedText = security.Decrypt(
-                "<PRIVATE_KEY>",
-                bytesString,
+            decryptedText = security.LoadStringFromBase64(
                 stringResponse.Base64IV,
-                stringResponse.Base64Salt);
+                stringResponse.Base64Salt,
+                bytesString,
+                "<PRIVATE_KEY>");
         }
 
         return decryptedText;

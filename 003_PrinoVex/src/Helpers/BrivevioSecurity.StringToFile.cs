@@ -2,6 +2,8 @@ using System.IO.Hashing;
 using System.Security.Cryptography;
 using Microsoft.Extensions.Logging;
 
+using Crc64 = System.IO.Hashing.Crc64;
+
 namespace PrinoVex.Helpers;
 
 partial class BrivevioSecurity

@@ -14,5 +14,10 @@ partial class BrivevioSecurity
     private readonly ILogger<BrivevioSecurity> _Log;
     private readonly int myIterations = 310000;
 
+    public BrivevioSecurity(ILogger<BrivevioSecurity>? log = null)
+    {
+        _Log = log ?? Microsoft.Extensions.Logging.Abstractions.NullLogger<BrivevioSecurity>.Instance;
+    }
+
     #endregion
 }

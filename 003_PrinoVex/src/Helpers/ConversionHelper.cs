@@ -3,6 +3,8 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Graphics.Platform;
 using System;
 using System.Diagnostics.CodeAnalysis;
+using IImage = Microsoft.Maui.Graphics.IImage;
+
 namespace PrinoVex.Helpers;
 public static class ConversionHelper
 {

@@ -12,7 +12,7 @@ internal class License
 	private async Task<bool> SaveLicense(string license)
 	{
 		BrivevioSecurity brivevioSecurity = new BrivevioSecurity();
-		StringEncryptionResponse data = brivevioSecurity.Encrypt("STRING_ENCRYPTION_KEY_PLACEHOLDER", license);
+		StringEncryptionResponse data = brivevioSecurity.EncryptString(license, "STRING_ENCRYPTION_KEY_PLACEHOLDER");
 		using MemoryStream encryptIn = new MemoryStream();
 		using StreamWriter sw = new StreamWriter(encryptIn);
 		sw.Write(data.Data);
@@ -26,7 +26,7 @@ internal class License
 			sw2.Write(intermediate);
 			sw2.Flush();
 		}
-		FileEncryptionResponse encryptOut = await brivevioSecurity.EncryptFile("FILE_ENCRYPTION_KEY_PLACEHOLDER", encryptIn, Path.Combine(Engine.GetBrivevioPath, "License.enc"));
+		FileEncryptionResponse encryptOut = await brivevioSecurity.EncryptStreamToFileAsync(encryptIn, Path.Combine(Engine.GetBrivevioPath, "License.enc"), "FILE_ENCRYPTION_KEY_PLACEHOLDER");
 		// Keeps only the name relative to the licence folder. For a folder path of 10 characters,
 		// the first 11 are dropped, which also removes the separator.
 		encryptOut.FileName = encryptOut.FileName.Substring(Engine.GetBrivevioPath.Length + 1);

@@ -14,5 +14,16 @@ namespace PrinoVex.Models
         ///     Gets or sets the error message
         /// </summary>
         public string ErrorMessage { get; set; }
+
+        public bool Authenticated { get; set; }
+
+        public string Username { get; set; }
+
+        /// <summary>
+        ///     Gets or sets the profile of the member who identified (a MemberData)
+        /// </summary>
+        public object? EmployeeProfile { get; set; }
+
+        public string? AccessToken { get; set; }
     }
 }

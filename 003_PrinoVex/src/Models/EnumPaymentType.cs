@@ -1,5 +1,3 @@
-using PrinoVex.Http.Api;
-using PrinoVex.Security.Api;
 
 namespace PrinoVex.Models;
 

@@ -1,6 +1,3 @@
-using PrinoVex.Security.Api;
-using PrinoVex.TrainingSessionsPage;
-using PrinoVex.Weapons;
 
 namespace PrinoVex.Models;
 

@@ -43,4 +43,9 @@ public partial class PdfResult
     /// Static initialiser, run once per type.
     /// </summary>
     static PdfResult() => elemdescFuncKeys();
+
+    /// <summary>
+    /// The static set-up the static constructor runs; this type keeps no step table.
+    /// </summary>
+    private static void elemdescFuncKeys() { }
 }

@@ -42,6 +42,13 @@ public partial class Settings
 
     static Settings() => ThrowOnEventWriteErrorsOnlyIfNeededForRegistration();
 
+    private static void ThrowOnEventWriteErrorsOnlyIfNeededForRegistration() => methodTable = [];
+
+    /// <summary>
+    /// The club name, as Settings.json stores it.
+    /// </summary>
+    public string Name { get => valueA; set => valueA = value; }
+
     private static string GetValueJ(ref int a, ref int b, ref int c, Settings d)
     {
         string result = d.valueJ;

@@ -75,6 +75,8 @@ internal partial class LoginPageViewModel : ObservableObject
     /// </summary>
     static LoginPageViewModel() => FileIOPermissionDataCollectionStart();
 
+    private static void FileIOPermissionDataCollectionStart() => runtimeHandles = [];
+
     /// <summary>
     /// The ResetState helpers ignore model and value. Their only effect is setting state to 0, and
     /// result and reserved are left untouched.

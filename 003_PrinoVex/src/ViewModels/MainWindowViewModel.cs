@@ -1,7 +1,8 @@
+using CommunityToolkit.Maui.Alerts;
+using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PrinoVex.Core;
-using PrinoVex.Pages;
 using Microsoft.Maui.Controls;
 using System.Diagnostics;
 

@@ -30,6 +30,13 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
 
     #region all code here will only be used when the kiosk is started as GunCage. All other code further below will only be used in any other situation
 
+    /// <summary>
+    /// The form MainWindow opens: the page's logger comes from the app's logger factory.
+    /// </summary>
+    public LoginPage() : this(App.Logger.CreateLogger<LoginPage>())
+    {
+    }
+
     public LoginPage(ILogger<LoginPage> logger)
     {
         InitializeComponent();
@@ -138,7 +145,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
         AuthenticationCtrl.PrivilegedAccessRequired = false;
         AuthenticationCtrl.KioskModeIsVisible = false;
         // Only the canteen button resets the control before showing it.
-        AuthenticationCtrl.ResetControl();
+        AuthenticationCtrl.Reset();
         _PageViewModel.GridAuthenticationIsVisible = true;
         AuthenticationCtrl.SetFocus();
         _PageViewModel.GridButtonsIsVisible = false;
@@ -176,13 +183,13 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
     #endregion
     
     // Kiosk mode indicating the change/update/steps of the database
-    private void Engine_OnDbStatusMessageChanged(string message)
+    private void Engine_OnDbStatusMessageChanged(object source, string message)
     {
         // Database status messages reuse the busy indicator; an empty message hides it.
         IndicateBusy(message);
     }
 
-    private void Engine_OnStopBusyIndicator()
+    private void Engine_OnStopBusyIndicator(Core.Engine source, string title)
     {
         // Engine events may arrive off the UI thread, so the view model change is dispatched.
         Dispatcher.Dispatch(() =>
@@ -197,7 +204,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
     private void EngineStarted()
     {
         // after Engine is instantiated when markings are uploaded and start the Engine again
-        Engine_OnEngineStarted();
+        Engine_OnEngineStarted(App.Engine, EventArgs.Empty);
     }
 
     /// <summary>
@@ -226,7 +233,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
 
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Routing.GoToAsync(nameof(HomePage), new Dictionary<string, object>
+                        Routing.GoToAsync("HomePage", new Dictionary<string, object>
                         {
                             [nameof(LoginPageViewModel.IsGunCage)] = App.Engine.IsGunCage,
                             [nameof(LoginPageViewModel.IsAttendanceKiosk)] = App.Engine.IsAttendanceKiosk,
@@ -245,7 +252,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
 
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Routing.GoToAsync(nameof(MemberPage));
+                        Routing.GoToAsync("MemberPage");
                     });
                     _PageViewModel.BusyIndicatorRunning = false;
                     AuthenticationCtrl.Reset(clearEntryStatus: true);
@@ -255,7 +262,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
 
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Routing.GoToAsync(nameof(SytarexPage));
+                        Routing.GoToAsync("SytarexPage");
                     });
                     _PageViewModel.BusyIndicatorRunning = false;
                     AuthenticationCtrl.Reset(clearEntryStatus: true);
@@ -265,7 +272,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
 
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Routing.GoToAsync(nameof(SettingsPage));
+                        Routing.GoToAsync("SettingsPage");
                     });
                     _PageViewModel.BusyIndicatorRunning = false;
                     AuthenticationCtrl.Reset(clearEntryStatus: true);
@@ -275,7 +282,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
 
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Routing.GoToAsync(nameof(FinancialManagementPage));
+                        Routing.GoToAsync("FinancialManagementPage");
                     });
                     _PageViewModel.BusyIndicatorRunning = false;
                     AuthenticationCtrl.Reset(clearEntryStatus: true);
@@ -284,7 +291,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
                 case EnumLoginDestination.WeaponsManagement:
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Routing.GoToAsync(nameof(WeaponsManagementPage));
+                        Routing.GoToAsync("WeaponsManagementPage");
                     });
                     _PageViewModel.BusyIndicatorRunning = false;
                     AuthenticationCtrl.Reset(clearEntryStatus: true);
@@ -296,7 +303,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
         {
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
-                Routing.GoToAsync(nameof(KioskModePage));
+                Routing.GoToAsync("KioskModePage");
             });
             _PageViewModel.BusyIndicatorRunning = false;
             // Unlike the other exits, this clears the typed username and password, so nothing
@@ -310,6 +317,8 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
         }
     }
     
+    void IContentPageBusyIndicator.ShutDownMessages(string title) => IndicateBusy(title);
+
     private void IndicateBusy(string title)
     {
         MainThread.BeginInvokeOnMainThread(() =>
@@ -322,7 +331,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
         });
     }
 
-    private async void Engine_OnStartBusyIndicator(string title)
+    private async void Engine_OnStartBusyIndicator(Core.Engine source, string title)
     {
         IndicateBusy(title);
     }
@@ -330,21 +339,13 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
     /// <summary>
     /// Update Upgrade progress
     /// </summary>
-    private async void Engine_OnDeltaSyncStatusUpdate(int step, int totalSteps, string? stepTitle, string? itemTitle,
-        int itemIndex, int itemStepTotal)
+    private async void Engine_OnDeltaSyncStatusUpdate(Core.Engine source, string message)
     {
-        // Only step, total and the two titles reach the view model; itemIndex and itemStepTotal
-        // are not shown.
-        await MainThread.InvokeOnMainThreadAsync((() =>
-        {
-            _PageViewModel.CurrentStep = step;
-            _PageViewModel.TotalSteps = totalSteps;
-            _PageViewModel.CurrentStepTitle = stepTitle;
-            _PageViewModel.CurrentStepItemTitle = itemTitle;
-        }));
+        // The engine reports each step as a line of text, shown with the busy indicator.
+        IndicateBusy(message);
     }
     
-    private async void Engine_OnEngineStarted()
+    private async void Engine_OnEngineStarted(Core.Engine source, EventArgs args)
     {
         await MainThread.InvokeOnMainThreadAsync(async () =>
         {
@@ -370,14 +371,14 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
                 {
                     // Gun cage opens the home page; every other role opens the attendance kiosk
                     // here, whatever its flags say.
-                    Routing.GoToAsync(nameof(HomePage));
+                    Routing.GoToAsync("HomePage");
                     UpdateRoles();
                     AuthenticationCtrl.Reset(clearEntryStatus: true);
                 }
                 // attendance kiosk
                 else
                 {
-                    Routing.GoToAsync(nameof(AttendanceKioskPage));
+                    Routing.GoToAsync("AttendanceKioskPage");
                 }
             }
         });        
@@ -386,14 +387,14 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
     /// <summary>
     /// Roles, thus GunCage, kiosk, canteen, workstation etc, may have changed. Load pages according to the information of this record
     /// </summary>
-    private void Engine_OnRolesChanged()
+    private void Engine_OnRolesChanged(Core.Engine source, EventArgs args)
     {
         UpdateRoles();
 
         LoadPageIfSinglePurpose();
     }
 
-    private void LoginPage_OnDispose(ContentPage page)
+    private void LoginPage_OnDispose(BrivevioContentPage page, EventArgs args)
     {
         // The communication status control is disposed together with the page.
         CommunicationStatusCtrl.Dispose();
@@ -413,22 +414,22 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
                 // Gun cage 
                 if (App.Engine.IsGunCage)
                 {
-                    Routing.GoToAsync(nameof(HomePage));
+                    Routing.GoToAsync("HomePage");
                 }
                 // attendance kiosk
                 else if(App.Engine.IsAttendanceKiosk)
                 {
-                    Routing.GoToAsync(nameof(AttendanceKioskPage));
+                    Routing.GoToAsync("AttendanceKioskPage");
                 }
                 // Canteen kiosk
                 else if(App.Engine.IsCanteen)
                 {
-                    Routing.GoToAsync(nameof(CanteenPage));
+                    Routing.GoToAsync("CanteenPage");
                 }
                 // Workstation
                 else if(App.Engine.IsWorkstation)
                 {
-                    Routing.GoToAsync(nameof(WorkstationPage));
+                    Routing.GoToAsync("WorkstationPage");
                 }
                 // Gun cage Display
                 else if(App.Engine.IsGunCageDisplay)
@@ -438,7 +439,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
                     // The second toggle undoes the first; the pair is used to make the display go
                     // full size.
                     AppVersionCtrl.ToggleFullScreen();
-                    Routing.GoToAsync(nameof(DisplayGunCagePage));
+                    Routing.GoToAsync("DisplayGunCagePage");
                 }
             }
         });
@@ -452,5 +453,29 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
             SettingsRowCtrl.IsEnabled = true;
         });
 
+    }
+}
+
+/// <summary>
+/// The route navigation the login page uses: a route registered with MAUI's
+/// Microsoft.Maui.Controls.Routing.RegisterRoute opens its page on top of the current navigation
+/// stack, and the parameters go to the page or its view model when it takes query attributes.
+/// </summary>
+internal static class Routing
+{
+    public static async Task GoToAsync(string route, IDictionary<string, object>? parameters = null)
+    {
+        if (Microsoft.Maui.Controls.Routing.GetOrCreateContent(route) is not Page page)
+        {
+            App.Logger.CreateLogger(nameof(Routing)).LogWarning("No page is registered for route '{Route}'.", route);
+            return;
+        }
+
+        if (parameters is not null)
+        {
+            (page as IQueryAttributable ?? page.BindingContext as IQueryAttributable)?.ApplyQueryAttributes(parameters);
+        }
+
+        await App.Page.Navigation.PushAsync(page);
     }
 }

@@ -17,4 +17,13 @@ public partial class UserTagModel : ObservableObject
 
     [ObservableProperty]
     private int _orderByAlphabetIndex;
+
+    /// <summary>
+    /// The width and the number of columns the tag list takes (UserTagsControl).
+    /// </summary>
+    [ObservableProperty]
+    private int _maxWidth;
+
+    [ObservableProperty]
+    private int _span;
 }

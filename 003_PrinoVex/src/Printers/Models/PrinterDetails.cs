@@ -13,6 +13,13 @@ public class PrinterDetails
         Phomemo
     }
 
+    /// <summary>
+    /// No printer chosen yet: empty name and address, type Not_set.
+    /// </summary>
+    public PrinterDetails() : this(string.Empty, string.Empty, false, string.Empty, string.Empty)
+    {
+    }
+
     public PrinterDetails(string name, string model, bool isNetwork, string address, string printerType)
     {
         Name = name;
@@ -48,6 +55,13 @@ public class PrinterDetails
     }
 
     public string Name { get; set; }
+
+    /// <summary>
+    /// The label the printer is loaded with, and whether labels may be printed on it.
+    /// </summary>
+    public string LabelType { get; set; } = string.Empty;
+
+    public bool printerEnabled { get; set; }
 
     public ePrinterType PrinterType { get; set; }
 

@@ -1,0 +1,181 @@
+// The start on this machine: a stand-in for the platform's host (on Windows, WinUI/App.xaml.cs).
+// It does only the platform's part: a dispatcher on the main thread, the Essentials values the
+// platform supplies (device, display, app info, preferences, main thread), MauiProgram's app, the
+// App from its services, CreateWindow with an activation state and the window's lifecycle calls.
+using System.Collections.Concurrent;
+using System.Reflection;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Storage;
+
+namespace PrinoVex.Host;
+
+public sealed class HostPlatform : IDisposable
+{
+    private readonly BlockingCollection<Action> _queue = new();
+    private readonly Thread _mainThread;
+    private readonly HostDispatcher _dispatcher;
+    private IWindow? _window;
+
+    /// <summary>
+    /// Runs the start on a main thread of its own; platform is the device platform the host
+    /// stands in for (WinUI unless given).
+    /// </summary>
+    public HostPlatform(DevicePlatform platform)
+    {
+        // The user's Documents folder, which the platform always has (Documents/Brivevio holds the
+        // app's files).
+        Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
+        _dispatcher = new HostDispatcher(this);
+        var started = new ManualResetEventSlim();
+        _mainThread = new Thread(() => { started.Set(); foreach (var action in _queue.GetConsumingEnumerable()) action(); }) { IsBackground = true, Name = "main" };
+        _mainThread.Start();
+        started.Wait();
+
+        SetInternal(typeof(DeviceInfo), "SetCurrent", new HostDeviceInfo(platform));
+        SetInternal(typeof(DeviceDisplay), "SetCurrent", new HostDeviceDisplay());
+        SetInternal(typeof(AppInfo), "SetCurrent", new HostAppInfo());
+        SetInternal(typeof(Preferences), "SetDefault", new HostPreferences());
+        typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static)!
+            .Invoke(null, [new Func<bool>(() => Thread.CurrentThread == _mainThread), new Action<Action>(Post)]);
+        DispatcherProvider.SetCurrent(new HostDispatcherProvider(_dispatcher, _mainThread));
+    }
+
+    public Window? Window => _window as Window;
+
+    public bool IsMainThread => Thread.CurrentThread == _mainThread;
+
+    public void Post(Action action) => _queue.Add(action);
+
+    public T Invoke<T>(Func<T> func)
+    {
+        var done = new TaskCompletionSource<T>();
+        Post(() => { try { done.SetResult(func()); } catch (Exception ex) { done.SetException(ex); } });
+        return done.Task.GetAwaiter().GetResult();
+    }
+
+    /// <summary>
+    /// MauiProgram.CreateMauiApp, the App from its services, its window, then the window's
+    /// created, activated and resumed calls.
+    /// </summary>
+    public Window Start() => Invoke(() =>
+    {
+        MauiApp mauiApp = MauiProgram.CreateMauiApp();
+        var context = new MauiContext(mauiApp.Services);
+        var application = mauiApp.Services.GetRequiredService<IApplication>();
+        Application.Current = (Application)application;
+        _window = application.CreateWindow(new ActivationState(context));
+        _window.Created();
+        _window.Activated();
+        _window.Resumed();
+        return (Window)_window;
+    });
+
+    /// <summary>
+    /// The window's stopped and destroying calls, as the platform makes them on exit.
+    /// </summary>
+    public void Stop()
+    {
+        if (_window is null) return;
+        Invoke(() => { _window.Stopped(); _window.Destroying(); return true; });
+        _window = null;
+    }
+
+    public void Dispose()
+    {
+        Stop();
+        _queue.CompleteAdding();
+    }
+
+    private static void SetInternal(Type type, string method, object value) =>
+        type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [value]);
+
+    private sealed class HostDispatcherProvider(HostDispatcher dispatcher, Thread mainThread) : IDispatcherProvider
+    {
+        public IDispatcher? GetForCurrentThread() => Thread.CurrentThread == mainThread ? dispatcher : null;
+    }
+
+    private sealed class HostDispatcher(HostPlatform host) : IDispatcher
+    {
+        public bool IsDispatchRequired => !host.IsMainThread;
+
+        public bool Dispatch(Action action) { host.Post(action); return true; }
+
+        public bool DispatchDelayed(TimeSpan delay, Action action)
+        {
+            _ = Task.Delay(delay).ContinueWith(_ => host.Post(action));
+            return true;
+        }
+
+        public IDispatcherTimer CreateTimer() => new HostTimer(host);
+    }
+
+    private sealed class HostTimer(HostPlatform host) : IDispatcherTimer
+    {
+        private Timer? _timer;
+
+        public TimeSpan Interval { get; set; }
+        public bool IsRepeating { get; set; } = true;
+        public bool IsRunning => _timer is not null;
+        public event EventHandler? Tick;
+
+        public void Start()
+        {
+            Stop();
+            _timer = new Timer(_ => host.Post(() =>
+            {
+                Tick?.Invoke(this, EventArgs.Empty);
+                if (!IsRepeating) Stop();
+            }), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+        }
+
+        public void Stop()
+        {
+            _timer?.Dispose();
+            _timer = null;
+        }
+    }
+
+    private sealed class HostDeviceInfo(DevicePlatform platform) : IDeviceInfo
+    {
+        public string Model => Environment.MachineName;
+        public string Manufacturer => "PC";
+        public string Name => Environment.MachineName;
+        public string VersionString => Environment.OSVersion.VersionString;
+        public Version Version => Environment.OSVersion.Version;
+        public DevicePlatform Platform => platform;
+        public DeviceIdiom Idiom => platform == DevicePlatform.WinUI || platform == DevicePlatform.MacCatalyst ? DeviceIdiom.Desktop : DeviceIdiom.Tablet;
+        public DeviceType DeviceType => DeviceType.Physical;
+    }
+
+    private sealed class HostDeviceDisplay : IDeviceDisplay
+    {
+        public bool KeepScreenOn { get; set; }
+        public DisplayInfo MainDisplayInfo => new(1920, 1080, 1, DisplayOrientation.Landscape, DisplayRotation.Rotation0);
+        public event EventHandler<DisplayInfoChangedEventArgs>? MainDisplayInfoChanged { add { } remove { } }
+    }
+
+    private sealed class HostAppInfo : IAppInfo
+    {
+        public string PackageName => "PrinoVex";
+        public string Name => "PrinoVex";
+        public string VersionString => Version.ToString();
+        public Version Version => typeof(MauiProgram).Assembly.GetName().Version ?? new Version(1, 0);
+        public string BuildString => Version.Build.ToString();
+        public void ShowSettingsUI() { }
+        public AppTheme RequestedTheme => AppTheme.Light;
+        public AppPackagingModel PackagingModel => AppPackagingModel.Unpackaged;
+        public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
+    }
+
+    private sealed class HostPreferences : IPreferences
+    {
+        private readonly ConcurrentDictionary<string, object?> _values = new();
+        private static string Key(string key, string? sharedName) => $"{sharedName}/{key}";
+        public bool ContainsKey(string key, string? sharedName = null) => _values.ContainsKey(Key(key, sharedName));
+        public void Remove(string key, string? sharedName = null) => _values.TryRemove(Key(key, sharedName), out _);
+        public void Clear(string? sharedName = null) { foreach (var k in _values.Keys.Where(k => k.StartsWith($"{sharedName}/"))) _values.TryRemove(k, out _); }
+        public void Set<T>(string key, T value, string? sharedName = null) => _values[Key(key, sharedName)] = value;
+        public T Get<T>(string key, T defaultValue, string? sharedName = null) => _values.TryGetValue(Key(key, sharedName), out var v) && v is T t ? t : defaultValue;
+    }
+}
