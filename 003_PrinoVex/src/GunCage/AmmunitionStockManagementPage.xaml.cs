@@ -23,7 +23,7 @@ public partial class AmmunitionStockManagementPage : ContentPage {
         return;
       }
 
-      await _PageViewModel.Clear();
+      await _PageViewModel.Update();
       await _PageViewModel.MemberData.Update(ShooterData);
 
       _PageViewModel.MemberRowGuid = ShooterData.RowGuid;

@@ -18,9 +18,9 @@ public partial class CashManagementPage : ContentPage
     /// </summary>
     private async Task Load()
     {
-        _PageViewModel.SalesTotal = await App.Engine.Database.GetSalesAmountByType(Models.EnumPaymentType.cash);
-        _PageViewModel.IdealSalesTotal = await App.Engine.Database.GetSalesAmountByType(Models.EnumPaymentType.ideal);
-        _PageViewModel.CreditSalesTotal = await App.Engine.Database.GetSalesAmountByType(Models.EnumPaymentType.credit);
+        _PageViewModel.SalesTotal = await App.Engine.Database.GetSalesAmountByType(PrinoVex.Models.EnumPaymentType.cash);
+        _PageViewModel.IdealSalesTotal = await App.Engine.Database.GetSalesAmountByType(PrinoVex.Models.EnumPaymentType.ideal);
+        _PageViewModel.CreditSalesTotal = await App.Engine.Database.GetSalesAmountByType(PrinoVex.Models.EnumPaymentType.credit);
 
         _PageViewModel.CashCorrectionEOB = await App.Engine.Database.CashCorrectionEOD(DateTime.Now);
         _PageViewModel.CashCorrectionSOB = await App.Engine.Database.CashCorrection(DateTime.Now);

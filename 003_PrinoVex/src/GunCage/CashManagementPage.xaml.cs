@@ -2,11 +2,9 @@ using System.Diagnostics;
 using System.Text.Json;
 using CommunityToolkit.Maui.Converters;
 using PrinoVex.Converters;
-using PrinoVex.FirebaseIntegration;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.GunCage.PageViewModels;
 using PrinoVex.Models;
-using PrinoVex.Shooting;
 using PrinoVex.TrainingRegister;
 using PrinoVex.TrainingRegister.Controls;
 using Plugin.Maui.Biometric;
@@ -25,6 +23,10 @@ public partial class CashManagementPage : ContentPage
     private CashManagementControl CashManagementCtrl;
     private Button ButtonClose;
     private Button ButtonReturn;
+
+    public event NextHandler Next;
+
+    private CashManagementPageViewModel _PageViewModel => (CashManagementPageViewModel)BindingContext;
 
     public CashManagementPage()
     {
@@ -93,7 +95,7 @@ public partial class CashManagementPage : ContentPage
         CashManagementCtrl.SetBinding(CashManagementControl.StartAmountProperty, new Binding("StartAmount"));
         CashManagementCtrl.SetValue(HandlerProperties.DisconnectPolicyProperty, HandlerDisconnectPolicy.Manual);
         CashManagementCtrl.SetBinding(CashManagementControl.TotalCashInRegisterProperty, new Binding("TotalCashInRegister"));
-        CashManagementCtrl.OnSalesChanged += CashManagementControl_OnSalesChanged;
+        CashManagementCtrl.SalesChangedEvent += CashManagementControl_OnSalesChanged;
         CashManagementCtrl.SetBinding(CashManagementControl.MemberRowGuidProperty, new Binding("MemberRowGuid"));
 
         // Buttons
@@ -186,11 +188,16 @@ public partial class CashManagementPage : ContentPage
         Content = rootGrid;
     }
 
-    private void RegisterMemberCtrl_OnMemberIdSubmitted(RegisterMemberControl.MemberData memberData)
+    private async void RegisterMemberCtrl_OnMemberIdSubmitted(Guid rowGuid)
     {
         if (BindingContext is CashManagementPageViewModel viewModel)
         {
-            viewModel.MemberData = new Models.MemberData(memberData.BaseGuid, memberData.MemberId, memberData.AdministrationId, memberData.MemberName, memberData.MemberBirthday, memberData.Father);
+            viewModel.MemberData = await PrinoVex.Models.MemberData.Create(await App.Engine.Database.GetShooterDataByRowGuid(rowGuid));
+            viewModel.MemberRowGuid = rowGuid;
+            viewModel.RegisterMemberCtrlIsVisible = false;
+            viewModel.MemberOverviewCtrlIsVisible = true;
+            viewModel.CashManagementIsVisible = true;
+            await Load();
         }
     }
 
@@ -198,26 +205,24 @@ public partial class CashManagementPage : ContentPage
     /// Copies the control's running total into the view model so the bound sales total label shows
     /// it.
     /// </summary>
-    private void CashManagementControl_OnSalesChanged(double total)
+    private async void CashManagementControl_OnSalesChanged(CashManagementControl source, EventArgs args)
     {
-        if (BindingContext is CashManagementPageViewModel viewModel)
-        {
-            viewModel.SalesTotal = total;
-        }
+        await Load();
     }
 
-    private void ButtonClose_Clicked(object? sender, EventArgs e)
+    private async void ButtonClose_Clicked(object? sender, EventArgs e)
     {
         if (BindingContext is CashManagementPageViewModel viewModel)
         {
             // The save task is discarded, so navigation below does not wait for it and any
             // exception it throws is not observed here.
-            _ = viewModel.SaveMemberCashManagement();  // intentionally ignore result
+            _ = viewModel.ResetSessionAsync();  // intentionally ignore result
         }
  
         // Leaves the page by switching the shell item, since the back button is hidden and
         // disabled for this page.
-        Shell.Current.CurrentItem = MainPage._flyoutHome;
+        await Navigation.PopAsync();
+        Next?.Invoke(this, null);
     }
     private void ButtonReturn_Clicked(object? sender, EventArgs e)
     {

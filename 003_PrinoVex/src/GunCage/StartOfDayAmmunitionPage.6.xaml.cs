@@ -7,6 +7,7 @@ namespace PrinoVex.GunCage;
 
 public partial class StartOfDayAmmunitionPage : ContentPage
 {
+        public delegate void FinishedHandler(StartOfDayAmmunitionPage source, EventArgs args);
     private StartOfDayAmmunitionPageViewModel _PageViewModel;
 
     private StartOfDayAmmunitionPageViewModel PageViewModel

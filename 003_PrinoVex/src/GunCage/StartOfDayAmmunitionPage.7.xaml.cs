@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.Models;
 using PrinoVex.Services;
-using Constants = PrinoVex.Common.Constants;
 
 namespace PrinoVex.GunCage
 {
@@ -21,7 +20,6 @@ namespace PrinoVex.GunCage
     [XamlFilePath("GunCage\\StartOfDayAmmunitionPage.xaml")]
     public partial class StartOfDayAmmunitionPage : ContentPage
     {
-        public delegate void FinishedHandler(StartOfDayAmmunitionPage source, EventArgs args);
 
         private DataTemplate CreateAmmunitionHeaderTemplate()
         {
@@ -136,7 +134,7 @@ namespace PrinoVex.GunCage
                 rowControl.SetBinding(SOD_AmmunitionCheckRowControl.SelectedAmmunitionProperty, new Binding("."));
                 // Every control the template creates gets its own subscriptions, so the page hears
                 // changes and confirmations from each row through the same two handlers.
-                rowControl.OnAmmunitionChanged += SOD_AmmunitionCheckRowControl_OnAmmunitionChanged;
+                rowControl.OnAmmunitionChaged += SOD_AmmunitionCheckRowControl_OnAmmunitionChanged;
                 rowControl.OnAmmunitionCorrect += SOD_AmmunitionCheckRowControl_OnAmmunitionCorrect;
                 return rowControl;
             });

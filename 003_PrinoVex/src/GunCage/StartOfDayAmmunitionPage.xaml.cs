@@ -18,7 +18,7 @@ public partial class StartOfDayAmmunitionPage : ContentPage
 	{
         InitializeComponent();
         
-        _Log = Program.Get<ILogger<StartOfDayAmmunitionPage>>();
+        _Log = App.Logger.CreateLogger<StartOfDayAmmunitionPage>();
         _Log.LogDebug(nameof(StartOfDayAmmunitionPage) + ".InitializeComponent : Done");
         
         // The view model is created after InitializeComponent so this instance replaces the one
@@ -68,8 +68,8 @@ public partial class StartOfDayAmmunitionPage : ContentPage
             AutoFitMode = AutoFitMode.DynamicHeight,
             IsScrollingEnabled = true,
             IsStickyHeader = true,
-            HeaderTemplate = new DataTemplate(CreateHeaderTemplate),
-            ItemTemplate = new DataTemplate(CreateItemTemplate)
+            HeaderTemplate = CreateAmmunitionHeaderTemplate(),
+            ItemTemplate = CreateAmmunitionRowTemplate()
         };
         Grid.SetRow(listViewAmmunitionCheck, 0);
         Grid.SetColumn(listViewAmmunitionCheck, 0);
@@ -112,14 +112,14 @@ public partial class StartOfDayAmmunitionPage : ContentPage
 
     protected async Task LoadAmmunitionsList()
     {
-        ObservableCollection<PrinoVex.Models.AmmunitionModel> AllItems = DataStore.AmmunitionTypesList;
+        ObservableCollection<PrinoVex.Models.AmmunitionModel> AllItems = new ObservableCollection<PrinoVex.Models.AmmunitionModel>();
 
         // An empty DataStore list means nothing is cached yet, so the types are read from the
         // database instead.
         if (AllItems.Count==0)
         {
             _Log.LogDebug($"Loading AmmunitionMoveItems :: DataStore.AmmunitionTypesList iss empty, loading data");
-            AllItems = Database.DataBasics.ListAmmunitions();
+            AllItems = await ListAmmunitions();
             _Log.LogDebug($"Loading AmmunitionMoveItems :: Done :: Count {AllItems.Count}");
             
         }
@@ -167,7 +167,7 @@ public partial class StartOfDayAmmunitionPage : ContentPage
         
         // Only counts of 1 or more are written; zero or negative values end here without a
         // movement.
-        if (NumericCtrl.Value < 1)
+        if (NumericCtrl.KeyPadNumber < 1)
         {
             _Log.LogDebug($"{nameof(WriteStockMovementAsync)} : Numeric control value is less than 1 : Exit");
            return;
@@ -183,7 +183,7 @@ public partial class StartOfDayAmmunitionPage : ContentPage
     
             // The true flag and the counted value are passed unchanged to the model's stock
             // movement.
-            await ammo.WriteStockMovement(true, NumericCtrl.Value);
+            await ammo.WriteStockMovement(true, NumericCtrl.KeyPadNumber);
             _Log.LogInformation($"Logged stock data for ammunition {ammo.Description}");
             
         }
@@ -207,4 +207,34 @@ public partial class StartOfDayAmmunitionPage : ContentPage
     }
 
     delegate void FinishedHandler();
+
+    /// <summary>
+    /// Every ammunition type in stock, as models for the count.
+    /// </summary>
+    private static async Task<ObservableCollection<AmmunitionModel>> ListAmmunitions()
+    {
+        var list = new ObservableCollection<AmmunitionModel>();
+        foreach (Database.Models.Ammunition ammunition in await App.Engine.Database.GetAmmunitionForSale(true))
+            list.Add(await AmmunitionModel.Convert(ammunition));
+        return list;
+    }
+
+    /// <summary>
+    /// A row was chosen: the keypad counts for its ammunition.
+    /// </summary>
+    private void SOD_AmmunitionCheckRowControl_OnAmmunitionChanged(Controls.SOD_AmmunitionCheckRowControl source, AmmunitionModel ammunition)
+        => NumericCtrl.BindingContext = ammunition;
+
+    /// <summary>
+    /// The counted amount of a row differs from the stock: the difference is booked as a stock
+    /// movement.
+    /// </summary>
+    private async void SOD_AmmunitionCheckRowControl_OnAmmunitionCorrect(Controls.SOD_AmmunitionCheckRowControl source, AmmunitionModel ammunition)
+    {
+        if (source.CorrectionAmount is not uint counted)
+            return;
+        int difference = (int)counted - (int)ammunition.Amount;
+        if (difference != 0)
+            await ammunition.WriteStockMovement(difference > 0, Math.Abs(difference));
+    }
 }

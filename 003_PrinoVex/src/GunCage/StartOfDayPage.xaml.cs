@@ -29,6 +29,14 @@ public partial class StartOfDayPage
         BindingContext = _PageViewModel = new StartOfDayPageViewModel();
     }
 
+    /// <summary>
+    /// The start page and the canteen open the count without a callback and listen to Finished.
+    /// </summary>
+    public StartOfDayPage(Enums.GlobalDefaults.eChashManagementTypes chashManagementTypes, string location)
+        : this(null, location, chashManagementTypes)
+    {
+    }
+
     private async Task<bool> CorrectionCompleted()
     {
         // Rounding to cents first means sub-cent noise counts as no difference, and the same
@@ -63,7 +71,7 @@ public partial class StartOfDayPage
             LoggedOnUserRowGuid = App.Engine.LoggedOnUser.RowGuid,
             PricePerItem = cashDifference,
             Quantity = 1,
-            PaymentType = Models.EnumPaymentType.cash,
+            PaymentType = PrinoVex.Models.EnumPaymentType.cash,
             TotalPrice = cashDifference,
             TransactionId = "999999999"
         };

@@ -99,7 +99,7 @@ public partial class StartPage
                 // Hand-in stores the submit value as the active menu item, not handin_weapon.
                 _PageViewModel.ActiveMenuItem = EnumTrainingMenuItems.submit;
                 break;
-            case EnumTrainingMenuItems.sales_checkout:
+            case EnumTrainingMenuItems.sales_overview:
                 await Navigation.PushAsync(new SalesOverviewPage());
                 break;
             case EnumTrainingMenuItems.cash_management:
@@ -107,13 +107,13 @@ public partial class StartPage
                 await Navigation.PushAsync(bCashManagementPage);
                 // The handler is attached after PushAsync has completed, so it only hears OnNext
                 // events raised after the page is shown.
-                bCashManagementPage.OnNext += mui;
+                bCashManagementPage.Next += mui;
                 _PageViewModel.ActiveMenuItem = EnumTrainingMenuItems.cash_management;
                 break;
             case EnumTrainingMenuItems.ammo_management:
                 var bAmmunitionStockManagementPage = new AmmunitionStockManagementPage();
                 await Navigation.PushAsync(bAmmunitionStockManagementPage);
-                bAmmunitionStockManagementPage.OnNext += mtv;
+                bAmmunitionStockManagementPage.Next += mtv;
                 _PageViewModel.ActiveMenuItem = EnumTrainingMenuItems.ammo_management;
                 break;
             case EnumTrainingMenuItems.sytarex_scores:

@@ -24,7 +24,7 @@ namespace PrinoVex.GunCage
             await WeaponHandInCtrl.Clear();
             await TopUpBalanceCtrl.Clear();
             SytarexCardCtrl.Clear();
-            await _PageViewModel.Clear(isAborted);
+            await _PageViewModel.ResetPage(isAborted);
 
             await MoveToMenuPosition(EnumTrainingMenuItems.member_login);
             // ResetView is queued to the main thread, so it may run after InitializeControls below

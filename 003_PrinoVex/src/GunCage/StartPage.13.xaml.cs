@@ -1,8 +1,6 @@
 using PrinoVex.Helpers;
 using PrinoVex.Interfaces;
 using PrinoVex.Models;
-using PrinoVex.Models.DalSite;
-using PrinoVex.Models.Enums;
 
 namespace PrinoVex.GunCage;
 

@@ -1,9 +1,6 @@
 using PrinoVex.Interfaces;
-using PrinoVex.IServices;
-using PrinoVex.ManagementData.Models;
 using PrinoVex.Models;
 using PrinoVex.Services;
-using PrinoVex.UserControls.Controls;
 using Microsoft.Maui.Controls;
 using System;
 using System.Dynamic;

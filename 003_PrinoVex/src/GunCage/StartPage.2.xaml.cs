@@ -1,7 +1,5 @@
 using Common.Logging;
 using PrinoVex.GunCage.PageViewModels;
-using PrinoVex.GunCage.PagePopups;
-using PrinoVex.GunCage.UserControls;
 using PrinoVex.Helpers;
 using PrinoVex.Interfaces;
 using PrinoVex.Models;
@@ -12,18 +10,6 @@ namespace PrinoVex.GunCage;
 
 public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndicator
 {
-    public StartPage()
-    {
-        InitializeComponent();
-
-        // The hide callback can fire off the UI thread, so the visibility change is posted to the
-        // main thread. The popup stays visible until the delay set in RefreshData runs out.
-        this._TriggerPopupHide = new TriggerOnDelayCompleted(() =>
-        {
-            MainThread.BeginInvokeOnMainThread(() => { this.PopupPanel.IsVisible = false; });
-        }, false);
-    }     
-
     /// <summary>
     /// Nothing in this method is awaited, so it runs to completion synchronously inside
     /// OnAppearing.
@@ -153,16 +139,6 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
 
         // The title is set before the refresh so it shows even if the refresh fails.
         await RefreshData();
-    }
-
-    public void StartBusyIndication()
-    {
-        this.ActivityIndicator.IsRunning = true;
-    }
-
-    public void StopBusyIndication()
-    {
-        this.ActivityIndicator.IsRunning = false;
     }
 
     private void ToggleAccordion()

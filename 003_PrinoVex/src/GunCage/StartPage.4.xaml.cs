@@ -1,6 +1,3 @@
-using PrinoVex.Resources;
-using PrinoVex.Resources.Data;
-using PrinoVex.Audit;
 using Syncfusion.Maui.Core.Internals;
 using PrinoVex.Helpers;
 using Microsoft.Maui.Layouts;
@@ -8,12 +5,8 @@ using System.Runtime.CompilerServices;
 using Syncfusion.Maui.ListView;
 using Plugin.Maui.Biometric;
 using PrinoVex.Database.Models;
-using PrinoVex.Engines;
 using Formatting = Newtonsoft.Json.Formatting;
-using PrinoVex.Filters;
 using Syncfusion.Maui.Inputs;
-using PrinoVex.Dialog;
-using PrinoVex.Entities.Enums;
 using View = Microsoft.Maui.Controls.View;
 using Path = System.IO.Path;
 using PrinoVex.Enums;
@@ -44,7 +37,7 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
         // The SOD routine is opened for the counting room, "Telkamer".
         StartOfDayPage startOfDayPage = new StartOfDayPage(GlobalDefaults.eChashManagementTypes.SOD, "Telkamer");
         // Subscribe before pushing so the finish event cannot fire before a handler is attached.
-        startOfDayPage.OnFinished += StartOfDayPage_OnFinished;
+        startOfDayPage.Finished += StartOfDayPage_OnFinished;
         await Navigation.PushAsync(startOfDayPage);
     }
 

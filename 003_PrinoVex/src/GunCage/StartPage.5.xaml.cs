@@ -1,10 +1,8 @@
 using System.Diagnostics;
 using System.Text.RegularExpressions;
 using PrinoVex.Database.Models;
-using PrinoVex.DataInterface.DataViaInterface;
 using PrinoVex.GunCage.PageViewModels;
 using PrinoVex.Helpers;
-using PrinoVex.Helpers.Threading;
 using PrinoVex.Interfaces;
 using PrinoVex.Models;
 using Plugin.Maui.Audio;
@@ -633,17 +631,6 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
     private void StartFilter(GALSARIAFilter.GALSARIAFilter filter)
     {
         _ = AttendanceScan(filter.selectedFilter);
-    }
-
-    /// <summary>
-    /// Toggels the isVisible property for the Acordion view/
-    /// </summary>
-    private void ToggleAccordion()
-    {
-        _PageViewModel.AccordionIsVisible = !_PageViewModel.AccordionIsVisible;
-        // Each toggle returns focus to the scan entry so the next card scan lands in it without a
-        // tap.
-        AttendanceScanEntry.Focus();
     }
 
     /// <summary>

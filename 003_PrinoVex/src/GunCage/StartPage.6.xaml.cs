@@ -9,7 +9,7 @@ namespace PrinoVex.GunCage
         // Shows the overview for the given shooter and registers today's attendance when needed
         private async Task LoadShooterAsync(ShooterDataModel shooter)
         {
-            await _PageViewModel.Clear(false);
+            await _PageViewModel.ResetPage(false);
 
             // Set after Clear so the reset does not drop the basket's member.
             _PageViewModel.GunCageShoppingBasket.MemberRowGuid = shooter.RowGuid;
@@ -32,7 +32,7 @@ namespace PrinoVex.GunCage
                 if (attendance == null)
                 {
                     await DisplayAlertAsync("Schutter niet aangemeld.", "Neem contact op met het bestuur of de beheerder; er is iets fout gegaan bij het aanmelden", "Okay");
-                    await _PageViewModel.MemberDataUpdate(shooter);
+                    await _PageViewModel.UpdateMemberData(shooter);
                     return;
                 }
             }
@@ -47,7 +47,7 @@ namespace PrinoVex.GunCage
                 return;
             }
 
-            await _PageViewModel.MemberDataUpdate(shooter);
+            await _PageViewModel.UpdateMemberData(shooter);
         }
     }
 }

@@ -63,20 +63,20 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
                     var salesOverviewPage = new SalesOverviewPage();
                     await Navigation.PushAsync(salesOverviewPage);
                     // The handler is attached only after PushAsync has completed.
-                    salesOverviewPage.OnNext += SalesOverviewPage_OnNext;
+                    salesOverviewPage.Next += SalesOverviewPage_OnNext;
                     _PageViewModel.ActiveMenuItem = EnumTrainingMenuItems.sales_overview;
                     break;
 
                 case EnumTrainingMenuItems.cash_management:
                     var cashManagementPage = new CashManagementPage();
                     await Navigation.PushAsync(cashManagementPage);
-                    cashManagementPage.OnNext += CashManagementPage_OnNext;
+                    cashManagementPage.Next += CashManagementPage_OnNext;
                     _PageViewModel.ActiveMenuItem = EnumTrainingMenuItems.cash_management;
                     break;
 
                 // Unlike the other pushed pages, this one sets no active menu item and attaches no
                 // OnNext handler, so the previous active item stays.
-                case EnumTrainingMenuItems.ammunition_management:
+                case EnumTrainingMenuItems.ammo_management:
                     var ammunitionStockManagementPage = new AmmunitionStockManagementPage();
                     await Navigation.PushAsync(ammunitionStockManagementPage);
                     break;

@@ -2,6 +2,7 @@ using System.Threading;
 using PrinoVex.Communication.Models;
 using PrinoVex.Converters;
 using PrinoVex.GunCageDisplay.PageViewModels;
+using PrinoVex.Core;
 using PrinoVex.Models;
 using Microsoft.Maui.Graphics;
 
@@ -14,6 +15,18 @@ public partial class StartPage : ContentPage
     public StartPage()
     {
         InitializeComponent();
+        _pageViewModel = (StartPageViewModel)BindingContext;
+        _AlertMessageCTS = new CancellationTokenSource();
+        _pageViewModel.OnPaymentCompleted += (_, _) => PaymentSucceeded();
+        _pageViewModel.OnTerminated += (_, _) => PaymentFailed();
+
+        // The gun-cage station sends its member, weapon, basket, iDEAL and alert updates through
+        // live sync; the message queue raises them here.
+        App.Engine.MessageQueue.OnUpdateGunCageDisplayMemberData += (MessageQueue.UpdateGunCageDisplayMemberDataHandler)((_, rowGuid) => MemberDataUpdate(rowGuid));
+        App.Engine.MessageQueue.OnUpdateGunCageDisplayWeaponData += (MessageQueue.UpdateGunCageDisplayWeaponDataHandler)((_, rowGuid) => WeaponDataUpdate(rowGuid));
+        App.Engine.MessageQueue.OnUpdateGunCageDisplayShoppingBasket += (MessageQueue.UpdateGunCageDisplayShoppingBasketHandler)((_, items) => UpdateShoppingBasket(items));
+        App.Engine.MessageQueue.OnUpdateGunCageDisplayMolliePayment += (MessageQueue.UpdateGunCageDisplayMolliePaymentHandler)((_, payment) => UpdateMolliePayment(payment));
+        App.Engine.MessageQueue.OnUpdateGunCageDisplayAlertMesssage += (MessageQueue.UpdateGunCageDisplayAlertMesssageHandler)((_, message) => MainThread.BeginInvokeOnMainThread(() => ShowAlertMessage(message)));
     }
 
     public async void PaymentSucceeded()
@@ -29,7 +42,7 @@ public partial class StartPage : ContentPage
             // first.
             _AlertMessageCTS.CancelAfter(5000);
 
-            await AlertMessageCtrl.WaitForResponse("Betaling is gelukt.", Colors.Green, _AlertMessageCTS.Token);
+            await AlertMessageCtrl.ShowAlertAsync("Betaling is gelukt.", Colors.Green, _AlertMessageCTS.Token, false);
         }
     }
 
@@ -41,7 +54,7 @@ public partial class StartPage : ContentPage
             _AlertMessageCTS = new CancellationTokenSource();
             _AlertMessageCTS.CancelAfter(5000);
 
-            await AlertMessageCtrl.WaitForResponse("Betaling is niet gelukt. \r\n \r\n Probeer opnieuw...", Colors.Red, _AlertMessageCTS.Token);
+            await AlertMessageCtrl.ShowAlertAsync("Betaling is niet gelukt. \r\n \r\n Probeer opnieuw...", Colors.Red, _AlertMessageCTS.Token, false);
         }
     }
 
@@ -51,7 +64,7 @@ public partial class StartPage : ContentPage
         // may arrive from other threads and return before the update runs.
         MainThread.BeginInvokeOnMainThread(async () =>
         {
-            await _pageViewModel.MemberDataUpdate(rowGuid);
+            await _pageViewModel.LoadMemberDataAsync(rowGuid);
         });
     }
 
@@ -70,11 +83,11 @@ public partial class StartPage : ContentPage
                             "\r\n" +
                             $"Totaal betaald: {displayAlertMessage.TotalPrice:C2}\r\n";
 
-            var paymentType = EnumToStringConverter.ConvertPaymentType(displayAlertMessage.PaymentType);
+            var paymentType = EnumToStringConverter.GetPaymentTypeForLable(displayAlertMessage.PaymentType);
 
-            await AlertMessageCtrl.WaitForResponse($"{displayAlertMessage.Message} ({paymentType})\r\n\r\n{totalPaid}", 
+            await AlertMessageCtrl.ShowAlertAsync($"{displayAlertMessage.Message} ({paymentType})\r\n\r\n{totalPaid}", 
                                                     displayAlertMessage.Color, 
-                                                    _AlertMessageCTS.Token);
+                                                    _AlertMessageCTS.Token, false);
         }
     }
 
@@ -82,7 +95,7 @@ public partial class StartPage : ContentPage
     {
         MainThread.BeginInvokeOnMainThread(async () =>
         {
-            await _pageViewModel.UpdateShoppingBasket(receiptItems);
+            await _pageViewModel.LoadReceiptItemsAsync(receiptItems);
         });
     }
 
@@ -90,7 +103,7 @@ public partial class StartPage : ContentPage
     {
         MainThread.BeginInvokeOnMainThread(async () =>
         {
-            await _pageViewModel.UpdateMolliePayment(molliePaymentUpdate);
+            await _pageViewModel.UpdatePaymentAsync(molliePaymentUpdate);
         });
     }
 
@@ -98,7 +111,7 @@ public partial class StartPage : ContentPage
     {
         MainThread.BeginInvokeOnMainThread(async () =>
         {
-            await _pageViewModel.WeaponDataUpdate(rowGuid);
+            await _pageViewModel.LoadWeaponAsync(rowGuid);
         });
     }
 }

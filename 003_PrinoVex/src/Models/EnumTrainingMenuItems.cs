@@ -21,5 +21,6 @@ public enum EnumTrainingMenuItems
     cash_management,
     top_up_balance,
     ammo_management,
-    sytarex_scores
+    sytarex_scores,
+    accordion
 }

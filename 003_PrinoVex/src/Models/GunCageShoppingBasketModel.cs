@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 
 namespace PrinoVex.Models;
 
-public class GunCageShoppingBasketModel : ObservableObject
+public partial class GunCageShoppingBasketModel : ObservableObject
 {
     public delegate void MemberChanged(GunCageShoppingBasketModel source, EventArgs args);
 
@@ -26,6 +26,8 @@ public class GunCageShoppingBasketModel : ObservableObject
 
     public GunCageShoppingBasketModel()
     {
+        ReceiptItems = new ObservableCollection<ReceiptItem>();
+        SytarexResults = new ObservableCollection<SytarexResults>();
     }
 
     public bool IsCaliberTypeVisbile
@@ -253,6 +255,7 @@ public class GunCageShoppingBasketModel : ObservableObject
 
     void OnMemberRowGuidChanged(Guid value)
     {
+        RaiseMemberChanged();
     }
 
     public uint GetAmountPerUnitTarget(TargetModel target)
@@ -427,7 +430,7 @@ public class GunCageShoppingBasketModel : ObservableObject
             this.TotalPrice = this.TotalPrice + current.TotalPrice;
         }
 
-        App.Engine.MessageQueue.GunCageDisplayUpdateShoppingBasket(JsonConvert.SerializeObject(this.ReceiptItems));
+        App.Engine.MessageQueue.UpdateGunCageDisplayShoppingBasket(JsonConvert.SerializeObject(this.ReceiptItems));
     }
 
 }

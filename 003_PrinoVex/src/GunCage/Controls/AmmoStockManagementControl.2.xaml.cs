@@ -43,7 +43,7 @@ public partial class AmmoStockManagementControlV2 : ContentView
         await MainThread.InvokeOnMainThreadAsync(() => 
         {
             foreach (var caliber in calibers)
-                CaliberList.Add(CaliberModel.Convert(caliber));
+                CaliberList.Add(CaliberModel.ToCaliberModel(caliber));
         });
     }
 

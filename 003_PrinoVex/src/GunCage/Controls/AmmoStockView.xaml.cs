@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using PrinoVex.Database.Models;
 using PrinoVex.Database;
 using PrinoVex.GunCage.Models;
-using PrinoVex.GunCage.Pages;
 using PrinoVex.Helpers;
 using Microsoft.Maui.Controls;
 using Syncfusion.Maui.Popup;
@@ -66,7 +65,7 @@ public partial class AmmoStockView : ContentView
 			Ammunition = e;
     }
 
-    private void Engine_OnDatabaseShutdown(DatabaseEngine sender)
+    private void Engine_OnDatabaseShutdown(DatabaseEngine sender, EventArgs args)
     {
         UnregisterEventHandlers(sender);
     }

@@ -38,10 +38,10 @@ public partial class AmmunitionCategoryManagementControl: ContentView
         await MainThread.InvokeOnMainThreadAsync(() =>
         {
             foreach (var category in categories)
-                AmmunitionCategoryList.Add(Models.AmmunitionCategoryModel.Convert(category));
+                AmmunitionCategoryList.Add(PrinoVex.Models.AmmunitionCategoryModel.FromDatabaseModel(category));
 
             foreach (var caliber in calibers)
-                CaliberList.Add(Models.CaliberModel.Convert(caliber));
+                CaliberList.Add(PrinoVex.Models.CaliberModel.ToCaliberModel(caliber));
         });
     }
 

@@ -179,7 +179,12 @@ public partial class AmmunitionTransferControl : ContentView
 		Task.Run(() => MainThread.BeginInvokeOnMainThread(HandleDatabaseShutdownOnMainThread)).Forget();
 	}
 
-	private void Engine_OnDatabaseShutdown(DatabaseEngine engine)
+	/// <summary>
+	/// Without a database nothing can be moved any more.
+	/// </summary>
+	private void HandleDatabaseShutdownOnMainThread() => IsEnabled = false;
+
+	private void Engine_OnDatabaseShutdown(DatabaseEngine engine, EventArgs args)
 	{
 		UnregisterEventHandlers(engine);
 	}
@@ -188,7 +193,7 @@ public partial class AmmunitionTransferControl : ContentView
 	/// Only records whose RowGuid matches the current source or destination are taken over; source
 	/// is checked first, so a record matching both only updates the source.
 	/// </summary>
-	private void Database_OnAmmunitionChanged(Guid ammoId, Guid? handOutAmmoId, Guid? receiptAmmoId, Database.Models.Ammunition updatedAmmunitionModel)
+	private void Database_OnAmmunitionChanged(DatabaseEngine source, Database.Models.Ammunition updatedAmmunitionModel)
 	{
 		if (updatedAmmunitionModel.RowGuid == AmmunitionSource?.RowGuid)
 		{

@@ -59,7 +59,7 @@ public partial class CaliberTypeSelectionControl : ContentView
             var row = i % 3;
 
             var btn = new BrivevioButton {
-                Text     = caliberTypes[i].Name,
+                Text     = caliberTypes[i].CalibeName,
                 RowGuid  = caliberTypes[i].RowGuid,
                 FontSize = 20,
             };

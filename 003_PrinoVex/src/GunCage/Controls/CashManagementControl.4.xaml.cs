@@ -1,15 +1,12 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using PrinoVex.Database.Models;
-using PrinoVex.HelperClasses;
-using PrinoVex.HelperClasses.Engine;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Syncfusion.Maui.Buttons;
 using System.Windows;
-using PrinoVex.PopupAndControls;
 namespace PrinoVex.GunCage.Controls;
 
 public partial class CashManagementControl : ContentView, INotifyPropertyChanged
@@ -77,7 +74,6 @@ public partial class CashManagementControl : ContentView, INotifyPropertyChanged
     /// <summary>Delegate raised when the sales data has changed.</summary>
     /// <param name="source">The source.</param>
     /// <param name="args">The arguments.</param>
-    public delegate void SalesChanged(CashManagementControl source, EventArgs args);
     /// <summary>
     /// Each denomination field is added as it stands, so each must already hold a money value.
     /// Double.Parse uses the current culture and throws on empty or non-numeric text.

@@ -33,7 +33,7 @@ namespace PrinoVex.GunCage.Controls
                     oldkas.LoggedOnUserRowGuid = App.Engine.LoggedOnUser.RowGuid;
                     oldkas.PricePerItem = diff; // kas erbij tellen of er vanaf doen.
                     oldkas.Quantity = 1;
-                    oldkas.PaymentType = Models.EnumPaymentType.cash;
+                    oldkas.PaymentType = PrinoVex.Models.EnumPaymentType.cash;
                     oldkas.TotalPrice = diff;
                     // Every correction line gets the same fixed transaction id.
                     oldkas.TransactionId = "999999999";
@@ -44,7 +44,7 @@ namespace PrinoVex.GunCage.Controls
                     // The history entry is built from the record after it has been saved.
                     App.Engine.MessageQueue.PP_SaveSalesDataHistory(Database.Models.SalesDataHistory.Convert(oldkas));
 
-                    OnSalesChanged?.Invoke(this, null);
+                    SalesChangedEvent?.Invoke(this, null);
 
                     // The amount is cleared only after a confirmed booking, so a declined prompt
                     // keeps the input.
@@ -82,7 +82,7 @@ namespace PrinoVex.GunCage.Controls
                     oldkas.LoggedOnUserRowGuid = App.Engine.LoggedOnUser.RowGuid;
                     oldkas.PricePerItem = diff; // kas erbij tellen of er vanaf doen.
                     oldkas.Quantity = 1;
-                    oldkas.PaymentType = Models.EnumPaymentType.cash;
+                    oldkas.PaymentType = PrinoVex.Models.EnumPaymentType.cash;
                     oldkas.TotalPrice = diff;
                     oldkas.TransactionId = "999999999";
 
@@ -96,6 +96,35 @@ namespace PrinoVex.GunCage.Controls
             }
 
             return false;
+        }
+
+        private async void ButtonCorrectCashAfterCount_Clicked(object? sender, EventArgs e) => await OnCorrectionClicked(sender, null);
+
+        private async void ButtonCorrectCashAfterCountEOD_Clicked(object? sender, EventArgs e) => await OnCorrectionEndOfDayClicked(sender, null);
+
+        /// <summary>
+        /// Cash taken out of the register is booked as a negative cash line.
+        /// </summary>
+        private async void ButtonCashSkimmed_Clicked(object? sender, EventArgs e)
+        {
+            if (!double.TryParse(CashSkimmed, out double skimmed) || skimmed <= 0)
+                return;
+
+            await App.Engine.Database.SaveSalesData(new Database.Models.SalesData
+            {
+                RowGuid = Guid.NewGuid(),
+                LastChangeDate = DateTime.Now,
+                LineItemName = "!!Kas afgeroomd!!",
+                MemberRowGuid = App.Engine.Database.SystemRowGuid,
+                LoggedOnUserRowGuid = App.Engine.LoggedOnUser.RowGuid,
+                PricePerItem = -skimmed,
+                Quantity = 1,
+                PaymentType = PrinoVex.Models.EnumPaymentType.cash,
+                TotalPrice = -skimmed,
+                TransactionId = "999999999"
+            }, false);
+            SalesChangedEvent?.Invoke(this, null);
+            CashSkimmed = string.Empty;
         }
     }
 }

@@ -8,14 +8,7 @@ using PrinoVex.Models;
 using PrinoVex.ControlsMobile;
 using PrinoVex.Common;
 using PrinoVex.Converters;
-using PrinoVex.ControlsMobile.Services;
-using PrinoVex.ControlsMobile.Utility;
 using Microsoft.Maui.Graphics;
-using PrinoVex.Toolkit;
-using PrinoVex.Properties;
-using PrinoVex.Utility;
-using PrinoVex.ControlsMobile.AppModels;
-using PrinoVex.ControlsMobile.Models;
 using PrinoVex.SYTAREX.Controls;
 using Microsoft.Maui.Platform;
 using Syncfusion.Maui.Core;
@@ -55,7 +48,7 @@ public partial class CheckoutControl : ContentView
     #region properties
 
     public ObservableCollection<ReceiptItem> ReceiptItemList { get; set; }
-    public GunCageShoppingBasket GunCageShoppingBasket { get; set; }
+    public GunCageShoppingBasketModel GunCageShoppingBasket { get; set; }
     public bool ButtonCashPaymentIsVisible { get; set; }
     public bool ButtonPaymentProcessedIsVisible { get; set; }
     public bool ButtonFinalizeIsVisible { get; set; }
@@ -228,7 +221,7 @@ public partial class CheckoutControl : ContentView
         HandlerProperties.SetDisconnectPolicy(PaymentStatusCtrl, HandlerDisconnectPolicy.Manual);
         PaymentStatusCtrl.SetBinding(PaymentStatusControl.Mollie_iDealBarcodeProperty, new Binding(nameof(Mollie_iDealBarcode), source: this));
         PaymentStatusCtrl.SetBinding(PaymentStatusControl.TotalPriceProperty, new Binding("GunCageShoppingBasket.TotalPrice", source: this));
-        PaymentStatusCtrl.OnCancelled += PaymentStatusCtrl_OnCancelled;
+        PaymentStatusCtrl.Cancelled += PaymentStatusCtrl_OnCancelled;
         rootGrid.Add(PaymentStatusCtrl, 0, 0);
 
         AlertMessageCtrl = new AlertMessageControl();
@@ -277,7 +270,7 @@ public partial class CheckoutControl : ContentView
 		recreateSortedItems();
     }
 
-    public void CheckoutGunCageShoppingBasket(GunCageShoppingBasket gunCageShoppingBasket, CheckoutControlMode mode)
+    public void CheckoutGunCageShoppingBasket(GunCageShoppingBasketModel gunCageShoppingBasket, CheckoutControlMode mode)
     {
 		// The Start path does not read the basket argument.
 		if (mode == CheckoutControlMode.Start)
@@ -311,7 +304,7 @@ public partial class CheckoutControl : ContentView
             }
 
             // 2. wait for the completion of the payment
-            ButtonFinalizeEnabled = (gunCageShoppingBasket.TotalPrice <= 0);
+            ButtonFinalizeIsEnabled = (gunCageShoppingBasket.TotalPrice <= 0);
 		}
     }
 
@@ -327,9 +320,9 @@ public partial class CheckoutControl : ContentView
             ButtonCashPaymentIsVisible = false;
             ButtonPaymentIDealIsVisible = false; 
             ButtonPaymentProcessedIsVisible = false; 
-            ButtonFinalizeEnabled = false;
+            ButtonFinalizeIsEnabled = false;
 			// Resets the status overlay so a new checkout does not show the previous result.
-			PaymentStatusCtrl.Status = PaymentStatusControl.PaymentStatus.Started;
+			PaymentStatusCtrl.Clear();
 		}
 		else if (mode == CheckoutControlMode.Mollie_iDealCheckout)
 		{
@@ -343,11 +336,11 @@ public partial class CheckoutControl : ContentView
             // back to manual checkout.
             if (!String.IsNullOrEmpty(Mollie_iDealBarcode))
             {
-                PaymentStatusCtrl.ShowiDeal(
+                ShowiDeal(
                     Mollie_iDealBarcode,
                     GunCageShoppingBasket.TotalPrice
                     );
-				ButtonFinalizeEnabled = true;
+				ButtonFinalizeIsEnabled = true;
             }
             else
 			{
@@ -368,7 +361,7 @@ public partial class CheckoutControl : ContentView
     protected void FinishCheckout()
     {
 	    // clear any previous shopping baskets that might have been created and destroy the receipt item list
-	    GunCageShoppingBasket.Clear();
+	    _ = GunCageShoppingBasket.ClearShoppingBasket(false);
 		ReceiptItemList = null;
 
         // notify observers
@@ -392,13 +385,13 @@ public partial class CheckoutControl : ContentView
 			{
 				// An item tied to a wallet is always paid from the wallet, whatever the basket
 				// would choose.
-				if (!String.IsNullOrEmpty(item.wallet_uid))
+				if (item.PaymentType == EnumPaymentType.credit)
 				{
-					PaymentMethod = PaymentMethodType.Wallet;
+					PaymentMethod = EnumPaymentType.credit;
 				}
 				else
 				{
-					PaymentMethod = GunCageShoppingBasket.GetItemPaymentMethod(item);
+					PaymentMethod = item.PaymentType;
 				}
 			}
 		}
@@ -414,8 +407,8 @@ public partial class CheckoutControl : ContentView
         BusyIndicatorRunning = false;
         if (success)
         {
-            PaymentStatusCtrl.ShowPaymentProcessedTick(GunCageShoppingBasket.TotalPrice, PaymentSpace.GetPayMethodDescription(PaymentMethodType.Wallet));
-            ButtonFinalizeEnabled = true;
+            ShowPaymentProcessedTick(GunCageShoppingBasket.TotalPrice, EnumToStringConverter.GetPaymentTypeForLable(EnumPaymentType.credit));
+            ButtonFinalizeIsEnabled = true;
             // A successful wallet payment closes checkout straight away. iDEAL and cash only
             // enable Finalize and wait for the operator.
             FinishCheckout();
@@ -423,7 +416,7 @@ public partial class CheckoutControl : ContentView
         else
         {
             // On failure the checkout stays open, so the operator can choose another method.
-            AlertMessageCtrl.ShowOKMessage("Fout", ApplicationMessages.GetMsg(ApplicationMessages.Message.PaymentError));
+            await App.Page.DisplayAlertAsync("Fout", "Betaling is niet gelukt. Probeer opnieuw.", "Okay");
         }
     }
 
@@ -436,25 +429,28 @@ public partial class CheckoutControl : ContentView
         // Only a non-empty barcode is passed to the status overlay.
         if (!String.IsNullOrEmpty(Mollie_iDealBarcode))
         {
-            PaymentStatusCtrl.ShowiDeal(
+            ShowiDeal(
                 Mollie_iDealBarcode,
                 GunCageShoppingBasket.TotalPrice
                 );
-            ButtonFinalizeEnabled = true;
+            ButtonFinalizeIsEnabled = true;
         }
         else
         {
-            AlertMessageCtrl.ShowOKMessage("Fout", ApplicationMessages.GetMsg(ApplicationMessages.Message.PaymentError));
+            await App.Page.DisplayAlertAsync("Fout", "Betaling is niet gelukt. Probeer opnieuw.", "Okay");
         }
     }
 
-    protected void ButtonPaymentCash_Clicked(object sender, EventArgs e)
+    protected async void ButtonPaymentCash_Clicked(object sender, EventArgs e)
     {
         BusyIndicatorTitle = "";
 
+        GunCageShoppingBasket.PaymentType = EnumPaymentType.cash;
+        await GunCageShoppingBasket.UpdateDatabaseAsync();
+
         // manually checkout
-        PaymentStatusCtrl.ShowCashPaymentTick(GunCageShoppingBasket.TotalPrice);
-        ButtonFinalizeEnabled = true;
+        ShowCashPaymentTick(GunCageShoppingBasket.TotalPrice);
+        ButtonFinalizeIsEnabled = true;
     }
 
     protected void ButtonFinalize_Clicked(object sender, EventArgs e)
@@ -462,7 +458,7 @@ public partial class CheckoutControl : ContentView
         FinishCheckout();
     }
 
-    private void PaymentStatusCtrl_OnCancelled(PaymentStatusControl source, PaymentStatusControl.CancelledEventArgs e)
+    private void PaymentStatusCtrl_OnCancelled(PaymentStatusControl source, EventArgs e)
     {
         // Cancelling from the status overlay closes checkout through the same path as Finalize.
         FinishCheckout();

@@ -14,26 +14,26 @@ public partial class CaliberManagementControl: ContentView
     public static readonly BindableProperty CaliberModelListProperty =
         BindableProperty.Create(
             nameof(CaliberList),
-            typeof(ObservableCollection<Models.CaliberModel>),
-            typeof(CaliberManagementControl), new ObservableCollection<Models.CaliberModel>(),
+            typeof(ObservableCollection<PrinoVex.Models.CaliberModel>),
+            typeof(CaliberManagementControl), new ObservableCollection<PrinoVex.Models.CaliberModel>(),
             BindingMode.TwoWay);
 
     public static readonly BindableProperty CaliberModelProperty =
         BindableProperty.Create(
             nameof(SelectedCaliber),
-            typeof(Models.CaliberModel),
-            typeof(CaliberManagementControl), new Models.CaliberModel(),
+            typeof(PrinoVex.Models.CaliberModel),
+            typeof(CaliberManagementControl), new PrinoVex.Models.CaliberModel(),
             BindingMode.TwoWay);
 
-    public ObservableCollection<Models.CaliberModel> CaliberList
+    public ObservableCollection<PrinoVex.Models.CaliberModel> CaliberList
     {
-        get => (ObservableCollection<Models.CaliberModel>)GetValue(CaliberModelListProperty);
+        get => (ObservableCollection<PrinoVex.Models.CaliberModel>)GetValue(CaliberModelListProperty);
         set => SetValue(CaliberModelListProperty, value);
     }
 
-    public Models.CaliberModel SelectedCaliber
+    public PrinoVex.Models.CaliberModel SelectedCaliber
     {
-        get => (Models.CaliberModel)GetValue(CaliberModelProperty);
+        get => (PrinoVex.Models.CaliberModel)GetValue(CaliberModelProperty);
         set => SetValue(CaliberModelProperty, value);
     }
 
@@ -62,7 +62,7 @@ public partial class CaliberManagementControl: ContentView
         List<Database.Models.Caliber> dbCaliberList = await App.Engine.Database.GetCalibers();
         foreach (Database.Models.Caliber dbCaliber in dbCaliberList)
         {
-            CaliberList.Add(Models.CaliberModel.Convert(dbCaliber));
+            CaliberList.Add(PrinoVex.Models.CaliberModel.ToCaliberModel(dbCaliber));
         }
     }
 
@@ -73,15 +73,15 @@ public partial class CaliberManagementControl: ContentView
 
     public void Reset()
     {
-        SelectedCaliber = new Models.CaliberModel();
+        SelectedCaliber = new PrinoVex.Models.CaliberModel();
         EntryDescription.Text = string.Empty;
         EntryName.Text = string.Empty;
         Load();
     }
 
-    private static Models.CaliberModel GetNewCaliber()
+    private static PrinoVex.Models.CaliberModel GetNewCaliber()
     {
-        return new Models.CaliberModel();
+        return new PrinoVex.Models.CaliberModel();
     }
 
     #endregion Methods
@@ -94,7 +94,7 @@ public partial class CaliberManagementControl: ContentView
         {
             // When the selection is cleared, an empty model takes its place, so SelectedCaliber is
             // never null after a selection change.
-            SelectedCaliber = listView.SelectedItem as Models.CaliberModel ?? GetNewCaliber();
+            SelectedCaliber = listView.SelectedItem as PrinoVex.Models.CaliberModel ?? GetNewCaliber();
             EntryDescription.Text = SelectedCaliber.Description;
             EntryName.Text = SelectedCaliber.Name;
         }

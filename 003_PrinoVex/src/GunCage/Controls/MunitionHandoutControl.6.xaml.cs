@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using PrinoVex.GunCage.Interfaces;
 using PrinoVex.GunCage.Models;
 using PrinoVex.Models;
 using System.ComponentModel;

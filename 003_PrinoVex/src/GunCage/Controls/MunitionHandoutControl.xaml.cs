@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using PrinoVex.CustomControls;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Providers;
-using PrinoVex.Database.Providers.Interfaces;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;
@@ -14,106 +12,6 @@ namespace PrinoVex.GunCage.Controls;
 
 public partial class MunitionHandoutControl : ContentView
 {
-    private readonly ILogger<MunitionHandoutControl> _Log;
-
-    public MunitionHandoutControl()
-    {
-        InitializeComponent();
-        BindingContext = this;
-
-        _TriggerFocusBarcode = new TriggerOnDelayCompleted(delay: 2500);
-        _TriggerFocusBarcode.DelayCompleted += (_, _) =>
-        {
-            OnItemsChanged?.Invoke(sender: this, EventArgs.Empty);
-            FocusBarcode(500);
-        };
-
-        _TriggerClearBarcodeField = new TriggerOnDelayCompleted(delay: 500);
-        _TriggerClearBarcodeField.DelayCompleted += (_, _) => { EntrySearchProduct.Text = string.Empty; };
-
-        _Log = ApplicationData.LoggingFactory.CreateLogger<MunitionHandoutControl>();
-    }
-
-    public static readonly BindableProperty GunCageShoppingBasketProperty =
-        BindableProperty.Create(
-            nameof(GunCageShoppingBasket),
-            typeof(GunCageShoppingBasketModel),
-            typeof(MunitionHandoutControl),
-            null,
-            BindingMode.TwoWay);
-
-    public static readonly BindableProperty AmmunitionModelListProperty =
-        BindableProperty.Create(
-            nameof(AvailableAmmunition),
-            typeof(ObservableCollection<AmmunitionModel>),
-            typeof(AmmunitionManagementControl),
-            new ObservableCollection<AmmunitionModel>(),
-            BindingMode.TwoWay);
-
-    public static readonly BindableProperty SelectedAmmunitionProperty =
-        BindableProperty.Create(
-            nameof(SelectedAmmunition),
-            typeof(AmmunitionModel),
-            typeof(AmmunitionManagementControl),
-            new AmmunitionModel(),
-            BindingMode.TwoWay);
-
-    public static readonly BindableProperty AmmunitionQuantityProperty =
-        BindableProperty.Create(
-            nameof(AmmunitionQuantity),
-            typeof(uint),
-            typeof(AmmunitionManagementControl),
-            0u,
-            BindingMode.TwoWay);
-
-    public static readonly BindableProperty AmmunitionSelectedProperty = BindableProperty.Create(
-        nameof(AmmunitionSelected),
-        typeof(bool),
-        typeof(TargetsHandoutControl),
-        false,
-        BindingMode.TwoWay);
-
-    public delegate void NextHandler(object sender, EventArgs e);
-
-    public delegate void OnItemsChangedHandler(object sender, EventArgs e);
-
-    public event NextHandler NextClicked;
-
-    public event OnItemsChangedHandler OnItemsChanged;
-
-    private readonly TriggerOnDelayCompleted _TriggerFocusBarcode;
-    private readonly TriggerOnDelayCompleted _TriggerClearBarcodeField;
-    private uint _SelectedQuantity;
-    private Semaphore _LoadLock = new(1, 1);
-    private BrivevioButton _selectedButtonAmmunitionAmount;
-    private BrivevioButton _selectedButtonAmmunitionType;
-    private bool _TrainingAmmunition;
-    private int _BarcodeTimeOutCounter;
-
-    private AmmunitionModel SelectedAmmunition
-    {
-        get => (AmmunitionModel)GetValue(SelectedAmmunitionProperty);
-        set => SetValue(SelectedAmmunitionProperty, value);
-    }
-
-    private ObservableCollection<AmmunitionModel> AvailableAmmunition
-        => (ObservableCollection<AmmunitionModel>)GetValue(AmmunitionModelListProperty);
-
-    private uint AmmunitionQuantity
-    {
-        get => (uint)GetValue(AmmunitionQuantityProperty);
-        set => SetValue(AmmunitionQuantityProperty, value);
-    }
-
-    private bool AmmunitionSelected
-    {
-        get => (bool)GetValue(AmmunitionSelectedProperty);
-        set => SetValue(AmmunitionSelectedProperty, value);
-    }
-
-    private GunCageShoppingBasketModel GunCageShoppingBasket
-        => (GunCageShoppingBasketModel)GetValue(GunCageShoppingBasketProperty);
-
     public async Task LoadBaseDataAsync()
     {
         try
@@ -154,15 +52,6 @@ public partial class MunitionHandoutControl : ContentView
 
             GridAmmunition.Add(button, column, row);
         }
-    }
-
-    private void FocusBarcode(int delay)
-    {
-        MainThread.BeginInvokeOnMainThread(() =>
-        {
-            _Log.LogInformation("Setting focus delay on barcode entry: {delay} ms.", delay);
-            _TriggerFocusBarcode.SetDelay(delay);
-        });
     }
 
     private async Task _Reload(Ammunition ammunitionItem)
@@ -244,22 +133,6 @@ public partial class MunitionHandoutControl : ContentView
                 input: e.NewTextValue));
 
         AmmunitionSelected = AmmunitionQuantity > 0;
-    }
-
-    public bool CanBeStored(bool isNext)
-    {
-        return true;
-    }
-
-    public void OnStore(bool isNext)
-    {
-        if (isNext)
-        {
-            GunCageShoppingBasket.UpdateAmmunitionSales(
-                ammoItem: SelectedAmmunition,
-                ammunitionQuantity: AmmunitionQuantity,
-                isDebit: false);
-        }
     }
 
 
@@ -380,11 +253,6 @@ public partial class MunitionHandoutControl : ContentView
                     icon: MessageBoxImage.Information);
             });
         }
-    }
-
-    private void buttonDeleteBarcode_Clicked(object sender, EventArgs e)
-    {
-        _TriggerClearBarcodeField.SetDelay(delay: 500);
     }
 
     private void EntrySearchProduct_TextChanged(object sender, TextChangedEventArgs e)

@@ -17,7 +17,7 @@ namespace PrinoVex.GunCage.Controls
         public static readonly BindableProperty AmmunitionModelListProperty = BindableProperty.Create(
             nameof(AvailableAmmunition),
             typeof(ObservableCollection<AmmunitionModel>),
-            typeof(AmmunitionManagementControl),
+            typeof(MunitionOverviewControl),
             new ObservableCollection<AmmunitionModel>(),
             BindingMode.TwoWay);
 
@@ -76,6 +76,11 @@ namespace PrinoVex.GunCage.Controls
             });
         }
 
+        /// <summary>
+        /// A changed ammunition stock reloads the overview.
+        /// </summary>
+        private void Database_OnAmmunitionChanged(DatabaseEngine source, Ammunition ammunition) => Task.Run(LoadAmmunition).Forget();
+
         private void RegisterEventHandlers()
         {
             // REGISTER EVENT HANDLERS SO THE UI CAN BE UPDATED BY AN INCOMING ASYNC PROCESS OR EVENT.
@@ -89,7 +94,7 @@ namespace PrinoVex.GunCage.Controls
         /// Called when the database is about to shut down or disconnect.
         /// </summary>
         /// <param name="engine"></param>
-        private void Engine_OnDatabaseShutdown(DatabaseEngine? engine)
+        private void Engine_OnDatabaseShutdown(DatabaseEngine engine, EventArgs args)
         {
             UnregisterEventHandlers(engine);
         }

@@ -63,17 +63,12 @@ public partial class QuickLinkCheckoutControl : ContentView
     }
 
     /// <summary>
-    /// Only Remove events are handled; visibility is recomputed from the basket's current member
-    /// guid, and Guid.Empty hides the button.
+    /// Visibility is recomputed from the basket's current member guid, and Guid.Empty hides the
+    /// button.
     /// </summary>
-    private void GunCageShoppingBasket_OnMemberChanged(MemberModel Member, MemberChangeTypeEnum MemberChangeType)
+    private void GunCageShoppingBasket_OnMemberChanged(GunCageShoppingBasketModel source, EventArgs args)
     {
-        switch(MemberChangeType)
-        {
-            case MemberChangeTypeEnum.Remove:
-                ButtonGoToCheckoutIsVisible = GunCageShoppingBasket.MemberRowGuid != Guid.Empty;
-                break;
-        }
+        ButtonGoToCheckoutIsVisible = GunCageShoppingBasket.MemberRowGuid != Guid.Empty;
     }
 
     /// <summary>

@@ -18,8 +18,8 @@ public partial class SalesOverviewCompactControl : ContentView
     public static readonly BindableProperty ReceiptItemModelProperty = BindableProperty.Create(propertyName: "ReceiptItemList", returnType: typeof(ObservableCollection<ReceiptItem>), declaringType: typeof(SalesOverviewControl), defaultValue: new ObservableCollection<ReceiptItem>(), defaultBindingMode: BindingMode.TwoWay);
     public static readonly BindableProperty MemberDataProperty = BindableProperty.Create(propertyName: "MemberData", returnType: typeof(MemberData), declaringType: typeof(SalesOverviewControl), defaultValue: null, defaultBindingMode: BindingMode.TwoWay);
 
-    private Task _SalesDataChangedTask = null!;
-    private CancellationTokenSource _SalesDataChangedTaskToken = null!;
+    private Task _SalesDataChangedTask = Task.CompletedTask;
+    private CancellationTokenSource _SalesDataChangedTaskToken = new();
 
     public ObservableCollection<ReceiptItem> ReceiptItemList
     {
@@ -86,7 +86,17 @@ public partial class SalesOverviewCompactControl : ContentView
         Task.Run(() => _SalesDataChangedTaskToken.Cancel()).Forget();
     }
 
-    private void Engine_OnDatabaseShutdown(DatabaseEngine database)
+    /// <summary>
+    /// A sale booked anywhere reloads the list; a load still running is cancelled first.
+    /// </summary>
+    private void Database_OnSalesDataChanged(DatabaseEngine source, EventArgs args)
+    {
+        _SalesDataChangedTaskToken.Cancel();
+        _SalesDataChangedTaskToken = new CancellationTokenSource();
+        _SalesDataChangedTask = Task.Run(async () => await Load(_SalesDataChangedTaskToken.Token), _SalesDataChangedTaskToken.Token);
+    }
+
+    private void Engine_OnDatabaseShutdown(DatabaseEngine database, EventArgs args)
     {
         UnregisterEventHandlers(database);
     }
@@ -109,7 +119,7 @@ public partial class SalesOverviewCompactControl : ContentView
         // And convert the database model to UI model
         foreach(var item in SalesData)
         {
-            var Item = await Convert.Convert(item);
+            var Item = await ReceiptItem.FromItem(item);
 
             // Add to the sales list
             ReceiptItemList.Add(Item);
@@ -140,7 +150,7 @@ public partial class SalesOverviewCompactControl : ContentView
 
             var Member = await App.Engine.Database.GetMemberDataByMemberGuid(item.MemberRowGuid);
 
-            MemberData = await MemberData.Convert(Member);
+            MemberData = await MemberData.Create(Member);
 
             MemberOverviewCtrl.IsVisible = true;
 

@@ -6,7 +6,6 @@ using PrinoVex.Helpers;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.ListView;
-using Environment = PrinoVex.Database.Models.Environment;
 
 namespace PrinoVex.GunCage.Controls;
 
@@ -63,6 +62,20 @@ public partial class SalesOverviewControl : ContentView
     /// Both handlers must be removed again in UnregisterEventHandlers, since the database engine
     /// holds a reference to this control while subscribed.
     /// </summary>
+    /// <summary>
+    /// Shows today's sales and follows every change to them.
+    /// </summary>
+    public SalesOverviewControl()
+    {
+        InitializeComponent();
+        _Log = App.Logger.CreateLogger<SalesOverviewControl>();
+        _SalesDataChangedTaskToken = new CancellationTokenSource();
+        _SalesDataChangedTask = Task.Run(async () => await Load(_SalesDataChangedTaskToken.Token));
+        RegisterEventHandlers();
+    }
+
+    private void LocalDisposing() => _SalesDataChangedTaskToken.Cancel();
+
     private void RegisterEventHandlers()
     {
         App.Engine.Database.OnSalesDataChanged += Database_OnSalesDataChanged;
@@ -80,7 +93,7 @@ public partial class SalesOverviewControl : ContentView
         Task.Run(LocalDisposing).Forget();
     }
 
-    private void Engine_OnDatabaseShutdown(DatabaseEngine sender)
+    private void Engine_OnDatabaseShutdown(DatabaseEngine sender, EventArgs args)
     {
         UnregisterEventHandlers();
     }
@@ -89,7 +102,7 @@ public partial class SalesOverviewControl : ContentView
     /// A new change cancels any reload still running and swaps in a fresh token source, so only the
     /// latest reload keeps adding rows.
     /// </summary>
-    private async void Database_OnSalesDataChanged()
+    private async void Database_OnSalesDataChanged(DatabaseEngine sender, EventArgs args)
     {
         if (!_SalesDataChangedTask.IsCompleted)
         {
@@ -111,7 +124,7 @@ public partial class SalesOverviewControl : ContentView
         ReceiptItemList.Clear();
         foreach (var data in result)
         {
-            ReceiptItemList.Add(await receiptItem.Convert(data));
+            ReceiptItemList.Add(await ReceiptItem.FromItem(data));
             if (token.IsCancellationRequested)
                 break;
         }
@@ -137,7 +150,7 @@ public partial class SalesOverviewControl : ContentView
             if (Guid.Empty == receiptItem.MemberRowGuid)
                 continue;
             var memberByLid = await App.Engine.Database.GetMemberDataByMemberGuid(receiptItem.MemberRowGuid);
-            MemberData = await MemberData.Convert(memberByLid);
+            MemberData = await MemberData.Create(memberByLid);
             MemberOverviewCtrl.IsVisible = true;
             // The member panel stays visible for 3000 ms per selected item, so several items show
             // one after another.

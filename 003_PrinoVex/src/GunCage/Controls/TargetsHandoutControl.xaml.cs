@@ -72,7 +72,7 @@ public partial class TargetsHandoutControl : ContentView
     public TargetsHandoutControl()
     {
         _LoadLock = new Semaphore(10, 10);
-        _Log = ApplicationLogging.CreateLogger<TargetsHandoutControl>();        
+        _Log = App.Logger.CreateLogger<TargetsHandoutControl>();        
 
         InitializeComponent();
         ButtonNextIsVisible = false;
@@ -299,7 +299,7 @@ public partial class TargetsHandoutControl : ContentView
                 this.SelectedTarget = this.AvailableTargets.FirstOrDefault(x => x.RowGuid == brivevioButton.RowGuid) ?? new TargetModel();
                 if (this.SelectedTarget.RowGuid == Guid.Empty)
                 {
-                    this.GunCageShoppingBasket.UpdateTargetSales(this.SelectedTarget, 0);
+                    this.GunCageShoppingBasket.AddTarget(this.SelectedTarget, 0);
                     await this.Clear();
                 }
                 else
@@ -364,7 +364,7 @@ public partial class TargetsHandoutControl : ContentView
                     _SelectedButtonUpdateAmount.BorderColor = null;
                     _SelectedButtonUpdateAmount.BorderWidth = 0;
                     _SelectedButtonUpdateAmount = brivevioButton;
-                    this.GunCageShoppingBasket.UpdateTargetSales(this.SelectedTarget, this.TargetQuantity);
+                    this.GunCageShoppingBasket.AddTarget(this.SelectedTarget, this.TargetQuantity);
                     this.Update();
                 }
                 brivevioButton.Clicked += (s, e) =>
@@ -377,7 +377,7 @@ public partial class TargetsHandoutControl : ContentView
                     clickedButton.BorderWidth = 4;
                     // The label text is always one of "1" to "6", so parsing it cannot fail.
                     this.TargetQuantity = uint.Parse(clickedButton.Text);
-                    this.GunCageShoppingBasket.UpdateTargetSales(this.SelectedTarget, this.TargetQuantity);
+                    this.GunCageShoppingBasket.AddTarget(this.SelectedTarget, this.TargetQuantity);
                     this.Update();
                 };
                 this.GridTargetAmount.Add(brivevioButton, column, row);
@@ -391,7 +391,7 @@ public partial class TargetsHandoutControl : ContentView
     /// </summary>
     public void Update()
     {
-        this.SalesPrice = this.GunCageShoppingBasket.GetSalesPrice(this.SelectedTarget.RowGuid);
+        this.SalesPrice = this.GunCageShoppingBasket.GetTotalPriceReceiptItem(this.SelectedTarget.RowGuid);
         if (this.OnItemsChangedEvent != null)
             this.OnItemsChangedEvent(this, EventArgs.Empty);
     }
@@ -410,7 +410,7 @@ public partial class TargetsHandoutControl : ContentView
 
         // uint.Parse throws on text that is not a non-negative whole number that fits in a uint.
         this.TargetQuantity = uint.Parse(entry.Text);
-        this.GunCageShoppingBasket.UpdateTargetSales(this.SelectedTarget, this.TargetQuantity);
+        this.GunCageShoppingBasket.AddTarget(this.SelectedTarget, this.TargetQuantity);
         this.Update();
     }
 

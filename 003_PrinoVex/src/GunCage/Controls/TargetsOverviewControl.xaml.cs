@@ -31,6 +31,13 @@ public partial class TargetsOverviewControl : ContentView
         Task.Run(ClearTargets).Forget();
     }
 
+    /// <summary>
+    /// A changed target reloads the overview.
+    /// </summary>
+    private void Database_OnTargetsChanged(object? sender, EventArgs e) => Dispatcher.Dispatch(async () => await Load());
+
+    private void Engine_OnDatabaseShutdown(Database.DatabaseEngine engine, EventArgs args) => UnregisterEventHandlers(engine);
+
     private void ClearTargets()
     {
         Dispatcher.Dispatch(() => TargetsList.Clear());

@@ -55,12 +55,16 @@ namespace PrinoVex.GunCage.Controls
         {
             // Throws NullReferenceException if no basket has been bound or assigned before the
             // button is pressed.
-            GunCageShoppingBasket.UpdateTopUpCashValue(CashValue);
+            GunCageShoppingBasket.AddTopUpAmount(CashValue);
             // Runs only after the basket has been updated, so a handler can start the next step
             // with the entered amount already stored.
             APrepareNextAccountRequested?.Invoke(this, EventArgs.Empty);
         }
 
         public event NextHandler APrepareNextAccountRequested;
+
+        public Task Clear() => LoadAll();
+
+        public void SetFocus() => BrivevioEntryTopUpAmount.Focus();
     }
 }

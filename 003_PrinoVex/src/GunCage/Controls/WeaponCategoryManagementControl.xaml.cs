@@ -35,7 +35,7 @@ namespace PrinoVex.GunCage.Controls
             var categories = await App.Engine.Database.GetWeaponCategories();
             foreach (var item in categories)
             {
-                WeaponCategoryList.Add(Models.WeaponCategoryModel.Convert(item));
+                WeaponCategoryList.Add(PrinoVex.Models.WeaponCategoryModel.FromEntity(item));
             }
 
         }

@@ -13,7 +13,7 @@ public partial class WeaponHandInControl : ContentView
     /// </summary>
     private async void LoadMemberWeapons()
     {
-        var weapons = await App.Engine.Database.GetWeaponByMember(this.GunCageShoppingBasket.MemberRowGuid);
+        var weapons = await App.Engine.Database.GetWeaponByMemberGuid(this.GunCageShoppingBasket.MemberRowGuid);
 
         // The list and grid visibility are UI state, so they are set on the main thread after the
         // query completes.

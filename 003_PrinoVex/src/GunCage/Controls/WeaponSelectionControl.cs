@@ -143,10 +143,7 @@ public partial class WeaponSelectionControl : ContentView
                 {
                     this.GunCageShoppingBasket.WeaponRowGuid = button.RowGuid;
                     WeaponSelected selected = this.OnWeaponSelected;
-                    selected?.Invoke(this, new WeaponSelectionEventArgs()
-                    {
-                        WeaponRowGuid = button.RowGuid
-                    });
+                    selected?.Invoke(this, new WeaponSelectionEventArgs(button.RowGuid));
                 }
             };
             // After the awaits above, this code may run off the UI thread, so grid changes are

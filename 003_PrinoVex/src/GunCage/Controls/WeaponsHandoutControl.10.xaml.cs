@@ -23,6 +23,7 @@ namespace PrinoVex.GunCage.Controls
                 if (weapons.Count > 0 && weapons.Count < 2)
                 {
                     SelectedWeapon = await WeaponsModel.Convert(weapons.FirstOrDefault() ?? new Weapons());
+                    GunCageShoppingBasket.WeaponRowGuid = SelectedWeapon.RowGuid;
                 }
             }
             catch (Exception ex)

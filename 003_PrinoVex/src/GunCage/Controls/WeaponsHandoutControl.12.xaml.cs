@@ -1,9 +1,7 @@
 using Camera.MAUI;
 using PrinoVex.GunCage.Models;
-using PrinoVex.GunCage.Repositories;
 using PrinoVex.Models;
 using PrinoVex.Pages;
-using PrinoVex.Rkd;
 using PrinoVex.Services;
 using Syncfusion.Maui.Inputs;
 using System.Collections.ObjectModel;
@@ -12,8 +10,6 @@ namespace PrinoVex.GunCage.Controls;
 
 public partial class WeaponsHandoutControl : ContentView
 {
-    public delegate void NextHandler(WeaponsHandoutControl source, EventArgs args);
-    public delegate void ShowSytarexCardsHandler(WeaponsHandoutControl source, EventArgs args);
 
     public ObservableCollection<SytarexModel> FilteredSytarexCards { get; set; }
     public string SelectedMembernummer { get; set; }

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.Database.Models;
@@ -11,6 +12,11 @@ public partial class WeaponsHandoutControl : ContentView
     public WeaponsHandoutControl()
     {
         InitializeComponent();
+        _Log = App.Logger.CreateLogger<WeaponsHandoutControl>();
+        _TriggerFocusBarcode = new TriggerOnDelayCompleted();
+        _TriggerClearBarcodeField = new TriggerOnDelayCompleted();
+        _cts_alert_messages = new CancellationTokenSource();
+        RegisterEventHandlers();
     }
 
     /// <summary>
@@ -25,11 +31,11 @@ public partial class WeaponsHandoutControl : ContentView
         {
             return;
         }
-        var weapon = await BarcodeHelper.GetWeapon(e.NewTextValue);
+        var weapon = await BarcodeHelper.GetWeaponFromBarcode(e.NewTextValue);
 
         if (weapon == null)
         {
-            await Shell.Current.DisplayAlertAsync("Fout", "De ingescande streepjescode is niet gevonden in het systeem.", "OK");
+            await App.Page.DisplayAlertAsync("Fout", "De ingescande streepjescode is niet gevonden in het systeem.", "OK");
             FocusBarcode();
             return;
         }

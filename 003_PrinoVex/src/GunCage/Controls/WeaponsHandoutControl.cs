@@ -2,12 +2,12 @@ using PrinoVex.Database.Models;
 using PrinoVex.Models;
 
 using Microsoft.Maui.Graphics;
+using Microsoft.Extensions.Logging;
+using PrinoVex.Helpers;
+using System.ComponentModel;
+using PrinoVex.Database;
 
-using static PrinoVex.Common.Enums;
-using static PrinoVex.Common.Extensions;
 
-using static PrinoVex.Pages.Sales;
-using PrinoVex.Utils;
 using Syncfusion.XlsIO.Implementation.Shapes;
 using Syncfusion.Maui.Buttons;
 
@@ -29,7 +29,7 @@ public partial class WeaponsHandoutControl : ContentView
 
 		try
 		{
-			Weapons weapons = await App.Engine.Database.GetWeaponByRowGuid(this.GunCageShoppingBasket.WeaponRowGuid);
+			Weapons weapons = await App.Engine.Database.GetWeaponByGuid(this.GunCageShoppingBasket.WeaponRowGuid);
 
 			// Only a record whose RowGuid matches the basket's weapon is shown.
 			if (weapons.RowGuid == this.GunCageShoppingBasket.WeaponRowGuid)
@@ -40,7 +40,7 @@ public partial class WeaponsHandoutControl : ContentView
 		}
 		catch (Exception ex)
 		{
-			App.Log?.Error("Functions[CheckIfLicenceOwnerExists]:", ex);
+			_Log.LogError(ex, "Functions[CheckIfLicenceOwnerExists]:");
 		}
 
 		return result;
@@ -56,7 +56,7 @@ public partial class WeaponsHandoutControl : ContentView
 
 		try
 		{
-			Weapons weapons = await History.WeaponsModel.Convert(this.SelectedWeapon);
+			Weapons weapons = await App.Engine.Database.GetWeaponByGuid(this.SelectedWeapon.RowGuid);
 
 			if (weapons.RowGuid == this.GunCageShoppingBasket.WeaponRowGuid)
 			{
@@ -64,7 +64,7 @@ public partial class WeaponsHandoutControl : ContentView
 
 				// The weapon is changed only after the history row is created, because the history
 				// RowGuid is stored on the weapon.
-				if (history.Status == SaveWeaponHandoutHistoryResponse.eSaveStatus.created)
+				if (history.Status == SaveWeaponHandoutHistoryResponse.eSaveStatus.new_registration)
 				{
 					weapons.Available = false;
 					weapons.MemberRowGuid = this.GunCageShoppingBasket.MemberRowGuid;
@@ -90,7 +90,7 @@ public partial class WeaponsHandoutControl : ContentView
 		}
 		catch (Exception ex)
 		{
-			App.Log?.Error("Functions[ChangeStatusWeapon]:", ex);
+			_Log.LogError(ex, "Functions[ChangeStatusWeapon]:");
 		}
 
 		return result;
@@ -98,17 +98,166 @@ public partial class WeaponsHandoutControl : ContentView
 
 	private async Task<SaveWeaponHandoutHistoryResponse> SaveHandoutHistory()
 	{
-		SaveWeaponHandoutHistoryResponse result = new SaveWeaponHandoutHistoryResponse(SaveWeaponHandoutHistoryResponse.eSaveStatus.created);
+		SaveWeaponHandoutHistoryResponse result = new SaveWeaponHandoutHistoryResponse(SaveWeaponHandoutHistoryResponse.eSaveStatus.new_registration);
 
 		try
 		{
-			result = await App.Engine.Database.SaveWeaponHandoutHistory(this.GunCageShoppingBasket.Convert(), false);
+			result = await App.Engine.Database.SaveWeaponsHandoutHistory(this.GunCageShoppingBasket.Convert(), false);
 		}
 		catch (Exception ex)
 		{
-			App.Log?.Error("Functions[SaveHandoutHistory]:", ex);
+			_Log.LogError(ex, "Functions[SaveHandoutHistory]:");
 		}
 
 		return result;
 	}
+
+	#region Hand-out flow
+
+	/// <summary>
+	/// A typed number or a scanned barcode in the search field selects the weapon.
+	/// </summary>
+	private static void WeaponNumberChanged(BindableObject bindable, object oldValue, object newValue)
+	{
+		if (bindable is WeaponsHandoutControl control && !string.IsNullOrWhiteSpace(control.WeaponNumber))
+			control.ListWeaponWithNumber(control.WeaponNumber);
+	}
+
+	private async void ListWeaponWithNumber(string weaponNumber)
+	{
+		if (int.TryParse(weaponNumber, out _))
+		{
+			SearchWeaponByNumber(weaponNumber);
+			return;
+		}
+
+		Weapons weapon = await BarcodeHelper.GetWeaponFromBarcode(weaponNumber.Trim().ToUpper());
+		if (weapon != null && weapon.RowGuid != Guid.Empty)
+		{
+			await SelectWeapon(weapon.RowGuid);
+			_TriggerClearBarcodeField.SetDelay(1);
+		}
+	}
+
+	private static void GunCageShoppingBasketPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+	{
+		if (bindable is WeaponsHandoutControl control && newValue is GunCageShoppingBasketModel basket)
+			control.WeaponSelection.GunCageShoppingBasket = basket;
+	}
+
+	private static void MenuControlPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+	{
+		if (bindable is WeaponsHandoutControl control && control.IsVisible)
+			control.FocusBarcode(250);
+	}
+
+	private async Task SelectWeapon(Guid weaponRowGuid)
+	{
+		this.SelectedWeapon = await WeaponsModel.Convert(await App.Engine.Database.GetWeaponByGuid(weaponRowGuid));
+		this.GunCageShoppingBasket.WeaponRowGuid = this.SelectedWeapon.RowGuid;
+	}
+
+	private async void WeaponSelection_OnWeaponSelected(WeaponSelectionControl source, WeaponSelectionEventArgs args)
+		=> await SelectWeapon(args.WeaponDocumentGuid);
+
+	private void WeaponTypeSelectionCtrl_OnControlPropertyChanged(WeaponTypeSelectionControl source, WeaponTypeSelectionEventArgs args)
+	{
+		Clear();
+		this.GunCageShoppingBasket.CaliberRowGuid = Guid.Empty;
+		this.GunCageShoppingBasket.WeaponTypesRowGuid = args.WeaponTypesRowGuid;
+	}
+
+	private void CaliberTypeSelectionCtrl_CaliberTypeSelectionChanged(CaliberTypeSelectionControl source, CaliberTypeSelectionEventArgs args)
+	{
+		this.GunCageShoppingBasket.CaliberTypesRowGuid = args.CaliberTypesRowGuid;
+		this.WeaponSelection.Refresh = false;
+		this.WeaponSelection.Refresh = true;
+	}
+
+	/// <summary>
+	/// Hands the selected weapon to the member: the weapon is marked lent and the history saved.
+	/// </summary>
+	private async void ButtonHandoutWeapon_Clicked(object sender, EventArgs e)
+	{
+		if (!this.SelectedWeapon.Available)
+		{
+			await App.Page.DisplayAlertAsync("Wapen uitgeleend", "Dit wapen is al uitgeleend en kan pas weer worden uitgegeven als het is ingeleverd.", "Okay");
+			return;
+		}
+
+		if (await ChangeStatusWeapon())
+			this.OnNext?.Invoke(this, EventArgs.Empty);
+	}
+
+	private void ButtonNext_Clicked(object sender, EventArgs e) => this.OnNext?.Invoke(this, EventArgs.Empty);
+
+	private void ButtonNextKaarten_Clicked(object sender, EventArgs e) => this.MenuCtrl?.HandoutTargets();
+
+	private void ButtonSytarexCards_Clicked(object sender, EventArgs e) => this.OnShowSytarexCards?.Invoke(this, EventArgs.Empty);
+
+	/// <summary>
+	/// The hand-out is complete when no weapon waits to be handed out.
+	/// </summary>
+	public bool IsHandoutCompleted() => this.SelectedWeapon.RowGuid == Guid.Empty || !this.SelectedWeapon.Available;
+
+	public void Clear()
+	{
+		this.WeaponSelectionIsVisible = true;
+		this.ButtonHandoutWeaponIsVisible = false;
+		this.AvailableWeapons.Clear();
+		this.WeaponNumber = string.Empty;
+		this.SelectedWeaponIndex = -1;
+		this.SelectedWeapon = new WeaponsModel();
+	}
+
+	public async Task Load()
+	{
+		this.AvailableWeapons.Clear();
+		foreach (Weapons weapon in (await App.Engine.Database.GetAvailableWeapons()).OrderBy(w => w.WeaponClubNumber))
+			this.AvailableWeapons.Add(await WeaponsModel.Convert(weapon));
+		this.WeaponSelection.Refresh = false;
+		this.WeaponSelection.Refresh = true;
+	}
+
+	public string WeaponNumber
+	{
+		get => (string)GetValue(WeaponNumberProperty);
+		set => SetValue(WeaponNumberProperty, value);
+	}
+
+	public int SelectedWeaponIndex
+	{
+		get => (int)GetValue(SelectedWeaponIndexProperty);
+		set => SetValue(SelectedWeaponIndexProperty, value);
+	}
+
+	private void Database_OnWeaponsChanged(object? sender, Weapons weapon)
+		=> MainThread.BeginInvokeOnMainThread(async () => await Load());
+
+	private void Engine_OnDatabaseShutdown(DatabaseEngine source, EventArgs args) => UnregisterEventHandlers(source);
+
+	private void UnregisterEventHandlers(DatabaseEngine database)
+	{
+		database.OnWeaponsChanged -= this.Database_OnWeaponsChanged;
+		database.OnDatabaseShutdown -= this.Engine_OnDatabaseShutdown;
+		_TriggerFocusBarcode.OnDelayCompleted -= this.TriggerOnDelayCompleted_OnDelayCompleted;
+		_TriggerClearBarcodeField.OnDelayCompleted -= this.TriggerClearBarcodeField_OnDelayCompleted;
+	}
+
+	private void TriggerOnDelayCompleted_OnDelayCompleted()
+		=> MainThread.BeginInvokeOnMainThread(() => this.EntrySearchProduct.Focus());
+
+	private void TriggerClearBarcodeField_OnDelayCompleted()
+		=> MainThread.BeginInvokeOnMainThread(() => this.EntrySearchProduct.Text = string.Empty);
+
+	/// <summary>
+	/// The barcode field takes the focus back while the control is shown.
+	/// </summary>
+	private void Widget_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+	{
+		if (e.PropertyName == nameof(IsFocused) && !this.EntrySearchProduct.IsFocused && this.IsVisible)
+			FocusBarcode(250);
+	}
+
+	#endregion
 }

@@ -14,6 +14,9 @@ public partial class WeaponsHandoutControl : global::Microsoft.Maui.Controls.Con
 	private global::System.Threading.CancellationTokenSource _cts_alert_messages;
 	private uint _BarcodeTimeOutCounter;
 
+	public delegate void NextHandler(WeaponsHandoutControl source, EventArgs args);
+	public delegate void ShowSytarexCardsHandler(WeaponsHandoutControl source, EventArgs args);
+
 	public event NextHandler OnNext;
 	public event ShowSytarexCardsHandler OnShowSytarexCards;
 
@@ -109,7 +112,7 @@ public partial class WeaponsHandoutControl : global::Microsoft.Maui.Controls.Con
 	/// Each call sets a new delay on the shared trigger; the focus then happens when that delay
 	/// completes, in TriggerOnDelayCompleted_OnDelayCompleted.
 	/// </summary>
-	void FocusBarcode(int delay)
+	public void FocusBarcode(int delay = 250)
 	{
 		// The check skips building the log entry when Information level is disabled.
 		if (_Log.IsEnabled(LogLevel.Information))

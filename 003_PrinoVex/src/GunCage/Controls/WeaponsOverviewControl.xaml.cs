@@ -5,7 +5,6 @@ using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
-using PrinoVex.Pages;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.ListView;
 
@@ -55,7 +54,7 @@ public partial class WeaponsOverviewControl : ContentView
     {
         try
         {
-            _Log = App.GetLogger<WeaponsOverviewControl>();
+            _Log = App.Logger.CreateLogger<WeaponsOverviewControl>();
             InitializeComponent();
             _SempaphoreSlim_Update = new(1);
 
@@ -73,10 +72,10 @@ public partial class WeaponsOverviewControl : ContentView
             var asyncCaller = parameters is { Length: 4 }
                 ? string.Concat(" AsyncCaller: ", parameters[2].DefaultValue, " LineNumber: ", parameters[3].DefaultValue)
                 : null;
-            App.NewRelicApp.RecordObjectException(e,
+            _Log?.LogError(e, "{Details}",
                 new
                 {
-                    e.Message, frame?.GetMethod()?.Name, CallerFilePath = App.GetFileName(frame?.GetFileName() ?? "-"),
+                    e.Message, frame?.GetMethod()?.Name, CallerFilePath = System.IO.Path.GetFileName(frame?.GetFileName() ?? "-"),
                     Line = frame?.GetFileLineNumber(), asyncCaller
                 });
         }
@@ -103,7 +102,7 @@ public partial class WeaponsOverviewControl : ContentView
             }
 
             var data = await App.Engine.Database.GetMemberDataByMemberGuid(weapon.MemberRowGuid);
-            var result = await MemberData.Convert(data);
+            var result = await MemberData.Create(data);
             MemberData = result;
             MemberOverviewCtrl.IsVisible = true;
             // The holder is shown for three seconds only, then hidden again.
@@ -127,7 +126,7 @@ public partial class WeaponsOverviewControl : ContentView
         // Same ordering as the re-sort in Update: false sorts before true, so unavailable weapons
         // are listed first, then ascending club number.
         list = list.OrderBy(a => a.Available).ThenBy(b => b.WeaponClubNumber).ToList();
-        await MainThread.InvokeOnMainThreadAsync(() => ObservableCollectionHelper.AddRange(WeaponsList, list));
+        await MainThread.InvokeOnMainThreadAsync(() => list.ForEach(WeaponsList.Add));
     }
 
     private async Task LockUpdate()
@@ -144,7 +143,7 @@ public partial class WeaponsOverviewControl : ContentView
     /// async void because it is an event handler; the lock is released in finally even when Update
     /// throws.
     /// </summary>
-    private async void Database_OnWeaponsChanged(PrinoVex.Database.Models.Weapons weapon)
+    private async void Database_OnWeaponsChanged(object? sender, PrinoVex.Database.Models.Weapons weapon)
     {
         await LockUpdate();
         try
@@ -161,7 +160,7 @@ public partial class WeaponsOverviewControl : ContentView
     /// Detaches from the engine that is shutting down, not from whatever App.Engine refers to
     /// later.
     /// </summary>
-    private void Engine_OnDatabaseShutdown(DatabaseEngine s) => UnregisterEventHandlers(s);
+    private void Engine_OnDatabaseShutdown(DatabaseEngine s, EventArgs args) => UnregisterEventHandlers(s);
 
     private async Task Update(PrinoVex.Database.Models.Weapons w)
     {

@@ -1,5 +1,4 @@
 using System;
-using PrinoVex.ManagementData.Models;
 using PrinoVex.Models;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -3,7 +3,6 @@ using PrinoVex.Models;
 using System.Security.Cryptography;
 using Microsoft.Maui.Graphics;
 using Syncfusion.Maui.ListView;
-using PrinoVex.Data;
 
 namespace PrinoVex.GunCage.PageViewModels;
 
@@ -74,7 +73,14 @@ internal partial class CashManagementPageViewModel : ObservableObject
     /// <summary>
     /// If MemberData.Clear throws, none of the visibility or amount resets below take place.
     /// </summary>
-    private async Task ResetSessionAsync()
+    public CashManagementPageViewModel()
+    {
+        MemberData = new MemberData();
+        RegisterMemberCtrlIsVisible = true;
+        StatusMessageColor = Colors.White;
+    }
+
+    internal async Task ResetSessionAsync()
     {
         await MemberData.Clear();
 

@@ -1,13 +1,9 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using PrinoVex.GunCage.Management;
-using PrinoVex.GunCage.PageModels;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.Services;
 using Microsoft.Maui.ApplicationModel;
-using PrinoVex.Data.Models;
-using PrinoVex.Data.Repositories;
 
 namespace PrinoVex.GunCage.PageViewModels
 {

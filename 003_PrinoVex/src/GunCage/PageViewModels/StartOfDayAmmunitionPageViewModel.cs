@@ -1,16 +1,11 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using PrinoVex.Dialogs;
-using PrinoVex.GunCage.PageModels;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.Services;
 using Syncfusion.Maui.Inputs;
 using System.Collections.ObjectModel;
 using Syncfusion.Maui.PdfViewer;
-using PrinoVex.Data.Models;
-using PrinoVex.Data.Repositories;
-using PrinoVex.Services.Database.DbModels;
 
 namespace PrinoVex.GunCage.PageViewModels
 {
@@ -28,6 +23,15 @@ namespace PrinoVex.GunCage.PageViewModels
         private List<AmmunitionModel> _Backup { get; set; }
 
         private GunCageShoppingBasketModel _shoppingBasket { get; set; }
+
+        /// <summary>
+        /// The ammunition types being counted.
+        /// </summary>
+        [ObservableProperty]
+        private ObservableCollection<AmmunitionModel> ammunitionList = new();
+
+        public event Action? LoadingStarted;
+        public event Action? LoadingDone;
         
     }
 

@@ -1,9 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using PrinoVex.Data.Models;
-using PrinoVex.Data.Repositories;
-using PrinoVex.Dialogs;
-using PrinoVex.GunCage.PageModels;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.Services;

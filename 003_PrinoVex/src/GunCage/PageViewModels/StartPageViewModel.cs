@@ -71,6 +71,22 @@ internal partial class StartPageViewModel : ObservableObject
 
 	private CancellationTokenSource? _cts;
 
+	public StartPageViewModel()
+	{
+		MemberData = new MemberData();
+		PopupMemberData = new MemberData();
+		PopupAttendanceData = new Attendance();
+		GunCageShoppingBasket = new GunCageShoppingBasketModel();
+		StatusMessageColor = Colors.White;
+		RegisterMemberCtrlIsVisible = true;
+		SalesDateText = DateTime.Now.ToString("dd-MM-yyyy");
+	}
+
+	/// <summary>
+	/// Tells the second display that no member is loaded any more.
+	/// </summary>
+	private void SendClearMemberData() => App.Engine.MessageQueue.UpdateGunCageDisplayMemberData(Guid.Empty);
+
 	/// <summary>
 	/// isAborted is passed only to the basket clear. Every panel switch below runs regardless of
 	/// it.
@@ -85,9 +101,27 @@ internal partial class StartPageViewModel : ObservableObject
 		RegisterMemberCtrlIsVisible = true;
 		MemberOverviewCtrlIsVisible = false;
 		TopUpBalanceCtrlIsVisible = false;
-		await GunCageShoppingBasket.Clear(isAborted);
+		await GunCageShoppingBasket.ClearShoppingBasket(isAborted);
 		SalesReceiptCtrlIsVisible = false;
 		SalesDateText = DateTime.Now.ToString("dd-MM-yyyy");
+	}
+
+	/// <summary>
+	/// Hides every panel of the start page; the member and the basket stay.
+	/// </summary>
+	public Task Clear(bool isAborted)
+	{
+		RegisterMemberCtrlIsVisible = false;
+		MemberOverviewCtrlIsVisible = false;
+		WeaponsHandoutCtrlIsVisible = false;
+		MunitionHandoutCtrlIsVisible = false;
+		TargetsHandoutCtrlIsVisible = false;
+		CheckoutCtrlIsVisible = false;
+		WeaponHandInCtrlIsVisible = false;
+		TopUpBalanceCtrlIsVisible = false;
+		SalesReceiptCtrlIsVisible = false;
+		QuickLinkCheckoutCtrlIsVisible = false;
+		return Task.CompletedTask;
 	}
 
 	public async Task MemberDataClear()
@@ -101,14 +135,14 @@ internal partial class StartPageViewModel : ObservableObject
 	{
 		// Cancels any pending delayed display so the second display gets only this immediate
 		// update and not a later duplicate.
-		_cts.Cancel();
+		_cts?.Cancel();
 		await MemberData.Update(shooterDataModel);
-		App.Engine.MessageQueue.GunCageDisplayMemberData(MemberData.RowGuid);
+		App.Engine.MessageQueue.UpdateGunCageDisplayMemberData(MemberData.RowGuid);
 	}
 
 	public void ScheduleMemberDataDisplay()
 	{
-		_cts.Cancel();
+		_cts?.Cancel();
 		// Each schedule gets a fresh source, so cancelling it never affects a delay started
 		// earlier. That earlier delay was already cancelled above.
 		_cts = new CancellationTokenSource();
@@ -121,7 +155,7 @@ internal partial class StartPageViewModel : ObservableObject
 			await Task.Delay(5000, _cts.Token);
 			// MemberData is read when the delay ends, so the second display shows whatever member
 			// is loaded then.
-			App.Engine.MessageQueue.GunCageDisplayMemberData(MemberData.RowGuid);
+			App.Engine.MessageQueue.UpdateGunCageDisplayMemberData(MemberData.RowGuid);
 		});
 	}
 }

@@ -35,17 +35,18 @@ internal partial class StartPageViewModel : ObservableObject
     private string? _salesDateText;
 
     [ObservableProperty]
-    private MolliePaymentUpdate _molliePaymentUpdate;
+    private MolliePaymentUpdate _molliePaymentUpdate = new();
 
-    public ObservableCollection<ReceiptItem> ReceiptItemList { get; set; }
+    public ObservableCollection<ReceiptItem> ReceiptItemList { get; set; } = new();
 
-    private async Task LoadMemberDataAsync(Guid rowGuid)
+    public async Task LoadMemberDataAsync(Guid rowGuid)
     {
         var result = await App.Engine.Database.GetShooterDataByRowGuid(rowGuid);
-        MemberData = await MemberData.Convert(result);
+        MemberData = await MemberData.Create(result);
+        MemberOverviewCtrlIsVisible = rowGuid != Guid.Empty;
     }
 
-    private async Task LoadReceiptItemsAsync(List<ReceiptItem> receiptItems)
+    public async Task LoadReceiptItemsAsync(List<ReceiptItem> receiptItems)
     {
         // Clearing first makes each load replace the shown receipt instead of appending to it.
         ReceiptItemList.Clear();
@@ -56,17 +57,18 @@ internal partial class StartPageViewModel : ObservableObject
             item.LabelFontSize = 24d;
             ReceiptItemList.Add(item);
         }
+        SalesReceiptCtrlIsVisible = ReceiptItemList.Count > 0;
 
         return;
     }
 
-    private async Task LoadWeaponAsync(Guid rowGuid)
+    public async Task LoadWeaponAsync(Guid rowGuid)
     {
         var result = await App.Engine.Database.GetWeaponByGuid(rowGuid);
         SelectedWeapon = await WeaponsModel.Convert(result);
     }
 
-    private async Task UpdatePaymentAsync(
+    public async Task UpdatePaymentAsync(
         MolliePaymentUpdate molliePaymentUpdate)
     {
         // Payment updates can arrive off the UI thread; the bound MolliePaymentUpdate and the
@@ -76,7 +78,7 @@ internal partial class StartPageViewModel : ObservableObject
         {
             // The existing bound instance is updated in place rather than replaced, so bindings to
             // MolliePaymentUpdate keep pointing at the same object.
-            MolliePaymentUpdate.Update(molliePaymentUpdate);
+            MolliePaymentUpdate = molliePaymentUpdate;
             if (molliePaymentUpdate.Terminated)
             {
                 OnTerminated?.Invoke(this, EventArgs.Empty);
