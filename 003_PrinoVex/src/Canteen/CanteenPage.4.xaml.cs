@@ -1,12 +1,9 @@
-using PrinoVex.Attendances.Models;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Canteen.PageViewModels;
-using PrinoVex.Canteen.ViewModels;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Interfaces;
 using PrinoVex.Models;
-using PrinoVex.Users;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using System;

@@ -1,6 +1,4 @@
-using PrinoVex.Canteen.Components.CheckOut;
 using PrinoVex.Canteen.Models;
-using PrinoVex.Canteen.Services;
 using PrinoVex.Interfaces;
 using PrinoVex.Services;
 using Microsoft.Extensions.Logging;

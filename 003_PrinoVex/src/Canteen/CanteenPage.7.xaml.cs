@@ -1,19 +1,14 @@
 using Microsoft.Maui.ApplicationModel;
 using PrinoVex.Canteen.Controls;
 using PrinoVex.Canteen.Models;
-using PrinoVex.Canteen.ViewModels;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.Dispatching;
 using PrinoVex.Interfaces;
-using PrinoVex.Canteen.Commons;
 using PrinoVex.Services;
 using Syncfusion.Maui.Inputs;
-using PrinoVex.Services.Scanning;
 using System.Timers;
-using PrinoVex.Databases.DataModels;
 using NewRelic.MAUI.Plugin;
 using CommunityToolkit.Mvvm.Input;
-using NewRelic.Universal.Agent.SDK;
 
 namespace PrinoVex.Canteen;
 

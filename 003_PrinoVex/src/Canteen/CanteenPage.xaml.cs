@@ -4,7 +4,6 @@ using PrinoVex.Interfaces;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Canteen.PageViewModels;
 
-using static PrinoVex.Types.ESettingsType;
 using PrinoVex.Core;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
@@ -12,10 +11,8 @@ using PrinoVex.Database.Models;
 using PrinoVex.Models;
 using PrinoVex.Canteen.Controls;
 using PrinoVex.Controls;
-using PrinoVex.Types;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Extensions.Logging;
-using PrinoVex.Logging;
 
 namespace PrinoVex.Canteen;
 

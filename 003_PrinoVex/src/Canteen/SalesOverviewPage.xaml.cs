@@ -3,7 +3,6 @@ using PrinoVex;
 using PrinoVex.Database.Models;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.GunCage.PageViewModels;
-using Microsoft.UI.Xaml;
 using Syncfusion.Maui.Popup;
 using Microsoft.Maui.Controls.Shapes;
 using Syncfusion.Maui.PdfViewer;

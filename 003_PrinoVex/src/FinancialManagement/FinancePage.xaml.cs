@@ -21,10 +21,10 @@ public partial class FinancePage : ContentPage
 
         // The view model must be assigned before the menu handler is attached, since the handler
         // writes to it.
-        _PageViewModel = GetPageModel<FinancePageViewModel>();
+        _PageViewModel = new FinancePageViewModel();
         BindingContext = _PageViewModel;
 
-        MenuCtrl.IndexChanged += MenuIndexChanged;
+        MenuCtrl.OnMenuClicked += MenuIndexChanged;
     }
 
     private void MenuIndexChanged(object? sender, EnumFinanceMenuItems e)
@@ -58,7 +58,7 @@ public partial class FinancePage : ContentPage
 
     private async Task ExportToCsv()
     {
-        var Data = await App.Engine.Database.GeSalesDataHistoryUnFiltered(new DeltaSyncServer());
+        var Data = await App.Engine.Database.GetSalesDataHistory();
         var Filename = "year_end_report.csv";
         string Location = Path.Combine(Engine.GetXlsPath, Filename);
 

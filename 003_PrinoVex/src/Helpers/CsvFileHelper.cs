@@ -5,7 +5,7 @@ using static System.Net.Mime.MediaTypeNames;
 
 namespace PrinoVex.Helpers;
 
-internal class CsvFileHelper
+internal partial class CsvFileHelper
 {
     private static void CreateHeader<T>(List<T> list, StreamWriter sw)
     {

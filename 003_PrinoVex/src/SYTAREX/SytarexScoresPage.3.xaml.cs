@@ -1,13 +1,7 @@
-using PrinoVex.BarCode;
-using PrinoVex.Camera;
 using PrinoVex.Database.Models;
 using PrinoVex.GunCage;
-using PrinoVex.GunRegistration.PopupPages;
-using PrinoVex.GunRegistration.PopupPages.AttachGunRegistration;
-using PrinoVex.GunRegistration.PopupPages.RegisterGun;
 using PrinoVex.SYTAREX.PageViewModels;
 using PrinoVex.Models;
-using PrinoVex.Popup;
 using Microsoft.Extensions.Logging.Abstractions;
 using Syncfusion.Maui.Inputs;
 using System.Security.Cryptography;

@@ -1,7 +1,4 @@
 using System.Net.Mail;
-using PrinoVex.Basis;
-using PrinoVex.DataBaseService;
-using PrinoVex.SYTAREX.Classes;
 using PrinoVex.SYTAREX.PageViewModels;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;

@@ -1,10 +1,5 @@
-using PrinoVex.Controlls;
-using PrinoVex.SYTAREX.Controlls;
-using PrinoVex.SYTAREX.Resources.Texts;
-using PrinoVex.SYTAREX.Views;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;
-using Microsoft.UI;
 using System;
 using System.Threading.Tasks;
 using PdfResult = PrinoVex.Models.PdfResult;

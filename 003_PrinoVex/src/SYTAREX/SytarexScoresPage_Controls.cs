@@ -1,7 +1,5 @@
 namespace PrinoVex.SYTAREX;
 
-using PrinoVex.Constants;
-using PrinoVex.Libraries;
 using PrinoVex.Models;
 using FluentFTP;
 using Microsoft.Extensions.Logging;
@@ -15,10 +13,6 @@ using System;
 using System.IO;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using _PageUtilities = PrinoVex.PublicCode.PageUtilities;
-using _ResourcesIndex = PrinoVex.Resources._Languages._ResourcesIndex;
-using _IConstants = PrinoVex.Constants._IConstants;
-using _AppSettings = PrinoVex.Resources._Languages.AppSettings;
 
 public partial class SytarexScoresPage
 {

@@ -1,7 +1,5 @@
-using PrinoVex.Control;
 using PrinoVex.Database.Models;
 using PrinoVex.SYTAREX.Models;
-using PrinoVex.Icons;
 using PrinoVex.Models;
 using PrinoVex.Settings.ViewModels;
 using Microsoft.Maui.Controls;

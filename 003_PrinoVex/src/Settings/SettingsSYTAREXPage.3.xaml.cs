@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
-using PrinoVex.Messages;
 using PrinoVex.Models;
 using PrinoVex.Settings.Controls;
 using PrinoVex.Settings.ViewModels;

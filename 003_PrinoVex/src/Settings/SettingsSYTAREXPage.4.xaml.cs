@@ -1,16 +1,12 @@
 using Microsoft.Extensions.Logging;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
-using PrinoVex.Export;
 using PrinoVex.Helpers;
-using PrinoVex.Members;
-using PrinoVex.Printer;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
-using PrinoVex.Members;
 using PrinoVex.ViewModels;
 using Syncfusion.Maui.ListView;
 using Syncfusion.Maui.ListView.Helpers;

@@ -1,9 +1,6 @@
-using PrinoVex.AutomatedEmail;
 using PrinoVex.Database.Models;
 using PrinoVex.Services;
-using PrinoVex.Utils;
 using System.Runtime.CompilerServices;
-using Windows.Media.AppBroadcasting;
 
 namespace PrinoVex.Settings;
 public partial class SettingsSYTAREXPage : ContentPage, IDisposable

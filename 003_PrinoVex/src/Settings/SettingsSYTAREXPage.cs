@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using PrinoVex.Models;
 using PrinoVex.Settings;
-using PrinoVex.Utility;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel;

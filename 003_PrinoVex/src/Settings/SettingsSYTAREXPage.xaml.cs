@@ -5,7 +5,6 @@ using PrinoVex.SYTAREX.Models;
 using PrinoVex.Models;
 using PrinoVex.Services;
 using PrinoVex.Settings.ViewModels;
-using PrinoVex.Views.Modals;
 using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Settings;

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.Messaging;
 using PrinoVex.Controls;
-using PrinoVex.Messages;
 using PrinoVex.Models;
 using PrinoVex.TrainingRegister.Controls;
 using PrinoVex.TrainingRegisterViewModels;

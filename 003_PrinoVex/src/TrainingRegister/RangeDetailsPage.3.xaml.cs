@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using PrinoVex.Common.Classes;
 using PrinoVex.Database;
 using PrinoVex.Models;
 using PrinoVex.TrainingRegister.Controls;

@@ -1,8 +1,6 @@
 using System.Text.Json;
-using PrinoVex.Dialogs;
 using PrinoVex.Models;
 using PrinoVex.Services;
-using static PrinoVex.Models.ClientServerModel;
 
 namespace PrinoVex.TrainingRegister;
 public partial class RangeDetailsPage : ContentPage

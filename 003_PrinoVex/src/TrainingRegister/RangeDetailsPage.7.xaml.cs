@@ -3,8 +3,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
-using PrinoVex.Shared.Classes;
-using PrinoVex.Shared.Extensions;
 using Microsoft.Maui.Graphics;
 namespace PrinoVex.TrainingRegister;
 

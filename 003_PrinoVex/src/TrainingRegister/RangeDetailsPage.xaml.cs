@@ -1,9 +1,6 @@
 using Azure;
-using PrinoVex.Collections;
-using PrinoVex.Container;
 using PrinoVex.Controls;
 using PrinoVex.Models;
-using PrinoVex.Repositories;
 using PrinoVex.TrainingRegister.Controls;
 using PrinoVex.TrainingRegisterViewModels;
 using Microsoft.Extensions.Logging;

@@ -1,11 +1,7 @@
-using PrinoVex.CageRegistrationService;
-using PrinoVex.Containers;
-using PrinoVex.DatabaseService;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
-using PrinoVex.Net8;
-using PrinoVex.WeaponsManagement.Controls;
 using PrinoVex.WeaponsManagement.Models;
+using PrinoVex.WeaponsManagement.Controls;
 using PrinoVex.WeaponsManagementViewModels;
 using Syncfusion.Maui.Popup;
 
@@ -13,4 +9,9 @@ namespace PrinoVex.WeaponsManagement;
 
 public partial class WeaponsManagementPage : ContentPage
 {
+    public WeaponsManagementPage()
+    {
+        InitializeComponent();
+        BindingContext = new WeaponsManagementPageViewModel();
+    }
 }

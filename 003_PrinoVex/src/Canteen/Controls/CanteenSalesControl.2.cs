@@ -5,10 +5,7 @@ using Newtonsoft.Json;
 using PrinoVex.Canteen.Args;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Database.Models;
-using PrinoVex.Global;
-using PrinoVex.Global.Interfaces;
 using PrinoVex.CustomControls;
-using PrinoVex.Chart;
 
 namespace PrinoVex.Canteen.Controls;
 

@@ -5,7 +5,6 @@ using Syncfusion.Maui.ListView;
 using Syncfusion.Maui.TabView;
 using System.Collections.ObjectModel;
 using Syncfusion.Maui.Inputs;
-using static PrinoVex.Canteen.Models.CanteenProduct;
 
 namespace PrinoVex.Canteen.Controls;
 

@@ -1,10 +1,7 @@
 #nullable disable
-using PrinoVex.Buttons.Extensions;
 using PrinoVex.Canteen.Args;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Services;
-using PrinoVex.Globals;
 using PrinoVex.Models;
 using Microsoft.Maui.Controls;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using PrinoVex.Canteen.Data.Models;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Controls;
 using PrinoVex.Models;

@@ -6,7 +6,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using PrinoVex.Canteen.Models;
-using PrinoVex.Datasources;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using Microsoft.Maui.Controls;

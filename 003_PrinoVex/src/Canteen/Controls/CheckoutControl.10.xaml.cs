@@ -1,11 +1,5 @@
-using PrinoVex.Canteen.Vouchers;
-using PrinoVex.Dialogs;
-using PrinoVex.Interface;
-using PrinoVex.Managers;
-using PrinoVex.Mollie;
 using PrinoVex.Models;
 using PrinoVex.Pages;
-using PrinoVex.Printer;
 using PrinoVex.Send;
 
 namespace PrinoVex.Canteen.Controls;

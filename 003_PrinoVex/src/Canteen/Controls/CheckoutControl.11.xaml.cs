@@ -9,7 +9,6 @@ using PrinoVex.Models;
 using Syncfusion.Maui.Popup;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Send;
-using PrinoVex.Public;
 
 namespace PrinoVex.Canteen.Controls
 {

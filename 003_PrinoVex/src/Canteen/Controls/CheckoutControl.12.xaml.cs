@@ -1,10 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
-using PrinoVex.Canteen.Messages;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
-using PrinoVex.Resources.Languages;
-using PrinoVex.Services.Payment;
-using PrinoVex.Services.Printing;
 using Microsoft.Extensions.Logging;
 using Mollie.Api.Client;
 using System;

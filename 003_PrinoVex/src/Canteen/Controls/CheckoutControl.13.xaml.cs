@@ -1,25 +1,8 @@
-using PrinoVex.Email.Views;
-using PrinoVex.GunCage.AppMessageForSender;
 using PrinoVex.GunCage.Controls;
-using PrinoVex.GunCage.Converters;
-using PrinoVex.GunCage.Fonts;
-using PrinoVex.GunCage.GunCageCasualSpeak;
 using PrinoVex.GunCage.Models;
-using PrinoVex.GunCage.Services;
-using PrinoVex.GunCage.ViewModels;
-using PapierExtension.DbRelated.Attributes;
 using System.Net.Security;
-using PrinoVex.Select;
-using PrinoVex.Canteen.Views;
 using System.Drawing;
-using Syncfusion.Maui.Toolkit.Popup;
-using Windows.ApplicationModel.Contacts;
-using Anywhere.Canteen.Models;
 using CommunityToolkit.Maui.Core;
-using Syncfusion.Maui.Toolkit.Internals;
-using PrinoVex.CommonObjects;
-using SubCore.DictionaryRelated.View;
-using Syncfusion.Maui.Toolkit.Calendar;
 
 namespace PrinoVex.Canteen.Controls;
 

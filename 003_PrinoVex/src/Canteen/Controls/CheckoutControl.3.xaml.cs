@@ -1,4 +1,3 @@
-using PrinoVex.Canteen.Checkout;
 using PrinoVex.ControlsMobile;
 using PrinoVex.Converters;
 using PrinoVex.Helpers;

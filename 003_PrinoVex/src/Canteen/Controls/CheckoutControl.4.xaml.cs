@@ -1,14 +1,11 @@
 using PrinoVex.PaymentProcessor;
-using PrinoVex.Quatezo;
 using Plugin.Maui.Biometric;
-using PrinoVex.EntraID;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using PrinoVex.Canteen.Models;
 using System.Collections.ObjectModel;
 using PrinoVex.Models;
 using Microsoft.Maui.Controls.Xaml;
-using PrinoVex.Interfaces.EntraID;
 
 namespace PrinoVex.Canteen.Controls;
 

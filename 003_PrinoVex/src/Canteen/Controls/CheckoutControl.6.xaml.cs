@@ -4,14 +4,12 @@ using Microsoft.Maui.Graphics;
 using Plugin.Maui.Audio;
 using Syncfusion.Maui.PdfViewer;
 using Camera.MAUI;
-using PrinoVex.Constants;
 using PrinoVex.Controls;
 using PrinoVex.ControlsMobile;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
 using PrinoVex.PaymentProcessor;
 using PrinoVex.PaymentProcessor.Models;
-using PrinoVex.Printer;
 using static System.Net.WebRequestMethods;
 
 

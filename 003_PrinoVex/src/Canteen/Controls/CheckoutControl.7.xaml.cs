@@ -1,8 +1,6 @@
-using PrinoVex.Base;
 using Microsoft.Maui.Controls;
 using PrinoVex.Database.Models;
 using System.Diagnostics;
-using PrinoVex.Helper;
 using Syncfusion.Maui.Inputs;
 using PrinoVex.Models;
 using PrinoVex.Send;

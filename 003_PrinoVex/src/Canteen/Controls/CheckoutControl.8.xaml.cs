@@ -1,14 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using PrinoVex.Canteen.Pages;
-using PrinoVex.ComponentModels;
 using PrinoVex.Database.Models;
 using PrinoVex.Enums;
-using PrinoVex.Exceptions;
-using PrinoVex.Extensions;
-using PrinoVex.Middleware;
 using PrinoVex.Models;
-using PrinoVex.Select.Controls;
-using PrinoVex.Select.Pages;
 using Microsoft.Maui.Graphics.Text;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics;
-using PrinoVex.Communication.Enums;
 using PrinoVex.Database.Models;
-using PrinoVex.Extensions;
 using PrinoVex.Models;
-using PrinoVex.Printing;
 using PrinoVex.Send;
 using Microsoft.Extensions.Logging;
 

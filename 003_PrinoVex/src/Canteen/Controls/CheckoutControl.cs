@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
-using PrinoVex.Messages;
 using PrinoVex.Models;
 using PrinoVex.Printers;
 using PrinoVex.Send;

@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using LitePackageExtensions;
 
 namespace PrinoVex.Canteen.Models;
 

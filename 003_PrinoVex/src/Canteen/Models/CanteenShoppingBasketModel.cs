@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using PrinoVex.Database.Models;
-using PrinoVex.Globals;
 using PrinoVex.Models;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;

@@ -1,6 +1,5 @@
 using PrinoVex.Classes;
 using PrinoVex.Models;
-using PrinoVex.Security.Api;
 
 namespace PrinoVex.Canteen.Models;
 

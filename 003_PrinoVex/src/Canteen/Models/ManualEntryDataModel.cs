@@ -1,15 +1,5 @@
 using System.Collections.Concurrent;
 using PrinoVex.Canteen.Models;
-using PrinoVex.Canteen.Models.SerialPort;
-using PrinoVex.Canteen.Models.SerialPort.USBHid;
-using PrinoVex.Canteen.Services.Api.BackOffice;
-using PrinoVex.Canteen.Services.DynamsoftDWT;
-using PrinoVex.Canteen.Services.Printer;
-using PrinoVex.Canteen.Views;
-using PrinoVex.Canteen.Views.Staffcanteen;
-using PrinoVex.Canteen.Views.Staffcanteen.Administration;
-using PrinoVex.Canteen.Views.Staffcanteen.FormElementsControls;
-using PrinoVex.Canteen.Views.Staffcanteen.Helpers;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Syncfusion.Maui.Inputs;

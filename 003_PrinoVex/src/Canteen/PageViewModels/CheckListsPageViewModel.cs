@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Database.Models;
-using LitePackageExtensions;
 using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Canteen.PageViewModels;

@@ -1,7 +1,5 @@
 using PrinoVex.Canteen.Models;
 using PrinoVex.Classes;
-using PrinoVex.Security.Api;
-using PrinoVex.TrainingSessions.Models;
 
 namespace PrinoVex.FinancialManagement.Models;
 

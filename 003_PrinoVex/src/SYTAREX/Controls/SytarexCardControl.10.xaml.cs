@@ -1,12 +1,8 @@
 using Camera.MAUI;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
-using PrinoVex.SYTAREX.Enums;
 using PrinoVex.SYTAREX.Models;
-using PrinoVex.SYTAREX.Views.Popups;
-using PrinoVex.SYTAREX.Views.Penalties;
 using PrinoVex.CustomControls;
-using PrinoVex.WPD.Popups;
 using PrinoVex.Enums;
 using Microsoft.Maui.Controls.Shapes;
 

@@ -1,7 +1,6 @@
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
-using static PrinoVex.Database.SqliteFields;
 
 namespace PrinoVex.SYTAREX.Controls;
 

@@ -4,11 +4,8 @@ namespace PrinoVex.SYTAREX.Controls;
 
 using System;
 using System.Diagnostics;
-using PrinoVex.Database.Manager;
 using PrinoVex.Database.Models;
-using PrinoVex.SYTAREX.Dialogs;
 using PrinoVex.SYTAREX.Models;
-using PrinoVex.Logboek;
 using PrinoVex.Models;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Platform;

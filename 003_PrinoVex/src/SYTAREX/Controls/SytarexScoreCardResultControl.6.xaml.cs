@@ -2,7 +2,6 @@ using PrinoVex.Database.Models;
 using PrinoVex.SYTAREX.Models;
 using PrinoVex.Database;
 using Microsoft.Maui.Controls;
-using PrinoVex.Controls.Mobile;
 
 namespace PrinoVex.SYTAREX.Controls;
 

@@ -1,11 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using PrinoVex.Database.Models;
 using PrinoVex.SYTAREX.Models;
-using PrinoVex.Models.Messages;
-using PrinoVex.Models.Messaging;
-using PrinoVex.Services.Database;
-using SytarexDatabaseViewsModel = PrinoVex.Database.Models.views.SytarexDatabaseViews;
-using PrinoVex.Utillities;
 
 namespace PrinoVex.SYTAREX.Controls;
 

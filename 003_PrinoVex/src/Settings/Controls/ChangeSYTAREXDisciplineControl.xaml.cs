@@ -1,6 +1,5 @@
 namespace PrinoVex.Settings.Controls;
 
-using Core.Classes;
 using Microsoft.Maui.Controls;
 
 public partial class ChangeSYTAREXDisciplineControl : ContentView

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using PrinoVex.PublicFunctions;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Syncfusion.Maui.Buttons;

@@ -6,9 +6,6 @@ using Microsoft.Maui.Layouts;
 
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.VisualBasic;
-using Microsoft.UI.Xaml.Data;
-using Microsoft.UI.Xaml.Input;
-using Syncfusion.Maui.DataSource.Extensions;
 using static SQLite.SQLite3;
 using Color = Microsoft.Maui.Graphics.Color;
 using Command = Microsoft.Maui.Controls.Command;

@@ -1,5 +1,4 @@
 using PrinoVex.Database.Models;
-using PrinoVex.Maui.Controls;
 using System.Threading.Tasks;
 
 namespace PrinoVex.Settings.Controls;

@@ -2,8 +2,6 @@ using PrinoVex.Enums;
 using PrinoVex.GunCage;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
-using PrinoVex.Services.iMQS;
-using PrinoVex.TrainingRegister.Helpers;
 
 namespace PrinoVex.TrainingRegister.Controls;
 

@@ -7,7 +7,6 @@ using PrinoVex.Helpers;
 #if ANDROID
 using RIP_kalender.Platforms.Android.DataSourceAccess.Dao;
 #else
-using RIP_kalender.Platforms.Windows.DataSourceAccess.Dao;
 #endif
 
 using Syncfusion.Maui.PdfViewer;
