@@ -1,7 +1,5 @@
 using PrinoVex.Canteen.Models;
 using PrinoVex.Classes;
-using PrinoVex.Security.Api;
-using PrinoVex.TrainingSessions.Models;
 
 namespace PrinoVex.Models;
 
@@ -21,5 +19,16 @@ public enum EnumTrainingMenuItems
     cash_management,
     top_up_balance,
     ammo_management,
-    sytarex_scores
+    sytarex_scores,
+    add_ammo,
+    list_signed_in_members,
+    report_clear,
+    report_print,
+    dummy_for_property_changed_memberlogin_1,
+    dummy_for_property_changed_weapon_2,
+    dummy_for_property_changed_munition_3,
+    dummy_for_property_changed_targets_4,
+    dummy_for_property_changed_submit_5,
+    dummy_for_property_changed_topup_6,
+    dummy_for_property_changed_iccscores_7
 }

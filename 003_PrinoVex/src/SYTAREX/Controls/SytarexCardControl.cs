@@ -84,11 +84,11 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    private static Models.MemberData GetMemberDataValue(ref int branch, ref int state, ref int reserved, SytarexCardControl control)
+    private static PrinoVex.Models.MemberData GetMemberDataValue(ref int branch, ref int state, ref int reserved, SytarexCardControl control)
     {
-        Models.MemberData value;
+        PrinoVex.Models.MemberData value;
         {
-            value = (Models.MemberData)control.GetValue(MemberDataProperty);
+            value = (PrinoVex.Models.MemberData)control.GetValue(MemberDataProperty);
             state = 0;
             return value;
         }
@@ -220,7 +220,7 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    private static void SetGunCageShoppingBasketValue(ref int branch, ref int state, ref int reserved, SytarexCardControl control, Models.GunCageShoppingBasketModel value)
+    private static void SetGunCageShoppingBasketValue(ref int branch, ref int state, ref int reserved, SytarexCardControl control, PrinoVex.Models.GunCageShoppingBasketModel value)
     {
         {
             control.SetValue(GunCageShoppingBasketProperty, value);
@@ -232,7 +232,7 @@ public partial class SytarexCardControl : ContentView
     /// Keeps the member data in lhd directly, not through MemberDataProperty. Setting lhd therefore
     /// raises no property-changed notification and does not update any binding.
     /// </summary>
-    private static void StoreMemberData(ref int branch, ref int state, ref int reserved, SytarexCardControl control, Models.MemberData memberData)
+    private static void StoreMemberData(ref int branch, ref int state, ref int reserved, SytarexCardControl control, PrinoVex.Models.MemberData memberData)
     {
         control.lhd = memberData;
         state = 0;
@@ -256,7 +256,7 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    private static void SetMemberDataValue(ref int branch, ref int state, ref int reserved, SytarexCardControl control, Models.MemberData value)
+    private static void SetMemberDataValue(ref int branch, ref int state, ref int reserved, SytarexCardControl control, PrinoVex.Models.MemberData value)
     {
         control.SetValue(MemberDataProperty, value);
         state = 0;
@@ -685,9 +685,9 @@ public partial class SytarexCardControl : ContentView
     /// The basket is handed to the binding as it is stored. Changes made through that instance are
     /// shared with every other holder of it.
     /// </summary>
-    private static (Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) GetGunCageShoppingBasketBinding1(SytarexCardControl? control)
+    private static (PrinoVex.Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) GetGunCageShoppingBasketBinding1(SytarexCardControl? control)
     {
-        (Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) result;
+        (PrinoVex.Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) result;
         {
             if (control != null)
             {
@@ -702,7 +702,7 @@ public partial class SytarexCardControl : ContentView
     /// <summary>
     /// A write is dropped without an error when the control is null.
     /// </summary>
-    private static void SetGunCageShoppingBasketBinding1(SytarexCardControl? control, Models.GunCageShoppingBasketModel value)
+    private static void SetGunCageShoppingBasketBinding1(SytarexCardControl? control, PrinoVex.Models.GunCageShoppingBasketModel value)
     {
         if (control != null)
         {
@@ -781,9 +781,9 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    private static (Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) GetGunCageShoppingBasketBinding2(SytarexCardControl? control)
+    private static (PrinoVex.Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) GetGunCageShoppingBasketBinding2(SytarexCardControl? control)
     {
-        (Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) result;
+        (PrinoVex.Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) result;
         {
             if (control != null)
             {
@@ -795,7 +795,7 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    private static void SetGunCageShoppingBasketBinding2(SytarexCardControl? control, Models.GunCageShoppingBasketModel value)
+    private static void SetGunCageShoppingBasketBinding2(SytarexCardControl? control, PrinoVex.Models.GunCageShoppingBasketModel value)
     {
         if (control != null)
         {
@@ -874,9 +874,9 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    private static (Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) GetGunCageShoppingBasketBinding3(SytarexCardControl? control)
+    private static (PrinoVex.Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) GetGunCageShoppingBasketBinding3(SytarexCardControl? control)
     {
-        (Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) result;
+        (PrinoVex.Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) result;
         {
             if (control != null)
             {
@@ -888,7 +888,7 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    private static void SetGunCageShoppingBasketBinding3(SytarexCardControl? control, Models.GunCageShoppingBasketModel value)
+    private static void SetGunCageShoppingBasketBinding3(SytarexCardControl? control, PrinoVex.Models.GunCageShoppingBasketModel value)
     {
         if (control != null)
         {
@@ -967,9 +967,9 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    private static (Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) GetGunCageShoppingBasketBinding4(SytarexCardControl? control)
+    private static (PrinoVex.Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) GetGunCageShoppingBasketBinding4(SytarexCardControl? control)
     {
-        (Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) result;
+        (PrinoVex.Models.GunCageShoppingBasketModel GunCageShoppingBasket, bool HasGunCageShoppingBasket) result;
         {
             if (control != null)
             {

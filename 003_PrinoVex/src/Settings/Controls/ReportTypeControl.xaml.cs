@@ -6,7 +6,6 @@ namespace PrinoVex.Settings.Controls;
 /// <summary>
 /// Control for reporting the type to be used
 /// </summary>
-[WinRT.WinRTExposedType(typeof(WinRT.PrinoVexVtableClasses.PrinoVex_GunCage_StartPageWinRTTypeDetails))]
 public partial class ReportTypeControl : ContentView, IDisposable
 {
     #region Propeties

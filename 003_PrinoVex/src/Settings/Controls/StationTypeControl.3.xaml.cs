@@ -46,17 +46,7 @@ public partial class StationTypeControl : ContentView
         set => SetValue(IsStandAloneProperty, value);
     }
 
-    public bool IsGunCage
-    {
-        get => (bool)GetValue(IsGunCageProperty);
-        set => SetValue(IsGunCageProperty, value);
-    }
 
-    public bool IsAttendanceKiosk
-    {
-        get => (bool)GetValue(IsAttendanceKioskProperty);
-        set => SetValue(IsAttendanceKioskProperty, value);
-    }
 
     public bool IsCanteen
     {
@@ -64,17 +54,7 @@ public partial class StationTypeControl : ContentView
         set => SetValue(IsCanteenProperty, value);
     }
 
-    public bool IsPaymentProcessor
-    {
-        get => (bool)GetValue(IsPaymentProcessorProperty);
-        set => SetValue(IsPaymentProcessorProperty, value);
-    }
 
-    public bool IsWorkstation
-    {
-        get => (bool)GetValue(IsWorkstationProperty);
-        set => SetValue(IsWorkstationProperty, value);
-    }
 
     public bool IsGunCageDisplay
     {
@@ -86,11 +66,6 @@ public partial class StationTypeControl : ContentView
     /// Visibility flags for the upgrade, delete-all and rebuild actions are independent of the role
     /// flags above.
     /// </summary>
-    public bool IsUpgradeVisible
-    {
-        get => (bool)GetValue(IsUpgradeVisibleProperty);
-        set => SetValue(IsUpgradeVisibleProperty, value);
-    }
 
     public bool IsDeleteAllVisible
     {

@@ -69,7 +69,7 @@ public partial class StationTypeControl : ContentView
     {
         if (bindable is StationTypeControl control)
         {
-            await control.Save();
+            await control.SaveStationType();
         }
     }
 }

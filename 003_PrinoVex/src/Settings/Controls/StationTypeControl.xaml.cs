@@ -196,6 +196,32 @@ public partial class StationTypeControl : ContentView
 
     #region Event Handlers
 
+    // A station flag that changes is saved at once (OnStationTypeChanged); the other properties only hold a value.
+    private static void OnIsStandAlonePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsGunCagePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsAttendanceKioskPropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsCanteenPropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsPaymentProcessorPropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsWorkstationPropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsGunCageDisplayPropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnBusyIndicatorTitlePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnBusyIndicatorRunningPropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsDeleteAllVisiblePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsRebuildAllVisiblePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsUpgradeVisiblePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsStandAlonePropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
+    private static void OnIsGunCagePropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
+    private static void OnIsAttendanceKioskPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
+    private static void OnIsCanteenPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
+    private static void OnIsPaymentProcessorPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
+    private static void OnIsWorkstationPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
+    private static void OnIsGunCageDisplayPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
+    private static void OnBusyIndicatorTitlePropertyChanged(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnBusyIndicatorRunningPropertyChanged(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsDeleteAllVisiblePropertyChanged(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsRebuildAllVisiblePropertyChanged(BindableObject bindable, object oldValue, object newValue) { }
+    private static void OnIsUpgradeVisiblePropertyChanged(BindableObject bindable, object oldValue, object newValue) { }
+
     #endregion
 
     #region Action shims
@@ -204,9 +230,35 @@ public partial class StationTypeControl : ContentView
 
     #region Coercers
 
+    private static object CoerceIsStandAloneProperty(BindableObject bindable, object value) => value;
+    private static object CoerceIsGunCageProperty(BindableObject bindable, object value) => value;
+    private static object CoerceIsAttendanceKioskProperty(BindableObject bindable, object value) => value;
+    private static object CoerceIsCanteenProperty(BindableObject bindable, object value) => value;
+    private static object CoerceIsPaymentProcessorProperty(BindableObject bindable, object value) => value;
+    private static object CoerceIsWorkstationProperty(BindableObject bindable, object value) => value;
+    private static object CoerceIsGunCageDisplayProperty(BindableObject bindable, object value) => value;
+    private static object CoerceBusyIndicatorTitleProperty(BindableObject bindable, object value) => value;
+    private static object CoerceBusyIndicatorRunningProperty(BindableObject bindable, object value) => value;
+    private static object CoerceIsDeleteAllVisibleProperty(BindableObject bindable, object value) => value;
+    private static object CoerceIsRebuildAllVisibleProperty(BindableObject bindable, object value) => value;
+    private static object CoerceIsUpgradeVisibleProperty(BindableObject bindable, object value) => value;
+
     #endregion
 
     #region Validators
+
+    private static bool ValidateIsStandAloneProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateIsGunCageProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateIsAttendanceKioskProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateIsCanteenProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateIsPaymentProcessorProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateIsWorkstationProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateIsGunCageDisplayProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateBusyIndicatorTitleProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateBusyIndicatorRunningProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateIsDeleteAllVisibleProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateIsRebuildAllVisibleProperty(BindableObject bindable, object value) => true;
+    private static bool ValidateIsUpgradeVisibleProperty(BindableObject bindable, object value) => true;
 
     #endregion
 

@@ -14,10 +14,10 @@ public partial class MenuControl : ContentView
 	/// Raised to ask the host screen to show or hide its busy state. Start and stop are separate
 	/// events, so pairing them is up to the raiser.
 	/// </summary>
-	public delegate void OnStartBusyIndicatorHandler();
+	public delegate void OnStartBusyIndicatorHandler(object sender, string message);
 	public event OnStartBusyIndicatorHandler OnStartBusyIndicator;
 
-	public delegate void OnStopBusyIndicatorHandler();
+	public delegate void OnStopBusyIndicatorHandler(object sender, string message);
 	public event OnStopBusyIndicatorHandler OnStopBusyIndicator;
 
 	public event OnBackSpaceHandler OnBackSpace;
@@ -26,7 +26,7 @@ public partial class MenuControl : ContentView
 	public event OnKeyPressedHandler OnKeyPressed;
 	public delegate void OnKeyPressedHandler(string value);
 
-	public event OnMenuClickedHandler OnMenuClicked;
+	public event OnMenuClickedHandler OnMenuClickded;
 	/// <summary>
 	/// Reports the chosen item to the host screen, with this control passed as the sender.
 	/// </summary>
@@ -107,7 +107,7 @@ public partial class MenuControl : ContentView
 		UpdateAttendance();
 	}
 
-	void ButtonHandoutTargets_Clicked()
+	void ButtonHandoutTargets_Clicked(object sender, EventArgs e)
 	{
 		HandoutTargets();
 	}
@@ -131,31 +131,31 @@ public partial class MenuControl : ContentView
 		UnregisterEventHandlers(eventSource);
 	}
 
-	void ButtonMemberLogin_Clicked()
+	void ButtonMemberLogin_Clicked(object sender, EventArgs e)
 	{
 		// The ?. invocation means that when no host screen has subscribed, the click raises
 		// nothing and does nothing.
-		OnMenuClicked?.Invoke(this, EnumTrainingMenuItems.member_login);
+		OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.member_login);
 	}
 
-	void ButtonHandoutMunition_Clicked()
+	void ButtonHandoutMunition_Clicked(object sender, EventArgs e)
 	{
-		OnMenuClicked?.Invoke(this, EnumTrainingMenuItems.handout_munition);
+		OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_munition);
 	}
 
-	void ButtonSubmit_Clicked()
+	void ButtonSubmit_Clicked(object sender, EventArgs e)
 	{
 		Submit();
 	}
 
-	void ButtonSalesOverview_Clicked()
+	void ButtonSalesOverview_Clicked(object sender, EventArgs e)
 	{
-		OnMenuClicked?.Invoke(this, EnumTrainingMenuItems.sales_overview);
+		OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.sales_overview);
 	}
 
-	void ButtonCashManagement_Clicked()
+	void ButtonCashManagement_Clicked(object sender, EventArgs e)
 	{
-		OnMenuClicked?.Invoke(this, EnumTrainingMenuItems.cash_management);
+		OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.cash_management);
 	}
 
 	static void MenuItemHighlightPropertyChanged(BindableObject bindable, object oldValue, object newValue)
