@@ -3,10 +3,6 @@ namespace PrinoVex.SYTAREX;
 public partial class SytarexScoresPage : ContentPage
 	{
 
-	public SytarexScoresPage()
-		{
-		InitializeComponent();
-		}
 
 	/// <summary>
 	/// To visualize the busy indicator

@@ -150,4 +150,7 @@ public partial class SytarexScoresPage : ContentPage, IDisposable
     }
 
     #endregion
+
+    /// <summary>Detaches the page from the message queue, the menu and the triggers, as closing does.</summary>
+    public void Dispose() => MenuCtrl_OnClose();
 }

@@ -83,7 +83,7 @@ public partial class SettingsPage : ContentPage
         }
     }
 
-    private void Engine_OnRolesChanged(object sender, Core.Engine.RolesChangedEventArgs e)
+    private void Engine_OnRolesChanged(object sender, EventArgs e)
     {
         pageViewModel.UpdateRoles();
     }
@@ -121,7 +121,7 @@ public partial class SettingsPage : ContentPage
         }
     }
 
-    private void EmailTypeCtrl_OnEmailTypeSubmitted(object sender, DataContractProperties.AttendanceMessaging emailSettings)
+    private void EmailTypeCtrl_OnEmailTypeSubmitted(object sender, EventArgs emailSettings)
     {
     }
 

@@ -1,6 +1,7 @@
 using Azure;
 using PrinoVex.Controls;
 using PrinoVex.Models;
+using PrinoVex.Repositories;
 using PrinoVex.TrainingRegister.Controls;
 using PrinoVex.TrainingRegisterViewModels;
 using Microsoft.Extensions.Logging;
@@ -47,7 +48,7 @@ public partial class RangeDetailsPage : ContentPage
     /// <summary>
     /// Constructor of RangeDetailsPage class
     /// </summary>
-    public RangeDetailsPage(PrinoVex.Models.RangeBooking rangeBooking, Models.Member mem)
+    public RangeDetailsPage(PrinoVex.Models.RangeBooking rangeBooking, Models.MemberData mem)
     {
         InitializeComponent();
         _PageViewModel = new RangeDetailsPageViewModel(rangeBooking, mem);

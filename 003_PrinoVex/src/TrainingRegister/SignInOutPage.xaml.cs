@@ -20,7 +20,10 @@ namespace PrinoVex.TrainingRegister
         {
             InitializeComponent();
             _PageViewModel = new SignInOutPageViewModel();
-            _TriggerOnDelayCompleted = new TriggerOnDelayCompleted(_PageViewModel);
+            _TriggerOnDelayCompleted = new TriggerOnDelayCompleted();
+            _TriggerOnDelayCompleted.OnDelayCompleted += OnDelayCompleted;
+            BindingContext = _PageViewModel;
+            MenuCtrl.OnMenuClickded += (sender, item) => OnMenuItemClick(item);
         }
 
         protected override async void OnAppearing()
@@ -179,8 +182,8 @@ namespace PrinoVex.TrainingRegister
         {
             // A new page and handler are created for each sign-out, and the local handler captures
             // this member's attendance record.
-            _RangeDetailsPage = new RangeDetailsPage(shooterDataModel.RowGuid, new RangeBooking());
-            _RangeDetailsPage.OnSignOut += _RangeDetailsPage_OnSignOut;
+            _RangeDetailsPage = new RangeDetailsPage(new RangeBooking(), _PageViewModel.MemberData);
+            _RangeDetailsPage.RangeDetailsCompleted += _RangeDetailsPage_OnSignOut;
 
             async void _RangeDetailsPage_OnSignOut(RangeBooking e)
             {

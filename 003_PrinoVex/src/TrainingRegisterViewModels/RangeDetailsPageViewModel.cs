@@ -61,5 +61,41 @@ namespace PrinoVex.TrainingRegisterViewModels
         [ObservableProperty]
         bool buttonBackIsVisible;
 
+        [ObservableProperty]
+        string rangeMap;
+
+        [ObservableProperty]
+        string rangeMapAdmin;
+
+        [ObservableProperty]
+        bool showTimeSelector;
+
+        [ObservableProperty]
+        bool showRangeSelector;
+
+        [ObservableProperty]
+        bool rangeTimeControlIsVisible;
+
+        [ObservableProperty]
+        bool rangeNumberControlIsVisible;
+
+        [ObservableProperty]
+        List<RangeInfo> rangeInfoList;
+
+        [ObservableProperty]
+        DateTime bookingStart;
+
+        [ObservableProperty]
+        DateTime bookingEnd;
+
+        /// <summary>The member shown in the page's member overview.</summary>
+        public MemberData MemberOverviewControlViewModel => MemberData;
+
+        public RangeDetailsPageViewModel(RangeBooking rangeBooking, MemberData memberData)
+        {
+            RangeBooking = rangeBooking;
+            MemberData = memberData;
+        }
+
     }
 }

@@ -50,6 +50,24 @@ partial class SignInOutPageViewModel : ObservableObject, IDisposable
 
     private TriggerOnDelayCompleted _statusMessageTrigger;
 
+    /// <summary>
+    /// Readies the page for the next scan: the status message trigger, the member shown and the
+    /// count of members signed in.
+    /// </summary>
+    public async Task Load()
+    {
+        if (_statusMessageTrigger == null)
+        {
+            _statusMessageTrigger = new TriggerOnDelayCompleted();
+            _statusMessageTrigger.OnDelayCompleted += _statusMessageTrigger_OnDelayCompleted;
+        }
+        if (DelayTime == 0)
+            DelayTime = 3000;
+        MemberData ??= new MemberData();
+        RegisterMemberCtrlIsVisible = !MemberOverviewCtrlIsVisible;
+        await UpdateMembersRegistered();
+    }
+
     public async Task UpdateMembersRegistered()
     {
         var count = await App.Engine.Database.GetAttendanceCount();
@@ -57,7 +75,7 @@ partial class SignInOutPageViewModel : ObservableObject, IDisposable
         MembersRegistered = count.ToString();
     }
 
-    public void ShowStatusMessage(string message, bool isError)
+    public void SetStatusMessage(string message, bool isError)
     {
         // A blank or whitespace message leaves the text, colour and visibility as they are and
         // only re-arms the trigger, so whatever message is showing is hidden once the delay

@@ -1,0 +1,55 @@
+using PrinoVex.Database;
+using PrinoVex.Database.Models;
+using PrinoVex.Models;
+using PrinoVex.Views;
+using PrinoVex.Database.DbEventArgs;
+
+namespace PrinoVex.TrainingRegister.Controls;
+
+/// <summary>
+/// The menu items that MenuControl.xaml.cs raised through its (left out) obfuscated blocks, and the
+/// members MenuControl.2 calls: each button raises its item through OnMenuClickded.
+/// </summary>
+public partial class MenuControl
+{
+    /// <summary>Starts a member login, as the member login button does.</summary>
+    public void MemberLogin() => ButtonMemberLogin_Clicked(this, EventArgs.Empty);
+
+    void ButtonHandoutWeapon_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_weapon);
+
+    void ButtonTopUpBalance_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.top_up_balance);
+
+    void ButtonAddAmmo_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.ammo_management);
+
+    void ButtonSytarexScores_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.sytarex_scores);
+
+    void HandoutTargets() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_targets);
+
+    void Submit() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.submit);
+
+    async void UpdateAttendance() => MembersRegistered = (await App.Engine.Database.GetAttendanceCount()).ToString();
+
+    async void UpdateWeapons(Weapons weapon) => WaeponsRegistered = (await App.Engine.Database.GetWeaponsCount(false)).ToString();
+
+    void RegisterEventHandlers() => App.Engine.Database.OnAttendanceChanged += Database_OnAttendanceChanged;
+
+    void UnregisterEventHandlers(DatabaseEngine eventSource) => eventSource.OnAttendanceChanged -= Database_OnAttendanceChanged;
+
+    private async void ButtonIntroduceeRegistration_Clicked(object sender, EventArgs e)
+    {
+        bool isEnabled = ButtonIntroduceeRegistration.IsEnabled;
+
+        ButtonIntroduceeRegistration.IsEnabled = false;
+
+        try
+        {
+            await Navigation.PushAsync(new EnrollMemberIntroduceePage());
+        }
+        finally
+        {
+            ButtonIntroduceeRegistration.IsEnabled = isEnabled;
+        }
+    }
+
+    void Database_OnAttendanceChanged(DatabaseEngine source, AttendanceChangedEventArgs args) => DbEngine_OnAttendanceUpdatedHandler();
+}
