@@ -30,5 +30,6 @@ public enum EnumTrainingMenuItems
     dummy_for_property_changed_targets_4,
     dummy_for_property_changed_submit_5,
     dummy_for_property_changed_topup_6,
-    dummy_for_property_changed_iccscores_7
+    dummy_for_property_changed_iccscores_7,
+    accordion
 }

@@ -6,11 +6,14 @@ using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.PdfReports.Models;
+using Color = Syncfusion.Drawing.Color;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 using ReportData = PrinoVex.PdfReports.Models.PistolRangeReport.ReportData;
 
 namespace PrinoVex.PdfReports;
 
-internal class PistolRangeReport
+internal partial class PistolRangeReport
 {
     /// <summary>
     /// Builds today's bullet-trap report for three pistol ranges, saves it as a PDF and returns the

@@ -10,10 +10,11 @@ using Syncfusion.Pdf.Grid;
 using Syncfusion.Pdf.Graphics;
 using Syncfusion.Pdf.Parsing;
 using System.Diagnostics;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.PdfReports;
 
-internal class SytarexReport
+internal partial class SytarexReport
 {
     private readonly ILogger _Log;
 
