@@ -20,7 +20,6 @@ public enum EnumTrainingMenuItems
     top_up_balance,
     ammo_management,
     sytarex_scores,
-    accordion,
     add_ammo,
     list_signed_in_members,
     report_clear,
@@ -31,5 +30,6 @@ public enum EnumTrainingMenuItems
     dummy_for_property_changed_targets_4,
     dummy_for_property_changed_submit_5,
     dummy_for_property_changed_topup_6,
-    dummy_for_property_changed_iccscores_7
+    dummy_for_property_changed_iccscores_7,
+    accordion
 }
