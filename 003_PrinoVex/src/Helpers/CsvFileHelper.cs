@@ -7,6 +7,24 @@ namespace PrinoVex.Helpers;
 
 internal partial class CsvFileHelper
 {
+    /// <summary>
+    /// Writes the list to the file: a header line with the property names, then one line per item,
+    /// laid out as the header is.
+    /// </summary>
+    public static void CreateCSV<T>(List<T> list, string filePath)
+    {
+        using StreamWriter sw = new(filePath, false);
+        CreateHeader(list, sw);
+        PropertyInfo[] properties = typeof(T).GetProperties();
+        foreach (T item in list)
+        {
+            for (int propIdx = 0; propIdx < properties.Length - 1; propIdx++)
+                sw.Write("\"" + properties[propIdx].GetValue(item) + "\";");
+            if (properties.Length > 0)
+                sw.Write(properties[^1].GetValue(item) + sw.NewLine);
+        }
+    }
+
     private static void CreateHeader<T>(List<T> list, StreamWriter sw)
     {
         // Column order follows the GetProperties order; an empty list of properties writes
