@@ -44,8 +44,12 @@ public partial class PdfResult
     /// </summary>
     static PdfResult() => elemdescFuncKeys();
 
-    /// <summary>
-    /// The static set-up the static constructor runs; this type keeps no step table.
-    /// </summary>
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
     private static void elemdescFuncKeys() { }
+
+    /// <summary>Whether the report was written.</summary>
+    public bool Success { get => flag1; set => flag1 = value; }
+
+    /// <summary>Where the report was written.</summary>
+    public string? FileFolderPath { get => text1; set => text1 = value; }
 }

@@ -12,13 +12,23 @@ namespace PrinoVex.PdfReports
 {
   internal class MultiPageReport
   {
-    private readonly ILogger<MultiPageReport> _Log;
+    private readonly ILogger<MultiPageReport> _Log = App.Engine.LoggerFactory.CreateLogger<MultiPageReport>();
     private PdfResult _Result;
     private PdfDocument _Document;
 
     public PdfDocument Document => _Document;
 
-    public async Task<PdfResult> SavePdfAsync(string fileName, DateTime date)
+    /// <summary>
+    /// An empty document whose pages take the given orientation.
+    /// </summary>
+    public MultiPageReport(PdfPageOrientation orientation = PdfPageOrientation.Portrait)
+    {
+      _Result = new PdfResult();
+      _Document = new PdfDocument();
+      _Document.PageSettings.Orientation = orientation;
+    }
+
+    public async Task<PdfResult> SaveDocument(string fileName, DateTime date)
     {
       try
       {

@@ -1,5 +1,5 @@
 using System;
-using DnsResponderAnnounce;
+using static PrinoVex.Communication.Models.DnsResponderAnnounce;
 using Microsoft.Extensions.Logging;
 using System.Net;
 
@@ -27,7 +27,7 @@ namespace PrinoVex.Communication.Models
             ClientIP = IPAddress.None;
             Port = 0;
             MessageType = eMessageType.not_defined;
-            Version = App.Engine.CurrentVersion();
+            Version = App.Engine.CurrentVersion;
         }
 
         public string HostName
@@ -51,6 +51,18 @@ namespace PrinoVex.Communication.Models
         public EnumDeltaSyncState DeltaSyncState { get; set; }
 
         /// <summary>
+        /// Who announced this host; a changed identity means the host was restarted.
+        /// </summary>
+        public string HostIdentity { get; set; } = string.Empty;
+
+        public bool SubscribeToNotifications { get; set; }
+
+        /// <summary>
+        /// Seconds since 1970 at the host's latest announcement, compared by the idle check.
+        /// </summary>
+        public int LastSecCounter { get; set; }
+
+        /// <summary>
         /// Creates a new <see cref="BrivevioDnsServerResponse"/> from the data of a connecting client.
         /// </summary>
         /// <param name="clientConnectbase">Contains data about the sender.</param>
@@ -69,7 +81,7 @@ namespace PrinoVex.Communication.Models
                 newObject.Port = clientConnectbase.Port;
                 newObject.MessageType = clientConnectbase.MessageType;
                 newObject.FingerPrint = clientConnectbase.FingerPrint;
-                newObject.Version = App.Engine.CurrentVersion();
+                newObject.Version = App.Engine.CurrentVersion;
                 result = newObject;
             }
             catch (Exception e)
@@ -127,6 +139,11 @@ namespace PrinoVex.Communication.Models
         public static bool IsLocalAddress(IPAddress clientIP)
         {
             byte[] ip = clientIP.GetAddressBytes();
+            // A loopback address is this machine itself, where two stations may run side by side.
+            if (ip[0] == 127)
+            {
+                return true;
+            }
             if (ip[0] == 10)
             {
                 return true;

@@ -14,11 +14,9 @@ public class PrinterDetails
     }
 
     /// <summary>
-    /// No printer chosen yet: empty name and address, type Not_set.
+    /// A printer not yet known: no name, no type.
     /// </summary>
-    public PrinterDetails() : this(string.Empty, string.Empty, false, string.Empty, string.Empty)
-    {
-    }
+    public PrinterDetails() { }
 
     public PrinterDetails(string name, string model, bool isNetwork, string address, string printerType)
     {
@@ -56,13 +54,6 @@ public class PrinterDetails
 
     public string Name { get; set; }
 
-    /// <summary>
-    /// The label the printer is loaded with, and whether labels may be printed on it.
-    /// </summary>
-    public string LabelType { get; set; } = string.Empty;
-
-    public bool printerEnabled { get; set; }
-
     public ePrinterType PrinterType { get; set; }
 
     public string Model { get; set; }
@@ -70,6 +61,13 @@ public class PrinterDetails
     public bool IsNetwork { get; set; }
 
     public string Address { get; set; }
+
+    /// <summary>
+    /// The label type in use, named "&lt;width&gt;x&lt;height&gt;" in millimetres, e.g. "40x30".
+    /// </summary>
+    public string LabelType { get; set; }
+
+    public bool printerEnabled { get; set; }
 
     /// <summary>
     /// Returns the name so a list or picker bound to these objects shows it.
