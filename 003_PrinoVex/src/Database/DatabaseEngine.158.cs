@@ -43,7 +43,8 @@ namespace PrinoVex.Database
                 }
 
                 attendance.ID = 0;
-                await DeleteAttendance(attendance, false);
+                attendance.RowGuid = Guid.NewGuid();
+                await _database.InsertAsync(attendance);
                 // Saves that arrive with FromNetMQ set raise no change event, so listeners are not
                 // told about them again.
                 if (!FromNetMQ)

@@ -54,7 +54,7 @@ namespace PrinoVex.Database
         /// <summary>
         /// Creates or migrates the table for one model type.
         /// </summary>
-        private async Task<bool> CreateDatabase<typeToCreate>(SQLiteAsyncConnection dbToRebuild, CreateTableResult expectedResult)
+        private async Task<bool> CreateDatabase<typeToCreate>(SQLiteAsyncConnection dbToRebuild, CreateTableResult expectedResult) where typeToCreate : new()
         {
             var result = await dbToRebuild.CreateTableAsync<typeToCreate>();
             // A newly created table is always accepted. Otherwise the result must equal

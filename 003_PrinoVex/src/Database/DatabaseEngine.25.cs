@@ -8,25 +8,6 @@ namespace PrinoVex.Database
 {
     public partial class DatabaseEngine : IDisposable
     {
-        /// <summary>
-        /// Removes every stored row sharing the given RowGuid, so duplicate rows do not survive;
-        /// the passed instance is used only for its RowGuid.
-        /// </summary>
-        public async Task DeleteAttendance(Attendance attendance)
-        {
-            var records = await _database.Table<Attendance>().Where(r => r.RowGuid.Equals(attendance.RowGuid)).ToListAsync();
-            if ((records?.Count ?? 0) > 1)
-            {
-                _Log.LogInformation("DeleteAttendance() - More then 1 record found for RowGuid: {rowGuid}", attendance.RowGuid);
-                foreach (var record in records!)
-                    await _database.DeleteAsync(record);
-            }
-            // With no match, a fresh Attendance goes to DeleteAsync; with duplicates, the first
-            // row is deleted a second time after the loop.
-            Attendance attendanceRecord = records?.FirstOrDefault() ?? new Attendance();
-            await _database.DeleteAsync(attendanceRecord);
-        }
-
         public async Task<bool> DeleteCaliber(Guid rowGuid)
         {
             var caliber = await GetCaliber(rowGuid);

@@ -28,13 +28,6 @@ namespace PrinoVex.Database
             }
         }
 
-        public async Task<string> GetAttendanceStatusDescription(PrinoVex.Database.Models.Attendance attendance)
-        {
-            // When no status row matches, this falls back to the Description of a new
-            // AttendanceStatusType instead of throwing.
-            return (await _database.Table<PrinoVex.Database.Models.AttendanceStatusType>().FirstOrDefaultAsync(m => m.Id == attendance.Id) ?? new AttendanceStatusType()).Description;
-        }
-
         public async Task MigrateAttendanceData(PrinoVex.Database.Models.Attendance attendance)
         {
             try

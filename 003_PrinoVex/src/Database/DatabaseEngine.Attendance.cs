@@ -145,5 +145,31 @@ namespace PrinoVex.Database
 
             return new AttendanceStatusType();
         }
+
+        public async Task<string> GetAttendanceStatusDescription(PrinoVex.Database.Models.Attendance attendance)
+        {
+            // When no status row matches, this falls back to the Description of a new
+            // AttendanceStatusType instead of throwing.
+            return (await _database.Table<PrinoVex.Database.Models.AttendanceStatusType>().FirstOrDefaultAsync(m => m.RowGuid == attendance.StatusTypeRowGuid) ?? new AttendanceStatusType()).Description;
+        }
+
+        /// <summary>
+        /// Removes every stored row sharing the given RowGuid, so duplicate rows do not survive;
+        /// the passed instance is used only for its RowGuid.
+        /// </summary>
+        public async Task DeleteAttendance(Attendance attendance)
+        {
+            var records = await _database.Table<Attendance>().Where(r => r.RowGuid.Equals(attendance.RowGuid)).ToListAsync();
+            if ((records?.Count ?? 0) > 1)
+            {
+                _Log.LogInformation("DeleteAttendance() - More then 1 record found for RowGuid: {rowGuid}", attendance.RowGuid);
+                foreach (var record in records!)
+                    await _database.DeleteAsync(record);
+            }
+            // With no match, a fresh Attendance goes to DeleteAsync; with duplicates, the first
+            // row is deleted a second time after the loop.
+            Attendance attendanceRecord = records?.FirstOrDefault() ?? new Attendance();
+            await _database.DeleteAsync(attendanceRecord);
+        }
     }
 }

@@ -13,7 +13,6 @@ public partial class DatabaseEngine
   public event CanteenItemsChanged? OnCanteenItemsChanged;
   public event SalesDataChanged? OnSalesDataChanged;
   public event EventHandler<WeaponsHandoutHistory>? OnWeaponsHandoutHistoryChanged;
-  public event EventHandler<Weapons>? OnWeaponsChanged;
   public event EventHandler<Setting>? OnSettingsChanged;
   public event EventHandler? OnTargetsChanged;
 

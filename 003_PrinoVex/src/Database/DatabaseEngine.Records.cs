@@ -20,7 +20,7 @@ public partial class DatabaseEngine
   /// <summary>
   /// The same rule for any other record type received with the FromNetMQ flag.
   /// </summary>
-  public async Task<IsNewerRecordResponse> IsNewerRecord<T>(T record, bool fromNetMQ) where T : DatabaseModelBase, new() =>
+  public async Task<IsNewerRecordResponse> IsNewerRecord<T>(T record, bool fromNetMQ = false) where T : DatabaseModelBase, new() =>
     await IsNewerThanLocal(record);
 
   private async Task<IsNewerRecordResponse> IsNewerThanLocal<T>(T received) where T : DatabaseModelBase, new()

@@ -54,7 +54,7 @@ namespace PrinoVex.Database
 						// Received records are not sent back out, otherwise each device would
 						// rebroadcast what it got.
 						if (FromNetMQ == false) // filter it out here to prevent duplicating, if all of the above logic failed to identify it as an exact match
-							App.Engine.MessageQueue.WeaponHandoutHistoryUpdated(weaponsHandoutHistory);
+							App.Engine.MessageQueue.WeaponsHandoutHistoryUpdated(weaponsHandoutHistory);
 
 						OnWeaponsHandoutHistoryChanged?.Invoke(this, weaponsHandoutHistory);
 						Out = new Models.SaveWeaponHandoutHistoryResponse()

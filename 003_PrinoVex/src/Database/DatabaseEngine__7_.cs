@@ -63,7 +63,7 @@ namespace PrinoVex.Database
         private readonly int minorVersion;
         private readonly int maintenanceVersion;
         private readonly int hotFixVersion;
-        private readonly Guid _SystemRowGuid;
+        private readonly Guid _SystemRowGuid = Guid.Parse("FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF");
         private DatabaseVersion _CurrentDataModelVersion;
         private readonly SQLiteAsyncConnection _database;
         private readonly SQLiteConnectionString _DatabaseConnectionString;

@@ -12,5 +12,8 @@ namespace PrinoVex.Database
         public bool deserialized { get { return _deserialized; } set { _deserialized = value; } }
         public string body { get { return _body; } set { _body = value; } }
         public string data { get { return _data; } set { _data = value; } }
+
+        public bool Completed { get; set; }
+        public string Data { get => _data; set => _data = value; }
     }
 }

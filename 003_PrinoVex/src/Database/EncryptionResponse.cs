@@ -33,6 +33,14 @@ namespace PrinoVex.Database
         public string data { get { return _data; } set {  _data = value; } }
         public eVersion version  { get { return _version; } set {  _version = value; } }
         public string iv { get { return _iv; } set { _iv = value; } }
+
+        /// <summary>
+        /// The same values under the names DbSecurity writes and reads.
+        /// </summary>
+        public bool Completed { get; set; }
+        public string Data { get => _data; set => _data = value; }
+        public string Base64Salt { get => _salt; set => _salt = value; }
+        public string Base64IV { get => _iv; set => _iv = value; }
     }
 
 }

@@ -39,7 +39,7 @@ internal class DbSecurity
     private static string? _base64k1IV = string.Empty;
     private static string? _base64Salt = string.Empty;
     private static readonly int myIterations = 1000;
-    private readonly System.Threading.SemaphoreSlim _SempaphoreSlim_Load;
+    private readonly System.Threading.SemaphoreSlim _SempaphoreSlim_Load = new(1, 1);
 
     public EncryptionResponse Encrypt(string password, string data)
     {
@@ -150,6 +150,16 @@ internal class DbSecurity
             await Task.Delay(100);
         }
     }
+
+    /// <summary>
+    /// The decrypt call under the name its callers use.
+    /// </summary>
+    public Task<DecryptionResponse> Decrypt(EncryptionResponse response, string password) => DecryptAsync(response, password);
+
+    /// <summary>
+    /// The database file the app engine opens.
+    /// </summary>
+    public string GetDbUserFile() => Path.Combine(PrinoVex.Core.Engine.GetBrivevioPath, "BrivevioAdmin.db3");
 
     public void UnlockLoad()
     {

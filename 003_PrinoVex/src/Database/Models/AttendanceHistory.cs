@@ -1,4 +1,5 @@
 using PrinoVex.Models;
+using SQLite;
 
 
 namespace PrinoVex.Database.Models
@@ -6,6 +7,7 @@ namespace PrinoVex.Database.Models
     /// <summary>
     /// History copy of an attendance record; it inherits every column from Attendance.
     /// </summary>
+    [Table(nameof(AttendanceHistory))]
     public class AttendanceHistory : Attendance
     {
         /// <summary>

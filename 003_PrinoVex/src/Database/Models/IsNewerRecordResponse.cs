@@ -27,6 +27,8 @@ public class IsNewerRecordResponse
     /// </summary>
     public int LocalID { get; set; }
 
+    public bool IsNewer => IsNewerRecord;
+
     /// <summary>
     /// The answer when the local copy is the newer one, so the received record is not stored.
     /// </summary>

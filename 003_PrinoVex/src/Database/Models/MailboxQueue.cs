@@ -9,4 +9,6 @@ public class MailboxQueue : DatabaseModelBase
     private string _address;
     private int _count;
     private string _content;
+
+    public string Data { get => _content; set => _content = value; }
 }

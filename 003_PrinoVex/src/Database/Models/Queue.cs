@@ -27,4 +27,5 @@ public partial class Queue : DatabaseModelBase,
     public int WaitingPosition { get; set; }
     public bool OnTheSpot { get; set; }
     public string Type { get => _queueName; set => _queueName = value; }
+    public string Data { get => _payload; set => _payload = value; }
 }

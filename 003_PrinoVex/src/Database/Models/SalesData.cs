@@ -28,4 +28,12 @@ public class SalesData : DatabaseModelBase
     public Guid LoggedOnUserRowGuid { get; set; }
     public string MetaData { get; set; }
     public string TransactionId { get; set; }
+
+    /// <summary>
+    /// Payment type and total under the names the day totals read.
+    /// </summary>
+    [SQLite.Ignore]
+    public EnumPaymentType Type => PaymentType;
+    [SQLite.Ignore]
+    public double Amount => TotalPrice;
 }

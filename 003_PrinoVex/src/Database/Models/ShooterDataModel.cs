@@ -67,6 +67,19 @@ public partial class ShooterDataModel : DatabaseModelBase,
     public string ExtraInformation { get; set; }
     public bool MlaLicensed { get; set; } = false;
     public int Lid_NR { get; set; }
-    
+    public uint KNSA_NR { get; set; }
+    public string Voornamen { get; set; }
+    public string Roepnaam { get; set; }
+    public string E_Mail { get; set; }
+    public bool SystemAdministrator { get; set; }
+
+    /// <summary>
+    /// The member's name and change date under the names part of the code uses.
+    /// </summary>
+    [Ignore]
+    public string Naam { get => Name; set => Name = value; }
+    [Ignore]
+    public DateTime LastChange { get => LastChangeDate; set => LastChangeDate = value; }
+
     private static void ResourceSetPacket() => methodOffsets = [];
 }

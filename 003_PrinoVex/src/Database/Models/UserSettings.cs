@@ -31,4 +31,9 @@ public partial class UserSettings : DatabaseModelBase
     public string Salt { get; set; }
     public string SecondaryEmailAddress { get; set; }
     public int Lid_NR { get; set; }
+    public string UserName { get; set; }
+    public int UserRoleID { get; set; }
+    public string PinCode { get; set; }
+    public DateTime ValidUntil { get; set; }
+    public bool Active { get; set; }
 }

@@ -43,4 +43,5 @@ public partial class WeaponsHandoutHistory : DatabaseModelBase,
     public Guid HandoutLoggedOnUser { get; set; }
     public DateTime HandinDate { get; set; }
     public bool IsCleaned { get; set; }
+    public Guid HandinLoggedOnUser { get; set; }
 }
