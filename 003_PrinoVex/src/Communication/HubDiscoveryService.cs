@@ -19,7 +19,7 @@ namespace PrinoVex.Communication;
 /// Tracks peer installations found on the local network and keeps one delta-sync, live-update or
 /// payment-processor client per announced host entry. Data changes and wallet requests made here
 /// are forwarded to those clients. Every member returns early when the app runs stand-alone.
-/// (The part of the CommunicationManager that the message queue starts.)
+/// The message queue starts it as its communication manager.
 /// </summary>
 internal partial class CommunicationManager
 {
@@ -46,7 +46,7 @@ internal partial class CommunicationManager
   public CommunicationManager()
   {
     triggerOnDelayCompleted = new TriggerOnDelayCompleted();
-    triggerOnDelayCompleted.OnDelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
+    triggerOnDelayCompleted.DelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
     // The purge runs every 15 s against a 1 minute LastSeen window. A peer that goes silent is
     // therefore dropped between about 60 and 75 s after it was last seen.
     triggerOnDelayCompleted.SetDelay(15000);
@@ -464,7 +464,7 @@ internal partial class CommunicationManager
     }
 
     // if incompatible exit
-    if (App.Engine.CurrentVersion().CompareTo(con.Version) != 0)
+    if (App.Engine.CurrentVersion.CompareTo(con.Version) != 0)
     {
       return false;
     }
@@ -481,6 +481,9 @@ internal partial class CommunicationManager
     {
       this._dnsReader.Stop();
     }
+
+    // This station is no longer announced once its servers stop.
+    _brivevioDnsResponder?.Stop();
 
 
     // This one source feeds every client started here. It is not replaced, so a client started

@@ -8,10 +8,12 @@ using Syncfusion.Pdf.Graphics;
 using Color = Syncfusion.Drawing.Color;
 using ReportData = PrinoVex.PdfReports.Models.PistolRangeReport.ReportData;
 using Syncfusion.Pdf.Tables;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.PdfReports;
 
-class PistolRangeReport
+partial class PistolRangeReport
 {
     /// <summary>
     /// Adds one page holding a gray top bar and the totals grid. It always returns true; failures

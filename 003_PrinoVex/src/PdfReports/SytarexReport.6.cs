@@ -10,10 +10,11 @@ using Syncfusion.Pdf.Graphics;
 using PrinoVex.PdfReports.Models;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
+using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.PdfReports
 {
-    internal class SytarexReport
+    internal partial class SytarexReport
     {
         /// <summary>
         /// Builds the report at outputPath and returns the number of card rows written; an empty

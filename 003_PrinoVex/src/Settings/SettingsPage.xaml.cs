@@ -2,12 +2,7 @@ using Common.Logging;
 using PrinoVex.Controls;
 using PrinoVex.ControlsMobile;
 using PrinoVex.Core;
-using PrinoVex.Core.Interfaces;
-using PrinoVex.Core.Settings;
 using PrinoVex.GunCage.Controls;
-using PrinoVex.GunCage.Controls.WeaponHandInControl;
-using PrinoVex.Model;
-using PrinoVex.Properties;
 using PrinoVex.Settings.ViewModels;
 using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel;
@@ -88,7 +83,7 @@ public partial class SettingsPage : ContentPage
         }
     }
 
-    private void Engine_OnRolesChanged(object sender, Core.Engine.RolesChangedEventArgs e)
+    private void Engine_OnRolesChanged(object sender, EventArgs e)
     {
         pageViewModel.UpdateRoles();
     }
@@ -126,7 +121,7 @@ public partial class SettingsPage : ContentPage
         }
     }
 
-    private void EmailTypeCtrl_OnEmailTypeSubmitted(object sender, DataContractProperties.AttendanceMessaging emailSettings)
+    private void EmailTypeCtrl_OnEmailTypeSubmitted(object sender, EventArgs emailSettings)
     {
     }
 

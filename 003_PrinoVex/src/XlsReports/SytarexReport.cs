@@ -8,9 +8,9 @@ using IApplication = Syncfusion.XlsIO.IApplication;
 
 namespace PrinoVex.XlsReports;
 
-internal class SytarexReport
+internal partial class SytarexReport
 {
-    public static async Task<XlsxResult> AddWeeksIsContextful()
+    public static async Task<XlsxResult> Generate()
     {
         var xlsxResult = new XlsxResult();
 
