@@ -4,6 +4,7 @@ using CommunityToolkit.Maui.Converters;
 using PrinoVex.Converters;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.GunCage.PageViewModels;
+using PrinoVex.Database.Models;
 using PrinoVex.Models;
 using PrinoVex.TrainingRegister;
 using PrinoVex.TrainingRegister.Controls;
@@ -188,12 +189,13 @@ public partial class CashManagementPage : ContentPage
         Content = rootGrid;
     }
 
-    private async void RegisterMemberCtrl_OnMemberIdSubmitted(Guid rowGuid)
+    private async void RegisterMemberCtrl_OnMemberIdSubmitted(int memberId)
     {
         if (BindingContext is CashManagementPageViewModel viewModel)
         {
-            viewModel.MemberData = await PrinoVex.Models.MemberData.Create(await App.Engine.Database.GetShooterDataByRowGuid(rowGuid));
-            viewModel.MemberRowGuid = rowGuid;
+            ShooterDataModel member = await App.Engine.Database.GetMemberDataByMemberID(memberId, true);
+            viewModel.MemberData = await PrinoVex.Models.MemberData.Create(member);
+            viewModel.MemberRowGuid = member.RowGuid;
             viewModel.RegisterMemberCtrlIsVisible = false;
             viewModel.MemberOverviewCtrlIsVisible = true;
             viewModel.CashManagementIsVisible = true;

@@ -34,7 +34,7 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
         _TriggerOnDelayCompleted = new TriggerOnDelayCompleted();
         _TriggerOnDelayCompleted.DelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
         App.Engine.MessageQueue.AttendanceDataChanged += new MessageQueue.AttendanceDataChangedHandler(MessageQueue_AttendanceDataChanged);
-        MenuCtrl.OnMenuClicked += MenuCtrl_OnMenuClickded;
+        MenuCtrl.OnMenuClickded += MenuCtrl_OnMenuClickded;
         MenuCtrl.OnStartBusyIndicator += MenuCtrl_OnStartBusyIndicator;
         MenuCtrl.OnStopBusyIndicator += MenuCtrl_OnStopBusyIndicator;
         CheckoutCtrl.GunCageShoppingBasket = _PageViewModel.GunCageShoppingBasket;
@@ -58,7 +58,7 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
     public void Dispose()
     {
         App.Engine.MessageQueue.AttendanceDataChanged -= new MessageQueue.AttendanceDataChangedHandler(MessageQueue_AttendanceDataChanged);
-        MenuCtrl.OnMenuClicked -= new TrainingRegister.Controls.MenuControl.OnMenuClickedHandler(MenuCtrl_OnMenuClickded);
+        MenuCtrl.OnMenuClickded -= new TrainingRegister.Controls.MenuControl.OnMenuClickedHandler(MenuCtrl_OnMenuClickded);
         MenuCtrl.OnStartBusyIndicator -= new TrainingRegister.Controls.MenuControl.OnStartBusyIndicatorHandler(MenuCtrl_OnStartBusyIndicator);
         MenuCtrl.OnStopBusyIndicator -= new TrainingRegister.Controls.MenuControl.OnStopBusyIndicatorHandler(MenuCtrl_OnStopBusyIndicator);
         // Cancel comes before unsubscribing so a pending delay cannot complete and fire its
@@ -195,8 +195,8 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
     /// <summary>
     /// A member identified at the register control is loaded and signed in.
     /// </summary>
-    private async void RegisterMemberCtrl_OnMemberIdSubmitted(Guid rowGuid)
-        => await LoadShooterAsync(await App.Engine.Database.GetShooterDataByRowGuid(rowGuid));
+    private async void RegisterMemberCtrl_OnMemberIdSubmitted(int memberId)
+        => await LoadShooterAsync(await App.Engine.Database.GetMemberDataByMemberID(memberId, true));
 
     // The pushed pages close themselves and then raise their event; the page starts again.
     private void StartOfDayPage_OnFinished(StartOfDayPage source, EventArgs args) => OnRestartRequested();
