@@ -1,6 +1,5 @@
 using System.IO;
 using PrinoVex.Core;
-using PrinoVex.Core.Helpers;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
@@ -20,7 +19,7 @@ public partial class WeaponsManagementControl : ContentView
   #region Constructor
   public WeaponsManagementControl()
   {
-    _Log = PlatformService.GetService<ILogger<WeaponsManagementControl>>();
+    _Log = App.Logger.CreateLogger<WeaponsManagementControl>();
     this.InitializeComponent();
 
     PopulateWeaponCategoryList();
@@ -83,7 +82,7 @@ public partial class WeaponsManagementControl : ContentView
       }
       else
       {
-        WeaponPhoto = ConversionHelper.Base64ToImage(_Base64Image);
+        WeaponPhoto = ConversionHelper.ConvertBase64ToImage(_Base64Image);
       }
     }
   }
@@ -134,7 +133,7 @@ public partial class WeaponsManagementControl : ContentView
         await using var stream = File.Open(result.FullPath, FileMode.Open);
         MemoryStream ms = new MemoryStream();
         stream.CopyTo(ms);
-        Base64Image = ConversionHelper.ImageToBase64(ms);
+        Base64Image = ConversionHelper.ConvertStreamToBase64String(ms);
       }
     }
     catch (Exception exception)
@@ -147,7 +146,7 @@ public partial class WeaponsManagementControl : ContentView
   {
     try
     {
-      _ = new WeaponsPage
+      _ = new WeaponsManagement.WeaponsManagementPage
       {
         BindingContext = SelectedWeapon
       };
@@ -213,6 +212,31 @@ public partial class WeaponsManagementControl : ContentView
   /// <summary>
   /// Each call returns a separate instance, so blank forms never share state.
   /// </summary>
+  private static string PickerTitle() => "Kies een foto van het wapen";
+
+  private async void GetCaliberTypeList()
+  {
+    CaliberTypeList = new ObservableCollection<CaliberTypes>(await App.Engine.Database.GetCaliberTypes());
+  }
+
+  private async void GetWeaponTypeList()
+  {
+    WeaponTypeList = new ObservableCollection<WeaponTypes>(await App.Engine.Database.GetWeaponTypes());
+  }
+
+  private async void GetCaliberList()
+  {
+    CaliberList = new ObservableCollection<CaliberModel>((await App.Engine.Database.GetCalibers()).Select(CaliberModel.ToCaliberModel));
+  }
+
+  private async void GetWeaponCategoryList()
+  {
+    WeaponCategoryList = new ObservableCollection<WeaponCategoryModel>((await App.Engine.Database.GetWeaponCategories()).Select(WeaponCategoryModel.FromEntity));
+    WeaponsList = new ObservableCollection<WeaponsModel>();
+    foreach (Weapons weapon in await App.Engine.Database.GetWeaponsUnFiltered(true))
+      WeaponsList.Add(await WeaponsModel.Convert(weapon));
+  }
+
   private static WeaponsModel GetNewWeapon()
   {
     return new WeaponsModel();
@@ -251,7 +275,7 @@ public partial class WeaponsManagementControl : ContentView
         using var stream = new FileStream(_FileName, FileMode.Open, FileAccess.Read);
         using var ms = new MemoryStream();
         stream.CopyTo(ms);
-        Base64Image = ConversionHelper.ImageToBase64(ms);
+        Base64Image = ConversionHelper.ConvertStreamToBase64String(ms);
       }
       catch (Exception)
       {
