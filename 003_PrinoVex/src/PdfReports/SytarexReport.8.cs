@@ -11,11 +11,13 @@ using Syncfusion.Pdf.Grid;
 using PrinoVex.PdfReports.Models;
 using PrinoVex.Database.Models;
 using Syncfusion.Pdf.Tables;
+using PointF = Syncfusion.Drawing.PointF;
+using SizeF = Syncfusion.Drawing.SizeF;
 using SytarexRow = PrinoVex.PdfReports.Models.SytarexReport.SytarexRow;
 
 namespace PrinoVex.PdfReports
 {
-    internal class SytarexReport
+    internal partial class SytarexReport
     {
         /// <summary>
         /// Returns the next free y position. numberOfMaxRow is accepted but not read in this

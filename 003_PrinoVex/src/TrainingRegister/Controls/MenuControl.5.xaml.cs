@@ -7,7 +7,6 @@ using PrinoVex.Helpers;
 #if ANDROID
 using RIP_kalender.Platforms.Android.DataSourceAccess.Dao;
 #else
-using RIP_kalender.Platforms.Windows.DataSourceAccess.Dao;
 #endif
 
 using Syncfusion.Maui.PdfViewer;
@@ -122,22 +121,6 @@ namespace PrinoVex.TrainingRegister.Controls
             };
 
             await App.Page.Navigation.PushAsync(page);
-        }
-
-        private async void ButtonIntroduceeRegistration_Clicked(object sender, EventArgs e)
-        {
-            bool isEnabled = ButtonIntroduceeRegistration.IsEnabled;
-
-            ButtonIntroduceeRegistration.IsEnabled = false;
-
-            try
-            {
-                await Navigation.PushAsync(new EnrollMemberIntroduceePage());
-            }
-            finally
-            {
-                ButtonIntroduceeRegistration.IsEnabled = isEnabled;
-            }
         }
 
         private async void TrainingRegisterMenu_ItemSelected(object sender, SelectedItemChangedEventArgs e)
