@@ -15,14 +15,14 @@ public partial class MainPage : BrivevioContentPage
 
 	private readonly string _errorMessage;
 
-	public MainPage(DataStoreService DataStore, ILogger<MainPage> log, BarcodeScanner Scanner, AppFlowController flow)
+	public MainPage()
 	{
-		_log = DataStore.LogMain;
+		_log = App.Logger.CreateLogger<MainPage>();
 
 		_log.LogTrace("Mainpage.constructed");
 
 		InitializeComponent();
-		_pageViewModel = new MainPageViewModel(this, log, DataStore, flow);
+		_pageViewModel = new MainPageViewModel();
 		BindingContext = _pageViewModel;
 
 		PinCodeEntryControl.Focus();
@@ -170,6 +170,28 @@ public partial class MainPage : BrivevioContentPage
 		if (_pageViewModel.CurrentFunctionality == Functionalities.RestoreDatabase ||
 		    _pageViewModel.CurrentFunctionality == Functionalities.BackupDatabase)
 			_pageViewModel.AttemptBackupAndResore();
+	}
+
+	private void ButtonPreviousVersion_Clicked(object? sender, EventArgs e) =>
+		_pageViewModel.PreviousVersionRestore = !_pageViewModel.PreviousVersionRestore;
+
+	private async void ButtonRollback_Clicked(object? sender, EventArgs e)
+	{
+		_pageViewModel.CurrentFunctionality = Functionalities.RestoreDatabase;
+		await ExecuteRollback();
+		_pageViewModel.AttemptBackupAndResore();
+	}
+
+	private void ButtonBackupDatabase_Clicked(object? sender, EventArgs e)
+	{
+		_pageViewModel.CurrentFunctionality = Functionalities.BackupDatabase;
+		_pageViewModel.AttemptBackupAndResore();
+	}
+
+	private void ButtonBack_Clicked(object? sender, EventArgs e)
+	{
+		_pageViewModel.CurrentFunctionality = Functionalities.Inloggen;
+		_pageViewModel.PreviousVersionRestore = false;
 	}
 
 	private async Task ExecuteRollback()

@@ -106,3 +106,9 @@ public class CameraView : ContentView
         }
     }
 }
+
+public static class AppBuilderExtensions
+{
+    /// <summary>The platform's camera handler is what the real call registers; there is none here.</summary>
+    public static Microsoft.Maui.Hosting.MauiAppBuilder UseMauiCameraView(this Microsoft.Maui.Hosting.MauiAppBuilder builder) => builder;
+}

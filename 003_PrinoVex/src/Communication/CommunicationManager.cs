@@ -74,7 +74,7 @@ namespace PrinoVex.Communication
 
             _TriggerOnDelayCompleted = new TriggerOnDelayCompleted();
 
-            _Log = App.Engine.LoggerFactory.CreateLogger<CommunicationManager>();
+            _Log = App.Engine.LogFactory.CreateLogger<CommunicationManager>();
         }
 
         public void Start(DnsResponderAnnounce.eMessageType messageType)

@@ -9,7 +9,7 @@ namespace PrinoVex.Communication
     /// <summary>
     /// Declares no members of its own; all behaviour comes from SyncClient.
     /// </summary>
-    internal class DeltaSyncClient : SyncClient, IClient
+    internal partial class DeltaSyncClient : SyncClient, IClient
     {
     }
 }

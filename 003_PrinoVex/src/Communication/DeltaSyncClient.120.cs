@@ -6,7 +6,7 @@ namespace PrinoVex.Communication
     /// <summary>
     /// Declares no members, so all behaviour is inherited from SyncClient.
     /// </summary>
-    internal class DeltaSyncClient : SyncClient, IClient
+    internal partial class DeltaSyncClient : SyncClient, IClient
     {
     }
 }

@@ -12,7 +12,7 @@ internal partial class DeltaSyncClient : SyncClient, IClient
 
     public DeltaSyncClient()
     {
-        _Log = App.Engine.LoggerFactory.CreateLogger<DeltaSyncClient>();
+        _Log = App.Engine.LogFactory.CreateLogger<DeltaSyncClient>();
         App.Engine.Log(LogLevel.Information, "Uitvoeren van Delta sync client", _LocalIP, _RemoteIP);
     }
 

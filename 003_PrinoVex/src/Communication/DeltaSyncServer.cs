@@ -38,7 +38,7 @@ internal partial class DeltaSyncServer
     public DeltaSyncServer()
     {
         _Cts = new CancellationTokenSource();
-        _Log = App.Engine.LoggerFactory.CreateLogger<DeltaSyncServer>();
+        _Log = App.Engine.LogFactory.CreateLogger<DeltaSyncServer>();
     }
 
     /// <summary>

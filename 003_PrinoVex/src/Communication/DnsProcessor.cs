@@ -48,7 +48,7 @@ internal partial class DnsProcessor
 
     private DnsProcessor()
     {
-        _Log = App.Engine.LoggerFactory.CreateLogger<DnsProcessor>();
+        _Log = App.Engine.LogFactory.CreateLogger<DnsProcessor>();
     }
 
     private delegate void AnnounceStep(ref int nextState, ref int exitCode, ref int spare, ref DefaultInterpolatedStringHandler logMessage, DnsResponderAnnounce message, IPAddress sourceServer, DnsProcessor processor, string hostName);

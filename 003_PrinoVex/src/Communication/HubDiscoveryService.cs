@@ -24,7 +24,7 @@ namespace PrinoVex.Communication;
 internal partial class CommunicationManager
 {
   private readonly ILogger<CommunicationManager> _Log =
-    App.Engine.LoggerFactory.CreateLogger<CommunicationManager>();
+    App.Engine.LogFactory.CreateLogger<CommunicationManager>();
 
   private readonly TriggerOnDelayCompleted triggerOnDelayCompleted;
   private BrivevioDnsResponder? _brivevioDnsResponder = new();

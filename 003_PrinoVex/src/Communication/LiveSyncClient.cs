@@ -13,7 +13,7 @@ namespace PrinoVex.Communication
 {
     internal class LiveSyncClient : SyncClient, IClient
     {
-        private readonly ILogger<LiveSyncClient> _Log = App.Engine.LoggerFactory.CreateLogger<LiveSyncClient>();
+        private readonly ILogger<LiveSyncClient> _Log = App.Engine.LogFactory.CreateLogger<LiveSyncClient>();
 
         #region "Queue Requests"
 

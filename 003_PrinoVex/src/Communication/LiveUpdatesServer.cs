@@ -50,7 +50,7 @@ internal partial class LiveSyncServer : IDisposable
     /// </summary>
     private readonly Timer KeepAliveTimer;
     private BrivevioCrypto _BrivevioCrypto = new BrivevioCrypto();
-    private readonly ILogger<LiveSyncServer> _Log = App.Engine.LoggerFactory.CreateLogger<LiveSyncServer>();
+    private readonly ILogger<LiveSyncServer> _Log = App.Engine.LogFactory.CreateLogger<LiveSyncServer>();
 
     /// <summary>
     /// Set when a frame has arrived and cleared when its reply has been handled. The receive loop

@@ -12,7 +12,7 @@ namespace PrinoVex.Communication;
 
 internal partial class MobileAnnounceClient : SyncClient, IClient
 {
-	private readonly ILogger<MobileAnnounceClient> _Log = App.Engine.LoggerFactory.CreateLogger<MobileAnnounceClient>();
+	private readonly ILogger<MobileAnnounceClient> _Log = App.Engine.LogFactory.CreateLogger<MobileAnnounceClient>();
 
 	public new void SendAsync(string command)
 	{

@@ -38,7 +38,7 @@ namespace PrinoVex.Communication
 
         public MobileAnnounceServer()
         {
-            _Log = App.Engine.LoggerFactory.CreateLogger<MobileAnnounceServer>();
+            _Log = App.Engine.LogFactory.CreateLogger<MobileAnnounceServer>();
         }
 
         /// <summary>

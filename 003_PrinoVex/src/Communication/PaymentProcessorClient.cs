@@ -13,7 +13,7 @@ namespace PrinoVex.Communication
     /// </summary>
     internal class PaymentProcessorClient: SyncClient, IClient
     {
-        private readonly ILogger<PaymentProcessorClient> _Log = App.Engine.LoggerFactory.CreateLogger<PaymentProcessorClient>();
+        private readonly ILogger<PaymentProcessorClient> _Log = App.Engine.LogFactory.CreateLogger<PaymentProcessorClient>();
 
         protected override async Task ProcessResponse(ValueTuple<string, bool> result)
         {

@@ -16,7 +16,7 @@ internal class PaymentProcessorServer
     private CancellationTokenSource _Cts = new();
     private bool _ApplicationShutdownRequested = false;
 
-    private readonly ILogger<PaymentProcessorServer> _Log = App.Engine.LoggerFactory.CreateLogger<PaymentProcessorServer>();
+    private readonly ILogger<PaymentProcessorServer> _Log = App.Engine.LogFactory.CreateLogger<PaymentProcessorServer>();
     private readonly System.Timers.Timer _KeepAliveTimer = new();
 
     #endregion

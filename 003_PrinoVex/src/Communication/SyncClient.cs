@@ -62,7 +62,7 @@ internal abstract class SyncClient
 
     protected SyncClient()
     {
-        _Log = App.Engine.LoggerFactory.CreateLogger<SyncClient>();
+        _Log = App.Engine.LogFactory.CreateLogger<SyncClient>();
         _KeepAliveTimer = new TriggerOnDelayCompleted();
         _NoDataReceivedTrigger = new TriggerOnDelayCompleted();
         _WaitingForDataTokenSource = new CancellationTokenSource();

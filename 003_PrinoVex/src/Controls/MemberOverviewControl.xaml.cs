@@ -230,7 +230,7 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
     {
         // Uses the same DateTime.MinValue argument as LoadGridGuests, so this count matches the
         // number of guests that method lists.
-        return (await App.Engine.Database.GetIntroducees(MemberData, DateTime.MinValue)).Count;
+        return (await App.Engine.Database.GetIntroduceeRegister(MemberData, DateTime.MinValue)).Count;
     }
     #endregion
     #region Private Methods
@@ -252,7 +252,7 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
 
         // Load Introducees
         //
-        List<IntroduceeRegister> itl = await App.Engine.Database.GetIntroducees(MemberData, DateTime.MinValue);
+        List<IntroduceeRegister> itl = await App.Engine.Database.GetIntroduceeRegister(MemberData, DateTime.MinValue);
 
         // if there are no Introducees, hide the grid and return
         //
@@ -294,7 +294,7 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
             GridGuests.Add(
                 new ImageButton()
                 {
-                    Source = Helpers.ConversionHelper.Base64ToImage(item.PhotoID),
+                    Source = Helpers.ConversionHelper.ConvertBase64ToImage(item.PhotoID),
                     BackgroundColor = Colors.LightGray,
                     Aspect = Aspect.AspectFill,
                     Opacity = 1,

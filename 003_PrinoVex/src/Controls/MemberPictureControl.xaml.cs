@@ -222,7 +222,7 @@ public partial class MemberPictureControl : ContentView, SignedInMembersInterfac
             // Add the Image to the now next available Row
             GridGuests.Add(new ImageButton
                 {
-                    Source = ConversionHelper.Base64ToImage(guest.PhotoID),
+                    Source = ConversionHelper.ConvertBase64ToImage(guest.PhotoID),
                     BackgroundColor = Colors.LightGray,
                     Aspect = Aspect.AspectFill,
                     Opacity = 1.0,

@@ -24,7 +24,7 @@ namespace PrinoVex.Converters
           {
             // An unknown type is logged and gets a fallback label instead of an exception, so the
             // screen still renders.
-            App.Engine.LoggerFactory.CreateLogger("EnumToStringConverter").LogError("Onbekend betaaltype gebruikt in SendPaymentConfirmationEMail: " + paymentType);
+            App.Engine.LogFactory.CreateLogger("EnumToStringConverter").LogError("Onbekend betaaltype gebruikt in SendPaymentConfirmationEMail: " + paymentType);
             return "Onbekend";
           }
 

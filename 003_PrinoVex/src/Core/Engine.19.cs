@@ -10,7 +10,7 @@ namespace PrinoVex.Core
         /// Returns the chairman recipients, or an empty array when chairman e-mail is switched off;
         /// the extra stored addresses are added only when it is switched on.
         /// </summary>
-        public static async Task<string[]> GetChairmanEmailAddresses()
+        public async Task<string[]> GetChairmanEmailAddresses()
         {
             var to = new List<string>();
 
@@ -41,7 +41,7 @@ namespace PrinoVex.Core
         /// Unlike the chairman and committee lists, the board list never includes extra stored
         /// addresses.
         /// </summary>
-        public static async Task<string[]> GetBoardEmailAddresses()
+        public async Task<string[]> GetBoardEmailAddresses()
         {
             var to = new List<string>();
 
@@ -61,7 +61,7 @@ namespace PrinoVex.Core
             return to.ToArray();
         }
 
-        public static async Task<string[]> GetCWandMEmailAddresses()
+        public async Task<string[]> GetCWandMEmailAddresses()
         {
             var to = new List<string>();
 

@@ -45,7 +45,7 @@ internal partial class Engine
 			// after a failure.
 			OnStartBusyIndicator?.Invoke(this, "Zoeken printers...");
 
-			var findPrinters = await _LabelPrinter.GetAvailabilePrinters();
+			var findPrinters = await _LabelPrinter.ListPrinters();
 
 			OnStopBusyIndicator?.Invoke(this, "");
 

@@ -14,7 +14,7 @@ internal partial class Engine
     /// </summary>
     public async void AsyncCheckUp(Attendance attendee)
     {
-        ShooterDataModel shooter = await App.Engine.Database.SearchForShooter(attendee.ShooterId);
+        ShooterDataModel shooter = await App.Engine.Database.GetMemberDataByMemberGuid(attendee.MemberRowGuid);
 
         MemberData member = await MemberData.Convert(shooter);
 

@@ -1,4 +1,6 @@
+#if WINDOWS
 using PrinoVex.Communication.Firewall;
+#endif
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using Microsoft.Extensions.Logging;
@@ -43,6 +45,7 @@ internal partial class Engine
         // stored names exactly.
         await CheckEndOfDayAtAppStart();
 
+#if WINDOWS
         try
         {
             // A failure here is only logged, so the Started event below still fires.
@@ -52,6 +55,7 @@ internal partial class Engine
         {
             _Log?.LogError(ex, "Error starting firewall check rules.");
         }
+#endif
 
         // Let everyone know the engine has started.
         //
@@ -98,7 +102,7 @@ internal partial class Engine
 
             // Also send out the reminders.
             //
-            SendMailNotLoggedOut(attendance);
+            AsyncCheckUp(attendance);
         }
     }
 }

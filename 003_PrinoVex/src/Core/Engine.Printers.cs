@@ -18,10 +18,10 @@ namespace PrinoVex.Core
             }
             try
             {
-                var result = await this._LabelPrinter.GetAvailabilePrinters();
+                var result = await this._LabelPrinter.ListPrinters();
                 this._CachedPrinterDetails = result.FirstOrDefault() ?? new PrinterDetails();
 
-                var listResult = await this._LabelPrinter.GetAvailableLabels(this._CachedPrinterDetails);
+                var listResult = await this._LabelPrinter.ListLabelTypes(this._CachedPrinterDetails);
                 this._CachedPrinterDetails.LabelType = listResult.FirstOrDefault() ?? String.Empty;
                 // Printing is enabled even when no printer or label type was found, using
                 // defaults.

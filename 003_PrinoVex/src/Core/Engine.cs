@@ -478,7 +478,7 @@ namespace PrinoVex.Core
 
         public bool CanLogOnLoggedOnUser(int id, string username, string password)
         {
-            var member = this._LoggedOnUserList.SingleOrDefault(i => i.Id == id);
+            var member = this._LoggedOnUserList.SingleOrDefault(i => i.ID == id);
             if (member != null)
             {
                 // Does password match?
@@ -613,6 +613,16 @@ namespace PrinoVex.Core
         /// The logo shown by the application.
         /// </summary>
         public static ImageSource Logo => ImageSource.FromFile("brivevio_marine_logo.png");
+
+        /// <summary>
+        /// Shown where a member has no photo.
+        /// </summary>
+        public static ImageSource NoPersonImage => ImageSource.FromFile("no_person.png");
+
+        /// <summary>
+        /// Encrypts and decrypts what the program keeps in its files and queues.
+        /// </summary>
+        public DbSecurity DbSecurity => this._DbSecurity ??= new DbSecurity();
         /// <summary>
         /// The current version of the application.
         /// </summary>
@@ -770,13 +780,13 @@ namespace PrinoVex.Core
 
         public async void CreateAdministrationData()
         {
-            await this._Database.PopulateDbFirstInstall();
+            await this._Database.CreateAdministrationData();
             this.DbPrepopulateDataNeeded = false;
         }
 
         public async Task UpgradeDb()
         {
-            await this._Database.UpgradeDatabase();
+            await this._Database.UpgradeDb();
             this.DbUpgradeCompleted = true;
         }
 
@@ -870,7 +880,7 @@ namespace PrinoVex.Core
                 this._Log?.LogWarning("No MIDI file deployed in '{Path}'.", GetBrivevioPath);
         }
 
-        private Task VerifyDatabaseTransactionTablesAsync() => this._Database.CreateTablesAsync();
+        private Task VerifyDatabaseTransactionTablesAsync() => this._Database.VerifyDatabaseTransactionTablesAsync();
 
         private Task InitializePrinterManagerAsync() => this.InitializeLabelPrinter();
 

@@ -30,7 +30,7 @@ namespace PrinoVex.Core
         /// server to the same forwarders.
         /// </summary>
         public delegate void MemberDataChangedHandler(MessageQueue source, int memberID);
-        private event MemberDataChangedHandler MemberDataChanged;
+        public event MemberDataChangedHandler MemberDataChanged;
 
         public delegate void AttendanceDataChangedHandler(MessageQueue source, Attendance attendance);
         private event AttendanceDataChangedHandler AttendanceDataChanged;
@@ -523,6 +523,11 @@ namespace PrinoVex.Core
         {
             if (App.Engine.IsStandAlone) return;
             _CommunicationManager?.ClientKeepAliveResponse(ipAddress, response, serverType);
+        }
+
+        public void ConnectionOpened(ClientServerRequest request, Communication.Models.DnsResponderAnnounce.eMessageType serverType)
+        {
+            _CommunicationManager?.ServerClientConnectionOpened(request, serverType);
         }
 
         public void ServerClientConnectionClosed(ClientServerRequest request, Communication.Models.DnsResponderAnnounce.eMessageType serverType)

@@ -8,7 +8,7 @@ namespace PrinoVex.Database
 {
     public partial class DatabaseEngine : IDisposable
     {
-         private async Task<Setting> LoadSettingAsync(string key)
+         public async Task<Setting> LoadSetting(string key)
          {
              var setting = await _database.Table<Setting>()
                 .Where(i => i.Key == key)

@@ -16,7 +16,7 @@ namespace PrinoVex.Database
             try
             {
                 caliberTypesDatabase =
-                    await _connection.Table<CaliberTypes>().Where(m => (m.RowGuid == guid)).ToListAsync();
+                    await _database.Table<CaliberTypes>().Where(m => (m.RowGuid == guid)).ToListAsync();
                 // No match returns a new object with ID 0 instead of null, so callers must check
                 // ID (or RowGuid) rather than null. Several matches are not an error; the first
                 // row in list order wins.
@@ -42,7 +42,7 @@ namespace PrinoVex.Database
             List<WeaponTypes> weaponTypesDatabase;
             try
             {
-                weaponTypesDatabase = await _connection.Table<WeaponTypes>().Where(m => (m.RowGuid == guid))
+                weaponTypesDatabase = await _database.Table<WeaponTypes>().Where(m => (m.RowGuid == guid))
                     .ToListAsync();
                 if (weaponTypesDatabase.Count == 0)
                 {
@@ -79,23 +79,12 @@ namespace PrinoVex.Database
             }
         }
 
-
-        public void Dispose()
-        {
-            // The connection is cast to IDisposable before Dispose is called, and a null
-            // connection is skipped, so calling this again raises no null error.
-            if (_connection is not null)
-            {
-                ((IDisposable)_connection).Dispose();
-            }
-        }
-
         public async Task<CanteenItems> GetCanteenItemByGuid(Guid guid)
         {
             List<CanteenItems> canteenItemsDatabase;
             try
             {
-                canteenItemsDatabase = await _connection.Table<CanteenItems>().Where(m => (m.RowGuid == guid))
+                canteenItemsDatabase = await _database.Table<CanteenItems>().Where(m => (m.RowGuid == guid))
                     .ToListAsync();
                 if (canteenItemsDatabase.Count == 0)
                 {
@@ -132,7 +121,7 @@ namespace PrinoVex.Database
             List<WeaponCategory> weaponCategoriesDatabase;
             try
             {
-                weaponCategoriesDatabase = await _connection.Table<WeaponCategory>().Where(m => (m.RowGuid == guid))
+                weaponCategoriesDatabase = await _database.Table<WeaponCategory>().Where(m => (m.RowGuid == guid))
                     .ToListAsync();
                 if (weaponCategoriesDatabase.Count == 0)
                 {
@@ -169,7 +158,7 @@ namespace PrinoVex.Database
             List<Target> targetsDatabase;
             try
             {
-                targetsDatabase = await _connection.Table<Target>().Where(m => (m.RowGuid == guid)).ToListAsync();
+                targetsDatabase = await _database.Table<Target>().Where(m => (m.RowGuid == guid)).ToListAsync();
                 if (targetsDatabase.Count == 0)
                 {
                     var noRecord = new Target();

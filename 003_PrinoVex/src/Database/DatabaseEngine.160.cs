@@ -63,7 +63,7 @@ namespace PrinoVex.Database {
         /// Any ID above zero is updated without a row-count check, so that path always returns the
         /// input.
         /// </summary>
-        public async Task<AttendanceHistory> SaveAttendanceHistory(AttendanceHistory? attendanceHistory) {
+        public async Task<AttendanceHistory> SaveAttendanceHistory(AttendanceHistory? attendanceHistory, bool FromNetMQ = false) {
             if (attendanceHistory.ID > 0) {
                 await _database.UpdateAsync(attendanceHistory);
                 UnlockDb("SaveAttendanceHistory");

@@ -47,7 +47,7 @@ public partial class DatabaseEngine : IDisposable
             // Listeners are notified only when the insert reports exactly one row written.
             if (1 == result)
             {
-                GuestsChanged?.Invoke(this, sytarexType.MemberRowGuid);
+                GuestsChanged?.Invoke(this, sytarexType.RowGuid);
             }
 
             return sytarexType;

@@ -17,7 +17,7 @@ public partial class DatabaseEngine
             setting = await LoadSetting(source.Key);
             if (Guid.Empty == setting.RowGuid)
                 setting.RowGuid = Guid.NewGuid();
-            EncryptionResponse encryptionResponse = DbSecurity.Encrypt("<encryption-key>", source.Value);
+            EncryptionResponse encryptionResponse = DbSecurity.Encrypt("SETTINGS_DECRYPTION_KEY_PLACEHOLDER", source.Value);
             setting.Value = JsonConvert.SerializeObject(encryptionResponse);
             if (setting.ID != 0)
             {
@@ -28,7 +28,7 @@ public partial class DatabaseEngine
                 // value.
                 setting.Value = source.Value;
                 if (!FromNetMQ)
-                    App.Engine.MessageQueue.SettingsChanged(setting);
+                    App.Engine.MessageQueue.UpdateSetting(setting);
                 OnSettingsChanged?.Invoke(this, setting);
                 return setting;
             }
@@ -49,7 +49,7 @@ public partial class DatabaseEngine
         // failed.
         setting.Value = source.Value;
         if (!FromNetMQ)
-            App.Engine.MessageQueue.SettingsChanged(setting);
+            App.Engine.MessageQueue.UpdateSetting(setting);
         OnSettingsChanged?.Invoke(this, setting);
         return setting;
     }

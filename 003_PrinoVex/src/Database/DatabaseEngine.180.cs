@@ -97,7 +97,7 @@ namespace PrinoVex.Database
             finally
             {
                 // UnlockDb may run twice on one path, once in the branch and once here.
-                UnlockDb(); // to be sure!
+                UnlockDb("SaveTarget"); // to be sure!
             }
                
         }

@@ -13,7 +13,6 @@ public partial class DatabaseEngine : IDisposable
     #endregion
 	#region Global & Local Variables
 	
-	public SQLiteAsyncConnection _database { get; set; }
 	public string DatabasePath { get; set; } = "";
 	
 	#endregion

@@ -18,7 +18,7 @@ namespace PrinoVex.Database
         /// </summary>
         public async Task<SaveWeaponResponse> SaveWeaponAsync(Weapons weapon, bool FromNetMQ = false)
         {
-            _Log.LogInformation("Saving weapon ID {WeaponID} for member {MemberID}", weapon.ID, weapon.MemberID);
+            _Log.LogInformation("Saving weapon ID {WeaponID} for member {MemberID}", weapon.ID, weapon.MemberRowGuid);
 
             // Local changes are always saved; changes received from the message queue
             // only when they are newer than the stored record

@@ -10,7 +10,7 @@ namespace PrinoVex.Database
     {
         public async Task<bool> DeleteCaliber(Guid rowGuid)
         {
-            var caliber = await GetCaliber(rowGuid);
+            var caliber = await GetCaliberByRowGuid(rowGuid);
             // An empty RowGuid from GetCaliber is read as not found; the caliber is soft-deleted
             // by IsDeleted rather than removed.
             if (Guid.Empty == caliber.RowGuid)

@@ -26,7 +26,7 @@ namespace PrinoVex.Database
             // The whole table is loaded and then sorted by Name in memory, so the cost grows with
             // table size.
             List<CaliberTypes> list = [.. (await _database.Table<CaliberTypes>().ToListAsync())
-                .OrderBy(i => i.Name)];
+                .OrderBy(i => i.CalibeName)];
             return list;
         }
 

@@ -80,7 +80,7 @@ namespace PrinoVex.Database
                 var results = await _database.Table<SytarexTypes>().ToListAsync();
                 foreach (var item in results)
                 {
-                    var list = await _database.Table<SytarexCards>().Where(p => p.SYTAREXTypeRowGuid == item.RowGuid).ToListAsync();
+                    var list = await _database.Table<SytarexCards>().Where(p => p.SytarexTypeRowGuid == item.RowGuid).ToListAsync();
                     // Every card type must end up with at least one card row, so a type with none
                     // gets a placeholder card with no Code and a fresh RowGuid.
                     if (list.Count == 0)
@@ -88,9 +88,9 @@ namespace PrinoVex.Database
                         var sytarexCard = new SytarexCards
                         {
 
-                            Code = null,
-                            SYTAREXTypeRowGuid = item.RowGuid,
-                            DateCreated = DateTime.Now,
+                            Name = null,
+                            SytarexTypeRowGuid = item.RowGuid,
+                            LastChangeDate = DateTime.Now,
                             RowGuid = Guid.NewGuid()
                         };
                         await _database.InsertOrReplaceAsync(sytarexCard);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using PrinoVex.Communication.Models;
 using PrinoVex.Database.Models;
+using Microsoft.AppCenter.Crashes;
 
 namespace PrinoVex.Database
 {

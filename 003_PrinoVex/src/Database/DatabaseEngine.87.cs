@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-#if WINDOWS
 namespace PrinoVex.Database
 {
         public partial class DatabaseEngine : IDisposable
@@ -37,7 +36,7 @@ namespace PrinoVex.Database
 		{
             try
 			{
-                var _itemList = await _database!.Table<WeaponCategory>().Where(i => i.rowGuid == rowGuid).ToListAsync();
+                var _itemList = await _database!.Table<WeaponCategory>().Where(i => i.RowGuid == rowGuid).ToListAsync();
                 if (_itemList.Count > 1)
                 {
                      if (_Log.IsEnabled(LogLevel.Information))
@@ -95,4 +94,3 @@ namespace PrinoVex.Database
 		}
 	}
 }
-#endif

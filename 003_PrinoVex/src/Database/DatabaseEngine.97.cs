@@ -1,4 +1,3 @@
-using PrinoVex.Classes;
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
 using SQLite;

@@ -27,17 +27,5 @@ public partial class DatabaseEngine : IDisposable
         return await _database.Table<ShooterDataModel>().Where(i => !i.IsDeleted && i.S_Lid == memberCategory.Name).OrderByDescending(i => i.ID).ToListAsync();
     }
 
-    public async Task<List<ShooterDataModel>?> GetAllMembers(string fields)
-    {
-        if (fields != null && !Regex.IsMatch(fields, @"^[\w\s,\*]*$"))
-            throw new ArgumentException("Invalid column list.", nameof(fields));
-
-        // fields is spliced into the SQL text, so only word characters, whitespace, commas and
-        // asterisks pass the check above; a null list also skips the check and yields "SELECT
-        // FROM".
-        var table = await _database.QueryAsync<ShooterDataModel>($@"SELECT {fields} FROM ShooterDataModel");
-        return table;
-    }
-
     #endregion ShooterDataModel
 }

@@ -23,7 +23,7 @@ public partial class DatabaseEngine
 
   #region Members
 
-  private async Task<bool> MemberExists(ShooterDataModel shooterDataModel) =>
+  internal async Task<bool> MemberExists(ShooterDataModel shooterDataModel) =>
     await _database.Table<ShooterDataModel>().Where(i => i.RowGuid == shooterDataModel.RowGuid).CountAsync() > 0;
 
   /// <summary>

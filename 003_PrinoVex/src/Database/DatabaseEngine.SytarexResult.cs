@@ -26,7 +26,7 @@ namespace PrinoVex.Database
                         _Log.LogInformation(sytarexResult.CardNumber.ToString());
                     }
 
-                    IsNewerRecordResponse isNewerRecordResponse = await IsNewerRecordAsync(sytarexResult);
+                    IsNewerRecordResponse isNewerRecordResponse = await IsNewerRecord(sytarexResult);
 
                     int returnedCount;
                     // Newness is not checked here. Only whether the record exists decides between

@@ -50,7 +50,7 @@ public partial class DatabaseEngine
 
     public async Task<bool> HasAttendanceHistory(Attendance attendance)
     {
-        Expression<Func<AttendanceHistory, bool>> expression = item => item.AttendanceRowGuid == attendance.RowGuid;
+        Expression<Func<AttendanceHistory, bool>> expression = item => item.RowGuid == attendance.RowGuid;
         // True when at least one AttendanceHistory row references this attendance's RowGuid.
         bool hasAttendance = (await _database.Table<AttendanceHistory>().Where(expression).ToListAsync()).Count > 0;
         return hasAttendance;

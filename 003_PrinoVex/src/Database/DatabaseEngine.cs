@@ -54,7 +54,7 @@ public partial class DatabaseEngine : IDisposable
   public event WeaponsChanged WeaponChanged; // event declaration
   public event WeaponsChanged? OnWeaponsChanged;
 
-  public delegate void GuestsChangedHandler();
+  public delegate void GuestsChangedHandler(DatabaseEngine source, Guid MemberRowGuid);
   public event GuestsChangedHandler GuestsChanged; // event declaration
 
   public delegate void OnSettingsChangedHandler();

@@ -10,7 +10,7 @@ namespace PrinoVex.Database
 {
     internal class ImportXmlExport
     {
-        private readonly ILogger<ImportXmlExport> _Log = App.Engine.LoggerFactory.CreateLogger<ImportXmlExport>();
+        private readonly ILogger<ImportXmlExport> _Log = App.Engine.LogFactory.CreateLogger<ImportXmlExport>();
 
         public ImportXmlExport()
         {

@@ -15,7 +15,7 @@ namespace PrinoVex.Discovery
         public event HostDetectedHandler? HostDetected;
 
         // Make Logger
-        private static readonly ILogger<BrivevioDnsReader> _Log = App.Engine.LoggerFactory.CreateLogger<BrivevioDnsReader>();
+        private static readonly ILogger<BrivevioDnsReader> _Log = App.Engine.LogFactory.CreateLogger<BrivevioDnsReader>();
 
         readonly MulticastService _mdns;
         readonly ServiceDiscovery _sd;

@@ -20,7 +20,7 @@ internal class BrivevioDnsResponder
     /// <summary>
     /// Logger
     /// </summary>
-    private readonly ILogger<BrivevioDnsResponder> _Log = App.Engine.LoggerFactory.CreateLogger<BrivevioDnsResponder>();
+    private readonly ILogger<BrivevioDnsResponder> _Log = App.Engine.LogFactory.CreateLogger<BrivevioDnsResponder>();
 
     /// <summary>
     /// Timer for sending announcement

@@ -125,9 +125,9 @@ public static class ConversionHelper
     /// </summary>
     public static string GetRangeTypeName(EnumRangeType rangeType) => rangeType switch
     {
-        EnumRangeType.Geweer_Baan => "geweerbaan",
-        EnumRangeType.Particuliere_Baan => "geweerbaan 15mtr",
-        EnumRangeType.Pistool_Baan => "pistoolbaan",
+        EnumRangeType.Rifle => "geweerbaan",
+        EnumRangeType.Rifle25Mtr => "geweerbaan 15mtr",
+        EnumRangeType.Handgun => "pistoolbaan",
         _ => "niet geschoten"
     };
 }

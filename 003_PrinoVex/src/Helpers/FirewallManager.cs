@@ -1,3 +1,5 @@
+// Windows firewall rules (NetFwTypeLib): the Windows host's, built only there (like Communication/Firewall/CheckRules.cs).
+#if WINDOWS
 using Microsoft.Extensions.Logging;
 using NetFwTypeLib;
 using System.Security.Principal;
@@ -62,7 +64,7 @@ namespace PrinoVex.Helpers
             }
             catch (Exception ex)
             {
-                App.Engine.LoggerFactory.CreateLogger<FirewallManager>().LogError(ex, "Failed to determine if the current user is an administrator.");
+                App.Engine.LogFactory.CreateLogger<FirewallManager>().LogError(ex, "Failed to determine if the current user is an administrator.");
                 return false;
             }
         }
@@ -577,3 +579,4 @@ namespace PrinoVex.Helpers
         }
     }
 }
+#endif

@@ -88,7 +88,7 @@ public static class ImageProcessing
         using var memoryStream = new MemoryStream();
         readStream.CopyTo(memoryStream);
 
-        var base64Image = ConversionHelper.ImageToBase64(memoryStream);
+        var base64Image = ConversionHelper.ConvertStreamToBase64String(memoryStream);
 
         return await OptimizeBasae64ImageToImageFile(base64Image, orientation);
     }

@@ -9,6 +9,11 @@ namespace PrinoVex.Licensing;
 
 internal class License
 {
+	/// <summary>
+	/// Stores the licence key the activation was given (License.dec, .enc and .key).
+	/// </summary>
+	public static Task<bool> SetLicense(string license) => new License().SaveLicense(license);
+
 	private async Task<bool> SaveLicense(string license)
 	{
 		BrivevioSecurity brivevioSecurity = new BrivevioSecurity();

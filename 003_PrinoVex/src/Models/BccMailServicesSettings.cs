@@ -8,6 +8,6 @@ namespace PrinoVex.Models
         /// <summary>
         ///     Gets or sets the email address
         /// </summary>
-        public string Email { get; set; }
+        public string BccAddress { get; set; }
     }
 }

@@ -6,6 +6,7 @@ using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Maui.Controls;
 using System;
 using System.IO;
@@ -430,7 +431,7 @@ public partial class MemberData : ObservableObject, IDisposable
 			}
 			else
 			{
-				MemberFoto = ConversionHelper.Base64ToImage(_Base64Image);
+				MemberFoto = ConversionHelper.ConvertBase64ToImage(_Base64Image);
 			}
 		}
 	}
@@ -456,7 +457,7 @@ public partial class MemberData : ObservableObject, IDisposable
 					using (MemoryStream memoryStream = new MemoryStream())
 					{
 						fileStream.CopyTo(memoryStream);
-						Base64Image = ConversionHelper.ImageToBase64(memoryStream);
+						Base64Image = ConversionHelper.ConvertStreamToBase64String(memoryStream);
 					}
 				}
 			}
@@ -473,7 +474,7 @@ public partial class MemberData : ObservableObject, IDisposable
 
 	public MemberData()
 	{
-        _Log = LogHelper.CreateLogger<MemberData>();
+        _Log = (App.Engine?.LogFactory ?? NullLoggerFactory.Instance).CreateLogger<MemberData>();
 		_RequestingWalletDataInProgress = false;
 
 		// The fields are set directly, not through the properties, so that building the object
@@ -522,6 +523,18 @@ public partial class MemberData : ObservableObject, IDisposable
 	public async Task Clear()
 	{
 		await Update(new ShooterDataModel());
+	}
+
+	/// <summary>
+	/// Convert a database record of a member into a Model
+	/// </summary>
+	/// <param name="shooterDataModel">Database record</param>
+	/// <returns>Model instance</returns>
+	public static async Task<MemberData> Convert(ShooterDataModel shooterDataModel)
+	{
+		MemberData member = new();
+		await member.Update(shooterDataModel);
+		return member;
 	}
 
 	/// <summary>
@@ -638,7 +651,7 @@ public partial class MemberData : ObservableObject, IDisposable
 
 #region Events 
 
-    private async void MessageQueue_MemberDataChanged(int memberID)
+    private async void MessageQueue_MemberDataChanged(MessageQueue source, int memberID)
     {
         // The message carries the member number, so it is compared with Lid_nr, not with the ID
         // primary key. The record is then re-read from the database and copied in through Update,
@@ -650,7 +663,7 @@ public partial class MemberData : ObservableObject, IDisposable
 		}
     }
 
-	private void Engine_OnWalletChanged(Wallet wallet)
+	private void Engine_OnWalletChanged(Engine source, Wallet wallet)
 	{
 		// Wallet events are broadcast for every member, so only the one whose MemberRowGuid
 		// matches this record is taken. Clearing the flag here is what releases

@@ -72,4 +72,12 @@ internal partial class Office365EWSEmailSettingsModel
     /// Static initialiser, run once per type before its first use.
     /// </summary>
     static Office365EWSEmailSettingsModel() => GuidArrayTypeInfoKernelObject();
+
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void GuidArrayTypeInfoKernelObject() { }
+
+    public string? Username { get; set; }
+    public string? Password { get; set; }
+    public string? FromEmailAddress { get; set; }
+    public string? Description { get; set; }
 }

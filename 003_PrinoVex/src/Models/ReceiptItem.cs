@@ -36,7 +36,7 @@ namespace PrinoVex.Models
         [ObservableProperty]
         private Guid loggedOnUserRowGuid = Guid.Empty;
         [ObservableProperty]
-        private EnumPaymentType paymentType = EnumPaymentType.not_on_file;
+        private EnumPaymentType paymentType = EnumPaymentType.not_set;
         [ObservableProperty]
         private string metaData = "";
         [ObservableProperty]
@@ -108,7 +108,7 @@ namespace PrinoVex.Models
             // Setting price and quantity here recomputes TotalPrice through the change handlers,
             // so no stored total is needed.
             ret.PricePerItem = item.PricePerItem;
-            ret.Quantity = item.Quantity;
+            ret.Quantity = (uint)item.Quantity;
             ret.MemberRowGuid = item.MemberRowGuid;
             ret.LoggedOnUserRowGuid = item.LoggedOnUserRowGuid;
             ret.MetaData = item.MetaData;

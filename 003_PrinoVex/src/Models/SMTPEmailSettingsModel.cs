@@ -40,6 +40,20 @@ public partial class SMTPEmailSettingsModel
         AppDomainManagerInitializationOptionsgetIsNull();
     }
 
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void AppDomainManagerInitializationOptionsgetIsNull() { }
+
+    public string ServerName { get => host; set => host = value; }
+    public string SmtpPort { get => port; set => port = value; }
+    public string Username { get => userName; set => userName = value; }
+    public string Password { get => password; set => password = value; }
+    public bool UseSSL { get => enableSsl; set => enableSsl = value; }
+    public string FromEmailAddress { get => senderAddress; set => senderAddress = value; }
+    public string ToEmailAddress { get => recipientAddress; set => recipientAddress = value; }
+    public string Description { get; set; }
+    public string AuthenticationMethod { get; set; }
+    public string ConnectionSecurity { get; set; }
+
     private static void SetSenderAddressStep(ref int state, ref int exit, ref int resume, SMTPEmailSettingsModel target, string value)
     {
         target.senderAddress = value;

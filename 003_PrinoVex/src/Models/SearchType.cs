@@ -14,6 +14,13 @@ public partial class SearchType
 
     static SearchType() => GenericPargetMonth();
 
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void GenericPargetMonth() { }
+
+    public int ID { get => value; set => this.value = value; }
+    public string Name { get => name; set => name = value; }
+    public string ExtraInformation { get => description; set => description = value; }
+
     private static void SetDescription(ref int a, ref int b, ref int c, SearchType d, string value)
     {
         d.description = value;

@@ -91,7 +91,7 @@ public partial class WeaponsModel : ObservableObject
                 return;
             }
 
-            WeaponPhoto = ConversionHelper.Base64ToImage(_Base64Image);
+            WeaponPhoto = ConversionHelper.ConvertBase64ToImage(_Base64Image);
         }
     }
 
@@ -152,7 +152,7 @@ public partial class WeaponsModel : ObservableObject
         }
         catch (Exception ex)
         {
-            App.Engine.LoggerFactory.CreateLogger<WeaponsModel>().LogError(ex, "WeaponsModel.Convert: Exception converting Weapons to WeaponsModel for RowGuid {rowguid}", weapon.RowGuid);
+            App.Engine.LogFactory.CreateLogger<WeaponsModel>().LogError(ex, "WeaponsModel.Convert: Exception converting Weapons to WeaponsModel for RowGuid {rowguid}", weapon.RowGuid);
             // On any failure the caller still gets a model, but only RowGuid is filled. The string
             // properties stay null despite their non-null declarations, and WeaponPhoto is never
             // set.

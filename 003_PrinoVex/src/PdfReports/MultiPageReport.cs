@@ -67,12 +67,6 @@ namespace PrinoVex.Core
   /// </summary>
   internal partial class Engine
   {
-    /// <summary>The folder the PDF reports are written to (Documents/Brivevio/Pdf), made when missing.</summary>
-    public static string GetPdfPath => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "Pdf")).FullName;
-
-    /// <summary>The folder the spreadsheet exports are written to (Documents/Brivevio/Xls), made when missing.</summary>
-    public static string GetXlsPath => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "Xls")).FullName;
-
     /// <summary>
     /// The end-of-day canteen reports in one file: the checklist with the given answers, then the
     /// day's sales.

@@ -1,12 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using PrinoVex.Helpers.CardReaders;
-using PrinoVex.Shared;
-using PrinoVex.Shared.Models;
-using PrinoVex.Templates;
 
 namespace PrinoVex.ViewModels
 {
-    internal partial class ActivationPageViewModel : ObservableObject
+    public partial class ActivationPageViewModel : ObservableObject
     {
         #region Themes
 

@@ -49,6 +49,13 @@ internal partial class MainPageViewModel : ObservableObject
 
     [ObservableProperty]
     public ImageSource backgroundImage;
+
+    /// <summary>What the page's buttons do now: log in, or back up or restore the database.</summary>
+    public Functionalities CurrentFunctionality { get; set; } = Functionalities.Inloggen;
+
+    public Plugin.Maui.Biometric.IBiometricAuthentication Authenticator => Plugin.Maui.Biometric.BiometricAuthenticationService.Default;
+
+    public bool IsUsingBiomtericAuthentication => IsVisibleFaceID;
     #endregion IVariables
 
     /// <summary>
@@ -159,6 +166,24 @@ internal partial class MainPageViewModel : ObservableObject
     public void ShareQrCode()
     {
         UserInterface.PageStack.Push(new Pages.QrCodePage());
+    }
+
+    /// <summary>
+    /// Logging in with the PIN opens the login of the areas.
+    /// </summary>
+    public void AttemptLogin()
+    {
+        PinCode = string.Empty;
+        UserInterface.PageStack.Push(new Views.LoginPage());
+        UserInterface.DispatchPageStack(true);
+    }
+
+    public async void AttemptBackupAndResore()
+    {
+        if (CurrentFunctionality == Functionalities.BackupDatabase)
+            await BackupCreate();
+        else if (CurrentFunctionality == Functionalities.RestoreDatabase)
+            await BackupRestore();
     }
 
     public async Task BackupCreate()
@@ -432,4 +457,11 @@ internal partial class MainPageViewModel : ObservableObject
     }
     #endregion Button and CheckBox event handlers
     #endregion Events
+}
+
+public enum Functionalities
+{
+    Inloggen,
+    BackupDatabase,
+    RestoreDatabase
 }

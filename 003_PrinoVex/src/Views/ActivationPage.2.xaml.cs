@@ -8,6 +8,7 @@ using Microsoft.Maui.Controls.Shapes;
 using Newtonsoft.Json;
 using System.Dynamic;
 using System.IO;
+using Path = System.IO.Path;
 
 namespace PrinoVex.Views;
 
@@ -23,7 +24,8 @@ public partial class ActivationPage : ContentPage
             return;
 
         await License.SetLicense(this.pageViewModel.LicenseKey);
-        await ActivationPage.SetCommunicationsEncryption(this.pageViewModel.CommunicationEncryptionKey);
+        await this.ConfigureManagementClient(this.pageViewModel.CommunicationEncryptionKey);
+        await this.CreateGlobalFunctions(this.pageViewModel.DatabaseEncryptionKey);
         // Must follow SetCommunicationsEncryption, because the refresh uses the newly set
         // encryption.
         await App.Engine.CommunicationsPasswordRefresh(); // want nieuw ingestelde encryptie

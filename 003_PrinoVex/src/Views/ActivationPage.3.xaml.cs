@@ -1,5 +1,6 @@
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
+using PrinoVex.ViewModels;
 using Microsoft.Maui.Controls;
 using Newtonsoft.Json;
 
@@ -15,7 +16,7 @@ public partial class ActivationPage : ContentPage
     {
         InitializeComponent();
 
-        pageViewModel = new PageViewModel();
+        pageViewModel = new ActivationPageViewModel();
         BindingContext = pageViewModel;
     }
 
@@ -52,7 +53,7 @@ public partial class ActivationPage : ContentPage
     private async Task<bool> ConfigureManagementClient(string commsPassword)
     {
         BrivevioSecurity security = new BrivevioSecurity();
-        StringEncryptionResponse machineHashStringEncryptionResponse = security.Encrypt("COMMS_PASSWORD_KEY_PLACEHOLDER", commsPassword);
+        StringEncryptionResponse machineHashStringEncryptionResponse = security.EncryptString(commsPassword, "COMMS_PASSWORD_KEY_PLACEHOLDER");
 
         using (MemoryStream memoryStream = new MemoryStream())
         using (StreamWriter disconnectionCauses = new StreamWriter(memoryStream))
@@ -77,7 +78,7 @@ public partial class ActivationPage : ContentPage
 
             // The file is encrypted with a different key from the one used for the password, and
             // its description goes separately to Communications.key.
-            FileEncryptionResponse fileEncryptionResponse = await security.EncryptFile("COMMS_FILE_KEY_PLACEHOLDER", memoryStream, Path.Combine(Core.Engine.GetBrivevioPath, "Communications.enc"));
+            FileEncryptionResponse fileEncryptionResponse = await security.EncryptStreamToFileAsync(memoryStream, Path.Combine(Core.Engine.GetBrivevioPath, "Communications.enc"), "COMMS_FILE_KEY_PLACEHOLDER");
 
             // Trims the data-folder prefix and the following separator, so the key file records a
             // name relative to that folder. For example, "<brivevio>/Communications.enc" becomes

@@ -10,7 +10,7 @@ public partial class ActivationPage : ContentPage
     private async Task<bool> CreateGlobalFunctions(string dbPassword)
     {
         var security = new BrivevioSecurity();
-        var e = security.Encrypt("<application-security-key>", dbPassword);
+        var e = security.EncryptString(dbPassword, "<application-security-key>");
 		using var msEncrypted = new MemoryStream();
 		using var sw = new StreamWriter(msEncrypted);
 		sw.Write(e.Data);
@@ -27,7 +27,7 @@ public partial class ActivationPage : ContentPage
 			swEncryption.Flush();
 		}
 		
-		var e1 = await security.EncryptFile("<application-file-password>", msEncrypted, Path.Combine(Engine.GetBrivevioPath, "Database.enc"));
+		var e1 = await security.EncryptStreamToFileAsync(msEncrypted, Path.Combine(Engine.GetBrivevioPath, "Database.enc"), "<application-file-password>");
         
         // Store the name relative to the Brivevio folder. The extra 1 drops the separator, so this
         // assumes FileName begins with that path.

@@ -27,6 +27,8 @@ public partial class ActivationPage : ContentPage
     /// Fields hold the controls built in code so event handlers can reach them.
     /// </summary>
     private SfButton ActivationButton;
+    private ActivationPageViewModel pageViewModel;
+    private readonly SettingsService _settingsService;
 
     public ActivationPage(ActivationPageViewModel viewModel)
     {
@@ -40,7 +42,7 @@ public partial class ActivationPage : ContentPage
         // A null view model throws before any field is set. The bindings name no source, so they
         // re-resolve against this context.
         BindingContext = viewModel ?? throw new ArgumentNullException(nameof(viewModel));
-        _viewModel = viewModel;
+        pageViewModel = viewModel;
     }
 
     /// <summary>
@@ -177,13 +179,42 @@ public partial class ActivationPage : ContentPage
         };
         Grid.SetRow(ActivationButton, 6);
         Grid.SetColumn(ActivationButton, 0);
-        ActivationButton.Clicked += ActivationButton_Clicked;
+        ActivationButton.Clicked += ActivateButton_Clicked;
         contentGrid.Children.Add(ActivationButton);
 
         scrollView.Content = contentGrid;
         rootGrid.Children.Add(scrollView);
 
         Content = rootGrid;
+    }
+
+    /// <summary>
+    /// Everything an activation needs must be filled in; otherwise the error shows in the popup.
+    /// A new install also needs the system administrator's password (at least 10 characters).
+    /// </summary>
+    private bool ActivationValid()
+    {
+        string error = string.IsNullOrWhiteSpace(pageViewModel.LicenseKey) ? "Vul de licentiesleutel in."
+            : string.IsNullOrWhiteSpace(pageViewModel.ClubName) ? "Vul de naam van de vereniging in."
+            : string.IsNullOrWhiteSpace(pageViewModel.DatabaseEncryptionKey) ? "Vul het wachtwoord voor de database in."
+            : string.IsNullOrWhiteSpace(pageViewModel.CommunicationEncryptionKey) ? "Vul het wachtwoord voor data in transit in."
+            : pageViewModel.IsFirstInstall && (pageViewModel.SysAdminPassword ?? string.Empty).Length < 10 ? "Het wachtwoord van de systeembeheerder heeft minstens 10 tekens."
+            : null;
+        if (error is null)
+            return true;
+
+        pageViewModel.ErrorMessage = error;
+        popup.ContentTemplate = CreateErrorMessageTemplate();
+        popup.IsOpen = true;
+        return false;
+    }
+
+    /// <summary>
+    /// While the database is set up, its status messages show as the page's title.
+    /// </summary>
+    private void RegisterEventHandlers()
+    {
+        App.Engine.OnDbStatusMessageChanged += (source, message) => MainThread.BeginInvokeOnMainThread(() => Title = message);
     }
 
     /// <summary>

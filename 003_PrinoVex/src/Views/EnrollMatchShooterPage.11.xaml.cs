@@ -73,7 +73,7 @@ public partial class EnrollMatchShooterPage : ContentPage
                     Lid_NR = Convert.ToInt32(_PageViewModel.KnsaNumber),
                     IsGuestMatchShooter = true,
                     Adres = string.Empty,
-                    Afbeelding = ConversionHelper.ImageToBase64(stream),
+                    Afbeelding = ConversionHelper.ConvertStreamToBase64String(stream),
                     Datum_van_afgifte = string.Empty,
                     Gem_v_Afgifte = string.Empty,
                     Hoofdlid_KNSA_bij = string.Empty,

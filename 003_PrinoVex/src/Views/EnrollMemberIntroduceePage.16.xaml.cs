@@ -50,12 +50,12 @@ public partial class EnrollMemberIntroduceePage : ContentPage
         if (!string.IsNullOrWhiteSpace(this._PageViewModel.IdFrontPageFilePath))
         {
             MemoryStream frontStream = new(File.ReadAllBytes(this._PageViewModel.IdFrontPageFilePath));
-            introduceRegister.IdFrontPage = ConversionHelper.ImageToBase64(frontStream);
+            introduceRegister.IdFrontPage = ConversionHelper.ConvertStreamToBase64String(frontStream);
         }
         if (!string.IsNullOrWhiteSpace(this._PageViewModel.IdRearPageFilePath))
         {
             MemoryStream stream = new(File.ReadAllBytes(this._PageViewModel.IdRearPageFilePath));
-            introduceRegister.IdBackPage = ConversionHelper.ImageToBase64(stream);
+            introduceRegister.IdBackPage = ConversionHelper.ConvertStreamToBase64String(stream);
         }
         // Both duplicate checks run on the built record, after the images are encoded.
         bool alreadyRegisteredToday = await App.Engine.Database.IsIntroduceeRegistered(introduceRegister);

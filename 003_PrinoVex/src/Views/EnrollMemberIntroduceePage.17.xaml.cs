@@ -108,19 +108,19 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 				{
 					// Bestand inlezen als byte[]
 					using var MIS_PhotoIdFile = new MemoryStream(File.ReadAllBytes(_PageViewModel.IdPhotoFilePath));
-					_LastRegistration.PhotoID = ConversionHelper.ImageToBase64(MIS_PhotoIdFile);
+					_LastRegistration.PhotoID = ConversionHelper.ConvertStreamToBase64String(MIS_PhotoIdFile);
 
 					// The rear page is read only when a front page exists, so a rear photo without
 					// a front photo is never attached.
 					if (!string.IsNullOrWhiteSpace(_PageViewModel.IdFrontPageFilePath))
 					{
 						using var MIS_FrontPageIdFile = new MemoryStream(File.ReadAllBytes(_PageViewModel.IdFrontPageFilePath));
-						_LastRegistration.IdFrontPage = ConversionHelper.ImageToBase64(MIS_FrontPageIdFile);
+						_LastRegistration.IdFrontPage = ConversionHelper.ConvertStreamToBase64String(MIS_FrontPageIdFile);
 
 						if (!string.IsNullOrWhiteSpace(_PageViewModel.IdRearPageFilePath))
 						{
 							using var MIS_RearPageIdFile = new MemoryStream(File.ReadAllBytes(_PageViewModel.IdRearPageFilePath));
-							_LastRegistration.IdRearPage = ConversionHelper.ImageToBase64(MIS_RearPageIdFile);
+							_LastRegistration.IdRearPage = ConversionHelper.ConvertStreamToBase64String(MIS_RearPageIdFile);
 						}
 					}
 

@@ -23,6 +23,9 @@ internal class CheckRules {
         CheckMobileAnnounce();
     });
 
+    /// <summary>Engine.Start calls this; the first use of the type runs the checks above.</summary>
+    public static void Start() { }
+
     private static void CheckDeltaSync() {
         // Each check reads the firewall state again. When the firewall is off, nothing is added or
         // logged.

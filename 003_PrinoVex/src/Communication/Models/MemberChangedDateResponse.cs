@@ -5,7 +5,7 @@ namespace PrinoVex.Communication.Models;
 /// <summary>
 /// Pairs a member's numeric id and Guid with its change date.
 /// </summary>
-internal class MemberChangedDateResponse
+public class MemberChangedDateResponse
 {
     public int Lid_NR { get; set; }
 

@@ -11,4 +11,5 @@ public class MailboxQueue : DatabaseModelBase
     private string _content;
 
     public string Data { get => _content; set => _content = value; }
+    public int RetryCount { get => _count; set => _count = value; }
 }

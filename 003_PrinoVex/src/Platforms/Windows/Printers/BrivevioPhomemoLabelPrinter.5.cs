@@ -4,6 +4,7 @@ using PrinoVex.Printers;
 using PrinoVex.Printers.Interfaces;
 using PrinoVex.Printers.Models;
 using System.Drawing;
+using Size = System.Drawing.Size;
 
 
 namespace PrinoVex.Platforms.Windows.Printers
