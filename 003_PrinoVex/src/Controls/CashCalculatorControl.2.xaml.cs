@@ -1,4 +1,3 @@
-using PrinoVex.Constants;
 using PrinoVex.CustomControls;
 using Microsoft.Maui.Controls;
 using System.Runtime;

@@ -7,15 +7,6 @@ namespace PrinoVex.Controls
     public partial class CashCalculatorControl : ContentView, INotifyPropertyChanged
     {
         /// <summary>
-        /// The getter casts straight to double, so FivtyEuroBillsProperty must be registered with
-        /// typeof(double) like the other properties in this control.
-        /// </summary>
-        public double FivtyEuroBills
-        {
-            get => (double)GetValue(FivtyEuroBillsProperty);
-            set => SetValue(FivtyEuroBillsProperty, value);
-        }
-        /// <summary>
         /// Each denomination has a pair of properties: a count and a value. Both are registered
         /// with the same OnCurrencyChanged callback, so changing either one raises it.
         /// </summary>
@@ -40,12 +31,6 @@ namespace PrinoVex.Controls
                 typeof(CashCalculatorControl),
                 default(double),
                 propertyChanged: OnCurrencyChanged);
-
-        public double TwentyEuroBills
-        {
-            get => (double)GetValue(TwentyEuroBillsProperty);
-            set => SetValue(TwentyEuroBillsProperty, value);
-        }
 
         public static readonly BindableProperty TwentyEuroValueProperty =
     BindableProperty.Create(
@@ -83,12 +68,6 @@ namespace PrinoVex.Controls
         default(double),
         propertyChanged: OnCurrencyChanged);
 
-        public double TenEuroValue
-        {
-            get => (double)GetValue(TenEuroValueProperty);
-            set => SetValue(TenEuroValueProperty, value);
-        }
-
 
         public static readonly BindableProperty FiveEuroBillsProperty =
             BindableProperty.Create(
@@ -97,12 +76,6 @@ namespace PrinoVex.Controls
                 typeof(CashCalculatorControl),
                 default(double),
                 propertyChanged: OnCurrencyChanged);
-
-        public double FiveEuroBills
-        {
-            get => (double)GetValue(FiveEuroBillsProperty);
-            set => SetValue(FiveEuroBillsProperty, value);
-        }
 
         public static readonly BindableProperty FiveEuroValueProperty =
     BindableProperty.Create(
@@ -140,12 +113,6 @@ namespace PrinoVex.Controls
         default(double),
         propertyChanged: OnCurrencyChanged);
 
-        public double TwoEuroValue
-        {
-            get => (double)GetValue(TwoEuroValueProperty);
-            set => SetValue(TwoEuroValueProperty, value);
-        }
-
         public static readonly BindableProperty OneEuroCoinsProperty =
             BindableProperty.Create(
                 nameof(OneEuroCoins),
@@ -168,12 +135,6 @@ namespace PrinoVex.Controls
         default(double),
         propertyChanged: OnCurrencyChanged);
 
-        public double OneEuroValue
-        {
-            get => (double)GetValue(OneEuroValueProperty);
-            set => SetValue(OneEuroValueProperty, value);
-        }
-
         /// <summary>
         /// Coin counts are doubles as well, so a binding can store a fractional count such as 2.5;
         /// nothing in these property definitions restricts values to whole or non-negative numbers.
@@ -185,12 +146,6 @@ namespace PrinoVex.Controls
                 typeof(CashCalculatorControl),
                 default(double),
                 propertyChanged: OnCurrencyChanged);
-
-        public double FivtyEuroCentCoins
-        {
-            get => (double)GetValue(FivtyEuroCentCoinsProperty);
-            set => SetValue(FivtyEuroCentCoinsProperty, value);
-        }
 
         public static readonly BindableProperty FivtyEuroCentValueProperty =
     BindableProperty.Create(
@@ -214,12 +169,6 @@ namespace PrinoVex.Controls
                 default(double),
                 propertyChanged: OnCurrencyChanged);
 
-        public double TwentyEuroCentCoins
-        {
-            get => (double)GetValue(TwentyEuroCentCoinsProperty);
-            set => SetValue(TwentyEuroCentCoinsProperty, value);
-        }
-
         public static readonly BindableProperty TwentyEuroCentValueProperty =
     BindableProperty.Create(
         nameof(TwentyEuroCentValue),
@@ -227,12 +176,6 @@ namespace PrinoVex.Controls
         typeof(CashCalculatorControl),
         default(double),
         propertyChanged: OnCurrencyChanged);
-
-        public double TwentyEuroCentValue
-        {
-            get => (double)GetValue(TwentyEuroCentValueProperty);
-            set => SetValue(TwentyEuroCentValueProperty, value);
-        }
 
         public static readonly BindableProperty TenEuroCentCoinsProperty =
             BindableProperty.Create(
@@ -255,12 +198,6 @@ namespace PrinoVex.Controls
         typeof(CashCalculatorControl),
         default(double),
         propertyChanged: OnCurrencyChanged);
-
-        public double TenEuroCentValue
-        {
-            get => (double)GetValue(TenEuroCentValueProperty);
-            set => SetValue(TenEuroCentValueProperty, value);
-        }
 
 
         public static readonly BindableProperty FiveEuroCentCoinsProperty =
@@ -304,12 +241,6 @@ namespace PrinoVex.Controls
                 default(double),
                 propertyChanged: OnCurrencyChanged);
 
-        public double StartAmountPreviousReport
-        {
-            get => (double)GetValue(StartAmountPreviousReportProperty);
-            set => SetValue(StartAmountPreviousReportProperty, value);
-        }
-
         /// <summary>
         /// A correction is a plain double with no sign rule in its definition, so a negative value
         /// is accepted as well as a positive one.
@@ -350,23 +281,6 @@ namespace PrinoVex.Controls
                 default(double),
                 propertyChanged: OnCurrencyChanged);
 
-        public double SalesTotal
-        {
-            get => (double)GetValue(SalesTotalProperty);
-            set => SetValue(SalesTotalProperty, value);
-        }
-
-        /// <summary>
-        /// Unlike the properties around it, this wrapper reads and writes IdealSalesTotalProperty,
-        /// and its getter casts straight to double, so that property must be registered with
-        /// typeof(double) or the cast throws.
-        /// </summary>
-        public double IdealSalesTotal
-        {
-            get => (double)GetValue(IdealSalesTotalProperty);
-            set => SetValue(IdealSalesTotalProperty, value);
-        }
-
         /// <summary>
         /// Default 0 means an unset card sales total counts as no card sales, not as a missing
         /// value.
@@ -378,12 +292,6 @@ namespace PrinoVex.Controls
                 typeof(CashCalculatorControl),
                 default(double),
                 propertyChanged: OnCurrencyChanged);
-
-        public double CreditSalesTotal
-        {
-            get => (double)GetValue(CreditSalesTotalProperty);
-            set => SetValue(CreditSalesTotalProperty, value);
-        }
 
         /// <summary>
         /// Stored the same way as CashCorrectionSOB: default 0, any sign, and each change goes
@@ -416,12 +324,6 @@ namespace PrinoVex.Controls
                 default(double),
                 propertyChanged: OnCurrencyChanged);
 
-        public double TotalCashInRegister
-        {
-            get => (double)GetValue(TotalCashInRegisterProperty);
-            set => SetValue(TotalCashInRegisterProperty, value);
-        }
-
         /// <summary>
         /// Like the register total, this property fires OnCurrencyChanged when written, so
         /// assigning it from code reaches the same handler as a user edit through a binding.
@@ -433,12 +335,6 @@ namespace PrinoVex.Controls
                 typeof(CashCalculatorControl),
                 default(double),
                 propertyChanged: OnCurrencyChanged);
-
-        public double TotalCashCounted
-        {
-            get => (double)GetValue(TotalCashCountedProperty);
-            set => SetValue(TotalCashCountedProperty, value);
-        }
 
         /// <summary>
         /// Every bindable property in this control is a double that defaults to 0 and shares
@@ -452,17 +348,6 @@ namespace PrinoVex.Controls
                 typeof(CashCalculatorControl),
                 default(double),
                 propertyChanged: OnCurrencyChanged);
-
-        /// <summary>
-        /// SetValue does not raise propertyChanged when the new value equals the stored one, so
-        /// writing an unchanged total back from OnCurrencyChanged does not trigger it again; a
-        /// value that differs even slightly, such as 0.30000000000000004 against 0.3, does.
-        /// </summary>
-        public double CashDifference
-        {
-            get => (double)GetValue(CashDifferenceProperty);
-            set => SetValue(CashDifferenceProperty, value);
-        }
 
         /// <summary>
         /// Async void because it is a focus event handler; failures after the await cannot be

@@ -1,10 +1,7 @@
 using CommunityToolkit.Maui.Core.Platform;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
-using PrinoVex.CloseDayProcessing;
-using PrinoVex.ExtentionMethods;
 using PrinoVex.Helpers;
-using PrinoVex.Messages;
 using PrinoVex.Models;
 
 namespace PrinoVex.Controls;

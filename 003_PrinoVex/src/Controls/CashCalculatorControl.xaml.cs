@@ -88,7 +88,7 @@ public partial class CashCalculatorControl : ContentView
     /// Raised when a start-of-day correction is requested. The event is null until a handler
     /// subscribes.
     /// </summary>
-    public event SoDCorrectionClickedHandler SoDCorrectionClicked;
+    public event SoDCorrectionClickedHandler OnSoDCorrectionClicked;
 
     /// <summary>
     /// Values a count of notes by its face value. Only 50, 20, 10 and 5 are recognised; any other
@@ -141,4 +141,180 @@ public partial class CashCalculatorControl : ContentView
 
         return num;
     }
+
+    /// <summary>
+    /// The getter casts straight to double, so FivtyEuroBillsProperty must be registered with
+    /// typeof(double) like the other properties in this control.
+    /// </summary>
+    public double FivtyEuroBills
+    {
+        get => (double)GetValue(FivtyEuroBillsProperty);
+        set => SetValue(FivtyEuroBillsProperty, value);
+    }
+
+    public double TwentyEuroBills
+    {
+        get => (double)GetValue(TwentyEuroBillsProperty);
+        set => SetValue(TwentyEuroBillsProperty, value);
+    }
+
+    public double TenEuroValue
+    {
+        get => (double)GetValue(TenEuroValueProperty);
+        set => SetValue(TenEuroValueProperty, value);
+    }
+
+    public double FiveEuroBills
+    {
+        get => (double)GetValue(FiveEuroBillsProperty);
+        set => SetValue(FiveEuroBillsProperty, value);
+    }
+
+    public double TwoEuroValue
+    {
+        get => (double)GetValue(TwoEuroValueProperty);
+        set => SetValue(TwoEuroValueProperty, value);
+    }
+
+    public double OneEuroValue
+    {
+        get => (double)GetValue(OneEuroValueProperty);
+        set => SetValue(OneEuroValueProperty, value);
+    }
+
+    public double FivtyEuroCentCoins
+    {
+        get => (double)GetValue(FivtyEuroCentCoinsProperty);
+        set => SetValue(FivtyEuroCentCoinsProperty, value);
+    }
+
+    public double TwentyEuroCentCoins
+    {
+        get => (double)GetValue(TwentyEuroCentCoinsProperty);
+        set => SetValue(TwentyEuroCentCoinsProperty, value);
+    }
+
+    public double TwentyEuroCentValue
+    {
+        get => (double)GetValue(TwentyEuroCentValueProperty);
+        set => SetValue(TwentyEuroCentValueProperty, value);
+    }
+
+    public double TenEuroCentValue
+    {
+        get => (double)GetValue(TenEuroCentValueProperty);
+        set => SetValue(TenEuroCentValueProperty, value);
+    }
+
+    public double SalesTotal
+    {
+        get => (double)GetValue(SalesTotalProperty);
+        set => SetValue(SalesTotalProperty, value);
+    }
+
+    /// <summary>
+    /// Unlike the properties around it, this wrapper reads and writes IdealSalesTotalProperty,
+    /// and its getter casts straight to double, so that property must be registered with
+    /// typeof(double) or the cast throws.
+    /// </summary>
+    public double IdealSalesTotal
+    {
+        get => (double)GetValue(IdealSalesTotalProperty);
+        set => SetValue(IdealSalesTotalProperty, value);
+    }
+
+    public double CreditSalesTotal
+    {
+        get => (double)GetValue(CreditSalesTotalProperty);
+        set => SetValue(CreditSalesTotalProperty, value);
+    }
+
+    public double TotalCashInRegister
+    {
+        get => (double)GetValue(TotalCashInRegisterProperty);
+        set => SetValue(TotalCashInRegisterProperty, value);
+    }
+
+    public double StartAmountPreviousReport
+    {
+        get => (double)GetValue(StartAmountPreviousReportProperty);
+        set => SetValue(StartAmountPreviousReportProperty, value);
+    }
+
+    public double TotalCashCounted
+    {
+        get => (double)GetValue(TotalCashCountedProperty);
+        set => SetValue(TotalCashCountedProperty, value);
+    }
+
+    /// <summary>
+    /// SetValue does not raise propertyChanged when the new value equals the stored one, so
+    /// writing an unchanged total back from a change callback does not trigger it again; a
+    /// value that differs even slightly, such as 0.30000000000000004 against 0.3, does.
+    /// </summary>
+    public double CashDifference
+    {
+        get => (double)GetValue(CashDifferenceProperty);
+        set => SetValue(CashDifferenceProperty, value);
+    }
+
+    private static void OnFivtyEuroBillsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(FivtyEuroValueProperty, ((CashCalculatorControl)bindable).CalculateCash(50, (double)newValue));
+
+    private static void OnTwentyEuroBillsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(TwentyEuroValueProperty, ((CashCalculatorControl)bindable).CalculateCash(20, (double)newValue));
+
+    private static void OnTenEuroBillsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(TenEuroValueProperty, ((CashCalculatorControl)bindable).CalculateCash(10, (double)newValue));
+
+    private static void OnFiveEuroBillsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(FiveEuroValueProperty, ((CashCalculatorControl)bindable).CalculateCash(5, (double)newValue));
+
+    private static void OnTwoEuroCoinsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(TwoEuroValueProperty, ((CashCalculatorControl)bindable).CalculateNumber(2, (double)newValue));
+
+    private static void OnOneEuroCoinsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(OneEuroValueProperty, ((CashCalculatorControl)bindable).CalculateNumber(1, (double)newValue));
+
+    private static void OnFivtyEuroCentCoinsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(FivtyEuroCentValueProperty, ((CashCalculatorControl)bindable).CalculateNumber(0.5, (double)newValue));
+
+    private static void OnTwentyEuroCentCoinsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(TwentyEuroCentValueProperty, ((CashCalculatorControl)bindable).CalculateNumber(0.2, (double)newValue));
+
+    private static void OnTenEuroCentCoinsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(TenEuroCentValueProperty, ((CashCalculatorControl)bindable).CalculateNumber(0.1, (double)newValue));
+
+    private static void OnFiveEuroCentCoinsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(FiveEuroCentValueProperty, ((CashCalculatorControl)bindable).CalculateNumber(0.05, (double)newValue));
+
+    /// <summary>
+    /// The sales totals, the start amount of the previous report and the corrections make up the
+    /// cash that should be in the register, as SetCashTotals adds them up.
+    /// </summary>
+    private static void OnTotalsChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        var control = (CashCalculatorControl)bindable;
+        control.TotalCashInRegister = Math.Round(control.SalesTotal, 2) + Math.Round(control.CashCorrectionEOB, 2) + Math.Round(control.CashCorrectionSOB, 2) + Math.Round(control.StartAmountPreviousReport, 2);
+        control.UpdateCashCounted();
+    }
+
+    private static void OnCreditSalesTotalChanged(BindableObject bindable, object oldValue, object newValue) => OnTotalsChanged(bindable, oldValue, newValue);
+
+    private static void OnStartAmountChanged(BindableObject bindable, object oldValue, object newValue) => OnTotalsChanged(bindable, oldValue, newValue);
+
+    private static void OnStartAmountPreviousReportChanged(BindableObject bindable, object oldValue, object newValue) => OnTotalsChanged(bindable, oldValue, newValue);
+
+    private static void OnCashCorrectionEOBChanged(BindableObject bindable, object oldValue, object newValue) => OnTotalsChanged(bindable, oldValue, newValue);
+
+    private static void OnCashDifferenceChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+    }
+
+    /// <summary>
+    /// Writes the value of a changed count under _UpdateActive, so the value setters do not count
+    /// again, and then totals the counted cash.
+    /// </summary>
+    private void CountChanged(BindableProperty valueProperty, double value)
+    {
+        _UpdateActive = true;
+        SetValue(valueProperty, value);
+        _UpdateActive = false;
+        UpdateCashCounted();
+    }
+
+    /// <summary>
+    /// Raises OnSoDCorrectionClicked for the start-of-day correction button.
+    /// </summary>
+    private void ButtonAdjustStartOfDay_Clicked(object sender, EventArgs e) => OnSoDCorrectionClicked?.Invoke(this, EventArgs.Empty);
 }

@@ -2,7 +2,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 namespace PrinoVex.Controls;
 
-[XamlProcessing(XamlInflator.SourceGen)]
 public partial class DeveloperInformationControl : ContentView
 {
     /// <summary>

@@ -195,5 +195,10 @@ namespace PrinoVex.Controls
             #endregion
         }
         #endregion Guests
+
+        /// <summary>
+        /// Returns the bound MemberData for callers that use the SignedInMembersInterface.
+        /// </summary>
+        public MemberData GetMemberData() => MemberData;
     }
 }

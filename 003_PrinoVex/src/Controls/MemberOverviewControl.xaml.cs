@@ -374,4 +374,9 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
         }
     }
     #endregion
+
+    /// <summary>
+    /// Returns the bound MemberData for callers that use the SignedInMembersInterface.
+    /// </summary>
+    public MemberData GetMemberData() => MemberData;
 }

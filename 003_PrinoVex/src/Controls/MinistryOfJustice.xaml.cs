@@ -1,5 +1,4 @@
 using PrinoVex.Models;
-using PrinoVex.Security.Api;
 using System.Net.Http.Json;
 
 namespace PrinoVex.Controls;

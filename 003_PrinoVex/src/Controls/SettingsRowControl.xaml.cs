@@ -1,18 +1,8 @@
-using PrinoVex.Debug.Logging;
 using System;
 using Syncfusion.Maui.ListView;
 using PrinoVex.Core;
-using PrinoVex.Application.Helpers;
-using PrinoVex.Data;
-using PrinoVex.Data.Tables;
-using PrinoVex.Data.Tables.Views;
-using PrinoVex.Data.Tables.ViewModels;
 using Microsoft.Extensions.Logging;
 using SQLite;
-using Windows.Networking;
-using PrinoVex.Application.ScanCode;
-using static PrinoVex.Application.Member.MemberViewOverview;
-using static PrinoVex.Application.Shooting.ShootingOverview;
 
 namespace PrinoVex.Controls;
 

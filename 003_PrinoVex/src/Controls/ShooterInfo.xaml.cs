@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PrinoVex.Communication.Models;
-using PrinoVex.Controls.ViewModels;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Pages;

@@ -1,12 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using PrinoVex.Controls.ViewModels;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Services;
 using PrinoVex.Helpers;
 using PrinoVex.Pages;
-using PrinoVex.Pages.ViewModels;
-using static PrinoVex.Helpers.EnumDescription;
 
 namespace PrinoVex.Controls;
 

@@ -1,7 +1,6 @@
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Enums;
-using PrinoVex.HuisVereniging;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
 

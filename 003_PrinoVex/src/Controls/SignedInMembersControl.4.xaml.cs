@@ -1,5 +1,4 @@
 using System;
-using Windows.UI.ViewManagement;
 
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
@@ -16,7 +15,6 @@ using PrinoVex.Database;
 using Syncfusion.Maui.Popup;
 using Microsoft.Maui.Graphics;
 using Syncfusion.Maui.Inputs;
-using Microsoft.UI.Xaml;
 
 namespace PrinoVex.Controls;
 

@@ -2,8 +2,6 @@ using System.Linq;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using PrinoVex.Database.Models;
-using PrinoVex.LocalMessages;
-using PrinoVex.Messaging;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel;

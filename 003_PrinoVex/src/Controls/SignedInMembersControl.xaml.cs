@@ -4,7 +4,6 @@ using PrinoVex.Database.Models;
 using PrinoVex.Enums;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
-using PrinoVex.Utility;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Core;
 using TaskExtensions = PrinoVex.Helpers.TaskExtensions;

@@ -1,4 +1,3 @@
-using PrinoVex.BrivevioLib;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Layouts;

@@ -1,10 +1,12 @@
 using System;
-using Microsoft.UI;
-using Microsoft.UI.Windowing;
-using WinRT.Interop;
 
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+#if WINDOWS
+using Microsoft.UI;
+using Microsoft.UI.Windowing;
+using WinRT.Interop;
+#endif
 
 namespace PrinoVex.ControlsMobile;
 
@@ -29,6 +31,7 @@ public partial class AppVersionControl : ContentView
 		InitializeComponent();
 	}
 
+#if WINDOWS
 	//==========
 
 	AppWindow GetAppWindow(MauiWinUIWindow aWindow)
@@ -91,4 +94,5 @@ public partial class AppVersionControl : ContentView
 		if (presenter != null)
 			presenter.IsMinimizable = !presenter.IsMinimizable;
 	}
+#endif
 }

@@ -5,10 +5,14 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using PrinoVex;
 using PrinoVex.ControlsModels;
-using PrinoVex.Functions;
 using PrinoVex.Models;
 
 namespace PrinoVex.ControlsMobile;
+
+/// <summary>
+/// A tap or click on one of the header bar's buttons, as the pages' click handlers take it.
+/// </summary>
+public delegate void TappedEventHandler(object? sender, EventArgs e);
 
 public partial class HeaderBarMemberPageControl : Grid
 {

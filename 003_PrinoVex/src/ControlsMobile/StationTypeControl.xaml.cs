@@ -1,10 +1,5 @@
-using Plugin.Fingerprint;
-using PrinoVex.ActionForms;
 using PrinoVex.Controls;
-using PrinoVex.Controls.DropDowns;
-using PrinoVex.Database.Enums;
 using PrinoVex.Database.Models;
-using PrinoVex.Entities;
 using Microsoft.Maui.Controls.Internals;
 
 namespace PrinoVex.ControlsMobile;

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
-using PrinoVex.Interfaces.Views;
 
 using Syncfusion.Maui.Inputs;
 

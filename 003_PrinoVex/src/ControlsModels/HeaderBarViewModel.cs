@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using PrinoVex.Enum;
-using PrinoVex.Service;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 

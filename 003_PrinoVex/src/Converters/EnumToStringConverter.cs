@@ -18,7 +18,7 @@ namespace PrinoVex.Converters
 
         case EnumPaymentType.wallet: return "Tegoed";
 
-        case EnumPaymentType.sponsored: return "BRIVEVIO Gesponsord";
+        case EnumPaymentType.brivevio_sponsored: return "BRIVEVIO Gesponsord";
 
         default:
           {

@@ -109,6 +109,38 @@ namespace PrinoVex.CustomControls
         static BrivevioContentPage() => InitializeMethodTable();
 
         /// <summary>
+        /// The steps above run in order: a swap that lost a race (branch 1 on add, 4 on remove)
+        /// retries with the value the swap returned.
+        /// </summary>
+        private static void InitializeMethodTable() => methodTable = [];
+
+        public event DisposeHandler Disposing
+        {
+            add
+            {
+                int branch = 0, step = 0, reserved = 0;
+                DisposeHandler current = null, expected = null, updated = null;
+                AddDisposingStart(ref branch, ref step, ref reserved, ref current, ref expected, ref updated, this, value);
+                while (branch == 1) AddDisposingRetry(ref branch, ref step, ref reserved, ref current, ref expected, ref updated, this, value);
+                FinishAddDisposing(ref branch, ref step, ref reserved, ref current, ref expected, ref updated, this, value);
+            }
+            remove
+            {
+                int branch = 0, step = 0, reserved = 0;
+                DisposeHandler current = null, expected = null, updated = null;
+                RemoveDisposingStart(ref branch, ref step, ref reserved, ref current, ref expected, ref updated, this, value);
+                while (branch == 4) RemoveDisposingRetry(ref branch, ref step, ref reserved, ref current, ref expected, ref updated, this, value);
+                FinishRemoveDisposing(ref branch, ref step, ref reserved, ref current, ref expected, ref updated, this, value);
+            }
+        }
+
+        public void Dispose()
+        {
+            int branch = 0, step = 0, reserved = 0;
+            RaiseDisposing(ref branch, ref step, ref reserved, this);
+        }
+
+        /// <summary>
         /// Handler signature for the page's disposing notification; the sender is the page being
         /// disposed.
         /// </summary>

@@ -1,8 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using PrinoVex.Helpers.CardReaders;
 using PrinoVex.Shared;
-using PrinoVex.Shared.Models;
-using PrinoVex.Templates;
 
 namespace PrinoVex.ViewModels
 {

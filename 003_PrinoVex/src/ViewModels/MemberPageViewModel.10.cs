@@ -10,7 +10,7 @@ namespace PrinoVex.ViewModels
         /// Results are cleared before the lookup, so a number that matches nothing leaves the list
         /// empty and leads to the disabled-member view.
         /// </summary>
-        private async void LoadMemberData(int memberID)
+        public async void SearchMemberID(int memberID)
         {
             SearchResults.Clear();
             ShooterDataModel result = await App.Engine.Database.GetShooterDataByID(memberID);

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PrinoVex.Database.Models;
 using PrinoVex.GunCage.Controls;
-using PrinoVex.UtilitiesAndHelpers;
 
 namespace PrinoVex.ViewModels
 {
@@ -13,7 +12,7 @@ namespace PrinoVex.ViewModels
         /// whole member list.
         /// </summary>
         [RelayCommand]
-        private async Task GetNextMember()
+        public async Task NextRecord()
         {
             if (SearchResults.Count > 0)
                 await GetNextFromSearchResults();
@@ -35,7 +34,7 @@ namespace PrinoVex.ViewModels
         }
 
         [RelayCommand]
-        private async Task GetPreviousMember()
+        public async Task PreviousRecord()
         {
             if (SearchResults.Count > 0)
                 await GetPreviousFromSearchResults();

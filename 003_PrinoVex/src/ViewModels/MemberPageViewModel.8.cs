@@ -4,11 +4,7 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using PrinoVex.Biovergunning;
 using PrinoVex.Database.Models;
-using PrinoVex.Magazine;
-using PrinoVex.Permissions;
-using PrinoVex.Shooting.Disciplines;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Dispatching;
 
@@ -24,7 +20,7 @@ namespace PrinoVex.ViewModels
         /// <summary>
         /// Reloads after reactivating so the page shows the restored data.
         /// </summary>
-        public async Task<bool> ReactivateMemberAsync()
+        public async Task<bool> Reactivate()
         {
             await App.Engine.Database.ReactivateMemberData(MemberData.RowGuid);
             await LoadData();

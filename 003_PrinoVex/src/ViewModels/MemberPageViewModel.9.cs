@@ -10,7 +10,7 @@ namespace PrinoVex.ViewModels
         /// Returns void, so callers cannot await it and exceptions thrown after the first await are
         /// not observed by the caller.
         /// </summary>
-        private async void FillLookUpLists(string searchCriteria)
+        public async void SearchMemberData(string searchCriteria)
         {
             SearchResults.Clear(); // Clear existing results before adding new ones
 

@@ -1,4 +1,3 @@
-using PrinoVex.Utilities;
 using PrinoVex.ViewModels;
 
 namespace PrinoVex.Views;

@@ -1,7 +1,6 @@
 using System.Security.AccessControl;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using PrinoVex.Code_Base.Extension_Methods;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;
@@ -12,8 +11,6 @@ using Syncfusion.Maui.Inputs;
 using Syncfusion.Maui.Popup;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Parsing;
-using Windows.ApplicationModel;
-using static PrinoVex.Code_Base.eDeviceLevel;
 using String = System.String;
 
 namespace PrinoVex.Views;

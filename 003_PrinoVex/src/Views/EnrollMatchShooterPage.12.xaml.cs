@@ -9,7 +9,6 @@ using Azure.AI.Vision.ImageAnalysis;
 using Camera.MAUI;
 using PrinoVex.Enums;
 using PrinoVex.Helpers;
-using PrinoVex.Resources.Strings;
 using PrinoVex.ViewModels;
 using Microsoft.Maui.Controls;
 using static PrinoVex.Enums.GlobalDefaults;

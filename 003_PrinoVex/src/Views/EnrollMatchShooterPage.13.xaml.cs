@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Azure;
 using Azure.AI.Vision.ImageAnalysis;
-using PrinoVex.Repositories;
-using PrinoVex.Scans;
 using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Views;

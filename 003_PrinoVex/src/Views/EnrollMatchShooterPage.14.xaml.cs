@@ -4,7 +4,6 @@ using Azure.AI.Vision.ImageAnalysis;
 using PrinoVex.Enums;
 using PrinoVex.GunCage;
 using PrinoVex.Helpers;
-using PrinoVex.Windows.HardwareHelpers;
 using Microsoft.Maui.Storage;
 using Newtonsoft.Json;
 

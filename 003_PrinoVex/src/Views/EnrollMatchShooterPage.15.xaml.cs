@@ -2,11 +2,8 @@ using System.Diagnostics;
 using System.Text.Json;
 using Azure;
 using Azure.AI.Vision.ImageAnalysis;
-using PrinoVex.Abstractions;
 using PrinoVex.Models;
 using PrinoVex.Services;
-using PrinoVex.Services.Scanning;
-using PrinoVex.Utilities;
 using PrinoVex.ViewModels;
 using Plugin.Maui.Biometric;
 

@@ -5,8 +5,6 @@ using PrinoVex.Enums;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.Models;
 using PrinoVex.Services;
-using PrinoVex.UserControls;
-using PrinoVex.Utilities;
 using PrinoVex.ViewModels;
 using PrinoVex.Views;
 using Microsoft.Maui.Controls;

@@ -12,8 +12,6 @@ using Syncfusion.Maui.Inputs;
 using System;
 using PrinoVex.GunCage.Controls;
 using Plugin.Maui.Audio;
-using PrinoVex.GunCage.Pages;
-using PrinoVex.GunCage.Utils;
 using PrinoVex.GunCage.Models;
 using Camera.MAUI;
 

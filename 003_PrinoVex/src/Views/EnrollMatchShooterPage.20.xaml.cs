@@ -10,11 +10,8 @@ using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 
 using PrinoVex.Core;
-using PrinoVex.Core.Models;
-using PrinoVex.Core.Services;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.Helpers;
-using PrinoVex.Resources.Languages;
 using PrinoVex.ViewModels;
 
 using Microsoft.Maui.ApplicationModel.Communication;

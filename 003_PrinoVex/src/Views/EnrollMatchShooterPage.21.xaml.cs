@@ -1,6 +1,5 @@
 using Azure.AI.Vision.ImageAnalysis;
 using Camera.MAUI;
-using PrinoVex.Classes;
 using PrinoVex.Enums;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;

@@ -3,15 +3,10 @@ using Camera.MAUI;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using PrinoVex.Controls;
-using PrinoVex.DataHelpers;
-using PrinoVex.DataHelpers.OcrInterpreters;
 using PrinoVex.Enums;
 using PrinoVex.Helpers;
-using PrinoVex.Helpers.Data;
-using PrinoVex.SerializationObjects;
 using PrinoVex.Services;
 using PrinoVex.ViewModels;
-using IdDocumentProcessor;
 
 namespace PrinoVex.Views;
 

@@ -1,14 +1,5 @@
 using Camera.MAUI;
-using PrinoVex.Generics;
 using PrinoVex.GunCage.Controls;
-using PrinoVex.GunCage.Coordinator;
-using PrinoVex.GunCage.Coordinator.RaceManagement;
-using PrinoVex.Management;
-using PrinoVex.NSAAModel.Geo;
-using PrinoVex.NSAAModel.MatchShooters;
-using PrinoVex.NSAAModel.Shared;
-using PrinoVex.NSAAObjectsLocal;
-using PrinoVex.NSAAObjectsLocal.RaceDefinitions.Stages;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Controls;

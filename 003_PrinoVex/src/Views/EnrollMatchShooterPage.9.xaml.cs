@@ -4,7 +4,6 @@ using PrinoVex.ViewModels;
 using Microsoft.Maui.Platform;
 using Syncfusion.Maui.PdfViewer;
 using System.Text.RegularExpressions;
-using static PrinoVex.Services.LocalizationService;
 
 namespace PrinoVex.Views;
 

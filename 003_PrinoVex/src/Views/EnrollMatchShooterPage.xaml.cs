@@ -6,7 +6,6 @@ using Camera.MAUI.ZXing;
 
 using PrinoVex.Helpers;
 using PrinoVex.Models;
-using PrinoVex.Resources.Localization;
 using PrinoVex.ViewModels;
 
 using Microsoft.Extensions.Logging;
@@ -15,7 +14,6 @@ using Syncfusion.Maui.Core;
 
 using System.Data;
 using System.Diagnostics.Metrics;
-using System.Printing;
 
 namespace PrinoVex.Views;
 

@@ -3,7 +3,6 @@ using PrinoVex.ControlsMobile;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.Services;
-using PrinoVex.Services.IDCardScan;
 using PrinoVex.ViewModels;
 using Syncfusion.Maui.PdfViewer;
 using Syncfusion.Maui.Popup;

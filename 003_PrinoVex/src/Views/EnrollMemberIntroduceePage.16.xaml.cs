@@ -1,7 +1,5 @@
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
-using PrinoVex.Resources.Dialogs;
-using PrinoVex.Views.Introducees;
 
 namespace PrinoVex.Views;
 

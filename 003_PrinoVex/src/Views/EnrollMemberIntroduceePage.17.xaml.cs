@@ -1,13 +1,9 @@
 using Camera.MAUI;
-using PrinoVex.Constants;
-using PrinoVex.Controls.Inputs.CustomPaints;
-using PrinoVex.Controls.PopUps;
 using PrinoVex.Database.Models;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.Helpers;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Controls.Shapes;
-using Microsoft.UI.Xaml;
 using Syncfusion.Maui.Core;
 using Syncfusion.Maui.PdfViewer;
 using System.Diagnostics;

@@ -3,7 +3,6 @@ using Azure.AI.Vision.ImageAnalysis;
 using Camera.MAUI;
 using Camera.MAUI.ZXingHelper;
 using PrinoVex.Core;
-using PrinoVex.Tools;
 using PrinoVex.ViewModels;
 using Microsoft.Maui.Devices.Sensors;
 using SQLite;

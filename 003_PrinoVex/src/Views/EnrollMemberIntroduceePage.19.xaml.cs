@@ -1,7 +1,6 @@
 using Azure.AI.Vision.ImageAnalysis;
 using PrinoVex.Enums;
 using PrinoVex.Models;
-using PrinoVex.Resources.Strings;
 using PrinoVex.Services;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;

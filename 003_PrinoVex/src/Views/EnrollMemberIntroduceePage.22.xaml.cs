@@ -13,7 +13,6 @@ using Azure;
 using Azure.AI.Vision.ImageAnalysis;
 using PrinoVex.Helpers;
 using Plugin.Maui.Audio;
-using static PrinoVex.Enums.ExternalServicesHelper;
 using static PrinoVex.Enums.GlobalDefaults;
 using IImage = Microsoft.Maui.Graphics.IImage;
 namespace PrinoVex.Views;

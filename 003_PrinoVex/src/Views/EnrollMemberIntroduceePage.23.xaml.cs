@@ -1,6 +1,5 @@
 using Azure;
 using Azure.AI.Vision.ImageAnalysis;
-using PrinoVex.Classes.General;
 using PrinoVex.Enums;
 using FluentFTP;
 using System.Diagnostics;

@@ -1,7 +1,6 @@
 using Azure;
 using Azure.AI.Vision.ImageAnalysis;
 using System.Threading;
-using static PrinoVex.Enums.EnrollMemberIntroduceePageDefaults;
 using static PrinoVex.Enums.GlobalDefaults;
 
 namespace PrinoVex.Views;

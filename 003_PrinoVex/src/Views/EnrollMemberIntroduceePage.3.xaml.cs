@@ -2,7 +2,6 @@ using Camera.MAUI;
 using PrinoVex.Controls;
 using PrinoVex.Models;
 using PrinoVex.Services;
-using PrinoVex.TrainingRegister.Services;
 using MauiShell = Microsoft.Maui.Controls.Shell;
 
 namespace PrinoVex.Views;

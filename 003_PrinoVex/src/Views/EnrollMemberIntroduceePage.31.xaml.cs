@@ -1,12 +1,9 @@
 using Azure.AI.Vision.ImageAnalysis;
 using Camera.MAUI;
-using PrinoVex.HelperClasses;
-using PrinoVex.Service.Camera;
 using PrinoVex.ViewModels;
 using Plugin.Maui.Biometric;
 using System.Diagnostics;
 using PrinoVex.Enums;
-using PrinoVex.HelperClasses.TransActions;
 using Font = Microsoft.Maui.Graphics.Font;
 using RectF = Microsoft.Maui.Graphics.RectF;
 

@@ -2,7 +2,6 @@ using Azure.AI.Vision.ImageAnalysis;
 using Camera.MAUI;
 using CommunityToolkit.Mvvm.Messaging;
 using PrinoVex.Enums;
-using PrinoVex.Model;
 using PrinoVex.ViewModels;
 using EASendMail;
 using FluentFTP;

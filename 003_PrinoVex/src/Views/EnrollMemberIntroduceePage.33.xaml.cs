@@ -1,8 +1,6 @@
 using Azure;
 using Azure.AI.Vision.ImageAnalysis;
 using Camera.MAUI;
-using PrinoVex.Classes;
-using PrinoVex.Costum_Eventargs;
 using PrinoVex.Enums;
 using PrinoVex.Interfaces;
 using PrinoVex.Models;

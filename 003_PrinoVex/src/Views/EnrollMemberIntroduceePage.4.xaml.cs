@@ -1,13 +1,9 @@
 using PrinoVex.Controls;
 using PrinoVex.Core;
-using PrinoVex.Core.Base;
-using PrinoVex.Core.Logging;
-using PrinoVex.Handlers;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using Microsoft.Extensions.Logging;
 using PrinoVex.Services;
-using PrinoVex.Services.Photo;
 using Microsoft.Maui.ApplicationModel;
 using System.Text;
 using PrinoVex.ViewModels;

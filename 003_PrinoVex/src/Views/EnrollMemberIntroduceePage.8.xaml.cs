@@ -1,7 +1,5 @@
 using Camera.MAUI;
 using PrinoVex.Core;
-using PrinoVex.Core.UrlManager;
-using PrinoVex.Database.DataEngine;
 using PrinoVex.Database.Models;
 using PrinoVex.ViewModels;
 using Microsoft.Maui.Controls.PlatformConfiguration;

@@ -1,4 +1,3 @@
-using PrinoVex.Data;
 using PrinoVex.Services;
 using PrinoVex.Database;
 using PrinoVex.Models;
@@ -8,10 +7,7 @@ using System.Data.Common;
 using ICSharpCode.SharpZipLib.Zip;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 using PrinoVex.ViewModels;
-using PrinoVex.BackupManager;
 using PrinoVex.Database.Models;
-using PrinoVex.ExternalRangeRun;
-using PrinoVex.BatchUpdateTrigger;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace PrinoVex.Views;

@@ -1,5 +1,3 @@
-using PrinoVex.Classes;
-using PrinoVex.Classes.Standard;
 using PrinoVex.Controls;
 using PrinoVex.Interfaces;
 

@@ -13,8 +13,6 @@ using PrinoVex.Interfaces;
 using PrinoVex.Models;
 using PrinoVex.Services;
 using PrinoVex.TrainingRegister.Controls;
-using PrinoVex.TrainingRegister.Helpers;
-using PrinoVex.TrainingRegister.Services;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Inputs;

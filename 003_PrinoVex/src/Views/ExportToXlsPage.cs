@@ -8,7 +8,6 @@ using Syncfusion.XlsIO;
 
 namespace PrinoVex.Views;
 
-[XamlProcessing(XamlInflator.Default, true)]
 public partial class ExportToXlsPage : ContentPage
 {
     public ExportToXlsPage()

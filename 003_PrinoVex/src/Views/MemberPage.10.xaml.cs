@@ -2,7 +2,6 @@ namespace PrinoVex.Views;
 
 using PrinoVex.Services;
 using PrinoVex.Models;
-using PrinoVex.Data;
 
 public partial class MemberPage : ContentPage
 {

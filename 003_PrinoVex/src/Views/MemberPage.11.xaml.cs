@@ -1,7 +1,5 @@
-using DotNetPrinterLib;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
-using PrinoVex.Security;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Platform;

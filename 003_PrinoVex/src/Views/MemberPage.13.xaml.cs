@@ -42,10 +42,10 @@ public partial class MemberPage : ContentPage
 
         await _PageViewModel.ClearFilter();
 
-        if (_HeaderViewModel != null)
+        if (hBBNVM != null)
         {
-            _HeaderViewModel.HeaderTitle = string.Empty;
-            _HeaderViewModel.TitleBackground = Colors.Transparent;
+            hBBNVM.HeaderTitle = string.Empty;
+            hBBNVM.TitleBackground = Colors.Transparent;
         }
 
         // SearchID 0 searches by name and 1 by member number; any other value runs no search.
@@ -70,10 +70,10 @@ public partial class MemberPage : ContentPage
         }
 
         // This runs after every non-blank search, whichever branch was taken.
-        if (_HeaderViewModel != null)
+        if (hBBNVM != null)
         {
-            _HeaderViewModel.HeaderTitle = "filter";
-            _HeaderViewModel.TitleBackground = Colors.Red;
+            hBBNVM.HeaderTitle = "filter";
+            hBBNVM.TitleBackground = Colors.Red;
         }
     }
 }

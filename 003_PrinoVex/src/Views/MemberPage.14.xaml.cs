@@ -32,7 +32,7 @@ public partial class MemberPage : ContentPage
         }
     }
 
-    private async void OnSytarexButtonClicked()
+    private async void OnSytarexButtonClicked(object sender, EventArgs e)
     {
         await PrinoVex.XlsReports.SytarexReport.Generate();
     }

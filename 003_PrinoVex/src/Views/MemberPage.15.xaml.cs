@@ -1,7 +1,3 @@
-using PrinoVex.Classes;
-using PrinoVex.Functions;
-using PrinoVex.Tools;
-using PrinoVex.ViewModel;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Popup;
 using System.ComponentModel;
@@ -52,11 +48,11 @@ public partial class MemberPage : ContentPage, INotifyPropertyChanged
         {
             _PageViewModel.BusyIndicatorRunning = true;
             PrinoVex.Send.SendContribution _SendContribution = new PrinoVex.Send.SendContribution();
-            _SendContribution.OnStatusUpdate += _SendContribution_OnStatusUpdate;
+            _SendContribution.StatusUpdate += _SendContribution_OnStatusUpdate;
             // The status handler stays subscribed to this instance only for its lifetime; a new
             // sender is created per run.
-            await _SendContribution.Send();
-            // Only cleared after Send completes; if Send throws, the indicator stays on.
+            await _SendContribution.Run();
+            // Only cleared after Run completes; if Run throws, the indicator stays on.
             _PageViewModel.BusyIndicatorRunning = false;
         }
     }

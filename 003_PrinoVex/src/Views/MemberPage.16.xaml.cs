@@ -1,7 +1,6 @@
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
-using WinRT;
 
 namespace PrinoVex.Views;
 
@@ -42,6 +41,6 @@ public partial class MemberPage : ContentPage
     private async void OnXlsxExportClick(object sender, EventArgs e)
     {
         // Only the attributes currently selected in the view model are exported.
-        await dynamicXlsGenerator.Generate(_PageViewModel.XlsSelectedAttributes);
+        await dynamicXlsGenerator.CreateReport(_PageViewModel.XlsSelectedAttributes);
     }
 }

@@ -1,4 +1,3 @@
-using PrinoVex.Patterns;
 
 namespace PrinoVex.Views;
 

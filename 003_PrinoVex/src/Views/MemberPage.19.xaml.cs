@@ -1,4 +1,3 @@
-using PrinoVex.Database.TableMappings;
 
 namespace PrinoVex.Views;
 

@@ -1,7 +1,6 @@
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.PdfReports;
-using PrinoVex.ViewsModels;
 using Syncfusion.Maui.Popup;
 using System;
 

@@ -1,10 +1,7 @@
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Services;
 using PrinoVex.Models;
 using PrinoVex.Services;
-using PrinoVex.Utils;
 using PrinoVex.ViewModels;
-using PrinoVex.Dialogs;
 using Syncfusion.Maui.Inputs;
 using Syncfusion.Maui.Popup;
 using Syncfusion.Pdf;

@@ -1,4 +1,3 @@
-using PrinoVex.Languages;
 using PrinoVex.Models;
 using PrinoVex.Database.Models;
 using PrinoVex.ViewModels;
@@ -6,7 +5,6 @@ using Plugin.Maui.Biometric;
 using Syncfusion.Maui.Inputs;
 using Syncfusion.Maui.Popup;
 using Microsoft.Maui.Graphics;
-using PrinoVex.Misc;
 using Syncfusion.Pdf.Parsing;
 using Plugin.Maui.Audio;
 using Camera.MAUI;
@@ -40,51 +38,6 @@ public partial class MemberPage : ContentPage
     #endregion
 
     #region private Methods
-
-    private async void LoadAttendancePopup(object sender, EventArgs e)
-    {
-        try
-        {
-            _PageViewModel.PopupAttendanceData = await App.Engine.Database.GetMemberAttendance(_PageViewModel.MemberData.Lid_nr);
-            PopupAttendance.ShowRelativeToView(ScrollViewMemberPage, PopupRelativePosition.AlignBottomRight, double.NaN, double.NaN);
-        }
-        catch (Exception ex)
-        {
-            App.HandleException(ex, nameof(MemberPage));
-        }
-    }
-
-    private void AskForPassword()
-    {
-        try
-        {
-            PasowordEntry.Text = String.Empty;
-            _PageViewModel.AskForPasswordVisible = !_PageViewModel.AskForPasswordVisible;
-        }
-        catch (Exception ex)
-        {
-            App.HandleException(ex, nameof(MemberPage));
-        }
-    }
-
-    private async void CheckPassword(object sender, EventArgs e)
-    {
-        UserSettings userSettings = await App.Engine.Database.GetUserSettings(_PageViewModel.MemberData.Lid_nr);
-        userSettings.UserName = _PageViewModel.MemberData.FullName;
-        userSettings.UserRoleID = 987123;
-        userSettings.Lid_NR = _PageViewModel.MemberData.Lid_nr;
-        userSettings.PinCode = _PageViewModel.EnteredPassword;
-        userSettings.ValidUntil = DateTime.Now.AddYears(99);
-        userSettings.Active = true;
-        await App.Engine.Database.SaveUserSettings(userSettings, false);
-        _PageViewModel.EnteredPassword = String.Empty;
-        _PageViewModel.AskForPasswordVisible = false;
-    }
-
-    private async void GenerateAttendanceOverview(object sender, EventArgs e)
-    {
-        await OverviewAttendance.Generate();
-    }
 
     protected override async void OnAppearing()
     {
@@ -224,4 +177,17 @@ public partial class MemberPage : ContentPage
     }
 
     #endregion Events
+
+    private void AskForPassword()
+    {
+        try
+        {
+            PasowordEntry.Text = String.Empty;
+            _PageViewModel.AskForPasswordVisible = !_PageViewModel.AskForPasswordVisible;
+        }
+        catch (Exception ex)
+        {
+            App.HandleException(ex, nameof(MemberPage));
+        }
+    }
 }

@@ -1,8 +1,6 @@
 using PrinoVex.Models;
 using PrinoVex.PdfReports;
 using Microsoft.Win32;
-using System.Printing;
-using System.Printing.IndexedProperties;
 using System.Resources;
 using System.Dynamic;
 using System.IO.Compression;

@@ -47,6 +47,10 @@ public partial class MemberPage : ContentPage
             ButtonNextIsVisible = true
         };
         headerBar.BindingContext = hBBNVM;
+        headerBar.AddMenuActionBack(OnPreviousClicked);
+        headerBar.ButtonNextPressed(OnNextClicked);
+        headerBar.AddSearchTextChanged(SearchTextEventHandler);
+        headerBar.AddMailQueuePressed(OnHeaderActionClicked);
         // Dutch culture makes the birth date follow the nl-NL format, day before month.
         BirthDate.Culture = new CultureInfo("nl-NL");
         // viewmodel
@@ -223,4 +227,203 @@ public partial class MemberPage : ContentPage
     }
     #endregion
 
+
+    private async void LoadAttendancePopup(object sender, EventArgs e)
+    {
+        try
+        {
+            _PageViewModel.PopupAttendanceData = await App.Engine.Database.GetMemberAttendance(_PageViewModel.MemberData.Lid_nr);
+            PopupAttendance.ShowRelativeToView(ScrollViewMemberPage, PopupRelativePosition.AlignBottomRight, double.NaN, double.NaN);
+        }
+        catch (Exception ex)
+        {
+            App.HandleException(ex, nameof(MemberPage));
+        }
+    }
+
+    private async void CheckPassword(object sender, EventArgs e)
+    {
+        UserSettings userSettings = await App.Engine.Database.GetUserSettings(_PageViewModel.MemberData.Lid_nr);
+        userSettings.UserName = _PageViewModel.MemberData.FullName;
+        userSettings.UserRoleID = 987123;
+        userSettings.Lid_NR = _PageViewModel.MemberData.Lid_nr;
+        userSettings.PinCode = _PageViewModel.EnteredPassword;
+        userSettings.ValidUntil = DateTime.Now.AddYears(99);
+        userSettings.Active = true;
+        await App.Engine.Database.SaveUserSettings(userSettings, false);
+        _PageViewModel.EnteredPassword = String.Empty;
+        _PageViewModel.AskForPasswordVisible = false;
+    }
+
+    private async void GenerateAttendanceOverview(object sender, EventArgs e)
+    {
+        await OverviewAttendance.Generate();
+    }
+
+    private async void Pdf(object sender, EventArgs e)
+       {
+    	// An exception thrown inside this async void handler is not caught here and reaches the UI
+    	// thread.
+    	var result = await PrinoVex.PdfReports.CandidateTraineeCard.GenerateFromForm(new CandidateTraineeCardDataModel
+    	{
+    		Surname=_PageViewModel.MemberData.Naam,
+    		Membership_number = _PageViewModel.MemberData.Lid_nr.ToString(),
+    		Dob = _PageViewModel.MemberData.Geb_Dat,
+    		FirstName = _PageViewModel.MemberData.Voornamen,
+    		Member_foto = _PageViewModel.MemberData.Base64Image,
+    		Date_of_membership = _PageViewModel.MemberData.Dat_Lid //voor datum lid
+    	});
+    	// When generation fails, nothing is shown and the user stays on this page without a
+    	// message.
+    	if (result.Success)
+    	{
+    		var viewer = new PdfViewerPage("PDF viewer", "< Terug");
+    		viewer.LoadDocument(result.FileFolderPath);
+    		await this.Navigation.PushAsync(viewer);
+
+    	}
+    }
+
+       private async void OnNewsLetterButtonClicked(object sender, EventArgs e)
+    {
+    	EmailListPage emailListPage = new EmailListPage();
+    	await Navigation.PushAsync(emailListPage);
+    }
+
+    private async void ExportXls(object sender, EventArgs e)
+    {
+        ExportToXlsPage page = new ExportToXlsPage(_PageViewModel.MemberData);
+
+        await Navigation.PushAsync(page);
+    }
+
+      private async void Delete(object sender, EventArgs e)
+      {
+          bool result = await DisplayAlertAsync("Gegevens gewijzigd", "Weet u zeker dat u de gegevens wilt verwijderen?", "Ja", "Nee");
+
+          // Only the "Ja" button returns true; "Nee" leaves the member untouched.
+          if (result)
+          {
+    	bool deleted = await _PageViewModel.Delete();
+    	// A failed delete only raises a warning; the page stays open with the member data
+    	// still loaded.
+    	if (!deleted)
+    	{
+    		await DisplayAlertAsync("Gegevens NIET opgeslagen", "De gegevens zijn niet weggeschreven naar de database?\r\rb\r\nBel support...!", "Doorgaan");
+    	}
+    }
+      }
+
+    private async void ChecklistNieuwLid_Clicked(object sender, EventArgs e)
+    {
+        PdfResult pdfResult = await PrinoVex.PdfReports.NieuwLidChecklist.GenerateFromForm();
+        // On failure this returns without showing any message to the user.
+        if (!pdfResult.Success)
+        {
+            return;
+        }
+
+        PdfViewerPage viewer = new PdfViewerPage("Checklist nieuwe leden", "< Terug");
+
+        viewer.LoadDocument(pdfResult.FileFolderPath);
+
+        await Navigation.PushAsync(viewer);
+    }
+
+    private async void ExportButton_Clicked(object sender, EventArgs e)
+    {
+        await PrinoVex.XlsReports.OverviewMembersFinancial.Generate();
+    }
+
+    private async void LockerReportButton_Clicked(object sender, EventArgs e)
+    {
+        PdfResult? pdfResult = await PrinoVex.PdfReports.LockerOverviewReport.GenerateFromForm();
+        // The result may be null here, so both null and a failed result show the error message,
+        // with a fixed fallback text.
+        if (pdfResult == null || !pdfResult.Success)
+        {
+            await DisplayAlertAsync("Fout", pdfResult?.ErrorMessage ?? "Er is een fout opgetreden bij het genereren van het PDF-bestand.", "OK");
+            return;
+        }
+
+        PdfViewerPage viewer = new PdfViewerPage("PDF viewer", "< Terug");
+
+        viewer.LoadDocument(pdfResult.FileFolderPath);
+
+        await Navigation.PushAsync(viewer);
+    }
+
+    private async void MemberReportButton_Clicked(object sender, EventArgs e)
+    {
+        PdfResult pdfResult = await new PrinoVex.PdfReports.MemberFinancialOverview().GenerateFromForm();
+        if (!pdfResult.Success)
+        {
+            return;
+        }
+
+        PdfViewerPage viewer = new PdfViewerPage("PDF viewer", "< Terug");
+
+        viewer.LoadDocument(pdfResult.FileFolderPath);
+
+        await Navigation.PushAsync(viewer);
+    }
+
+    private void GoBack()
+    {
+        _ = Navigation.PopAsync();
+    }
+
+    private async void PrevRecordButton_Clicked(object sender, EventArgs e)
+    {
+        // Runs before moving so pending edits on the current record are handled first; moving
+        // earlier would leave them behind.
+        await CheckForSave();
+        // Not awaited, so the handler finishes before the previous record has loaded, unlike the
+        // next-record handler.
+        _ = _PageViewModel!.PrevRecord();
+    }
+
+    private async void NextRecordButton_Clicked(object sender, EventArgs e)
+    {
+        await CheckForSave();
+        await _PageViewModel!.NextRecord();
+    }
+
+    /// <summary>
+    /// Returning true tells MAUI the back press is handled, so the default back action is
+    /// suppressed and the page is popped only through GoBack.
+    /// </summary>
+    protected override bool OnBackButtonPressed()
+    {
+        GoBack();
+        return true;
+    }
+
+    private async void ZoeklidToevoegenButton_OnClicked(object? sender, EventArgs e)
+    {
+        await _PageViewModel!.NewMember();
+    }
+
+    private async void Save(object sender, EventArgs e)
+    {
+        await _PageViewModel.CancelUpdates();
+    }
+
+    /// <summary>
+    /// Offers to save unsaved edits before another member is shown; otherwise the edits are
+    /// dropped.
+    /// </summary>
+    private async Task CheckForSave()
+    {
+        if (!_PageViewModel.DataChanged)
+            return;
+        if (await DisplayAlertAsync("Gegevens gewijzigd", "Wilt u de wijzigingen opslaan?", "Ja", "Nee"))
+            await _PageViewModel.SaveToDB();
+        else
+            await _PageViewModel.CancelUpdates();
+    }
+
+    private async void RefreshView() => await _PageViewModel.LoadData();
+
+    private void _SendContribution_OnStatusUpdate(Send.SendContribution source, string status) => _PageViewModel.BusyIndicatorTitle = status;
 }

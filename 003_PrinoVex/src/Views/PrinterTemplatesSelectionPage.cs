@@ -15,8 +15,10 @@ public partial class PrinterTemplatesSelectionPage : ContentPage
     /// </summary>
     private readonly PrinterTemplatesSelectionPageViewModel pageViewModel;
 
-    public PrinterTemplatesSelectionPage()
+    public PrinterTemplatesSelectionPage(MemberData memberData)
     {
+        pageViewModel = new PrinterTemplatesSelectionPageViewModel { MemberData = memberData };
+        BindingContext = pageViewModel;
         InitializeComponent();
     }
 

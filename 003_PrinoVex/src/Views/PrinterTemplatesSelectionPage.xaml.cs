@@ -1,5 +1,3 @@
-using PrinoVex.Data;
-using PrinoVex.Helper;
 using PrinoVex.ViewModels;
 using Syncfusion.Maui.Inputs;
 using System.Xml.Serialization;

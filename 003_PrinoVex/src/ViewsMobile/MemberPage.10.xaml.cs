@@ -1,4 +1,3 @@
-using PrinoVex.Functions;
 
 #if WINDOWS
 using Microsoft.UI.Xaml.Controls;

@@ -1,6 +1,4 @@
 using Camera.MAUI;
-using PrinoVex.Helper;
-using PrinoVex.Messages;
 using PrinoVex.Models;
 using PrinoVex.PdfReports;
 using PrinoVex.ViewModels;

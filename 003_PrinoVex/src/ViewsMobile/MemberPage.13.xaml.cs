@@ -1,6 +1,4 @@
-using PrinoVex.Helpers_Mobile;
 using PrinoVex.Models;
-using PrinoVex.ViewModels_Mobile;
 using PrinoVex.ViewModels;
 using PrinoVex.Views;
 using Microsoft.Maui;

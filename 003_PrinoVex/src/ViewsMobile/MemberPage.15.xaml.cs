@@ -1,9 +1,6 @@
-using PrinoVex.FileServer;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.Helpers;
 using PrinoVex.Send;
-using PrinoVex.Shared.BrivevioModels;
-using PrinoVex.Shared.ViewModels;
 using PrinoVex.Views;
 using PrinoVex.ViewsMobile;
 using System.Runtime.Versioning;

@@ -1,4 +1,3 @@
-using PrinoVex.Services.Devices;
 namespace PrinoVex.ViewsMobile;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]

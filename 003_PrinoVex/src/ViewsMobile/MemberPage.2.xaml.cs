@@ -1,14 +1,10 @@
-using BranchModel = PrinoVex.Models.BranchModel;
-using Common=PrinoVex.Core.Common;
 using PrinoVex.ControlsModels;
-using PrinoVex.Extensions;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.ApplicationModel;
-using MemberModel=PrinoVex.Models.MemberModel;
 using Microsoft.Maui.Storage;
 using PrinoVex.ControlsMobile;
 using PrinoVex.Core;

@@ -1,4 +1,3 @@
-using PrinoVex.Constants;
 using PrinoVex.Converters;
 using PrinoVex.Database;
 using PrinoVex.Services;

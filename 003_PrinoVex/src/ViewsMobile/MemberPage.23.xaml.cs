@@ -3,12 +3,9 @@ using System.Collections.Specialized;
 using PrinoVex.Models;
 using PrinoVex.Services;
 using PrinoVex.ViewModels;
-using PrinoVex.Shared.Models;
-using PrinoVex.Templates;
 using Syncfusion.Maui.Popup;
 using Camera.MAUI;
 using PrinoVex.XlsReports.Models;
-using PrinoVex.Helpers.CardReaders;
 
 #if ANDROID
     using Button = Microsoft.Maui.Controls.Button;

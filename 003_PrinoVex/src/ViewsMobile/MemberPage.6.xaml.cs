@@ -1,6 +1,4 @@
-using PrinoVex.ApplicationServices;
 using PrinoVex.Models;
-using PrinoVex.Models.Domain;
 using PrinoVex.ViewModels;
 using PrinoVex.Views;
 using PrinoVex.XlsReports;

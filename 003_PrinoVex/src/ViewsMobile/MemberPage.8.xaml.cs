@@ -1,7 +1,6 @@
 using PrinoVex.Models;
 using PrinoVex.Services;
 using PrinoVex.ViewModels;
-using PrinoVex.Consts;
 using PrinoVex.PdfReports;
 using PrinoVex.Views;
 

@@ -3,7 +3,6 @@ using PrinoVex.Models;
 using PrinoVex.PdfReports;
 using PrinoVex.ViewModels;
 using PrinoVex.Views;
-using Syncfusion.Maui.Core.Extensions;
 
 /// <summary>
 /// MemberPage rendered from external XAML.

@@ -3,7 +3,6 @@ using PrinoVex.ControlsModels;
 using PrinoVex.Core;
 using PrinoVex.Interfaces;
 using PrinoVex.Models;
-using PrinoVex.Pdfs;
 using PrinoVex.Services;
 using PrinoVex.XlsReports;
 using PrinoVex.XlsReports.Models;
