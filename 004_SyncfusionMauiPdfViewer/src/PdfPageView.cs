@@ -15,6 +15,7 @@ using Syncfusion.Maui.Core;
 using Syncfusion.Maui.Core.Annotations;
 using Syncfusion.Maui.Core.Compat;
 using Syncfusion.Maui.Core.Internals;
+using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 using Syncfusion.Maui.Core.Platform;
 using Syncfusion.Pdf;
 namespace Syncfusion.Maui.PdfViewer
@@ -2081,7 +2082,7 @@ namespace Syncfusion.Maui.PdfViewer
                     break;
                 default:
                     // Any item other than Copy is passed on as a markup type.
-                    m_textInfoManager?.RequestTextMarkup(e.Item);
+                    m_textInfoManager?.RequestTextMarkup((string)e.Item);
                     break;
             }
         }

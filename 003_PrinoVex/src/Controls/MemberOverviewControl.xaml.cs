@@ -93,6 +93,8 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
         set => SetValue(BusyIndicatorIsBusyProperty, value);
     }
 
+    public MemberData GetMemberData() => MemberData;
+
     public MemberData? MemberData
     {
         get => (MemberData?)GetValue(MemberDataProperty);
@@ -374,9 +376,4 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
         }
     }
     #endregion
-
-    /// <summary>
-    /// Returns the bound MemberData for callers that use the SignedInMembersInterface.
-    /// </summary>
-    public MemberData GetMemberData() => MemberData;
 }

@@ -1,5 +1,4 @@
 using System;
-using Syncfusion.Maui.ListView;
 using PrinoVex.Core;
 using Microsoft.Extensions.Logging;
 using SQLite;

@@ -1,12 +1,12 @@
 using System;
-
-using Microsoft.Maui;
-using Microsoft.Maui.Controls;
 #if WINDOWS
 using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using WinRT.Interop;
 #endif
+
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
 
 namespace PrinoVex.ControlsMobile;
 
@@ -31,9 +31,9 @@ public partial class AppVersionControl : ContentView
 		InitializeComponent();
 	}
 
-#if WINDOWS
 	//==========
 
+#if WINDOWS
 	AppWindow GetAppWindow(MauiWinUIWindow aWindow)
 	{
 		var WindowId = Win32Interop.GetWindowIdFromWindow(WindowNative.GetWindowHandle(aWindow));
@@ -52,10 +52,12 @@ public partial class AppVersionControl : ContentView
 		return GetAppWindow(window).Presenter as OverlappedPresenter;
 	}
 
+#endif
 	//==========
 
-	void ToggleFullScreen()
+	internal void ToggleFullScreen()
 	{
+#if WINDOWS
 		OverlappedPresenter? presenter = GetPresenter();
 		if (presenter == null)
 			return;
@@ -75,8 +77,10 @@ public partial class AppVersionControl : ContentView
 			presenter.SetBorderAndTitleBar(true, false);
 			presenter.Maximize();
 		}
+#endif
 	}
 
+#if WINDOWS
 	//==========
 
 	void ToggleMaximizable()

@@ -1,6 +1,4 @@
 using Azure;
-using PrinoVex.Collections;
-using PrinoVex.Container;
 using PrinoVex.Controls;
 using PrinoVex.Models;
 using PrinoVex.Repositories;
@@ -50,7 +48,7 @@ public partial class RangeDetailsPage : ContentPage
     /// <summary>
     /// Constructor of RangeDetailsPage class
     /// </summary>
-    public RangeDetailsPage(PrinoVex.Models.RangeBooking rangeBooking, Models.Member mem)
+    public RangeDetailsPage(PrinoVex.Models.RangeBooking rangeBooking, Models.MemberData mem)
     {
         InitializeComponent();
         _PageViewModel = new RangeDetailsPageViewModel(rangeBooking, mem);

@@ -52,7 +52,7 @@ namespace PrinoVex.Platforms.Windows.Printers
             _SempaphoreSlim_PrintQueue = new SemaphoreSlim(1, 1);
         }
 
-        public BrivevioBrotherLabelPrinter(PrinterDetails settings) : this(App.Engine.LoggerFactory.CreateLogger<BrivevioBrotherLabelPrinter>())
+        public BrivevioBrotherLabelPrinter(PrinterDetails settings) : this(App.Engine.LogFactory.CreateLogger<BrivevioBrotherLabelPrinter>())
         {
             _Settings = settings;
         }
@@ -138,5 +138,36 @@ namespace PrinoVex.Platforms.Windows.Printers
         {
             Stop();
         }
+    }
+}
+
+namespace PrinoVex.Printers.Interfaces
+{
+    /// <summary>
+    /// What LabelPrintQueue asks of a label printer driver: start it, list its printers and label
+    /// types, print labels and release it.
+    /// </summary>
+    public abstract class BrivevioPrinterDriverInterface : IDisposable
+    {
+        public delegate void OnDriverErrorHandler();
+
+        public abstract Task GetStarted();
+
+        public abstract Task<List<PrinterDetails>> GetAvailabilePrinters();
+
+        public abstract Task<List<string>> GetAvailableLabels();
+
+        /// <summary>
+        /// Prints the labels in the order of their keys; false when the printer is not ready.
+        /// </summary>
+        public abstract Task<bool> PrintCellLabelAsync(SortedList<int, PrintLabelData> labels);
+
+        public virtual Task PrintDocument(PrintLabelData labels) => PrintCellLabelAsync(new SortedList<int, PrintLabelData> { { 0, labels } });
+
+        public virtual Task<bool> ConnectPrinter() => Task.FromResult(true);
+
+        public virtual void DisconnectPrinter() { }
+
+        public abstract void Dispose();
     }
 }
