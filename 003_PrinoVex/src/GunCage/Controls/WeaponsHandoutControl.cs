@@ -102,7 +102,7 @@ public partial class WeaponsHandoutControl : ContentView
 
 		try
 		{
-			result = await App.Engine.Database.SaveWeaponsHandoutHistory(this.GunCageShoppingBasket.Convert(), false);
+			result = await App.Engine.Database.SaveWeaponHandoutHistory(this.GunCageShoppingBasket.Convert(), false);
 		}
 		catch (Exception ex)
 		{
