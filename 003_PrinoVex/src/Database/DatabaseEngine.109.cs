@@ -29,7 +29,7 @@ namespace PrinoVex.Database
 
                  if (jsonObject != null)
                  {
-                     var decryptResult = await App.Engine.DbSecurity.Decrypt(jsonObject, "SETTINGS_DECRYPTION_KEY_PLACEHOLDER");
+                     var decryptResult = await DbSecurity.Decrypt(jsonObject, "SETTINGS_DECRYPTION_KEY_PLACEHOLDER");
 
                      // If decryption does not complete, Value keeps the stored JSON text
                      // unchanged.

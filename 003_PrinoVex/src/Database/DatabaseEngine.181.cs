@@ -125,37 +125,6 @@ namespace PrinoVex.Database
         private readonly TimeSpan ContactTimeOut  = TimeSpan.FromMilliseconds(NetMQReceiveTimeOutInMs / 2.0);
         private readonly TimeSpan ContactTimeOut2 = TimeSpan.FromMilliseconds(NetMQReceiveTimeOutInMs / 1.0);
 
-        public  async Task<TimedEvents> SaveTimedEvent(TimedEvents timedEvent)
-        {
-            await LockDb("SaveTimedEvent");
-
-            try
-            {
-                // ID 0 marks a record that has not been stored yet, so it is inserted. Any other
-                // ID is treated as an existing row and updated.
-                if (timedEvent.ID == 0)
-                {
-                    await _database.InsertAsync(timedEvent);
-                }
-                else
-                {
-                    await _database.UpdateAsync(timedEvent);
-                }
-
-                // The returned Task is not awaited, so the record is returned without waiting for
-                // the lock exchange to finish.
-                UnlockDb("SaveTimedEvent");
-                return timedEvent;
-            }
-            catch (Exception ex)
-            {
-                // On failure the error is logged and the unchanged input is returned. The caller
-                // cannot tell success from failure by the return value, and UnlockDb is skipped on
-                // this path.
-                if (_Log.IsEnabled(LogLevel.Error)) _Log.LogError(ex, "");
-                return timedEvent;
-            }
-        }
 
         public async Task<UserRoles> SaveUserRole(UserRoles userRole, bool FromNetMQ = false)
         { 

@@ -26,7 +26,7 @@ namespace PrinoVex.Database
 
 		public async Task<ShooterDataModel> GetSchutterByGuID(Guid rowGuid)
 		{
-			return ((await _database.Table<ShooterDataModel>().Where(p => p.RowGuID == rowGuid).OrderByDescending(x => x.LastChangeDate).ToListAsync()).FirstOrDefault()) ?? new ShooterDataModel();
+			return ((await _database.Table<ShooterDataModel>().Where(p => p.RowGuid == rowGuid).OrderByDescending(x => x.LastChangeDate).ToListAsync()).FirstOrDefault()) ?? new ShooterDataModel();
 		}
 
 		public async Task<List<ShooterDataModel>> GetSchuttersBySearchCriteria(string searchCriteria)

@@ -50,7 +50,7 @@ public partial class DatabaseEngine : IDisposable
     {
         try
         {
-            List<Weapons> weapons = await _database!.Table<Weapons>().Where(i => i.rowguid == rowGuid && !i.IsDeleted).ToListAsync();
+            List<Weapons> weapons = await _database!.Table<Weapons>().Where(i => i.RowGuid == rowGuid && !i.IsDeleted).ToListAsync();
 
             // Unlike duplicate barcodes, duplicate GUIDs are logged only at Information level, and
             // the first match is still returned.

@@ -14,6 +14,11 @@ public partial class DatabaseEngine
   private SQLiteAsyncConnection OpenEncryptedDatabase() => new(_DatabaseConnectionString);
 
   /// <summary>
+  /// The open connection under the name part of the code uses.
+  /// </summary>
+  private SQLiteAsyncConnection _connection => _database;
+
+  /// <summary>
   /// Hands out access to the connection one block at a time; disposing the token releases it.
   /// </summary>
   private static class QueryLogCommunicator
@@ -49,11 +54,12 @@ public partial class DatabaseEngine
   }
 
   /// <summary>
-  /// Releases what LockDb took for that owner.
+  /// Releases what LockDb took for that owner (without an owner: every lock).
   /// </summary>
-  private Task UnlockDb(string owner)
+  private Task UnlockDb(string? owner = null)
   {
-    LockOwners.TryRemove(owner, out _);
+    if (owner is null) LockOwners.Clear();
+    else LockOwners.TryRemove(owner, out _);
     DatabaseLocked = !LockOwners.IsEmpty;
     return Task.CompletedTask;
   }

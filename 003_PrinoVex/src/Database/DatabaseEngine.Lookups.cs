@@ -19,6 +19,11 @@ public partial class DatabaseEngine
   /// </summary>
   private DbSecurity DbSecurity { get; } = new();
 
+  /// <summary>
+  /// The setting stored under that key (decrypted), or an empty one.
+  /// </summary>
+  public Task<Setting> LoadSetting(string key) => LoadSettingAsync(key);
+
   public async Task<List<T>> GetListAsync<T>() where T : new() => await _database.Table<T>().ToListAsync();
 
   #region Members
@@ -40,6 +45,19 @@ public partial class DatabaseEngine
   /// Writes the SQL the connection runs to the log (the connection's tracer).
   /// </summary>
   private void TraceSql(string sql) => _Log.LogTrace("{sql}", sql);
+
+  #endregion
+
+  #region Ammunition
+
+  private Task<IsNewerRecordResponse> IsNewerAmmunitionCategory(AmmunitionCategories ammunitionCategory) =>
+    IsNewerRecord(ammunitionCategory);
+
+  /// <summary>
+  /// The ammunition category with that key, or an empty one.
+  /// </summary>
+  public async Task<AmmunitionCategories> GetAmmunitionCategory(int id) =>
+    await _database.Table<AmmunitionCategories>().Where(i => i.ID == id).FirstOrDefaultAsync() ?? new AmmunitionCategories();
 
   #endregion
 

@@ -27,4 +27,5 @@ public class Ammunition : DatabaseModelBase
     public Guid AmmunitionCategoryRowGuid { get; set; }
     public bool IsForSale { get; set; }
     public int DisplayOrder { get; set; }
+    public string Brand { get; set; }
 }

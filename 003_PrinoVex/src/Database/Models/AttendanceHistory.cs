@@ -43,6 +43,8 @@ namespace PrinoVex.Database.Models
                 WeaponTypeRowGuid = result.WeaponTypeRowGuid
             };
         }
+
+        public Guid AttendanceRowGuid { get; set; }
     }
 
 }

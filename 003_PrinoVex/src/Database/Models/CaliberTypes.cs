@@ -13,5 +13,8 @@ namespace PrinoVex.Database.Models
         /// </summary>
         public string CalibeName { get; set; } = "";
         public EnumCaliberType CaliberType { get; set; }
+        public string Name { get; set; }
+        public string Description { get; set; }
+    public PrinoVex.Models.EnumCaliberType CaliberTypeEnum { get; set; }
     }
 }

@@ -28,6 +28,7 @@ public class IsNewerRecordResponse
     public int LocalID { get; set; }
 
     public bool IsNewer => IsNewerRecord;
+    public bool IsNewRecord => !RecordExists;
 
     /// <summary>
     /// The answer when the local copy is the newer one, so the received record is not stored.

@@ -36,4 +36,6 @@ public class SalesData : DatabaseModelBase
     public EnumPaymentType Type => PaymentType;
     [SQLite.Ignore]
     public double Amount => TotalPrice;
+    public DateTime CreatedDate { get; set; }
+    public double Price { get; set; }
 }

@@ -74,10 +74,81 @@ public partial class ShooterDataModel : DatabaseModelBase,
     public bool SystemAdministrator { get; set; }
 
     /// <summary>
+    /// The member administration and board roles, as MemberData takes them over.
+    /// </summary>
+    public string S_Lid { get; set; }
+    public string Tussenvoegsel { get; set; }
+    public string VL { get; set; }
+    public DateTime Geb_Dat { get; set; }
+    public string Geb_PL { get; set; }
+    public string Adres { get; set; }
+    public string PC { get; set; }
+    public string Woonplaats { get; set; }
+    public string Tel_Prive { get; set; }
+    public string Mobiel { get; set; }
+    public string Bank_NR { get; set; }
+    public string Reg_Marine { get; set; }
+    public string Pasnummer_DBBO { get; set; }
+    public DateTime DBBO_geldig_tot { get; set; }
+    public bool EHBO { get; set; }
+    public bool AED { get; set; }
+    public DateTime AED_valid_until { get; set; }
+    public string Paspoort_ID_kaart_Rijbewijs { get; set; }
+    public string Nummer_ID { get; set; }
+    public int MemberCategoriesID { get; set; }
+    public string KNSA_contributief { get; set; }
+    public string Hoofdlid_KNSA_bij { get; set; }
+    public string Club_Nr { get; set; }
+    public string Verlof_NR { get; set; }
+    public string Gem_v_Afgifte { get; set; }
+    public string Datum_van_afgifte { get; set; }
+    public string Bloedgroep { get; set; }
+    public string Geslacht { get; set; }
+    public string Relatie { get; set; }
+    public string R_Naam { get; set; }
+    public string R_Adres { get; set; }
+    public string R_PC { get; set; }
+    public string R_Woonplaats { get; set; }
+    public string R_Telefoonnr { get; set; }
+    public string R_Mobiel { get; set; }
+    public bool Contributie_Betaald { get; set; }
+    public string Bet_per { get; set; }
+    public string Bet_Dat { get; set; }
+    public string Datum_inschrijven { get; set; }
+    public string D_A_Lid { get; set; }
+    public string Dat_Lid { get; set; }
+    public string Dat_Einde { get; set; }
+    public string Functie_BRIVEVIO { get; set; }
+    public string Opmerking { get; set; }
+    public string Bijzonderheden { get; set; }
+    public string Inschrijf { get; set; }
+    public bool Geen_e_mail { get; set; }
+    public string Afbeelding { get; set; }
+    public bool Deelnemers_SYTAREX_wedstrijd { get; set; }
+    public bool InternetPrivacy { get; set; }
+    public bool Registered_For_SYTAREX { get; set; }
+    public bool vrijwilligers { get; set; }
+    public bool Ledenlijst { get; set; }
+    public bool Eigen_Wapen { get; set; }
+    public bool Ranking_KNSA_SYTAREX { get; set; }
+    public string Contributie { get; set; }
+    public bool CardAuthorization { get; set; }
+    public bool Chairman { get; set; }
+    public bool Treasurer { get; set; }
+    public bool Secretary { get; set; }
+    public bool WeaponsManager { get; set; }
+    public bool CanteenManager { get; set; }
+    public bool AmmunitionManager { get; set; }
+    public bool IsGuestMatchShooter { get; set; }
+    public DateTime LastMatchDate { get; set; }
+
+    /// <summary>
     /// The member's name and change date under the names part of the code uses.
     /// </summary>
     [Ignore]
     public string Naam { get => Name; set => Name = value; }
+    [Ignore]
+    public string Email { get => E_Mail; set => E_Mail = value; }
     [Ignore]
     public DateTime LastChange { get => LastChangeDate; set => LastChangeDate = value; }
 

@@ -16,4 +16,5 @@ public partial class SytarexCards : DatabaseModelBase
     public Guid MemberRowGuid { get; set; }
     public Guid CaliberRowGuid { get; set; }
     public int SytarexYear { get; set; }
+    public int SytarexCardNumber { get; set; }
 }

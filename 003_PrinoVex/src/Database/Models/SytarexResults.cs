@@ -15,5 +15,6 @@ public partial class SytarexResults : DatabaseModelBase
     public Guid SytarexTypeRowGuid { get; set; }
     public Guid SytarexCardRowGuid { get; set; }
     public Guid MemberRowGuid { get; set; }
-    public int CardNumber { get; set; }
+    public uint CardNumber { get; set; }
+    public long TimeElapsedMilliseconds { get; set; }
 }

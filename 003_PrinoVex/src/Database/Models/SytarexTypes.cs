@@ -19,4 +19,5 @@ public class SytarexTypes : DatabaseModelBase
     public Guid LinkToParentUid { get; set; } = new();
     public bool Obsolete { get; set; } = false;
     public bool MultipleCalibersAllowed { get; set; }
+    public Guid DefaultSytarexCaliber { get; set; }
 }

@@ -19,4 +19,5 @@ public partial class Target : DatabaseModelBase
     public bool IsVisible { get; set; }
     public bool IsReadOnly { get; set; }
     public bool IsProtected { get; set; }
+    public Guid MemberRowGuid { get; set; }
 }

@@ -9,4 +9,6 @@ public class UserTags : DatabaseModelBase
     public Guid UserTagTypesGuid { get; set; } = Guid.NewGuid();
     public Guid UserSettingGuid { get; set; } = Guid.NewGuid();
     public bool IsSystemRoleAssigned { get; set; } = false;
+    public Guid MemberRowGuid { get; set; }
+    public DateTime Created { get; set; }
 }

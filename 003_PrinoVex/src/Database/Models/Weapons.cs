@@ -42,4 +42,7 @@ public partial class Weapons : DatabaseModelBase,
     public int WeaponClubNumber { get; set; }
     public Guid WeaponsHandoutHistoryRowGuid { get; set; }
     public int WapenID { get; set; }
+    public int WeaponActualOrder { get; set; }
+    public Guid CaliberTypesRowGuid { get; set; }
+    public Guid WeaponTypesRowGuid { get; set; }
 }
