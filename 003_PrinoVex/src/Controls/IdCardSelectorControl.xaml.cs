@@ -94,18 +94,18 @@ public partial class IdCardSelectorControl : ContentView
             // example when a binding sets a value while the guard is up. Passport wins over ID
             // card, which wins over defence card, which wins over driving licence.
             if (IsPasportChecked)
-                return GlobalDefaults.eIdTypes.Paspoort;
+                return GlobalDefaults.eIdTypes.pasport;
 
             if (IsIdCardChecked)
-                return GlobalDefaults.eIdTypes.IdCard;
+                return GlobalDefaults.eIdTypes.id_card_front;
 
             if (IsDodCardChecked)
-                return GlobalDefaults.eIdTypes.DodCard;
+                return GlobalDefaults.eIdTypes.dod_card_front;
 
             if (IsDriversLicenseChecked)
-                return GlobalDefaults.eIdTypes.DriversLicense;
+                return GlobalDefaults.eIdTypes.drivers_license_front;
 
-            return GlobalDefaults.eIdTypes.NONE;
+            return GlobalDefaults.eIdTypes.not_set;
         }
     }
 

@@ -294,7 +294,7 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
             GridGuests.Add(
                 new ImageButton()
                 {
-                    Source = Helpers.ConversionHelper.Base64ToImage(item.PhotoID),
+                    Source = Helpers.ConversionHelper.ConvertBase64ToImage(item.PhotoID),
                     BackgroundColor = Colors.LightGray,
                     Aspect = Aspect.AspectFill,
                     Opacity = 1,

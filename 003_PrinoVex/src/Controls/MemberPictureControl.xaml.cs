@@ -155,6 +155,8 @@ public partial class MemberPictureControl : ContentView, SignedInMembersInterfac
         }
     }
 
+    private void RefreshView() => UpdateGuests();
+
     public void Refresh()
     {
         // Queues the redraw on the UI thread so Refresh can be called from background work; it
@@ -222,7 +224,7 @@ public partial class MemberPictureControl : ContentView, SignedInMembersInterfac
             // Add the Image to the now next available Row
             GridGuests.Add(new ImageButton
                 {
-                    Source = ConversionHelper.Base64ToImage(guest.PhotoID),
+                    Source = ConversionHelper.ConvertBase64ToImage(guest.PhotoID),
                     BackgroundColor = Colors.LightGray,
                     Aspect = Aspect.AspectFill,
                     Opacity = 1.0,

@@ -15,6 +15,15 @@ public partial class NumericHorizontalControl
         BindableProperty.Create("KeyPadNumber", typeof(int), typeof(NumericHorizontalControl),
             propertyChanged: KeyPadNumberPropertyChanged, defaultValue: 0, defaultBindingMode: BindingMode.TwoWay);
 
+    /// <summary>
+    /// Tells the subscribers which number key was pressed.
+    /// </summary>
+    private static void KeyPadNumberPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        var control = (NumericHorizontalControl)bindable;
+        control.OnKeyPressed?.Invoke(control, (int)newValue);
+    }
+
     public NumericHorizontalControl()
     {
         InitializeComponent();

@@ -16,6 +16,15 @@ namespace PrinoVex.Controls
         /// The row label binds to this by the path "VersionNumber", so renaming it silently breaks
         /// that binding.
         /// </summary>
+        public VersionDetailsControl()
+        {
+            InitializeComponent();
+        }
+
+        private static void VersionNumberPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+        }
+
         public string VersionNumber
         {
             get => (string)GetValue(VersionNumberProperty);

@@ -55,7 +55,7 @@ public partial class EmailQueueControl : ContentView
                 // before display.
                 MailItemList.Add(new MailItem()
                 {
-                    To = QueueHelper.ToCommaSeperatedString(eMailMessageModel.Message.To).TrimEnd(';'),
+                    To = string.Join(";", eMailMessageModel.Message.To).TrimEnd(';'),
                     Subject = eMailMessageModel.Message.Subject
                 });
             });
@@ -72,7 +72,7 @@ public partial class EmailQueueControl : ContentView
 
     private async void ClearAll(object sender, EventArgs e)
     {
-        await QueueHelper.ClearAllEmail("MailboxQueue");
+        await QueueHelper.PurgeAllFromQueue("MailboxQueue");
         // The list is reloaded after clearing so it shows what remains in the queue.
         await Load();
     }

@@ -88,7 +88,7 @@ public partial class Office365EWSSettingsControl : ContentView
 
     private async Task LoadValues()
     {
-        Setting Office365EWSEmailSettingsresult = await App.Engine.Database.LoadSetting(key: "Office365EWSEmailSettings");
+        Setting Office365EWSEmailSettingsresult = await App.Engine.Database.LoadSetting("Office365EWSEmailSettings");
         if (Office365EWSEmailSettingsresult.RowGuid != Guid.Empty)
         {
             Models.Office365EWSEmailSettingsModel OutlookNativeSettingsresult = JsonConvert.DeserializeObject<Models.Office365EWSEmailSettingsModel>(Office365EWSEmailSettingsresult.Value) ?? new Models.Office365EWSEmailSettingsModel();
@@ -110,11 +110,11 @@ public partial class Office365EWSSettingsControl : ContentView
             Description = Description,
         };
 
-        await App.Engine.Database.SaveSetting(setting: new Setting
+        await App.Engine.Database.SaveSetting(new Setting
         {
             Key = "Office365EWSEmailSettings",
             Value = JsonConvert.SerializeObject(Office365EWSEmailSettingsModel)
-        }, notify: false);
+        }, false);
     }
 
     private async Task SendTestEmail()
@@ -135,13 +135,13 @@ public partial class Office365EWSSettingsControl : ContentView
             To = [FromEmailAddress],
             BodyFormat = Microsoft.Maui.ApplicationModel.Communication.EmailBodyFormat.Html,
         },
-        attachementFileName: string.Empty,
-        accountType: "Office365EWS");
+        replyTo: string.Empty,
+        eMailType: "Office365EWS");
         string errorMessage = string.Empty;
 
         if (Successful != true)
         {
-            Exception exception = await MailEngine.GetLastError();
+            Exception exception = await MailEngine.getLastError();
 
             errorMessage = "Something went wrong. E-mail not send. Message: " + exception.Message;
             if (exception.InnerException != null)

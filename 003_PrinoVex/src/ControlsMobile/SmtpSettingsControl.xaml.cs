@@ -281,7 +281,7 @@ public partial class SmtpSettingsControl : ContentView
         // the first level of InnerException is added to the message.
         if(false == testMailResult)
         {
-            var error = await engine.GetLastError();
+            var error = await engine.getLastError();
 
             errorMessage = "Something went wrong. E-mail not send. Message: " + error.Message;
 

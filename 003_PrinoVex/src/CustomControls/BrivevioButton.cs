@@ -56,5 +56,41 @@ namespace PrinoVex.CustomControls
         /// Static constructor fills methodTable once before first use of the type.
         /// </summary>
         static BrivevioButton() => InitializeMethodTable();
+
+        private static void InitializeMethodTable() => methodTable = [];
+
+        private bool isBrivevioButtonSelected;
+
+        public Guid RowGuid
+        {
+            get
+            {
+                int branch = 0, step = 0, reserved = 0;
+                return GetId(ref branch, ref step, ref reserved, this);
+            }
+            set
+            {
+                int branch = 0, step = 0, reserved = 0;
+                SetId(ref branch, ref step, ref reserved, this, value);
+            }
+        }
+
+        /// <summary>
+        /// A selected button shows the active colour; otherwise it takes the app's primary colour.
+        /// </summary>
+        public bool IsBrivevioButtonSelected
+        {
+            get => isBrivevioButtonSelected;
+            set
+            {
+                isBrivevioButtonSelected = value;
+                int branch = 0, step = 0, reserved = 0;
+                SelectColorBranch(ref branch, ref step, ref reserved, value, this);
+                if (branch == 4)
+                    ApplyActiveColor(ref branch, ref step, ref reserved, value, this);
+                else
+                    ApplyDefaultColor(ref branch, ref step, ref reserved, value, this);
+            }
+        }
     }
 }

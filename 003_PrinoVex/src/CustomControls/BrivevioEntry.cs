@@ -14,5 +14,19 @@ namespace PrinoVex.CustomControls
         }
 
         static BrivevioEntry() => InitializeMethodTable();
+
+        private static void InitializeMethodTable() => methodTable = [];
+
+        /// <summary>
+        /// A focused entry is remembered on the engine, so the on-screen keypads type into it.
+        /// </summary>
+        public BrivevioEntry()
+        {
+            Focused += (_, _) =>
+            {
+                int branch = 0, step = 0, reserved = 0;
+                RememberFocus(ref branch, ref step, ref reserved, this);
+            };
+        }
     }
 }

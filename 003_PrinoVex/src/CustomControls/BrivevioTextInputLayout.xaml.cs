@@ -21,5 +21,13 @@ namespace PrinoVex.CustomControls
         /// Static constructor fills methodTable once before first use of the type.
         /// </summary>
         static BrivevioTextInputLayout() => InitializeMethodTable();
+
+        private static void InitializeMethodTable() => methodTable = [];
+
+        public BrivevioTextInputLayout()
+        {
+            int branch = 0, step = 0, reserved = 0;
+            LoadLayout(ref branch, ref step, ref reserved, this);
+        }
     }
 }

@@ -54,31 +54,31 @@ public partial class IDScanPageViewModel : ObservableObject
         // type text differs.
         switch (value)
         {
-            case GlobalDefaults.eIdTypes.IdCardFront:
+            case GlobalDefaults.eIdTypes.id_card_front:
                 IdCardImage = ImageSource.FromFile("brivevio_id_card_overlay_front.png");
                 IdTypeString = "Identiteitsdocument";
                 break;
-            case GlobalDefaults.eIdTypes.IdCardBack:
+            case GlobalDefaults.eIdTypes.id_card_back:
                 IdCardImage = ImageSource.FromFile("brivevio_id_card_overlay_back.png");
                 IdTypeString = "Identiteitsdocument";
                 break;
-            case GlobalDefaults.eIdTypes.Passport:
+            case GlobalDefaults.eIdTypes.pasport:
                 IdCardImage = ImageSource.FromFile("paspoort_overlay.png");
                 IdTypeString = "Paspoort";
                 break;
-            case GlobalDefaults.eIdTypes.DriversLicenseFront:
+            case GlobalDefaults.eIdTypes.drivers_license_front:
                 IdCardImage = ImageSource.FromFile("brivevio_id_card_overlay_front.png");
                 IdTypeString = "Rijbewijs";
                 break;
-            case GlobalDefaults.eIdTypes.DriversLicenseBack:
+            case GlobalDefaults.eIdTypes.drivers_license_back:
                 IdCardImage = ImageSource.FromFile("brivevio_id_card_overlay_back.png");
                 IdTypeString = "Rijbewijs";
                 break;
-            case GlobalDefaults.eIdTypes.DefenceCardFront:
+            case GlobalDefaults.eIdTypes.dod_card_front:
                 IdCardImage = ImageSource.FromFile("defensiekaart_front_overlay.png");
                 IdTypeString = "Defensiepas";
                 break;
-            case GlobalDefaults.eIdTypes.DefenceCardBack:
+            case GlobalDefaults.eIdTypes.dod_card_back:
                 IdCardImage = ImageSource.FromFile("defensiekaart_back_overlay.png");
                 IdTypeString = "Defensiepas";
                 break;

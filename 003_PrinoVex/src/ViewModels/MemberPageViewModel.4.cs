@@ -27,7 +27,7 @@ namespace PrinoVex.ViewModels
 
         [RelayCommand] public async Task MemberBackToSearch()
         {
-            ShooterDataModel newData = new ShooterDataModel("no results");  // empty data
+            ShooterDataModel newData = new ShooterDataModel { Naam = "no results" };  // empty data
             await MemberDataUpdate(newData);
         }
 

@@ -28,4 +28,46 @@ public partial class MemberPageViewModel : ObservableObject
     /* SECTION - PARTIAL VOIDS*/
     // Deze code wordt geactiveerd als er een verandering in de property is geweest
 
+
+    partial void OnSelectedMemberCategoryChanged(SearchType value)
+    {
+        if (value is not null)
+        {
+            // A null selection leaves the stored Type as it was.
+            MemberData.Type = value.ID.ToString();
+        }
+
+    }
+
+    partial void OnCheckboxSystemAdministratorChanged(bool? previousState)
+    {
+        // The prompt appears only when the checkbox goes from false to true. A null previous
+        // state, as set while a member loads, skips it, so loading a member who is already an
+        // administrator does not ask. The dialog is started without awaiting it, so this handler
+        // returns before the user answers.
+        if (CheckboxSystemAdministrator == true && CheckboxSystemAdministrator_PreviousState == false)
+        {
+            AdministratorDispayMsgBox();
+        }
+        else
+        {
+            CheckboxSystemAdministrator_PreviousState = CheckboxSystemAdministrator;
+            MemberData.Displayname = CheckboxSystemAdministrator == true ? "administrator" : "";
+        }
+    }
+
+    private async Task AdministratorDispayMsgBox()
+    {
+        bool answer = await Shell.Current.DisplayAlert("Administrator rol", "Wilt u lid " + MemberData.Lid_nr + " - " + MemberData.Lastname + " administrator maken nadat u is opgeslagen?", "Ja", "Nee");
+        // Reset the value to the state before the changes were made.
+        if (answer == false)
+        {
+            // The previous state is set before the checkbox is cleared. Clearing the checkbox
+            // re-enters the change handler, which then takes the else branch and also empties
+            // Displayname.
+            CheckboxSystemAdministrator_PreviousState = false;
+            CheckboxSystemAdministrator = false;
+
+        }
+    }
 }

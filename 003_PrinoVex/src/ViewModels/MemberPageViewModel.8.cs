@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using PrinoVex.Database.Models;
+using PrinoVex.Models;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Dispatching;
 
@@ -36,7 +37,7 @@ namespace PrinoVex.ViewModels
                 return false;
             }
 
-            ShooterDataModel data = await MemberData.ToDb();
+            ShooterDataModel data = await App.Engine.Database.GetMemberDataByMemberID(MemberData.Lid_nr, ShowDeletedItems);
             await MemberDataUpdate(data);
 
             // Hides the picker during the refresh; RefreshAvailableMembers swaps it back.
@@ -58,10 +59,10 @@ namespace PrinoVex.ViewModels
             // when this method returns.
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                AvailableMembers.Clear();
+                AvailableMemberIDs.Clear();
                 foreach (int member in available_members)
                 {
-                    AvailableMembers.Add(member);
+                    AvailableMemberIDs.Add(new AvailableMemberID { MemberID = member, Name = member.ToString() });
                 }
             });
 

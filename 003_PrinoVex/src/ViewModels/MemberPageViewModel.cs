@@ -430,7 +430,7 @@ namespace PrinoVex.ViewModels
         {
             try
             {
-                MemberData.PropertyChanged += MemberData_PropertyChanged;
+                MemberData.PropertyChanged += MemberModel_PropertyChanged;
 
                 SearchTypes_S_Lid.Clear();
 
@@ -528,13 +528,13 @@ namespace PrinoVex.ViewModels
             {
                 // With no members at all, a blank model with ID 0 is loaded and set up as a new
                 // member.
-                MemberData.LoadLidGegevens(new ShooterDataModel());
+                await MemberData.Update(new ShooterDataModel());
                 MemberData.ID = 0;
                 NewLidData();
             }
             else
             {
-                MemberData.LoadLidGegevens(shooterDataModel); 
+                await MemberData.Update(shooterDataModel);
 
                 IsVisibleSave = MemberData.ID == 0;
                 DataLoading(false);
@@ -543,51 +543,9 @@ namespace PrinoVex.ViewModels
             DataChanged = false;
         }
 
-        partial void OnSelectedMemberCategoryChanged(SearchType value)
-        {
-            if (value is not null)
-            {
-                // A null selection leaves the stored Type as it was.
-                MemberData.Type = value.ID.ToString();
-            }
-
-        }
-
-        partial void OnCheckboxSystemAdministratorChanged(bool? previousState)
-        {
-            // The prompt appears only when the checkbox goes from false to true. A null previous
-            // state, as set while a member loads, skips it, so loading a member who is already an
-            // administrator does not ask. The dialog is started without awaiting it, so this handler
-            // returns before the user answers.
-            if (CheckboxSystemAdministrator == true && CheckboxSystemAdministrator_PreviousState == false)
-            {
-                AdministratorDispayMsgBox();
-            }
-            else
-            {
-                CheckboxSystemAdministrator_PreviousState = CheckboxSystemAdministrator;
-                MemberData.Displayname = CheckboxSystemAdministrator == true ? "administrator" : "";
-            }
-        }
-
-        private async Task AdministratorDispayMsgBox()
-        {
-            bool answer = await Shell.Current.DisplayAlert("Administrator rol", "Wilt u lid " + MemberData.Lid_nr + " - " + MemberData.Lastname + " administrator maken nadat u is opgeslagen?", "Ja", "Nee");
-            // Reset the value to the state before the changes were made.
-            if (answer == false)
-            {
-                // The previous state is set before the checkbox is cleared. Clearing the checkbox
-                // re-enters the change handler, which then takes the else branch and also empties
-                // Displayname.
-                CheckboxSystemAdministrator_PreviousState = false;
-                CheckboxSystemAdministrator = false;
-
-            }
-        }
-
         private async Task LidNummerDispayMsgBox()
         {
-            bool answer = await Shell.Current.DisplayAlert("Nieuw lid", "Wilt u lid " + AvailableMemberIds.ElementAt(1) + " gaan gebruiken?", "Ja", "Nee");
+            bool answer = await Shell.Current.DisplayAlert("Nieuw lid", "Wilt u lid " + AvailableMemberIDs.ElementAt(1).MemberID + " gaan gebruiken?", "Ja", "Nee");
             if (answer == false)
             {
                 NewLidData();
@@ -596,14 +554,14 @@ namespace PrinoVex.ViewModels
             {
                 ComboMemberIDVisible = true;
                 EntryMemberIDVisible = false;
-                MemberData.Lid_nr = AvailableMemberIds.ElementAt(1).ID;
+                MemberData.Lid_nr = AvailableMemberIDs.ElementAt(1).MemberID;
             }
 
         }
 
         private async Task LidNummerDispayMsgBox2()
         {
-            bool answer = await Shell.Current.DisplayAlert("Nieuw lid", "Wilt u lid " + AvailableMemberIds.ElementAt(1) + " gaan gebruiken?", "Ja", "Nee");
+            bool answer = await Shell.Current.DisplayAlert("Nieuw lid", "Wilt u lid " + AvailableMemberIDs.ElementAt(1).MemberID + " gaan gebruiken?", "Ja", "Nee");
             // Reset the value to the state before the changes were made.
             if (answer == false)
             {
@@ -614,7 +572,7 @@ namespace PrinoVex.ViewModels
             {
                 ComboMemberIDVisible = true;
                 EntryMemberIDVisible = false;
-                MemberData.Lid_nr = AvailableMemberIds.ElementAt(1).ID;
+                MemberData.Lid_nr = AvailableMemberIDs.ElementAt(1).MemberID;
             }
 
         }
@@ -627,7 +585,7 @@ namespace PrinoVex.ViewModels
             ComboMemberIDVisible = true;
             EntryMemberIDVisible = false;
             // As elsewhere, the second available member number is used. Fewer than two entries throws.
-            MemberData.Lid_nr = AvailableMemberIds.ElementAt(1).ID;
+            MemberData.Lid_nr = AvailableMemberIDs.ElementAt(1).MemberID;
 
         }
 
@@ -686,12 +644,6 @@ namespace PrinoVex.ViewModels
 
         [ObservableProperty]
         private double _popupWidth;
-
-        [ObservableProperty]
-        private SearchType? _selectedMemberCategory;
-
-        [ObservableProperty]
-        private bool? _checkboxSystemAdministrator;
 
         [ObservableProperty]
         private int _searchSelectedIndex_Gender;
@@ -776,6 +728,11 @@ namespace PrinoVex.ViewModels
             NewLidData();
             DataChanged = true;
         }
+
+        /// <summary>
+        /// Shows an empty member when a searched member number is not found.
+        /// </summary>
+        private async Task DisabledMember() => await MemberDataUpdate(new ShooterDataModel());
 
         private async Task GetNextFromSearchResults() => await MemberGotoNext();
 

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using PrinoVex.Models;
 using PrinoVex.PdfReports;
 using PrinoVex.ViewModels;
@@ -61,7 +62,7 @@ namespace PrinoVex.Views
         /// </summary>
         private async Task PrintNewGuestCheclist()
         {
-            var generator = new NewGuestMemberChecklist();
+            var generator = new NewGuestMemberChecklist(App.Logger.CreateLogger<NewGuestMemberChecklist>());
 
             // Generate PDF asynchronously
             PdfResult result = await generator.GenerateFromForm(new NewGuestMemberChecklistDataModel()

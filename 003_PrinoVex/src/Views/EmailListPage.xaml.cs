@@ -92,7 +92,7 @@ public partial class EmailListPage : ContentPage
             MailEngine mailEngine = new();
             if (!await mailEngine.SendMessage(message, string.Empty, "Default mail client"))
             {
-                var error = await mailEngine.GetLastError();
+                var error = await mailEngine.getLastError();
 
                 await DisplayAlertAsync("Email...", "Something went wrong. E-mail not send. Message: " + error.Message + "\r\n", "Okay");
             }

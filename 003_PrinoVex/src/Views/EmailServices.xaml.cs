@@ -17,8 +17,8 @@ public partial class EmailServices : ContentPage
     public EmailServices()
     {
         InitializeComponent();
-        _Log = App.Logging.CreateLogger<EmailServices>();
-        pageViewModel = new EmailServicesViewModel(this);
+        _Log = App.Logger.CreateLogger<EmailServices>();
+        pageViewModel = (EmailServicesViewModel)BindingContext;
     }
 
     private void PurgeEmails(string folderPath)

@@ -106,10 +106,12 @@ public partial class EoDViewerPage : ContentPage, IDisposable
         {
             await printHelper.Print(stream, fileFolderPath, null);
         }
+#if WINDOWS
         else if (DeviceInfo.Current.Platform == DevicePlatform.WinUI)
         {
             await printHelper.Print(stream, fileFolderPath, Window.Handler.PlatformView as Microsoft.UI.Xaml.Window);
         }
+#endif
 
         stream.Flush();
         stream.Close();

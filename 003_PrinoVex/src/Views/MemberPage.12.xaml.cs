@@ -11,7 +11,7 @@ namespace PrinoVex.Views
         private async void OnSystemAdminCheckboxChanged(object sender, CheckedChangedEventArgs e)
         {
             var shooter = await App.Engine.Database.GetShooterDataByID(_PageViewModel.MemberData.Lid_nr);
-            var me = await Models.MemberData.Convert(shooter!);
+            var me = await Models.MemberData.Create(shooter!);
 
             if (me!.SystemAdministrator == e.Value && !_PageViewModel.CheckboxSystemAdministrator_PreviousState.HasValue)
             {

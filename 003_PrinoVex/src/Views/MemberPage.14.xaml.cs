@@ -41,7 +41,7 @@ public partial class MemberPage : ContentPage
     {
         try
         {
-            _fileResult = await PickAndShow(new PickOptions
+            _fileResult = await PickImage(new PickOptions
             {
                 PickerTitle = "Selecteer de foto van de schutter.",
                 // Android prefers wildcard mime types; WinUI requires concrete extensions
@@ -66,7 +66,7 @@ public partial class MemberPage : ContentPage
 
             _PageViewModel.MemberData.FileName = _fileResult.FullPath;
 
-            if (ConversionHelper.Base64ToPlatformImage(_PageViewModel.MemberData.Base64Image) is { } resized)
+            if (ConversionHelper.ConvertBase64ToPlatformImage(_PageViewModel.MemberData.Base64Image) is { } resized)
             {
                 // Resize is applied to the decoded image with a 600 by 800 target before writing.
                 resized = resized.Resize(600f, 800f);

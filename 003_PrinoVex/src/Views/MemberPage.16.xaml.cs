@@ -1,4 +1,5 @@
 using PrinoVex.Helpers;
+using Microsoft.Extensions.Logging;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
 

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.PdfReports;
@@ -21,7 +22,7 @@ public partial class MemberPage : ContentPage
             MemberID = _PageViewModel.MemberData.Lid_nr
         };
 
-        var pdfGen = new NewGuestMemberChecklist();
+        var pdfGen = new NewGuestMemberChecklist(App.Logger.CreateLogger<NewGuestMemberChecklist>());
         var result = await pdfGen.GenerateFromForm(model);
 
         // On failure nothing is shown and no page is pushed, so the user gets no feedback.

@@ -6,6 +6,8 @@ using PrinoVex.ViewModels;
 using PrinoVex.XlsReports;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Inputs;
+using Syncfusion.Maui.Popup;
+using PrinoVex.Database.Models;
 using System.ComponentModel;
 using System.Globalization;
 
@@ -237,7 +239,7 @@ public partial class MemberPage : ContentPage
         }
         catch (Exception ex)
         {
-            App.HandleException(ex, nameof(MemberPage));
+            _Log.LogError(ex, nameof(MemberPage));
         }
     }
 
@@ -292,7 +294,7 @@ public partial class MemberPage : ContentPage
 
     private async void ExportXls(object sender, EventArgs e)
     {
-        ExportToXlsPage page = new ExportToXlsPage(_PageViewModel.MemberData);
+        ExportToXlsPage page = new ExportToXlsPage();
 
         await Navigation.PushAsync(page);
     }
@@ -314,43 +316,9 @@ public partial class MemberPage : ContentPage
     }
       }
 
-    private async void ChecklistNieuwLid_Clicked(object sender, EventArgs e)
-    {
-        PdfResult pdfResult = await PrinoVex.PdfReports.NieuwLidChecklist.GenerateFromForm();
-        // On failure this returns without showing any message to the user.
-        if (!pdfResult.Success)
-        {
-            return;
-        }
-
-        PdfViewerPage viewer = new PdfViewerPage("Checklist nieuwe leden", "< Terug");
-
-        viewer.LoadDocument(pdfResult.FileFolderPath);
-
-        await Navigation.PushAsync(viewer);
-    }
-
     private async void ExportButton_Clicked(object sender, EventArgs e)
     {
         await PrinoVex.XlsReports.OverviewMembersFinancial.Generate();
-    }
-
-    private async void LockerReportButton_Clicked(object sender, EventArgs e)
-    {
-        PdfResult? pdfResult = await PrinoVex.PdfReports.LockerOverviewReport.GenerateFromForm();
-        // The result may be null here, so both null and a failed result show the error message,
-        // with a fixed fallback text.
-        if (pdfResult == null || !pdfResult.Success)
-        {
-            await DisplayAlertAsync("Fout", pdfResult?.ErrorMessage ?? "Er is een fout opgetreden bij het genereren van het PDF-bestand.", "OK");
-            return;
-        }
-
-        PdfViewerPage viewer = new PdfViewerPage("PDF viewer", "< Terug");
-
-        viewer.LoadDocument(pdfResult.FileFolderPath);
-
-        await Navigation.PushAsync(viewer);
     }
 
     private async void MemberReportButton_Clicked(object sender, EventArgs e)
@@ -380,7 +348,7 @@ public partial class MemberPage : ContentPage
         await CheckForSave();
         // Not awaited, so the handler finishes before the previous record has loaded, unlike the
         // next-record handler.
-        _ = _PageViewModel!.PrevRecord();
+        _ = _PageViewModel!.PreviousRecord();
     }
 
     private async void NextRecordButton_Clicked(object sender, EventArgs e)
@@ -426,4 +394,55 @@ public partial class MemberPage : ContentPage
     private async void RefreshView() => await _PageViewModel.LoadData();
 
     private void _SendContribution_OnStatusUpdate(Send.SendContribution source, string status) => _PageViewModel.BusyIndicatorTitle = status;
+
+    /// <summary>
+    /// async void, so the caller does not wait: the step to the previous member starts only after
+    /// CheckForSave has finished.
+    /// </summary>
+    private async void OnCurrentChanging()
+    {
+        // 1. Check of er onopgeslagen wijzigingen zijn
+        await CheckForSave();
+
+        // 3. Ga naar vorige leden
+        await _PageViewModel.PreviousRecord();
+    }
+
+    private async void RestoreFromBackup(object sender, EventArgs e)
+    {
+        var pgvm = new RestoreFromBackupPage();
+
+        // Subscribe before pushing the page so the completion message is not missed.
+        pgvm.OnRestoreCompleted += (s,ev) =>
+        {
+            Error_Label.Text = "Data hersteld..!!";
+            Error_Label.IsVisible = true;
+        };
+
+        await Navigation.PushAsync(pgvm);
+    }
+
+    private async void DeleteMember(object sender, EventArgs e)
+    {
+        // Named DeleteMember, but it asks to reactivate and calls Reactivate; declining returns
+        // without changes.
+        bool bYesNo = await DisplayAlertAsync("Gegevens gewijzigd",
+                                              "Weet u zeker dat u het lid wilt her-activeren?",
+                                              "Ja", "Nee");
+
+        if (!bYesNo)
+            return;
+
+        bool bOk = await _PageViewModel.Reactivate();
+        if (!bOk)
+            await DisplayAlertAsync("Gegevens NIET opgeslagen",
+                                    "De gegevens zijn niet weggeschreven naar de database?\r\r" +
+                                    "b\r\nBel support...!",
+                                    "Doorgaan");
+    }
+
+    private async void SaveMember(object sender, EventArgs e)
+    {
+        await _PageViewModel.SaveToDB();
+    }
 }

@@ -14,6 +14,17 @@ public partial class PdfViewerPage : Microsoft.Maui.Controls.ContentPage
     public PdfViewerPage()
     {
         InitializeComponent();
+        pageViewModel = viewModel;
+    }
+
+    /// <summary>
+    /// Opens the viewer with a page title and the text of its back button.
+    /// </summary>
+    public PdfViewerPage(string title, string backButtonText) : this()
+    {
+        Title = title;
+        viewModel.ButtonBackText = backButtonText;
+        viewModel.CanGoBack = true;
     }
 
     private async void PrintDocumentAsync()
@@ -60,7 +71,7 @@ public partial class PdfViewerPage : Microsoft.Maui.Controls.ContentPage
         PdfViewer.PrintDocument();
     }
 
-    private void OpenPDF(string filePath)
+    public void LoadDocument(string filePath)
     {
         pageViewModel.PdfDocumentStream = File.OpenRead(filePath);
         pageViewModel.FileFolderLocation = $"Bestand kan worden geopend van locatie: {filePath}";

@@ -13,7 +13,7 @@ namespace PrinoVex.Views
         private readonly PinCodeResetPageViewModel PageViewModel;
         public PinCodeResetPage()
         {
-            _Log = ApplicationSettings.LoggingFactory.CreateLogger<PinCodeResetPage>();
+            _Log = App.Logger.CreateLogger<PinCodeResetPage>();
             InitializeComponent();
             PageViewModel = new PinCodeResetPageViewModel();
             BindingContext = PageViewModel;
@@ -56,7 +56,7 @@ namespace PrinoVex.Views
             }
         }
 
-        async void EditPincodePage_OnSaveData(object Pincode)
+        async void EditPincodePage_OnSaveData(EditPincodePageViewModel source, EventArgs args)
         {
             await Navigation.PopToRootAsync();
         }
