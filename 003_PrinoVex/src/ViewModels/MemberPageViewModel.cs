@@ -712,6 +712,20 @@ namespace PrinoVex.ViewModels
             return true;
         }
 
+        /// <summary>
+        /// Offers to save unsaved edits before another member is shown; otherwise the edits are
+        /// dropped.
+        /// </summary>
+        public async Task CheckForSave(Page page)
+        {
+            if (!DataChanged)
+                return;
+            if (await page.DisplayAlertAsync("Gegevens gewijzigd", "Wilt u de wijzigingen opslaan?", "Ja", "Nee"))
+                await SaveToDB();
+            else
+                await CancelUpdates();
+        }
+
         public async Task ClearFilter()
         {
             SearchResults.Clear();
@@ -733,6 +747,10 @@ namespace PrinoVex.ViewModels
         /// Shows an empty member when a searched member number is not found.
         /// </summary>
         private async Task DisabledMember() => await MemberDataUpdate(new ShooterDataModel());
+
+        public async Task GoToFirstRecord() => await MemberDataUpdate(await App.Engine.Database.LoadFirstMember(ShowDeletedItems));
+
+        public async Task GoToLastRecord() => await MemberDataUpdate(await App.Engine.Database.LoadLastMember(ShowDeletedItems));
 
         private async Task GetNextFromSearchResults() => await MemberGotoNext();
 

@@ -12,8 +12,10 @@ namespace PrinoVex.Views
 
         private readonly CheckListsPageViewModel pageViewModel;
 
-        public CheckListsPage()
+        public CheckListsPage(MemberData memberData)
         {
+            pageViewModel = new CheckListsPageViewModel { MemberData = memberData };
+            BindingContext = pageViewModel;
             InitializeComponent();
         }
         private async void OnButtonBackClicked(object? sender, EventArgs e)

@@ -4,6 +4,7 @@ using PrinoVex.ControlsModels;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
 using PrinoVex.XlsReports;
+using PrinoVex.XlsReports.Models;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Inputs;
 using Syncfusion.Maui.Popup;
@@ -75,6 +76,7 @@ public partial class MemberPage : ContentPage
         // Attached after BindingContext is set, so category changes from the view model reach the
         // combo box.
         _PageViewModel.OnLid_CatChanged += UpdateLid_Cat;
+        dynamicXlsGenerator = new DynamicXlsGenerator();
         this.PropertyChanged += OnPageMemberDataChanged;
     }
 
@@ -377,18 +379,17 @@ public partial class MemberPage : ContentPage
         await _PageViewModel.CancelUpdates();
     }
 
+    private Task CheckForSave() => _PageViewModel.CheckForSave(this);
+
     /// <summary>
-    /// Offers to save unsaved edits before another member is shown; otherwise the edits are
-    /// dropped.
+    /// Lists every member field as a column to choose and opens the choice.
     /// </summary>
-    private async Task CheckForSave()
+    private void DynamicReport_Clicked(object sender, EventArgs e)
     {
-        if (!_PageViewModel.DataChanged)
-            return;
-        if (await DisplayAlertAsync("Gegevens gewijzigd", "Wilt u de wijzigingen opslaan?", "Ja", "Nee"))
-            await _PageViewModel.SaveToDB();
-        else
-            await _PageViewModel.CancelUpdates();
+        _PageViewModel.XlsSelectedAttributes.Clear();
+        foreach (ReportParameters attribute in dynamicXlsGenerator.GetAllAvailableAttributes<MemberData>())
+            _PageViewModel.XlsSelectedAttributes.Add(attribute);
+        PopupXlsAttributesSelection.Show(true);
     }
 
     private async void RefreshView() => await _PageViewModel.LoadData();

@@ -35,7 +35,7 @@ namespace PrinoVex.ViewsMobile
             var restorePage = new RestoreFromBackupPage();
             // Subscribe before pushing so a restore finished on that page still reaches this
             // page's handler.
-            restorePage.OnRestoreCompleted += RestorePage_OnRestoreCompleted;
+            restorePage.OnRestoreCompleted += (source, args) => RestoreDatabase(args);
 
             await Navigation.PushAsync(restorePage);
         }

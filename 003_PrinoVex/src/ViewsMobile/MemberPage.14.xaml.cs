@@ -81,21 +81,4 @@ public partial class MemberPage : ContentPage
         await SytarexReport.Generate();
     }
 
-    public async void LinkLabel_Tapped(object sender, TappedEventArgs args)
-    {
-        // Each choice is offered only when the previous one is declined; the Windows file picker
-        // runs only if both are declined.
-        if (await DisplayAlert("Pick an option", "from Gallery?", "Yes", "No"))
-        {
-            PickFromGallery();
-        }
-        else if (await DisplayAlert("Pick an option", "from Camera?", "Yes", "No"))
-        {
-            PickFromCamera();
-        }
-        else if (DeviceInfo.Current.Platform == DevicePlatform.WinUI)
-        {
-            await PickWindowsFile();
-        }
-    }
 }

@@ -78,18 +78,6 @@ public partial class MemberPage : ContentPage
         }
     }
 
-    private async void MenuFlyoutItemShowDeletedMembers_Clicked(object sender, EventArgs e)
-    {
-        // The menu text and the reload both follow the toggled flag, so these steps must stay in
-        // this order.
-        _PageViewModel.ShowDeletedItems = !_PageViewModel.ShowDeletedItems;
-        MenuFlyoutItemShowDeletedMembers.Text = _PageViewModel.ShowDeletedItems ? "Verberg verwijderde leden" : "Toon verwijderde leden";
-
-        await _PageViewModel.LoadData();
-
-
-    }
-
     private void MenuFlyoutItemCustomerData_Clicked(object sender, EventArgs e)
     {
     }
@@ -99,11 +87,6 @@ public partial class MemberPage : ContentPage
         Launcher.Default.OpenAsync(new Uri("https://www.shootingclub.example/newsletters/nieuwsbrief.php"));
     }
 
-
-    private async void MenuFlyoutItemAbout_Clicked(object sender, EventArgs e)
-    {
-        await Navigation.PushAsync(new AboutPage());
-    }
 
     private void StatusUpdate(SendStatusEventArgs e)
     {

@@ -43,12 +43,12 @@ public partial class MemberPage : ContentPage
 			_PageViewModel.BusyIndicatorRunning = true;
 			var contributionSender = new Send.SendContribution();
 			// The handler is never detached; a fresh sender is created per confirmed send.
-			contributionSender.OnStatusUpdate += fix;
+			contributionSender.StatusUpdate += fix;
 
 			// The dialog warns that sending cannot be aborted once started, so no cancellation
 			// path exists here. If Send throws, the menu stays hidden and the busy indicator keeps
 			// running.
-			await contributionSender.Send();
+			await contributionSender.Run();
 
 			radialMenu.IsVisible = true;
 			_PageViewModel.BusyIndicatorRunning = false;

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 namespace PrinoVex.ViewsMobile;
 using PrinoVex.Models;
 using PrinoVex.PdfReports;
@@ -33,7 +34,7 @@ public partial class MemberPage : ContentPage
 
 	private async void GenerateGuestChecklistPDF(object sender, EventArgs e)
 	{
-		var result = await new NewGuestMemberChecklist().GenerateFromForm(new NewGuestMemberChecklistDataModel { Surname = _PageViewModel.MemberData.Naam, Member_foto = _PageViewModel.MemberData.Base64Image, MemberID = _PageViewModel.MemberData.Lid_nr });
+		var result = await new NewGuestMemberChecklist(App.Logger.CreateLogger<NewGuestMemberChecklist>()).GenerateFromForm(new NewGuestMemberChecklistDataModel { Surname = _PageViewModel.MemberData.Naam, Member_foto = _PageViewModel.MemberData.Base64Image, MemberID = _PageViewModel.MemberData.Lid_nr });
 
 		if (result.Success)
 		{

@@ -4,6 +4,7 @@ using PrinoVex.Core;
 using PrinoVex.Interfaces;
 using PrinoVex.Models;
 using PrinoVex.Services;
+using PrinoVex.Views;
 using PrinoVex.XlsReports;
 using PrinoVex.XlsReports.Models;
 using Microsoft.Extensions.Logging;
@@ -34,287 +35,71 @@ public partial class MemberPage : ContentPage
 
     #region XlsExport
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private MenuFlyoutItem MenuFlyoutItemShowDeletedMembers;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private MenuFlyoutItem SytarexReportWin;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private MenuFlyoutItem AttendanceReport;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private MenuFlyoutItem DynamicReport;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private MenuFlyoutItem MenuFlyoutItemSendMembershipfeeEmails;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private MenuFlyoutItem MenuFlyoutItemAbout;
-#pragma warning restore IDE1006 // Naming Styles
 
     #endregion
     //=================================================================================================================
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private ScrollView ScrollViewMemberPage;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private PrinoVex.ControlsMobile.HeaderBarMemberPageControl headerBar;
-#pragma warning restore IDE1006 // Naming Styles
     //=================================================================================================================
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfButton ImageFoto;
-#pragma warning restore IDE1006 // Naming Styles
     //=================================================================================================================
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private Label LabelDeleted;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private Syncfusion.Maui.Core.SfBusyIndicator busyindicator;
-#pragma warning restore IDE1006 // Naming Styles
     //=================================================================================================================
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private Syncfusion.Maui.Inputs.SfComboBox ComboMemberID;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfComboBox ComboBoxSearchType_S_Lid;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfComboBox ComboBoxSearchType_Member_Category;
-#pragma warning restore IDE1006 // Naming Styles
     #region MemberID
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private Entry EntryMemberID;
-#pragma warning restore IDE1006 // Naming Styles
     #endregion
     #region Geboorte Datum
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfMaskedEntry BirthDate;
-#pragma warning restore IDE1006 // Naming Styles
     #endregion
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfComboBox ComboBoxSearchType_Gender;
-#pragma warning restore IDE1006 // Naming Styles
     //=================================================================================================================
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxMembershipPayed;
-#pragma warning restore IDE1006 // Naming Styles
     #region Betaald
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfMaskedEntry PaymentDate;
-#pragma warning restore IDE1006 // Naming Styles
     #endregion
     #region Start lidmaatschap
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfMaskedEntry EnrollmentDate;
-#pragma warning restore IDE1006 // Naming Styles
     #endregion
     #region Datum Proef lid
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfMaskedEntry TraineeMembershipDate;
-#pragma warning restore IDE1006 // Naming Styles
     #endregion
     #region Datum Volwaardig
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfMaskedEntry FullMembershipDate;
-#pragma warning restore IDE1006 // Naming Styles
     #endregion
     #region Einde Lidmaatschap
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfMaskedEntry MembershipEndDate;
-#pragma warning restore IDE1006 // Naming Styles
     #endregion
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox checkboxEigenWapen;
-#pragma warning restore IDE1006 // Naming Styles
-
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxEigenWapen;
-#pragma warning restore IDE1006 // Naming Styles
 
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxNoEmail;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxCardAuthorization;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxRegisterForSYTAREX;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxInternetPrivacy;
-#pragma warning restore IDE1006 // Naming Styles
+
     //=================================================================================================================
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxChairman;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxSecretary;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxTreasurer;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxWeaponsManager;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxCanteenManager;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxSystemAdministrator;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxAmmunitionManager;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private CheckBox CheckboxGuestMatchShooter;
-#pragma warning restore IDE1006 // Naming Styles
     //=================================================================================================================
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private Border menuItems;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfButton ButtonBackupRestore;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfButton ButtonEmailLists;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfButton ButtonExportXls;
-#pragma warning restore IDE1006 // Naming Styles
     //=================================================================================================================
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenu radialMenu;
-#pragma warning restore IDE1006 // Naming Styles
-
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RadialMenuPrint;
-#pragma warning restore IDE1006 // Naming Styles
-
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RaidalMenuPrintTemplates;
-#pragma warning restore IDE1006 // Naming Styles
 
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RaidalMenuPrintCheckLists;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RadialMenuEmail;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RaidalMenuSendContribution;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RadialMenuSettings;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RadialMenuNewUser;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RadialMenuSave;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RadialMenuUndo;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfRadialMenuItem RadialMenuDeleteUser;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfPopup PopupAttendance;
-#pragma warning restore IDE1006 // Naming Styles
 
-    [GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
-#pragma warning disable IDE1006 // Naming Styles
-    private SfPopup PopupXlsAttributesSelection;
-#pragma warning restore IDE1006 // Naming Styles
+
+
     //=================================================================================================================
 
     private static nint[] stateTable;
@@ -363,7 +148,7 @@ public partial class MemberPage : ContentPage
 
     private static void ApplyMemberId(ref int nextState, ref int exitState, ref int scratch, ref PrinoVex.Models.AvailableMemberID memberId, MemberPage page)
     {
-        page._PageViewModel.MemberData.Lid_nr = memberId.ID;
+        page._PageViewModel.MemberData.Lid_nr = memberId.MemberID;
         exitState = 0;
     }
 
@@ -520,5 +305,140 @@ public partial class MemberPage : ContentPage
     {
         page.PopupXlsAttributesSelection.Show(true);
         exitState = 0;
+    }
+
+    //=================================================================================================================
+    // The page's constructor and handlers run the steps above in the order their states name.
+
+    private static void InitializeStateTable() => stateTable = [];
+
+    static MemberPage() => InitializeStateTable();
+
+    public MemberPage()
+    {
+        InitializeComponent();
+        hBBNVM = new ControlsModels.HeaderBarMemberPageControlViewModel()
+        {
+            HeaderTitle = string.Empty,
+            ButtonBackIsEnabled = true,
+            ButtonBackIsVisible = true,
+            ButtonNextIsEnabled = true,
+            ButtonNextIsVisible = true
+        };
+        headerBar.BindingContext = hBBNVM;
+        headerBar.AddMenuPressed(async (_, _) => await ToggleMenu());
+        headerBar.AddMenuActionBack(async (_, _) => { await CheckForSave(); await _PageViewModel.PreviousRecord(); });
+        headerBar.ButtonNextPressed(NextButton_Clicked);
+        headerBar.AddSearchTextChanged(SearchFilter_ButtonClicked);
+        headerBar.AddTitlePressed(HeaderTitle_Clicked);
+        BirthDate.Culture = new System.Globalization.CultureInfo("nl-NL");
+        _Log = App.Logger.CreateLogger<MemberPage>();
+        _PageViewModel = new ViewModels.MemberPageViewModel(App.Logger.CreateLogger<ViewModels.MemberPageViewModel>());
+        BindingContext = _PageViewModel;
+        dynamicXlsGenerator = new XlsReports.DynamicXlsGenerator();
+
+        int nextState = 0, exitState = 0, scratch = 0;
+        AttachDataHandlers(ref nextState, ref exitState, ref scratch, this);
+        if (nextState == 5)
+            SetStandAloneTitle(ref nextState, ref exitState, ref scratch, this);
+        else
+            Title = $"{App.Engine.BrivevioClubName} Leden administratie";
+    }
+
+    private Task CheckForSave() => _PageViewModel.CheckForSave(this);
+
+    private void fix(Send.SendContribution source, string status) => _PageViewModel.BusyIndicatorTitle = status;
+
+    private void MemberData_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        if (sender != null && e.PropertyName == "Lid_Cat")
+            ComboBoxSearchType_Member_Category.SelectedItem = _PageViewModel.SearchTypes_Member_Category.FirstOrDefault(type => type.ID == _PageViewModel.MemberData.Lid_Cat);
+    }
+
+    private void MessageQueue_AttendanceDataChanged(MessageQueue source, Database.Models.Attendance attendance) => EventReset(attendance);
+
+    private void ComboMemberID_SelectionChanged(object sender, Syncfusion.Maui.Inputs.SelectionChangedEventArgs e)
+    {
+        int nextState = 0, exitState = 0, scratch = 0;
+        PrinoVex.Models.AvailableMemberID memberId = null;
+        BranchOnSelectedMemberId(ref nextState, ref exitState, ref scratch, ref memberId, this);
+        if (nextState == 55 && ComboMemberID.SelectedItem is PrinoVex.Models.AvailableMemberID selected)
+        {
+            memberId = selected;
+            ApplyMemberId(ref nextState, ref exitState, ref scratch, ref memberId, this);
+        }
+    }
+
+    private void ComboBoxSearchType_Gender_SelectionChanged(object sender, Syncfusion.Maui.Inputs.SelectionChangedEventArgs e)
+    {
+        int nextState = 0, exitState = 0, scratch = 0;
+        PrinoVex.Models.SearchType searchType = null;
+        BranchOnSelectedGender(ref nextState, ref exitState, ref scratch, ref searchType, this);
+        if (nextState == 95 && ComboBoxSearchType_Gender.SelectedItem is PrinoVex.Models.SearchType selected)
+        {
+            searchType = selected;
+            BranchOnGenderName(ref nextState, ref exitState, ref scratch, ref searchType, this);
+            if (nextState == 101)
+                ApplyGender(ref nextState, ref exitState, ref scratch, ref searchType, this);
+        }
+    }
+
+    private void ComboBoxSearchType_S_Lid_SelectionChanged(object sender, Syncfusion.Maui.Inputs.SelectionChangedEventArgs e)
+    {
+        int nextState = 0, exitState = 0, scratch = 0;
+        PrinoVex.Models.SearchType searchType = null;
+        BranchOnSelectedSLid(ref nextState, ref exitState, ref scratch, ref searchType, this);
+        if (nextState == 67)
+        {
+            BranchOnSearchTypeName(ref nextState, ref exitState, ref scratch, ref searchType, this);
+            if (nextState == 71)
+                _PageViewModel.MemberData.S_Lid = searchType.Name;
+        }
+    }
+
+    private void ComboBoxSearchType_Member_Category_SelectionChanged(object sender, Syncfusion.Maui.Inputs.SelectionChangedEventArgs e)
+    {
+        int nextState = 0, exitState = 0, scratch = 0;
+        PrinoVex.Models.SearchType searchType = null;
+        BranchOnSelectedCategory(ref nextState, ref exitState, ref scratch, ref searchType, this);
+        if (nextState == 81 && _PageViewModel.SearchTypes_Member_Category.Any(type => type.ID == searchType.ID))
+            _PageViewModel.MemberData.Lid_Cat = searchType.ID;
+    }
+
+    /// <summary>
+    /// Lists every member field as a column to choose and opens the choice.
+    /// </summary>
+    private void DynamicReport_Clicked(object sender, EventArgs e)
+    {
+        int nextState = 0, exitState = 0, scratch = 0;
+        System.Collections.Generic.List<ReportParameters>.Enumerator attributes = default;
+        ReportParameters current = null;
+        StartAttributeEnumeration(ref nextState, ref exitState, ref scratch, null, ref attributes, ref current, this);
+        while (attributes.MoveNext())
+            _PageViewModel.XlsSelectedAttributes.Add(attributes.Current);
+        ShowAttributesPopup(ref nextState, ref exitState, ref scratch, null, ref attributes, ref current, this);
+    }
+
+    private async void XlsExport_Clicked(object sender, EventArgs e)
+    {
+        PopupXlsAttributesSelection.Dismiss();
+        await dynamicXlsGenerator.CreateReport(_PageViewModel.XlsSelectedAttributes);
+    }
+
+    private async void MenuFlyoutItemShowDeletedMembers_Clicked(object sender, EventArgs e)
+    {
+        // The menu text and the reload both follow the toggled flag, so these steps must stay in
+        // this order.
+        _PageViewModel.ShowDeletedItems = !_PageViewModel.ShowDeletedItems;
+        MenuFlyoutItemShowDeletedMembers.Text = _PageViewModel.ShowDeletedItems ? "Verberg verwijderde leden" : "Toon verwijderde leden";
+
+        await _PageViewModel.LoadData();
+
+
+    }
+
+    private async void MenuFlyoutItemAbout_Clicked(object sender, EventArgs e)
+    {
+        await Navigation.PushAsync(new AboutPage());
     }
 }
