@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using PrinoVex.Models;
 using PrinoVex.PdfReports;
 using PrinoVex.ViewModels;
@@ -11,8 +12,10 @@ namespace PrinoVex.Views
 
         private readonly CheckListsPageViewModel pageViewModel;
 
-        public CheckListsPage()
+        public CheckListsPage(MemberData memberData)
         {
+            pageViewModel = new CheckListsPageViewModel { MemberData = memberData };
+            BindingContext = pageViewModel;
             InitializeComponent();
         }
         private async void OnButtonBackClicked(object? sender, EventArgs e)
@@ -61,7 +64,7 @@ namespace PrinoVex.Views
         /// </summary>
         private async Task PrintNewGuestCheclist()
         {
-            var generator = new NewGuestMemberChecklist();
+            var generator = new NewGuestMemberChecklist(App.Logger.CreateLogger<NewGuestMemberChecklist>());
 
             // Generate PDF asynchronously
             PdfResult result = await generator.GenerateFromForm(new NewGuestMemberChecklistDataModel()
