@@ -155,6 +155,8 @@ public partial class MemberPictureControl : ContentView, SignedInMembersInterfac
         }
     }
 
+    private void RefreshView() => UpdateGuests();
+
     public void Refresh()
     {
         // Queues the redraw on the UI thread so Refresh can be called from background work; it

@@ -1,17 +1,28 @@
 namespace PrinoVex.Controls;
 
 /// <summary>
-/// A password field with its hint above it, built in code like the activation page that uses it;
-/// Text is the entered password, two-way.
+/// A password entry with a hint above it. Text binds two-way, so what is typed reaches the
+/// bound source; PrePopulatePassword writes a value into the entry from outside.
 /// </summary>
 public class PasswordControl : ContentView
 {
-    public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(PasswordControl),
-        defaultValue: string.Empty, defaultBindingMode: BindingMode.TwoWay);
+    public static readonly BindableProperty TextProperty = BindableProperty.Create(nameof(Text), typeof(string), typeof(PasswordControl), string.Empty, BindingMode.TwoWay);
 
     public static readonly BindableProperty HintProperty = BindableProperty.Create(nameof(Hint), typeof(string), typeof(PasswordControl), string.Empty);
 
     public static readonly BindableProperty PlaceholderProperty = BindableProperty.Create(nameof(Placeholder), typeof(string), typeof(PasswordControl), string.Empty);
+
+    private readonly Entry _Entry;
+
+    public PasswordControl()
+    {
+        var hint = new Label();
+        hint.SetBinding(Label.TextProperty, new Binding(nameof(Hint), source: this));
+        _Entry = new Entry { IsPassword = true };
+        _Entry.SetBinding(Entry.TextProperty, new Binding(nameof(Text), BindingMode.TwoWay, source: this));
+        _Entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(Placeholder), source: this));
+        Content = new VerticalStackLayout { Children = { hint, _Entry } };
+    }
 
     public string Text
     {
@@ -31,13 +42,5 @@ public class PasswordControl : ContentView
         set => SetValue(PlaceholderProperty, value);
     }
 
-    public PasswordControl()
-    {
-        var hint = new Label { TextColor = Colors.Wheat };
-        hint.SetBinding(Label.TextProperty, new Binding(nameof(Hint), source: this));
-        var entry = new Entry { IsPassword = true };
-        entry.SetBinding(Entry.PlaceholderProperty, new Binding(nameof(Placeholder), source: this));
-        entry.SetBinding(Entry.TextProperty, new Binding(nameof(Text), BindingMode.TwoWay, source: this));
-        Content = new VerticalStackLayout { Spacing = 2, Children = { hint, entry } };
-    }
+    public void PrePopulatePassword(string password) => _Entry.Text = password ?? string.Empty;
 }

@@ -125,6 +125,7 @@ namespace PrinoVex.Database
         private readonly TimeSpan ContactTimeOut  = TimeSpan.FromMilliseconds(NetMQReceiveTimeOutInMs / 2.0);
         private readonly TimeSpan ContactTimeOut2 = TimeSpan.FromMilliseconds(NetMQReceiveTimeOutInMs / 1.0);
 
+
         public async Task<UserRoles> SaveUserRole(UserRoles userRole, bool FromNetMQ = false)
         { 
                   IsNewerRecordResponse result = IsNewerRecordResponse.Accept; 

@@ -171,4 +171,11 @@ public partial class DatabaseEngine
   /// </summary>
   public async Task<string[]> GetCWandMEmailAddresses() =>
     [.. (await _database.Table<ShooterDataModel>().Where(i => i.WeaponsManager && !i.IsDeleted).ToListAsync()).Select(i => i.E_Mail).Where(i => !string.IsNullOrWhiteSpace(i))];
+
+  public async Task<List<TimedEvents>> GetTimedEvents() => await _database.Table<TimedEvents>().ToListAsync();
+
+  public async Task<List<UserRoles>> GetAllUserRolesAsync() => await _database.Table<UserRoles>().ToListAsync();
+
+  public Task<UserRoles> SaveUserRole(UserRoles userRole, bool FromNetMQ = false) =>
+    SaveRecord(userRole, FromNetMQ, App.Engine.MessageQueue.UserRoleUpdate);
 }

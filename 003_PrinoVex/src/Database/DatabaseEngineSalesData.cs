@@ -115,11 +115,6 @@ public partial class DatabaseEngine
         return await _database!.Table<TimedEvents>().Where(i => i.EventID == eventID).FirstOrDefaultAsync();
     }
 
-    public async Task<List<TimedEvents>> GetTimedEvents()
-    {
-        return await _database!.Table<TimedEvents>().ToListAsync();
-    }
-
     public  async Task<TimedEvents> SaveTimedEvent(TimedEvents timedEvent)
     {
         await LockDb("SaveTimedEvent");

@@ -16,7 +16,7 @@ public partial class DatabaseEngine
         try
         {
             // Several rows can share one MemberRowGuid; only the first is returned.
-            var list = await _database!.Table<Target>().Where(i => i.MemberRowGuid == rowGuid).ToListAsync();
+            var list = await _database!.Table<Target>().Where(i => i.RowGuid == rowGuid).ToListAsync();
             if (list.Count > 1 && _Log.IsEnabled(LogLevel.Information))
                 _Log.LogInformation("Duplicate GUID's detected in Target database.");
 

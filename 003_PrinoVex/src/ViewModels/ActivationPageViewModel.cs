@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using PrinoVex.Shared;
 
 namespace PrinoVex.ViewModels
 {

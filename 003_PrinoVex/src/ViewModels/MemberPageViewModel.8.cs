@@ -4,11 +4,8 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using PrinoVex.Biovergunning;
 using PrinoVex.Database.Models;
-using PrinoVex.Magazine;
-using PrinoVex.Permissions;
-using PrinoVex.Shooting.Disciplines;
+using PrinoVex.Models;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Dispatching;
 
@@ -24,7 +21,7 @@ namespace PrinoVex.ViewModels
         /// <summary>
         /// Reloads after reactivating so the page shows the restored data.
         /// </summary>
-        public async Task<bool> ReactivateMemberAsync()
+        public async Task<bool> Reactivate()
         {
             await App.Engine.Database.ReactivateMemberData(MemberData.RowGuid);
             await LoadData();
@@ -40,7 +37,7 @@ namespace PrinoVex.ViewModels
                 return false;
             }
 
-            ShooterDataModel data = await MemberData.ToDb();
+            ShooterDataModel data = await App.Engine.Database.GetMemberDataByMemberID(MemberData.Lid_nr, ShowDeletedItems);
             await MemberDataUpdate(data);
 
             // Hides the picker during the refresh; RefreshAvailableMembers swaps it back.
@@ -62,10 +59,10 @@ namespace PrinoVex.ViewModels
             // when this method returns.
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                AvailableMembers.Clear();
+                AvailableMemberIDs.Clear();
                 foreach (int member in available_members)
                 {
-                    AvailableMembers.Add(member);
+                    AvailableMemberIDs.Add(new AvailableMemberID { MemberID = member, Name = member.ToString() });
                 }
             });
 

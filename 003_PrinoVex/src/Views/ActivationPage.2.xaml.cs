@@ -42,9 +42,9 @@ public partial class ActivationPage : ContentPage
         // fields are kept; a missing file or JSON null gives a fresh Settings.
         var tstPath = Path.Combine(Core.Engine.GetBrivevioPath, "Settings.json");
 
-        Settings settings = new Settings();
+        Models.Settings settings = new Models.Settings();
         if (File.Exists(tstPath))
-            settings = JsonConvert.DeserializeObject<Settings>(File.ReadAllText(tstPath)) ?? new Settings();
+            settings = JsonConvert.DeserializeObject<Models.Settings>(File.ReadAllText(tstPath)) ?? new Models.Settings();
 
         settings.Name = this.pageViewModel.ClubName;
         File.WriteAllText(tstPath, JsonConvert.SerializeObject(settings));

@@ -2,7 +2,6 @@ namespace PrinoVex.Views;
 
 using PrinoVex.Services;
 using PrinoVex.Models;
-using PrinoVex.Data;
 
 public partial class MemberPage : ContentPage
 {
@@ -25,54 +24,4 @@ public partial class MemberPage : ContentPage
         }
     }
 
-    /// <summary>
-    /// async void, so the caller does not wait: the step to the previous member starts only after
-    /// CheckForSave has finished.
-    /// </summary>
-    private async void OnCurrentChanging()
-    {
-        // 1. Check of er onopgeslagen wijzigingen zijn
-        await CheckForSave();
-
-        // 3. Ga naar vorige leden
-        await _PageViewModel.PreviousRecord();
-    }
-
-    private async void RestoreFromBackup(object sender, EventArgs e)
-    {
-        var pgvm = new RestoreFromBackupPage();
-
-        // Subscribe before pushing the page so the completion message is not missed.
-        pgvm.OnRestoreCompleted += (s,ev) =>
-        {
-            Error_Label.Text = "Data hersteld..!!";
-            Error_Label.IsVisible = true;
-        };
-
-        await Navigation.PushAsync(pgvm);
-    }
-
-    private async void DeleteMember(object sender, EventArgs e)
-    {
-        // Named DeleteMember, but it asks to reactivate and calls Reactivate; declining returns
-        // without changes.
-        bool bYesNo = await DisplayAlertAsync("Gegevens gewijzigd",
-                                              "Weet u zeker dat u het lid wilt her-activeren?",
-                                              "Ja", "Nee");
-
-        if (!bYesNo)
-            return;
-
-        bool bOk = await _PageViewModel.Reactivate();
-        if (!bOk)
-            await DisplayAlertAsync("Gegevens NIET opgeslagen",
-                                    "De gegevens zijn niet weggeschreven naar de database?\r\r" +
-                                    "b\r\nBel support...!",
-                                    "Doorgaan");
-    }
-
-    private async void SaveMember(object sender, EventArgs e)
-    {
-        await _PageViewModel.SaveToDB();
-    }
 }

@@ -1,7 +1,7 @@
 using PrinoVex.Helpers;
+using Microsoft.Extensions.Logging;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
-using WinRT;
 
 namespace PrinoVex.Views;
 
@@ -42,6 +42,6 @@ public partial class MemberPage : ContentPage
     private async void OnXlsxExportClick(object sender, EventArgs e)
     {
         // Only the attributes currently selected in the view model are exported.
-        await dynamicXlsGenerator.Generate(_PageViewModel.XlsSelectedAttributes);
+        await dynamicXlsGenerator.CreateReport(_PageViewModel.XlsSelectedAttributes);
     }
 }

@@ -8,6 +8,24 @@ public partial class MemberPage : ContentPage
 {
     MemberPageViewModel? _PageViewModel;
 
+
+    private void OnNummerBookMarkButtonClicked(object? sender, EventArgs e)
+    {
+        Save();
+    }
+
+    private void LidnummerEntry_OnFocused(object? sender, FocusEventArgs e)
+    {
+        lidnummer.SelectAllText();
+    }
+
+    private void Save()
+    {
+        _PageViewModel.Save();
+        // Focus moves back to the member number field, whose focus handler selects all its text.
+        lidnummer.Focus();
+    }
+
     private async void ChecklistNieuwLid_Clicked(object sender, EventArgs e)
     {
         PdfResult pdfResult = await PrinoVex.PdfReports.NieuwLidChecklist.GenerateFromForm();
@@ -22,11 +40,6 @@ public partial class MemberPage : ContentPage
         viewer.LoadDocument(pdfResult.FileFolderPath);
 
         await Navigation.PushAsync(viewer);
-    }
-
-    private async void ExportButton_Clicked(object sender, EventArgs e)
-    {
-        await PrinoVex.XlsReports.OverviewMembersFinancial.Generate();
     }
 
     private async void LockerReportButton_Clicked(object sender, EventArgs e)
@@ -45,73 +58,5 @@ public partial class MemberPage : ContentPage
         viewer.LoadDocument(pdfResult.FileFolderPath);
 
         await Navigation.PushAsync(viewer);
-    }
-
-    private async void MemberReportButton_Clicked(object sender, EventArgs e)
-    {
-        PdfResult pdfResult = await new PrinoVex.PdfReports.MemberFinancialOverview().GenerateFromForm();
-        if (!pdfResult.Success)
-        {
-            return;
-        }
-
-        PdfViewerPage viewer = new PdfViewerPage("PDF viewer", "< Terug");
-
-        viewer.LoadDocument(pdfResult.FileFolderPath);
-
-        await Navigation.PushAsync(viewer);
-    }
-
-    private void GoBack()
-    {
-        _ = Navigation.PopAsync();
-    }
-
-    private async void PrevRecordButton_Clicked(object sender, EventArgs e)
-    {
-        // Runs before moving so pending edits on the current record are handled first; moving
-        // earlier would leave them behind.
-        await CheckForSave();
-        // Not awaited, so the handler finishes before the previous record has loaded, unlike the
-        // next-record handler.
-        _ = _PageViewModel!.PrevRecord();
-    }
-
-    private async void NextRecordButton_Clicked(object sender, EventArgs e)
-    {
-        await CheckForSave();
-        await _PageViewModel!.NextRecord();
-    }
-
-    /// <summary>
-    /// Returning true tells MAUI the back press is handled, so the default back action is
-    /// suppressed and the page is popped only through GoBack.
-    /// </summary>
-    protected override bool OnBackButtonPressed()
-    {
-        GoBack();
-        return true;
-    }
-
-    private async void ZoeklidToevoegenButton_OnClicked(object? sender, EventArgs e)
-    {
-        await _PageViewModel!.NewMember();
-    }
-
-    private void OnNummerBookMarkButtonClicked(object? sender, EventArgs e)
-    {
-        Save();
-    }
-
-    private void Save()
-    {
-        _PageViewModel.Save();
-        // Focus moves back to the member number field, whose focus handler selects all its text.
-        lidnummer.Focus();
-    }
-
-    private void LidnummerEntry_OnFocused(object? sender, FocusEventArgs e)
-    {
-        lidnummer.SelectAllText();
     }
 }

@@ -4,8 +4,11 @@ using PrinoVex.ControlsModels;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
 using PrinoVex.XlsReports;
+using PrinoVex.XlsReports.Models;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Inputs;
+using Syncfusion.Maui.Popup;
+using PrinoVex.Database.Models;
 using System.ComponentModel;
 using System.Globalization;
 
@@ -47,6 +50,10 @@ public partial class MemberPage : ContentPage
             ButtonNextIsVisible = true
         };
         headerBar.BindingContext = hBBNVM;
+        headerBar.AddMenuActionBack(OnPreviousClicked);
+        headerBar.ButtonNextPressed(OnNextClicked);
+        headerBar.AddSearchTextChanged(SearchTextEventHandler);
+        headerBar.AddMailQueuePressed(OnHeaderActionClicked);
         // Dutch culture makes the birth date follow the nl-NL format, day before month.
         BirthDate.Culture = new CultureInfo("nl-NL");
         // viewmodel
@@ -69,6 +76,7 @@ public partial class MemberPage : ContentPage
         // Attached after BindingContext is set, so category changes from the view model reach the
         // combo box.
         _PageViewModel.OnLid_CatChanged += UpdateLid_Cat;
+        dynamicXlsGenerator = new DynamicXlsGenerator();
         this.PropertyChanged += OnPageMemberDataChanged;
     }
 
@@ -223,4 +231,219 @@ public partial class MemberPage : ContentPage
     }
     #endregion
 
+
+    private async void LoadAttendancePopup(object sender, EventArgs e)
+    {
+        try
+        {
+            _PageViewModel.PopupAttendanceData = await App.Engine.Database.GetMemberAttendance(_PageViewModel.MemberData.Lid_nr);
+            PopupAttendance.ShowRelativeToView(ScrollViewMemberPage, PopupRelativePosition.AlignBottomRight, double.NaN, double.NaN);
+        }
+        catch (Exception ex)
+        {
+            _Log.LogError(ex, nameof(MemberPage));
+        }
+    }
+
+    private async void CheckPassword(object sender, EventArgs e)
+    {
+        UserSettings userSettings = await App.Engine.Database.GetUserSettings(_PageViewModel.MemberData.Lid_nr);
+        userSettings.UserName = _PageViewModel.MemberData.FullName;
+        userSettings.UserRoleID = 987123;
+        userSettings.Lid_NR = _PageViewModel.MemberData.Lid_nr;
+        userSettings.PinCode = _PageViewModel.EnteredPassword;
+        userSettings.ValidUntil = DateTime.Now.AddYears(99);
+        userSettings.Active = true;
+        await App.Engine.Database.SaveUserSettings(userSettings, false);
+        _PageViewModel.EnteredPassword = String.Empty;
+        _PageViewModel.AskForPasswordVisible = false;
+    }
+
+    private async void GenerateAttendanceOverview(object sender, EventArgs e)
+    {
+        await OverviewAttendance.Generate();
+    }
+
+    private async void Pdf(object sender, EventArgs e)
+       {
+    	// An exception thrown inside this async void handler is not caught here and reaches the UI
+    	// thread.
+    	var result = await PrinoVex.PdfReports.CandidateTraineeCard.GenerateFromForm(new CandidateTraineeCardDataModel
+    	{
+    		Surname=_PageViewModel.MemberData.Naam,
+    		Membership_number = _PageViewModel.MemberData.Lid_nr.ToString(),
+    		Dob = _PageViewModel.MemberData.Geb_Dat,
+    		FirstName = _PageViewModel.MemberData.Voornamen,
+    		Member_foto = _PageViewModel.MemberData.Base64Image,
+    		Date_of_membership = _PageViewModel.MemberData.Dat_Lid //voor datum lid
+    	});
+    	// When generation fails, nothing is shown and the user stays on this page without a
+    	// message.
+    	if (result.Success)
+    	{
+    		var viewer = new PdfViewerPage("PDF viewer", "< Terug");
+    		viewer.LoadDocument(result.FileFolderPath);
+    		await this.Navigation.PushAsync(viewer);
+
+    	}
+    }
+
+       private async void OnNewsLetterButtonClicked(object sender, EventArgs e)
+    {
+    	EmailListPage emailListPage = new EmailListPage();
+    	await Navigation.PushAsync(emailListPage);
+    }
+
+    private async void ExportXls(object sender, EventArgs e)
+    {
+        ExportToXlsPage page = new ExportToXlsPage();
+
+        await Navigation.PushAsync(page);
+    }
+
+      private async void Delete(object sender, EventArgs e)
+      {
+          bool result = await DisplayAlertAsync("Gegevens gewijzigd", "Weet u zeker dat u de gegevens wilt verwijderen?", "Ja", "Nee");
+
+          // Only the "Ja" button returns true; "Nee" leaves the member untouched.
+          if (result)
+          {
+    	bool deleted = await _PageViewModel.Delete();
+    	// A failed delete only raises a warning; the page stays open with the member data
+    	// still loaded.
+    	if (!deleted)
+    	{
+    		await DisplayAlertAsync("Gegevens NIET opgeslagen", "De gegevens zijn niet weggeschreven naar de database?\r\rb\r\nBel support...!", "Doorgaan");
+    	}
+    }
+      }
+
+    private async void ExportButton_Clicked(object sender, EventArgs e)
+    {
+        await PrinoVex.XlsReports.OverviewMembersFinancial.Generate();
+    }
+
+    private async void MemberReportButton_Clicked(object sender, EventArgs e)
+    {
+        PdfResult pdfResult = await new PrinoVex.PdfReports.MemberFinancialOverview().GenerateFromForm();
+        if (!pdfResult.Success)
+        {
+            return;
+        }
+
+        PdfViewerPage viewer = new PdfViewerPage("PDF viewer", "< Terug");
+
+        viewer.LoadDocument(pdfResult.FileFolderPath);
+
+        await Navigation.PushAsync(viewer);
+    }
+
+    private void GoBack()
+    {
+        _ = Navigation.PopAsync();
+    }
+
+    private async void PrevRecordButton_Clicked(object sender, EventArgs e)
+    {
+        // Runs before moving so pending edits on the current record are handled first; moving
+        // earlier would leave them behind.
+        await CheckForSave();
+        // Not awaited, so the handler finishes before the previous record has loaded, unlike the
+        // next-record handler.
+        _ = _PageViewModel!.PreviousRecord();
+    }
+
+    private async void NextRecordButton_Clicked(object sender, EventArgs e)
+    {
+        await CheckForSave();
+        await _PageViewModel!.NextRecord();
+    }
+
+    /// <summary>
+    /// Returning true tells MAUI the back press is handled, so the default back action is
+    /// suppressed and the page is popped only through GoBack.
+    /// </summary>
+    protected override bool OnBackButtonPressed()
+    {
+        GoBack();
+        return true;
+    }
+
+    private async void ZoeklidToevoegenButton_OnClicked(object? sender, EventArgs e)
+    {
+        await _PageViewModel!.NewMember();
+    }
+
+    private async void Save(object sender, EventArgs e)
+    {
+        await _PageViewModel.CancelUpdates();
+    }
+
+    private Task CheckForSave() => _PageViewModel.CheckForSave(this);
+
+    /// <summary>
+    /// Lists every member field as a column to choose and opens the choice.
+    /// </summary>
+    private void DynamicReport_Clicked(object sender, EventArgs e)
+    {
+        _PageViewModel.XlsSelectedAttributes.Clear();
+        foreach (ReportParameters attribute in dynamicXlsGenerator.GetAllAvailableAttributes<MemberData>())
+            _PageViewModel.XlsSelectedAttributes.Add(attribute);
+        PopupXlsAttributesSelection.Show(true);
+    }
+
+    private async void RefreshView() => await _PageViewModel.LoadData();
+
+    private void _SendContribution_OnStatusUpdate(Send.SendContribution source, string status) => _PageViewModel.BusyIndicatorTitle = status;
+
+    /// <summary>
+    /// async void, so the caller does not wait: the step to the previous member starts only after
+    /// CheckForSave has finished.
+    /// </summary>
+    private async void OnCurrentChanging()
+    {
+        // 1. Check of er onopgeslagen wijzigingen zijn
+        await CheckForSave();
+
+        // 3. Ga naar vorige leden
+        await _PageViewModel.PreviousRecord();
+    }
+
+    private async void RestoreFromBackup(object sender, EventArgs e)
+    {
+        var pgvm = new RestoreFromBackupPage();
+
+        // Subscribe before pushing the page so the completion message is not missed.
+        pgvm.OnRestoreCompleted += (s,ev) =>
+        {
+            Error_Label.Text = "Data hersteld..!!";
+            Error_Label.IsVisible = true;
+        };
+
+        await Navigation.PushAsync(pgvm);
+    }
+
+    private async void DeleteMember(object sender, EventArgs e)
+    {
+        // Named DeleteMember, but it asks to reactivate and calls Reactivate; declining returns
+        // without changes.
+        bool bYesNo = await DisplayAlertAsync("Gegevens gewijzigd",
+                                              "Weet u zeker dat u het lid wilt her-activeren?",
+                                              "Ja", "Nee");
+
+        if (!bYesNo)
+            return;
+
+        bool bOk = await _PageViewModel.Reactivate();
+        if (!bOk)
+            await DisplayAlertAsync("Gegevens NIET opgeslagen",
+                                    "De gegevens zijn niet weggeschreven naar de database?\r\r" +
+                                    "b\r\nBel support...!",
+                                    "Doorgaan");
+    }
+
+    private async void SaveMember(object sender, EventArgs e)
+    {
+        await _PageViewModel.SaveToDB();
+    }
 }

@@ -74,15 +74,7 @@ public partial class ShooterDataModel : DatabaseModelBase,
     public bool SystemAdministrator { get; set; }
 
     /// <summary>
-    /// The member's name and change date under the names part of the code uses.
-    /// </summary>
-    [Ignore]
-    public string Naam { get => Name; set => Name = value; }
-    [Ignore]
-    public DateTime LastChange { get => LastChangeDate; set => LastChangeDate = value; }
-
-    /// <summary>
-    /// The member's details under the names MemberData, the sync and the reports read and write.
+    /// The member administration and board roles, as MemberData takes them over.
     /// </summary>
     public string S_Lid { get; set; }
     public string Tussenvoegsel { get; set; }
@@ -147,8 +139,18 @@ public partial class ShooterDataModel : DatabaseModelBase,
     public bool WeaponsManager { get; set; }
     public bool CanteenManager { get; set; }
     public bool AmmunitionManager { get; set; }
-    public DateTime LastMatchDate { get; set; }
     public bool IsGuestMatchShooter { get; set; }
+    public DateTime LastMatchDate { get; set; }
+
+    /// <summary>
+    /// The member's name and change date under the names part of the code uses.
+    /// </summary>
+    [Ignore]
+    public string Naam { get => Name; set => Name = value; }
+    [Ignore]
+    public string Email { get => E_Mail; set => E_Mail = value; }
+    [Ignore]
+    public DateTime LastChange { get => LastChangeDate; set => LastChangeDate = value; }
 
     private static void ResourceSetPacket() => methodOffsets = [];
 }

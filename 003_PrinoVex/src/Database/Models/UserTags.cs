@@ -11,4 +11,5 @@ public class UserTags : DatabaseModelBase
     public bool IsSystemRoleAssigned { get; set; } = false;
     public Guid MemberRowGuid { get; set; }
     public bool Active { get; set; }
+    public DateTime Created { get; set; }
 }
