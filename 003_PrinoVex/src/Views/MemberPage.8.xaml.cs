@@ -1,7 +1,7 @@
+using Microsoft.Extensions.Logging;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.PdfReports;
-using PrinoVex.ViewsModels;
 using Syncfusion.Maui.Popup;
 using System;
 
@@ -22,7 +22,7 @@ public partial class MemberPage : ContentPage
             MemberID = _PageViewModel.MemberData.Lid_nr
         };
 
-        var pdfGen = new NewGuestMemberChecklist();
+        var pdfGen = new NewGuestMemberChecklist(App.Logger.CreateLogger<NewGuestMemberChecklist>());
         var result = await pdfGen.GenerateFromForm(model);
 
         // On failure nothing is shown and no page is pushed, so the user gets no feedback.
