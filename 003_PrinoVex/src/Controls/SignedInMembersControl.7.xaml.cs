@@ -30,7 +30,7 @@ public partial class SignedInMembersControl : ContentView
     {
         // Children may only be changed on the UI thread, while Load can continue on a pool thread
         // after its awaits.
-        await MainThread.InvokeOnMainThreadAsync(() => FlxControl.Children.Add(memberView));
+        await MainThread.InvokeOnMainThreadAsync(() => FlexLayoutCtrl.Children.Add(memberView));
     }
 
     private async Task Load(CancellationTokenSource? cts = null)

@@ -51,9 +51,9 @@ public partial class SignedInMembersControl : ContentView
     {
       // This walks a copy of the children, so changes to the layout during the loop do not affect
       // it.
-      foreach (var member in FlexLayoutCtrl.Children.ToList())
+      foreach (var child in FlexLayoutCtrl.Children.ToList())
       {
-        if (member is SignedInMembersInterface sii)
+        if (child is SignedInMembersInterface sii)
         {
           _Log.LogInformation("{sii} {Guid}", sii, sii.GetMemberData().RowGuid);
           if (sii.GetMemberData().RowGuid == args.Attendance.MemberRowGuid)
@@ -66,7 +66,7 @@ public partial class SignedInMembersControl : ContentView
     }
     // Member is nog niet ingetekend, dus controleren of de member bekend is (want anders toevoegen doet niets).
     var shooter = await App.Engine.Database.GetMemberDataByMemberGuid(args.Attendance.MemberRowGuid);
-    var member = await MemberData.Convert(shooter!);
+    var member = await MemberData.Create(shooter!);
     if (member is not null)
     {
       _Log.LogInformation("Member found {member}", member);

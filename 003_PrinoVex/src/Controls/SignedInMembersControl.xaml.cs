@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.Messaging;
 using PrinoVex.Database;
+using PrinoVex.Database.DbEventArgs;
 using PrinoVex.Database.Models;
 using PrinoVex.Enums;
 using PrinoVex.Helpers;
@@ -22,9 +23,9 @@ public partial class SignedInMembersControl : ContentView
         BindableProperty.Create(nameof(MemberOverviewType), typeof(GlobalDefaults.eMemberOverviewType),
             typeof(SignedInMembersControl), GlobalDefaults.eMemberOverviewType.None,
             BindingMode.TwoWay,
-            propertyChanged: MemberOverviewTypePropertyChanged);
+            propertyChanged: NotifyPropertyChanged);
 
-    private readonly ILogger<SignedInMembersControl> _Log = AppServices.GetRequiredService<ILogger<SignedInMembersControl>>();
+    private readonly ILogger<SignedInMembersControl> _Log = App.Logger.CreateLogger<SignedInMembersControl>();
 
     private Task? MembersViewTask;
     private Guid _Aangemeld;
@@ -82,4 +83,48 @@ public partial class SignedInMembersControl : ContentView
         // the view is emptied; a failure there does not reach this caller.
         TaskExtensions.Forget(Task.Run(new Action(ClearMembersView)));
     }
+
+    public SignedInMembersControl()
+    {
+        InitializeComponent();
+        RegisterEventHandlers();
+    }
+
+    private async void Database_OnAttendanceChanged(DatabaseEngine source, AttendanceChangedEventArgs args) => await UpdateAttendance(args);
+
+    /// <summary>
+    /// A guest registered with a member changes that member's card, so the card is built again.
+    /// </summary>
+    private void Database_OnGuestsChanged(DatabaseEngine source, EventArgs args)
+    {
+        foreach (SignedInMembersInterface card in FlexLayoutCtrl.Children.OfType<SignedInMembersInterface>().ToList())
+        {
+            if (card.GetMemberData() is MemberData memberData)
+                RefreshMember(memberData.RowGuid);
+        }
+    }
+
+    private void Engine_OnDatabaseShutdown(DatabaseEngine source, EventArgs args) => UnregisterEventHandlers(source);
+
+    private void ClearMembersView() => MainThread.BeginInvokeOnMainThread(() => FlexLayoutCtrl.Children.Clear());
+
+    private Task ClearFlexControl() => MainThread.InvokeOnMainThreadAsync(() => FlexLayoutCtrl.Children.Clear());
+
+    private Task RemoveFromFlexControl(IView view) => MainThread.InvokeOnMainThreadAsync(() => FlexLayoutCtrl.Children.Remove(view));
+
+    private Task UpdateAttendance(AttendanceChangedEventArgs args) => OnKioskAttendanceChanged(args);
+
+    private void UpdateLayoutOnMainThread() => ((IView)FlexLayoutCtrl).InvalidateMeasure();
+
+    /// <summary>
+    /// Shows a signed-in member as a card of the chosen overview type.
+    /// </summary>
+    private Task Add(MemberData memberData) => AddMemberViewAsync(GetMemberView(memberData));
+
+    private View GetMemberView(MemberData memberData) => MemberOverviewType switch
+    {
+        GlobalDefaults.eMemberOverviewType.Name => new Label { Text = memberData.ShortName },
+        GlobalDefaults.eMemberOverviewType.GuestMatchShooter => new GuestMatchShooterControl { MemberData = memberData },
+        _ => new MemberOverviewControl { MemberData = memberData },
+    };
 }
