@@ -21,7 +21,7 @@ namespace PrinoVex.ViewModels
 
             if (SearchResults.Count > 0)
             {
-                ShooterDataModel member = await App.Engine.Database.GetMemberData(SearchResults[0]);
+                ShooterDataModel member = await App.Engine.Database.GetMemberDataByMemberGuid(SearchResults[0]);
                 // A record with ID zero counts as not found; the method returns without refreshing
                 // or switching views.
                 if (member.ID == 0)

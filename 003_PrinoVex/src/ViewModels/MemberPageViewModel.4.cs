@@ -8,22 +8,6 @@ namespace PrinoVex.ViewModels
 {
     public partial class MemberPageViewModel : ObservableObject
     {
-        [RelayCommand] public async Task<bool> MemberRefund()
-        {
-            await MailTemplates.SendCashRefundEmail(MemberData);
-
-            await App.Engine.Database.CleanupDeleteMember(MemberData);
-
-            // A failed delete returns false and raises no event, even though the e-mail and
-            // cleanup have already run.
-            if (!await App.Engine.Database.DeleteMemberData(MemberData.RowGuid))
-                return false;
-
-            if (ShooterDataChanged != null)
-                ShooterDataChanged.Invoke(this, new EventArgs());
-
-            return true;
-        }
 
         [RelayCommand] public async Task MemberBackToSearch()
         {
@@ -40,7 +24,7 @@ namespace PrinoVex.ViewModels
             if (index >= SearchResults.Count)
                 return;
 
-            ShooterDataModel newMemberData = await App.Engine.Database.GetMemberData(SearchResults[index]);
+            ShooterDataModel newMemberData = await App.Engine.Database.GetMemberDataByMemberGuid(SearchResults[index]);
 
             // An ID of 0 means no member was loaded, so the current member stays on screen.
             if (newMemberData.ID == 0)
@@ -66,7 +50,7 @@ namespace PrinoVex.ViewModels
             if (index < 0)
                 return;
 
-            ShooterDataModel newMemberData = await App.Engine.Database.GetMemberData(SearchResults[index]);
+            ShooterDataModel newMemberData = await App.Engine.Database.GetMemberDataByMemberGuid(SearchResults[index]);
 
             if (newMemberData.ID == 0)
                 return;

@@ -14,7 +14,7 @@ namespace PrinoVex.ViewModels
 		/// </summary>
 		public virtual async Task UpdateMember(int? id)
 		{
-			ShooterDataModel dataItem = await App.Engine.Database.LoadMember(id.Value, ShowDeletedItems);
+			ShooterDataModel dataItem = await App.Engine.Database.GetMemberData(id.Value, !ShowDeletedItems);
 
 			// An ID of 0 means no member was loaded, so the view and visibility flags stay
 			// unchanged.

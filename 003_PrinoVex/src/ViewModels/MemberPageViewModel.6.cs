@@ -70,4 +70,44 @@ public partial class MemberPageViewModel : ObservableObject
 
         }
     }
+
+    [RelayCommand] public async Task<bool> MemberRefund()
+    {
+        await MailTemplates.SendCashRefundEmail(MemberData);
+
+        await App.Engine.Database.CleanupDeleteMember(MemberData);
+
+        // A failed delete returns false and raises no event, even though the e-mail and
+        // cleanup have already run.
+        if (!await App.Engine.Database.DeleteMemberData(MemberData.RowGuid))
+            return false;
+
+        if (ShooterDataChanged != null)
+            ShooterDataChanged.Invoke(this, new EventArgs());
+
+        return true;
+    }
+
+    [RelayCommand]
+    private async Task GetMemberCount()
+    {
+        ShooterDataModel member = new();
+
+        // With active search results, a fresh empty model is loaded instead of a count from
+        // the database.
+        DataLoading(true);
+
+        if (SearchResults.Count > 0)
+            await MemberDataUpdate(member);
+        else if (ShowDeletedItems)
+            await MemberDataUpdate(await App.Engine.Database.GetMemberCountDeleted());
+        else
+            await MemberDataUpdate(await App.Engine.Database.GetMemberCount());
+
+        // Each step ends with the member number field in display mode rather than the
+        // selection list.
+        ComboMemberIDVisible = false;
+        EntryMemberIDVisible = true;
+        DataLoading(false);
+    }
 }

@@ -51,27 +51,5 @@ namespace PrinoVex.ViewModels
             }
         }
 
-        [RelayCommand]
-        private async Task GetMemberCount()
-        {
-            ShooterDataModel member = new();
-
-            // With active search results, a fresh empty model is loaded instead of a count from
-            // the database.
-            DataLoading(true);
-
-            if (SearchResults.Count > 0)
-                await MemberDataUpdate(member);
-            else if (ShowDeletedItems)
-                await MemberDataUpdate(await App.Engine.Database.GetMemberCountDeleted());
-            else
-                await MemberDataUpdate(await App.Engine.Database.GetMemberCount());
-
-            // Each step ends with the member number field in display mode rather than the
-            // selection list.
-            ComboMemberIDVisible = false;
-            EntryMemberIDVisible = true;
-            DataLoading(false);
-        }
     }
 }

@@ -30,7 +30,7 @@ namespace PrinoVex.ViewModels
             }
             else
             {
-                var firstMember = await App.Engine.Database.GetMemberData(SearchResults[0]);
+                var firstMember = await App.Engine.Database.GetMemberDataByMemberGuid(SearchResults[0]);
                 // An ID of zero is not opened in the form.
                 if (firstMember.ID != 0)
                 {

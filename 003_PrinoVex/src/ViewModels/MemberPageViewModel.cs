@@ -739,7 +739,8 @@ namespace PrinoVex.ViewModels
         {
             await MemberDataUpdate(new ShooterDataModel());
             await RefreshAvailableMembers();
-            NewLidData();
+            MemberData.RowGuid = Guid.NewGuid();
+            MemberData.Lid_nr = AvailableMemberIDs.First().MemberID;
             DataChanged = true;
         }
 

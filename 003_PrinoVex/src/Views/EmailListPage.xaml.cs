@@ -25,25 +25,25 @@ public partial class EmailListPage : ContentPage
         switch (searchType.ID)
         {
             case 1:
-                results = await App.Engine.Database.GetEmailListMembers();
+                results = await App.Engine.Database.GetEmailListModelHoofdlidAsync();
                 break;
             case 2:
-                results = await App.Engine.Database.GetEmailListGunCage();
+                results = await App.Engine.Database.GetSelectedEmailsAsync();
                 break;
             case 3:
-                results = await App.Engine.Database.GetEmailListTrainees();
+                results = await App.Engine.Database.GetAspirantEmails();
                 break;
             case 4:
-                results = await App.Engine.Database.GetEmailListCanteen();
+                results = await App.Engine.Database.GetCanteenManagerEmail();
                 break;
             case 5:
-                results = await App.Engine.Database.GetEmailListGuestMembers();
+                results = await App.Engine.Database.GetEmailListModelGastlidAsync();
                 break;
             case 6:
-                results = await App.Engine.Database.GetEmailListNewlyRegistered();
+                results = await App.Engine.Database.GetEmailListModelInschrijvenAsync();
                 break;
             case 7:
-                results = await App.Engine.Database.GetEmailListEveryone();
+                results = await App.Engine.Database.GetAllShootersEmail();
                 break;
             // An unknown group ID leaves the editor empty instead of failing.
             default:

@@ -31,7 +31,7 @@ namespace PrinoVex.Views
 
             if (e.Value)
             {
-                var UserSettings = await App.Engine.Database.GetUserSettings(_PageViewModel.MemberData.Lid_nr);
+                var UserSettings = await App.Engine.Database.GetUserSettingsAsync(_PageViewModel.MemberData.Lid_nr);
                 _PageViewModel.EnteredPassword = UserSettings.PinCode;
             }
 

@@ -236,7 +236,7 @@ public partial class MemberPage : ContentPage
     {
         try
         {
-            _PageViewModel.PopupAttendanceData = await App.Engine.Database.GetMemberAttendance(_PageViewModel.MemberData.Lid_nr);
+            _PageViewModel.PopupAttendanceData = await App.Engine.Database.GetAttendanceByMemberGuid(_PageViewModel.MemberData.RowGuid, DateTime.Now.Date);
             PopupAttendance.ShowRelativeToView(ScrollViewMemberPage, PopupRelativePosition.AlignBottomRight, double.NaN, double.NaN);
         }
         catch (Exception ex)
@@ -247,7 +247,7 @@ public partial class MemberPage : ContentPage
 
     private async void CheckPassword(object sender, EventArgs e)
     {
-        UserSettings userSettings = await App.Engine.Database.GetUserSettings(_PageViewModel.MemberData.Lid_nr);
+        UserSettings userSettings = await App.Engine.Database.GetUserSettingsAsync(_PageViewModel.MemberData.Lid_nr);
         userSettings.UserName = _PageViewModel.MemberData.FullName;
         userSettings.UserRoleID = 987123;
         userSettings.Lid_NR = _PageViewModel.MemberData.Lid_nr;

@@ -1,0 +1,76 @@
+using PrinoVex.Database.Models;
+
+namespace PrinoVex.Database;
+
+/// <summary>
+/// The member queries the member screens call: browsing, searching, free member numbers,
+/// deleting and reactivating, the card-authorisation list and resetting the wallets.
+/// </summary>
+public partial class DatabaseEngine
+{
+    /// <summary>
+    /// The member numbers not in use, from 1 up to one past the highest number taken.
+    /// </summary>
+    public async Task<List<int>> GetAvailableMemberIDs()
+    {
+        HashSet<int> taken = (await _database.Table<ShooterDataModel>().ToListAsync()).Select(shooter => shooter.Lid_NR).ToHashSet();
+        int highest = taken.Count == 0 ? 0 : taken.Max();
+        return Enumerable.Range(1, highest + 1).Where(memberID => !taken.Contains(memberID)).ToList();
+    }
+
+    public Task<bool> DeleteMemberData(Guid memberRowGuid) => SetMemberDeleted(memberRowGuid, true);
+
+    public Task<bool> ReactivateMemberData(Guid memberRowGuid) => SetMemberDeleted(memberRowGuid, false);
+
+    /// <summary>
+    /// A member is deleted by marking the row, so it can be reactivated; the change is saved
+    /// as any member change is, and so reaches the other stations.
+    /// </summary>
+    private async Task<bool> SetMemberDeleted(Guid memberRowGuid, bool deleted)
+    {
+        ShooterDataModel? shooter = await _database.Table<ShooterDataModel>().Where(s => s.RowGuid == memberRowGuid).FirstOrDefaultAsync();
+        if (shooter is null)
+            return false;
+        shooter.IsDeleted = deleted;
+        return await SaveMember(shooter) is not null;
+    }
+
+    public async Task<ShooterDataModel> GetNextMember(int lidNr, bool showDeletedItems = false) =>
+        await _database.Table<ShooterDataModel>().Where(s => s.Lid_NR > lidNr && (showDeletedItems || !s.IsDeleted))
+            .OrderBy(s => s.Lid_NR).FirstOrDefaultAsync() ?? new ShooterDataModel();
+
+    public async Task<ShooterDataModel> GetPreviousMember(int lidNr, bool showDeletedItems = false) =>
+        await _database.Table<ShooterDataModel>().Where(s => s.Lid_NR < lidNr && (showDeletedItems || !s.IsDeleted))
+            .OrderByDescending(s => s.Lid_NR).FirstOrDefaultAsync() ?? new ShooterDataModel();
+
+    public Task<ShooterDataModel> LoadFirstMember(bool showDeletedItems = false) => GetNextMember(int.MinValue, showDeletedItems);
+
+    public Task<ShooterDataModel> LoadLastMember(bool showDeletedItems = false) => GetPreviousMember(int.MaxValue, showDeletedItems);
+
+    public Task<int> GetMemberCount() => _database.Table<ShooterDataModel>().Where(s => !s.IsDeleted).CountAsync();
+
+    /// <summary>
+    /// The members whose surname, first names or call name hold the search text.
+    /// </summary>
+    public Task<List<ShooterDataModel>> GetShooterData(string search) =>
+        _database.Table<ShooterDataModel>()
+            .Where(s => !s.IsDeleted && (s.Naam.Contains(search) || s.Voornamen.Contains(search) || s.Roepnaam.Contains(search)))
+            .OrderBy(s => s.Naam).ToListAsync();
+
+    /// <summary>
+    /// The members whose membership card is authorised, by surname.
+    /// </summary>
+    public Task<List<ShooterDataModel>> GetCardAuthorization() =>
+        _database.Table<ShooterDataModel>().Where(s => s.CardAuthorization && !s.IsDeleted).OrderBy(s => s.Naam).ToListAsync();
+
+    /// <summary>
+    /// Sets the balance of every wallet back to nothing.
+    /// </summary>
+    public async Task ResetWallet()
+    {
+        List<Wallet> wallets = await _database.Table<Wallet>().ToListAsync();
+        foreach (Wallet wallet in wallets)
+            wallet.Balance = 0;
+        await _database.UpdateAllAsync(wallets);
+    }
+}
