@@ -57,12 +57,12 @@ public partial class MemberPage : ContentPage
         // Dutch culture makes the birth date follow the nl-NL format, day before month.
         BirthDate.Culture = new CultureInfo("nl-NL");
         // viewmodel
-        _Log = App.Engine.Services.GetService<ILogger<MemberPage>>()!;
-        _PageViewModel = App.Engine.Services.GetService<MemberPageViewModel>()!;
+        _Log = App.Logger.CreateLogger<MemberPage>();
+        _PageViewModel = new MemberPageViewModel(App.Logger.CreateLogger<MemberPageViewModel>());
         this.BindingContext = _PageViewModel;
         if (!App.Engine.IsStandAlone)
         {
-            Title = $"{App.Engine.BrivevioClubName} Leden administratie";
+            Title = $"{App.Engine.ClubSettings.Name} Leden administratie";
         }
         else
         {

@@ -342,7 +342,7 @@ public partial class MemberPage : ContentPage
         if (nextState == 5)
             SetStandAloneTitle(ref nextState, ref exitState, ref scratch, this);
         else
-            Title = $"{App.Engine.BrivevioClubName} Leden administratie";
+            Title = $"{App.Engine.ClubSettings.Name} Leden administratie";
     }
 
     private Task CheckForSave() => _PageViewModel.CheckForSave(this);

@@ -1,0 +1,17 @@
+namespace PrinoVex.Core;
+
+/// <summary>
+/// Engine members the shared screens and controls read: the entry the on-screen keypads type
+/// into, and the feedback icon and save colour of the mail settings.
+/// </summary>
+public partial class Engine
+{
+    /// <summary>
+    /// The entry that last had the focus; the numeric and qwerty keypads type into it.
+    /// </summary>
+    public View? HadFocus { get; set; }
+
+    public static ImageSource FeedbackIcon => ImageSource.FromFile("feedback.png");
+
+    public static Color GreenColor => Colors.Green;
+}
