@@ -33,10 +33,14 @@ namespace Syncfusion.Maui.ListView
         {
         }
 
+        public static readonly BindableProperty SpanCountProperty = BindableProperty.Create(nameof(SpanCount), typeof(int), typeof(GridLayout), 1,
+            propertyChanged: (bindable, oldValue, newValue) => ((GridLayout)bindable).Span = Math.Max(1, (int)newValue));
+
+        /// <summary>The columns of the grid (MAUI's Span, at least one); bindable, as the app binds it.</summary>
         public int SpanCount
         {
-            get => Span;
-            set => Span = value;
+            get => (int)GetValue(SpanCountProperty);
+            set => SetValue(SpanCountProperty, value);
         }
     }
 

@@ -4,6 +4,14 @@ using PrinoVex.Views;
 
 namespace PrinoVex.Tests;
 
+/// <summary>
+/// The start sets the process-wide parts of the platform (dispatcher, main thread, device), so it
+/// runs alone.
+/// </summary>
+[CollectionDefinition(nameof(StartTests), DisableParallelization = true)]
+public class StartCollection;
+
+[Collection(nameof(StartTests))]
 public class StartTests
 {
     /// <summary>

@@ -108,4 +108,11 @@ public partial class UserTagsControl : ContentView
     {
         _SempaphoreSlim_Load.Release();
     }
+
+    /// <summary>
+    /// The tags are only shown here; choosing one changes nothing.
+    /// </summary>
+    private void UserTagTypesControl_SelectionChanged(object? sender, Syncfusion.Maui.ListView.ItemSelectionChangedEventArgs e)
+    {
+    }
 }

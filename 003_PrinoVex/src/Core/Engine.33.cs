@@ -34,7 +34,7 @@ internal partial class Engine
 
         // Start the Message Queue.
         //
-        _messageQueue?.Start();
+        MessageQueue.Start();
 
         //  Check the connection.
         //

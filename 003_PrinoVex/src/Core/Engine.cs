@@ -120,7 +120,7 @@ namespace PrinoVex.Core
         {
             this._StartupTime = startupTime;
             this._UniqueInstanceID = Guid.NewGuid();
-            this._LoggedOnUserList = [new MemberData()];
+            this._LoggedOnUserList = [];
             this._SemaphoreSlim_DbLock = new SemaphoreSlim(1, 1);
             this._60SecondCycle = new TriggerOnDelayCompleted(60000);
             this._60SecondCycle.OnDelayCompleted += On60SecondsTimerElapsed;
@@ -643,9 +643,21 @@ namespace PrinoVex.Core
         public string DatabasePassword => _DatabasePassword;
         public static Microsoft.Maui.Controls.ImageSource BackgroundImage => Microsoft.Maui.Controls.ImageSource.FromFile("marineschepen.jpg");
         public string? CommunicationsPassword => _CommunicationsPassword;
+        /// <summary>
+        /// The member logged on last; before anyone logged on, an empty member (made on first
+        /// read, as a member listens to the engine and its message queue).
+        /// </summary>
         public MemberData LoggedOnUser
         {
-            get => _LoggedOnUserList.Last();
+            get
+            {
+                lock (this._syncLock)
+                {
+                    if (this._LoggedOnUserList.Count == 0)
+                        this._LoggedOnUserList.Add(new MemberData());
+                    return this._LoggedOnUserList.Last();
+                }
+            }
             set
             {
                 lock (this._syncLock)
@@ -672,7 +684,10 @@ namespace PrinoVex.Core
 
         public DatabaseEngine Database => this._Database;
 
-        public MessageQueue MessageQueue => this._messageQueue;
+        /// <summary>
+        /// The message queue (the sync servers and clients), made on first use.
+        /// </summary>
+        public MessageQueue MessageQueue => this._messageQueue ??= new MessageQueue();
 
         public ILogger Logger => this._Log;
 
