@@ -45,5 +45,69 @@ namespace PrinoVex.Database
             return (shooterDataModel);
         }
 
+        public async Task<MemberCategories> SaveMemberCategories(MemberCategories memberCategory, bool FromNetMQ = false)
+        {
+            // Unique MemberCategories can be (Lidsoort, JaarBegin en JaarEind) or
+            // Rangsch, JaarBegin, JaarEind
+            IsNewerRecordResponse rResult = await IsNewerRecord(memberCategory, FromNetMQ);
+
+            // Insert when no matching record exists or the ID is 0. Resetting ID to 0 makes the
+            // insert treat the row as new even when IsNewerRecord found a match.
+            if (rResult.RecordExists == false || memberCategory.ID == 0)
+            {
+                memberCategory.ID = 0;
+
+                var _json = Newtonsoft.Json.JsonConvert.SerializeObject(memberCategory);
+                _Log.LogInformation("{json}", _json);
+
+                try
+                {
+                    // Only the insert path takes the lock; the update path below skips LockDb but
+                    // still calls UnlockDb in its finally.
+                    await LockDb("SaveMemberCategories");
+                    int n = await _database.InsertAsync(memberCategory);
+                }
+                catch (Exception ex)
+                {
+                    if (FromNetMQ == false)
+                        _Log.LogError(ex, "");
+
+                    // On a failed insert the caller gets an empty MemberCategories, not the input,
+                    // so it can tell the save failed.
+                    memberCategory = new();
+                }
+                finally
+                {
+                    UnlockDb("SaveMemberCategories");
+                }
+                return (memberCategory);
+            }
+            else
+            {
+                try
+                {
+                    int result = await _database.UpdateAsync(memberCategory);
+                    // UpdateAsync returns the affected row count. Anything other than exactly one
+                    // row means the key didn't match, so the unique key is rewritten.
+                    if (1 != result)
+                    {
+                        _Log.LogInformation("Unable to SaveMember to the database.");
+                        await RewriteUniqueKey(memberCategory);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    if (FromNetMQ == false)
+                        _Log.LogError(ex, "");
+                    memberCategory = new();
+                }
+                finally
+                {
+                    UnlockDb("SaveMemberCategories");
+                }
+                return (memberCategory);
+            }
+        }
+
     }
 }

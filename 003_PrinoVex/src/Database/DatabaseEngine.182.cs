@@ -13,6 +13,7 @@ public partial class DatabaseEngine : IDisposable
     #endregion
 	#region Global & Local Variables
 	
+	public SQLiteAsyncConnection _database { get; set; }
 	public string DatabasePath { get; set; } = "";
 	
 	#endregion

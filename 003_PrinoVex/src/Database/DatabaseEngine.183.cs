@@ -55,4 +55,47 @@ public partial class DatabaseEngine
     // ###################
     // AttendanceStatuses.
     // ###################
+    public async Task<AttendanceStatusType> SaveAttendanceStatusType(AttendanceStatusType attendanceStatusType, bool FromNetMQ = false)
+    {
+        try
+        {
+            var response = await IsNewerRecord(attendanceStatusType, FromNetMQ);
+
+            // Local saves with an ID always update. NetMQ records update only when IsNewerRecord
+            // reports them newer; otherwise they fall through to an insert.
+            if (attendanceStatusType.ID != 0 && (FromNetMQ == false || response.IsNewerRecord))
+            {
+                await LockDb("SaveAttendanceStatusType");
+
+                await _database.UpdateAsync(attendanceStatusType);
+
+                UnlockDb("SaveAttendanceStatusType");
+            }
+            else
+            {
+                if (attendanceStatusType.ID != 0 && FromNetMQ)
+                {
+                    _Log.LogInformation("SaveUserRole(). Received a user role with a DB ID whereas expected 0!");
+                }
+
+                // Clearing the ID makes the insert create a new row rather than reuse the sender's
+                // key.
+                attendanceStatusType.ID = 0;
+
+                await LockDb("SaveAttendanceStatusType");
+                await _database.InsertAsync(attendanceStatusType);
+
+                UnlockDb("SaveAttendanceStatusType");
+            }
+        }
+        catch (Exception ex)
+        {
+            if (_Log.IsEnabled(LogLevel.Error))
+            {
+                _Log.LogError(ex, "SaveAttendanceStatusType() failed.");
+            }
+        }
+
+        return attendanceStatusType;
+    }
 }

@@ -11,7 +11,11 @@ namespace  PrinoVex.Database;
 /// </summary>
 public partial class DatabaseEngine : IDisposable
 {
+    private readonly ILogger<DatabaseEngine> _Log = Log;
+
     #region private بِسْمِ اللهِ الرَّحْمٰنِ الرَّحِيْمِ variables
+
+    private SQLiteAsyncConnection _database;
 
     public async Task<List<UserRoles>> GetAllUserRolesAsync()
     {

@@ -1,3 +1,4 @@
+using PrinoVex.Classes;
 using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
 using SQLite;
