@@ -5,16 +5,16 @@ namespace PrinoVex.Helpers;
 /// Gives buttons a selected or normal look; the two methods together set the same three properties
 /// so each undoes the other.
 /// </summary>
-public class ColorHelper
+public static class ColorHelper
 {
-    public static void SetSelectedButtonStyle(Button button)
+    public static void SetHighlightButtonColor(this Button button)
     {
         button.BorderWidth = 4;
         button.BackgroundColor = Color.FromArgb("#a9a9a9");
         button.TextColor = Colors.Black;
     }
 
-    public static void SetDefaultButtonStyle(Button button)
+    public static void SetDefaultButtonColor(this Button button)
     {
         button.BorderWidth = 0;
         button.BackgroundColor = Color.FromArgb("#404040");

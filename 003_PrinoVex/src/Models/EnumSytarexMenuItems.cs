@@ -1,5 +1,3 @@
-using PrinoVex.Classes;
-using PrinoVex.Security.Api;
 
 namespace PrinoVex.Models;
 

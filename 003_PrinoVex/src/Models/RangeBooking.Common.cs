@@ -13,15 +13,25 @@ public partial class RangeBooking : ObservableObject
     /// Backing fields for the observable properties. The reset routine returns them to not_set, 0,
     /// an empty string, default(DateTime) and Guid.Empty. cancelled is left as it is.
     /// </summary>
+    [ObservableProperty]
     private EnumRangeType rangeType;
+    [ObservableProperty]
     private int rangeNumber;
+    [ObservableProperty]
     private int amountOfRounds;
+    [ObservableProperty]
     private string? caliber;
+    [ObservableProperty]
     private string? discipline;
+    [ObservableProperty]
     private EnumCaliberType caliberType;
+    [ObservableProperty]
     private DateTime rangeStartTime;
+    [ObservableProperty]
     private DateTime rangeEndTime;
+    [ObservableProperty]
     private Guid weaponTypeRowGuid;
+    [ObservableProperty]
     private bool cancelled;
     private static int GetRangeNumberPart(ref int state, ref int next, ref int branch, RangeBooking model)
     {

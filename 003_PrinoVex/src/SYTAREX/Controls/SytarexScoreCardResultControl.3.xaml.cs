@@ -9,7 +9,6 @@ using PrinoVex.SYTAREX.Models;
 using PrinoVex.Models;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Platform;
-using PrinoVex.Classes;
 
 public partial class SytarexScoreCardResultControl : Grid
 {

@@ -1,7 +1,6 @@
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
-using PrinoVex.Views;
 using PrinoVex.Database.DbEventArgs;
 
 namespace PrinoVex.TrainingRegister.Controls;
@@ -34,22 +33,6 @@ public partial class MenuControl
     void RegisterEventHandlers() => App.Engine.Database.OnAttendanceChanged += Database_OnAttendanceChanged;
 
     void UnregisterEventHandlers(DatabaseEngine eventSource) => eventSource.OnAttendanceChanged -= Database_OnAttendanceChanged;
-
-    private async void ButtonIntroduceeRegistration_Clicked(object sender, EventArgs e)
-    {
-        bool isEnabled = ButtonIntroduceeRegistration.IsEnabled;
-
-        ButtonIntroduceeRegistration.IsEnabled = false;
-
-        try
-        {
-            await Navigation.PushAsync(new EnrollMemberIntroduceePage());
-        }
-        finally
-        {
-            ButtonIntroduceeRegistration.IsEnabled = isEnabled;
-        }
-    }
 
     void Database_OnAttendanceChanged(DatabaseEngine source, AttendanceChangedEventArgs args) => DbEngine_OnAttendanceUpdatedHandler();
 }
