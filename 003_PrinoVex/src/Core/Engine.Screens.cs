@@ -4,7 +4,7 @@ namespace PrinoVex.Core;
 /// Engine members the shared screens and controls read: the entry the on-screen keypads type
 /// into, and the feedback icon and save colour of the mail settings.
 /// </summary>
-public partial class Engine
+partial class Engine
 {
     /// <summary>
     /// The entry that last had the focus; the numeric and qwerty keypads type into it.

@@ -37,6 +37,15 @@ public partial class AttributesSelectionControl : ContentView
         }
     }
 
+    /// <summary>
+    /// Shows the new collection in the list at once.
+    /// </summary>
+    private static void SelectedAttributesPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        if (bindable is AttributesSelectionControl control)
+            control.LstViewCanteenItems.ItemsSource = newValue;
+    }
+
     public ObservableCollection<ReportParameters> SelectedAttributes
     {
         get => (ObservableCollection<ReportParameters>)GetValue(SelectedAttributesProperty);
