@@ -37,6 +37,9 @@ namespace PrinoVex
 
 			JsonLoadSettings();
 
+			// The pages LoginPage opens by route (Views/LoginPage.xaml.cs, Routing.GoToAsync).
+			Microsoft.Maui.Controls.Routing.RegisterRoute("AttendanceKioskPage", typeof(TrainingRegister.SignInOutPage));
+
 			_PowerMonitorHelper = powerMonitorHelper;
 			// Power suspend and resume events are routed through the same lifecycle handlers, so
 			// OnSleep and OnResume can run outside the platform's own calls.

@@ -1,7 +1,14 @@
+using System.Reflection;
 using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Maui.Devices;
+using PrinoVex.Core;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
+using PrinoVex.Host;
 using PrinoVex.Models;
+using PrinoVex.TrainingRegister;
+using PrinoVex.TrainingRegister.Controls;
+using PrinoVex.TrainingRegisterViewModels;
 using TrainingMenu = PrinoVex.TrainingRegister.Controls.MenuControl;
 
 namespace PrinoVex.Tests;
@@ -32,6 +39,59 @@ public sealed class RegisterTests : IAsyncLifetime
         _db.Dispose();
         Directory.Delete(_folder, true);
         return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// The attendance kiosk as the login page opens it (its route): a card scan signs the member
+    /// in, a second scan within 20 seconds is refused, a later scan signs the member out.
+    /// </summary>
+    [Fact]
+    public async Task AttendanceKiosk_ScanSignsIn_QuickRescanRefused_LaterScanSignsOut()
+    {
+        ShooterDataModel member = (await _db.SaveMember(new ShooterDataModel { Lid_NR = 4321, Name = "Visser", RowGuid = Guid.NewGuid() }, false))!;
+        Guid signedIn = (await _db.GetAttendanceStatusTypeByName("Aangemeld")).RowGuid;
+        FieldInfo database = typeof(Engine).GetField("_Database", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        object? engineDatabase = database.GetValue(App.Engine);
+        database.SetValue(App.Engine, _db);
+        try
+        {
+            using var host = new HostPlatform(DevicePlatform.WinUI);
+            Window window = host.Start();
+            await host.Invoke(() => Views.Routing.GoToAsync("AttendanceKioskPage"));
+            var page = Assert.IsType<SignInOutPage>(host.Invoke(() => ((NavigationPage)window.Page!).CurrentPage));
+            var viewModel = (SignInOutPageViewModel)page.BindingContext;
+            await host.Invoke(viewModel.Load);
+            void Scan() => host.Invoke(() => { page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(4321); return true; });
+
+            Scan();
+            await Until(async () => await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn) is not null);
+            Assert.Equal(1, await _db.GetAttendanceCount());
+
+            Scan();
+            await Until(() => Task.FromResult(host.Invoke(() => viewModel.StatusMessage).StartsWith("U heeft te snel")));
+            Assert.NotNull(await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn));
+
+            host.Invoke(() => viewModel.LastMemberRowIDScannedTime = DateTime.Now.AddMinutes(-1));
+            Scan();
+            await Until(async () => await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn) is null);
+            Assert.Equal("Afgemeld", host.Invoke(() => viewModel.StatusMessage));
+            Assert.Equal(0, await _db.GetAttendanceCount());
+
+            // The page returns to the scan view after its status delay; the host stays up until then.
+            await Until(() => Task.FromResult(host.Invoke(() => viewModel.RegisterMemberCtrlIsVisible && !viewModel.GridStatusMessageIsVisible)));
+            await Task.Delay(500);
+        }
+        finally
+        {
+            database.SetValue(App.Engine, engineDatabase);
+        }
+    }
+
+    private static async Task Until(Func<Task<bool>> condition)
+    {
+        for (int i = 0; i < 100 && !await condition(); i++)
+            await Task.Delay(50);
+        Assert.True(await condition());
     }
 
     /// <summary>

@@ -11,6 +11,9 @@ public enum EnumRangeType
     Rifle,
     Rifle25Mtr,
     JustForCoffee,
-    Cancelled
+    Cancelled,
+    NoneSelected,
+    RifleAndHandGun,
+    Undefined
 
 }

@@ -10,6 +10,14 @@ public partial class RangeBooking
 {
     static void CreatorGroupServerSidObjectUser() { }
 
+    /// <summary>The member the booking is for (the range details page's log line).</summary>
+    public string MemberName { get; set; } = string.Empty;
+
+    public string RangeTypeDescription => RangeType.ToString();
+
+    /// <summary>Empties the booking (the reset steps below).</summary>
+    public void Clear() => knq();
+
     /// <summary>Returns every field but Cancelled to its empty value (RunOnMainThreadPart queues it).</summary>
     void knq()
     {

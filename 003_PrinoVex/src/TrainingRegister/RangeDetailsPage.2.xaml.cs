@@ -167,7 +167,7 @@ public partial class RangeDetailsPage : ContentPage
             FontSize = 70,
             HorizontalOptions = LayoutOptions.Fill
         };
-        ButtonHandGunRange.Clicked += ButtonHandGunRange_Clicked;
+        ButtonHandGunRange.Clicked += ButtonRanges_Clicked;
         rangeButtonsGrid.Add(ButtonHandGunRange, 0, 0);
 
         ButtonRifleRange = new Button
@@ -176,7 +176,7 @@ public partial class RangeDetailsPage : ContentPage
             FontSize = 70,
             HorizontalOptions = LayoutOptions.Fill
         };
-        ButtonRifleRange.Clicked += ButtonRifleRange_Clicked;
+        ButtonRifleRange.Clicked += ButtonRanges_Clicked;
         rangeButtonsGrid.Add(ButtonRifleRange, 1, 0);
 
         ButtonRifleRangeHandGun = new Button
@@ -185,7 +185,7 @@ public partial class RangeDetailsPage : ContentPage
             FontSize = 70,
             HorizontalOptions = LayoutOptions.Fill
         };
-        ButtonRifleRangeHandGun.Clicked += ButtonRifleRangeHandGun_Clicked;
+        ButtonRifleRangeHandGun.Clicked += ButtonRanges_Clicked;
         rangeButtonsGrid.Add(ButtonRifleRangeHandGun, 0, 1);
 
         ButtonJustForCoffe = new Button
@@ -194,7 +194,7 @@ public partial class RangeDetailsPage : ContentPage
             FontSize = 70,
             HorizontalOptions = LayoutOptions.Fill
         };
-        ButtonJustForCoffe.Clicked += ButtonJustForCoffe_Clicked;
+        ButtonJustForCoffe.Clicked += ButtonRanges_Clicked;
         rangeButtonsGrid.Add(ButtonJustForCoffe, 1, 1);
 
         selectionGrid.Add(rangeButtonsGrid, 0, 0);
@@ -205,7 +205,7 @@ public partial class RangeDetailsPage : ContentPage
             FontSize = 40,
             HorizontalOptions = LayoutOptions.Fill
         };
-        ButtonCancel.Clicked += ButtonCancel_Clicked;
+        ButtonCancel.Clicked += ButtonRanges_Clicked;
         selectionGrid.Add(ButtonCancel, 0, 1);
 
         GridRangeSelection.Add(selectionGrid, 0, 1);

@@ -422,7 +422,7 @@ public partial class RangeDetailsPage : ContentPage
         {
             // A new handler is added on every visit to this step, so returning here several times
             // makes Completed call AmountOfRoundsCtrl_Completed once per subscription.
-            AmountOfRoundsCtrl.Completed += new PrinoVex.TrainingRegister.Controls.AmountOfRoundsControl.BookingCompletedHandler(this.AmountOfRoundsCtrl_Completed);
+            AmountOfRoundsCtrl.AmountOfRounds += (source, amount) => this.AmountOfRoundsCtrl_Completed(amount);
             this._PageViewModel.AmountOfRoundsControlIsVisible = true;
             this._PageViewModel.ButtonBackIsVisible = true;
             this._PageViewModel.BookingStart = this.RangeTimeCtrl.RangeStart;
@@ -642,7 +642,7 @@ public partial class RangeDetailsPage : ContentPage
             }
             // The handler is added again on each call, so repeated visits produce repeated
             // RangeTimeCtrl_Completed calls for a single completion.
-            RangeTimeCtrl.Completed += new RangeTimeControl.CompletedHandler(RangeTimeCtrl_Completed);
+            RangeTimeCtrl.OnRangeNumberChanged += (source, rangeNumber) => RangeTimeCtrl_Completed(rangeNumber);
             RangeTimeCtrl.SetRangeType(_PageViewModel.RangeBooking.RangeType, i);
             ButtonNext.IsVisible = false;
         });

@@ -197,7 +197,7 @@ namespace PrinoVex.TrainingRegister
                     _TriggerOnDelayCompleted.SetDelay(_PageViewModel.DelayTime);
                     return;
                 }
-                var al = await App.Engine.Database.GetCaliberTypes();
+                var al = await App.Engine.Database.GetCaliberTypesListAsync();
                 // If no calibre type matches, an empty CaliberTypes is used, and its RowGuid is
                 // stored as is.
                 CaliberTypes ca = (al.Where(x => x.CaliberTypeEnum == e.CaliberType)).FirstOrDefault() ?? new CaliberTypes();

@@ -91,6 +91,9 @@ namespace PrinoVex.TrainingRegisterViewModels
         /// <summary>The member shown in the page's member overview.</summary>
         public MemberData MemberOverviewControlViewModel => MemberData;
 
+        /// <summary>An empty booking for no member yet (the page's layout sets it up first).</summary>
+        public RangeDetailsPageViewModel() : this(new RangeBooking(), new MemberData()) { }
+
         public RangeDetailsPageViewModel(RangeBooking rangeBooking, MemberData memberData)
         {
             RangeBooking = rangeBooking;

@@ -234,12 +234,12 @@ public partial class RangeTimeControl : Grid
     {
         RangeBooking.Clear();
 
-        TuesdayRifleTimeSlotsCtrl.Reset();
-        ThursdayRifleTimeSlotsCtrl.Reset();
-        SaturdayRifleTimeSlotsCtrl.Reset();
+        TuesdayRifleTimeSlotsCtrl.ClearSelection();
+        ThursdayRifleTimeSlotsCtrl.ClearSelection();
+        SaturdayRifleTimeSlotsCtrl.ClearSelection();
 
-        TuesdayHandgunTimeSlotsCtrl.Reset();
-        ThursdayHandgunTimeSlotsCtrl.Reset();
-        SaturdayHandgunTimeSlotsCtrl.Reset();
+        TuesdayHandgunTimeSlotsCtrl.ClearSelection();
+        ThursdayHandgunTimeSlotsCtrl.ClearSelection();
+        SaturdayHandgunTimeSlotsCtrl.ClearSelection();
     }
 }
