@@ -6,6 +6,7 @@ using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Host;
 using PrinoVex.Models;
+using PrinoVex.Settings.Controls;
 using PrinoVex.TrainingRegister;
 using PrinoVex.TrainingRegister.Controls;
 using PrinoVex.TrainingRegisterViewModels;
@@ -50,10 +51,7 @@ public sealed class RegisterTests : IAsyncLifetime
     {
         ShooterDataModel member = (await _db.SaveMember(new ShooterDataModel { Lid_NR = 4321, Name = "Visser", RowGuid = Guid.NewGuid() }, false))!;
         Guid signedIn = (await _db.GetAttendanceStatusTypeByName("Aangemeld")).RowGuid;
-        FieldInfo database = typeof(Engine).GetField("_Database", BindingFlags.NonPublic | BindingFlags.Instance)!;
-        object? engineDatabase = database.GetValue(App.Engine);
-        database.SetValue(App.Engine, _db);
-        try
+        using (UseAsEngineDatabase())
         {
             using var host = new HostPlatform(DevicePlatform.WinUI);
             Window window = host.Start();
@@ -81,10 +79,48 @@ public sealed class RegisterTests : IAsyncLifetime
             await Until(() => Task.FromResult(host.Invoke(() => viewModel.RegisterMemberCtrlIsVisible && !viewModel.GridStatusMessageIsVisible)));
             await Task.Delay(500);
         }
+    }
+
+    /// <summary>
+    /// Settings: switching range-usage reporting on in its control stores the setting and applies
+    /// it to the engine, and it stays on.
+    /// </summary>
+    [Fact]
+    public async Task ReportTypeControl_SwitchesRangeUsageReportingOn()
+    {
+        bool before = App.Engine.ReportRangeUsage;
+        using var database = UseAsEngineDatabase();
+        using var host = new HostPlatform(DevicePlatform.WinUI);
+        host.Start();
+        var control = host.Invoke(() => new ReportTypeControl());
+        try
+        {
+            host.Invoke(() => control.ReportRangeUsage = true);
+
+            await Until(async () => (await _db.LoadSetting("ReportRangeUsage")).Value == "1" && App.Engine.ReportRangeUsage);
+            await Task.Delay(200);
+            Assert.Equal("1", (await _db.LoadSetting("ReportRangeUsage")).Value);
+            Assert.True(App.Engine.ReportRangeUsage && host.Invoke(() => control.ReportRangeUsage));
+        }
         finally
         {
-            database.SetValue(App.Engine, engineDatabase);
+            control.Dispose();
+            App.Engine.SetReportRangeUsage(before);
         }
+    }
+
+    /// <summary>The engine works on this test's database until the result is disposed.</summary>
+    private IDisposable UseAsEngineDatabase()
+    {
+        FieldInfo database = typeof(Engine).GetField("_Database", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        object? engineDatabase = database.GetValue(App.Engine);
+        database.SetValue(App.Engine, _db);
+        return new Restore(() => database.SetValue(App.Engine, engineDatabase));
+    }
+
+    private sealed class Restore(Action restore) : IDisposable
+    {
+        public void Dispose() => restore();
     }
 
     private static async Task Until(Func<Task<bool>> condition)

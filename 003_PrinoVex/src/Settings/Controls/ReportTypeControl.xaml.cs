@@ -61,7 +61,7 @@ public partial class ReportTypeControl : ContentView, IDisposable
 	{
 		InitializeComponent();
 
-        _logger = App.LoggerService.GetLogger<ReportTypeControl>();
+        _logger = App.Logger.CreateLogger<ReportTypeControl>();
 
         // Assigning a value that differs from the current one raises ReportRangeUsageChanged,
         // which saves it straight back. The default is false, so an engine value of true is
@@ -103,10 +103,10 @@ public partial class ReportTypeControl : ContentView, IDisposable
 
     private async Task Save()
     {
-        // The value is stored as "1" or "0", matching the check in OnSettingsChanged. The database
-        // is written before the engine is updated.
-        await App.Engine.Database.SaveSetting(new Setting { Key = "ReportRangeUsage", Value = ReportRangeUsage ? "1" : "0" }, false);
+        // The value is stored as "1" or "0", matching the check in OnSettingsChanged. The engine is
+        // updated first: the saved setting's change event reloads this control from the engine.
         App.Engine.SetReportRangeUsage(ReportRangeUsage);
+        await App.Engine.Database.SaveSetting(new Setting { Key = "ReportRangeUsage", Value = ReportRangeUsage ? "1" : "0" }, false);
     }
 
     private async Task OnSettingsChanged()
@@ -145,7 +145,7 @@ public partial class ReportTypeControl : ContentView, IDisposable
 
     #region EventHandlers and Changes
 
-    private void Database_OnSettingsChanged(Setting setting)
+    private void Database_OnSettingsChanged(object? sender, Setting setting)
     {
         if (setting.Key == "ReportRangeUsage")
         {
