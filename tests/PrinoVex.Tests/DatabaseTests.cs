@@ -1,0 +1,171 @@
+using Microsoft.Extensions.Logging.Abstractions;
+using Newtonsoft.Json;
+using PrinoVex.Database;
+using PrinoVex.Database.Models;
+using PrinoVex.Models;
+using SQLite;
+
+namespace PrinoVex.Tests;
+
+/// <summary>
+/// The database jobs on a file in a temporary folder, through DatabaseEngine as the app engine
+/// opens it (file and key) and starts it. The database broadcasts its changes through the app
+/// engine's message queue, which needs the log factory App sets: so these run with the start.
+/// </summary>
+[Collection(nameof(StartTests))]
+public sealed class DatabaseTests : IAsyncLifetime
+{
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexDb-" + Guid.NewGuid());
+    private DatabaseEngine _db = null!;
+
+    private string DbFile => Path.Combine(_folder, "BrivevioAdmin.db3");
+
+    public async Task InitializeAsync()
+    {
+        Directory.CreateDirectory(_folder);
+        if (App.Engine.LogFactory is null) App.Engine.SetLogFactory(NullLoggerFactory.Instance);
+        _db = new DatabaseEngine(DbFile, App.Engine.DatabasePassword);
+        await _db.StartDatabase();
+        await _db.CreateAdministrationData();
+    }
+
+    public Task DisposeAsync()
+    {
+        _db.Dispose();
+        Directory.Delete(_folder, true);
+        return Task.CompletedTask;
+    }
+
+    private async Task<ShooterDataModel> SaveMember(int number, string name) =>
+        (await _db.SaveMember(new ShooterDataModel { Lid_NR = number, Name = name, RowGuid = Guid.NewGuid() }, false))!;
+
+    [Fact]
+    public async Task Member_IsSaved_ReadBack_AndUpdated()
+    {
+        ShooterDataModel saved = await SaveMember(1234, "Jansen");
+
+        Assert.Equal("Jansen", (await _db.GetMemberDataByMemberID(1234)).Name);
+        Assert.Equal(1234, (await _db.GetMemberDataByMemberGuid(saved.RowGuid)).Lid_NR);
+
+        saved.Name = "Jansen-de Vries";
+        await _db.SaveMember(saved, false);
+        Assert.Equal("Jansen-de Vries", (await _db.GetMemberDataByMemberID(1234)).Name);
+        Assert.Equal(Guid.Empty, (await _db.GetMemberDataByMemberID(9999)).RowGuid);
+    }
+
+    [Fact]
+    public async Task Attendance_SignIn_ThenSignOut()
+    {
+        ShooterDataModel member = await SaveMember(2001, "Bakker");
+        Guid signedIn = (await _db.GetAttendanceStatusTypeByName(DatabaseEngine.constAangemeld)).RowGuid;
+        Guid signedOut = (await _db.GetAttendanceStatusTypeByName(DatabaseEngine.constAfgemeld)).RowGuid;
+        Assert.NotEqual(Guid.Empty, signedIn);
+        Assert.False(await _db.IsAttendanceRegistered(member.RowGuid, DateTime.Now.Date));
+
+        Attendance first = await _db.SaveAttendance(new Attendance { MemberRowGuid = member.RowGuid, EntryDate = DateTime.Now, StatusTypeRowGuid = signedIn });
+        Assert.NotEqual(0, first.ID);
+        Assert.True(await _db.IsAttendanceRegistered(member.RowGuid, DateTime.Now.Date));
+        Assert.Equal(DatabaseEngine.constAangemeld, await _db.GetAttendanceStatus(first));
+
+        Attendance open = (await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn))!;
+        open.ExitDate = DateTime.Now;
+        open.StatusTypeRowGuid = signedOut;
+        Assert.NotEqual(0, (await _db.SaveAttendance(open)).ID);
+
+        Assert.Null(await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn));
+        Assert.Equal(DatabaseEngine.constAfgemeld, await _db.GetAttendanceStatus(await _db.GetAttendanceByMemberGuid(member.RowGuid, DateTime.Now.Date)));
+    }
+
+    [Fact]
+    public async Task Sales_AreTotalledPerPaymentType_WithoutSystemLines()
+    {
+        ShooterDataModel member = await SaveMember(3001, "De Boer");
+        SalesData Sale(EnumPaymentType type, double total, Guid who) =>
+            new() { MemberRowGuid = who, LineItemName = "Koffie", Quantity = 1, PricePerItem = total, TotalPrice = total, PaymentType = type };
+
+        await _db.SaveSalesData(Sale(EnumPaymentType.cash, 10.0, member.RowGuid), false);
+        await _db.SaveSalesData(Sale(EnumPaymentType.cash, 5.5, member.RowGuid), false);
+        await _db.SaveSalesData(Sale(EnumPaymentType.ideal, 7.5, member.RowGuid), false);
+        await _db.SaveSalesData(Sale(EnumPaymentType.cash, 100.0, _db.SystemRowGuid), false);
+
+        Assert.Equal(15.5, await _db.GetSalesAmountByType(EnumPaymentType.cash), 3);
+        Assert.Equal(7.5, await _db.GetSalesAmountByType(EnumPaymentType.ideal), 3);
+        Assert.Equal(0.0, await _db.GetSalesAmountByType(EnumPaymentType.credit), 3);
+    }
+
+    [Fact]
+    public async Task Weapon_HandedOut_ThenHandedIn()
+    {
+        ShooterDataModel member = await SaveMember(4001, "Visser");
+        Weapons weapon = new() { Name = "Clubpistool", Available = true, Status = "Beschikbaar", RowGuid = Guid.NewGuid() };
+        Assert.Equal(SaveWeaponResponse.eSaveStatus.new_registration, (await _db.SaveWeapon(weapon)).Status);
+
+        var handout = await _db.SaveWeaponHandoutHistory(new WeaponsHandoutHistory { WeaponsRowGuid = weapon.RowGuid, MemberRowGuid = member.RowGuid, HandoutDate = DateTime.Now });
+        Assert.Equal(SaveWeaponHandoutHistoryResponse.eSaveStatus.new_registration, handout.Status);
+        weapon.Available = false;
+        weapon.MemberRowGuid = member.RowGuid;
+        weapon.WeaponsHandoutHistoryRowGuid = handout.WeaponHandout.RowGuid;
+        Assert.Equal(SaveWeaponResponse.eSaveStatus.updated, (await _db.SaveWeapon(weapon)).Status);
+        Assert.True(await _db.HasLoanedWeapon(member.RowGuid));
+        Assert.Single(await _db.GetWeaponByMember(member.RowGuid));
+
+        WeaponsHandoutHistory open = await _db.GetWeaponHandoutHistoryByWeaponRowGuid(weapon.RowGuid);
+        Assert.Equal(handout.WeaponHandout.RowGuid, open.RowGuid);
+        open.HandinDate = DateTime.Now;
+        Assert.Equal(SaveWeaponHandoutHistoryResponse.eSaveStatus.updated, (await _db.SaveWeaponHandoutHistory(open)).Status);
+        weapon.Available = true;
+        weapon.MemberRowGuid = Guid.Empty;
+        await _db.SaveWeapon(weapon);
+
+        Assert.False(await _db.HasLoanedWeapon(member.RowGuid));
+        Assert.Equal(Guid.Empty, (await _db.GetWeaponHandoutHistoryByWeaponRowGuid(weapon.RowGuid)).RowGuid);
+        Assert.Equal(1, await _db.GetWeaponNotCleanedCount(weapon.RowGuid));
+    }
+
+    [Fact]
+    public async Task Mail_IsQueued_AndReadFromTheQueue_InOrder()
+    {
+        Assert.True(await _db.AddToQueue(new MailboxQueue { Data = "first mail" }));
+        Assert.True(await _db.AddToQueue(new MailboxQueue { Data = "second mail" }));
+
+        Queue first = await _db.GetFirstFromQueue(nameof(MailboxQueue));
+        Queue second = await _db.GetNextFromQueue(nameof(MailboxQueue), first.ID);
+        Assert.Equal("first mail", await ReadMail(first));
+        Assert.Equal("second mail", await ReadMail(second));
+        Assert.Equal(0, (await _db.GetNextFromQueue(nameof(MailboxQueue), second.ID)).ID);
+    }
+
+    private static async Task<string> ReadMail(Queue item)
+    {
+        var encrypted = JsonConvert.DeserializeObject<EncryptionResponse>(item.Data)!;
+        DecryptionResponse plain = await new DbSecurity().Decrypt(encrypted, "ENCRYPTION_KEY_PLACEHOLDER");
+        Assert.True(plain.Completed);
+        return JsonConvert.DeserializeObject<MailboxQueue>(plain.Data)!.Data;
+    }
+
+    [Fact]
+    public async Task OlderDatabase_IsUpgraded_KeepingItsRows()
+    {
+        _db.Dispose();
+        string oldFile = Path.Combine(_folder, "old.db3");
+        using (var old = new SQLiteConnection(oldFile))
+        {
+            old.Execute("CREATE TABLE ShooterDataModel (ID integer primary key autoincrement, RowGuid varchar, Name varchar, Lid_NR integer)");
+            old.Execute("INSERT INTO ShooterDataModel (RowGuid, Name, Lid_NR) VALUES (?, 'Smit', 5001)", Guid.NewGuid().ToString());
+            old.Execute("CREATE TABLE Attendance (ID integer primary key autoincrement, RowGuid varchar, MemberRowGuid varchar, EntryDate bigint)");
+            old.Execute("CREATE TABLE DatabaseVersion (ID integer primary key autoincrement, Version integer)");
+            old.Execute("INSERT INTO DatabaseVersion (Version) VALUES (1)");
+        }
+
+        _db = new DatabaseEngine(oldFile, App.Engine.DatabasePassword);
+        Assert.True(await _db.UpgradeDb());
+
+        Assert.True(_db.DatabaseUpgraded);
+        ShooterDataModel member = await _db.GetMemberDataByMemberID(5001);
+        Assert.Equal("Smit", member.Name);
+        await _db.CreateAdministrationData();
+        Guid signedIn = (await _db.GetAttendanceStatusTypeByName(DatabaseEngine.constAangemeld)).RowGuid;
+        await _db.SaveAttendance(new Attendance { MemberRowGuid = member.RowGuid, EntryDate = DateTime.Now, StatusTypeRowGuid = signedIn });
+        Assert.Equal(DatabaseEngine.constAangemeld, await _db.GetAttendanceStatus(await _db.GetAttendanceByMemberGuid(member.RowGuid, DateTime.Now.Date)));
+    }
+}
