@@ -2,7 +2,9 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
+using PrinoVex.Helpers;
 using PrinoVex.Models;
+using PrinoVex.Send.Models;
 using SQLite;
 
 namespace PrinoVex.Tests;
@@ -125,8 +127,8 @@ public sealed class DatabaseTests : IAsyncLifetime
     [Fact]
     public async Task Mail_IsQueued_AndReadFromTheQueue_InOrder()
     {
-        Assert.True(await _db.AddToQueue(new MailboxQueue { Data = "first mail" }));
-        Assert.True(await _db.AddToQueue(new MailboxQueue { Data = "second mail" }));
+        Assert.True(await _db.AddToQueue(new MailboxQueue { Data = JsonConvert.SerializeObject(new QueueEmailMessageModel { Subject = "first mail" }) }));
+        Assert.True(await _db.AddToQueue(new MailboxQueue { Data = JsonConvert.SerializeObject(new QueueEmailMessageModel { Subject = "second mail" }) }));
 
         Queue first = await _db.GetFirstFromQueue(nameof(MailboxQueue));
         Queue second = await _db.GetNextFromQueue(nameof(MailboxQueue), first.ID);
@@ -135,12 +137,24 @@ public sealed class DatabaseTests : IAsyncLifetime
         Assert.Equal(0, (await _db.GetNextFromQueue(nameof(MailboxQueue), second.ID)).ID);
     }
 
+    /// <summary>
+    /// The queue's reader as the mail service calls it (QueueHelper decrypts and parses a row).
+    /// </summary>
     private static async Task<string> ReadMail(Queue item)
     {
-        var encrypted = JsonConvert.DeserializeObject<EncryptionResponse>(item.Data)!;
-        DecryptionResponse plain = await new DbSecurity().Decrypt(encrypted, "ENCRYPTION_KEY_PLACEHOLDER");
-        Assert.True(plain.Completed);
-        return JsonConvert.DeserializeObject<MailboxQueue>(plain.Data)!.Data;
+        GetFirstFromQueueResponse read = await QueueHelper.ProcessResponse(new GetFirstFromQueueResponse { source = item });
+        Assert.True(read.success);
+        return read.Message.Subject;
+    }
+
+    [Fact]
+    public async Task Setting_IsStoredEncrypted_AndLoadedBack()
+    {
+        await _db.SaveSetting(new Setting { Key = "CubName", Value = "SV De Roos" });
+
+        Assert.Equal("SV De Roos", (await _db.LoadSetting("CubName")).Value);
+        using var file = new SQLiteConnection(DbFile);
+        Assert.Equal(0, file.ExecuteScalar<int>("SELECT COUNT(*) FROM Setting WHERE Value LIKE '%De Roos%'"));
     }
 
     [Fact]

@@ -48,7 +48,7 @@ namespace PrinoVex.Database
         {
             // The queue item gets serialized twice: the mail object to JSON before encryption,
             // then the encrypted result again, so readers must undo both.
-            var c = DbSecurity.Encrypt("ENCRYPTION_KEY_PLACEHOLDER", JsonConvert.SerializeObject(mailboxQueue));
+            var c = DbSecurity.Encrypt("<queue-encryption-key>", JsonConvert.SerializeObject(mailboxQueue));
             var queueObject = new Queue()
             {
                 Type = nameof(MailboxQueue),
