@@ -48,9 +48,6 @@ public partial class DatabaseEngine
   public Task<Caliber> SaveCaliber(Caliber caliber, bool FromNetMQ = false) =>
     SaveRecord(caliber, FromNetMQ, App.Engine.MessageQueue.CaliberUpdated);
 
-  public Task<CaliberTypes> SaveCaliberType(CaliberTypes caliberTypes, bool FromNetMQ = false) =>
-    SaveRecord(caliberTypes, FromNetMQ, App.Engine.MessageQueue.CaliberTypesUpdated);
-
   public Task<CanteenItems> SaveCanteenItem(CanteenItems canteenItems, bool FromNetMQ = false) =>
     SaveRecord(canteenItems, FromNetMQ, App.Engine.MessageQueue.CanteenItemsUpdated);
 
