@@ -158,7 +158,7 @@ public sealed class DatabaseTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task OlderDatabase_IsUpgraded_KeepingItsRows()
+    public async Task OlderDatabase_IsUpgraded_KeepingItsMembers_RecreatingTheIntroduceeRegister()
     {
         _db.Dispose();
         string oldFile = Path.Combine(_folder, "old.db3");
@@ -169,12 +169,19 @@ public sealed class DatabaseTests : IAsyncLifetime
             old.Execute("CREATE TABLE Attendance (ID integer primary key autoincrement, RowGuid varchar, MemberRowGuid varchar, EntryDate bigint)");
             old.Execute("CREATE TABLE DatabaseVersion (ID integer primary key autoincrement, Version integer)");
             old.Execute("INSERT INTO DatabaseVersion (Version) VALUES (1)");
+            old.Execute("CREATE TABLE IntroduceeRegister (ID integer primary key autoincrement, RowGuid varchar, Name varchar)");
+            old.Execute("INSERT INTO IntroduceeRegister (RowGuid, Name) VALUES (?, 'Gast')", Guid.NewGuid().ToString());
         }
 
         _db = new DatabaseEngine(oldFile, App.Engine.DatabasePassword);
+        var messages = new List<string>();
+        _db.StatusMessageChanged += (_, message) => messages.Add(message);
         Assert.True(await _db.UpgradeDb());
 
         Assert.True(_db.DatabaseUpgraded);
+        Assert.Contains("Upgrading database...", messages);
+        using (var file = new SQLiteConnection(oldFile))
+            Assert.Equal(0, file.ExecuteScalar<int>("SELECT COUNT(*) FROM IntroduceeRegister"));
         ShooterDataModel member = await _db.GetMemberDataByMemberID(5001);
         Assert.Equal("Smit", member.Name);
         await _db.CreateAdministrationData();

@@ -37,11 +37,12 @@ public partial class DatabaseEngine
   }
 
   /// <summary>
-  /// Brings a database of an older version up to date and records the upgrade.
+  /// Brings a database of an older version up to date (the tables, then the program's upgrade,
+  /// DatabaseEngine.229) and records the upgrade.
   /// </summary>
   public async Task<bool> UpgradeDb()
   {
-    bool upgraded = await CreateOrMigrateTables();
+    bool upgraded = await CreateOrMigrateTables() & await UpgradeDatabase();
     if (upgraded)
       await _database.InsertAsync(new DatabaseVersion { RowGuid = Guid.NewGuid(), UpgradeDate = DateTime.Now, LastChangeDate = DateTime.Now });
     _DatabaseUpgraded = upgraded;
