@@ -59,7 +59,7 @@ public partial class DatabaseEngine : IDisposable
 					{
 						// Only local changes are sent on, so received records are never echoed
 						// back.
-						App.Engine.MessageQueue.PP_WalletUpdate(wallet);
+						App.Engine.MessageQueue.PP_WalletUpdated(wallet);
 					}
 					App.Engine.UpdateWallet(wallet);
 					return wallet;

@@ -4,7 +4,7 @@ namespace PrinoVex.Database
 {
     public partial class DatabaseEngine
     {
-        private async Task<bool> DeleteAmmunitionCategoryAsync(Guid rowGuid)
+        public async Task<bool> DeleteAmmunitionCategory(Guid rowGuid)
         {
             var category = await GetAmmunitionCategoryByGuid(rowGuid);
             // Only a category that was found and carries a non-empty RowGuid is marked; otherwise
@@ -12,9 +12,9 @@ namespace PrinoVex.Database
             if (category != null && Guid.Empty != category.RowGuid)
             {
                 category.IsDeleted = true;
-                // Soft delete: the row stays with IsDeleted set, and sendToQueue: false keeps this
+                // Soft delete: the row stays with IsDeleted set, and FromNetMQ: true keeps this
                 // change off the message queue.
-                await SaveAmmunitionCategory(category, sendToQueue: false);
+                await SaveAmmunitionCategory(category, FromNetMQ: true);
                 return true;
             }
             return false;

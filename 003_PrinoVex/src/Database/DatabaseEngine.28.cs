@@ -66,7 +66,7 @@ namespace PrinoVex.Database
 
                 item.IsDeleted = true; //Don't physicaly delete, just the IsDeleted flag
 
-                var result = await SaveUserTagType(item, false);
+                var result = await SaveUserTagTypes(item, false);
 
                 return true;
             }

@@ -47,7 +47,7 @@ namespace PrinoVex.Database
 
             if (attendanceHistory != null)
             {
-                return Models.Attendance.Convert(attendanceHistory);
+                return Models.Attendance.FromHistory(attendanceHistory);
             }
 
             // This is never null: with no match in either table, a blank attendance is returned.

@@ -7,6 +7,7 @@ namespace PrinoVex.Database;
 public partial class DatabaseEngine
 {
   public event StartCompleted? OnStartCompleted;
+  public event UserTagChangedHandler? UserTagChanged;
   public event DatabaseShutdownHandler? OnDatabaseShutdown;
   public event DbIsObsoleteHandler? OnDbIsObsolete;
   public event AmmunitionChanged? OnAmmunitionChanged;

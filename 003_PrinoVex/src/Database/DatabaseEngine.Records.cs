@@ -31,7 +31,7 @@ public partial class DatabaseEngine
 
     if (local is null) return new IsNewerRecordResponse { RecordExists = false, IsNewerRecord = true };
     if (DateTime.Compare(local.LastChangeDate, received.LastChangeDate) > 0)
-      return new IsNewerRecordResponse.Older { LocalID = local.ID };
+      return new IsNewerRecordResponse.Older { LocalID = local.ID, Wallet = local as Wallet };
     return new IsNewerRecordResponse { RecordExists = true, IsNewerRecord = true, LocalID = local.ID };
   }
 

@@ -63,12 +63,6 @@ public partial class DatabaseEngine
   public Task<WeaponTypes> SaveWeaponType(WeaponTypes weaponTypes, bool FromNetMQ = false) =>
     SaveRecord(weaponTypes, FromNetMQ, App.Engine.MessageQueue.WeaponTypesUpdated);
 
-  /// <summary>
-  /// Wallets are kept by the payment processor; the others hear of them through it.
-  /// </summary>
-  public Task<Wallet> SaveWallet(Wallet wallet, bool FromNetMQ = false) =>
-    SaveRecord(wallet, FromNetMQ, _ => { });
-
   public async Task<Wallet> GetWalletByMemberRowGuid(Guid memberRowGuid) =>
     await _database.Table<Wallet>().Where(i => i.MemberRowGuid == memberRowGuid).FirstOrDefaultAsync()
     ?? new Wallet { MemberRowGuid = memberRowGuid };

@@ -27,6 +27,11 @@ public class IsNewerRecordResponse
     /// </summary>
     public int LocalID { get; set; }
 
+    /// <summary>
+    /// The local wallet, when a received wallet is older than it (SaveWallet returns it).
+    /// </summary>
+    public Wallet Wallet { get; set; }
+
     public bool IsNewer => IsNewerRecord;
     public bool IsNewRecord => !RecordExists;
 
