@@ -10,21 +10,6 @@ namespace PrinoVex.Database
     {
         #region Change Methods
 
-        public async Task<bool> DeleteWeaponCategory(Guid rowGuid)
-        {
-            var category = await GetWeaponCategory(rowGuid);
-
-            // A category that isn't found is expected to come back with an empty RowGuid rather
-            // than null, so this check only guards against that case.
-            if (Guid.Empty == category.RowGuid)
-                return false;
-
-            // Soft delete: the row is kept and only flagged, and the false is passed on as the
-            // second argument to the save.
-            category.IsDeleted = true;
-            await SaveWeaponCategory(category, false);
-            return true;
-        }
         #endregion
 
         #region Misc Methods

@@ -45,12 +45,12 @@ namespace PrinoVex.Database
         public async Task<double> GetReportIdealBetalingen(EnumPaymentType type, DateTime date)
         {
             var result = await GetSalesData(date, true);
-            return result.Where(i => i.TypePayment == type).ToList().Sum(s => s.Price);
+            return result.Where(i => i.PaymentType == type).ToList().Sum(s => s.Price);
         }
         public async Task<double> GetReportCashSales(EnumPaymentType type, DateTime date)
         {
             var result = await GetSalesData(date);
-            return result.Where(i => i.TypePayment == type).Sum(i => i.Price);
+            return result.Where(i => i.PaymentType == type).Sum(i => i.Price);
         }
     }
 }

@@ -22,11 +22,11 @@ namespace PrinoVex.Database
 
             // Only sales with this payment method count. Materializing with a collection
             // expression lets the same variable be reused as a list.
-            salesData = [.. salesData.Where(x => x.PaymentMethod == type)];
+            salesData = [.. salesData.Where(x => x.PaymentType == type)];
 
             // When no sale matches, Sum over the empty sequence returns 0, so callers get 0 rather
             // than an error.
-            var total = salesData.Sum(x => x.TotalAmount);
+            var total = salesData.Sum(x => x.TotalPrice);
 
             return total;
         }

@@ -28,7 +28,7 @@ namespace PrinoVex.Database
         /// Returns one day's non-deleted sales, or an empty list if the query throws. When
         /// filterSystemSales is true, rows whose MemberRowGuid equals _SystemRowGuid are left out.
         /// </summary>
-        public async Task<List<SalesData>> GetSalesData(DateTime date, bool filterSystemSales)
+        public async Task<List<SalesData>> GetSalesData(DateTime date, bool filterSystemSales = false)
         {
             try
             {

@@ -11,7 +11,7 @@ public partial class DatabaseEngine : IDisposable
     {
         var result = await GetShooterModelAsync();
         // Ids keep the newest-first order of GetShooterModelAsync.
-        var ids = result.Select(i => i.S_SF_GUID_Schutter).ToList();
+        var ids = result.Select(i => i.RowGuid).ToList();
         return ids;
     }
 
