@@ -45,7 +45,7 @@ public partial class BccMailSettingsControl : ContentView
             // instead.
             var settings = JsonConvert.DeserializeObject<BccMailServicesSettings>(setting.Value) ?? new BccMailServicesSettings();
 
-            BccAddress = settings.Email;
+            BccAddress = settings.BccAddress;
         }
     }
 
@@ -53,7 +53,7 @@ public partial class BccMailSettingsControl : ContentView
     {
         BccMailServicesSettings settings = new BccMailServicesSettings();
 
-        settings.Email = BccAddress;
+        settings.BccAddress = BccAddress;
 
         // The setting key is the type name, matching the key LoadSettings reads.
         await App.Engine.Database.SaveSetting(new Setting() { Key = nameof(BccMailServicesSettings), Value = JsonConvert.SerializeObject(settings) }, false);

@@ -2,9 +2,9 @@ namespace PrinoVex.Core;
 
 /// <summary>
 /// Engine members the shared screens and controls read: the entry the on-screen keypads type
-/// into, and the feedback icon and save colour of the mail settings.
+/// into, and the feedback icon and save colour of the mail settings, and the icon of a mail sent.
 /// </summary>
-public partial class Engine
+internal partial class Engine
 {
     /// <summary>
     /// The entry that last had the focus; the numeric and qwerty keypads type into it.
@@ -14,4 +14,6 @@ public partial class Engine
     public static ImageSource FeedbackIcon => ImageSource.FromFile("feedback.png");
 
     public static Color GreenColor => Colors.Green;
+
+    public static ImageSource GetOkImage => ImageSource.FromFile("ok.png");
 }

@@ -18,13 +18,11 @@ public partial class DatabaseEngine
         return Enumerable.Range(1, highest + 1).Where(memberID => !taken.Contains(memberID)).ToList();
     }
 
-    public Task<bool> DeleteMemberData(Guid memberRowGuid) => SetMemberDeleted(memberRowGuid, true);
-
     public Task<bool> ReactivateMemberData(Guid memberRowGuid) => SetMemberDeleted(memberRowGuid, false);
 
     /// <summary>
-    /// A member is deleted by marking the row, so it can be reactivated; the change is saved
-    /// as any member change is, and so reaches the other stations.
+    /// A deleted member is marked again as not deleted; the change is saved as any member
+    /// change is, and so reaches the other stations.
     /// </summary>
     private async Task<bool> SetMemberDeleted(Guid memberRowGuid, bool deleted)
     {
@@ -32,7 +30,7 @@ public partial class DatabaseEngine
         if (shooter is null)
             return false;
         shooter.IsDeleted = deleted;
-        return await SaveMember(shooter) is not null;
+        return await SaveMember(shooter, false) is not null;
     }
 
     public async Task<ShooterDataModel> GetNextMember(int lidNr, bool showDeletedItems = false) =>

@@ -5,6 +5,7 @@ namespace PrinoVex.Models;
 /// </summary>
 public class RestoreResultsArgs : ConsoleCommand
 {
+    public bool IsStandAlone { get; set; }
     public bool IsGunCage { get; set; }
     public bool IsAttendanceKiosk { get; set; }
 }

@@ -12,6 +12,12 @@ public partial class SearchTextEventArgs
 
     static SearchTextEventArgs() => grfStateBitsUnmanagedFunctionPointerAttribute();
 
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void grfStateBitsUnmanagedFunctionPointerAttribute() { }
+
+    public string SearchText { get => searchText; set => searchText = value; }
+    public int SearchID { get => searchType; set => searchType = value; }
+
     private static int GetSearchType(ref int a, ref int b, ref int c, SearchTextEventArgs d)
     {
         int result = d.searchType;
