@@ -1,7 +1,7 @@
 namespace PrinoVex.Core
 {
   /// <summary>
-  /// Where the reports are written.
+  /// Where the reports are written, and what the letters name.
   /// </summary>
   internal partial class Engine
   {
@@ -10,5 +10,17 @@ namespace PrinoVex.Core
 
     /// <summary>The folder the spreadsheet exports are written to (Documents/Brivevio/Xls), made when missing.</summary>
     public static string GetXlsPath => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "Xls")).FullName;
+
+    /// <summary>Whether the last connectivity check found the internet.</summary>
+    public bool InternetAvailable => _isInternetAvailable;
+
+    /// <summary>Where a member sends a cancellation: the members administration's addresses.</summary>
+    public Task<string[]> GetMembersAdminEmailAddresses() => GetDefaultMessageTargetForMembersAdmin();
+
+    /// <summary>The club's correspondence address, the secretary's, as the letters' footers name it.</summary>
+    public Task<string[]> GetClubEmailAddresses() => GetSecretaryEmailAddresses();
+
+    /// <summary>The name the fee letters are signed with: the first treasurer's.</summary>
+    public async Task<string> GetTreasurerName() => (await Database.GetTreasurerNames()).FirstOrDefault() ?? string.Empty;
   }
 }

@@ -18,8 +18,6 @@ public partial class DatabaseEngine
         return Enumerable.Range(1, highest + 1).Where(memberID => !taken.Contains(memberID)).ToList();
     }
 
-    public Task<bool> DeleteMemberData(Guid memberRowGuid) => SetMemberDeleted(memberRowGuid, true);
-
     public Task<bool> ReactivateMemberData(Guid memberRowGuid) => SetMemberDeleted(memberRowGuid, false);
 
     /// <summary>
@@ -32,7 +30,7 @@ public partial class DatabaseEngine
         if (shooter is null)
             return false;
         shooter.IsDeleted = deleted;
-        return await SaveMember(shooter) is not null;
+        return await SaveMember(shooter, false) is not null;
     }
 
     public async Task<ShooterDataModel> GetNextMember(int lidNr, bool showDeletedItems = false) =>

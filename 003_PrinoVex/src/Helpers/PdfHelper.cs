@@ -14,7 +14,7 @@ using SizeF = Syncfusion.Drawing.SizeF;
 
 namespace PrinoVex.Helpers;
 
-public class PdfHelper
+public partial class PdfHelper
 {
     public async Task<float> PrintFooter(PdfDocument pdfDocument, float yOffset)
     {
@@ -411,19 +411,6 @@ public class PdfHelper
         LabelValueRow(pdfPage, ref yOffset, "Datum:", DateTime.Now.ToString("dd-MM-yyyy HH:mm"));
         EmptyRow(pdfPage, ref yOffset);
         LabelValueRow(pdfPage, ref yOffset, "Handtekening:", "____________________________________");
-        EmptyRow(pdfPage, ref yOffset);
-        return yOffset;
-    }
-
-    /// <summary>
-    /// The weapon's club number, make, model, calibre and registration; returns the offset below it.
-    /// </summary>
-    public async Task<float> WeaponDetails(PdfDocument pdfDocument, float yOffset, PdfSection pdfSection, PdfPage pdfPage, WeaponsModel weapon)
-    {
-        LabelValueRow(pdfPage, ref yOffset, "Clubnummer:", weapon?.WeaponClubNumber.ToString());
-        LabelValueRow(pdfPage, ref yOffset, "Merk en model:", weapon?.WeaponVendor + " " + weapon?.WeaponModel);
-        LabelValueRow(pdfPage, ref yOffset, "Kaliber:", weapon?.CaliberName);
-        LabelValueRow(pdfPage, ref yOffset, "Registratie:", weapon?.WeaponRegistration);
         EmptyRow(pdfPage, ref yOffset);
         return yOffset;
     }

@@ -8,8 +8,6 @@ using Syncfusion.Pdf.Security;
 using PrinoVex.Converters;
 using PrinoVex.Helpers;
 using PrinoVex.Models;
-using PrinoVex.Views.Events;
-using static PrinoVex.Models.Event;
 using Syncfusion.Pdf.Parsing;
 using PointF = Syncfusion.Drawing.PointF;
 using SizeF = Syncfusion.Drawing.SizeF;
@@ -18,7 +16,7 @@ namespace PrinoVex.PdfReports;
 
 internal class CanteenChecklistReport
 {
-    private readonly Microsoft.Extensions.Logging.ILogger<CanteenChecklistReport> _Log = App.Logger<CanteenChecklistReport>();
+    private readonly Microsoft.Extensions.Logging.ILogger<CanteenChecklistReport> _Log = App.Logger.CreateLogger<CanteenChecklistReport>();
     private PdfHelper _PdfHelper = new();
     private CurrencyToDouble _c2d = new CurrencyToDouble();
 

@@ -59,24 +59,3 @@ namespace PrinoVex.PdfReports
     }
   }
 }
-
-namespace PrinoVex.Core
-{
-  /// <summary>
-  /// Where the reports are written, and the end-of-day canteen reports the canteen menu asks for.
-  /// </summary>
-  internal partial class Engine
-  {
-    /// <summary>
-    /// The end-of-day canteen reports in one file: the checklist with the given answers, then the
-    /// day's sales.
-    /// </summary>
-    public async Task<PdfResult> GenerateCanteenReportsAsync(DateTime reportingDate, List<bool> checks)
-    {
-      PdfReports.MultiPageReport report = new(PdfPageOrientation.Portrait);
-      await new PdfReports.CanteenChecklistReport().GenerateFromForm(report.Document, reportingDate.Date, checks);
-      await new PdfReports.CanteenSalesReport().GenerateFromForm(report.Document, reportingDate.Date);
-      return await report.SaveDocument("CanteenChecklist", reportingDate);
-    }
-  }
-}
