@@ -6,6 +6,8 @@ using System.Net.NetworkInformation;
 
 namespace PrinoVex.Core
 {
+  using Settings = PrinoVex.Models.Settings;
+
   internal partial class Engine
   {
     private async Task IndividualRFIDScan()

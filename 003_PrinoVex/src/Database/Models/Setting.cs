@@ -4,7 +4,7 @@ namespace PrinoVex.Database.Models;
 /// <summary>
 /// Name and value pair, with the value held as a string.
 /// </summary>
-public class Setting : DatabaseModelBase
+public partial class Setting : DatabaseModelBase
 {
     private string _name;
     private string _value;

@@ -1,0 +1,8 @@
+namespace PrinoVex.Database.Models;
+
+public partial class Setting
+{
+    /// <summary>The setting's RowGuid as text, as Engine_Purchases.cs sets it.</summary>
+    [SQLite.Ignore]
+    public string SettingGUID { get => RowGuid.ToString(); set => RowGuid = Guid.Parse(value); }
+}
