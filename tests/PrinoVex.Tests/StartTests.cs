@@ -1,5 +1,7 @@
 using Microsoft.Maui.Devices;
+using PrinoVex.Core;
 using PrinoVex.Host;
+using PrinoVex.Licensing;
 using PrinoVex.Views;
 
 namespace PrinoVex.Tests;
@@ -30,5 +32,41 @@ public class StartTests
         Assert.IsType<MainWindow>(window);
         Assert.IsType<LoginPage>(page);
         Assert.False(await App.Engine.IsLicenseValid());
+    }
+
+    /// <summary>
+    /// Activation stores the licence it is given; a key that is not the club's licence leaves the
+    /// licence check failing, so the background services stay off.
+    /// </summary>
+    [Fact]
+    public async Task ActivationWithAnotherKeyLeavesTheLicenceInvalid()
+    {
+        using var host = new HostPlatform(DevicePlatform.WinUI);
+        host.Start();
+        string[] files = ["License.dec", "License.enc", "License.key"];
+        var existing = files.Where(f => File.Exists(Path.Combine(Engine.GetBrivevioPath, f))).ToHashSet();
+        try
+        {
+            Directory.CreateDirectory(Engine.GetBrivevioPath);
+            Assert.True(await License.SetLicense("PVX-0000-1111-2222"));
+
+            Assert.False(await App.Engine.IsLicenseValid());
+        }
+        finally
+        {
+            foreach (string file in files.Where(f => !existing.Contains(f)))
+                File.Delete(Path.Combine(Engine.GetBrivevioPath, file));
+        }
+    }
+
+    /// <summary>A wallet payment with the payment processor online is refused while billing answers unpaid.</summary>
+    [Fact]
+    public void WalletPaymentIsRefusedWhileBillingAnswersUnpaid()
+    {
+        using var host = new HostPlatform(DevicePlatform.WinUI);
+        host.Start();
+
+        var refused = Assert.Throws<Exception>(() => App.Engine.AddWalletPayment(1, 1, 1, 5m, "munitie", paymentProcessorOnline: true));
+        Assert.Contains("Mollie wallet", refused.Message);
     }
 }
