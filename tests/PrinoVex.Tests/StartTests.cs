@@ -2,6 +2,7 @@ using Microsoft.Maui.Devices;
 using PrinoVex.Core;
 using PrinoVex.Host;
 using PrinoVex.Licensing;
+using PrinoVex.ViewModels;
 using PrinoVex.Views;
 
 namespace PrinoVex.Tests;
@@ -68,5 +69,28 @@ public class StartTests
 
         var refused = Assert.Throws<Exception>(() => App.Engine.AddWalletPayment(1, 1, 1, 5m, "munitie", paymentProcessorOnline: true));
         Assert.Contains("Mollie wallet", refused.Message);
+    }
+
+    /// <summary>
+    /// The PIN login on the main page (the first page on MacCatalyst): a PIN no user's settings
+    /// hold does not open the login of the areas.
+    /// </summary>
+    [Fact]
+    public void PinLoginWithAnUnknownPinStaysOnTheMainPage()
+    {
+        using var host = new HostPlatform(DevicePlatform.MacCatalyst);
+        Window window = host.Start();
+
+        host.Invoke(() =>
+        {
+            var page = (MainPage)((NavigationPage)window.Page!).CurrentPage;
+            ((MainPageViewModel)page.BindingContext).PinCode = "4711";
+            var login = page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.StyleId == "ButtonLogin");
+            ((IButtonController)login).SendClicked();
+            return true;
+        });
+        Page? shown = host.Invoke(() => (window.Page as NavigationPage)?.CurrentPage);
+
+        Assert.IsType<MainPage>(shown);
     }
 }

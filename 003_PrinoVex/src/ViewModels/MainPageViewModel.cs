@@ -169,10 +169,16 @@ internal partial class MainPageViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Logging in with the PIN opens the login of the areas.
+    /// Logging in with the PIN opens the login of the areas. The PIN must be the one stored in a
+    /// user's settings (at first install the system administrator's password); another PIN, or no
+    /// database to check it against, leaves the page as it is.
     /// </summary>
-    public void AttemptLogin()
+    public async void AttemptLogin()
     {
+        List<Database.Models.UserSettings> users = App.Engine.Database is { } database ? await database.GetAllUserSettingsAsync() : [];
+        if (!users.Any(u => u.PinCode == PinCode))
+            return;
+
         PinCode = string.Empty;
         UserInterface.PageStack.Push(new Views.LoginPage());
         UserInterface.DispatchPageStack(true);
