@@ -148,6 +148,16 @@ public sealed class DatabaseTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task MailList_OfAMemberCategory_HoldsOnlyItsMembers()
+    {
+        await _db.SaveMember(new ShooterDataModel { Lid_NR = 6001, S_Lid = "hoofdlid", E_Mail = "lid@club.nl", RowGuid = Guid.NewGuid() }, false);
+        await _db.SaveMember(new ShooterDataModel { Lid_NR = 6002, S_Lid = "gastlid", E_Mail = "gast@club.nl", RowGuid = Guid.NewGuid() }, false);
+
+        Assert.Equal(["lid@club.nl"], await _db.GetEmailListModelHoofdlidAsync());
+        Assert.Equal(["gast@club.nl"], await _db.GetEmailListModelGastlidAsync());
+    }
+
+    [Fact]
     public async Task Setting_IsStoredEncrypted_AndLoadedBack()
     {
         await _db.SaveSetting(new Setting { Key = "CubName", Value = "SV De Roos" });

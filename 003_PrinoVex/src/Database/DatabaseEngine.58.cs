@@ -42,5 +42,42 @@ namespace PrinoVex.Database
         {
             return await GetEmailByType("inschrijf");
         }
+
+        /// <summary>
+        /// Every non-deleted member regardless of role, sorted by address, with duplicates and null
+        /// addresses passed through unchanged.
+        /// </summary>
+        public async Task<List<string>> GetAllShootersEmail()
+        {
+            List<ShooterDataModel> tempList = await _database.Table<ShooterDataModel>().Where(i => !i.IsDeleted)
+                .OrderBy(i => i.E_Mail).ToListAsync();
+
+            List<string> tempListEmail = new();
+
+            foreach (var shooter in tempList)
+            {
+                tempListEmail.Add(shooter.E_Mail);
+            }
+
+            return tempListEmail;
+        }
+
+        public async Task<List<string>> GetCanteenManagerEmail()
+        {
+            List<ShooterDataModel> tempList = new();
+            List<string> tempListEmail = new();
+
+            // Sorting and filtering are both done in the SQL query, so the loop only copies addresses
+            // across in that order.
+            tempList = await _database.Table<ShooterDataModel>().OrderBy(i => i.E_Mail)
+                .Where(i => i.CanteenManager).ToListAsync();
+
+            foreach (var shooter in tempList)
+            {
+                tempListEmail.Add(shooter.E_Mail);
+            }
+
+            return tempListEmail;
+        }
     }
 }

@@ -252,5 +252,12 @@ public partial class DatabaseEngine
   public async Task<int> PurgeAllFromQueue(string queueName) =>
     await _database.ExecuteAsync("DELETE FROM Queue WHERE Type = ?", queueName);
 
+  /// <summary>
+  /// The mail list of one member category (hoofdlid, gastlid, aspirant, inschrijf): the addresses
+  /// of the members whose S_Lid holds that name.
+  /// </summary>
+  private async Task<List<string>> GetEmailByType(string type) =>
+    [.. (await GetShooterModelAsync(new MemberCategories { Name = type }))!.Select(i => i.E_Mail)];
+
   #endregion
 }
