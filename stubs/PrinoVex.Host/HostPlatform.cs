@@ -1,11 +1,12 @@
 // The start on this machine: a stand-in for the platform's host (on Windows, WinUI/App.xaml.cs).
 // It does only the platform's part: a dispatcher on the main thread, the Essentials values the
-// platform supplies (device, display, app info, preferences, main thread), MauiProgram's app, the
+// platform supplies (device, display, app info, preferences, network state, main thread), MauiProgram's app, the
 // App from its services, CreateWindow with an activation state and the window's lifecycle calls.
 using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 
 namespace PrinoVex.Host;
@@ -36,6 +37,7 @@ public sealed class HostPlatform : IDisposable
         SetInternal(typeof(DeviceDisplay), "SetCurrent", new HostDeviceDisplay());
         SetInternal(typeof(AppInfo), "SetCurrent", new HostAppInfo());
         SetInternal(typeof(Preferences), "SetDefault", new HostPreferences());
+        SetInternal(typeof(Connectivity), "SetCurrent", new HostConnectivity());
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static)!
             .Invoke(null, [new Func<bool>(() => Thread.CurrentThread == _mainThread), new Action<Action>(Post)]);
         DispatcherProvider.SetCurrent(new HostDispatcherProvider(_dispatcher, _mainThread));
@@ -45,7 +47,15 @@ public sealed class HostPlatform : IDisposable
 
     public bool IsMainThread => Thread.CurrentThread == _mainThread;
 
-    public void Post(Action action) => _queue.Add(action);
+    /// <summary>
+    /// Runs the action on the main thread; once the host is disposed its main loop has ended, and
+    /// what is posted then (a late sync status, say) is dropped.
+    /// </summary>
+    public void Post(Action action)
+    {
+        try { _queue.Add(action); }
+        catch (InvalidOperationException) when (_queue.IsAddingCompleted) { }
+    }
 
     public T Invoke<T>(Func<T> func)
     {
@@ -166,6 +176,16 @@ public sealed class HostPlatform : IDisposable
         public AppTheme RequestedTheme => AppTheme.Light;
         public AppPackagingModel PackagingModel => AppPackagingModel.Unpackaged;
         public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
+    }
+
+    /// <summary>
+    /// The network state as this machine's network interfaces report it.
+    /// </summary>
+    private sealed class HostConnectivity : IConnectivity
+    {
+        public IEnumerable<ConnectionProfile> ConnectionProfiles => [ConnectionProfile.Ethernet];
+        public NetworkAccess NetworkAccess => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? NetworkAccess.Internet : NetworkAccess.None;
+        public event EventHandler<ConnectivityChangedEventArgs>? ConnectivityChanged { add { } remove { } }
     }
 
     private sealed class HostPreferences : IPreferences

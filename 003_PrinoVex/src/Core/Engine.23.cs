@@ -148,6 +148,8 @@ internal partial class Engine
 			{
 				App.Engine.SetShowUserTags(showUserTags.Value == "1");
 			}
+
+			await App.Engine.LoadLocalIP();
 		}
 		catch (Exception ex)
 		{

@@ -33,6 +33,17 @@ namespace PrinoVex.Core
         }
 
         /// <summary>
+        /// Reads this station's sync address from its "LocalIP" setting (a station's own setting,
+        /// not one of SettingsToSync); without a readable one the first IPv4 address stays.
+        /// </summary>
+        private async Task LoadLocalIP()
+        {
+            var setting = await this.Database.LoadSetting("LocalIP");
+            if (setting.RowGuid != Guid.Empty && IPAddress.TryParse(setting.Value, out IPAddress? address))
+                this.LocalIP = address;
+        }
+
+        /// <summary>
         /// Identifies this running instance in announcements and requests, so its own come back
         /// recognised.
         /// </summary>
