@@ -6,7 +6,7 @@ using System.Diagnostics;
 
 namespace PrinoVex.Communication
 {
-    internal class DeltaSyncServer
+    internal partial class DeltaSyncServer
     {
         private async Task ProcessClientRequest(ClientServerRequest request, Stopwatch stopwatch)
         {

@@ -25,7 +25,7 @@ namespace PrinoVex.Communication
             // The reply goes out before ConnectionClosed is reported, so the client still receives
             // the confirmation.
             Send(Newtonsoft.Json.JsonConvert.SerializeObject((object)new PrinoVex.Communication.Models.ClientServerRequestResponse(App.Engine.CommunicationsPassword){RequestID = "Response_" + request.Request, Data = message}), "Response_" + request.Request);
-            App.Engine.MessageQueue.ConnectionClosed(request, PrinoVex.Communication.Models.DnsResponderAnnounce.eMessageType.delta_sync_port);
+            App.Engine.MessageQueue.ServerClientConnectionClosed(request, PrinoVex.Communication.Models.DnsResponderAnnounce.eMessageType.delta_sync_port);
         }
     }
 }

@@ -102,7 +102,7 @@ internal partial class DeltaSyncServer
             }
         }
 
-        SendResponse(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
+        Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
         {
             RequestID = requestID,
             Data = data
@@ -200,7 +200,7 @@ internal partial class DeltaSyncServer
             App.Engine.DeltaSyncReceiveCompleted();
             App.Engine.DeltaSyncSendCompleted();
 
-            // Cleared to null so SendResponse becomes a no-op once the runtime has finished.
+            // Cleared to null so Send becomes a no-op once the runtime has finished.
             _ResponseSocket?.Close();
             _ResponseSocket?.Dispose();
             _ResponseSocket = null;
@@ -251,7 +251,7 @@ internal partial class DeltaSyncServer
 
     delegate void CCDTASHandler(string message, bool timeToStop);
 
-    private void SendResponse(string message, string uid)
+    private void Send(string message, string uid)
     {
         App.Engine.DeltaSyncReceiving();
         // The reply is encrypted with the shared communications password plus the request's uid.

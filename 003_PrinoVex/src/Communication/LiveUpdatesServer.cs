@@ -119,7 +119,7 @@ internal partial class LiveSyncServer : IDisposable
     {
         // The "@" prefix binds rather than connects, so this side listens on all interfaces on the
         // live sync port.
-        server = new ResponseSocket(CommunicationParameters.ServerEndpoint(App.Engine.LocalIP, CommunicationPorts.LiveSyncPort));
+        _ResponseSocket = new ResponseSocket(CommunicationParameters.ServerEndpoint(App.Engine.LocalIP, CommunicationPorts.LiveSyncPort));
 
         // Cancellation is checked only between requests. A receive that is still waiting does not
         // see the token, so shutdown waits for one more frame.
@@ -133,8 +133,8 @@ internal partial class LiveSyncServer : IDisposable
                 await Task.Delay(1);
         }
 
-        // server cleanup
-        server.Close();
+        // _ResponseSocket cleanup
+        _ResponseSocket.Close();
     }
 
     /// <summary>
@@ -145,12 +145,12 @@ internal partial class LiveSyncServer : IDisposable
     {
         try
         {
-            if (server == null)
+            if (_ResponseSocket == null)
                 return;
 
             // The result is a tuple of the frame text and the more-frames flag. Only the text
             // (Item1) is used.
-            var res = server.ReceiveFrameStringAsync();
+            var res = _ResponseSocket.ReceiveFrameStringAsync();
             _Log.LogInformation("LiveSync_Server: Wait until ready processing request...");
             // This flag is raised before the frame has arrived, so the outer loop cannot start a
             // second receive while this one is pending.
@@ -176,7 +176,7 @@ internal partial class LiveSyncServer : IDisposable
     /// </summary>
     private async Task ProcessRequest((string, bool) result)
     {
-        if (server == null)
+        if (_ResponseSocket == null)
             return;
         try
         {
@@ -187,7 +187,7 @@ internal partial class LiveSyncServer : IDisposable
             {
                 _Log.LogInformation($"LiveSync_Server: Request is NULL?");
                 // set response to client...
-                server.SendFrame(JsonConvert.SerializeObject(new ClientServerRequestResponse(string.Empty)
+                _ResponseSocket.SendFrame(JsonConvert.SerializeObject(new ClientServerRequestResponse(string.Empty)
                 {
                     RequestID = "Failed - unknown request structure: " + result.Item1,
                     Data = String.Empty
@@ -201,7 +201,7 @@ internal partial class LiveSyncServer : IDisposable
             {
                 _Log.LogInformation("LiveSync_Server: Authentication token mismatch.");
                 // set response to client...
-                server.SendFrame(JsonConvert.SerializeObject(new ClientServerRequestResponse(request.AuthenticationToken)
+                _ResponseSocket.SendFrame(JsonConvert.SerializeObject(new ClientServerRequestResponse(request.AuthenticationToken)
                 {
                     RequestID = "Response_wrong_token",
                     Data = "Request rejected; client is sending the wrong communications token."
@@ -907,7 +907,7 @@ internal partial class LiveSyncServer : IDisposable
     {
         App.Engine.LiveSyncReceiving();
         // The null-conditional drops the reply without error if the socket has not been created.
-        server?.SendFrame(BrivevioCrypto.EncryptString(data, App.Engine.CommunicationsPassword, messsageID));
+        _ResponseSocket?.SendFrame(BrivevioCrypto.EncryptString(data, App.Engine.CommunicationsPassword, messsageID));
         App.Engine.LiveSyncReceiveCompleted();
         App.Engine.LiveSyncSending();
     }
@@ -935,7 +935,7 @@ internal partial class LiveSyncServer : IDisposable
 
     public void ShutdownApplication() => _ApplicationShutdownRequested = true;
 
-    private ResponseSocket? server;
+    private ResponseSocket? _ResponseSocket;
     private void KeepAliveTimer_Elapsed(object? sender, ElapsedEventArgs e)
     {
     }
