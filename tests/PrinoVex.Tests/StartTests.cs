@@ -1,5 +1,8 @@
 using Microsoft.Maui.Devices;
+using PrinoVex.Core;
 using PrinoVex.Host;
+using PrinoVex.Licensing;
+using PrinoVex.ViewModels;
 using PrinoVex.Views;
 
 namespace PrinoVex.Tests;
@@ -30,5 +33,64 @@ public class StartTests
         Assert.IsType<MainWindow>(window);
         Assert.IsType<LoginPage>(page);
         Assert.False(await App.Engine.IsLicenseValid());
+    }
+
+    /// <summary>
+    /// Activation stores the licence it is given; a key that is not the club's licence leaves the
+    /// licence check failing, so the background services stay off.
+    /// </summary>
+    [Fact]
+    public async Task ActivationWithAnotherKeyLeavesTheLicenceInvalid()
+    {
+        using var host = new HostPlatform(DevicePlatform.WinUI);
+        host.Start();
+        string[] files = ["License.dec", "License.enc", "License.key"];
+        var existing = files.Where(f => File.Exists(Path.Combine(Engine.GetBrivevioPath, f))).ToHashSet();
+        try
+        {
+            Directory.CreateDirectory(Engine.GetBrivevioPath);
+            Assert.True(await License.SetLicense("PVX-0000-1111-2222"));
+
+            Assert.False(await App.Engine.IsLicenseValid());
+        }
+        finally
+        {
+            foreach (string file in files.Where(f => !existing.Contains(f)))
+                File.Delete(Path.Combine(Engine.GetBrivevioPath, file));
+        }
+    }
+
+    /// <summary>A wallet payment with the payment processor online is refused while billing answers unpaid.</summary>
+    [Fact]
+    public void WalletPaymentIsRefusedWhileBillingAnswersUnpaid()
+    {
+        using var host = new HostPlatform(DevicePlatform.WinUI);
+        host.Start();
+
+        var refused = Assert.Throws<Exception>(() => App.Engine.AddWalletPayment(1, 1, 1, 5m, "munitie", paymentProcessorOnline: true));
+        Assert.Contains("Mollie wallet", refused.Message);
+    }
+
+    /// <summary>
+    /// The PIN login on the main page (the first page on MacCatalyst): a PIN no user's settings
+    /// hold does not open the login of the areas.
+    /// </summary>
+    [Fact]
+    public void PinLoginWithAnUnknownPinStaysOnTheMainPage()
+    {
+        using var host = new HostPlatform(DevicePlatform.MacCatalyst);
+        Window window = host.Start();
+
+        host.Invoke(() =>
+        {
+            var page = (MainPage)((NavigationPage)window.Page!).CurrentPage;
+            ((MainPageViewModel)page.BindingContext).PinCode = "4711";
+            var login = page.GetVisualTreeDescendants().OfType<Button>().Single(b => b.StyleId == "ButtonLogin");
+            ((IButtonController)login).SendClicked();
+            return true;
+        });
+        Page? shown = host.Invoke(() => (window.Page as NavigationPage)?.CurrentPage);
+
+        Assert.IsType<MainPage>(shown);
     }
 }
