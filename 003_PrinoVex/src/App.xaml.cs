@@ -39,6 +39,7 @@ namespace PrinoVex
 
 			// The pages LoginPage opens by route (Views/LoginPage.xaml.cs, Routing.GoToAsync).
 			Microsoft.Maui.Controls.Routing.RegisterRoute("AttendanceKioskPage", typeof(TrainingRegister.SignInOutPage));
+			Microsoft.Maui.Controls.Routing.RegisterRoute("FinancialManagementPage", typeof(FinancialManagement.FinancePage));
 
 			_PowerMonitorHelper = powerMonitorHelper;
 			// Power suspend and resume events are routed through the same lifecycle handlers, so

@@ -4,6 +4,7 @@ using Microsoft.Maui.Devices;
 using PrinoVex.Core;
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
+using PrinoVex.FinancialManagement;
 using PrinoVex.Host;
 using PrinoVex.Models;
 using PrinoVex.Settings.Controls;
@@ -107,6 +108,59 @@ public sealed class RegisterTests : IAsyncLifetime
             control.Dispose();
             App.Engine.SetReportRangeUsage(before);
         }
+    }
+
+    private async Task SaveSale(string line, ReceiptItem.eItemType itemType, double total, Guid member) =>
+        await _db.UpdateSalesDataHistory(new SalesDataHistory { RowGuid = Guid.NewGuid(), LineItemName = line, ItemType = itemType, Quantity = 1, PricePerItem = total, TotalPrice = total, MemberRowGuid = member, SalesDate = DateTime.Now }, false);
+
+    /// <summary>
+    /// Finance: the year-end report from the finance page the login page opens (its route): the
+    /// menu's report item writes the sales history as CSV (the data folder is the user's
+    /// Documents, here a temporary one).
+    /// </summary>
+    [Fact]
+    public async Task FinancePage_YearEndReport_WritesSalesCsv()
+    {
+        await SaveSale("Koffie", ReceiptItem.eItemType.canteen_sales, 2.50, Guid.NewGuid());
+        using var database = UseAsEngineDatabase();
+        using var host = new HostPlatform(DevicePlatform.WinUI);
+        Window window = host.Start();
+        await host.Invoke(() => Views.Routing.GoToAsync("FinancialManagementPage"));
+        var page = Assert.IsType<FinancePage>(host.Invoke(() => ((NavigationPage)window.Page!).CurrentPage));
+        string? home = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(_folder, "home", "Documents")).Parent!.FullName);
+        try
+        {
+            host.Invoke(() => { page.FindByName<FinancialManagement.Controls.MenuControl>("MenuCtrl").FindByName<Button>("Button_YE_Report").SendClicked(); return true; });
+
+            string csv = Path.Combine(Engine.GetXlsPath, "year_end_report.csv");
+            await Until(() => Task.FromResult(File.Exists(csv) && File.ReadAllText(csv).Contains("Koffie")));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+        }
+    }
+
+    /// <summary>
+    /// The report's totals: per sales line, and per category from the lines' item type; the
+    /// anonymous member's lines are left out.
+    /// </summary>
+    [Fact]
+    public async Task YearEndTotals_PerLineAndCategory_LeaveOutAnonymousMember()
+    {
+        Guid member = Guid.NewGuid();
+        await SaveSale("9mm", ReceiptItem.eItemType.ammunition, 5.00, member);
+        await SaveSale("9mm", ReceiptItem.eItemType.ammunition, 7.50, member);
+        await SaveSale("Kaart", ReceiptItem.eItemType.targets, 1.00, member);
+        await SaveSale("9mm", ReceiptItem.eItemType.ammunition, 100.00, Guid.Parse("ffffffff-ffff-ffff-ffff-ffffffffffff"));
+
+        var lines = await _db.Get_YE_FinancialSummary();
+        Assert.Equal(12.50, lines.Single(line => line.LineItemName == "9mm").TotalPriceSum);
+        Assert.Equal(12.50, (await _db.Get_YE_PerCategory("AmmunitionRowGuid")).Sum(line => line.TotalPriceSum));
+        Assert.Equal(1.00, (await _db.Get_YE_PerCategory("TargetRowGuid")).Sum(line => line.TotalPriceSum));
+        Assert.Empty(await _db.Get_YE_PerCategory("CanteenItemRowGuid"));
+        Assert.Equal(3, (await _db.Get_YE_TotalSalesDetailsAsync()).Count);
     }
 
     /// <summary>The engine works on this test's database until the result is disposed.</summary>

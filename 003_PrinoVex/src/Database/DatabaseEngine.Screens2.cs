@@ -1,10 +1,12 @@
 using PrinoVex.Database.Models;
+using PrinoVex.Models;
+using PrinoVex.PdfReports.Models;
 
 namespace PrinoVex.Database;
 
 /// <summary>
-/// The counts the training register and the gun-cage menu show: members signed in today and club
-/// weapons on loan.
+/// The counts the training register and the gun-cage menu show (members signed in today, club
+/// weapons on loan), and the sales totals of the year-end financial report.
 /// </summary>
 public partial class DatabaseEngine
 {
@@ -25,4 +27,34 @@ public partial class DatabaseEngine
     /// </summary>
     public async Task<int> GetWeaponsCount(bool available) =>
         await _database.Table<Weapons>().Where(i => i.Available == available && !i.IsDeleted).CountAsync();
+
+    /// <summary>The member the sales history's report queries leave out (as its details list does).</summary>
+    const string AnonymousMember = "ffffffff-ffff-ffff-ffff-ffffffffffff";
+
+    /// <summary>
+    /// The year-end report's totals per sales line (the sales history, as its details list reads
+    /// it: all but the anonymous member's rows).
+    /// </summary>
+    public Task<List<YE_TotalSales>> Get_YE_FinancialSummary() =>
+        _database.QueryAsync<YE_TotalSales>(
+            "SELECT LineItemName, SUM(TotalPrice) AS TotalPriceSum FROM SalesDataHistory WHERE MemberRowGuid != ? GROUP BY LineItemName", AnonymousMember);
+
+    /// <summary>
+    /// The totals per sales line of one category of the report: ammunition, targets or canteen
+    /// items (named by the key the report passes), from the sales lines' item type.
+    /// </summary>
+    public Task<List<YE_TotalSales>> Get_YE_PerCategory(string category)
+    {
+        ReceiptItem.eItemType itemType = category switch
+        {
+            "AmmunitionRowGuid" => ReceiptItem.eItemType.ammunition,
+            "TargetRowGuid" => ReceiptItem.eItemType.targets,
+            "CanteenItemRowGuid" => ReceiptItem.eItemType.canteen_sales,
+            _ => ReceiptItem.eItemType.not_selected,
+        };
+        return _database.QueryAsync<YE_TotalSales>(
+            "SELECT LineItemName, SUM(TotalPrice) AS TotalPriceSum FROM SalesDataHistory WHERE MemberRowGuid != ? AND ItemType = ? GROUP BY LineItemName",
+            AnonymousMember,
+            (int)itemType);
+    }
 }

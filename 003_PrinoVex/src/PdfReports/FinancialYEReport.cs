@@ -14,7 +14,7 @@ namespace PrinoVex.PdfReports
 {
     class FinancialYEReport
     {
-        private readonly ILogger<FinancialYEReport> _log;
+        private readonly ILogger<FinancialYEReport> _log = App.Engine.LogFactory.CreateLogger<FinancialYEReport>();
 
         private Int32 _FinancialYear;
         private PdfHelper _PdfHelper = new();
@@ -130,7 +130,7 @@ namespace PrinoVex.PdfReports
 
             // Detail rows are drawn in the order the database returns them. The table starts below
             // the intro text.
-            List<YE_TotalSalesDetails> totalSalesDetails = await App.Engine.Database.Get_YE_FinancialDetailed();
+            List<YE_TotalSalesDetails> totalSalesDetails = await App.Engine.Database.Get_YE_TotalSalesDetailsAsync();
             await InsertSalesDetailsTable(pdfPage, yOffset, totalSalesDetails);
         }
         public async Task CreateFinacialSummaryPage(PdfDocument pdfDocument, PdfSection pdfSection, PdfPage pdfPage)

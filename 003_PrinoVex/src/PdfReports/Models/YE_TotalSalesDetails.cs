@@ -23,7 +23,7 @@ namespace PrinoVex.PdfReports.Models
     public class YE_TotalSalesDetails
     {
         DateTime inviteDate;
-        public DateTime InviteDate
+        public DateTime LastChangeDate
         { get => inviteDate; set => inviteDate = value; }
 
         string joinName = "";
@@ -31,7 +31,7 @@ namespace PrinoVex.PdfReports.Models
         { get => joinName; set => joinName = value; }
 
         double price = 0.00;
-        public double Price
+        public double PricePerItem
         { get => price; set => price = value; }
 
         double partnerPrice = 0.00;
@@ -39,7 +39,7 @@ namespace PrinoVex.PdfReports.Models
         { get => partnerPrice; set => partnerPrice = value; }
 
         uint count = 0;
-        public uint Count
+        public uint Quantity
         { get => count; set => count = value; }
     }
 }

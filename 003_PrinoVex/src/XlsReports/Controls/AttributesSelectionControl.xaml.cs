@@ -43,7 +43,7 @@ public partial class AttributesSelectionControl : ContentView
     private static void SelectedAttributesPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
         if (bindable is AttributesSelectionControl control)
-            control.LstViewCanteenItems.ItemsSource = newValue;
+            control.LstViewCanteenItems.ItemsSource = (System.Collections.IEnumerable)newValue;
     }
 
     public ObservableCollection<ReportParameters> SelectedAttributes
