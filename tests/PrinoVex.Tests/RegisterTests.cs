@@ -56,14 +56,12 @@ public sealed class RegisterTests : IAsyncLifetime
         {
             using var host = new HostPlatform(DevicePlatform.WinUI);
             Window window = host.Start();
-            await host.Invoke(() => Views.Routing.GoToAsync("AttendanceKioskPage"));
-            var page = Assert.IsType<SignInOutPage>(host.Invoke(() => ((NavigationPage)window.Page!).CurrentPage));
-            var viewModel = (SignInOutPageViewModel)page.BindingContext;
-            await host.Invoke(viewModel.Load);
-            void Scan() => host.Invoke(() => { page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(4321); return true; });
+            var (viewModel, scan) = await OpenKiosk(host, window);
+            void Scan() => scan(4321);
 
             Scan();
-            await Until(async () => await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn) is not null);
+            await Until(() => Task.FromResult(host.Invoke(() => viewModel.LastMemberRowIDScanned) == member.RowGuid));
+            Assert.NotNull(await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn));
             Assert.Equal(1, await _db.GetAttendanceCount());
 
             Scan();
@@ -175,6 +173,59 @@ public sealed class RegisterTests : IAsyncLifetime
     private sealed class Restore(Action restore) : IDisposable
     {
         public void Dispose() => restore();
+    }
+
+    /// <summary>
+    /// With range-usage reporting on, a sign-out scan opens the range details page instead of
+    /// signing out; leaving it with "Terug" cancels: the member stays signed in.
+    /// </summary>
+    [Fact]
+    public async Task AttendanceKiosk_WithRangeReporting_CancelledRangeDetailsKeepMemberSignedIn()
+    {
+        ShooterDataModel member = (await _db.SaveMember(new ShooterDataModel { Lid_NR = 4322, Name = "Smit", RowGuid = Guid.NewGuid() }, false))!;
+        Guid signedIn = (await _db.GetAttendanceStatusTypeByName("Aangemeld")).RowGuid;
+        bool reporting = App.Engine.ReportRangeUsage;
+        using var database = UseAsEngineDatabase();
+        App.Engine.SetReportRangeUsage(true);
+        try
+        {
+            using var host = new HostPlatform(DevicePlatform.WinUI);
+            Window window = host.Start();
+            var (viewModel, scan) = await OpenKiosk(host, window);
+            void Scan() => scan(4322);
+
+            Scan();
+            await Until(() => Task.FromResult(host.Invoke(() => viewModel.LastMemberRowIDScanned) == member.RowGuid));
+            host.Invoke(() => viewModel.LastMemberRowIDScannedTime = DateTime.Now.AddMinutes(-1));
+            Scan();
+            await Until(() => Task.FromResult(host.Invoke(() => ((NavigationPage)window.Page!).CurrentPage is RangeDetailsPage)));
+
+            host.Invoke(() =>
+            {
+                var rangeDetails = (RangeDetailsPage)((NavigationPage)window.Page!).CurrentPage;
+                rangeDetails.GetVisualTreeDescendants().OfType<Button>().First(button => button.Text == "Terug").SendClicked();
+                return true;
+            });
+
+            await Until(() => Task.FromResult(host.Invoke(() => viewModel.StatusMessage) == "Geannuleerd"));
+            Assert.NotNull(await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn));
+            await Until(() => Task.FromResult(host.Invoke(() => viewModel.RegisterMemberCtrlIsVisible && !viewModel.GridStatusMessageIsVisible)));
+            await Task.Delay(500);
+        }
+        finally
+        {
+            App.Engine.SetReportRangeUsage(reporting);
+        }
+    }
+
+    /// <summary>The kiosk page by its route, loaded as its appearing loads it, and its card scan.</summary>
+    private static async Task<(SignInOutPageViewModel ViewModel, Action<int> Scan)> OpenKiosk(HostPlatform host, Window window)
+    {
+        await host.Invoke(() => Views.Routing.GoToAsync("AttendanceKioskPage"));
+        var page = Assert.IsType<SignInOutPage>(host.Invoke(() => ((NavigationPage)window.Page!).CurrentPage));
+        var viewModel = (SignInOutPageViewModel)page.BindingContext;
+        await host.Invoke(viewModel.Load);
+        return (viewModel, memberId => host.Invoke(() => { page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(memberId); return true; }));
     }
 
     private static async Task Until(Func<Task<bool>> condition)

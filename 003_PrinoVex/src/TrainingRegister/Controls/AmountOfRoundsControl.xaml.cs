@@ -209,7 +209,7 @@ public partial class AmountOfRoundsControl : Grid
         SetButtonHighlight(14, sender as Button ?? new Button());
     }
 
-    private void CustomAmmunitionAmountCtrl_OnAmountChanged(CustomAmmunitionAmountControl source, EventArgs eventArgs)
+    private void CustomAmmunitionAmountCtrl_OnAmountChanged(CustomAmmunitionAmountControl source, string eventArgs)
     {
         ButtonSignOutIsVisible = true;
 
