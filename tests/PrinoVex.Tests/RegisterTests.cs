@@ -161,6 +161,40 @@ public sealed class RegisterTests : IAsyncLifetime
         Assert.Equal(3, (await _db.Get_YE_TotalSalesDetailsAsync()).Count);
     }
 
+    /// <summary>
+    /// Settings: the club details saved from their form go to Settings.json and to the engine's
+    /// club settings at once (the data folder is the user's Documents, here a temporary one).
+    /// </summary>
+    [Fact]
+    public async Task ClubDetails_Apply_SavesFileAndEngineSettings()
+    {
+        string engineSettings = Newtonsoft.Json.JsonConvert.SerializeObject(App.Engine.ClubSettings);
+        using var host = new HostPlatform(DevicePlatform.WinUI);
+        host.Start();
+        string? home = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(_folder, "home", "Documents", "Brivevio")).Parent!.Parent!.FullName);
+        try
+        {
+            var control = host.Invoke(() => new ClubDetailsControl());
+            host.Invoke(() =>
+            {
+                control.FindByName<Entry>("entryAddress").Text = "Baanweg 1";
+                control.FindByName<Entry>("entryCity").Text = "Schietdorp";
+                control.FindByName<Button>("ButtonApply").SendClicked();
+                return true;
+            });
+
+            string file = Path.Combine(Engine.GetBrivevioPath, "Settings.json");
+            await Until(() => Task.FromResult(File.Exists(file) && File.ReadAllText(file).Contains("Baanweg 1")));
+            Assert.Equal(("Baanweg 1", "Schietdorp"), (App.Engine.ClubSettings.Address, App.Engine.ClubSettings.City));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            Newtonsoft.Json.JsonConvert.PopulateObject(engineSettings, App.Engine.ClubSettings);
+        }
+    }
+
     /// <summary>The engine works on this test's database until the result is disposed.</summary>
     private IDisposable UseAsEngineDatabase()
     {

@@ -59,22 +59,6 @@ namespace PrinoVex.Settings.Controls
             if (File.Exists(ClubFile))
                 ClubSettings = JsonConvert.DeserializeObject<Settings>(File.ReadAllText(ClubFile)) ?? new Settings();
 
-            App.Engine.ClubSettings.Name = ClubSettings.Name;
-            App.Engine.ClubSettings.Address = ClubSettings.Address;
-            App.Engine.ClubSettings.ZipCode = ClubSettings.ZipCode;
-            App.Engine.ClubSettings.City = ClubSettings.City;
-            App.Engine.ClubSettings.PhoneNumber = ClubSettings.PhoneNumber;
-            App.Engine.ClubSettings.KnsaNumber = ClubSettings.KnsaNumber;
-
-            App.Engine.ClubSettings.PostboxName = ClubSettings.PostboxName;
-            App.Engine.ClubSettings.PostboxAddress = ClubSettings.PostboxAddress;
-            App.Engine.ClubSettings.PostboxZipCode = ClubSettings.PostboxZipCode;
-            App.Engine.ClubSettings.PostboxCity = ClubSettings.PostboxCity;
-
-            App.Engine.ClubSettings.BankAccountNumber = ClubSettings.BankAccountNumber;
-            App.Engine.ClubSettings.ChamberOfCommerceNumber = ClubSettings.ChamberOfCommerceNumber;
-            App.Engine.ClubSettings.BankAccountName = ClubSettings.BankAccountName;
-
             ClubSettings.Name = entryClubName.Text;
             ClubSettings.Address = entryAddress.Text;
             ClubSettings.ZipCode = entryZipCode.Text;
@@ -90,6 +74,22 @@ namespace PrinoVex.Settings.Controls
             ClubSettings.BankAccountNumber = entryBankAccountNumber.Text;
             ClubSettings.ChamberOfCommerceNumber = entryChamberOfCommerceNumber.Text;
             ClubSettings.BankAccountName = entryBankAccountName.Text;
+
+            App.Engine.ClubSettings.Name = ClubSettings.Name;
+            App.Engine.ClubSettings.Address = ClubSettings.Address;
+            App.Engine.ClubSettings.ZipCode = ClubSettings.ZipCode;
+            App.Engine.ClubSettings.City = ClubSettings.City;
+            App.Engine.ClubSettings.PhoneNumber = ClubSettings.PhoneNumber;
+            App.Engine.ClubSettings.KnsaNumber = ClubSettings.KnsaNumber;
+
+            App.Engine.ClubSettings.PostboxName = ClubSettings.PostboxName;
+            App.Engine.ClubSettings.PostboxAddress = ClubSettings.PostboxAddress;
+            App.Engine.ClubSettings.PostboxZipCode = ClubSettings.PostboxZipCode;
+            App.Engine.ClubSettings.PostboxCity = ClubSettings.PostboxCity;
+
+            App.Engine.ClubSettings.BankAccountNumber = ClubSettings.BankAccountNumber;
+            App.Engine.ClubSettings.ChamberOfCommerceNumber = ClubSettings.ChamberOfCommerceNumber;
+            App.Engine.ClubSettings.BankAccountName = ClubSettings.BankAccountName;
 
             // This overwrites the whole file. An Entry left untouched may have null Text, which is
             // written as a JSON null.
