@@ -8,6 +8,7 @@ using PrinoVex.FinancialManagement;
 using PrinoVex.Host;
 using PrinoVex.Models;
 using PrinoVex.Settings.Controls;
+using PrinoVex.Settings.Controls.Models;
 using PrinoVex.TrainingRegister;
 using PrinoVex.TrainingRegister.Controls;
 using PrinoVex.TrainingRegisterViewModels;
@@ -193,6 +194,29 @@ public sealed class RegisterTests : IAsyncLifetime
             Environment.SetEnvironmentVariable("HOME", home);
             Newtonsoft.Json.JsonConvert.PopulateObject(engineSettings, App.Engine.ClubSettings);
         }
+    }
+
+    /// <summary>
+    /// Settings: a member's user tags as the assignment control loads and saves them: one tag per
+    /// tag type, and a tag switched on stays on when the member is loaded again.
+    /// </summary>
+    [Fact]
+    public async Task UserTags_AssignedToMember_AreSavedOncePerType()
+    {
+        ShooterDataModel member = (await _db.SaveMember(new ShooterDataModel { Lid_NR = 4400, Name = "Mulder", RowGuid = Guid.NewGuid() }, false))!;
+        await _db.SaveUserTagTypes(new UserTagTypes { RowGuid = Guid.NewGuid(), Abbreviation = "KNSA", DisplayOrder = 1 });
+        await _db.SaveUserTagTypes(new UserTagTypes { RowGuid = Guid.NewGuid(), Abbreviation = "WM", DisplayOrder = 2 });
+        using var database = UseAsEngineDatabase();
+
+        UserTagModel tags = await UserTagModel.Create(member.RowGuid);
+        Assert.Equal(["KNSA", "WM"], tags.UserTags.Select(tag => tag.Abbreviation));
+        Assert.DoesNotContain(tags.UserTags, tag => tag.IsSelected);
+        tags.UserTags.First(tag => tag.Abbreviation == "KNSA").IsSelected = true;
+        await tags.Save();
+
+        UserTagModel reloaded = await UserTagModel.Create(member.RowGuid);
+        Assert.Equal(["KNSA"], reloaded.UserTags.Where(tag => tag.IsSelected).Select(tag => tag.Abbreviation));
+        Assert.Equal(2, reloaded.UserTags.Count);
     }
 
     /// <summary>The engine works on this test's database until the result is disposed.</summary>

@@ -57,4 +57,8 @@ public partial class DatabaseEngine
             AnonymousMember,
             (int)itemType);
     }
+
+    /// <summary>The RowGuids of all members not deleted (the user-tag assignment lists them all).</summary>
+    public async Task<List<Guid>> GetAllMemberRowGuids() =>
+        (await _database.Table<ShooterDataModel>().Where(i => !i.IsDeleted).ToListAsync()).Select(member => member.RowGuid).ToList();
 }

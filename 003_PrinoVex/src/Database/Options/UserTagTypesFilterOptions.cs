@@ -20,9 +20,9 @@ public class UserTagTypesFilterOptions
         if (FilterDeletedItems == true)
         {
             var parm = Expression.Parameter(typeof(UserTagTypes), "i");
-            // Builds i => !i.IsDeleted from the BaseDbModel getter so that SQLite-net can
+            // Builds i => !i.IsDeleted from the DatabaseModelBase getter so that SQLite-net can
             // translate it into a WHERE clause.
-            query = query.Where(Expression.Lambda<Func<UserTagTypes, bool>>(Expression.Not(Expression.Property(parm, typeof(BaseDbModel).GetMethod("get_IsDeleted", []))), parm));
+            query = query.Where(Expression.Lambda<Func<UserTagTypes, bool>>(Expression.Not(Expression.Property(parm, typeof(DatabaseModelBase).GetMethod("get_IsDeleted", []))), parm));
         }
     }
 

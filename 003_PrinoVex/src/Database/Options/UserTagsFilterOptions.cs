@@ -22,7 +22,7 @@ public class UserTagsFilterOptions
             var parm = Expression.Parameter(typeof(UserTags), "i");
             // Builds i => !i.IsDeleted from BaseDbModel so that SQLite-net turns it into SQL, not
             // an in-memory filter.
-            query = query.Where(Expression.Lambda<Func<UserTags, bool>>(Expression.Not(Expression.Property(parm, typeof(BaseDbModel).GetMethod("get_IsDeleted", []))), parm));
+            query = query.Where(Expression.Lambda<Func<UserTags, bool>>(Expression.Not(Expression.Property(parm, typeof(DatabaseModelBase).GetMethod("get_IsDeleted", []))), parm));
         }
     }
 

@@ -86,7 +86,7 @@ public partial class UserTagAssignmentControl : ContentView
 
         foreach (var guid in memberGuids)
         {
-            var assignment = await UserTagModel.FromMemberRowGuid(guid);
+            var assignment = await UserTagModel.Create(guid);
             // Adds are queued to the main thread, so the list may still be filling after this
             // method returns and the lock is released.
             MainThread.BeginInvokeOnMainThread(() => { UserTagList.Add(assignment); });

@@ -135,14 +135,14 @@ namespace PrinoVex.Settings.Controls
                     this.UserTagTypeList.Clear();
 
                     // When ShowDeletedItems is false, deleted items are filtered out.
-                    var settingsList = await App.Engine.Database.GetUserTagTypes(new Database.Options.UserTagTypesFilterOptions
+                    var settingsList = await App.Engine.Database.GetUserTagTypesAsync(new Database.Options.UserTagTypesFilterOptions
                     {
                         FilterDeletedItems = !this.ShowDeletedItems,
                     });
 
                     foreach (var settingValue in settingsList)
                     {
-                        this.UserTagTypeList.Add(Models.UserTagTypeModel.Convert(settingValue));
+                        this.UserTagTypeList.Add(Models.UserTagTypeModel.Bind(settingValue));
                     }
 
                     // This runs at the end of every load. When the value changes, the
@@ -175,7 +175,7 @@ namespace PrinoVex.Settings.Controls
         {
             // The engine value is updated before the database write, so it already holds the new
             // value even if the save fails.
-            App.Engine.ShowUserTags = this.ShowUserTags;
+            App.Engine.SetShowUserTags(this.ShowUserTags);
 
             var getSetting = await App.Engine.Database.LoadSetting("ShowUserTags");
 
@@ -194,17 +194,17 @@ namespace PrinoVex.Settings.Controls
 
         private async Task SaveUserTagType()
         {
-            // Fetches the stored record for the selected guid. Udpate then copies the edited
+            // Fetches the stored record for the selected guid. Bind then copies the edited
             // fields onto it, and that record is what gets saved.
             var getUserTagType = await App.Engine.Database.GetUserTagTypeByGuid(this.SelectedUserTagType.RowGuid);
 
-            this.SelectedUserTagType.Udpate(getUserTagType);
+            Models.UserTagTypeModel.Bind(getUserTagType, this.SelectedUserTagType);
 
             // Validity is checked after the fields are copied. When the check fails nothing is
             // written, but Save still resets and reloads, which drops what was typed.
             if (this.SelectedUserTagType.IsValid())
             {
-                _ = await App.Engine.Database.SaveUserTagType(getUserTagType, false);
+                _ = await App.Engine.Database.SaveUserTagTypes(getUserTagType, false);
             }
             else
             {

@@ -86,6 +86,6 @@ public class TagModel(UserTags userTag, bool isSelected = false) : ObservableObj
         // Copies the UI selection onto the stored user tag, so a later save of the same UserTags
         // instance also carries the new Active value.
         UserTag.Active = IsSelected;
-        await App.Engine.Database.SaveUserTag(UserTag, false);
+        await App.Engine.Database.SaveUserTags(UserTag, false);
     }
 }

@@ -35,14 +35,14 @@ namespace PrinoVex.Settings.Controls.Models
             // second tag is made for a type the member already had.
             foreach (var existingUserTag in await App.Engine.Database.GetUserTagsByMemberRowGuid(memberRowGuid, new UserTagsFilterOptions() { FilterDeletedItems = false }))
             {
-                var userTag = await TagModel.Convert(existingUserTag);
+                var userTag = await TagModel.CreateAsync(existingUserTag);
                 userTags.Add(userTag);
             }
 
             var userTagTypesFilterOptions = new UserTagTypesFilterOptions();
             // Only tag types that are not deleted get an empty tag added.
             userTagTypesFilterOptions.FilterDeletedItems = true;
-            var allUserTagTypes = await App.Engine.Database.GetUserTagTypes(userTagTypesFilterOptions);
+            var allUserTagTypes = await App.Engine.Database.GetUserTagTypesAsync(userTagTypesFilterOptions);
             foreach (var userTagType in allUserTagTypes)
             {
                 // One tag per type. A type that already has a tag, deleted or not, is skipped.
@@ -81,7 +81,7 @@ namespace PrinoVex.Settings.Controls.Models
         {
             foreach (var userTag in UserTags)
             {
-                await userTag.Save();
+                await userTag.SaveIsSelected();
             }
         }
 
