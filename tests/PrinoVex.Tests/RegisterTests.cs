@@ -219,6 +219,30 @@ public sealed class RegisterTests : IAsyncLifetime
         Assert.Equal(2, reloaded.UserTags.Count);
     }
 
+    /// <summary>
+    /// Settings: the Mollie settings applied from their panel are stored and read again by the
+    /// engine (the production key and the success page it pays with).
+    /// </summary>
+    [Fact]
+    public async Task MollieSettings_Apply_StoredAndLoadedByEngine()
+    {
+        using var database = UseAsEngineDatabase();
+        using var host = new HostPlatform(DevicePlatform.WinUI);
+        var control = host.Invoke(() => new MollieSettingsControl());
+        host.Invoke(() =>
+        {
+            control.FindByName<Entry>("entryMollieKeyProduction").Text = "live_123";
+            control.FindByName<Entry>("entryMollieWebSuccess").Text = "https://club.example/betaald";
+            control.FindByName<CheckBox>("checkboxMollieActivated").IsChecked = true;
+            control.FindByName<Button>("ButtonApply").SendClicked();
+            return true;
+        });
+
+        await Until(() => Task.FromResult(App.Engine.MollieKey == "live_123"));
+        Assert.Equal("https://club.example/betaald", App.Engine.MollieWebSuccess);
+        Assert.Equal("1", (await _db.LoadSetting("MollieActivated")).Value);
+    }
+
     /// <summary>The engine works on this test's database until the result is disposed.</summary>
     private IDisposable UseAsEngineDatabase()
     {
