@@ -2,6 +2,7 @@ using System.Diagnostics;
 using Microsoft.Maui.Devices;
 using Newtonsoft.Json;
 using PrinoVex.Core;
+using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Host;
@@ -49,13 +50,13 @@ internal static class SyncStation
 
     /// <summary>
     /// The other station runs as a child process of the test (App.Engine is one per process):
-    /// `dotnet PrinoVex.Tests.dll --sync-station LOCALIP PASSWORD MEMBERNR`, with its own HOME. It
+    /// `dotnet PrinoVex.Tests.dll --sync-station LOCALIP PASSWORD [MEMBERNR]`, with its own HOME. It
     /// prints "ready" once its engine has started and stops when its standard input closes.
     /// </summary>
     public static async Task<int> Main(string[] args)
     {
-        if (args.Length != 4 || args[0] != "--sync-station") return 2;
-        using var host = await Start(Environment.GetEnvironmentVariable("HOME")!, args[1], args[2], int.Parse(args[3]));
+        if (args.Length < 3 || args[0] != "--sync-station") return 2;
+        using var host = await Start(Environment.GetEnvironmentVariable("HOME")!, args[1], args[2], args.Length > 3 ? int.Parse(args[3]) : null);
         Console.WriteLine("ready");
         while (Console.In.ReadLine() is not null) { }
         await App.Engine.MessageQueue.Suspend(true);
@@ -65,12 +66,12 @@ internal static class SyncStation
     /// <summary>
     /// Starts the other station with a data folder of its own; disposing closes it.
     /// </summary>
-    public static OtherStation StartOther(string localIP, string password, int memberNr)
+    public static OtherStation StartOther(string localIP, string password, int? memberNr = null)
     {
         string home = Directory.CreateTempSubdirectory("station-").FullName;
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-        foreach (string arg in new[] { typeof(SyncStation).Assembly.Location, "--sync-station", localIP, password, memberNr.ToString() })
-            start.ArgumentList.Add(arg);
+        foreach (string arg in new[] { typeof(SyncStation).Assembly.Location, "--sync-station", localIP, password, memberNr?.ToString() ?? "" })
+            if (arg != "") start.ArgumentList.Add(arg);
         start.Environment["HOME"] = home;
         var process = Process.Start(start)!;
         string? line;
@@ -81,6 +82,11 @@ internal static class SyncStation
 
     public sealed class OtherStation(Process process, string home) : IDisposable
     {
+        /// <summary>
+        /// The other station's database, opened here as the engine opens its own.
+        /// </summary>
+        public DatabaseEngine OpenDatabase() => new(Path.Combine(home, "Documents", "Brivevio", "BrivevioAdmin.db3"), "");
+
         public void Dispose()
         {
             process.StandardInput.Close();
@@ -140,28 +146,58 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     }
 
     /// <summary>
+    /// Completes when one of the engine's station counts goes up (a station was added), whatever
+    /// stations that earlier tests left behind are dropped meanwhile.
+    /// </summary>
+    private static async Task WaitForIncrease(Func<int> count, TimeSpan timeout)
+    {
+        var watch = Stopwatch.StartNew();
+        for (int last = count(); watch.Elapsed < timeout; await Task.Delay(50))
+        {
+            int now = count();
+            if (now > last) return;
+            last = now;
+        }
+        throw new TimeoutException();
+    }
+
+    /// <summary>
+    /// A club setting saved here (the mail route the mail type control saves) reaches the other
+    /// station by live sync once this station's live sync client for it is there.
+    /// </summary>
+    [Fact]
+    public async Task ClubSettingSavedHereArrivesOnOtherStationByLiveSync()
+    {
+        var connected = WaitForIncrease(() => App.Engine.LiveSyncConnectedClientCount, TimeSpan.FromSeconds(60));
+        using var other = SyncStation.StartOther("127.0.0.4", SyncStationFixture.Password);
+        await connected;
+        await Task.Delay(5000);
+        string route = (await App.Engine.Database.LoadSetting("eMailType")).Value == "SMTP" ? "Office365" : "SMTP";
+
+        await App.Engine.Database.SaveSetting(new Setting { Key = "eMailType", Value = route }, false);
+
+        var otherDatabase = other.OpenDatabase();
+        var watch = Stopwatch.StartNew();
+        string? arrived = null;
+        while (arrived != route && watch.Elapsed < TimeSpan.FromSeconds(30))
+        {
+            await Task.Delay(500);
+            try { arrived = (await otherDatabase.LoadSetting("eMailType")).Value; }
+            catch (SQLite.SQLiteException) { }
+        }
+        Assert.Equal(route, arrived);
+    }
+
+    /// <summary>
     /// A station with another communications password is found, but what it sends is refused.
     /// </summary>
     [Fact]
     public async Task StationWithAnotherPasswordIsFoundButNotApplied()
     {
-        int discoveredBefore = App.Engine.DeltaSyncClientDiscoveredCount;
-        var discovered = new TaskCompletionSource();
-        Engine.TotalDiscoveredClientCountChanged onCount = (engine, _) =>
-        {
-            if (engine.DeltaSyncClientDiscoveredCount > discoveredBefore) discovered.TrySetResult();
-        };
-        App.Engine.OnTotalDiscoveredClientCountChanged += onCount;
-        try
-        {
-            using var other = SyncStation.StartOther("127.0.0.3", "another-password", 4712);
+        var discovered = WaitForIncrease(() => App.Engine.DeltaSyncClientDiscoveredCount, TimeSpan.FromSeconds(60));
+        using var other = SyncStation.StartOther("127.0.0.3", "another-password", 4712);
 
-            await discovered.Task.WaitAsync(TimeSpan.FromSeconds(60));
-            Assert.Null(await WaitForMember(4712, TimeSpan.FromSeconds(20)));
-        }
-        finally
-        {
-            App.Engine.OnTotalDiscoveredClientCountChanged -= onCount;
-        }
+        await discovered;
+        Assert.Null(await WaitForMember(4712, TimeSpan.FromSeconds(20)));
     }
 }
