@@ -64,6 +64,15 @@ internal static class SyncStation
     }
 
     /// <summary>
+    /// Removes a station's folder; the engine's file logger may still write there while it goes.
+    /// </summary>
+    public static void DeleteFolder(string home)
+    {
+        try { Directory.Delete(home, true); }
+        catch (IOException) { }
+    }
+
+    /// <summary>
     /// Starts the other station with a data folder of its own; disposing closes it.
     /// </summary>
     public static OtherStation StartOther(string localIP, string password, int? memberNr = null)
@@ -92,7 +101,7 @@ internal static class SyncStation
             process.StandardInput.Close();
             if (!process.WaitForExit(20000)) process.Kill(true);
             process.Dispose();
-            Directory.Delete(home, true);
+            SyncStation.DeleteFolder(home);
         }
     }
 }
@@ -115,7 +124,7 @@ public sealed class SyncStationFixture : IDisposable
         App.Engine.MessageQueue.Suspend(false).GetAwaiter().GetResult();
         _host.Dispose();
         Environment.SetEnvironmentVariable("HOME", _home);
-        Directory.Delete(_stationHome, true);
+        SyncStation.DeleteFolder(_stationHome);
     }
 }
 

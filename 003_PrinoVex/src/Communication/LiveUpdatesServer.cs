@@ -138,8 +138,7 @@ internal partial class LiveSyncServer : IDisposable
     }
 
     /// <summary>
-    /// One receive cycle. Processing runs as a continuation so that the frame text is passed on as
-    /// soon as it arrives.
+    /// One receive cycle: the request is handled as soon as its frame arrives.
     /// </summary>
     private async Task ReceiveData()
     {
@@ -155,14 +154,10 @@ internal partial class LiveSyncServer : IDisposable
             // This flag is raised before the frame has arrived, so the outer loop cannot start a
             // second receive while this one is pending.
             _processing = true;
-            // The continuation runs only if the receive completed normally. If it faulted or was
-            // cancelled, nothing runs, and the exception surfaces through the await below into the
-            // catch.
-            res.ContinueWith(async x => { await ProcessRequest(x.Result); },
-                     TaskContinuationOptions.RunContinuationsAsynchronously |
-                     TaskContinuationOptions.NotOnFaulted |
-                     TaskContinuationOptions.NotOnCanceled);
-            await res.ConfigureAwait(false);
+            // The request is handled once the receive completed normally, on this runtime's thread
+            // (the socket is used from that thread only, as the runtime requires). If it faulted
+            // or was cancelled, the exception surfaces through the await into the catch.
+            await ProcessRequest(await res);
         }
         catch (Exception ex)
         {

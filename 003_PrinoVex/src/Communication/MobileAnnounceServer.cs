@@ -123,6 +123,12 @@ namespace PrinoVex.Communication
                 // block releases the socket.
                 _Cts.Cancel();
             }
+            catch (OperationCanceledException)
+            {
+                // The token mostly ends the wait for a request: the runtime is stopped the same
+                // way, while it still runs (a later Stop then finds _Cts cancelled already).
+                _Cts.Cancel();
+            }
             catch (Exception ex)
             {
                 _Log.LogError(ex, "Error receiving data.");
