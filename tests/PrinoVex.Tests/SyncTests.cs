@@ -107,17 +107,20 @@ internal static class SyncStation
 }
 
 /// <summary>
-/// This test process is the station at 127.0.0.1; it sets the process-wide platform parts and
-/// HOME, so it runs in the start's collection and gives HOME back at the end.
+/// This test process is the station at NET.1; it sets the process-wide platform parts and HOME,
+/// so it runs in the start's collection and gives HOME back at the end. Each test run takes a
+/// loopback network and a password of its own, so that runs at the same time on this machine
+/// neither share an address nor sync with each other.
 /// </summary>
 public sealed class SyncStationFixture : IDisposable
 {
-    public const string Password = "club-communications-password";
+    public static readonly string Password = "club-" + Guid.NewGuid();
+    public static readonly string Net = $"127.{Random.Shared.Next(1, 255)}.{Random.Shared.Next(0, 256)}.";
     private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
     private readonly string _stationHome = Directory.CreateTempSubdirectory("station-").FullName;
     private readonly HostPlatform _host;
 
-    public SyncStationFixture() => _host = SyncStation.Start(_stationHome, "127.0.0.1", Password, null).GetAwaiter().GetResult();
+    public SyncStationFixture() => _host = SyncStation.Start(_stationHome, Net + "1", Password, null).GetAwaiter().GetResult();
 
     public void Dispose()
     {
@@ -146,7 +149,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     [Fact]
     public async Task MemberSavedOnOtherStationArrivesByDeltaSync()
     {
-        using var other = SyncStation.StartOther("127.0.0.2", SyncStationFixture.Password, 4711);
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "2", SyncStationFixture.Password, 4711);
 
         ShooterDataModel? member = await WaitForMember(4711, TimeSpan.FromSeconds(60));
 
@@ -171,30 +174,38 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     }
 
     /// <summary>
-    /// A club setting saved here (the mail route the mail type control saves) reaches the other
-    /// station by live sync once this station's live sync client for it is there.
+    /// Saves the mail route here (as the mail type control does) and waits for the other station's
+    /// database to hold it.
+    /// </summary>
+    private static async Task<bool> SavedRouteArrives(DatabaseEngine other, string route, TimeSpan timeout)
+    {
+        await App.Engine.Database.SaveSetting(new Setting { Key = "eMailType", Value = route }, false);
+        var watch = Stopwatch.StartNew();
+        while (watch.Elapsed < timeout)
+        {
+            await Task.Delay(250);
+            try { if ((await other.LoadSetting("eMailType")).Value == route) return true; }
+            catch (SQLite.SQLiteException) { }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// A club setting saved here (the mail route, one of SettingsToSync) reaches the other station
+    /// by live sync. It is saved again until the other station has it (this station's live sync
+    /// client for it is made once it is found), then changed once more: the other station's delta
+    /// sync took the settings when it connected, so only live sync carries that change.
     /// </summary>
     [Fact]
     public async Task ClubSettingSavedHereArrivesOnOtherStationByLiveSync()
     {
-        var connected = WaitForIncrease(() => App.Engine.LiveSyncConnectedClientCount, TimeSpan.FromSeconds(60));
-        using var other = SyncStation.StartOther("127.0.0.4", SyncStationFixture.Password);
-        await connected;
-        await Task.Delay(5000);
-        string route = (await App.Engine.Database.LoadSetting("eMailType")).Value == "SMTP" ? "Office365" : "SMTP";
-
-        await App.Engine.Database.SaveSetting(new Setting { Key = "eMailType", Value = route }, false);
-
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "4", SyncStationFixture.Password);
         var otherDatabase = other.OpenDatabase();
-        var watch = Stopwatch.StartNew();
-        string? arrived = null;
-        while (arrived != route && watch.Elapsed < TimeSpan.FromSeconds(30))
-        {
-            await Task.Delay(500);
-            try { arrived = (await otherDatabase.LoadSetting("eMailType")).Value; }
-            catch (SQLite.SQLiteException) { }
-        }
-        Assert.Equal(route, arrived);
+        string[] routes = ["SMTP", "Office365"];
+        int saved = 0;
+        while (saved < 30 && !await SavedRouteArrives(otherDatabase, routes[saved++ % 2], TimeSpan.FromSeconds(2))) { }
+
+        Assert.True(await SavedRouteArrives(otherDatabase, routes[saved % 2], TimeSpan.FromSeconds(20)));
     }
 
     /// <summary>
@@ -204,7 +215,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     public async Task StationWithAnotherPasswordIsFoundButNotApplied()
     {
         var discovered = WaitForIncrease(() => App.Engine.DeltaSyncClientDiscoveredCount, TimeSpan.FromSeconds(60));
-        using var other = SyncStation.StartOther("127.0.0.3", "another-password", 4712);
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "3", "another-password", 4712);
 
         await discovered;
         Assert.Null(await WaitForMember(4712, TimeSpan.FromSeconds(20)));
