@@ -1,9 +1,10 @@
 // The start on this machine: a stand-in for the platform's host (on Windows, WinUI/App.xaml.cs).
 // It does only the platform's part: a dispatcher on the main thread, the Essentials values the
-// platform supplies (device, display, app info, preferences, main thread), MauiProgram's app, the
+// platform supplies (device, display, app info, preferences, main thread, the app package files, the launcher), MauiProgram's app, the
 // App from its services, CreateWindow with an activation state and the window's lifecycle calls.
 using System.Collections.Concurrent;
 using System.Reflection;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Storage;
@@ -36,6 +37,8 @@ public sealed class HostPlatform : IDisposable
         SetInternal(typeof(DeviceDisplay), "SetCurrent", new HostDeviceDisplay());
         SetInternal(typeof(AppInfo), "SetCurrent", new HostAppInfo());
         SetInternal(typeof(Preferences), "SetDefault", new HostPreferences());
+        SetInternal(typeof(FileSystem), "SetCurrent", new HostFileSystem());
+        SetInternal(typeof(Launcher), "SetDefault", new HostLauncher());
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static)!
             .Invoke(null, [new Func<bool>(() => Thread.CurrentThread == _mainThread), new Action<Action>(Post)]);
         DispatcherProvider.SetCurrent(new HostDispatcherProvider(_dispatcher, _mainThread));
@@ -99,7 +102,13 @@ public sealed class HostPlatform : IDisposable
     {
         public bool IsDispatchRequired => !host.IsMainThread;
 
-        public bool Dispatch(Action action) { host.Post(action); return true; }
+        /// <summary>A host that has shut down takes no more work: the call answers false.</summary>
+        public bool Dispatch(Action action)
+        {
+            if (host._queue.IsAddingCompleted) return false;
+            host.Post(action);
+            return true;
+        }
 
         public bool DispatchDelayed(TimeSpan delay, Action action)
         {
@@ -166,6 +175,30 @@ public sealed class HostPlatform : IDisposable
         public AppTheme RequestedTheme => AppTheme.Light;
         public AppPackagingModel PackagingModel => AppPackagingModel.Unpackaged;
         public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
+    }
+
+    /// <summary>
+    /// The app's package files are the files the build puts beside the program (the app's
+    /// Resources/Raw); cache and app data live in the user's folders.
+    /// </summary>
+    private sealed class HostFileSystem : IFileSystem
+    {
+        public string CacheDirectory => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "PrinoVex")).FullName;
+        public string AppDataDirectory => Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrinoVex")).FullName;
+        public Task<Stream> OpenAppPackageFileAsync(string filename) => Task.FromResult<Stream>(File.OpenRead(Path.Combine(AppContext.BaseDirectory, filename)));
+        public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Path.Combine(AppContext.BaseDirectory, filename)));
+    }
+
+    /// <summary>
+    /// This machine has no app registered to open the program's files: nothing opens, the file
+    /// stays where it was written.
+    /// </summary>
+    private sealed class HostLauncher : ILauncher
+    {
+        public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(false);
+        public Task<bool> OpenAsync(Uri uri) => Task.FromResult(false);
+        public Task<bool> OpenAsync(OpenFileRequest request) => Task.FromResult(false);
+        public Task<bool> TryOpenAsync(Uri uri) => Task.FromResult(false);
     }
 
     private sealed class HostPreferences : IPreferences

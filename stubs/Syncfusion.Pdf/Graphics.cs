@@ -138,8 +138,10 @@ public abstract partial class PdfImage
 
 public partial class PdfBitmap : PdfImage
 {
+    /// <summary>The whole stream is the image, wherever its position stands.</summary>
     public PdfBitmap(Stream stream)
     {
+        if (stream.CanSeek) stream.Position = 0;
         using MemoryStream ms = new();
         stream.CopyTo(ms);
         Data = ms.ToArray();

@@ -29,7 +29,7 @@ namespace PrinoVex.Core
             MemberData memberModel = await MemberData.Convert(shooterModel);
             data.MemberData = memberModel;
 
-            SytarexTypeModel sytarexType = await SytarexTypeModel.Convert(await App.Engine.Database.GetSytarexTypesByRowGuid(sytarexResult.SytarexTypeRowGuid));
+            SytarexTypeModel sytarexType = await SytarexTypeModel.FromSytarexTypeAsync(await App.Engine.Database.GetSytarexTypesByRowGuid(sytarexResult.SytarexTypeRowGuid));
             data.SytarexType = sytarexType;
 
             // With no configured printer the method returns quietly and nothing is printed.

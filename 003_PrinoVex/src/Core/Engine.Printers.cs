@@ -8,6 +8,8 @@ namespace PrinoVex.Core
     {
         public async Task InitializeLabelPrinter()
         {
+            // The print queue the engine prints its labels through (SYTAREX tags).
+            this._LabelPrinter ??= new Printers.LabelPrintQueue();
             if (this._LabelPrinter is null)
             {
                 // Without a printer the method returns before the try block, so the busy indicator

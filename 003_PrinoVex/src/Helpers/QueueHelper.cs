@@ -78,7 +78,7 @@ internal class QueueHelper
         }
 
         // Decryption runs only after the stored JSON has parsed into an EncryptionResponse.
-        DecryptionResponse decrypted = await App.Engine.DbSecurity.Decrypt(encryptedData, "<queue-encryption-key>");
+        DecryptionResponse decrypted = await App.Engine.DbSecurity.Decrypt(encryptedData, "ENCRYPTION_KEY_PLACEHOLDER");
         if (decrypted.Completed)
         {
             string data = decrypted.Data;

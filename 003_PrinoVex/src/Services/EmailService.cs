@@ -35,6 +35,8 @@ public class EmailService
 
 	public void StartProcessor(CancellationToken cancellationToken)
 	{
+		// The engine starts its service on every read; a second pump would send each mail twice.
+		if (_Processor is not null) return;
 		_Processor = StartProcessing(cancellationToken);
 		_Processor.Start();
 	}

@@ -1,0 +1,253 @@
+using System.Collections.ObjectModel;
+using System.Reflection;
+using ClosedXML.Excel;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Networking;
+using MimeKit;
+using Mollie.Api.Client;
+using netDumbster.smtp;
+using Newtonsoft.Json;
+using PrinoVex.Core;
+using PrinoVex.Database;
+using PrinoVex.Database.Models;
+using PrinoVex.Helpers;
+using PrinoVex.Host;
+using PrinoVex.Models;
+using PrinoVex.PaymentProcessor;
+using PrinoVex.PaymentProcessor.Models;
+using PrinoVex.Send;
+using PrinoVex.Send.Models;
+using PrinoVex.Services;
+using Microsoft.Extensions.Logging;
+using PrinoVex.XlsReports;
+using UglyToad.PdfPig;
+
+namespace PrinoVex.Tests;
+
+/// <summary>
+/// Reports, mail, label printing and iDEAL payments on a station started as the host starts it,
+/// with its data folder (HOME) in a temporary folder and its database opened by the login page.
+/// The start and the data folder are process-wide, so these run in the start's collection.
+/// </summary>
+[Collection(nameof(StartTests))]
+public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<ReportsTests.Station>
+{
+    public sealed class Station : IAsyncLifetime
+    {
+        private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexReports-" + Guid.NewGuid());
+        private HostPlatform _host = null!;
+        private readonly CancellationTokenSource _mailPump = new();
+
+        public SimpleSmtpServer Smtp { get; } = SimpleSmtpServer.Start(Configuration.Configure().WithRandomPort().Port);
+
+        public DatabaseEngine Db => App.Engine.Database;
+
+        public async Task InitializeAsync()
+        {
+            Environment.SetEnvironmentVariable("HOME", _folder);
+            Directory.CreateDirectory(Path.Combine(_folder, "Documents", "Brivevio"));
+            File.Create(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3")).Dispose();
+            _host = new HostPlatform(DevicePlatform.WinUI);
+            _host.Start();
+            await Db.StartDatabase();
+            await Db.CreateAdministrationData();
+            // The engine's mail service, started as the engine starts it but on a pump of this
+            // station's own (a start that has stopped earlier in the process stops its pump for good).
+            EmailService mail = new(App.Logger.CreateLogger<EmailService>());
+            mail.StartProcessor(_mailPump.Token);
+            App.Engine.EmailService = mail;
+        }
+
+        public Task DisposeAsync()
+        {
+            _mailPump.Cancel();
+            App.Engine.EmailService = null!;
+            _host.Dispose();
+            Smtp.Stop();
+            Environment.SetEnvironmentVariable("HOME", _home);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>The mail settings the SMTP settings screen saves, pointed at a server on this machine.</summary>
+        public Task SaveSmtpSettings(int port) => Db.SaveSetting(new Setting
+        {
+            Key = "SMTPEmailSettings",
+            Value = JsonConvert.SerializeObject(new SMTPEmailSettingsModel
+            {
+                ServerName = "127.0.0.1", SmtpPort = port.ToString(), FromEmailAddress = "secretaris@voorbeeld.test",
+                ConnectionSecurity = "Normal", AuthenticationMethod = "Auth login", Username = "", Password = "",
+            }),
+        }, false);
+
+        public async Task<ShooterDataModel> SaveMember(int number, string callName, string name, string status, string email) =>
+            (await Db.SaveMember(new ShooterDataModel
+            {
+                RowGuid = Guid.NewGuid(), Lid_NR = number, Roepnaam = callName, Voornamen = callName, Name = name, S_Lid = status,
+                Adres = "Schietbaan " + number, PC = "1234 AB", Woonplaats = "Voorstad", E_Mail = email, Contributie = "€ 120,00",
+            }, false))!;
+
+        public async Task<T> WaitFor<T>(Func<Task<T>> read, Func<T, bool> done, int seconds = 30)
+        {
+            DateTime until = DateTime.Now.AddSeconds(seconds);
+            T value = await read();
+            while (!done(value) && DateTime.Now < until)
+            {
+                await Task.Delay(100);
+                value = await read();
+            }
+            return value;
+        }
+    }
+
+    private static string PdfText(byte[] pdf)
+    {
+        using PdfDocument document = PdfDocument.Open(pdf);
+        return string.Join("\n", document.GetPages().Select(page => string.Join(" ", page.GetWords().Select(word => word.Text))));
+    }
+
+    [Fact]
+    public async Task ContributionLetters_ArePdfsOfEachMembersData_MailedThroughTheQueue()
+    {
+        await station.Db.PurgeAllFromQueue("MailboxQueue");
+        station.Smtp.ClearReceivedEmail();
+        await station.SaveSmtpSettings(station.Smtp.Configuration.Port);
+        await station.SaveMember(4101, "Anna", "Jansen", "hoofdlid", "anna@voorbeeld.test");
+        await station.SaveMember(4102, "Bert", "Visser", "gastlid", "bert@voorbeeld.test");
+
+        int members = await station.Db.GetMemberCount();
+
+        await new SendContribution().Run();
+
+        // One letter for every member.
+        SmtpMessage[] mails = await station.WaitFor(() => Task.FromResult(station.Smtp.ReceivedEmail), m => m.Length >= members);
+        await Task.Delay(500);
+        Assert.Equal(members, station.Smtp.ReceivedEmailCount);
+        Assert.Equal(members, mails.Select(m => m.ToAddresses.Single().Address).Distinct().Count());
+        foreach ((string to, string name, string street) in new[] { ("anna@voorbeeld.test", "Anna Jansen", "Schietbaan 4101"), ("bert@voorbeeld.test", "Bert Visser", "Schietbaan 4102") })
+        {
+            MimeMessage mail = MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(mails.Single(m => m.ToAddresses.Any(a => a.Address == to)).Data)));
+            Assert.Contains("Contributie", mail.Subject);
+            MimePart letter = mail.Attachments.OfType<MimePart>().Single();
+            Assert.EndsWith(".pdf", letter.FileName);
+            using MemoryStream pdf = new();
+            letter.Content.DecodeTo(pdf);
+            string text = PdfText(pdf.ToArray());
+            Assert.Contains(name, text);
+            Assert.Contains(street, text);
+            Assert.Contains("€ 120,00", text);
+        }
+        Assert.Equal(0, await station.Db.GetTotalInQueue("MailboxQueue"));
+    }
+
+    [Fact]
+    public async Task MailThatCannotBeSent_IsQueuedAgainWithItsRetryCounted()
+    {
+        await station.Db.PurgeAllFromQueue("MailboxQueue");
+        // Nothing listens on the port of a stopped server.
+        SimpleSmtpServer stopped = SimpleSmtpServer.Start(Configuration.Configure().WithRandomPort().Port);
+        int closedPort = stopped.Configuration.Port;
+        stopped.Stop();
+        await station.SaveSmtpSettings(closedPort);
+
+        await station.Db.AddToQueue(new MailboxQueue { Data = JsonConvert.SerializeObject(new QueueEmailMessageModel { To = ["c@voorbeeld.test"], Subject = "Kasmelding", Body = "x" }) });
+        App.Engine.EmailService.ClearAllDelays();
+
+        GetFirstFromQueueResponse queued = await station.WaitFor(() => QueueHelper.GetFirstFromQueue("MailboxQueue"), r => r.success && r.MailboxQueue.RetryCount > 0);
+        Assert.Equal(1, queued.MailboxQueue.RetryCount);
+        Assert.Equal("Kasmelding", queued.Message.Subject);
+        Assert.Equal(1, await station.Db.GetTotalInQueue("MailboxQueue"));
+        await station.Db.PurgeAllFromQueue("MailboxQueue");
+    }
+
+    [Fact]
+    public async Task MemberExport_IsAWorkbookWithARowPerMember_InTheChosenColumns()
+    {
+        await station.SaveMember(4201, "Carla", "de Boer", "hoofdlid", "carla@voorbeeld.test");
+        DynamicXlsGenerator generator = new();
+        ObservableCollection<XlsReports.Models.ReportParameters> columns = new(generator.GetAllAvailableAttributes<MemberData>());
+        foreach (var column in columns.Where(c => c.FieldName is "Lid_nr" or "Naam"))
+            column.IsSelected = true;
+
+        XlsxResult result = await generator.CreateReport(columns);
+
+        Assert.True(result.Success);
+        using XLWorkbook workbook = new(result.FileFolderPath);
+        IXLWorksheet sheet = workbook.Worksheet(1);
+        Assert.Equal(["Lid_nr", "Naam"], new[] { sheet.Cell("A1").GetString(), sheet.Cell("B1").GetString() });
+        IXLRow row = sheet.RowsUsed().Single(r => r.Cell(1).GetString() == "4201");
+        Assert.Equal("de Boer", row.Cell(2).GetString());
+        Assert.Equal((await station.Db.GetAllMembers()).Count + 1, sheet.LastRowUsed()!.RowNumber());
+    }
+
+    [Fact]
+    public async Task SytarexTag_IsPrintedOnTheBrotherLabelPrinter_WithTheMembersCode()
+    {
+        // The label template the club installs with P-touch Editor.
+        string templates = Directory.CreateDirectory(Path.Combine(Engine.GetBrivevioPath, "PrinterTemplates", "Brother")).FullName;
+        File.WriteAllText(Path.Combine(templates, "Sytarex.lbx"), "template");
+        ShooterDataModel member = await station.SaveMember(4301, "Dirk", "Smit", "hoofdlid", "dirk@voorbeeld.test");
+        SytarexTypes type = await station.Db.SaveSytarexTypes(new SytarexTypes { RowGuid = Guid.NewGuid(), Name = "Pistool 25m", Description = "Pistool" });
+        int printed = bpac.Printer.Printed.Count;
+
+        await App.Engine.InitializeLabelPrinter();
+        await App.Engine.Print(new SytarexResults { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, SytarexTypeRowGuid = type.RowGuid, Result = "278" });
+
+        bpac.PrintedLabel label = Assert.Single(bpac.Printer.Printed.Skip(printed));
+        Assert.EndsWith(Path.Combine("Brother", "Sytarex.lbx"), label.Template);
+        Assert.Equal(member.RowGuid.ToString(), label.Objects["code"]);
+    }
+
+    /// <summary>The network state the platform reports: the test's own, taken away again afterwards.</summary>
+    private sealed class Network(NetworkAccess access) : IConnectivity
+    {
+        public IEnumerable<ConnectionProfile> ConnectionProfiles => [ConnectionProfile.Ethernet];
+        public NetworkAccess NetworkAccess => access;
+        public event EventHandler<ConnectivityChangedEventArgs>? ConnectivityChanged { add { } remove { } }
+    }
+
+    private static readonly MethodInfo SetConnectivity = typeof(Connectivity).GetMethod("SetCurrent", BindingFlags.NonPublic | BindingFlags.Static)!;
+
+    /// <summary>The engine's connectivity check, which its start runs, on the given network state.</summary>
+    private static void CheckConnectivity(NetworkAccess access)
+    {
+        SetConnectivity.Invoke(null, [new Network(access)]);
+        typeof(Engine).GetMethod("VerifyInternetConnectivity", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(App.Engine, null);
+        SetConnectivity.Invoke(null, [null]);
+    }
+
+    [Fact]
+    public async Task IdealPayment_StaysOpen_UntilThePayerPays()
+    {
+        CheckConnectivity(NetworkAccess.Internet);
+        using MollieIDeal ideal = new();
+        List<MollieIDealEventArgs> events = [];
+        ideal.PaymentStatusChanged += (_, e) => { lock (events) events.Add(e); };
+
+        MollieIDealResponse response = await ideal.Create(12.50m, "Kantine", "https://voorbeeld.test/betaald");
+
+        Assert.True(response.iDealLinkValid);
+        await Task.Delay(1200);
+        lock (events)
+        {
+            Assert.NotEmpty(events);
+            Assert.All(events, e => Assert.Equal(EnumPaymentStatus.open, e.Status));
+        }
+
+        PaymentClient.SetStatus(response.iDealLink.Split('/').Last(), "paid");
+        MollieIDealEventArgs last = await station.WaitFor(() => { lock (events) return Task.FromResult(events.Last()); }, e => e.Status == EnumPaymentStatus.paid, 5);
+        Assert.True(last.PaymentCompleted);
+    }
+
+    [Fact]
+    public async Task IdealPayment_IsNotCreated_Offline()
+    {
+        CheckConnectivity(NetworkAccess.None);
+        using MollieIDeal ideal = new();
+
+        MollieIDealResponse response = await ideal.Create(5m, "Kantine", "");
+
+        Assert.False(response.iDealLinkValid);
+        Assert.Empty(response.iDealLink);
+    }
+}
