@@ -15,6 +15,9 @@ public partial class PdfLoadedDocument : PdfDocumentBase
 {
     internal readonly XDocument Document;
 
+    /// <summary>A loaded form's fields resolve their fonts as soon as they are read: the font resolver is set first.</summary>
+    static PdfLoadedDocument() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(FontResolver).TypeHandle);
+
     public PdfLoadedDocument(Stream file)
     {
         MemoryStream copy = new();

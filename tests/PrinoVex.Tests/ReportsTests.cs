@@ -140,6 +140,47 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         Assert.Equal(0, await station.Db.GetTotalInQueue("MailboxQueue"));
     }
 
+    /// <summary>The form fields' values and the number of images on the first page.</summary>
+    private static (Dictionary<string, string> Fields, int Images) FilledForm(string file)
+    {
+        using PdfDocument document = PdfDocument.Open(file);
+        Assert.True(document.TryGetForm(out UglyToad.PdfPig.AcroForms.AcroForm? form));
+        return (form.Fields.OfType<UglyToad.PdfPig.AcroForms.Fields.AcroTextField>().ToDictionary(f => f.Information.PartialName, f => f.Value),
+            document.GetPage(1).GetImages().Count());
+    }
+
+    private static readonly string Photo = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "raw_brivevio_marine_ar15.png")));
+
+    [Fact]
+    public async Task MembershipCard_FillsTheCardTemplate_WithTheMembersDetailsAndPhoto()
+    {
+        PdfResult result = await new PdfReports.MembershipCard().GenerateFromForm(new MembershipCardData
+        {
+            Surname = "Jansen", Membership_number = "4101", KNSA_number = "77123", Dob = "01-02-1980", Bloodtype = "A+",
+            PermitNumber = "V-12", Date_of_membership = "01-01-2020", Date_of_trainee_membership = "01-07-2019", Date_of_issue = "13-12-2026", Member_foto = Photo,
+        });
+
+        Assert.True(result.Success);
+        (Dictionary<string, string> fields, int images) = FilledForm(result.FileFolderPath!);
+        Assert.Equal("Jansen", fields["Naam"]);
+        Assert.Equal("4101", fields["Lid nr"]);
+        Assert.Equal("77123", fields["KNSA nr"]);
+        Assert.Equal("01-07-2019", fields["Dat Asp Lid"]);
+        Assert.Equal(1, images);
+    }
+
+    [Fact]
+    public async Task NewMemberChecklist_FillsTheChecklistTemplate()
+    {
+        PdfResult result = await new PdfReports.NewMemberChecklist().GenerateFromForm(new NewMemberChecklistDataModel { Surname = "Visser", MemberID = 4102, Member_foto = Photo });
+
+        Assert.True(result.Success);
+        (Dictionary<string, string> fields, int images) = FilledForm(result.FileFolderPath!);
+        Assert.Equal("Visser", fields["Name"]);
+        Assert.Equal("4102", fields["MemberID"]);
+        Assert.Equal(1, images);
+    }
+
     [Fact]
     public async Task MailThatCannotBeSent_IsQueuedAgainWithItsRetryCounted()
     {

@@ -11,6 +11,9 @@ namespace PrinoVex.Core
     /// <summary>The folder the spreadsheet exports are written to (Documents/Brivevio/Xls), made when missing.</summary>
     public static string GetXlsPath => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "Xls")).FullName;
 
+    /// <summary>The app's cache folder (the membership card reminders are kept there).</summary>
+    public static string GetCachePath => FileSystem.CacheDirectory;
+
     /// <summary>Prints the SYTAREX result's tag on the label printer, as the score screens and the shopping basket ask.</summary>
     public Task Print(Database.Models.SytarexResults sytarexResult) => PrintSytarexTag(sytarexResult);
 
