@@ -21,8 +21,8 @@ public partial class DatabaseEngine
     public Task<bool> ReactivateMemberData(Guid memberRowGuid) => SetMemberDeleted(memberRowGuid, false);
 
     /// <summary>
-    /// A member is deleted by marking the row, so it can be reactivated; the change is saved
-    /// as any member change is, and so reaches the other stations.
+    /// A deleted member is marked again as not deleted; the change is saved as any member
+    /// change is, and so reaches the other stations.
     /// </summary>
     private async Task<bool> SetMemberDeleted(Guid memberRowGuid, bool deleted)
     {
