@@ -222,6 +222,27 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
     }
 
     [Fact]
+    public async Task AttendanceOverview_CountsEachMembersVisitsThisYear_ForTheChosenCategory()
+    {
+        MemberCategories juniors = (await station.Db.SaveMemberCategories(new MemberCategories { RowGuid = Guid.NewGuid(), Name = "Junioren" }))!;
+        ShooterDataModel member = await station.SaveMember(4401, "Eva", "Bos", "hoofdlid", "eva@voorbeeld.test");
+        member.MemberCategorie = juniors.ID;
+        await station.Db.SaveMember(member, false);
+        await station.SaveMember(4402, "Frank", "Mol", "hoofdlid", "frank@voorbeeld.test");
+        foreach (DateTime visit in new[] { DateTime.Now, DateTime.Now.AddMinutes(-5), new DateTime(DateTime.Now.Year - 1, 12, 31) })
+            await station.Db.SaveAttendanceHistory(new AttendanceHistory { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, EntryDate = visit }, false);
+
+        XlsxResult result = await XlsReports.OverviewAttendance.Generate(juniors.RowGuid);
+
+        using XLWorkbook workbook = new(result.FileFolderPath);
+        IXLWorksheet sheet = workbook.Worksheet(1);
+        Assert.Equal(2, sheet.LastRowUsed()!.RowNumber());
+        Assert.Equal(4401, sheet.Cell("A2").GetDouble());
+        Assert.Equal(2, sheet.Cell("E2").GetDouble());
+        Assert.Equal("eva@voorbeeld.test", sheet.Cell("F2").GetString());
+    }
+
+    [Fact]
     public async Task SytarexTag_IsPrintedOnTheBrotherLabelPrinter_WithTheMembersCode()
     {
         // The label template the club installs with P-touch Editor.

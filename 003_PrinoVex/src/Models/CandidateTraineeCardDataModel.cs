@@ -3,7 +3,7 @@ namespace PrinoVex.Models
     /// <summary>
     /// Card fields are kept as strings, so dates and numbers are shown as given, not validated.
     /// </summary>
-    public class CandidateTraineeCardDataModel
+    public partial class CandidateTraineeCardDataModel
     {
         public string CandidateNumber { get; set; }
 

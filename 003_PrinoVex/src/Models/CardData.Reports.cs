@@ -70,3 +70,14 @@ internal partial class NewGuestMemberChecklistDataModel
 
     private static void NextSinkgetMacCodePage() { }
 }
+
+public partial class CandidateTraineeCardDataModel
+{
+    public string Surname { get => Name; set => Name = value; }
+    public string Membership_number { get => CandidateNumber; set => CandidateNumber = value; }
+    public string Dob { get => DateOfBirth; set => DateOfBirth = value; }
+    public string FirstName { get; set; }
+    public string Date_of_membership { get; set; }
+    /// <summary>The member's photo, Base64.</summary>
+    public string Member_foto { get; set; }
+}
