@@ -256,7 +256,8 @@ namespace Syncfusion.Pdf.Grid
             Type? type = source?.GetType().GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))?.GetGenericArguments()[0];
             if (type is null || type == typeof(object)) type = items.FirstOrDefault()?.GetType() ?? typeof(object);
             PropertyInfo[] props = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0).ToArray();
-            return (props.Select(p => p.Name).ToArray(), items.Select(i => props.Select(p => p.GetValue(i)).ToArray()));
+            // Rows of another type read the columns by name (e.g. a totals row of its own anonymous type).
+            return (props.Select(p => p.Name).ToArray(), items.Select(i => props.Select(p => (p.DeclaringType!.IsInstanceOfType(i) ? p : i.GetType().GetProperty(p.Name))?.GetValue(i)).ToArray()));
         }
 
         public void ApplyBuiltinStyle(PdfGridBuiltinStyle style)

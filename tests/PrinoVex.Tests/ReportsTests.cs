@@ -182,6 +182,25 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
     }
 
     [Fact]
+    public async Task YearEndReport_ListsTheYearsSales_PerLineAndPerKindOfSale()
+    {
+        foreach ((string item, ReceiptItem.eItemType type, double price, int quantity) in new[] { ("Patronen 9mm", ReceiptItem.eItemType.ammunition, 0.35, 100), ("Schietkaart 25m", ReceiptItem.eItemType.targets, 1.5, 4), ("Koffie", ReceiptItem.eItemType.canteen_sales, 1.25, 2) })
+            await station.Db.UpdateSalesDataHistory(new SalesDataHistory
+            {
+                RowGuid = Guid.NewGuid(), SalesDate = DateTime.Now, LineItemName = item, ItemType = type, PricePerItem = price, Quantity = quantity, TotalPrice = price * quantity,
+            }, true);
+
+        PdfResult result = await new PdfReports.FinancialYEReport().Generate();
+
+        Assert.True(result.Success);
+        string text = PdfText(File.ReadAllBytes(result.FileFolderPath!));
+        static string Euro(double amount) => string.Format("€ {0:F2}", amount);
+        Assert.Contains($"Munitieverkoop {Euro(35)} Kaartenverkoop {Euro(6)} Kantineverkoop {Euro(2.5)} Totale verkoop: {Euro(43.5)}", text);
+        Assert.Contains($"Patronen 9mm {Euro(0.35)} 100 {Euro(35)}", text);
+        Assert.Contains($"Koffie {Euro(1.25)} 2 {Euro(2.5)}", text);
+    }
+
+    [Fact]
     public async Task MailThatCannotBeSent_IsQueuedAgainWithItsRetryCounted()
     {
         await station.Db.PurgeAllFromQueue("MailboxQueue");

@@ -1,9 +1,12 @@
 using PrinoVex.Database.Models;
+using PrinoVex.Models;
+using PrinoVex.PdfReports.Models;
 
 namespace PrinoVex.Database;
 
 /// <summary>
-/// What the attendance overview (XlsReports/OverviewAttendance) asks of the database.
+/// What the attendance overview (XlsReports/OverviewAttendance) and the year-end financial
+/// report (PdfReports/FinancialYEReport) ask of the database.
 /// </summary>
 public partial class DatabaseEngine
 {
@@ -15,4 +18,32 @@ public partial class DatabaseEngine
 
     /// <summary>The member's attendances from the given day on.</summary>
     public Task<int> GetAttendanceHistoryCount(Guid memberRowGuid, DateTime from) => AttendanceSameDayEntryCount(memberRowGuid, from);
+
+    /// <summary>This year's sales lines (the sales history), in date order.</summary>
+    private async Task<List<SalesDataHistory>> YearSales() =>
+        (await _database.Table<SalesDataHistory>().Where(i => !i.IsDeleted).ToListAsync()).Where(i => i.SalesDate.Year == DateTime.Now.Year).OrderBy(i => i.SalesDate).ToList();
+
+    /// <summary>Every sales line of the year.</summary>
+    public async Task<List<YE_TotalSalesDetails>> Get_YE_FinancialDetailed() =>
+        [.. (await YearSales()).Select(i => new YE_TotalSalesDetails { InviteDate = i.SalesDate, LineItemName = i.LineItemName, Price = i.PricePerItem, TotalPrice = i.TotalPrice, Count = (uint)Math.Max(0, i.Quantity) })];
+
+    /// <summary>The year's total per line item.</summary>
+    public async Task<List<YE_TotalSales>> Get_YE_FinancialSummary() =>
+        [.. (await YearSales()).GroupBy(i => i.LineItemName).Select(g => new YE_TotalSales { LineItemName = g.Key, TotalPriceSum = g.Sum(i => i.TotalPrice) })];
+
+    /// <summary>
+    /// The year's total per line item of one kind of sale, named by the key its lines point to:
+    /// AmmunitionRowGuid (ammunition), TargetRowGuid (targets) or CanteenItemRowGuid (canteen).
+    /// </summary>
+    public async Task<List<YE_TotalSales>> Get_YE_PerCategory(string categoryKey)
+    {
+        ReceiptItem.eItemType type = categoryKey switch
+        {
+            "AmmunitionRowGuid" => ReceiptItem.eItemType.ammunition,
+            "TargetRowGuid" => ReceiptItem.eItemType.targets,
+            "CanteenItemRowGuid" => ReceiptItem.eItemType.canteen_sales,
+            _ => ReceiptItem.eItemType.not_selected,
+        };
+        return [.. (await YearSales()).Where(i => i.ItemType == type).GroupBy(i => i.LineItemName).Select(g => new YE_TotalSales { LineItemName = g.Key, TotalPriceSum = g.Sum(i => i.TotalPrice) })];
+    }
 }

@@ -14,9 +14,9 @@ namespace PrinoVex.PdfReports
 {
     class FinancialYEReport
     {
-        private readonly ILogger<FinancialYEReport> _log;
+        private readonly ILogger<FinancialYEReport> _log = App.Engine.LogFactory.CreateLogger<FinancialYEReport>();
 
-        private Int32 _FinancialYear;
+        private Int32 _FinancialYear = DateTime.Now.Year;
         private PdfHelper _PdfHelper = new();
         private CurrencyToDouble _c2d;
 

@@ -41,5 +41,10 @@ namespace PrinoVex.PdfReports.Models
         uint count = 0;
         public uint Count
         { get => count; set => count = value; }
+
+        // The names the year-end report reads these values under.
+        public DateTime LastChangeDate => InviteDate;
+        public double PricePerItem => Price;
+        public uint Quantity => Count;
     }
 }
