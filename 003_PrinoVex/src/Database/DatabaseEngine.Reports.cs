@@ -5,8 +5,9 @@ using PrinoVex.PdfReports.Models;
 namespace PrinoVex.Database;
 
 /// <summary>
-/// What the attendance overview (XlsReports/OverviewAttendance) and the year-end financial
-/// report (PdfReports/FinancialYEReport) ask of the database.
+/// What the attendance overview (XlsReports/OverviewAttendance), the year-end financial report
+/// (PdfReports/FinancialYEReport) and the day's range reports (PdfReports/ShotRegister,
+/// PistolRangeReport) ask of the database.
 /// </summary>
 public partial class DatabaseEngine
 {
@@ -45,5 +46,16 @@ public partial class DatabaseEngine
             _ => ReceiptItem.eItemType.not_selected,
         };
         return [.. (await YearSales()).Where(i => i.ItemType == type).GroupBy(i => i.LineItemName).Select(g => new YE_TotalSales { LineItemName = g.Key, TotalPriceSum = g.Sum(i => i.TotalPrice) })];
+    }
+
+    /// <summary>The attendances of the day.</summary>
+    public Task<List<AttendanceHistory>> GetAllAttendenceHistory(DateTime date) =>
+        _database.Table<AttendanceHistory>().Where(i => i.EntryDate >= date.Date && i.EntryDate < date.Date.AddDays(1) && !i.IsDeleted).OrderBy(i => i.EntryDate).ToListAsync();
+
+    /// <summary>Whether the member has introduced guests today (IntroduceeRegister).</summary>
+    public async Task<bool> HasIntroducees(MemberData member)
+    {
+        DateTime today = DateTime.Now.Date, tomorrow = today.AddDays(1);
+        return await _database.Table<IntroduceeRegister>().Where(i => i.MemberRowGuid == member.RowGuid && i.EntryDate >= today && i.EntryDate < tomorrow).CountAsync() > 0;
     }
 }

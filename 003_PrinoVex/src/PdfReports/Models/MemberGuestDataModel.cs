@@ -13,5 +13,9 @@ namespace PrinoVex.PdfReports.Models
         public MemberData? Member { get => member; set => member = value; }
 
         public AttendanceHistory? Attendance { get => attendance; set => attendance = value; }
+
+        // The names the shot register fills and reads them under.
+        public MemberData? MemberData { get => member; set => member = value; }
+        public AttendanceHistory? AttendanceHistory { get => attendance; set => attendance = value; }
     }
 }
