@@ -1,12 +1,14 @@
 // The start on this machine: a stand-in for the platform's host (on Windows, WinUI/App.xaml.cs).
 // It does only the platform's part: a dispatcher on the main thread, the Essentials values the
-// platform supplies (device, display, app info, preferences, main thread, the app package files, the launcher), MauiProgram's app, the
+// platform supplies (device, display, app info, preferences, network state, main thread, the
+// app package files, the launcher), MauiProgram's app, the
 // App from its services, CreateWindow with an activation state and the window's lifecycle calls.
 using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 
 namespace PrinoVex.Host;
@@ -39,6 +41,7 @@ public sealed class HostPlatform : IDisposable
         SetInternal(typeof(Preferences), "SetDefault", new HostPreferences());
         SetInternal(typeof(FileSystem), "SetCurrent", new HostFileSystem());
         SetInternal(typeof(Launcher), "SetDefault", new HostLauncher());
+        SetInternal(typeof(Connectivity), "SetCurrent", new HostConnectivity());
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static)!
             .Invoke(null, [new Func<bool>(() => Thread.CurrentThread == _mainThread), new Action<Action>(Post)]);
         DispatcherProvider.SetCurrent(new HostDispatcherProvider(_dispatcher, _mainThread));
@@ -48,7 +51,15 @@ public sealed class HostPlatform : IDisposable
 
     public bool IsMainThread => Thread.CurrentThread == _mainThread;
 
-    public void Post(Action action) => _queue.Add(action);
+    /// <summary>
+    /// Runs the action on the main thread; once the host is disposed its main loop has ended, and
+    /// what is posted then (a late sync status, say) is dropped.
+    /// </summary>
+    public void Post(Action action)
+    {
+        try { _queue.Add(action); }
+        catch (InvalidOperationException) when (_queue.IsAddingCompleted) { }
+    }
 
     public T Invoke<T>(Func<T> func)
     {
@@ -199,6 +210,16 @@ public sealed class HostPlatform : IDisposable
         public Task<bool> OpenAsync(Uri uri) => Task.FromResult(false);
         public Task<bool> OpenAsync(OpenFileRequest request) => Task.FromResult(false);
         public Task<bool> TryOpenAsync(Uri uri) => Task.FromResult(false);
+    }
+
+    /// <summary>
+    /// The network state as this machine's network interfaces report it.
+    /// </summary>
+    private sealed class HostConnectivity : IConnectivity
+    {
+        public IEnumerable<ConnectionProfile> ConnectionProfiles => [ConnectionProfile.Ethernet];
+        public NetworkAccess NetworkAccess => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? NetworkAccess.Internet : NetworkAccess.None;
+        public event EventHandler<ConnectivityChangedEventArgs>? ConnectivityChanged { add { } remove { } }
     }
 
     private sealed class HostPreferences : IPreferences

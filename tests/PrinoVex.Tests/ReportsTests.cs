@@ -38,6 +38,9 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexReports-" + Guid.NewGuid());
         private HostPlatform _host = null!;
         private readonly CancellationTokenSource _mailPump = new();
+        // The engine opens its database once per process; this station's login page opens its own.
+        private static readonly FieldInfo EngineDatabase = typeof(Engine).GetField("_Database", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        private readonly object? _database = EngineDatabase.GetValue(App.Engine);
 
         public SimpleSmtpServer Smtp { get; } = SimpleSmtpServer.Start(Configuration.Configure().WithRandomPort().Port);
 
@@ -48,6 +51,7 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
             Environment.SetEnvironmentVariable("HOME", _folder);
             Directory.CreateDirectory(Path.Combine(_folder, "Documents", "Brivevio"));
             File.Create(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3")).Dispose();
+            EngineDatabase.SetValue(App.Engine, null);
             _host = new HostPlatform(DevicePlatform.WinUI);
             _host.Start();
             await Db.StartDatabase();
@@ -64,6 +68,7 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
             _mailPump.Cancel();
             App.Engine.EmailService = null!;
             _host.Dispose();
+            EngineDatabase.SetValue(App.Engine, _database);
             Smtp.Stop();
             Environment.SetEnvironmentVariable("HOME", _home);
             return Task.CompletedTask;
@@ -292,9 +297,10 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
     /// <summary>The engine's connectivity check, which its start runs, on the given network state.</summary>
     private static void CheckConnectivity(NetworkAccess access)
     {
+        IConnectivity platform = Connectivity.Current;
         SetConnectivity.Invoke(null, [new Network(access)]);
         typeof(Engine).GetMethod("VerifyInternetConnectivity", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(App.Engine, null);
-        SetConnectivity.Invoke(null, [null]);
+        SetConnectivity.Invoke(null, [platform]);
     }
 
     [Fact]

@@ -48,9 +48,6 @@ public partial class DatabaseEngine
   public Task<Caliber> SaveCaliber(Caliber caliber, bool FromNetMQ = false) =>
     SaveRecord(caliber, FromNetMQ, App.Engine.MessageQueue.CaliberUpdated);
 
-  public Task<CaliberTypes> SaveCaliberType(CaliberTypes caliberTypes, bool FromNetMQ = false) =>
-    SaveRecord(caliberTypes, FromNetMQ, App.Engine.MessageQueue.CaliberTypesUpdated);
-
   public Task<CanteenItems> SaveCanteenItem(CanteenItems canteenItems, bool FromNetMQ = false) =>
     SaveRecord(canteenItems, FromNetMQ, App.Engine.MessageQueue.CanteenItemsUpdated);
 
@@ -65,12 +62,6 @@ public partial class DatabaseEngine
 
   public Task<WeaponTypes> SaveWeaponType(WeaponTypes weaponTypes, bool FromNetMQ = false) =>
     SaveRecord(weaponTypes, FromNetMQ, App.Engine.MessageQueue.WeaponTypesUpdated);
-
-  /// <summary>
-  /// Wallets are kept by the payment processor; the others hear of them through it.
-  /// </summary>
-  public Task<Wallet> SaveWallet(Wallet wallet, bool FromNetMQ = false) =>
-    SaveRecord(wallet, FromNetMQ, _ => { });
 
   public async Task<Wallet> GetWalletByMemberRowGuid(Guid memberRowGuid) =>
     await _database.Table<Wallet>().Where(i => i.MemberRowGuid == memberRowGuid).FirstOrDefaultAsync()
