@@ -209,6 +209,40 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     }
 
     /// <summary>
+    /// Signs a member in here (as the sign-in page saves it) and waits for the other station's
+    /// database to hold the sign-in.
+    /// </summary>
+    private static async Task<bool> SignInArrives(DatabaseEngine other, Guid member, TimeSpan timeout)
+    {
+        Guid signedIn = (await App.Engine.Database.GetAttendanceStatusTypeByName(DatabaseEngine.constAangemeld)).RowGuid;
+        await App.Engine.Database.SaveAttendance(new Attendance { MemberRowGuid = member, EntryDate = DateTime.Now, StatusTypeRowGuid = signedIn });
+        var watch = Stopwatch.StartNew();
+        while (watch.Elapsed < timeout)
+        {
+            await Task.Delay(250);
+            try { if (await other.IsAttendanceRegistered(member, DateTime.Now.Date)) return true; }
+            catch (SQLite.SQLiteException) { }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// A sign-in here reaches the other station by live sync: signed in again until the other
+    /// station has it (its live sync client is made once it is found), then a second member's
+    /// sign-in, which only live sync carries.
+    /// </summary>
+    [Fact]
+    public async Task SignInHereArrivesOnOtherStationByLiveSync()
+    {
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "5", SyncStationFixture.Password);
+        var otherDatabase = other.OpenDatabase();
+        Guid first = Guid.NewGuid();
+        for (int tries = 0; tries < 30 && !await SignInArrives(otherDatabase, first, TimeSpan.FromSeconds(2)); tries++) { }
+
+        Assert.True(await SignInArrives(otherDatabase, Guid.NewGuid(), TimeSpan.FromSeconds(20)));
+    }
+
+    /// <summary>
     /// A station with another communications password is found, but what it sends is refused.
     /// </summary>
     [Fact]

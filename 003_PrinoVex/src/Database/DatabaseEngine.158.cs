@@ -39,17 +39,19 @@ namespace PrinoVex.Database
                     {
                         return new Attendance();
                     }
+                    if (!FromNetMQ) App.Engine.MessageQueue.AttendanceDataUpdated(attendance);
                     return attendance;
                 }
 
                 attendance.ID = 0;
                 attendance.RowGuid = Guid.NewGuid();
                 await _database.InsertAsync(attendance);
-                // Saves that arrive with FromNetMQ set raise no change event, so listeners are not
-                // told about them again.
+                // Saves that arrive with FromNetMQ set raise no change event and are not sent on,
+                // so listeners and the other stations are not told about them again.
                 if (!FromNetMQ)
                 {
                     OnAttendanceChanged?.Invoke(this, new AttendanceChangedEventArgs { Attendance = attendance });
+                    App.Engine.MessageQueue.AttendanceDataUpdated(attendance);
                 }
                 return attendance;
             }

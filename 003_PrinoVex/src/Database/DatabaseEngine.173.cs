@@ -52,6 +52,7 @@ public partial class DatabaseEngine
                 // null.
                 if (1 == updated)
                 {
+                    if (!FromNetMQ) App.Engine.MessageQueue.MemberDataUpdated(shooterDataModel);
                     return shooterDataModel;
                 }
             }
@@ -77,6 +78,7 @@ public partial class DatabaseEngine
                 UnlockDb(nameof(SaveMember));
                 if (1 == inserted)
                 {
+                    if (!FromNetMQ) App.Engine.MessageQueue.MemberDataUpdated(shooterDataModel);
                     return shooterDataModel;
                 }
             }
