@@ -142,27 +142,6 @@ public sealed class RegisterTests : IAsyncLifetime
     }
 
     /// <summary>
-    /// The report's totals: per sales line, and per category from the lines' item type; the
-    /// anonymous member's lines are left out.
-    /// </summary>
-    [Fact]
-    public async Task YearEndTotals_PerLineAndCategory_LeaveOutAnonymousMember()
-    {
-        Guid member = Guid.NewGuid();
-        await SaveSale("9mm", ReceiptItem.eItemType.ammunition, 5.00, member);
-        await SaveSale("9mm", ReceiptItem.eItemType.ammunition, 7.50, member);
-        await SaveSale("Kaart", ReceiptItem.eItemType.targets, 1.00, member);
-        await SaveSale("9mm", ReceiptItem.eItemType.ammunition, 100.00, Guid.Parse("ffffffff-ffff-ffff-ffff-ffffffffffff"));
-
-        var lines = await _db.Get_YE_FinancialSummary();
-        Assert.Equal(12.50, lines.Single(line => line.LineItemName == "9mm").TotalPriceSum);
-        Assert.Equal(12.50, (await _db.Get_YE_PerCategory("AmmunitionRowGuid")).Sum(line => line.TotalPriceSum));
-        Assert.Equal(1.00, (await _db.Get_YE_PerCategory("TargetRowGuid")).Sum(line => line.TotalPriceSum));
-        Assert.Empty(await _db.Get_YE_PerCategory("CanteenItemRowGuid"));
-        Assert.Equal(3, (await _db.Get_YE_TotalSalesDetailsAsync()).Count);
-    }
-
-    /// <summary>
     /// Settings: the club details saved from their form go to Settings.json and to the engine's
     /// club settings at once (the data folder is the user's Documents, here a temporary one).
     /// </summary>

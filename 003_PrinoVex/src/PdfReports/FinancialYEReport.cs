@@ -16,7 +16,7 @@ namespace PrinoVex.PdfReports
     {
         private readonly ILogger<FinancialYEReport> _log = App.Engine.LogFactory.CreateLogger<FinancialYEReport>();
 
-        private Int32 _FinancialYear;
+        private Int32 _FinancialYear = DateTime.Now.Year;
         private PdfHelper _PdfHelper = new();
         private CurrencyToDouble _c2d;
 
@@ -130,7 +130,7 @@ namespace PrinoVex.PdfReports
 
             // Detail rows are drawn in the order the database returns them. The table starts below
             // the intro text.
-            List<YE_TotalSalesDetails> totalSalesDetails = await App.Engine.Database.Get_YE_TotalSalesDetailsAsync();
+            List<YE_TotalSalesDetails> totalSalesDetails = await App.Engine.Database.Get_YE_FinancialDetailed();
             await InsertSalesDetailsTable(pdfPage, yOffset, totalSalesDetails);
         }
         public async Task CreateFinacialSummaryPage(PdfDocument pdfDocument, PdfSection pdfSection, PdfPage pdfPage)

@@ -23,7 +23,7 @@ namespace PrinoVex.PdfReports.Models
     public class YE_TotalSalesDetails
     {
         DateTime inviteDate;
-        public DateTime LastChangeDate
+        public DateTime InviteDate
         { get => inviteDate; set => inviteDate = value; }
 
         string joinName = "";
@@ -31,7 +31,7 @@ namespace PrinoVex.PdfReports.Models
         { get => joinName; set => joinName = value; }
 
         double price = 0.00;
-        public double PricePerItem
+        public double Price
         { get => price; set => price = value; }
 
         double partnerPrice = 0.00;
@@ -39,7 +39,12 @@ namespace PrinoVex.PdfReports.Models
         { get => partnerPrice; set => partnerPrice = value; }
 
         uint count = 0;
-        public uint Quantity
+        public uint Count
         { get => count; set => count = value; }
+
+        // The names the year-end report reads these values under.
+        public DateTime LastChangeDate => InviteDate;
+        public double PricePerItem => Price;
+        public uint Quantity => Count;
     }
 }
