@@ -16,7 +16,7 @@ namespace PrinoVex.Converters
 
         case EnumPaymentType.cash: return "Contant";
 
-        case EnumPaymentType.wallet: return "Tegoed";
+        case EnumPaymentType.credit: return "Tegoed";
 
         case EnumPaymentType.brivevio_sponsored: return "BRIVEVIO Gesponsord";
 

@@ -26,10 +26,10 @@ namespace PrinoVex.Core
             data.SytarexResult = sytarexResult;
 
             ShooterDataModel shooterModel = await App.Engine.Database.GetMemberDataByMemberGuid(sytarexResult.MemberRowGuid);
-            MemberData memberModel = await MemberData.Convert(shooterModel);
+            MemberData memberModel = await MemberData.Create(shooterModel);
             data.MemberData = memberModel;
 
-            SytarexTypeModel sytarexType = await SytarexTypeModel.Convert(await App.Engine.Database.GetSytarexTypesByRowGuid(sytarexResult.SytarexTypeRowGuid));
+            SytarexTypeModel sytarexType = await SytarexTypeModel.FromSytarexTypeAsync(await App.Engine.Database.GetSytarexTypesByRowGuid(sytarexResult.SytarexTypeRowGuid));
             data.SytarexType = sytarexType;
 
             // With no configured printer the method returns quietly and nothing is printed.

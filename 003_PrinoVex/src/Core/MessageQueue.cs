@@ -33,25 +33,25 @@ namespace PrinoVex.Core
         public event MemberDataChangedHandler MemberDataChanged;
 
         public delegate void AttendanceDataChangedHandler(MessageQueue source, Attendance attendance);
-        private event AttendanceDataChangedHandler AttendanceDataChanged;
+        public event AttendanceDataChangedHandler AttendanceDataChanged;
 
         public delegate void UpdateGunCageDisplayMemberDataHandler(MessageQueue source, Guid rowGuid);
-        private event UpdateGunCageDisplayMemberDataHandler OnUpdateGunCageDisplayMemberData;
+        public event UpdateGunCageDisplayMemberDataHandler OnUpdateGunCageDisplayMemberData;
 
         public delegate void UpdateGunCageDisplayWeaponDataHandler(MessageQueue source, Guid rowGuid);
-        private event UpdateGunCageDisplayWeaponDataHandler OnUpdateGunCageDisplayWeaponData;
+        public event UpdateGunCageDisplayWeaponDataHandler OnUpdateGunCageDisplayWeaponData;
 
         public delegate void UpdateGunCageDisplayShoppingBasketHandler(MessageQueue source, List<ReceiptItem> receiptItems);
-        private event UpdateGunCageDisplayShoppingBasketHandler OnUpdateGunCageDisplayShoppingBasket;
+        public event UpdateGunCageDisplayShoppingBasketHandler OnUpdateGunCageDisplayShoppingBasket;
 
         public delegate void UpdateGunCageDisplayMolliePaymentHandler(MessageQueue source, MolliePaymentUpdate molliePaymentUpdate);
-        private event UpdateGunCageDisplayMolliePaymentHandler OnUpdateGunCageDisplayMolliePayment;
+        public event UpdateGunCageDisplayMolliePaymentHandler OnUpdateGunCageDisplayMolliePayment;
 
         public delegate void SettingsChangedHandler(MessageQueue source, Setting setting);
         private event SettingsChangedHandler OnSettingChanged;
 
         public delegate void UpdateGunCageDisplayAlertMesssageHandler(MessageQueue source, DisplayAlertMessage displayAlertMessage);
-        private event UpdateGunCageDisplayAlertMesssageHandler OnUpdateGunCageDisplayAlertMesssage;
+        public event UpdateGunCageDisplayAlertMesssageHandler OnUpdateGunCageDisplayAlertMesssage;
 
         private CancellationTokenSource _CtsMessageQueue;
         private CommunicationManager _CommunicationManager;

@@ -11,13 +11,13 @@ namespace PrinoVex.Database
     {
         public async Task DeleteSytarexResult(SytarexResults sytarexResult)
         {
-            var existing = await GetSytarexResultsByRowGuid(sytarexResult.RowGuid);
+            var existing = await GetSytarexResult(sytarexResult.RowGuid);
             // An empty RowGuid on the lookup result means no stored record, so nothing is marked.
             if (Guid.Empty != existing.RowGuid)
             {
                 existing.IsDeleted = true;
                 // Soft delete: the row stays stored with IsDeleted set.
-                await SaveSytarexResult(existing, false);
+                await SaveSytarexResults(existing, false);
             }
         }
 

@@ -1,6 +1,5 @@
 using PrinoVex.Database;
 using PrinoVex.Database.Models;
-using PrinoVex.Globals;
 using System;
 using System.Linq;
 using System.Text;
@@ -56,10 +55,10 @@ namespace PrinoVex.Models
             // Strings are copied as they are, so a null Vendor or Grain shows up as an empty gap
             // in the texts built below.
             ammunitionModel.Description = ammunition.Description;                   
-            ammunitionModel.Amount = ammunition.Amount;
+            ammunitionModel.Amount = (uint)ammunition.Amount;
             ammunitionModel.Barcode = ammunition.Barcode;
             ammunitionModel.Price = ammunition.Price;
-            ammunitionModel.DisplayOrder = ammunition.DisplayOrder;
+            ammunitionModel.DisplayOrder = (uint)ammunition.DisplayOrder;
             ammunitionModel.Grain = ammunition.Grain;
             ammunitionModel.AmountPerUnit = ammunition.AmountPerUnit;
 
@@ -70,21 +69,21 @@ namespace PrinoVex.Models
             ammunitionCategory = ammunitionCategory ?? new AmmunitionCategories();
             // The description is taken from the category that was looked up, or from an empty one
             // when none was found, so a missing category never stops the conversion.
-            ammunitionModel.AmmunitionCategory = AmmunitionCategoryModel.Convert(ammunitionCategory).FullDetails;
+            ammunitionModel.AmmunitionCategory = AmmunitionCategoryModel.FromDatabaseModel(ammunitionCategory).FullDetails;
             // This comes from the category that was looked up, not from
             // ammunition.AmmunitionCategoryRowGuid, so it differs from the stored value when the
             // category was replaced.
             ammunitionModel.AmmunitionCategoryRowGuid = ammunitionCategory.RowGuid;
 
             // Get the caliber
-            var caliber = await App.Engine.Database.GetCaliber(ammunition.CaliberRowGuid);
+            var caliber = await App.Engine.Database.GetCaliberByRowGuid(ammunition.CaliberRowGuid);
 
             // The caliber should be found, but, just in case...
             caliber = caliber ?? new Caliber();
             // A caliber that is not found is replaced by an empty Caliber, so the caliber text
             // comes from a blank record and CaliberRowGuid is that record's value, not
             // ammunition.CaliberRowGuid.
-            ammunitionModel.Caliber = CaliberModel.Convert(caliber).FullDetails;
+            ammunitionModel.Caliber = CaliberModel.ToCaliberModel(caliber).FullDetails;
             ammunitionModel.CaliberRowGuid = caliber.RowGuid;
 
             // Integer division, so a partial unit is dropped: an Amount of 250 with AmountPerUnit

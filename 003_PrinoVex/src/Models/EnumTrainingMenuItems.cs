@@ -1,5 +1,4 @@
 using PrinoVex.Canteen.Models;
-using PrinoVex.Classes;
 
 namespace PrinoVex.Models;
 

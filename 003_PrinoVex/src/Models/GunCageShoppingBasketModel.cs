@@ -201,7 +201,7 @@ public partial class GunCageShoppingBasketModel : ObservableObject
     {
         foreach (var item in this.SytarexResults)
         {
-            await App.Engine.Database.SaveSytarexResult(item, false);
+            await App.Engine.Database.SaveSytarexResults(item, false);
             await App.Engine.Print(item);
         }
 

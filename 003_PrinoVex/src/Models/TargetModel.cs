@@ -3,12 +3,16 @@ using CommunityToolkit.Mvvm.ComponentModel.__Internals;
 using PrinoVex.Database.Models;
 using System;
 using System.Collections.Generic;
+#if WINDOWS
 using WinRT;
+#endif
 
 namespace PrinoVex.Models;
 
+#if WINDOWS
 [WinRTRuntimeClassName("Microsoft.UI.Xaml.Data.INotifyPropertyChanged")]
 [WinRTExposedType(typeof(global::WinRT.PrinoVexVtableClasses.PrinoVex_GunCage_Controls_WeaponHandInControlWinRTTypeDetails))]
+#endif
 public partial class TargetModel : ObservableObject
 {
     private string targetName;
@@ -205,9 +209,9 @@ public partial class TargetModel : ObservableObject
 
     private static void SetTargetName(ref int a, ref int b, ref int c, TargetModel d, string value)
     {
-        d.OnPropertyChanging(__KnownINotifyPropertyChangingArgs.TargetName);
+        d.OnPropertyChanging(nameof(TargetName));
         d.targetName = value;
-        d.OnPropertyChanged(__KnownINotifyPropertyChangedArgs.TargetName);
+        d.OnPropertyChanged(nameof(TargetName));
         b = 0;
     }
 
@@ -313,7 +317,7 @@ public partial class TargetModel : ObservableObject
         result.TargetName = target.TargetName;
         result.RowGuid = target.RowGuid;
         result.CaliberRowGuid = target.CaliberRowGuid;
-        result.Amount = target.Amount;
+        result.Amount = (uint)target.Amount;
         result.Barcode = target.Barcode;
         result.Description = target.Description;
         result.Price = target.Price;

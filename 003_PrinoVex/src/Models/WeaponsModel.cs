@@ -136,14 +136,14 @@ public partial class WeaponsModel : ObservableObject
             // count.
             model.UsageCount = await App.Engine.Database.GetWeaponNotCleanedCount(weapon.RowGuid);
             
-            var weapon_category = await App.Engine.Database.GetWeaponCategory(weapon.WeaponCategoryRowGuid);
+            var weapon_category = await App.Engine.Database.GetWeaponCategoryByGuid(weapon.WeaponCategoryRowGuid);
             if (weapon_category != null)
                 model.WeaponCategoryName = weapon_category.Name;
 
             // The caliber name is set after an await, so until it arrives the summary shows an
             // empty caliber between the parentheses. A missing caliber leaves CaliberName null,
             // and the summary keeps those empty parentheses.
-            var caliber = await App.Engine.Database.GetCaliber(weapon.CaliberRowGuid);
+            var caliber = await App.Engine.Database.GetCaliberByRowGuid(weapon.CaliberRowGuid);
             if (caliber != null)
                 model.CaliberName = caliber.Name;
 
@@ -199,11 +199,11 @@ public partial class WeaponsModel : ObservableObject
         // If the category or caliber is not found, Update keeps the name from the previous record
         // instead of clearing it, so a stale name can remain while the RowGuid fields already
         // point elsewhere.
-        var weapon_category = await App.Engine.Database.GetWeaponCategory(weapon.WeaponCategoryRowGuid);
+        var weapon_category = await App.Engine.Database.GetWeaponCategoryByGuid(weapon.WeaponCategoryRowGuid);
         if (weapon_category != null)
             WeaponCategoryName = weapon_category.Name;
 
-        var caliber = await App.Engine.Database.GetCaliber(weapon.CaliberRowGuid);
+        var caliber = await App.Engine.Database.GetCaliberByRowGuid(weapon.CaliberRowGuid);
         if (caliber != null)
             CaliberName = caliber.Name;
     }

@@ -1,4 +1,3 @@
-using PrinoVex.Classes;
 using PrinoVex.Models;
 
 namespace PrinoVex.Canteen.Models;

@@ -9,7 +9,7 @@ namespace PrinoVex.Database.Models;
 /// renames the table.
 /// </summary>
 [Table(nameof(Ammunition))]
-public class Ammunition : DatabaseModelBase
+public partial class Ammunition : DatabaseModelBase
 {
     public int Manufacturer { get; set; }
     public int Caliber { get; set; }

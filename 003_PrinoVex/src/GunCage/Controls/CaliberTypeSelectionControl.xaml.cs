@@ -40,7 +40,7 @@ public partial class CaliberTypeSelectionControl : ContentView
         var caliberTypes = new List<CaliberTypes>();
 
         await Task.Run(async () => {
-            caliberTypes = await App.Engine.Database.GetCaliberTypes();
+            caliberTypes = await App.Engine.Database.GetCaliberTypesListAsync();
         });
 
         this.GridCaliberTypes.AddRowDefinition(new RowDefinition { Height = GridLength.Auto});

@@ -78,7 +78,7 @@ public partial class TargetManagementControl : ContentView
         // while the database query runs between the two calls.
         await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(() => this.TargetsList.Clear());
 
-        List<Database.Models.Target> targets = await App.Engine.Database.GetTargets();
+        List<Database.Models.Target> targets = await App.Engine.Database.GetTargetsAsync();
 
         await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(() =>
         {

@@ -207,7 +207,7 @@ public partial class TargetsHandoutControl : ContentView
             this.AvailableTargets.Clear();
         }));
 
-        List<Target> targets = await App.Engine.Database.GetTargets();
+        List<Target> targets = await App.Engine.Database.GetTargetsAsync();
         await MainThread.InvokeOnMainThreadAsync(new Action(() =>
         {
             foreach (Target target in targets)

@@ -55,7 +55,7 @@ public partial class TargetsOverviewControl : ContentView
         // main thread because the list view is bound to it.
         await MainThread.InvokeOnMainThreadAsync(() => TargetsList.Clear());
 
-        var targets = await App.Engine.Database.GetTargets();
+        var targets = await App.Engine.Database.GetTargetsAsync();
 
         await MainThread.InvokeOnMainThreadAsync(() =>
         {

@@ -200,6 +200,6 @@ public partial class WeaponHandInControl : ContentView
         // Guards the empty list; the index itself is not range-checked, so it must be below
         // AvailableWeapons.Count.
         if (AvailableWeapons.Count < 1) return;
-        App.Engine.MessageQueue.GunCageDisplayWeaponDataUpdated(AvailableWeapons[selectedWeapon].RowGuid);
+        App.Engine.MessageQueue.UpdateGunCageDisplayWeaponData(AvailableWeapons[selectedWeapon].RowGuid);
     }
 }

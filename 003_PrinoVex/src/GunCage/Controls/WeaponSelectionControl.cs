@@ -70,7 +70,7 @@ public partial class WeaponSelectionControl : ContentView
         {
             // GunCageShoppingBasket must be set before Refresh turns true: its calibre and weapon
             // type select the weapons to load.
-            weapons = await App.Engine.Database.GetWeapons(this.GunCageShoppingBasket.CaliberTypesRowGuid, this.GunCageShoppingBasket.WeaponTypesRowGuid, true);
+            weapons = await App.Engine.Database.GetWeaponsByFilters(this.GunCageShoppingBasket.CaliberTypesRowGuid, this.GunCageShoppingBasket.WeaponTypesRowGuid, true);
         });
         await MainThread.InvokeOnMainThreadAsync(() =>
         {

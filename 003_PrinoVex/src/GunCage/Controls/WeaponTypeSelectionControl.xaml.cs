@@ -28,7 +28,7 @@ public partial class WeaponTypeSelectionControl : ContentView
 		this._SelectedButton = new BrivevioButton();
 		List<WeaponTypes> weaponTypes = new List<WeaponTypes>();
 
-		weaponTypes = await App.Engine.Database.GetWeaponTypes();
+		weaponTypes = await App.Engine.Database.SelectAllFromWeaponTypesAsync();
 
 		// The grid is rebuilt on the UI thread because the load resumes after an await.
 		MainThread.BeginInvokeOnMainThread(() =>

@@ -76,7 +76,7 @@ public partial class WeaponsHandoutControl : global::Microsoft.Maui.Controls.Con
 			ButtonHandoutWeaponIsVisible = SelectedWeapon.RowGuid != global::System.Guid.Empty;
 			// Every assignment, including the empty selection, is pushed to the second display so
 			// it never keeps showing a previously selected weapon.
-			App.Engine.MessageQueue.GunCageDisplayWeaponDataUpdated(SelectedWeapon.RowGuid);
+			App.Engine.MessageQueue.UpdateGunCageDisplayWeaponData(SelectedWeapon.RowGuid);
 		}
 	}
 

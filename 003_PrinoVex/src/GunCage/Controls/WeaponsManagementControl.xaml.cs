@@ -216,12 +216,12 @@ public partial class WeaponsManagementControl : ContentView
 
   private async void GetCaliberTypeList()
   {
-    CaliberTypeList = new ObservableCollection<CaliberTypes>(await App.Engine.Database.GetCaliberTypes());
+    CaliberTypeList = new ObservableCollection<CaliberTypes>(await App.Engine.Database.GetCaliberTypesListAsync());
   }
 
   private async void GetWeaponTypeList()
   {
-    WeaponTypeList = new ObservableCollection<WeaponTypes>(await App.Engine.Database.GetWeaponTypes());
+    WeaponTypeList = new ObservableCollection<WeaponTypes>(await App.Engine.Database.SelectAllFromWeaponTypesAsync());
   }
 
   private async void GetCaliberList()

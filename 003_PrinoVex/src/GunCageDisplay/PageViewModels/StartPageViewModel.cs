@@ -41,7 +41,7 @@ internal partial class StartPageViewModel : ObservableObject
 
     public async Task LoadMemberDataAsync(Guid rowGuid)
     {
-        var result = await App.Engine.Database.GetShooterDataByRowGuid(rowGuid);
+        var result = await App.Engine.Database.GetMemberDataByMemberGuid(rowGuid);
         MemberData = await MemberData.Create(result);
         MemberOverviewCtrlIsVisible = rowGuid != Guid.Empty;
     }
