@@ -33,4 +33,23 @@ public partial class DatabaseEngine
   /// </summary>
   public async Task<List<Ammunition>> GetAmmunitionForSaleByCaliber(Guid caliberRowGuid, bool includeZeroQuantity = false) =>
     (await GetAmmunitionForSale(includeZeroQuantity)).Where(i => i.CaliberRowGuid == caliberRowGuid).ToList();
+
+  /// <summary>
+  /// All ammunition types that are not deleted (the munition overview keeps those of a category for sale).
+  /// </summary>
+  public async Task<List<Ammunition>> GetAmmunition() =>
+    await _database.Table<Ammunition>().Where(i => !i.IsDeleted).ToListAsync();
+
+  /// <summary>
+  /// Marks an ammunition category deleted, as the other lists are deleted (the row stays).
+  /// </summary>
+  public async Task<bool> DeleteAmmunitionCategory(Guid rowGuid)
+  {
+    AmmunitionCategories category = await GetAmmunitionCategoryByGuid(rowGuid);
+    if (category == null || category.RowGuid == Guid.Empty)
+      return false;
+    category.IsDeleted = true;
+    await SaveAmmunitionCategory(category, false);
+    return true;
+  }
 }

@@ -39,7 +39,7 @@ public partial class AmmoStockManagementControlV2 : ContentView
             CaliberList.Clear();
         });
 
-        var calibers = await App.Engine.Database.GetCalibers();
+        var calibers = await App.Engine.Database.GetCalibersAndSortAsync();
         await MainThread.InvokeOnMainThreadAsync(() => 
         {
             foreach (var caliber in calibers)

@@ -29,7 +29,7 @@ public partial class AmmoStockManagementControl : ContentView
     // list before the grid is built.
     Task.Run(async () =>
     {
-      var calibers = await App.Engine.Database.GetCalibers();
+      var calibers = await App.Engine.Database.GetCalibersAndSortAsync();
       ret = calibers.OrderBy(caliber => caliber.Name).ToList();
     }).Wait();
 

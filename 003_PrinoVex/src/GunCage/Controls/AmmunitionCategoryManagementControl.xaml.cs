@@ -32,7 +32,7 @@ public partial class AmmunitionCategoryManagementControl: ContentView
         });
 
         List<Database.Models.AmmunitionCategories> categories = await App.Engine.Database.GetAmmunitionCategories();
-        List<Caliber> calibers = await App.Engine.Database.GetCalibers();
+        List<Caliber> calibers = await App.Engine.Database.GetCalibersAndSortAsync();
 
         // Delegate runs on main thread
         await MainThread.InvokeOnMainThreadAsync(() =>
@@ -120,7 +120,7 @@ public partial class AmmunitionCategoryManagementControl: ContentView
         category.StockLevel = stockLevel;
         // The ID is looked up from the RowGuid, so the save targets the row that already has this
         // RowGuid rather than a fresh ID.
-        category.ID = await App.Engine.Database.GetAmmunitionCategoryId(SelectedAmmunitionCategory.RowGuid);
+        category.ID = (await App.Engine.Database.GetAmmunitionCategoryByGuid(SelectedAmmunitionCategory.RowGuid)).ID;
 
         await App.Engine.Database.SaveAmmunitionCategory(category, false);
 

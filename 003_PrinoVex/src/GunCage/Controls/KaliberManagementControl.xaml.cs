@@ -59,7 +59,7 @@ public partial class CaliberManagementControl: ContentView
         // Each reload clears before refilling, so two overlapping loads can interleave and leave
         // duplicate entries.
         CaliberList.Clear();
-        List<Database.Models.Caliber> dbCaliberList = await App.Engine.Database.GetCalibers();
+        List<Database.Models.Caliber> dbCaliberList = await App.Engine.Database.GetCalibersAndSortAsync();
         foreach (Database.Models.Caliber dbCaliber in dbCaliberList)
         {
             CaliberList.Add(PrinoVex.Models.CaliberModel.ToCaliberModel(dbCaliber));
@@ -112,7 +112,7 @@ public partial class CaliberManagementControl: ContentView
 
         // The ID is looked up by RowGuid so that an existing row is updated rather than inserted
         // again; a new model relies on the database to report that no match exists.
-        int id = await App.Engine.Database.GetCaliberID(SelectedCaliber.RowGuid);
+        int id = (await App.Engine.Database.GetCaliberByRowGuid(SelectedCaliber.RowGuid)).ID;
         dbCaliber.ID = id;
 
         _ = await database.SaveCaliber(ormCaliber, false);

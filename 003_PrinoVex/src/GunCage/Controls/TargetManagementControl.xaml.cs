@@ -142,7 +142,7 @@ public partial class TargetManagementControl : ContentView
 
         // The database ID is looked up by the selected target's RowGuid and copied onto the
         // record, which ties the save to that row.
-        int targetId = await App.Engine.Database.GetTargetID(this.SelectedTarget.RowGuid);
+        int targetId = (await App.Engine.Database.GetTargetByGuid(this.SelectedTarget.RowGuid)).ID;
         updatedTarget.ID = targetId;
         await dbEngine.SaveTarget(target, false);
 

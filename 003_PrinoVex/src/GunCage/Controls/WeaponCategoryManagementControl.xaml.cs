@@ -32,7 +32,7 @@ namespace PrinoVex.GunCage.Controls
             // appending duplicates.
             WeaponCategoryList.Clear();
 
-            var categories = await App.Engine.Database.GetWeaponCategories();
+            var categories = await App.Engine.Database.getWeaponCategoryList();
             foreach (var item in categories)
             {
                 WeaponCategoryList.Add(PrinoVex.Models.WeaponCategoryModel.FromEntity(item));

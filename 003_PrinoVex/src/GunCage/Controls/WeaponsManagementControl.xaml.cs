@@ -226,14 +226,14 @@ public partial class WeaponsManagementControl : ContentView
 
   private async void GetCaliberList()
   {
-    CaliberList = new ObservableCollection<CaliberModel>((await App.Engine.Database.GetCalibers()).Select(CaliberModel.ToCaliberModel));
+    CaliberList = new ObservableCollection<CaliberModel>((await App.Engine.Database.GetCalibersAndSortAsync()).Select(CaliberModel.ToCaliberModel));
   }
 
   private async void GetWeaponCategoryList()
   {
-    WeaponCategoryList = new ObservableCollection<WeaponCategoryModel>((await App.Engine.Database.GetWeaponCategories()).Select(WeaponCategoryModel.FromEntity));
+    WeaponCategoryList = new ObservableCollection<WeaponCategoryModel>((await App.Engine.Database.getWeaponCategoryList()).Select(WeaponCategoryModel.FromEntity));
     WeaponsList = new ObservableCollection<WeaponsModel>();
-    foreach (Weapons weapon in await App.Engine.Database.GetWeaponsUnFiltered(true))
+    foreach (Weapons weapon in await App.Engine.Database.GetAllWeaponsAsync(true))
       WeaponsList.Add(await WeaponsModel.Convert(weapon));
   }
 

@@ -116,7 +116,7 @@ public partial class WeaponsOverviewControl : ContentView
         // Collection changes are made on the main thread because the list view is bound to this
         // collection.
         await MainThread.InvokeOnMainThreadAsync(() => WeaponsList.Clear());
-        var all = await App.Engine.Database.GetWeaponsUnFiltered(true);
+        var all = await App.Engine.Database.GetAllWeaponsAsync(true);
         var list = new List<WeaponsModel>();
         foreach (var data in all)
         {
