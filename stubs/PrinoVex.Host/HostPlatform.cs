@@ -36,6 +36,7 @@ public sealed class HostPlatform : IDisposable
         SetInternal(typeof(DeviceDisplay), "SetCurrent", new HostDeviceDisplay());
         SetInternal(typeof(AppInfo), "SetCurrent", new HostAppInfo());
         SetInternal(typeof(Preferences), "SetDefault", new HostPreferences());
+        DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new HostFontNamedSizes());
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static)!
             .Invoke(null, [new Func<bool>(() => Thread.CurrentThread == _mainThread), new Action<Action>(Post)]);
         DispatcherProvider.SetCurrent(new HostDispatcherProvider(_dispatcher, _mainThread));
@@ -177,5 +178,24 @@ public sealed class HostPlatform : IDisposable
         public void Clear(string? sharedName = null) { foreach (var k in _values.Keys.Where(k => k.StartsWith($"{sharedName}/"))) _values.TryRemove(k, out _); }
         public void Set<T>(string key, T value, string? sharedName = null) => _values[Key(key, sharedName)] = value;
         public T Get<T>(string key, T defaultValue, string? sharedName = null) => _values.TryGetValue(Key(key, sharedName), out var v) && v is T t ? t : defaultValue;
+    }
+
+    /// <summary>
+    /// The named font sizes (Device.GetNamedSize), in the desktop's points.
+    /// </summary>
+    private sealed class HostFontNamedSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+    {
+#pragma warning disable CS0612, CS0618
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            NamedSize.Micro or NamedSize.Caption => 12,
+            NamedSize.Small => 14,
+            NamedSize.Medium => 16,
+            NamedSize.Large or NamedSize.Subtitle => 20,
+            NamedSize.Title => 28,
+            NamedSize.Header => 46,
+            _ => 14,
+        };
+#pragma warning restore CS0612, CS0618
     }
 }

@@ -3,6 +3,7 @@ using PrinoVex.Database.Models;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.Host;
 using PrinoVex.Models;
+using System.Reflection;
 
 namespace PrinoVex.Tests;
 
@@ -95,5 +96,66 @@ public sealed class GunCageTests : IDisposable
 
         Assert.False(await App.Engine.Database.HasLoanedWeapon(member.RowGuid));
         Assert.Equal(Guid.Empty, (await App.Engine.Database.GetWeaponHandoutHistoryByWeaponRowGuid(weapon.RowGuid)).RowGuid);
+    }
+
+    /// <summary>
+    /// Ammunition sold at the gun cage and paid in cash: the checkout books the sale (cash, the
+    /// basket's total) and takes the rounds from the stock.
+    /// </summary>
+    [Fact]
+    public async Task Ammunition_PaidInCash_SaleBookedAndStockTaken()
+    {
+        var (member, _) = await MemberAndClubWeapon();
+        var ammunition = new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm FMJ", Vendor = "Geco", Amount = 500, AmountPerUnit = 50, Price = 12.5, IsForSale = true };
+        AmmunitionModel model = await ForSale(ammunition);
+        var basket = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
+        _host.Invoke(() => { basket.AddAmmunition(model, 100, false, false); return true; });
+
+        var checkout = _host.Invoke(() => new CheckoutControl { GunCageShoppingBasket = basket });
+        await _host.Invoke(() => checkout.ReloadData());
+        _host.Invoke(() => { CheckoutButton(checkout, "ButtonPaymentCash").SendClicked(); return true; });
+        await Until(async () => (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Count == 1);
+
+        SalesData sale = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Single();
+        Assert.Equal(EnumPaymentType.cash, sale.PaymentType);
+        Assert.Equal(25.0, sale.TotalPrice, 3);
+        await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid)).Amount == 400);
+    }
+
+    private static async Task<AmmunitionModel> ForSale(Ammunition ammunition)
+    {
+        await App.Engine.Database.SaveAmmunition(ammunition, false);
+        return await AmmunitionModel.Convert(await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid));
+    }
+
+    private static Button CheckoutButton(CheckoutControl checkout, string name) =>
+        (Button)typeof(CheckoutControl).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(checkout)!;
+
+    /// <summary>
+    /// A wallet that covers the basket pays it: the checkout offers the wallet, the lines are
+    /// booked on credit and the wallet is debited; a wallet short of the total is refused and
+    /// nothing is booked.
+    /// </summary>
+    [Fact]
+    public async Task Wallet_PaysWhenItCovers_RefusedWhenShort()
+    {
+        var (member, _) = await MemberAndClubWeapon();
+        await App.Engine.Database.SaveWallet(new Wallet { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, Balance = 30.0 }, false);
+        AmmunitionModel model = await ForSale(new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm FMJ", Amount = 500, AmountPerUnit = 50, Price = 12.5, IsForSale = true });
+        var basket = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
+        var short_ = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
+        _host.Invoke(() => { basket.AddAmmunition(model, 100, false, false); short_.AddAmmunition(model, 200, false, false); return true; });
+
+        Assert.False(await short_.CreatePaymentWallet("Tegoed"));
+        Assert.Empty(await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid));
+
+        var checkout = _host.Invoke(() => new CheckoutControl { GunCageShoppingBasket = basket });
+        await _host.Invoke(() => checkout.ReloadData());
+        Assert.True(_host.Invoke(() => checkout.ButtonPaymentProcessedIsVisible));
+        _host.Invoke(() => { CheckoutButton(checkout, "ButtonPaymentProcessed").SendClicked(); return true; });
+        await Until(async () => (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Count == 1);
+
+        Assert.Equal(EnumPaymentType.credit, (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Single().PaymentType);
+        await Until(async () => Math.Abs((await App.Engine.Database.GetMemberWalletByGuidAsync(member.RowGuid)).Balance - 5.0) < 0.001);
     }
 }

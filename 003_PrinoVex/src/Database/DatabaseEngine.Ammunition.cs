@@ -50,7 +50,8 @@ namespace PrinoVex.Database
             var isNewer = await IsNewerRecord(ammunitionStock, FromNetMQ);
             if (FromNetMQ)
                 await RewriteUniqueKey(ammunitionStock);
-            var result = await _database.InsertAsync(ammunitionStock);
+            // A stored row (ID set) is not inserted again: it falls through to the update.
+            var result = ammunitionStock.ID == 0 ? await _database.InsertAsync(ammunitionStock) : 0;
             UnlockDb(nameof(SaveAmmunition));
             // An insert that reports one row means the record was new; any other result falls
             // through to an update.
