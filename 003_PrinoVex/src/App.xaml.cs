@@ -44,6 +44,9 @@ namespace PrinoVex
 			_PowerMonitorHelper.ResumingHandler = () => OnResume();
 
 			if (Current != null) Current.UserAppTheme = AppTheme.Light;
+
+			// The pages LoginPage's area routing opens (Routing.GoToAsync), one route each.
+			Microsoft.Maui.Controls.Routing.RegisterRoute("DisplayGunCagePage", typeof(GunCageDisplay.StartPage));
 		}
 
 		public static Page Page

@@ -148,6 +148,16 @@ public sealed class DatabaseTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task MailList_OfAMemberCategory_HoldsOnlyItsMembers()
+    {
+        await _db.SaveMember(new ShooterDataModel { Lid_NR = 6001, S_Lid = "hoofdlid", E_Mail = "lid@club.nl", RowGuid = Guid.NewGuid() }, false);
+        await _db.SaveMember(new ShooterDataModel { Lid_NR = 6002, S_Lid = "gastlid", E_Mail = "gast@club.nl", RowGuid = Guid.NewGuid() }, false);
+
+        Assert.Equal(["lid@club.nl"], await _db.GetEmailListModelHoofdlidAsync());
+        Assert.Equal(["gast@club.nl"], await _db.GetEmailListModelGastlidAsync());
+    }
+
+    [Fact]
     public async Task Setting_IsStoredEncrypted_AndLoadedBack()
     {
         await _db.SaveSetting(new Setting { Key = "CubName", Value = "SV De Roos" });
@@ -158,7 +168,7 @@ public sealed class DatabaseTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task OlderDatabase_IsUpgraded_KeepingItsRows()
+    public async Task OlderDatabase_IsUpgraded_KeepingItsMembers_RecreatingTheIntroduceeRegister()
     {
         _db.Dispose();
         string oldFile = Path.Combine(_folder, "old.db3");
@@ -169,12 +179,19 @@ public sealed class DatabaseTests : IAsyncLifetime
             old.Execute("CREATE TABLE Attendance (ID integer primary key autoincrement, RowGuid varchar, MemberRowGuid varchar, EntryDate bigint)");
             old.Execute("CREATE TABLE DatabaseVersion (ID integer primary key autoincrement, Version integer)");
             old.Execute("INSERT INTO DatabaseVersion (Version) VALUES (1)");
+            old.Execute("CREATE TABLE IntroduceeRegister (ID integer primary key autoincrement, RowGuid varchar, Name varchar)");
+            old.Execute("INSERT INTO IntroduceeRegister (RowGuid, Name) VALUES (?, 'Gast')", Guid.NewGuid().ToString());
         }
 
         _db = new DatabaseEngine(oldFile, App.Engine.DatabasePassword);
+        var messages = new List<string>();
+        _db.StatusMessageChanged += (_, message) => messages.Add(message);
         Assert.True(await _db.UpgradeDb());
 
         Assert.True(_db.DatabaseUpgraded);
+        Assert.Contains("Upgrading database...", messages);
+        using (var file = new SQLiteConnection(oldFile))
+            Assert.Equal(0, file.ExecuteScalar<int>("SELECT COUNT(*) FROM IntroduceeRegister"));
         ShooterDataModel member = await _db.GetMemberDataByMemberID(5001);
         Assert.Equal("Smit", member.Name);
         await _db.CreateAdministrationData();

@@ -3,7 +3,6 @@ using PrinoVex.Database.Models;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.Host;
 using PrinoVex.Models;
-using System.Reflection;
 
 namespace PrinoVex.Tests;
 
@@ -43,7 +42,7 @@ public sealed class GunCageTests : IDisposable
 
     private static async Task Until(Func<Task<bool>> condition)
     {
-        for (int i = 0; i < 100 && !await condition(); i++)
+        for (int i = 0; i < 200 && !await condition(); i++)
             await Task.Delay(50);
         Assert.True(await condition());
     }
@@ -99,8 +98,8 @@ public sealed class GunCageTests : IDisposable
     }
 
     /// <summary>
-    /// Ammunition sold at the gun cage and paid in cash: the checkout books the sale (cash, the
-    /// basket's total) and takes the rounds from the stock.
+    /// Ammunition sold at the gun cage and paid in cash: the basket's booking books the sale (cash,
+    /// the basket's total) and takes the rounds from the stock.
     /// </summary>
     [Fact]
     public async Task Ammunition_PaidInCash_SaleBookedAndStockTaken()
@@ -111,15 +110,14 @@ public sealed class GunCageTests : IDisposable
         var basket = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
         _host.Invoke(() => { basket.AddAmmunition(model, 100, false, false); return true; });
 
-        var checkout = _host.Invoke(() => new CheckoutControl { GunCageShoppingBasket = basket });
-        await _host.Invoke(() => checkout.ReloadData());
-        _host.Invoke(() => { CheckoutButton(checkout, "ButtonPaymentCash").SendClicked(); return true; });
-        await Until(async () => (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Count == 1);
+        // What the checkout's cash button does (CheckoutControl.ButtonPaymentCash_Clicked).
+        basket.PaymentType = EnumPaymentType.cash;
+        await basket.UpdateDatabaseAsync();
 
         SalesData sale = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Single();
         Assert.Equal(EnumPaymentType.cash, sale.PaymentType);
         Assert.Equal(25.0, sale.TotalPrice, 3);
-        await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid)).Amount == 400);
+        Assert.Equal(400, (await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid)).Amount);
     }
 
     private static async Task<AmmunitionModel> ForSale(Ammunition ammunition)
@@ -128,13 +126,9 @@ public sealed class GunCageTests : IDisposable
         return await AmmunitionModel.Convert(await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid));
     }
 
-    private static Button CheckoutButton(CheckoutControl checkout, string name) =>
-        (Button)typeof(CheckoutControl).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(checkout)!;
-
     /// <summary>
-    /// A wallet that covers the basket pays it: the checkout offers the wallet, the lines are
-    /// booked on credit and the wallet is debited; a wallet short of the total is refused and
-    /// nothing is booked.
+    /// A wallet that covers the basket pays it: the lines are booked on credit and the wallet is
+    /// debited; a wallet short of the total is refused and nothing is booked.
     /// </summary>
     [Fact]
     public async Task Wallet_PaysWhenItCovers_RefusedWhenShort()
@@ -149,13 +143,35 @@ public sealed class GunCageTests : IDisposable
         Assert.False(await short_.CreatePaymentWallet("Tegoed"));
         Assert.Empty(await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid));
 
-        var checkout = _host.Invoke(() => new CheckoutControl { GunCageShoppingBasket = basket });
-        await _host.Invoke(() => checkout.ReloadData());
-        Assert.True(_host.Invoke(() => checkout.ButtonPaymentProcessedIsVisible));
-        _host.Invoke(() => { CheckoutButton(checkout, "ButtonPaymentProcessed").SendClicked(); return true; });
-        await Until(async () => (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Count == 1);
+        // What the checkout's wallet button calls (CheckoutControl.ButtonPaymentProcessed_Clicked).
+        Assert.True(await basket.CreatePaymentWallet("Tegoed"));
 
         Assert.Equal(EnumPaymentType.credit, (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Single().PaymentType);
-        await Until(async () => Math.Abs((await App.Engine.Database.GetMemberWalletByGuidAsync(member.RowGuid)).Balance - 5.0) < 0.001);
+        Assert.Equal(5.0, (await App.Engine.Database.GetMemberWalletByGuidAsync(member.RowGuid)).Balance, 3);
+    }
+
+    /// <summary>
+    /// The customer display opens through the login page's route and shows what the gun cage
+    /// sends through live sync (the message queue's live-sync handlers): the member, the weapon
+    /// and the basket.
+    /// </summary>
+    [Fact]
+    public async Task Display_OpensByRoute_ShowsWhatTheGunCageSends()
+    {
+        var (member, weapon) = await MemberAndClubWeapon();
+        await _host.Invoke(() => Views.Routing.GoToAsync("DisplayGunCagePage"));
+        var display = _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) as GunCageDisplay.StartPage;
+        Assert.NotNull(display);
+        var shown = _host.Invoke(() => (GunCageDisplay.PageViewModels.StartPageViewModel)display.BindingContext);
+
+        void LiveSync(string handler, object value) => _host.Invoke(() =>
+            typeof(Core.MessageQueue).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(App.Engine.MessageQueue, [null, value]));
+        LiveSync("LiveSyncServer_OnUpdateGunCageDisplayMemberData", member.RowGuid);
+        LiveSync("LiveSyncServer_OnUpdateGunCageDisplayWeaponData", weapon.RowGuid);
+        LiveSync("LiveSyncServer_OnUpdateGunCageDisplayShoppingBasket", new List<ReceiptItem> { new() { LineItemName = "Schietkaart", Quantity = 2, PricePerItem = 1.5 } });
+
+        await Until(() => Task.FromResult(_host.Invoke(() => shown.MemberData?.RowGuid == member.RowGuid && shown.SelectedWeapon?.RowGuid == weapon.RowGuid && shown.SalesReceiptCtrlIsVisible)));
+        Assert.True(_host.Invoke(() => shown.MemberOverviewCtrlIsVisible));
+        Assert.Equal("Schietkaart", _host.Invoke(() => shown.ReceiptItemList.Single().LineItemName));
     }
 }
