@@ -23,9 +23,9 @@ public partial class MenuControl
 
     void ButtonSytarexScores_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.sytarex_scores);
 
-    void HandoutTargets() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_targets);
+    public void HandoutTargets() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_targets);
 
-    void Submit() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.submit);
+    public void Submit() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.submit);
 
     async void UpdateAttendance() => MembersRegistered = (await App.Engine.Database.GetAttendanceCount()).ToString();
 
