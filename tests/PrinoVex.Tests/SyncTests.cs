@@ -2,6 +2,7 @@ using System.Diagnostics;
 using Microsoft.Maui.Devices;
 using Newtonsoft.Json;
 using PrinoVex.Core;
+using PrinoVex.Database;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Host;
@@ -49,13 +50,13 @@ internal static class SyncStation
 
     /// <summary>
     /// The other station runs as a child process of the test (App.Engine is one per process):
-    /// `dotnet PrinoVex.Tests.dll --sync-station LOCALIP PASSWORD MEMBERNR`, with its own HOME. It
+    /// `dotnet PrinoVex.Tests.dll --sync-station LOCALIP PASSWORD [MEMBERNR]`, with its own HOME. It
     /// prints "ready" once its engine has started and stops when its standard input closes.
     /// </summary>
     public static async Task<int> Main(string[] args)
     {
-        if (args.Length != 4 || args[0] != "--sync-station") return 2;
-        using var host = await Start(Environment.GetEnvironmentVariable("HOME")!, args[1], args[2], int.Parse(args[3]));
+        if (args.Length < 3 || args[0] != "--sync-station") return 2;
+        using var host = await Start(Environment.GetEnvironmentVariable("HOME")!, args[1], args[2], args.Length > 3 ? int.Parse(args[3]) : null);
         Console.WriteLine("ready");
         while (Console.In.ReadLine() is not null) { }
         await App.Engine.MessageQueue.Suspend(true);
@@ -63,14 +64,23 @@ internal static class SyncStation
     }
 
     /// <summary>
+    /// Removes a station's folder; the engine's file logger may still write there while it goes.
+    /// </summary>
+    public static void DeleteFolder(string home)
+    {
+        try { Directory.Delete(home, true); }
+        catch (IOException) { }
+    }
+
+    /// <summary>
     /// Starts the other station with a data folder of its own; disposing closes it.
     /// </summary>
-    public static OtherStation StartOther(string localIP, string password, int memberNr)
+    public static OtherStation StartOther(string localIP, string password, int? memberNr = null)
     {
         string home = Directory.CreateTempSubdirectory("station-").FullName;
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-        foreach (string arg in new[] { typeof(SyncStation).Assembly.Location, "--sync-station", localIP, password, memberNr.ToString() })
-            start.ArgumentList.Add(arg);
+        foreach (string arg in new[] { typeof(SyncStation).Assembly.Location, "--sync-station", localIP, password, memberNr?.ToString() ?? "" })
+            if (arg != "") start.ArgumentList.Add(arg);
         start.Environment["HOME"] = home;
         var process = Process.Start(start)!;
         string? line;
@@ -81,35 +91,43 @@ internal static class SyncStation
 
     public sealed class OtherStation(Process process, string home) : IDisposable
     {
+        /// <summary>
+        /// The other station's database, opened here as the engine opens its own.
+        /// </summary>
+        public DatabaseEngine OpenDatabase() => new(Path.Combine(home, "Documents", "Brivevio", "BrivevioAdmin.db3"), "");
+
         public void Dispose()
         {
             process.StandardInput.Close();
             if (!process.WaitForExit(20000)) process.Kill(true);
             process.Dispose();
-            Directory.Delete(home, true);
+            SyncStation.DeleteFolder(home);
         }
     }
 }
 
 /// <summary>
-/// This test process is the station at 127.0.0.1; it sets the process-wide platform parts and
-/// HOME, so it runs in the start's collection and gives HOME back at the end.
+/// This test process is the station at NET.1; it sets the process-wide platform parts and HOME,
+/// so it runs in the start's collection and gives HOME back at the end. Each test run takes a
+/// loopback network and a password of its own, so that runs at the same time on this machine
+/// neither share an address nor sync with each other.
 /// </summary>
 public sealed class SyncStationFixture : IDisposable
 {
-    public const string Password = "club-communications-password";
+    public static readonly string Password = "club-" + Guid.NewGuid();
+    public static readonly string Net = $"127.{Random.Shared.Next(1, 255)}.{Random.Shared.Next(0, 256)}.";
     private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
     private readonly string _stationHome = Directory.CreateTempSubdirectory("station-").FullName;
     private readonly HostPlatform _host;
 
-    public SyncStationFixture() => _host = SyncStation.Start(_stationHome, "127.0.0.1", Password, null).GetAwaiter().GetResult();
+    public SyncStationFixture() => _host = SyncStation.Start(_stationHome, Net + "1", Password, null).GetAwaiter().GetResult();
 
     public void Dispose()
     {
         App.Engine.MessageQueue.Suspend(false).GetAwaiter().GetResult();
         _host.Dispose();
         Environment.SetEnvironmentVariable("HOME", _home);
-        Directory.Delete(_stationHome, true);
+        SyncStation.DeleteFolder(_stationHome);
     }
 }
 
@@ -131,7 +149,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     [Fact]
     public async Task MemberSavedOnOtherStationArrivesByDeltaSync()
     {
-        using var other = SyncStation.StartOther("127.0.0.2", SyncStationFixture.Password, 4711);
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "2", SyncStationFixture.Password, 4711);
 
         ShooterDataModel? member = await WaitForMember(4711, TimeSpan.FromSeconds(60));
 
@@ -140,28 +158,66 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     }
 
     /// <summary>
+    /// Completes when one of the engine's station counts goes up (a station was added), whatever
+    /// stations that earlier tests left behind are dropped meanwhile.
+    /// </summary>
+    private static async Task WaitForIncrease(Func<int> count, TimeSpan timeout)
+    {
+        var watch = Stopwatch.StartNew();
+        for (int last = count(); watch.Elapsed < timeout; await Task.Delay(50))
+        {
+            int now = count();
+            if (now > last) return;
+            last = now;
+        }
+        throw new TimeoutException();
+    }
+
+    /// <summary>
+    /// Saves the mail route here (as the mail type control does) and waits for the other station's
+    /// database to hold it.
+    /// </summary>
+    private static async Task<bool> SavedRouteArrives(DatabaseEngine other, string route, TimeSpan timeout)
+    {
+        await App.Engine.Database.SaveSetting(new Setting { Key = "eMailType", Value = route }, false);
+        var watch = Stopwatch.StartNew();
+        while (watch.Elapsed < timeout)
+        {
+            await Task.Delay(250);
+            try { if ((await other.LoadSetting("eMailType")).Value == route) return true; }
+            catch (SQLite.SQLiteException) { }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// A club setting saved here (the mail route, one of SettingsToSync) reaches the other station
+    /// by live sync. It is saved again until the other station has it (this station's live sync
+    /// client for it is made once it is found), then changed once more: the other station's delta
+    /// sync took the settings when it connected, so only live sync carries that change.
+    /// </summary>
+    [Fact]
+    public async Task ClubSettingSavedHereArrivesOnOtherStationByLiveSync()
+    {
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "4", SyncStationFixture.Password);
+        var otherDatabase = other.OpenDatabase();
+        string[] routes = ["SMTP", "Office365"];
+        int saved = 0;
+        while (saved < 30 && !await SavedRouteArrives(otherDatabase, routes[saved++ % 2], TimeSpan.FromSeconds(2))) { }
+
+        Assert.True(await SavedRouteArrives(otherDatabase, routes[saved % 2], TimeSpan.FromSeconds(20)));
+    }
+
+    /// <summary>
     /// A station with another communications password is found, but what it sends is refused.
     /// </summary>
     [Fact]
     public async Task StationWithAnotherPasswordIsFoundButNotApplied()
     {
-        int discoveredBefore = App.Engine.DeltaSyncClientDiscoveredCount;
-        var discovered = new TaskCompletionSource();
-        Engine.TotalDiscoveredClientCountChanged onCount = (engine, _) =>
-        {
-            if (engine.DeltaSyncClientDiscoveredCount > discoveredBefore) discovered.TrySetResult();
-        };
-        App.Engine.OnTotalDiscoveredClientCountChanged += onCount;
-        try
-        {
-            using var other = SyncStation.StartOther("127.0.0.3", "another-password", 4712);
+        var discovered = WaitForIncrease(() => App.Engine.DeltaSyncClientDiscoveredCount, TimeSpan.FromSeconds(60));
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "3", "another-password", 4712);
 
-            await discovered.Task.WaitAsync(TimeSpan.FromSeconds(60));
-            Assert.Null(await WaitForMember(4712, TimeSpan.FromSeconds(20)));
-        }
-        finally
-        {
-            App.Engine.OnTotalDiscoveredClientCountChanged -= onCount;
-        }
+        await discovered;
+        Assert.Null(await WaitForMember(4712, TimeSpan.FromSeconds(20)));
     }
 }
