@@ -216,24 +216,24 @@ public partial class WeaponsManagementControl : ContentView
 
   private async void GetCaliberTypeList()
   {
-    CaliberTypeList = new ObservableCollection<CaliberTypes>(await App.Engine.Database.GetCaliberTypes());
+    CaliberTypeList = new ObservableCollection<CaliberTypes>(await App.Engine.Database.GetCaliberTypesListAsync());
   }
 
   private async void GetWeaponTypeList()
   {
-    WeaponTypeList = new ObservableCollection<WeaponTypes>(await App.Engine.Database.GetWeaponTypes());
+    WeaponTypeList = new ObservableCollection<WeaponTypes>(await App.Engine.Database.SelectAllFromWeaponTypesAsync());
   }
 
   private async void GetCaliberList()
   {
-    CaliberList = new ObservableCollection<CaliberModel>((await App.Engine.Database.GetCalibers()).Select(CaliberModel.ToCaliberModel));
+    CaliberList = new ObservableCollection<CaliberModel>((await App.Engine.Database.GetCalibersAndSortAsync()).Select(CaliberModel.ToCaliberModel));
   }
 
   private async void GetWeaponCategoryList()
   {
-    WeaponCategoryList = new ObservableCollection<WeaponCategoryModel>((await App.Engine.Database.GetWeaponCategories()).Select(WeaponCategoryModel.FromEntity));
+    WeaponCategoryList = new ObservableCollection<WeaponCategoryModel>((await App.Engine.Database.getWeaponCategoryList()).Select(WeaponCategoryModel.FromEntity));
     WeaponsList = new ObservableCollection<WeaponsModel>();
-    foreach (Weapons weapon in await App.Engine.Database.GetWeaponsUnFiltered(true))
+    foreach (Weapons weapon in await App.Engine.Database.GetAllWeaponsAsync(true))
       WeaponsList.Add(await WeaponsModel.Convert(weapon));
   }
 
