@@ -125,6 +125,9 @@ public sealed class SyncStationFixture : IDisposable
     public void Dispose()
     {
         App.Engine.MessageQueue.Suspend(false).GetAwaiter().GetResult();
+        // The engine's database is closed (the backup lock's way), so the next start opens its own.
+        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
+        App.Engine.ReleaseDbForBackup();
         _host.Dispose();
         Environment.SetEnvironmentVariable("HOME", _home);
         SyncStation.DeleteFolder(_stationHome);

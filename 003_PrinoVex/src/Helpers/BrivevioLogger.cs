@@ -50,9 +50,12 @@ public partial class BrivevioLoggerHelper : ILoggerProvider, IDisposable
 
     internal void WriteLine(string line)
     {
+        // A line that can't be written (the log's folder gone) is dropped: logging never breaks
+        // the work that logs.
         lock (_fileLock)
         {
-            File.AppendAllText(_filePath, line + Environment.NewLine);
+            try { File.AppendAllText(_filePath, line + Environment.NewLine); }
+            catch (IOException) { }
         }
     }
 
