@@ -11,6 +11,8 @@ public partial class BccMailSettingsControl : ContentView
     public BccMailSettingsControl()
     {
         InitializeComponent();
+        // The stored address is loaded without waiting, as the SMTP settings control does.
+        Task.Run(() => LoadSettings());
     }
 
     public string BccAddress { get { return (string)GetValue(BccAddressProperty); } set { SetValue(BccAddressProperty, value); } }
@@ -49,7 +51,7 @@ public partial class BccMailSettingsControl : ContentView
         }
     }
 
-    private async Task SaveSettings()
+    public async Task Save()
     {
         BccMailServicesSettings settings = new BccMailServicesSettings();
 

@@ -41,6 +41,8 @@ public partial class EmailTypeControl : ContentView
     public EmailTypeControl()
     {
         this.InitializeComponent();
+        // The stored mail type is loaded without waiting, as the SMTP settings control does.
+        Task.Run(() => getUsage());
     }
 
     private static void EmailTypePropertyChanged(BindableObject bindable, object oldValue, object newValue)

@@ -39,7 +39,7 @@ namespace PrinoVex.ViewModels
 		public virtual async Task LoadPickerData()
 		{
 			// Get the categories for the member.
-			await App.Engine.Database.GetMemberCategories(ShowDeletedItems);
+			await App.Engine.Database.GetMemberCategories();
 
 			// The first member fills the page when none was chosen; an ID of 0 leaves the page as
 			// it is.
