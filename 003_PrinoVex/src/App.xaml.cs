@@ -44,6 +44,9 @@ namespace PrinoVex
 			_PowerMonitorHelper.ResumingHandler = () => OnResume();
 
 			if (Current != null) Current.UserAppTheme = AppTheme.Light;
+
+			// The routes the login page opens its areas by (Views/LoginPage.xaml.cs, Routing.GoToAsync).
+			Routing.RegisterRoute("MemberPage", typeof(Views.MemberPage));
 		}
 
 		public static Page Page

@@ -20,6 +20,8 @@ namespace PrinoVex.Tests;
 public sealed class ScreensDatabase : IAsyncLifetime
 {
     private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
+    public HostPlatform Host => _host;
+
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexScreens-" + Guid.NewGuid());
     private HostPlatform _host = null!;
 
@@ -59,13 +61,24 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
     }
 
     /// <summary>
+    /// Start-up (job 2): the login page opens the member administration by its route.
+    /// </summary>
+    [Fact]
+    public async Task LoginRoute_OpensTheMemberPage()
+    {
+        await database.Host.Invoke(() => PrinoVex.Views.Routing.GoToAsync("MemberPage"));
+
+        Page? page = database.Host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault());
+        Assert.IsType<PrinoVex.Views.MemberPage>(page);
+    }
+
+    /// <summary>
     /// Member administration (jobs 10, 11): a new member on the member page takes the first free
     /// member number and is saved through the page's view model.
     /// </summary>
     [Fact]
     public async Task MemberPage_NewMemberIsSavedUnderAFreeNumber()
     {
-        _ = database;
         MemberPageViewModel viewModel = await SavedMember("Jansen");
         int number = viewModel.MemberData.Lid_nr;
 

@@ -117,4 +117,16 @@ public partial class GuestMembershipCardDataModel {
 	/// Runs once per type before first use, so any static accessor sees the statics already set up.
 	/// </summary>
 	static GuestMembershipCardDataModel() => InitializeStatics();
+
+	/// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+	private static void InitializeStatics() { }
+
+	public string Surname { get => value1; set => value1 = value; }
+	public string Member_foto { get => value2; set => value2 = value; }
+	public string Adres { get => value3; set => value3 = value; }
+	public string DobAndPlace { get => value4; set => value4 = value; }
+	public string Firstname { get => value5; set => value5 = value; }
+	public string KNSA_number { get => value6; set => value6 = value; }
+	public string Membership_number { get => value7; set => value7 = value; }
+	public string Zipcode_City { get => value8; set => value8 = value; }
 }

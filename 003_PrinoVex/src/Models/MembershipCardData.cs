@@ -170,5 +170,19 @@ namespace PrinoVex.Models
         /// inside it would leave the whole type unusable.
         /// </summary>
         static MembershipCardData() => optionsEnableEvent();
+
+        /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+        private static void optionsEnableEvent() { }
+
+        public string? Surname { get => text1; set => text1 = value; }
+        public string? Dob { get => text2; set => text2 = value; }
+        public string? Bloodtype { get => text3; set => text3 = value; }
+        public string? Membership_number { get => text4; set => text4 = value; }
+        public string? Member_foto { get => text5; set => text5 = value; }
+        public string? Date_of_issue { get => text6; set => text6 = value; }
+        public string? Date_of_membership { get => text7; set => text7 = value; }
+        public string? KNSA_number { get => text8; set => text8 = value; }
+        public string? Date_of_trainee_membership { get => text9; set => text9 = value; }
+        public string? PermitNumber { get => text10; set => text10 = value; }
     }
 }

@@ -58,4 +58,11 @@ internal partial class NewMemberChecklistDataModel
     /// Runs once before the first use of the type.
     /// </summary>
     static NewMemberChecklistDataModel() => ByteRemoveOn();
+
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void ByteRemoveOn() { }
+
+    public string? Surname { get => text1; set => text1 = value; }
+    public string? Member_foto { get => text2; set => text2 = value; }
+    public int MemberID { get => number1; set => number1 = value; }
 }

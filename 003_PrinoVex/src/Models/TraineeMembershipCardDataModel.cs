@@ -33,6 +33,19 @@ public partial class TraineeMembershipCardDataModel
     /// </summary>
     static TraineeMembershipCardDataModel() => StoreDeploymentMetadataEnumerationgetUsagePatterns();
 
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void StoreDeploymentMetadataEnumerationgetUsagePatterns() { }
+
+    public string Surname { get => valueA; set => valueA = value; }
+    public string Member_foto { get => valueB; set => valueB = value; }
+    public string Adres { get => valueC; set => valueC = value; }
+    public string Date_of_membership { get => valueD; set => valueD = value; }
+    public string DobAndPlace { get => valueE; set => valueE = value; }
+    public string Firstname { get => valueF; set => valueF = value; }
+    public string KNSA_number { get => valueG; set => valueG = value; }
+    public string Membership_number { get => valueH; set => valueH = value; }
+    public string Zipcode_City { get => valueI; set => valueI = value; }
+
     private static void SetValueH(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
         d.valueH = value;

@@ -46,6 +46,12 @@ public partial class RestoreFromBackupPage : ContentPage
     public void RemoveRestoreCompletedEvent(RestoreCompleted e) =>
         _restoreCompleted = (RestoreCompleted?)Delegate.Remove(_restoreCompleted, e);
 
+    public event RestoreCompleted OnRestoreCompleted
+    {
+        add => AddRestoreCompletedEvent(value);
+        remove => RemoveRestoreCompletedEvent(value);
+    }
+
     private async void ButtonFileBrowser_Clicked(object sender, EventArgs e)
     {
         try
