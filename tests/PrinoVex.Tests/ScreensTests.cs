@@ -92,6 +92,34 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
     }
 
     /// <summary>
+    /// Browsing and searching (job 9): next and previous walk the member numbers; a name search
+    /// shows the first member found and next walks the found members only.
+    /// </summary>
+    [Fact]
+    public async Task MemberPage_BrowseAndSearch()
+    {
+        MemberPageViewModel first = await SavedMember("Zoekhoff");
+        MemberPageViewModel second = await SavedMember("Zoekmans");
+        await SavedMember("Anders");
+
+        MemberPageViewModel viewModel = NewViewModel();
+        await viewModel.MemberData.Update(await App.Engine.Database.GetMemberDataByMemberID(first.MemberData.Lid_nr));
+        await viewModel.NextRecord();
+        Assert.Equal("Zoekmans", viewModel.MemberData.Naam);
+        await viewModel.PreviousRecord();
+        Assert.Equal("Zoekhoff", viewModel.MemberData.Naam);
+
+        viewModel.SearchMemberData("Zoek");
+        for (int i = 0; i < 50 && viewModel.SearchResults.Count < 2; i++)
+            await Task.Delay(100);
+        Assert.Equal([first.MemberData.RowGuid, second.MemberData.RowGuid], viewModel.SearchResults);
+        await viewModel.NextRecord();
+        Assert.Equal("Zoekmans", viewModel.MemberData.Naam);
+        await viewModel.NextRecord();
+        Assert.Equal("Zoekmans", viewModel.MemberData.Naam);
+    }
+
+    /// <summary>
     /// Undo (job 12) loads the stored member again; delete and reactivate (job 13) mark the row,
     /// and a deleted member is left out of browsing unless deleted members are shown.
     /// </summary>
@@ -114,6 +142,28 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
         Assert.True(await App.Engine.Database.ReactivateMemberData(rowGuid));
         Assert.False((await App.Engine.Database.GetMemberDataByMemberID(number)).IsDeleted);
         Assert.False(await App.Engine.Database.ReactivateMemberData(Guid.NewGuid()));
+    }
+
+    /// <summary>
+    /// The card-authorisation export (job 24): one row per authorised, not deleted member, by
+    /// surname, with the columns in the export's order and the birth date as dd-MM-yyyy.
+    /// </summary>
+    [Fact]
+    public async Task CardAuthorisationRows_ForAuthorisedMembersOnly()
+    {
+        async Task Save(int number, string name, bool authorised, bool deleted) =>
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = number, Naam = name, VL = "J.", Voornamen = "Jan", Tussenvoegsel = "van",
+                Geb_Dat = new DateTime(1990, 3, 5), CardAuthorization = authorised, IsDeleted = deleted, RowGuid = Guid.NewGuid() }, false);
+        await Save(9101, "Zwart", true, false);
+        await Save(9102, "Aalders", true, false);
+        await Save(9103, "Bos", false, false);
+        await Save(9104, "Claes", true, true);
+
+        List<PrinoVex.Models.xlsx.CardAuthorizationModel> rows = PrinoVex.Models.xlsx.CardAuthorizationModel.GetCardAuthorizations(
+            (await App.Engine.Database.GetCardAuthorization()).Where(s => s.Lid_NR > 9100).ToList());
+
+        Assert.Equal(["Aalders", "Zwart"], rows.Select(r => r.LastName));
+        Assert.Equal(["J.", "Jan", "van", "Aalders", "05-03-1990"], typeof(PrinoVex.Models.xlsx.CardAuthorizationModel).GetProperties().Select(p => (string)p.GetValue(rows[0])!));
     }
 
     /// <summary>

@@ -52,14 +52,14 @@ public partial class DatabaseEngine
     /// </summary>
     public Task<List<ShooterDataModel>> GetShooterData(string search) =>
         _database.Table<ShooterDataModel>()
-            .Where(s => !s.IsDeleted && (s.Naam.Contains(search) || s.Voornamen.Contains(search) || s.Roepnaam.Contains(search)))
-            .OrderBy(s => s.Naam).ToListAsync();
+            .Where(s => !s.IsDeleted && (s.Name.Contains(search) || s.Voornamen.Contains(search) || s.Roepnaam.Contains(search)))
+            .OrderBy(s => s.Name).ToListAsync();
 
     /// <summary>
     /// The members whose membership card is authorised, by surname.
     /// </summary>
     public Task<List<ShooterDataModel>> GetCardAuthorization() =>
-        _database.Table<ShooterDataModel>().Where(s => s.CardAuthorization && !s.IsDeleted).OrderBy(s => s.Naam).ToListAsync();
+        _database.Table<ShooterDataModel>().Where(s => s.CardAuthorization && !s.IsDeleted).OrderBy(s => s.Name).ToListAsync();
 
     /// <summary>
     /// Sets the balance of every wallet back to nothing.
