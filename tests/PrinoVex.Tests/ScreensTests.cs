@@ -167,6 +167,30 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
     }
 
     /// <summary>
+    /// E-mail lists (job 69): choosing a group on the e-mail list page lists the addresses of that
+    /// group's members (here the guests: category gastlid), joined with ';' on Windows.
+    /// </summary>
+    [Fact]
+    public async Task EmailListPage_ListsTheChosenGroupsAddresses()
+    {
+        async Task Save(int number, string category, string mail) =>
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = number, Naam = "Lid " + number, S_Lid = category, E_Mail = mail, RowGuid = Guid.NewGuid() }, false);
+        await Save(9201, "gastlid", "gast@club.test");
+        await Save(9202, "hoofdlid", "lid@club.test");
+
+        PrinoVex.Views.EmailListPage page = database.Host.Invoke(() => new PrinoVex.Views.EmailListPage());
+        database.Host.Invoke(() => ((EmailListPageModel)page.BindingContext).SearchSelectedIndex = 4);
+
+        string text = "";
+        for (int i = 0; i < 50 && !text.Contains("gast@"); i++)
+        {
+            await Task.Delay(100);
+            text = database.Host.Invoke(() => page.FindByName<Editor>("EditorEmailList").Text ?? "");
+        }
+        Assert.Equal("gast@club.test;", text);
+    }
+
+    /// <summary>
     /// E-mail (job 75): the BCC address the settings control saves is the one the contribution
     /// letters read (BccMailServicesSettings.BccAddress), and a new control loads it back.
     /// </summary>

@@ -97,8 +97,8 @@ public partial class DatabaseEngine
 
     /// <summary>
     /// Returns the addresses of non-deleted members whose flag named by type is set, in ascending
-    /// E_Mail order. type must be a ShooterDataModel property name passed via nameof; a string that
-    /// matches no case returns an empty list rather than throwing.
+    /// E_Mail order. type is a ShooterDataModel flag's name passed via nameof, or a member category
+    /// (S_Lid); a string that matches neither returns an empty list rather than throwing.
     /// </summary>
     private async Task<List<string>> GetEmailByType(string type)
     {
@@ -184,6 +184,16 @@ public partial class DatabaseEngine
                 case nameof(ShooterDataModel.Aspirant14):
 
                     if (shooter.Aspirant14)
+                    {
+                        tempListEmail.Add(shooter.E_Mail);
+                    }
+
+                    break;
+
+                // Any other type is a member category (hoofdlid, gastlid, aspirant, inschrijf).
+                default:
+
+                    if (shooter.S_Lid == type)
                     {
                         tempListEmail.Add(shooter.E_Mail);
                     }

@@ -4,6 +4,11 @@ namespace PrinoVex.Views;
 
 public partial class EmailListPage : ContentPage
 {
+    public EmailListPage()
+    {
+        InitializeComponent();
+    }
+
     private async void ComboBoxSearchType_SelectionChanged(object sender, Syncfusion.Maui.Inputs.SelectionChangedEventArgs e)
     {
         // This handler can run while the page is still being built, before the named control is
