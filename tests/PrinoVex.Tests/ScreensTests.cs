@@ -32,16 +32,22 @@ public sealed class ScreensDatabase : IAsyncLifetime
         Directory.CreateDirectory(Engine.GetBrivevioPath);
         File.Create(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3")).Dispose();
         _host.Start();
+        // A database another test's start left open is closed the way a backup closes it.
+        await App.Engine.LockDbForBackup();
+        App.Engine.ReleaseDbForBackup();
         App.Engine.InstantiateNew();
         await App.Engine.Database.StartDatabase();
         await App.Engine.Database.CreateAdministrationData();
     }
 
-    public Task DisposeAsync()
+    public async Task DisposeAsync()
     {
+        await App.Engine.LockDbForBackup();
+        App.Engine.ReleaseDbForBackup();
         _host.Dispose();
         Environment.SetEnvironmentVariable("HOME", _home);
-        return Task.CompletedTask;
+        // The engine's timers may still write a log line while the folder goes.
+        try { Directory.Delete(_folder, true); } catch (IOException) { }
     }
 }
 

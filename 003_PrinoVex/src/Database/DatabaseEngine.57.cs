@@ -10,24 +10,6 @@ namespace PrinoVex.Database;
 
 public partial class DatabaseEngine
 {
-    /// <summary>
-    /// Every non-deleted member regardless of role, sorted by address, with duplicates and null
-    /// addresses passed through unchanged.
-    /// </summary>
-    public async Task<List<string>> GetAllShootersEmail()
-    {
-        List<ShooterDataModel> tempList = await _database.Table<ShooterDataModel>().Where(i => !i.IsDeleted)
-            .OrderBy(i => i.E_Mail).ToListAsync();
-
-        List<string> tempListEmail = new();
-
-        foreach (var shooter in tempList)
-        {
-            tempListEmail.Add(shooter.E_Mail);
-        }
-
-        return tempListEmail;
-    }
 
     public async Task<List<string>> GetBestuurEmail()
     {
@@ -46,23 +28,6 @@ public partial class DatabaseEngine
         return await GetEmailByType(nameof(ShooterDataModel.Parasol));
     }
 
-    public async Task<List<string>> GetCanteenManagerEmail()
-    {
-        List<ShooterDataModel> tempList = new();
-        List<string> tempListEmail = new();
-
-        // Sorting and filtering are both done in the SQL query, so the loop only copies addresses
-        // across in that order.
-        tempList = await _database.Table<ShooterDataModel>().OrderBy(i => i.E_Mail)
-            .Where(i => i.CanteenManager).ToListAsync();
-
-        foreach (var shooter in tempList)
-        {
-            tempListEmail.Add(shooter.E_Mail);
-        }
-
-        return tempListEmail;
-    }
 
     public async Task<List<string>> GetJeugdcommissieEmail()
     {
@@ -97,8 +62,8 @@ public partial class DatabaseEngine
 
     /// <summary>
     /// Returns the addresses of non-deleted members whose flag named by type is set, in ascending
-    /// E_Mail order. type is a ShooterDataModel flag's name passed via nameof, or a member category
-    /// (S_Lid); a string that matches neither returns an empty list rather than throwing.
+    /// E_Mail order. type must be a ShooterDataModel property name passed via nameof; a string that
+    /// matches no case returns an empty list rather than throwing.
     /// </summary>
     private async Task<List<string>> GetEmailByType(string type)
     {
@@ -184,16 +149,6 @@ public partial class DatabaseEngine
                 case nameof(ShooterDataModel.Aspirant14):
 
                     if (shooter.Aspirant14)
-                    {
-                        tempListEmail.Add(shooter.E_Mail);
-                    }
-
-                    break;
-
-                // Any other type is a member category (hoofdlid, gastlid, aspirant, inschrijf).
-                default:
-
-                    if (shooter.S_Lid == type)
                     {
                         tempListEmail.Add(shooter.E_Mail);
                     }

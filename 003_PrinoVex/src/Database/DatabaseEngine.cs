@@ -309,9 +309,9 @@ public partial class DatabaseEngine : IDisposable
   }
 
   public void Dispose() {
-    // The connection is closed before it is disposed.
-    _database.GetConnection().Close();
-    _database.GetConnection().Dispose();
+    // The connection is closed and taken out of sqlite-net's pool, so the file can be opened again
+    // (after a backup or restore) on a new connection.
+    _database.CloseAsync().GetAwaiter().GetResult();
     GC.SuppressFinalize(this);
   }
 
