@@ -2,7 +2,8 @@ namespace PrinoVex.Core;
 
 /// <summary>
 /// Engine members the shared screens and controls read: the entry the on-screen keypads type
-/// into, and the feedback icon and save colour of the mail settings, and the icon of a mail sent.
+/// into, the feedback icon and save colour of the mail settings, the icon of a mail sent, and the
+/// cache folder the membership card reads its reminders from.
 /// </summary>
 internal partial class Engine
 {
@@ -16,4 +17,9 @@ internal partial class Engine
     public static Color GreenColor => Colors.Green;
 
     public static ImageSource GetOkImage => ImageSource.FromFile("ok.png");
+
+    /// <summary>
+    /// The app's temporary files folder (Documents/Brivevio/temp, made at the start).
+    /// </summary>
+    public static string GetCachePath => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "temp")).FullName;
 }

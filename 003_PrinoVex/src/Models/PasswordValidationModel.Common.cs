@@ -121,4 +121,7 @@ public partial class PasswordValidationModel
     /// Runs once before the first use of the type.
     /// </summary>
     static PasswordValidationModel() => getDeclaringTypeDescriptionMetadataEntry();
+
+    /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+    private static void getDeclaringTypeDescriptionMetadataEntry() { }
 }

@@ -12,6 +12,9 @@ public partial class SalesItemMetaData
 
     static SalesItemMetaData() => PublisherIdentityPermissionGetMethodBody();
 
+    /// <summary>The type's one-time set-up: its step table starts empty.</summary>
+    private static void PublisherIdentityPermissionGetMethodBody() => methodTable = [];
+
     /// <summary>
     /// The description is stored as given. A null or empty value is not rejected.
     /// </summary>

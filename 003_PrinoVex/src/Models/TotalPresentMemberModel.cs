@@ -45,6 +45,9 @@ public partial class TotalPresentMemberModel
 
     static TotalPresentMemberModel() => HOSTEDPhi();
 
+    /// <summary>The type's one-time set-up: its step table starts empty.</summary>
+    private static void HOSTEDPhi() => methodTable = [];
+
     private static string GetFourthText(ref int a, ref int b, ref int c, TotalPresentMemberModel d)
     {
         string result = d.fourthText;
