@@ -37,6 +37,9 @@ public sealed class HostPlatform : IDisposable
         SetInternal(typeof(DeviceDisplay), "SetCurrent", new HostDeviceDisplay());
         SetInternal(typeof(AppInfo), "SetCurrent", new HostAppInfo());
         SetInternal(typeof(Preferences), "SetDefault", new HostPreferences());
+#pragma warning disable CS0612, CS0618 // the named font sizes the XAML uses (FontSize="Body") come from this platform service
+        DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new HostFontNamedSizeService());
+#pragma warning restore CS0612, CS0618
         SetInternal(typeof(Connectivity), "SetCurrent", new HostConnectivity());
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static)!
             .Invoke(null, [new Func<bool>(() => Thread.CurrentThread == _mainThread), new Action<Action>(Post)]);
@@ -157,6 +160,27 @@ public sealed class HostPlatform : IDisposable
         public DeviceIdiom Idiom => platform == DevicePlatform.WinUI || platform == DevicePlatform.MacCatalyst ? DeviceIdiom.Desktop : DeviceIdiom.Tablet;
         public DeviceType DeviceType => DeviceType.Physical;
     }
+
+#pragma warning disable CS0612, CS0618
+    /// <summary>
+    /// The named font sizes, in the device-independent units the Windows platform gives them.
+    /// </summary>
+    private sealed class HostFontNamedSizeService : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+    {
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            NamedSize.Micro => 15.667,
+            NamedSize.Small => 18.667,
+            NamedSize.Medium => 22.667,
+            NamedSize.Large => 32,
+            NamedSize.Caption => 12,
+            NamedSize.Subtitle => 20,
+            NamedSize.Title => 24,
+            NamedSize.Header => 46,
+            _ => 14,
+        };
+    }
+#pragma warning restore CS0612, CS0618
 
     private sealed class HostDeviceDisplay : IDeviceDisplay
     {

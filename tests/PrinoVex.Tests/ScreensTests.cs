@@ -197,6 +197,38 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
     }
 
     /// <summary>
+    /// SMTP settings (job 73): the test mail on the SMTP settings control saves the settings and
+    /// sends through the mail engine's SMTP transport to the configured server (here one on this
+    /// machine), and the control shows the result.
+    /// </summary>
+    [Fact]
+    public async Task SmtpSettings_TestMailReachesTheServer()
+    {
+        using var server = netDumbster.smtp.SimpleSmtpServer.Start();
+        SmtpSettingsControl control = database.Host.Invoke(() => new SmtpSettingsControl
+        {
+            ServerName = "localhost",
+            SmtpPort = server.Configuration.Port.ToString(),
+            ConnectionSecurity = "Normal",
+            FromEmailAddress = "club@club.test",
+            ToEmailAddress = "secretaris@club.test",
+        });
+        await Task.Delay(500);
+        database.Host.Invoke(() => { control.FindByName<Button>("buttonSendTestEmail").SendClicked(); return true; });
+
+        string result = "";
+        for (int i = 0; i < 100 && result == ""; i++)
+        {
+            await Task.Delay(100);
+            result = database.Host.Invoke(() => control.FindByName<Label>("labelSendResults").Text ?? "");
+        }
+        Assert.Equal("Success", result);
+        Assert.Equal("secretaris@club.test", Assert.Single(server.ReceivedEmail).ToAddresses.Single().Address);
+        Setting saved = await App.Engine.Database.LoadSetting("SMTPEmailSettings");
+        Assert.Equal("localhost", JsonConvert.DeserializeObject<SMTPEmailSettingsModel>(saved.Value)!.ServerName);
+    }
+
+    /// <summary>
     /// E-mail (job 75): the BCC address the settings control saves is the one the contribution
     /// letters read (BccMailServicesSettings.BccAddress), and a new control loads it back.
     /// </summary>

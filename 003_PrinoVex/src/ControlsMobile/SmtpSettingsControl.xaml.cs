@@ -215,7 +215,7 @@ public partial class SmtpSettingsControl : ContentView
     /// The port is stored as the text the user typed, with no check that it is a number. The save
     /// call is given false as its second argument.
     /// </summary>
-    async Task Save()
+    public async Task Save()
     {
         var smtpSettings = new SMTPEmailSettingsModel
         {
