@@ -37,6 +37,9 @@ namespace PrinoVex
 
 			JsonLoadSettings();
 
+			// The pages LoginPage opens by route (Views/LoginPage.xaml.cs, Routing.GoToAsync).
+			Microsoft.Maui.Controls.Routing.RegisterRoute("MemberPage", typeof(Views.MemberPage));
+
 			_PowerMonitorHelper = powerMonitorHelper;
 			// Power suspend and resume events are routed through the same lifecycle handlers, so
 			// OnSleep and OnResume can run outside the platform's own calls.
@@ -44,9 +47,6 @@ namespace PrinoVex
 			_PowerMonitorHelper.ResumingHandler = () => OnResume();
 
 			if (Current != null) Current.UserAppTheme = AppTheme.Light;
-
-			// The routes the login page opens its areas by (Views/LoginPage.xaml.cs, Routing.GoToAsync).
-			Routing.RegisterRoute("MemberPage", typeof(Views.MemberPage));
 		}
 
 		public static Page Page

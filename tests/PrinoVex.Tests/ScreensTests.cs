@@ -229,6 +229,29 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
     }
 
     /// <summary>
+    /// The mail transport (job 72): the type saved on the mail type control is the "eMailType"
+    /// setting the mail engine routes by, and a control opened later shows it and tells its page.
+    /// </summary>
+    [Fact]
+    public async Task EmailType_SavedTypeIsLoadedByTheNextControl()
+    {
+        EmailTypeControl control = database.Host.Invoke(() => new EmailTypeControl { EmailType = "SMTP" });
+        bool submitted = false;
+        control.EmailTypeSubmitted += (_, _) => submitted = true;
+        database.Host.Invoke(() => { control.FindByName<Button>("ButtonSave").SendClicked(); return true; });
+        for (int i = 0; i < 50 && !submitted; i++)
+            await Task.Delay(100);
+        Assert.Equal("SMTP", (await App.Engine.Database.LoadSetting("eMailType")).Value);
+
+        EmailTypeControl reopened = database.Host.Invoke(() => new EmailTypeControl());
+        bool changed = false;
+        reopened.EmailTypeChanged += (_, _) => changed = true;
+        for (int i = 0; i < 50 && !changed; i++)
+            await Task.Delay(100);
+        Assert.Equal("SMTP", reopened.EmailType);
+    }
+
+    /// <summary>
     /// E-mail (job 75): the BCC address the settings control saves is the one the contribution
     /// letters read (BccMailServicesSettings.BccAddress), and a new control loads it back.
     /// </summary>
