@@ -2,8 +2,7 @@ namespace PrinoVex.Core;
 
 /// <summary>
 /// Engine members the shared screens and controls read: the entry the on-screen keypads type
-/// into, the feedback icon and save colour of the mail settings, the icon of a mail sent, and the
-/// cache folder the membership card reads its reminders from.
+/// into, and the feedback icon and save colour of the mail settings, and the icon of a mail sent.
 /// </summary>
 internal partial class Engine
 {
@@ -17,9 +16,4 @@ internal partial class Engine
     public static Color GreenColor => Colors.Green;
 
     public static ImageSource GetOkImage => ImageSource.FromFile("ok.png");
-
-    /// <summary>
-    /// The app's temporary files folder (Documents/Brivevio/temp, made at the start).
-    /// </summary>
-    public static string GetCachePath => Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "temp")).FullName;
 }
