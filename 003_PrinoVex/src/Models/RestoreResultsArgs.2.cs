@@ -23,6 +23,9 @@ public partial class RestoreResultsArgs
     /// </summary>
     static RestoreResultsArgs() => getExceptionFallbackReleaseComObject();
 
+    /// <summary>The type's one-time set-up: its step table starts empty.</summary>
+    private static void getExceptionFallbackReleaseComObject() => methodTable = [];
+
     private static bool GetThirdOption(ref int a, ref int b, ref int c, RestoreResultsArgs d)
     {
         bool result = d.thirdOption;
