@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Maui.Devices;
+using System.Reflection;
 using Newtonsoft.Json;
 using PrinoVex.ControlsMobile;
 using PrinoVex.Core;
@@ -12,18 +13,21 @@ using PrinoVex.ViewModels;
 namespace PrinoVex.Tests;
 
 /// <summary>
-/// The app as the host starts it (no licence, so no background services), with its database as
-/// the engine opens it (Documents/Brivevio/BrivevioAdmin.db3 with the database password), in a
-/// temporary home folder.
-/// The home folder is process-wide, so these tests run in the start's collection.
+/// The app as the host starts it (no licence, so no background services), with its database
+/// opened by the login page as the engine opens it (Documents/Brivevio/BrivevioAdmin.db3 with the
+/// database password), in a temporary home folder. The engine opens its database once per
+/// process, so the one another test opened is put aside and given back at the end. The home
+/// folder is process-wide, so these tests run in the start's collection.
 /// </summary>
 public sealed class ScreensDatabase : IAsyncLifetime
 {
+    private static readonly FieldInfo EngineDatabase = typeof(Engine).GetField("_Database", BindingFlags.NonPublic | BindingFlags.Instance)!;
+    private readonly object? _database = EngineDatabase.GetValue(App.Engine);
     private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
-    public HostPlatform Host => _host;
-
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexScreens-" + Guid.NewGuid());
     private HostPlatform _host = null!;
+
+    public HostPlatform Host => _host;
 
     public async Task InitializeAsync()
     {
@@ -31,23 +35,18 @@ public sealed class ScreensDatabase : IAsyncLifetime
         _host = new HostPlatform(DevicePlatform.WinUI);
         Directory.CreateDirectory(Engine.GetBrivevioPath);
         File.Create(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3")).Dispose();
+        EngineDatabase.SetValue(App.Engine, null);
         _host.Start();
-        // A database another test's start left open is closed the way a backup closes it.
-        await App.Engine.LockDbForBackup();
-        App.Engine.ReleaseDbForBackup();
-        App.Engine.InstantiateNew();
         await App.Engine.Database.StartDatabase();
         await App.Engine.Database.CreateAdministrationData();
     }
 
-    public async Task DisposeAsync()
+    public Task DisposeAsync()
     {
-        await App.Engine.LockDbForBackup();
-        App.Engine.ReleaseDbForBackup();
         _host.Dispose();
+        EngineDatabase.SetValue(App.Engine, _database);
         Environment.SetEnvironmentVariable("HOME", _home);
-        // The engine's timers may still write a log line while the folder goes.
-        try { Directory.Delete(_folder, true); } catch (IOException) { }
+        return Task.CompletedTask;
     }
 }
 
