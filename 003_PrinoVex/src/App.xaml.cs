@@ -38,6 +38,8 @@ namespace PrinoVex
 			JsonLoadSettings();
 
 			// The pages LoginPage opens by route (Views/LoginPage.xaml.cs, Routing.GoToAsync).
+			Microsoft.Maui.Controls.Routing.RegisterRoute("AttendanceKioskPage", typeof(TrainingRegister.SignInOutPage));
+			Microsoft.Maui.Controls.Routing.RegisterRoute("FinancialManagementPage", typeof(FinancialManagement.FinancePage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("MemberPage", typeof(Views.MemberPage));
 
 			_PowerMonitorHelper = powerMonitorHelper;
@@ -47,6 +49,9 @@ namespace PrinoVex
 			_PowerMonitorHelper.ResumingHandler = () => OnResume();
 
 			if (Current != null) Current.UserAppTheme = AppTheme.Light;
+
+			// The pages LoginPage's area routing opens (Routing.GoToAsync), one route each.
+			Microsoft.Maui.Controls.Routing.RegisterRoute("DisplayGunCagePage", typeof(GunCageDisplay.StartPage));
 		}
 
 		public static Page Page

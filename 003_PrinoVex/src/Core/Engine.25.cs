@@ -26,7 +26,7 @@ namespace PrinoVex.Core
             data.SytarexResult = sytarexResult;
 
             ShooterDataModel shooterModel = await App.Engine.Database.GetMemberDataByMemberGuid(sytarexResult.MemberRowGuid);
-            MemberData memberModel = await MemberData.Convert(shooterModel);
+            MemberData memberModel = await MemberData.Create(shooterModel);
             data.MemberData = memberModel;
 
             SytarexTypeModel sytarexType = await SytarexTypeModel.FromSytarexTypeAsync(await App.Engine.Database.GetSytarexTypesByRowGuid(sytarexResult.SytarexTypeRowGuid));

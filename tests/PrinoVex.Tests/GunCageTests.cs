@@ -1,0 +1,177 @@
+using Microsoft.Maui.Devices;
+using PrinoVex.Database.Models;
+using PrinoVex.GunCage.Controls;
+using PrinoVex.Host;
+using PrinoVex.Models;
+
+namespace PrinoVex.Tests;
+
+/// <summary>
+/// The gun cage's jobs through its controls, on the app engine's own database (a data folder of
+/// the test's own; the start sets the process-wide platform parts, so these run with StartTests).
+/// </summary>
+[Collection(nameof(StartTests))]
+public sealed class GunCageTests : IDisposable
+{
+    private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexGunCage-" + Guid.NewGuid());
+    private readonly HostPlatform _host;
+
+    public GunCageTests()
+    {
+        Directory.CreateDirectory(_folder);
+        Environment.SetEnvironmentVariable("HOME", _folder);
+        _host = new HostPlatform(DevicePlatform.WinUI);
+        _host.Start();
+
+        // The database the engine opens once the licence has passed (Engine.Start: InstantiateNew).
+        string dbFile = Path.Combine(Directory.CreateDirectory(Core.Engine.GetBrivevioPath).FullName, "BrivevioAdmin.db3");
+        File.WriteAllBytes(dbFile, []);
+        App.Engine.InstantiateNew();
+        App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
+    }
+
+    public void Dispose()
+    {
+        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
+        App.Engine.ReleaseDbForBackup();
+        _host.Dispose();
+        Environment.SetEnvironmentVariable("HOME", _home);
+        Directory.Delete(_folder, true);
+    }
+
+    private static async Task Until(Func<Task<bool>> condition)
+    {
+        for (int i = 0; i < 200 && !await condition(); i++)
+            await Task.Delay(50);
+        Assert.True(await condition());
+    }
+
+    private static async Task<(ShooterDataModel member, Weapons weapon)> MemberAndClubWeapon()
+    {
+        ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4711, Name = "Visser", RowGuid = Guid.NewGuid() }, false))!;
+        var weapon = new Weapons { Name = "Clubpistool", WeaponClubNumber = 7, Available = true, Status = "Beschikbaar", RowGuid = Guid.NewGuid() };
+        await App.Engine.Database.SaveWeapon(weapon, false);
+        return (member, weapon);
+    }
+
+    /// <summary>
+    /// The weapon is typed in by its club number and handed out: its hand-out is stored (the save
+    /// answers new_registration) and the weapon is lent to the member; the hand-in control then
+    /// takes it back from the member's list.
+    /// </summary>
+    [Fact]
+    public async Task Weapon_HandedOut_ThenHandedIn()
+    {
+        var (member, weapon) = await MemberAndClubWeapon();
+        var basket = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
+        bool next = false;
+
+        var handout = _host.Invoke(() =>
+        {
+            var control = new WeaponsHandoutControl { GunCageShoppingBasket = basket };
+            control.OnNext += (_, _) => next = true;
+            control.WeaponNumber = "7";
+            return control;
+        });
+        await Until(() => Task.FromResult(_host.Invoke(() => handout.SelectedWeapon.RowGuid) == weapon.RowGuid));
+        _host.Invoke(() => { handout.FindByName<Button>("ButtonHandoutWeapon").SendClicked(); return true; });
+        await Until(async () => !(await App.Engine.Database.GetWeaponByGuid(weapon.RowGuid)).Available);
+
+        Weapons lent = await App.Engine.Database.GetWeaponByGuid(weapon.RowGuid);
+        Assert.Equal(member.RowGuid, lent.MemberRowGuid);
+        Assert.Equal("Uitgeleend", lent.Status);
+        Assert.Equal(lent.WeaponsHandoutHistoryRowGuid, (await App.Engine.Database.GetWeaponHandoutHistoryByWeaponRowGuid(weapon.RowGuid)).RowGuid);
+        Assert.True(await App.Engine.Database.HasLoanedWeapon(member.RowGuid));
+        await Until(() => Task.FromResult(next));
+
+        var handIn = _host.Invoke(() => new WeaponHandInControl { GunCageShoppingBasket = basket });
+        _host.Invoke(() => { handIn.ReloadData(); return true; });
+        await Until(() => Task.FromResult(_host.Invoke(() => handIn.FindByName<CollectionView>("lvWeapons").ItemsSource is List<Weapons> { Count: 1 })));
+        _host.Invoke(() => { var list = handIn.FindByName<CollectionView>("lvWeapons"); list.SelectedItem = ((List<Weapons>)list.ItemsSource).Single(); return true; });
+        await Until(() => Task.FromResult(_host.Invoke(() => handIn.SelectedWeapon.RowGuid) == weapon.RowGuid));
+        _host.Invoke(() => { handIn.FindByName<Button>("ButtonNext").SendClicked(); return true; });
+        await Until(async () => (await App.Engine.Database.GetWeaponByGuid(weapon.RowGuid)).Available);
+
+        Assert.False(await App.Engine.Database.HasLoanedWeapon(member.RowGuid));
+        Assert.Equal(Guid.Empty, (await App.Engine.Database.GetWeaponHandoutHistoryByWeaponRowGuid(weapon.RowGuid)).RowGuid);
+    }
+
+    /// <summary>
+    /// Ammunition sold at the gun cage and paid in cash: the basket's booking books the sale (cash,
+    /// the basket's total) and takes the rounds from the stock.
+    /// </summary>
+    [Fact]
+    public async Task Ammunition_PaidInCash_SaleBookedAndStockTaken()
+    {
+        var (member, _) = await MemberAndClubWeapon();
+        var ammunition = new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm FMJ", Vendor = "Geco", Amount = 500, AmountPerUnit = 50, Price = 12.5, IsForSale = true };
+        AmmunitionModel model = await ForSale(ammunition);
+        var basket = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
+        _host.Invoke(() => { basket.AddAmmunition(model, 100, false, false); return true; });
+
+        // What the checkout's cash button does (CheckoutControl.ButtonPaymentCash_Clicked).
+        basket.PaymentType = EnumPaymentType.cash;
+        await basket.UpdateDatabaseAsync();
+
+        SalesData sale = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Single();
+        Assert.Equal(EnumPaymentType.cash, sale.PaymentType);
+        Assert.Equal(25.0, sale.TotalPrice, 3);
+        Assert.Equal(400, (await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid)).Amount);
+    }
+
+    private static async Task<AmmunitionModel> ForSale(Ammunition ammunition)
+    {
+        await App.Engine.Database.SaveAmmunition(ammunition, false);
+        return await AmmunitionModel.Convert(await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid));
+    }
+
+    /// <summary>
+    /// A wallet that covers the basket pays it: the lines are booked on credit and the wallet is
+    /// debited; a wallet short of the total is refused and nothing is booked.
+    /// </summary>
+    [Fact]
+    public async Task Wallet_PaysWhenItCovers_RefusedWhenShort()
+    {
+        var (member, _) = await MemberAndClubWeapon();
+        await App.Engine.Database.SaveWallet(new Wallet { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, Balance = 30.0 }, false);
+        AmmunitionModel model = await ForSale(new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm FMJ", Amount = 500, AmountPerUnit = 50, Price = 12.5, IsForSale = true });
+        var basket = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
+        var short_ = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
+        _host.Invoke(() => { basket.AddAmmunition(model, 100, false, false); short_.AddAmmunition(model, 200, false, false); return true; });
+
+        Assert.False(await short_.CreatePaymentWallet("Tegoed"));
+        Assert.Empty(await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid));
+
+        // What the checkout's wallet button calls (CheckoutControl.ButtonPaymentProcessed_Clicked).
+        Assert.True(await basket.CreatePaymentWallet("Tegoed"));
+
+        Assert.Equal(EnumPaymentType.credit, (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Single().PaymentType);
+        Assert.Equal(5.0, (await App.Engine.Database.GetMemberWalletByGuidAsync(member.RowGuid)).Balance, 3);
+    }
+
+    /// <summary>
+    /// The customer display opens through the login page's route and shows what the gun cage
+    /// sends through live sync (the message queue's live-sync handlers): the member, the weapon
+    /// and the basket.
+    /// </summary>
+    [Fact]
+    public async Task Display_OpensByRoute_ShowsWhatTheGunCageSends()
+    {
+        var (member, weapon) = await MemberAndClubWeapon();
+        await _host.Invoke(() => Views.Routing.GoToAsync("DisplayGunCagePage"));
+        var display = _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) as GunCageDisplay.StartPage;
+        Assert.NotNull(display);
+        var shown = _host.Invoke(() => (GunCageDisplay.PageViewModels.StartPageViewModel)display.BindingContext);
+
+        void LiveSync(string handler, object value) => _host.Invoke(() =>
+            typeof(Core.MessageQueue).GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(App.Engine.MessageQueue, [null, value]));
+        LiveSync("LiveSyncServer_OnUpdateGunCageDisplayMemberData", member.RowGuid);
+        LiveSync("LiveSyncServer_OnUpdateGunCageDisplayWeaponData", weapon.RowGuid);
+        LiveSync("LiveSyncServer_OnUpdateGunCageDisplayShoppingBasket", new List<ReceiptItem> { new() { LineItemName = "Schietkaart", Quantity = 2, PricePerItem = 1.5 } });
+
+        await Until(() => Task.FromResult(_host.Invoke(() => shown.MemberData?.RowGuid == member.RowGuid && shown.SelectedWeapon?.RowGuid == weapon.RowGuid && shown.SalesReceiptCtrlIsVisible)));
+        Assert.True(_host.Invoke(() => shown.MemberOverviewCtrlIsVisible));
+        Assert.Equal("Schietkaart", _host.Invoke(() => shown.ReceiptItemList.Single().LineItemName));
+    }
+}
