@@ -51,6 +51,7 @@ namespace PrinoVex
 
 			// The pages LoginPage's area routing opens (Routing.GoToAsync), one route each.
 			Microsoft.Maui.Controls.Routing.RegisterRoute("DisplayGunCagePage", typeof(GunCageDisplay.StartPage));
+			Microsoft.Maui.Controls.Routing.RegisterRoute("WeaponsManagementPage", typeof(WeaponsManagement.WeaponsManagementPage));
 		}
 
 		public static Page Page

@@ -51,7 +51,7 @@ internal partial class WeaponLoanFlyer
 				float yOffSet = 0.0F;
 				// Each step returns the y position below what it drew. Every heading is drawn at
 				// that y, and the next block then starts 30 points lower.
-				yOffSet = await CreateFrontPage(pdfDocument, yOffSet, pdfSection, pdfPage);
+				yOffSet = await CreateDetailPage(pdfDocument, yOffSet, pdfSection);
 
 				PdfFont PdfStandardFont = new Syncfusion.Pdf.Graphics.PdfStandardFont(PdfFontFamily.Helvetica, 20, PdfFontStyle.Bold | PdfFontStyle.Underline);
 				pdfGraphics.DrawString("Uitgegeven door:", PdfStandardFont, PdfBrushes.Black, new PointF(10, yOffSet));

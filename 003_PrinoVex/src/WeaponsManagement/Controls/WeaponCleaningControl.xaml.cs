@@ -29,7 +29,7 @@ public partial class WeaponCleaningControl : ContentView
     public async Task Load()
     {
         WeaponsList.Clear();
-        var weapons = await App.Engine.Database.GetWeapons();
+        var weapons = await App.Engine.Database.GetAllWeaponsAsync(true);
         var list = new List<WeaponsModel>();
         foreach (var item in weapons)
         {
@@ -50,7 +50,7 @@ public partial class WeaponCleaningControl : ContentView
         get => (WeaponsModel)GetValue(SelectedWeaponProperty);
         set => SetValue(SelectedWeaponProperty, value);
     }
-    private void WeaponCleaningRowControl_OnWeaponCleanded()
+    private void WeaponCleaningRowControl_OnWeaponCleanded(WeaponCleaningRowControl source, EventArgs e)
     {
         // Load is started on the thread pool and not awaited.
         Task.Run(() => Load());

@@ -46,7 +46,7 @@ namespace PrinoVex.WeaponsManagement.Controls
             Task.Run(() => StopLoading()).Forget();
         }
 
-        private void Database_OnWeaponsHandoutHistoryChanged(WeaponsHandoutHistory weaponsHandoutHistory)
+        private void Database_OnWeaponsHandoutHistoryChanged(object? sender, WeaponsHandoutHistory weaponsHandoutHistory)
         {
             if (SelectedWeapon == null)
                 return;
@@ -61,7 +61,7 @@ namespace PrinoVex.WeaponsManagement.Controls
             _ = Task.Run(() => UpdateWeaponCleaningStatus());
         }
 
-        private void Engine_OnDatabaseShutdown(DatabaseEngine database)
+        private void Engine_OnDatabaseShutdown(DatabaseEngine database, EventArgs args)
         {
             UnregisterEventHandlers(database);
         }
@@ -70,6 +70,11 @@ namespace PrinoVex.WeaponsManagement.Controls
         {
             var control = bindable as WeaponCleaningRowControl;
         }
+
+        /// <summary>
+        /// After the database shut down the row can no longer store a cleaning: its button is switched off.
+        /// </summary>
+        private void StopLoading() => MainThread.BeginInvokeOnMainThread(() => ButtonWeaponIsCleaned.IsEnabled = false);
 
         private async Task UpdateWeaponCleaningStatus()
         {
@@ -88,7 +93,7 @@ namespace PrinoVex.WeaponsManagement.Controls
             foreach (WeaponsHandoutHistory weaponsHandoutHistory in weaponsHandoutHistories)
             {
                 weaponsHandoutHistory.IsCleaned = true;
-                await App.Engine.Database.SaveWeaponsHandoutHistory(weaponsHandoutHistory, false);
+                await App.Engine.Database.SaveWeaponHandoutHistory(weaponsHandoutHistory, false);
             }
 
             // Recounts only after every save has completed, so the label shows the stored state.
