@@ -20,7 +20,7 @@ public partial class SytarexScoreCardModel : ObservableObject
 
     public void Add(SytarexScoreModel score)
     {
-        score.OnScoreUpdated += delegate
+        score.ScoreUpdated += delegate
         {
             // AverageScore is an observable property, so the recalculation is posted to the main
             // thread whatever thread raised the update.

@@ -74,7 +74,7 @@ public partial class SytarexScoreModel : ObservableObject
             Score = 0;
         }
 
-        SytarexResults result = await App.Engine.Database.SaveSytarexResult(new SytarexResults
+        SytarexResults result = await App.Engine.Database.SaveSytarexResults(new SytarexResults
         {
             RowGuid = RowGuid,
             Score = value,

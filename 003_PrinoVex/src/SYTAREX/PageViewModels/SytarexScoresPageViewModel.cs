@@ -150,7 +150,7 @@ namespace PrinoVex.SYTAREX.PageViewModels
                 await Task.Delay(5000, _cts.Token); // attende 5 secondi
 
                 // MemberData is read when the delay ends, not when the clear was scheduled.
-                App.Engine.MessageQueue.GunCageDisplayMemberData(MemberData.RowGuid);
+                App.Engine.MessageQueue.UpdateGunCageDisplayMemberData(MemberData.RowGuid);
             });
         }
         async Task MemberDataClear()
@@ -162,7 +162,7 @@ namespace PrinoVex.SYTAREX.PageViewModels
         async Task MemberDataLoad(Guid rowGuid)
         {
 
-            var shooterData = await App.Engine.Database.GetShooterDataByRowGuid(rowGuid);
+            var shooterData = await App.Engine.Database.GetMemberByRowGuid(rowGuid);
 
             await MemberDataUpdate(shooterData);
         }
@@ -177,7 +177,7 @@ namespace PrinoVex.SYTAREX.PageViewModels
             MemberData = memberData;
 
             // Sent straight away, with no delay, unlike the clear.
-            App.Engine.MessageQueue.GunCageDisplayMemberData(MemberData.RowGuid);
+            App.Engine.MessageQueue.UpdateGunCageDisplayMemberData(MemberData.RowGuid);
         }
         async Task ShowMemberLogin()
         {
