@@ -23,7 +23,7 @@ namespace PrinoVex.Tests;
 /// run with the start.
 /// </summary>
 [Collection(nameof(StartTests))]
-public sealed class RegisterTests : IAsyncLifetime
+public sealed partial class RegisterTests : IAsyncLifetime
 {
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexRegister-" + Guid.NewGuid());
     private DatabaseEngine _db = null!;

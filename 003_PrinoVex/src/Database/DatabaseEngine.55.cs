@@ -11,17 +11,6 @@ namespace PrinoVex.Database;
 /// </summary>
 public partial class DatabaseEngine : IDisposable
 {
-    #region SytarexCards
-
-    /// <summary>
-    /// Soft-deleted cards are excluded, and all three keys must match.
-    /// </summary>
-    public async Task<List<SytarexCards>> ListSytarexCardsAsync(Guid sytarexTypeRowGuid, Guid memberRowGuid, int sytarexYear) =>
-        await _database.Table<SytarexCards>().Where(i => i.SytarexTypeRowGuid == sytarexTypeRowGuid && i.MemberRowGuid == memberRowGuid && i.SytarexYear == sytarexYear && !i.IsDeleted)
-                .ToListAsync();
-
-    #endregion
-
     #region SalesData
 
     public async Task<SalesData> GetSalesDataByMonthAndPaymentType(DateTime date, EnumPaymentType type)

@@ -33,6 +33,8 @@ namespace PrinoVex.Database
                     // update and insert.
                     if (isNewerRecordResponse.RecordExists)
                     {
+                        // A result built from a score (SYTAREX/Models) carries no key: the local row's is taken.
+                        sytarexResult.ID = isNewerRecordResponse.LocalID;
                         returnedCount = await _database.UpdateAsync((object)sytarexResult);
                     }
                     else

@@ -146,14 +146,14 @@ public partial class SytarexAllCalibersControl : ContentView
             SytarexCaliberSelectedItem = new();
             SytarexCaliberModelList.Clear();
 
-            List<Caliber> items = await App.Engine.Database.GetCalibers();
+            List<Caliber> items = await App.Engine.Database.GetCalibersAndSortAsync();
             var sytarexYear = DateTime.Now.Year;
 
             items = await FilterUsedCalibers(items, sytarexYear);
 
             foreach (var item in items)
             {
-                SytarexCaliberModel i = await SytarexCaliberModel.Convert(item);
+                SytarexCaliberModel i = await SytarexCaliberModel.FromCaliber(item);
                 SytarexCaliberModelList.Add(i);
             }
 

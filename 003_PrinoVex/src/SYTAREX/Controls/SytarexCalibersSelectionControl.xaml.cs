@@ -241,11 +241,11 @@ public partial class SytarexCalibersSelectionControl : ContentView
             // database, the list gets three entries.
             if (sytarexType.MultipleCalibersAllowed)
             {
-                var caliberList = await App.Engine.Database.GetCalibers();
+                var caliberList = await App.Engine.Database.GetCalibersAndSortAsync();
                 foreach (var item in caliberList)
                 {
                     // Allows multiple, show all calibers
-                    SytarexCaliberModelList.Add(await SytarexCaliberModel.Convert(
+                    SytarexCaliberModelList.Add(await SytarexCaliberModel.FromSytarexCard(
                         new SytarexCards()
                         {
                             SytarexTypeRowGuid = sytarexType.RowGuid,
@@ -257,7 +257,7 @@ public partial class SytarexCalibersSelectionControl : ContentView
             {
                 // A single-caliber type offers exactly one entry, built from the type's default
                 // caliber.
-                SytarexCaliberModelList.Add(await SytarexCaliberModel.Convert(
+                SytarexCaliberModelList.Add(await SytarexCaliberModel.FromSytarexCard(
                     new SytarexCards()
                     {
                         SytarexTypeRowGuid = sytarexType.RowGuid,
@@ -276,13 +276,13 @@ public partial class SytarexCalibersSelectionControl : ContentView
         {
             // The lookup is keyed on the current year, so the same member and type can give a
             // different list after the turn of the year.
-            items = await App.Engine.Database.GetCardsWithSytarexType(SytarexTypeRowGuid, MemberDataRowGuid, DateTime.Now.Year);
+            items = await App.Engine.Database.ListSytarexCardsAsync(SytarexTypeRowGuid, MemberDataRowGuid, DateTime.Now.Year);
             // The list is bound to the combo box, so it is filled on the main thread.
             await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 foreach (var sytarexCard in items)
                 {
-                    SytarexCaliberModelList.Add(await SytarexCaliberModel.Convert(sytarexCard));
+                    SytarexCaliberModelList.Add(await SytarexCaliberModel.FromSytarexCard(sytarexCard));
                 }
 
                 // With zero or several cards nothing is preselected, and the user must choose.

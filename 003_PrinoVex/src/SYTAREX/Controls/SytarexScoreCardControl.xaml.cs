@@ -68,7 +68,7 @@ public partial class SytarexScoreCardControl : ContentView
 			return;
 
 		// Only the calibre's own guids are checked here; the member guid is checked separately
-		// because FillTill stamps it on every padding entry.
+		// because AddMissingScores stamps it on every padding entry.
 		if (Guid.Empty == this.MemberData.RowGuid)
 			return;
 
@@ -77,19 +77,19 @@ public partial class SytarexScoreCardControl : ContentView
 		var sytarexType = await App.Engine.Database.GetSytarexTypesByRowGuid(sytarexCard.SytarexTypeRowGuid);
 		this.SytarexScoreCard.Description = sytarexType.Description;
 
-		var sytarexResults = await App.Engine.Database.GetSytarexResults(sytarexCard.RowGuid);
+		var sytarexResults = await App.Engine.Database.GetResultsBySytarexCard(sytarexCard.RowGuid);
 
 		foreach (var result in sytarexResults)
 		{
 			var score = new SytarexScoreModel();
-			score.LoadFromSytarexResult(result);
+			score.SetItem(result);
 			this.SytarexScoreCard.Add(score);
 		}
 
 		// Pads the list with empty entries up to ten, tagged with the member, type and card guids,
 		// so the two-column grid always shows a full card even with fewer recorded results.
-		this.SytarexScoreCard.FillTill(10, this.MemberData.RowGuid, sytarexType.RowGuid, sytarexCard.RowGuid);
-		this.SytarexScoreCard.Organize();
+		this.SytarexScoreCard.AddMissingScores(this.MemberData.RowGuid, sytarexType.RowGuid, sytarexCard.RowGuid, 10);
+		this.SytarexScoreCard.ReorderScores();
 	}
 
 	private static void MemberDataPropertyChanged(BindableObject bindable, object oldValue, object newValue)

@@ -13,7 +13,7 @@ public partial class SytarexScoreCardModel : ObservableObject
     [ObservableProperty]
     private string _description;
 
-    public ObservableCollection<SytarexScoreModel> SytarexRegisteredScores { get; set; }
+    public ObservableCollection<SytarexScoreModel> SytarexRegisteredScores { get; set; } = new();
 
     [ObservableProperty]
     private double averageScore;
