@@ -106,7 +106,7 @@ namespace PrinoVex.SYTAREX.Controls
         {
             InitializeComponent();
 
-            _Log = FileLogger.Factory.CreateLogger<MenuControl>();
+            _Log = App.Engine.LogFactory.CreateLogger<MenuControl>();
 
             // The highlight callback does not run for the default value, so the starting colours
             // are set here.
@@ -139,7 +139,7 @@ namespace PrinoVex.SYTAREX.Controls
                         ColorHelper.SetHighlightButtonColor(menuControl.ButtonMemberLogin);
                         break;
 
-                    case EnumSytarexMenuItems.select_menu:
+                    case EnumSytarexMenuItems.select_sytarex_type:
                         ColorHelper.SetHighlightButtonColor(menuControl.ButtonSelectSYTAREXType);
                         break;
 
@@ -166,6 +166,8 @@ namespace PrinoVex.SYTAREX.Controls
         private void MemberLogin() => OnMenuClicked?.Invoke(this, EnumSytarexMenuItems.member_login);
 
         private void Submit() => OnMenuClicked?.Invoke(this, EnumSytarexMenuItems.submit);
+
+        private void UpdateAttendance() => OnMenuClicked?.Invoke(this, EnumSytarexMenuItems.select_sytarex_type);
 
         /// <summary>
         /// Passes this control as the source, so subscribers never see the keypad directly.
