@@ -13,14 +13,14 @@ public partial class SytarexScoreCardModel : ObservableObject
     [ObservableProperty]
     private string _description;
 
-    public ObservableCollection<SytarexScoreModel> SytarexRegisteredScores { get; set; }
+    public ObservableCollection<SytarexScoreModel> SytarexRegisteredScores { get; set; } = new();
 
     [ObservableProperty]
     private double averageScore;
 
     public void Add(SytarexScoreModel score)
     {
-        score.OnScoreUpdated += delegate
+        score.ScoreUpdated += delegate
         {
             // AverageScore is an observable property, so the recalculation is posted to the main
             // thread whatever thread raised the update.
