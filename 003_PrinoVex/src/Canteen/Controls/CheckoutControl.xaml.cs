@@ -23,7 +23,7 @@ public partial class CheckoutControl : ContentView
         InitializeComponent();
         // Uses the application-wide logger factory, so App.LoggerFactory must be set before this
         // control is constructed.
-        _Log = App.LoggerFactory.CreateLogger<CheckoutControl>();
+        _Log = App.Logger.CreateLogger<CheckoutControl>();
 
         // Initial count 1 makes this a one-at-a-time gate around payment method selection.
         _SempaphoreSlim_FinishPayment = new SemaphoreSlim(1);
@@ -219,7 +219,7 @@ public partial class CheckoutControl : ContentView
     /// <summary>
     /// Basket member changes, such as payment status or method flags, re-evaluate the same state.
     /// </summary>
-    private void CanteenShoppingBasket_OnMemberChanged(object sender, MemberChangedEventArgs e)
+    private void CanteenShoppingBasket_OnMemberChanged(object sender, EventArgs e)
     {
         CheckStates();
     }

@@ -55,7 +55,7 @@ public partial class CanteenItemModel : ObservableObject
 	private string? supplierID;
 
 	[ObservableProperty]
-	private uint displayOrder;
+	private int displayOrder;
 
 	[ObservableProperty]
 	private bool isDeleted;

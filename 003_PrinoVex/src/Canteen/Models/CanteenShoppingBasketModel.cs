@@ -36,7 +36,7 @@ public partial class CanteenShoppingBasketModel : ObservableObject
 
     public async Task AddItemAsync(CanteenItems canteenItem, uint amount, string metaData = "")
     {
-        var receiptItem = await ReceiptItem.Convert(canteenItem, MemberRowGuid, App.Engine.LoggedOnUser.RowGuid, amount);
+        var receiptItem = await ReceiptItem.FromItem(canteenItem, MemberRowGuid, App.Engine.LoggedOnUser.RowGuid, amount);
         receiptItem.MetaData = metaData;
 
         ReceiptItems.Add(receiptItem);
