@@ -66,7 +66,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
             // page shown more than once before disposal attaches the same handlers again and each
             // event then runs them once per subscription.
             App.Engine.MessageQueue.AttendanceDataChanged += MessageQueue_AttendanceDataChanged;
-            MenuCtrl.OnMenuClickded += MenuCtrl_OnMenuClickded;
+            MenuCtrl.OnMenuClicked += MenuCtrl_OnMenuClickded;
             _TriggerOnDelayCompleted.OnDelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
             _TriggerPopupHide.OnDelayCompleted += TriggerPopupHide_OnDelayCompleted;
 
@@ -81,7 +81,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         }
     }
 
-    private void MessageQueue_AttendanceDataChanged(DataAction action, Attendance attendance) => RefreshSignedInMembers(attendance);
+    private void MessageQueue_AttendanceDataChanged(MessageQueue source, Attendance attendance) => RefreshSignedInMembers(attendance);
     private void RefreshSignedInMembers(Attendance attendance)
     {
         MainThread.BeginInvokeOnMainThread(async () =>
@@ -96,9 +96,9 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         });
     }
 
-    private void MenuCtrl_OnMenuClickded(object sender, MenuItemModel item)
+    private void MenuCtrl_OnMenuClickded(MenuControl sender, EnumCanteenMenuItems item)
     {
-        ApplyMenuItem(item.EnumCanteenMenuItems);
+        ApplyMenuItem(item);
     }
     #endregion PageEvents
 
@@ -438,7 +438,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
     public void Dispose()
     {
         App.Engine.MessageQueue.AttendanceDataChanged -= MessageQueue_AttendanceDataChanged;
-        MenuCtrl.OnMenuClickded -= MenuCtrl_OnMenuClickded;
+        MenuCtrl.OnMenuClicked -= MenuCtrl_OnMenuClickded;
         _TriggerOnDelayCompleted.Cancel();
         _TriggerOnDelayCompleted.OnDelayCompleted -= TriggerOnDelayCompleted_OnDelayCompleted;
         _TriggerPopupHide.Cancel();

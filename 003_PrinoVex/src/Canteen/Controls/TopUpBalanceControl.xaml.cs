@@ -47,7 +47,7 @@ public partial class TopUpBalanceControl : ContentView
     {
         // Throws if no basket was bound; the basket takes the current CashValue, which the entry
         // binding keeps in sync.
-        CanteenShoppingBasket.UpdateTopUpCashValue(CashValue);
+        CanteenShoppingBasket.AddDeposit(CashValue);
         // Raised only after the basket holds the amount, so handlers can go straight to checkout.
         Next?.Invoke(this, new EventArgs());
     }

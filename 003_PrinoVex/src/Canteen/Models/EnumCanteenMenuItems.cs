@@ -18,5 +18,8 @@ public enum EnumCanteenMenuItems
     print_reports,
     end_of_day,
     logout,
-    inventory_management
+    inventory_management,
+    login_mode,
+    login_nonmember,
+    close_module
 }

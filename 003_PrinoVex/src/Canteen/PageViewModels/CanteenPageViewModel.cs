@@ -18,7 +18,7 @@ namespace PrinoVex.Canteen.PageViewModels
         /// Het huidige actieve menu item.
         /// </summary>
         [ObservableProperty]
-        private PrinoVex.Canteen.Models.EnumCanteenMenuItems activeMenuItem = PrinoVex.Canteen.Models.EnumCanteenMenuItems.Login;
+        private PrinoVex.Canteen.Models.EnumCanteenMenuItems activeMenuItem = PrinoVex.Canteen.Models.EnumCanteenMenuItems.login_mode;
 
 
         /// <summary>
