@@ -1,6 +1,7 @@
 using Microsoft.Maui.Devices;
 using PrinoVex.Canteen.Controls;
 using PrinoVex.Canteen.Models;
+using PrinoVex.Database.Models;
 using PrinoVex.Host;
 using PrinoVex.Models;
 
@@ -23,10 +24,22 @@ public sealed class CanteenTests : IDisposable
         Environment.SetEnvironmentVariable("HOME", _folder);
         _host = new HostPlatform(DevicePlatform.WinUI);
         _host.Start();
+
+        // A database an earlier test left open (with that test's folder) is closed first.
+        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
+        App.Engine.ReleaseDbForBackup();
+
+        // The database the engine opens once the licence has passed (Engine.Start: InstantiateNew).
+        string dbFile = Path.Combine(Directory.CreateDirectory(Core.Engine.GetBrivevioPath).FullName, "BrivevioAdmin.db3");
+        File.WriteAllBytes(dbFile, []);
+        App.Engine.InstantiateNew();
+        App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
     }
 
     public void Dispose()
     {
+        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
+        App.Engine.ReleaseDbForBackup();
         _host.Dispose();
         Environment.SetEnvironmentVariable("HOME", _home);
         Directory.Delete(_folder, true);
@@ -37,6 +50,53 @@ public sealed class CanteenTests : IDisposable
         for (int i = 0; i < 200 && !condition(); i++)
             await Task.Delay(50);
         Assert.True(condition());
+    }
+
+    /// <summary>
+    /// A product filled in on the canteen's product management is stored with its price, stock
+    /// and the columns the product model carries, and then appears in the control's list.
+    /// </summary>
+    [Fact]
+    public async Task ProductManagement_SavesNewProduct()
+    {
+        var control = _host.Invoke(() =>
+        {
+            var c = new CanteenItemsManagementControl();
+            c.SelectedCanteenItem.LineItemName = "Koffie";
+            c.SelectedCanteenItem.PricePerItem = 1.5;
+            c.SelectedCanteenItem.Amount = 40;
+            c.SelectedCanteenItem.Description = "Zwart";
+            return c;
+        });
+
+        _host.Invoke(() => { control.FindByName<Button>("ButtonSave").SendClicked(); return true; });
+        List<CanteenItems> stored = [];
+        for (int i = 0; i < 200 && stored.Count == 0; i++)
+        {
+            await Task.Delay(50);
+            stored = await App.Engine.Database.GetCanteenItems();
+        }
+        CanteenItems item = Assert.Single(stored);
+        Assert.Equal(("Koffie", 1.5, 40u, "Zwart"), (item.LineItemName, item.PricePerItem, item.Amount, item.Description));
+        await Until(() => _host.Invoke(() => control.CanteenItemList.Any(m => m.LineItemName == "Koffie")));
+    }
+
+    /// <summary>
+    /// A deleted product stays out of the product list until "show deleted items" is ticked.
+    /// </summary>
+    [Fact]
+    public async Task ProductManagement_ListsDeletedProductsOnlyWhenAsked()
+    {
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Thee", PricePerItem = 1 }, false);
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Soep", PricePerItem = 2, IsDeleted = true }, false);
+        var control = _host.Invoke(() => new CanteenItemsManagementControl());
+
+        await Until(() => _host.Invoke(() => control.CanteenItemList.Count == 1));
+        await Task.Delay(300);
+        Assert.Equal("Thee", _host.Invoke(() => Assert.Single(control.CanteenItemList).LineItemName));
+
+        _host.Invoke(() => { control.ShowDeletedItems = true; return true; });
+        await Until(() => _host.Invoke(() => control.CanteenItemList.Count == 2));
     }
 
     /// <summary>

@@ -78,13 +78,13 @@ namespace PrinoVex.Canteen.Controls
                 // Clearing inside the lock keeps two overlapping loads from interleaving their
                 // items into one list.
                 CanteenItemList.Clear();
-                var items = await App.Engine.Database.GetCanteenItems(new Database.Options.CanteenItemsFilterOptions
+                var items = await App.Engine.Database.GetCanteenItemsAsync(new Database.Options.CanteenItemsFilterOptions
                 {
                     FilterDeletedItems = !this.ShowDeletedItems
                 });
                 foreach (var item_ in items)
                 {
-                    CanteenItemList.Add(Canteen.Models.CanteenItemModel.Convert(item_));
+                    CanteenItemList.Add(Canteen.Models.CanteenItemModel.ImportFrom(item_));
                 }
             }
             finally
@@ -126,7 +126,7 @@ namespace PrinoVex.Canteen.Controls
                 // The stored row is fetched by RowGuid and the edited values are applied to it
                 // before validation; that row object is what gets saved.
                 var item = await App.Engine.Database.GetCanteenItemByGuid(SelectedCanteenItem.RowGuid);
-                SelectedCanteenItem.Udpate(item);
+                SelectedCanteenItem.ImportAs(item);
 
                 if(SelectedCanteenItem.IsValid() == false)
                 {

@@ -21,9 +21,9 @@ public class CanteenItemsFilterOptions
         if (FilterDeletedItems == true)
         {
             var parm = Expression.Parameter(typeof(CanteenItems), "i");
-            // Builds i => !i.IsDeleted from the BaseModelOld getter so that SQLite-net can turn it
+            // Builds i => !i.IsDeleted from the DatabaseModelBase getter so that SQLite-net can turn it
             // into a WHERE clause.
-            query = query.Where(Expression.Lambda<Func<CanteenItems, bool>>(Expression.Not(Expression.Property(parm, typeof(BaseModelOld).GetMethod("get_IsDeleted", []))), parm));
+            query = query.Where(Expression.Lambda<Func<CanteenItems, bool>>(Expression.Not(Expression.Property(parm, typeof(DatabaseModelBase).GetMethod("get_IsDeleted", []))), parm));
         }
     }
 
