@@ -1,4 +1,5 @@
 using Microsoft.Maui.Devices;
+using PrinoVex.Canteen.Args;
 using PrinoVex.Canteen.Controls;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Database.Models;
@@ -97,6 +98,35 @@ public sealed class CanteenTests : IDisposable
 
         _host.Invoke(() => { control.ShowDeletedItems = true; return true; });
         await Until(() => _host.Invoke(() => control.CanteenItemList.Count == 2));
+    }
+
+    /// <summary>
+    /// The favourites offer a member at the counter (no canteen manager logged on) one button per
+    /// kiosk favourite in stock (none for a product out of stock, not marked favourite, or not for
+    /// the kiosk); a tap hands that product on to the basket, one piece.
+    /// </summary>
+    [Fact]
+    public async Task Favourites_ButtonPerFavouriteInStock_TapSelectsProduct()
+    {
+        CanteenItems cola = await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Cola", PricePerItem = 2, Favorite = true, KioskMode = true, Amount = 10 }, false);
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Chips", PricePerItem = 1, Favorite = true, KioskMode = true, Amount = 0 }, false);
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Brood", PricePerItem = 3, KioskMode = true, Amount = 5 }, false);
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Bier", PricePerItem = 3, Favorite = true, Amount = 5 }, false);
+        var selected = new List<ProductSelectedEventArgs>();
+        var control = _host.Invoke(() =>
+        {
+            var c = new CanteenFavoriteItemsControl();
+            c.ProductSelected += (_, args) => selected.Add(args);
+            return c;
+        });
+        var grid = _host.Invoke(() => control.FindByName<Grid>("GridFavoriteItems"));
+
+        await Until(() => _host.Invoke(() => grid.Children.Count == 1));
+        var button = _host.Invoke(() => (Button)grid.Children[0]);
+        Assert.Equal("Cola", _host.Invoke(() => button.Text));
+        _host.Invoke(() => { button.SendClicked(); return true; });
+        ProductSelectedEventArgs args = Assert.Single(selected);
+        Assert.Equal((cola.RowGuid, 1u), (args.ProductGuid, args.Quantity));
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ public partial class DatabaseEngine
     /// Returns non-deleted items whose Favorite equals the flag, ordered by DisplayOrder. When
     /// kioskMode is false the KioskMode column is not filtered, so kiosk items are included too.
     /// </summary>
-    private async Task<List<CanteenItems>> GetCanteenItemsAsync(bool favorite, bool kioskMode)
+    public async Task<List<CanteenItems>> GetCanteenItemsAsync(bool favorite, bool kioskMode)
     {
         try
         {

@@ -31,7 +31,7 @@ public partial class CanteenFavoriteItemsControl : ContentView
 		await LockLoad();
 		try
 		{
-			List<CanteenItems> favorites = await App.Engine.Database.GetCanteenItems(true, !App.Engine.LoggedOnUser.CanteenManager && !App.Engine.LoggedOnUser.SystemAdministrator);
+			List<CanteenItems> favorites = await App.Engine.Database.GetCanteenItemsAsync(true, !App.Engine.LoggedOnUser.CanteenManager && !App.Engine.LoggedOnUser.SystemAdministrator);
 			// Loading runs on a pool thread, so grid changes are moved to the main thread.
 			await MainThread.InvokeOnMainThreadAsync(() =>
 			{
@@ -102,8 +102,8 @@ public partial class CanteenFavoriteItemsControl : ContentView
 		BrivevioButton button = source as BrivevioButton ?? new BrivevioButton();
 		ProductSelected?.Invoke(button, new ProductSelectedEventArgs
 		{
-			CanteenItemRowGuid = button.RowGuid,
-			Amount = 1u
+			ProductGuid = button.RowGuid,
+			Quantity = 1u
 		});
 	}
 

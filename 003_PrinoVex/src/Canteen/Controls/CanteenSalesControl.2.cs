@@ -49,7 +49,7 @@ public partial class CanteenSalesControl : ContentView
             {
                 var source = sender as BrivevioButton;
                 {
-                    var result = await TryAddProduct(args.ItemGuid, 1);
+                    var result = await TryAddProduct(args.ProductGuid, 1);
                     if (!result)
                     {
                         // Hidden once TryAddProduct reports that no further unit can be added.
