@@ -36,7 +36,7 @@ public partial class DatabaseEngine
         }
     }
 
-    private async Task<CanteenItems> GetCanteenItemByLineItemNameAsync(string lineItemName)
+    public async Task<CanteenItems> GetCanteenItemByLineItemNameAsync(string lineItemName)
     {
 
         // Never returns null: when no non-deleted item matches, a new empty CanteenItems is

@@ -94,7 +94,7 @@ public partial class CanteenManualEntryControl : ContentView, INotifyPropertyCha
         // The pad is hidden before the lookup is awaited, so it closes even when nothing is added.
         this.NumericCtrl.IsVisible = false;
 
-        var row = await App.Engine.Database.GetCanteenItemByProductName(
+        var row = await App.Engine.Database.GetCanteenItemByLineItemNameAsync(
             "Handmatige invoer");
 
         // An empty RowGuid means no matching catalogue row was found; nothing is added and the
@@ -106,7 +106,7 @@ public partial class CanteenManualEntryControl : ContentView, INotifyPropertyCha
         // JSON string.
         var metaData = new CanteenMetaData()
         {
-            CanteenItemRowGuid = row.RowGuid
+            ItemGuid = row.RowGuid
         };
         
         // The fetched catalogue row is reused as the basket line, so its stored price is replaced
@@ -115,7 +115,7 @@ public partial class CanteenManualEntryControl : ContentView, INotifyPropertyCha
         row.Amount = 1;
         row.LineItemName = this.BrivevioEntryDescription.Text;
         
-        await this.CanteenShoppingBasket.AddProduct(
+        await this.CanteenShoppingBasket.AddItemAsync(
             row, 
             1, 
             JsonConvert.SerializeObject(metaData));

@@ -17,7 +17,7 @@ public partial class CanteenSalesControl : ContentView
         canteenItem = await App.Engine.Database.GetCanteenItemByGuid(canteenItemRowGuid);
         var canteenMetaData = new CanteenMetaData()
         {
-            CanteenItemRowGuid = canteenItemRowGuid,
+            ItemGuid = canteenItemRowGuid,
         };
         CanteenShoppingBasket.CountItems(canteenItemRowGuid, out uint itemsInBasket);
         // An Amount of 0 skips the stock check entirely. Otherwise the basket total after adding

@@ -78,7 +78,7 @@ namespace PrinoVex.Canteen.Controls
             // receives a Guid.
             CanteenMetaData meta = JsonConvert.DeserializeObject<CanteenMetaData>(receiptItem.MetaData) ?? new CanteenMetaData();
 
-            CanteenItems canteenItems = await App.Engine.Database.GetCanteenItemByGuid(meta.CanteenItemRowGuid);
+            CanteenItems canteenItems = await App.Engine.Database.GetCanteenItemByGuid(meta.ItemGuid);
 
 
             // Counted after the removal above, so the tapped line no longer adds to the basket
