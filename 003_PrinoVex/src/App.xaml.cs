@@ -40,6 +40,7 @@ namespace PrinoVex
 			// The pages LoginPage opens by route (Views/LoginPage.xaml.cs, Routing.GoToAsync).
 			Microsoft.Maui.Controls.Routing.RegisterRoute("AttendanceKioskPage", typeof(TrainingRegister.SignInOutPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("FinancialManagementPage", typeof(FinancialManagement.FinancePage));
+			Microsoft.Maui.Controls.Routing.RegisterRoute("MemberPage", typeof(Views.MemberPage));
 
 			_PowerMonitorHelper = powerMonitorHelper;
 			// Power suspend and resume events are routed through the same lifecycle handlers, so

@@ -1,0 +1,282 @@
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Maui.Devices;
+using System.Reflection;
+using Newtonsoft.Json;
+using PrinoVex.ControlsMobile;
+using PrinoVex.Core;
+using PrinoVex.Database.Models;
+using PrinoVex.Helpers;
+using PrinoVex.Host;
+using PrinoVex.Models;
+using PrinoVex.ViewModels;
+
+namespace PrinoVex.Tests;
+
+/// <summary>
+/// The app as the host starts it (no licence, so no background services), with its database
+/// opened by the login page as the engine opens it (Documents/Brivevio/BrivevioAdmin.db3 with the
+/// database password), in a temporary home folder. The engine opens its database once per
+/// process, so the one another test opened is put aside and given back at the end. The home
+/// folder is process-wide, so these tests run in the start's collection.
+/// </summary>
+public sealed class ScreensDatabase : IAsyncLifetime
+{
+    private static readonly FieldInfo EngineDatabase = typeof(Engine).GetField("_Database", BindingFlags.NonPublic | BindingFlags.Instance)!;
+    private readonly object? _database = EngineDatabase.GetValue(App.Engine);
+    private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexScreens-" + Guid.NewGuid());
+    private HostPlatform _host = null!;
+
+    public HostPlatform Host => _host;
+
+    public async Task InitializeAsync()
+    {
+        Environment.SetEnvironmentVariable("HOME", _folder);
+        _host = new HostPlatform(DevicePlatform.WinUI);
+        Directory.CreateDirectory(Engine.GetBrivevioPath);
+        File.Create(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3")).Dispose();
+        EngineDatabase.SetValue(App.Engine, null);
+        _host.Start();
+        await App.Engine.Database.StartDatabase();
+        await App.Engine.Database.CreateAdministrationData();
+    }
+
+    public Task DisposeAsync()
+    {
+        _host.Dispose();
+        EngineDatabase.SetValue(App.Engine, _database);
+        Environment.SetEnvironmentVariable("HOME", _home);
+        return Task.CompletedTask;
+    }
+}
+
+[Collection(nameof(StartTests))]
+public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatabase>
+{
+    private static MemberPageViewModel NewViewModel() => new(NullLogger<MemberPageViewModel>.Instance);
+
+    private static async Task<MemberPageViewModel> SavedMember(string name)
+    {
+        MemberPageViewModel viewModel = NewViewModel();
+        await viewModel.NewMember();
+        viewModel.MemberData.Naam = name;
+        viewModel.MemberData.Geb_Dat = "31-12-1980";
+        Assert.True(await viewModel.SaveToDB());
+        return viewModel;
+    }
+
+    /// <summary>
+    /// Start-up (job 2): the login page opens the member administration by its route.
+    /// </summary>
+    [Fact]
+    public async Task LoginRoute_OpensTheMemberPage()
+    {
+        await database.Host.Invoke(() => PrinoVex.Views.Routing.GoToAsync("MemberPage"));
+
+        Page? page = database.Host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault());
+        Assert.IsType<PrinoVex.Views.MemberPage>(page);
+    }
+
+    /// <summary>
+    /// Member administration (jobs 10, 11): a new member on the member page takes the first free
+    /// member number and is saved through the page's view model.
+    /// </summary>
+    [Fact]
+    public async Task MemberPage_NewMemberIsSavedUnderAFreeNumber()
+    {
+        MemberPageViewModel viewModel = await SavedMember("Jansen");
+        int number = viewModel.MemberData.Lid_nr;
+
+        ShooterDataModel stored = await App.Engine.Database.GetMemberDataByMemberID(number);
+        Assert.Equal("Jansen", stored.Naam);
+        Assert.Equal(new DateTime(1980, 12, 31), stored.Geb_Dat);
+        Assert.DoesNotContain(number, await App.Engine.Database.GetAvailableMemberIDs());
+
+        MemberPageViewModel next = await SavedMember("Bakker");
+        Assert.NotEqual(number, next.MemberData.Lid_nr);
+    }
+
+    /// <summary>
+    /// Browsing and searching (job 9): next and previous walk the member numbers; a name search
+    /// shows the first member found and next walks the found members only.
+    /// </summary>
+    [Fact]
+    public async Task MemberPage_BrowseAndSearch()
+    {
+        MemberPageViewModel first = await SavedMember("Zoekhoff");
+        MemberPageViewModel second = await SavedMember("Zoekmans");
+        await SavedMember("Anders");
+
+        MemberPageViewModel viewModel = NewViewModel();
+        await viewModel.MemberData.Update(await App.Engine.Database.GetMemberDataByMemberID(first.MemberData.Lid_nr));
+        await viewModel.NextRecord();
+        Assert.Equal("Zoekmans", viewModel.MemberData.Naam);
+        await viewModel.PreviousRecord();
+        Assert.Equal("Zoekhoff", viewModel.MemberData.Naam);
+
+        viewModel.SearchMemberData("Zoek");
+        for (int i = 0; i < 50 && viewModel.SearchResults.Count < 2; i++)
+            await Task.Delay(100);
+        Assert.Equal([first.MemberData.RowGuid, second.MemberData.RowGuid], viewModel.SearchResults);
+        await viewModel.NextRecord();
+        Assert.Equal("Zoekmans", viewModel.MemberData.Naam);
+        await viewModel.NextRecord();
+        Assert.Equal("Zoekmans", viewModel.MemberData.Naam);
+    }
+
+    /// <summary>
+    /// Undo (job 12) loads the stored member again; delete and reactivate (job 13) mark the row,
+    /// and a deleted member is left out of browsing unless deleted members are shown.
+    /// </summary>
+    [Fact]
+    public async Task MemberPage_UndoDeleteAndReactivate()
+    {
+        MemberPageViewModel viewModel = await SavedMember("De Vries");
+        Guid rowGuid = viewModel.MemberData.RowGuid;
+        int number = viewModel.MemberData.Lid_nr;
+
+        viewModel.MemberData.Naam = "Gewijzigd";
+        await viewModel.CancelUpdates();
+        Assert.Equal("De Vries", viewModel.MemberData.Naam);
+
+        Assert.True(await App.Engine.Database.DeleteMemberData(rowGuid));
+        Assert.True((await App.Engine.Database.GetMemberDataByMemberID(number)).IsDeleted);
+        Assert.NotEqual(number, (await App.Engine.Database.GetNextMember(number - 1)).Lid_NR);
+        Assert.Equal(number, (await App.Engine.Database.GetNextMember(number - 1, true)).Lid_NR);
+
+        Assert.True(await App.Engine.Database.ReactivateMemberData(rowGuid));
+        Assert.False((await App.Engine.Database.GetMemberDataByMemberID(number)).IsDeleted);
+        Assert.False(await App.Engine.Database.ReactivateMemberData(Guid.NewGuid()));
+    }
+
+    /// <summary>
+    /// The card-authorisation export (job 24): one row per authorised, not deleted member, by
+    /// surname, with the columns in the export's order and the birth date as dd-MM-yyyy.
+    /// </summary>
+    [Fact]
+    public async Task CardAuthorisationRows_ForAuthorisedMembersOnly()
+    {
+        async Task Save(int number, string name, bool authorised, bool deleted) =>
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = number, Naam = name, VL = "J.", Voornamen = "Jan", Tussenvoegsel = "van",
+                Geb_Dat = new DateTime(1990, 3, 5), CardAuthorization = authorised, IsDeleted = deleted, RowGuid = Guid.NewGuid() }, false);
+        await Save(9101, "Zwart", true, false);
+        await Save(9102, "Aalders", true, false);
+        await Save(9103, "Bos", false, false);
+        await Save(9104, "Claes", true, true);
+
+        List<PrinoVex.Models.xlsx.CardAuthorizationModel> rows = PrinoVex.Models.xlsx.CardAuthorizationModel.GetCardAuthorizations(
+            (await App.Engine.Database.GetCardAuthorization()).Where(s => s.Lid_NR > 9100).ToList());
+
+        Assert.Equal(["Aalders", "Zwart"], rows.Select(r => r.LastName));
+        Assert.Equal(["J.", "Jan", "van", "Aalders", "05-03-1990"], typeof(PrinoVex.Models.xlsx.CardAuthorizationModel).GetProperties().Select(p => (string)p.GetValue(rows[0])!));
+    }
+
+    /// <summary>
+    /// E-mail lists (job 69): choosing a group on the e-mail list page lists the addresses of that
+    /// group's members (here the guests: category gastlid), joined with ';' on Windows.
+    /// </summary>
+    [Fact]
+    public async Task EmailListPage_ListsTheChosenGroupsAddresses()
+    {
+        async Task Save(int number, string category, string mail) =>
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = number, Naam = "Lid " + number, S_Lid = category, E_Mail = mail, RowGuid = Guid.NewGuid() }, false);
+        await Save(9201, "gastlid", "gast@club.test");
+        await Save(9202, "hoofdlid", "lid@club.test");
+
+        PrinoVex.Views.EmailListPage page = database.Host.Invoke(() => new PrinoVex.Views.EmailListPage());
+        database.Host.Invoke(() => ((EmailListPageModel)page.BindingContext).SearchSelectedIndex = 4);
+
+        string text = "";
+        for (int i = 0; i < 50 && !text.Contains("gast@"); i++)
+        {
+            await Task.Delay(100);
+            text = database.Host.Invoke(() => page.FindByName<Editor>("EditorEmailList").Text ?? "");
+        }
+        Assert.Equal("gast@club.test;", text);
+    }
+
+    /// <summary>
+    /// SMTP settings (job 73): the test mail on the SMTP settings control saves the settings and
+    /// sends through the mail engine's SMTP transport to the configured server (here one on this
+    /// machine), and the control shows the result.
+    /// </summary>
+    [Fact]
+    public async Task SmtpSettings_TestMailReachesTheServer()
+    {
+        using var server = netDumbster.smtp.SimpleSmtpServer.Start();
+        SmtpSettingsControl control = database.Host.Invoke(() => new SmtpSettingsControl
+        {
+            ServerName = "localhost",
+            SmtpPort = server.Configuration.Port.ToString(),
+            ConnectionSecurity = "Normal",
+            FromEmailAddress = "club@club.test",
+            ToEmailAddress = "secretaris@club.test",
+        });
+        await Task.Delay(500);
+        database.Host.Invoke(() => { control.FindByName<Button>("buttonSendTestEmail").SendClicked(); return true; });
+
+        string result = "";
+        for (int i = 0; i < 100 && result == ""; i++)
+        {
+            await Task.Delay(100);
+            result = database.Host.Invoke(() => control.FindByName<Label>("labelSendResults").Text ?? "");
+        }
+        Assert.Equal("Success", result);
+        Assert.Equal("secretaris@club.test", Assert.Single(server.ReceivedEmail).ToAddresses.Single().Address);
+        Setting saved = await App.Engine.Database.LoadSetting("SMTPEmailSettings");
+        Assert.Equal("localhost", JsonConvert.DeserializeObject<SMTPEmailSettingsModel>(saved.Value)!.ServerName);
+    }
+
+    /// <summary>
+    /// The mail transport (job 72): the type saved on the mail type control is the "eMailType"
+    /// setting the mail engine routes by, and a control opened later shows it and tells its page.
+    /// </summary>
+    [Fact]
+    public async Task EmailType_SavedTypeIsLoadedByTheNextControl()
+    {
+        EmailTypeControl control = database.Host.Invoke(() => new EmailTypeControl { EmailType = "SMTP" });
+        bool submitted = false;
+        control.EmailTypeSubmitted += (_, _) => submitted = true;
+        database.Host.Invoke(() => { control.FindByName<Button>("ButtonSave").SendClicked(); return true; });
+        for (int i = 0; i < 50 && !submitted; i++)
+            await Task.Delay(100);
+        Assert.Equal("SMTP", (await App.Engine.Database.LoadSetting("eMailType")).Value);
+
+        EmailTypeControl reopened = database.Host.Invoke(() => new EmailTypeControl());
+        bool changed = false;
+        reopened.EmailTypeChanged += (_, _) => changed = true;
+        for (int i = 0; i < 50 && !changed; i++)
+            await Task.Delay(100);
+        Assert.Equal("SMTP", reopened.EmailType);
+    }
+
+    /// <summary>
+    /// E-mail (job 75): the BCC address the settings control saves is the one the contribution
+    /// letters read (BccMailServicesSettings.BccAddress), and a new control loads it back.
+    /// </summary>
+    [Fact]
+    public async Task BccMailSettings_SavedAddressIsReadByTheMailAndTheControl()
+    {
+        BccMailSettingsControl control = new() { BccAddress = "kopie@club.test" };
+        await control.Save();
+
+        Setting setting = await App.Engine.Database.LoadSetting(nameof(BccMailServicesSettings));
+        Assert.Equal("kopie@club.test", JsonConvert.DeserializeObject<BccMailServicesSettings>(setting.Value)!.BccAddress);
+
+        BccMailSettingsControl reopened = new();
+        for (int i = 0; i < 50 && reopened.BccAddress != "kopie@club.test"; i++)
+            await Task.Delay(100);
+        Assert.Equal("kopie@club.test", reopened.BccAddress);
+    }
+
+    /// <summary>
+    /// PIN reset (job 7): the reset code is Base64 text; a code that is not Base64 decodes to
+    /// nothing rather than failing.
+    /// </summary>
+    [Fact]
+    public void PinReset_CodeDecodes_AndAWrongCodeGivesNothing()
+    {
+        Assert.Equal("abc", Encryption.Decrypt("YWJj"));
+        Assert.Equal(string.Empty, Encryption.Decrypt("not base64!"));
+    }
+}
