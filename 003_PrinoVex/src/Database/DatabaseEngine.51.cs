@@ -12,7 +12,7 @@ public partial class DatabaseEngine
     /// Returns non-deleted items whose Favorite equals the flag, ordered by DisplayOrder. When
     /// kioskMode is false the KioskMode column is not filtered, so kiosk items are included too.
     /// </summary>
-    private async Task<List<CanteenItems>> GetCanteenItemsAsync(bool favorite, bool kioskMode)
+    public async Task<List<CanteenItems>> GetCanteenItemsAsync(bool favorite, bool kioskMode)
     {
         try
         {
@@ -36,7 +36,7 @@ public partial class DatabaseEngine
         }
     }
 
-    private async Task<CanteenItems> GetCanteenItemByLineItemNameAsync(string lineItemName)
+    public async Task<CanteenItems> GetCanteenItemByLineItemNameAsync(string lineItemName)
     {
 
         // Never returns null: when no non-deleted item matches, a new empty CanteenItems is

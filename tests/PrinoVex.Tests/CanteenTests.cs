@@ -1,0 +1,216 @@
+using Microsoft.Maui.Devices;
+using PrinoVex.Canteen.Args;
+using PrinoVex.Canteen.Controls;
+using PrinoVex.Canteen.Models;
+using PrinoVex.Database.Models;
+using PrinoVex.Host;
+using PrinoVex.Models;
+
+namespace PrinoVex.Tests;
+
+/// <summary>
+/// The canteen's jobs through its controls, on the started program (the start sets the
+/// process-wide platform parts, so these run with StartTests).
+/// </summary>
+[Collection(nameof(StartTests))]
+public sealed class CanteenTests : IDisposable
+{
+    private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexCanteen-" + Guid.NewGuid());
+    private readonly HostPlatform _host;
+
+    public CanteenTests()
+    {
+        Directory.CreateDirectory(_folder);
+        Environment.SetEnvironmentVariable("HOME", _folder);
+        _host = new HostPlatform(DevicePlatform.WinUI);
+        _host.Start();
+
+        // A database an earlier test left open (with that test's folder) is closed first.
+        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
+        App.Engine.ReleaseDbForBackup();
+
+        // The database the engine opens once the licence has passed (Engine.Start: InstantiateNew).
+        string dbFile = Path.Combine(Directory.CreateDirectory(Core.Engine.GetBrivevioPath).FullName, "BrivevioAdmin.db3");
+        File.WriteAllBytes(dbFile, []);
+        App.Engine.InstantiateNew();
+        App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
+    }
+
+    public void Dispose()
+    {
+        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
+        App.Engine.ReleaseDbForBackup();
+        _host.Dispose();
+        Environment.SetEnvironmentVariable("HOME", _home);
+        Directory.Delete(_folder, true);
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 200 && !condition(); i++)
+            await Task.Delay(50);
+        Assert.True(condition());
+    }
+
+    /// <summary>
+    /// A product filled in on the canteen's product management is stored with its price, stock
+    /// and the columns the product model carries, and then appears in the control's list.
+    /// </summary>
+    [Fact]
+    public async Task ProductManagement_SavesNewProduct()
+    {
+        var control = _host.Invoke(() =>
+        {
+            var c = new CanteenItemsManagementControl();
+            c.SelectedCanteenItem.LineItemName = "Koffie";
+            c.SelectedCanteenItem.PricePerItem = 1.5;
+            c.SelectedCanteenItem.Amount = 40;
+            c.SelectedCanteenItem.Description = "Zwart";
+            return c;
+        });
+
+        _host.Invoke(() => { control.FindByName<Button>("ButtonSave").SendClicked(); return true; });
+        List<CanteenItems> stored = [];
+        for (int i = 0; i < 200 && stored.Count == 0; i++)
+        {
+            await Task.Delay(50);
+            stored = await App.Engine.Database.GetCanteenItems();
+        }
+        CanteenItems item = Assert.Single(stored);
+        Assert.Equal(("Koffie", 1.5, 40u, "Zwart"), (item.LineItemName, item.PricePerItem, item.Amount, item.Description));
+        await Until(() => _host.Invoke(() => control.CanteenItemList.Any(m => m.LineItemName == "Koffie")));
+    }
+
+    /// <summary>
+    /// A deleted product stays out of the product list until "show deleted items" is ticked.
+    /// </summary>
+    [Fact]
+    public async Task ProductManagement_ListsDeletedProductsOnlyWhenAsked()
+    {
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Thee", PricePerItem = 1 }, false);
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Soep", PricePerItem = 2, IsDeleted = true }, false);
+        var control = _host.Invoke(() => new CanteenItemsManagementControl());
+
+        await Until(() => _host.Invoke(() => control.CanteenItemList.Count == 1));
+        await Task.Delay(300);
+        Assert.Equal("Thee", _host.Invoke(() => Assert.Single(control.CanteenItemList).LineItemName));
+
+        _host.Invoke(() => { control.ShowDeletedItems = true; return true; });
+        await Until(() => _host.Invoke(() => control.CanteenItemList.Count == 2));
+    }
+
+    /// <summary>
+    /// The favourites offer a member at the counter (no canteen manager logged on) one button per
+    /// kiosk favourite in stock (none for a product out of stock, not marked favourite, or not for
+    /// the kiosk); a tap hands that product on to the basket, one piece.
+    /// </summary>
+    [Fact]
+    public async Task Favourites_ButtonPerFavouriteInStock_TapSelectsProduct()
+    {
+        CanteenItems cola = await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Cola", PricePerItem = 2, Favorite = true, KioskMode = true, Amount = 10 }, false);
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Chips", PricePerItem = 1, Favorite = true, KioskMode = true, Amount = 0 }, false);
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Brood", PricePerItem = 3, KioskMode = true, Amount = 5 }, false);
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Bier", PricePerItem = 3, Favorite = true, Amount = 5 }, false);
+        var selected = new List<ProductSelectedEventArgs>();
+        var control = _host.Invoke(() =>
+        {
+            var c = new CanteenFavoriteItemsControl();
+            c.ProductSelected += (_, args) => selected.Add(args);
+            return c;
+        });
+        var grid = _host.Invoke(() => control.FindByName<Grid>("GridFavoriteItems"));
+
+        await Until(() => _host.Invoke(() => grid.Children.Count == 1));
+        var button = _host.Invoke(() => (Button)grid.Children[0]);
+        Assert.Equal("Cola", _host.Invoke(() => button.Text));
+        _host.Invoke(() => { button.SendClicked(); return true; });
+        ProductSelectedEventArgs args = Assert.Single(selected);
+        Assert.Equal((cola.RowGuid, 1u), (args.ProductGuid, args.Quantity));
+    }
+
+    /// <summary>
+    /// A manual item (free text and amount) goes into the basket as the catalogue's "Handmatige
+    /// invoer" product at the typed price; without that product nothing is added and the typed
+    /// text stays for another try.
+    /// </summary>
+    [Fact]
+    public async Task ManualEntry_AddsTypedItem_OnlyWithCatalogueProduct()
+    {
+        ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4712, Name = "Bakker", RowGuid = Guid.NewGuid() }, false))!;
+        var basket = _host.Invoke(() => new CanteenShoppingBasketModel { MemberRowGuid = member.RowGuid });
+        var control = _host.Invoke(() =>
+        {
+            var c = new CanteenManualEntryControl { CanteenShoppingBasket = basket };
+            c.SetValue(CanteenManualEntryControl.CashValueProperty, 3.5);
+            c.FindByName<Entry>("BrivevioEntryDescription").Text = "Tosti";
+            return c;
+        });
+
+        _host.Invoke(() => { control.FindByName<Button>("ButtonAddManualEntry").SendClicked(); return true; });
+        await Task.Delay(500);
+        Assert.Empty(basket.ReceiptItems);
+        Assert.Equal("Tosti", _host.Invoke(() => control.FindByName<Entry>("BrivevioEntryDescription").Text));
+
+        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Handmatige invoer", PricePerItem = 1 }, false);
+        _host.Invoke(() => { control.FindByName<Button>("ButtonAddManualEntry").SendClicked(); return true; });
+        await Until(() => basket.ReceiptItems.Count == 1);
+        Assert.Equal(("Tosti", 3.5), (basket.ReceiptItems[0].LineItemName, basket.TotalPrice));
+        await Until(() => _host.Invoke(() => control.FindByName<Entry>("BrivevioEntryDescription").Text) == string.Empty);
+    }
+
+    /// <summary>
+    /// A top-up typed at the canteen lands in the basket as one top-up line before the control
+    /// moves on to the checkout; a zero amount moves on without a line.
+    /// </summary>
+    [Fact]
+    public async Task TopUp_AddsTopUpLine_ThenGoesToCheckout()
+    {
+        var basket = _host.Invoke(() => new CanteenShoppingBasketModel { MemberRowGuid = Guid.NewGuid() });
+        int next = 0;
+        var control = _host.Invoke(() =>
+        {
+            var c = new TopUpBalanceControl { CanteenShoppingBasket = basket, CashValue = 25 };
+            c.Next += (_, _) => next++;
+            return c;
+        });
+
+        _host.Invoke(() => { control.FindByName<Button>("ButtonToCheckout").SendClicked(); return true; });
+        await Until(() => next == 1);
+        ReceiptItem line = Assert.Single(basket.ReceiptItems);
+        Assert.Equal(ReceiptItem.eItemType.top_up_amount, line.ItemType);
+        Assert.Equal(25, basket.TotalPrice);
+
+        _host.Invoke(() => { control.CashValue = 0; control.FindByName<Button>("ButtonToCheckout").SendClicked(); return true; });
+        await Until(() => next == 2);
+        Assert.Single(basket.ReceiptItems);
+    }
+
+    /// <summary>
+    /// Each payment button of the checkout marks the basket with its method alone and hands the
+    /// choice on through Finished: cash, then on account (management).
+    /// </summary>
+    [Fact]
+    public async Task Checkout_PaymentButton_MarksBasketAndFinishes()
+    {
+        var basket = _host.Invoke(() => new CanteenShoppingBasketModel { MemberRowGuid = Guid.NewGuid() });
+        var finished = new List<(bool cash, bool ideal, bool management)>();
+        var checkout = _host.Invoke(() =>
+        {
+            var c = new CheckoutControl { CanteenShoppingBasket = basket };
+            c.Finished += (cash, ideal, management) => finished.Add((cash, ideal, management));
+            return c;
+        });
+
+        _host.Invoke(() => { checkout.FindByName<Button>("ButtonPaymentCash").SendClicked(); return true; });
+        await Until(() => finished.Count == 1);
+        Assert.Equal((true, false, false), finished[0]);
+        Assert.True(basket.IsCashPayment);
+
+        _host.Invoke(() => { checkout.FindByName<Button>("ButtonPaymentManagement").SendClicked(); return true; });
+        await Until(() => finished.Count == 2);
+        Assert.Equal((false, false, true), finished[1]);
+        Assert.False(basket.IsCashPayment);
+        Assert.True(basket.IsCommercial);
+    }
+}
