@@ -83,8 +83,8 @@ namespace PrinoVex.Database
                 result.Add(ammunition);
             }
 
-            // Order by brand, then name
-            var sortedResult = result.OrderBy(a => a.Brand).ThenBy(a => a.Name).ToList();
+            // Order by brand, then name (the ammunition's description)
+            var sortedResult = result.OrderBy(a => a.Brand).ThenBy(a => a.Description).ToList();
             return sortedResult;
         }
     }
