@@ -38,7 +38,7 @@ namespace Syncfusion.Maui.Core
         protected virtual Size MeasureContent(double widthConstraint, double heightConstraint)
         {
             double width = 0, height = 0;
-            foreach (var child in Children)
+            foreach (var child in Children.ToArray())
             {
                 var size = child.Measure(widthConstraint, heightConstraint);
                 width = Math.Max(width, size.Width);
@@ -48,10 +48,10 @@ namespace Syncfusion.Maui.Core
                             double.IsFinite(heightConstraint) ? heightConstraint : height);
         }
 
-        /// <summary>Arranges each child at its AbsoluteLayout bounds when set, else over the whole bounds.</summary>
+        /// <summary>Arranges each child at its AbsoluteLayout bounds when set, else over the whole bounds (over a copy of the children: a search may scroll from another thread while they change).</summary>
         protected virtual Size ArrangeContent(Rect bounds)
         {
-            foreach (var child in Children)
+            foreach (var child in Children.ToArray())
             {
                 if (child is BindableObject bindable && bindable.IsSet(AbsoluteLayout.LayoutBoundsProperty))
                 {
