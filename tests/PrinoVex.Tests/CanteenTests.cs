@@ -2,6 +2,7 @@ using Microsoft.Maui.Devices;
 using PrinoVex.Canteen.Args;
 using PrinoVex.Canteen.Controls;
 using PrinoVex.Canteen.Models;
+using PrinoVex.Controls;
 using PrinoVex.Database.Models;
 using PrinoVex.Host;
 using PrinoVex.Models;
@@ -212,5 +213,25 @@ public sealed class CanteenTests : IDisposable
         Assert.Equal((false, false, true), finished[1]);
         Assert.False(basket.IsCashPayment);
         Assert.True(basket.IsCommercial);
+    }
+    /// <summary>
+    /// The till count: the register should hold the day's cash sales and corrections; counting
+    /// notes and coins gives the counted total and the difference, short or over.
+    /// </summary>
+    [Fact]
+    public async Task CashCount_ComparesCountedCashWithTheRegister()
+    {
+        Guid system = App.Engine.Database.SystemRowGuid;
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "Cola", Quantity = 5, PricePerItem = 2.5, TotalPrice = 12.5, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.canteen_sales, MemberRowGuid = Guid.NewGuid() }, false);
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "Bier", Quantity = 1, PricePerItem = 3, TotalPrice = 3, PaymentType = EnumPaymentType.credit, ItemType = ReceiptItem.eItemType.canteen_sales, MemberRowGuid = Guid.NewGuid() }, false);
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "!!Kas correctie (einde dag)!!", Quantity = 1, TotalPrice = -2.5, PaymentType = EnumPaymentType.cash, MemberRowGuid = system }, false);
+        var control = _host.Invoke(() => new CashCalculatorControl());
+
+        await Until(() => _host.Invoke(() => control.TotalCashInRegister) == 10);
+        Assert.Equal(3, _host.Invoke(() => control.CreditSalesTotal));
+        _host.Invoke(() => { control.FiveEuroBills = 1; control.TwoEuroCoins = 2; control.FivtyEuroCentCoins = 1; return true; });
+        Assert.Equal((9.5, -0.5), _host.Invoke(() => (control.TotalCashCounted, control.CashDifference)));
+        _host.Invoke(() => { control.FivtyEuroCentCoins = 2; control.TenEuroCentCoins = 1; return true; });
+        Assert.Equal((10.1, 0.1), _host.Invoke(() => (control.TotalCashCounted, Math.Round(control.CashDifference, 2))));
     }
 }

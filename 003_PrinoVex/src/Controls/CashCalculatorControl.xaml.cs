@@ -4,75 +4,74 @@ public partial class CashCalculatorControl : ContentView
 {
     /// <summary>
     /// Each count property has a matching value property. Only the count property has a change
-    /// callback, so the paired value is set when the count changes. The default is the float
-    /// literal 0f, which does not match the declared double type.
+    /// callback, so the paired value is set when the count changes.
     /// </summary>
-    public static readonly BindableProperty FivtyEuroBillsProperty = BindableProperty.Create(nameof(FivtyEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnFivtyEuroBillsChanged);
+    public static readonly BindableProperty FivtyEuroBillsProperty = BindableProperty.Create(nameof(FivtyEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnFivtyEuroBillsChanged);
 
-    public static readonly BindableProperty FivtyEuroValueProperty = BindableProperty.Create(nameof(FivtyEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty FivtyEuroValueProperty = BindableProperty.Create(nameof(FivtyEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty TwentyEuroBillsProperty = BindableProperty.Create(nameof(TwentyEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTwentyEuroBillsChanged);
+    public static readonly BindableProperty TwentyEuroBillsProperty = BindableProperty.Create(nameof(TwentyEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnTwentyEuroBillsChanged);
 
-    public static readonly BindableProperty TwentyEuroValueProperty = BindableProperty.Create(nameof(TwentyEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty TwentyEuroValueProperty = BindableProperty.Create(nameof(TwentyEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty TenEuroBillsProperty = BindableProperty.Create(nameof(TenEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTenEuroBillsChanged);
+    public static readonly BindableProperty TenEuroBillsProperty = BindableProperty.Create(nameof(TenEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnTenEuroBillsChanged);
 
-    public static readonly BindableProperty TenEuroValueProperty = BindableProperty.Create(nameof(TenEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty TenEuroValueProperty = BindableProperty.Create(nameof(TenEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty FiveEuroBillsProperty = BindableProperty.Create(nameof(FiveEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnFiveEuroBillsChanged);
+    public static readonly BindableProperty FiveEuroBillsProperty = BindableProperty.Create(nameof(FiveEuroBills), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnFiveEuroBillsChanged);
 
-    public static readonly BindableProperty FiveEuroValueProperty = BindableProperty.Create(nameof(FiveEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty FiveEuroValueProperty = BindableProperty.Create(nameof(FiveEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty TwoEuroCoinsProperty = BindableProperty.Create(nameof(TwoEuroCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTwoEuroCoinsChanged);
+    public static readonly BindableProperty TwoEuroCoinsProperty = BindableProperty.Create(nameof(TwoEuroCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnTwoEuroCoinsChanged);
 
-    public static readonly BindableProperty TwoEuroValueProperty = BindableProperty.Create(nameof(TwoEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty TwoEuroValueProperty = BindableProperty.Create(nameof(TwoEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty OneEuroCoinsProperty = BindableProperty.Create(nameof(OneEuroCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnOneEuroCoinsChanged);
+    public static readonly BindableProperty OneEuroCoinsProperty = BindableProperty.Create(nameof(OneEuroCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnOneEuroCoinsChanged);
 
-    public static readonly BindableProperty OneEuroValueProperty = BindableProperty.Create(nameof(OneEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty OneEuroValueProperty = BindableProperty.Create(nameof(OneEuroValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty FivtyEuroCentCoinsProperty = BindableProperty.Create(nameof(FivtyEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnFivtyEuroCentCoinsChanged);
+    public static readonly BindableProperty FivtyEuroCentCoinsProperty = BindableProperty.Create(nameof(FivtyEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnFivtyEuroCentCoinsChanged);
 
-    public static readonly BindableProperty FivtyEuroCentValueProperty = BindableProperty.Create(nameof(FivtyEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty FivtyEuroCentValueProperty = BindableProperty.Create(nameof(FivtyEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty TwentyEuroCentCoinsProperty = BindableProperty.Create(nameof(TwentyEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTwentyEuroCentCoinsChanged);
+    public static readonly BindableProperty TwentyEuroCentCoinsProperty = BindableProperty.Create(nameof(TwentyEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnTwentyEuroCentCoinsChanged);
 
-    public static readonly BindableProperty TwentyEuroCentValueProperty = BindableProperty.Create(nameof(TwentyEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty TwentyEuroCentValueProperty = BindableProperty.Create(nameof(TwentyEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty TenEuroCentCoinsProperty = BindableProperty.Create(nameof(TenEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTenEuroCentCoinsChanged);
+    public static readonly BindableProperty TenEuroCentCoinsProperty = BindableProperty.Create(nameof(TenEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnTenEuroCentCoinsChanged);
 
-    public static readonly BindableProperty TenEuroCentValueProperty = BindableProperty.Create(nameof(TenEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty TenEuroCentValueProperty = BindableProperty.Create(nameof(TenEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty FiveEuroCentCoinsProperty = BindableProperty.Create(nameof(FiveEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnFiveEuroCentCoinsChanged);
+    public static readonly BindableProperty FiveEuroCentCoinsProperty = BindableProperty.Create(nameof(FiveEuroCentCoins), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnFiveEuroCentCoinsChanged);
 
-    public static readonly BindableProperty FiveEuroCentValueProperty = BindableProperty.Create(nameof(FiveEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty FiveEuroCentValueProperty = BindableProperty.Create(nameof(FiveEuroCentValue), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
     /// <summary>
     /// SalesTotal and CashCorrectionSOB share the OnTotalsChanged callback, so a change to either
     /// one runs the same handler.
     /// </summary>
-    public static readonly BindableProperty SalesTotalProperty = BindableProperty.Create(nameof(SalesTotal), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTotalsChanged);
+    public static readonly BindableProperty SalesTotalProperty = BindableProperty.Create(nameof(SalesTotal), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnTotalsChanged);
 
-    public static readonly BindableProperty IdealSalesTotalProperty = BindableProperty.Create(nameof(IdealSalesTotal), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty IdealSalesTotalProperty = BindableProperty.Create(nameof(IdealSalesTotal), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty CreditSalesTotalProperty = BindableProperty.Create(nameof(CreditSalesTotal), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnCreditSalesTotalChanged);
+    public static readonly BindableProperty CreditSalesTotalProperty = BindableProperty.Create(nameof(CreditSalesTotal), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnCreditSalesTotalChanged);
 
-    public static readonly BindableProperty StartAmountProperty = BindableProperty.Create(nameof(StartAmount), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnStartAmountChanged);
+    public static readonly BindableProperty StartAmountProperty = BindableProperty.Create(nameof(StartAmount), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnStartAmountChanged);
 
-    public static readonly BindableProperty TotalCashInRegisterProperty = BindableProperty.Create(nameof(TotalCashInRegister), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty TotalCashInRegisterProperty = BindableProperty.Create(nameof(TotalCashInRegister), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
-    public static readonly BindableProperty StartAmountPreviousReportProperty = BindableProperty.Create(nameof(StartAmountPreviousReport), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnStartAmountPreviousReportChanged);
+    public static readonly BindableProperty StartAmountPreviousReportProperty = BindableProperty.Create(nameof(StartAmountPreviousReport), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnStartAmountPreviousReportChanged);
 
-    public static readonly BindableProperty TotalCashCountedProperty = BindableProperty.Create(nameof(TotalCashCounted), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f);
+    public static readonly BindableProperty TotalCashCountedProperty = BindableProperty.Create(nameof(TotalCashCounted), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d);
 
     /// <summary>
     /// CashDifference has its own change callback, which runs whenever the difference value is set.
     /// </summary>
-    public static readonly BindableProperty CashDifferenceProperty = BindableProperty.Create(nameof(CashDifference), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnCashDifferenceChanged);
+    public static readonly BindableProperty CashDifferenceProperty = BindableProperty.Create(nameof(CashDifference), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnCashDifferenceChanged);
 
-    public static readonly BindableProperty CashCorrectionSOBProperty = BindableProperty.Create(nameof(CashCorrectionSOB), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnTotalsChanged);
+    public static readonly BindableProperty CashCorrectionSOBProperty = BindableProperty.Create(nameof(CashCorrectionSOB), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnTotalsChanged);
 
-    public static readonly BindableProperty CashCorrectionEOBProperty = BindableProperty.Create(nameof(CashCorrectionEOB), typeof(double), typeof(CashCalculatorControl), defaultValue: 0f, propertyChanged: OnCashCorrectionEOBChanged);
+    public static readonly BindableProperty CashCorrectionEOBProperty = BindableProperty.Create(nameof(CashCorrectionEOB), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnCashCorrectionEOBChanged);
 
     private Entry _FocusedEntry;
 

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using PrinoVex.Database.Models;
 using PrinoVex.Database.Options;
+using PrinoVex.Models;
 
 namespace PrinoVex.Database
 {
@@ -29,6 +30,59 @@ namespace PrinoVex.Database
                 _Log.LogError(ex, "");
                 return new List<CanteenItems>();
             }
+        }
+
+        /// <summary>
+        /// The day's sales of one payment type and one kind of line (canteen, ammunition, targets).
+        /// </summary>
+        private async Task<double> GetSalesTotal(DateTime date, EnumPaymentType type, ReceiptItem.eItemType itemType) =>
+            (await GetSalesData(date.Date, true)).Where(i => i.PaymentType == type && i.ItemType == itemType).Sum(i => i.TotalPrice);
+
+        public Task<double> GetCanteenSalesSalesTotal(DateTime date, EnumPaymentType type) => GetSalesTotal(date, type, ReceiptItem.eItemType.canteen_sales);
+
+        public Task<double> GetAmmunitionSalesTotal(DateTime date, EnumPaymentType type) => GetSalesTotal(date, type, ReceiptItem.eItemType.ammunition);
+
+        public Task<double> GetTargetSalesTotal(DateTime date, EnumPaymentType type) => GetSalesTotal(date, type, ReceiptItem.eItemType.targets);
+
+        /// <summary>
+        /// The system lines of one name (start amount, corrections, skimmed cash) booked on that day.
+        /// </summary>
+        private async Task<double> GetSystemLinesTotal(DateTime date, string lineItemName)
+        {
+            DateTime nextDay = date.Date.AddDays(1);
+            List<SalesData> lines = await _database.Table<SalesData>()
+                .Where(i => i.MemberRowGuid == _SystemRowGuid && i.LineItemName == lineItemName && !i.IsDeleted
+                            && i.LastChangeDate >= date.Date && i.LastChangeDate < nextDay)
+                .ToListAsync();
+            return lines.Sum(i => i.TotalPrice);
+        }
+
+        /// <summary>
+        /// The cash in the till at the start of that day, as the day's start was booked.
+        /// </summary>
+        public Task<double> GetSalesDataStartAmount(DateTime date) => GetSystemLinesTotal(date, "Start - contant in kas");
+
+        /// <summary>
+        /// The start-of-day cash corrections of that day.
+        /// </summary>
+        public Task<double> CashCorrection(DateTime date) => GetSystemLinesTotal(date, "!!Kas correctie (begin dag)!!");
+
+        /// <summary>
+        /// The cash the treasurer took from the till that day (booked as a negative amount).
+        /// </summary>
+        public Task<double> GetTotalCashSkimmed(DateTime date) => GetSystemLinesTotal(date, constCashSkimmedLineItemName);
+
+        /// <summary>
+        /// The start amount of the last day before this one that had one booked.
+        /// </summary>
+        public async Task<double> GetStartAmountPreviousReport(DateTime date)
+        {
+            DateTime day = date.Date;
+            SalesData previous = await _database.Table<SalesData>()
+                .Where(i => i.MemberRowGuid == _SystemRowGuid && i.LineItemName == "Start - contant in kas" && !i.IsDeleted && i.LastChangeDate < day)
+                .OrderByDescending(i => i.LastChangeDate)
+                .FirstOrDefaultAsync();
+            return previous?.TotalPrice ?? 0;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace PrinoVex.Helpers
         /// </summary>
         /// <param name="date">The date.</param>
         /// <returns></returns>
-        public static async Task<double> CalculateCanteenCashTotal(DateTime date)
+        public static async Task<double> GetTotalSalesCanteen(DateTime date)
         {
             // Only cash payments count toward the till, so card or other payment types are left
             // out of the canteen figure.
