@@ -14,7 +14,7 @@ namespace PrinoVex.Tests;
 /// process-wide platform parts, so these run with StartTests).
 /// </summary>
 [Collection(nameof(StartTests))]
-public sealed class CanteenTests : IDisposable
+public sealed partial class CanteenTests : IDisposable
 {
     private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexCanteen-" + Guid.NewGuid());

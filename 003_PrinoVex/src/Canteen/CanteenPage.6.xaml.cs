@@ -78,7 +78,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
                 this._PageViewModel.MemberOverviewCtrlIsVisible = true;
                 this._PageViewModel.TopUpBalanceCtrlIsVisible = true;
                 this._PageViewModel.ActiveMenuItem = EnumCanteenMenuItems.top_up_balance;
-                this.TopUpBalanceCtrl.SetFocus();
+                this.TopUpBalanceCtrl.Focus();
                 break;
 
             case EnumCanteenMenuItems.canteen_sales:

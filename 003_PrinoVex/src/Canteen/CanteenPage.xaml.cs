@@ -32,9 +32,12 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         InitializeComponent();
 
         _PageViewModel = new CanteenPageViewModel();
+
+        // Bind the view model class to this page
+        BindingContext = _PageViewModel;
         _TriggerOnDelayCompleted = new TriggerOnDelayCompleted();
         _TriggerPopupHide = new TriggerOnDelayCompleted();
-        _Log = AppLog.CreateInstance<CanteenPage>();
+        _Log = App.Logger.CreateLogger<CanteenPage>();
     }
     #endregion
     #region Properties
@@ -60,17 +63,17 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
             _PageViewModel.ActiveMenuItem = EnumCanteenMenuItems.login_mode;
             _PageViewModel.Title = "Voor wie is deze shopping basket ?";
             _PageViewModel.SetPageMode();
-            MenuCtrl.SetActiveMenuItem(EnumCanteenMenuItems.login_mode);
+            MenuCtrl.MenuItemHighlight = EnumCanteenMenuItems.login_mode;
 
             // These subscriptions are made on each appearance and removed only in Dispose, so a
             // page shown more than once before disposal attaches the same handlers again and each
             // event then runs them once per subscription.
             App.Engine.MessageQueue.AttendanceDataChanged += MessageQueue_AttendanceDataChanged;
             MenuCtrl.OnMenuClicked += MenuCtrl_OnMenuClickded;
-            _TriggerOnDelayCompleted.OnDelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
-            _TriggerPopupHide.OnDelayCompleted += TriggerPopupHide_OnDelayCompleted;
+            _TriggerOnDelayCompleted.DelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
+            _TriggerPopupHide.DelayCompleted += TriggerPopupHide_OnDelayCompleted;
 
-            _Log.BeginMethod(AppLog.GetMethodName());
+            _Log.LogTrace(AppLogging.TraceCall());
             // The active menu item is recomputed on a worker thread; it then sets view-model
             // values and calls MenuCtrl and ApplyMenuItem from that thread.
             _ = Task.Run(() => UpdateActiveMenuItemAsync());
@@ -91,7 +94,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
             // waiting.
             if (_PageViewModel.GridManualEntryIsVisible || IsRunning)
                 return;
-            var signedInMembersData = await DataEngine.GetSignedInMemberDataAsync();
+            var signedInMembersData = await App.Engine.Database.GetAttendance(DateTime.Now.Date);
             ShowSignedInMembers(signedInMembersData, attendance);
         });
     }
@@ -192,7 +195,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         else
             _PageViewModel.ActiveMenuItem = EnumCanteenMenuItems.member_login;
 
-        MenuCtrl.SetActiveMenuItem(_PageViewModel.ActiveMenuItem);
+        MenuCtrl.MenuItemHighlight = _PageViewModel.ActiveMenuItem;
 
         ApplyMenuItem(_PageViewModel.ActiveMenuItem);
     }
@@ -334,7 +337,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         _PageViewModel.QwertyKeyboardCtrl_IsVisible = true;
         // Focus is set before the target entry model and title are stored, so the keyboard
         // receives focus while it still holds the previous entry's model and title.
-        QwertyKeyboardCtrl.SetFocus();
+        QwertyKeyboardCtrl.Focus();
         _PageViewModel.QwertyKeyboardEntryDataModel = entryDataModel;
         _PageViewModel.QwertyKeyboardCtrl_Title = entryDataModel.Title;
     }
@@ -359,6 +362,79 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         RegisterMemberCtrl.Focus();
     }
 
+    private async void btnRegisterMemberNumberConvert_Clicked(object sender, EventArgs e)
+    {
+        if (string.IsNullOrWhiteSpace(_PageViewModel.CanteenShoppingBasket.RegisterNumberConvert) == true)
+        {
+            _PageViewModel.StatusMessage = "Er is geen schutter nummer ingevoerd dus kan dit niet worden omgetoverd tot een numeriek waarde";
+            _PageViewModel.StatusMessageColor = Colors.Red;
+            _PageViewModel.GridStatusMessageIsVisible = true;
+
+            // Restarts the hide timer so the error disappears after the default delay.
+            _TriggerOnDelayCompleted.SetDelay();
+            return;
+        }
+
+        try
+        {
+            // Only a parsable number reaches the lookup; any other text, including a negative or
+            // out-of-range number that int cannot hold, drops to the red message below.
+            if (int.TryParse(_PageViewModel.CanteenShoppingBasket.RegisterNumberConvert, out int MemberID) == true)
+            {
+                await MainThread.InvokeOnMainThreadAsync(async () =>
+                {
+                    // An unknown member number yields an empty ShooterDataModel rather than null,
+                    // so the steps below still run and the basket gets that empty model's RowGuid.
+                    ShooterDataModel member = await App.Engine.Database.GetMemberDataByMemberID(MemberID, true) ?? new ShooterDataModel();
+
+                    // Clearing first removes whatever was entered for the previous shooter before
+                    // the new member data is loaded.
+                    _PageViewModel.Clear();
+                    await _PageViewModel.MemberData.Update(member);
+
+                    // Set the member for the shopping basket
+                    _PageViewModel.CanteenShoppingBasket.MemberRowGuid = member.RowGuid;
+                    _PageViewModel.RegisterMemberCtrlIsVisible = false;
+                    _PageViewModel.MemberOverviewCtrlIsVisible = true;
+                    _PageViewModel.ActiveMenuItem = EnumCanteenMenuItems.canteen_sales;
+
+                    // The green selection message is only shown when no status message is already
+                    // set; otherwise the existing message is kept and only its hide delay is
+                    // restarted.
+                    if (string.IsNullOrWhiteSpace(_PageViewModel.StatusMessage) == true)
+                    {
+                        _PageViewModel.GridStatusMessageIsVisible = true;
+                        _PageViewModel.StatusMessage = $"Lidnummer {_PageViewModel.MemberData.Lid_nr} schutter {_PageViewModel.MemberData.FullName} is geselecteerd";
+                        _PageViewModel.StatusMessageColor = Colors.Green;
+                        _TriggerOnDelayCompleted.SetDelay(5);
+                    }
+                    else
+                    {
+                        _TriggerOnDelayCompleted.SetDelay(5);
+                    }
+                });
+            }
+            else
+            {
+                _PageViewModel.StatusMessage = "De input kan niet worden omgezet tot een numeriek getal";
+                _PageViewModel.StatusMessageColor = Colors.Red;
+                _PageViewModel.GridStatusMessageIsVisible = true;
+
+                _TriggerOnDelayCompleted.SetDelay();
+            }
+        }
+        catch (Exception ex)
+        {
+            _Log.LogError(ex, "");
+
+            _PageViewModel.StatusMessage = "De numerieke input kon niet worden omgetoverd tot een numeriek getal";
+            _PageViewModel.StatusMessageColor = Colors.Red;
+            _PageViewModel.GridStatusMessageIsVisible = true;
+
+            _TriggerOnDelayCompleted.SetDelay();
+        }
+    }
+
     #region MenuControl
     private async Task HandleBarcodeAsync(string barcode)
     {
@@ -369,7 +445,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
             case EnumCanteenMenuItems.login_mode:
             case EnumCanteenMenuItems.member_login:
                 {
-                    var member = await RemoteDataEngine.GetSingleMemberFromBarcodeAsync(barcode);
+                    var member = await App.Engine.Database.GetSingleMemberFromBarcodeAsync(barcode);
 
                     // An unknown barcode leaves the page state unchanged.
                     if (member == null)
@@ -378,14 +454,14 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
                     // A member found from login mode moves the page to member login and opens that
                     // member's details in the overview.
                     _PageViewModel.ActiveMenuItem = EnumCanteenMenuItems.member_login;
-                    MenuCtrl.SetActiveMenuItem(_PageViewModel.ActiveMenuItem);
+                    MenuCtrl.MenuItemHighlight = _PageViewModel.ActiveMenuItem;
 
                     MemberOverviewCtrl.SetMemberDetails(member, EnumCanteenMenuItems.member_login);
                     break;
                 }
             case EnumCanteenMenuItems.login_nonmember:
                 {
-                    var member = await RemoteDataEngine.GetSingleMemberFromBarcodeAsync(barcode);
+                    var member = await App.Engine.Database.GetSingleMemberFromBarcodeAsync(barcode);
                     if (member == null)
                         return;
 
@@ -440,9 +516,9 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         App.Engine.MessageQueue.AttendanceDataChanged -= MessageQueue_AttendanceDataChanged;
         MenuCtrl.OnMenuClicked -= MenuCtrl_OnMenuClickded;
         _TriggerOnDelayCompleted.Cancel();
-        _TriggerOnDelayCompleted.OnDelayCompleted -= TriggerOnDelayCompleted_OnDelayCompleted;
+        _TriggerOnDelayCompleted.DelayCompleted -= TriggerOnDelayCompleted_OnDelayCompleted;
         _TriggerPopupHide.Cancel();
-        _TriggerPopupHide.OnDelayCompleted -= TriggerPopupHide_OnDelayCompleted;
+        _TriggerPopupHide.DelayCompleted -= TriggerPopupHide_OnDelayCompleted;
         GC.SuppressFinalize(this);
     }
 

@@ -84,5 +84,17 @@ namespace PrinoVex.Database
                 .FirstOrDefaultAsync();
             return previous?.TotalPrice ?? 0;
         }
+
+        /// <summary>
+        /// The member whose number a member card's barcode carries (as the register control reads a
+        /// scan); null when it is no member number or no member has it.
+        /// </summary>
+        public async Task<MemberData?> GetSingleMemberFromBarcodeAsync(string barcode)
+        {
+            if (!int.TryParse(barcode?.Trim(), out int memberID))
+                return null;
+            ShooterDataModel member = await GetMemberDataByMemberID(memberID);
+            return member == null || member.RowGuid == Guid.Empty ? null : await MemberData.Convert(member);
+        }
     }
 }

@@ -17,7 +17,14 @@ namespace PrinoVex.Helpers
             _Timer.Elapsed += (_, _) => RaiseDelayCompleted();
         }
 
+        public TriggerOnDelayCompleted(int interval, Action onDelayCompleted) : this(interval) => OnDelayCompleted += onDelayCompleted;
+
         public void SetDelay(int interval) => Restart(interval);
+
+        /// <summary>
+        /// Starts the delay again with the last interval.
+        /// </summary>
+        public void SetDelay() => Restart((int)_Timer.Interval);
 
         public void Cancel() => Stop();
 

@@ -21,6 +21,11 @@ public partial class CanteenFavoriteItemsControl : ContentView
 		Load();
 	}
 
+	/// <summary>
+	/// Loads the favourites again, so buttons hidden for a basket show again.
+	/// </summary>
+	public void Clear() => Load();
+
 	private void Load()
 	{
 		Task.Run(() => LoadFavoritesAndCreateControlsAsync());

@@ -19,13 +19,13 @@ public partial class CanteenSalesControl : ContentView
         {
             ItemGuid = canteenItemRowGuid,
         };
-        CanteenShoppingBasket.CountItems(canteenItemRowGuid, out uint itemsInBasket);
+        uint itemsInBasket = CanteenShoppingBasket.GetItemQuantity(canteenItemRowGuid);
         // An Amount of 0 skips the stock check entirely. Otherwise the basket total after adding
         // must not exceed stock: with stock 5 and 5 in the basket, adding 1 gives 6 > 5, so the
         // add is refused.
         if (canteenItem.Amount == 0 || itemsInBasket + amount <= canteenItem.Amount)
         {
-            await CanteenShoppingBasket.AddProduct(canteenItem, amount, JsonConvert.SerializeObject(canteenMetaData));
+            await CanteenShoppingBasket.AddItemAsync(canteenItem, amount, JsonConvert.SerializeObject(canteenMetaData));
         }
         else
         {

@@ -82,7 +82,7 @@ public partial class CanteenSalesControl : ContentView
 
 	private void OnNext()
 	{
-		xeu?.Invoke(this, EventArgs.Empty);
+		Next?.Invoke(this, EventArgs.Empty);
 	}
 
 	private void _EntrySearchProduct_Focused(object? sender, FocusEventArgs e)
@@ -117,7 +117,7 @@ public partial class CanteenSalesControl : ContentView
 			// handlers.
 			_TriggerClearBarcodeField.Cancel();
 
-			await AddToShoppingBasket(canteenItem.RowGuid, 1);
+			await TryAddProduct(canteenItem.RowGuid, 1);
 
 			await MainThread.InvokeOnMainThreadAsync(OnShoppingBasketItemAdded);
 		}
@@ -130,6 +130,22 @@ public partial class CanteenSalesControl : ContentView
 			TotalSales = TotalSales + receiptItem.TotalPrice;
 		}
 	}
+
+	/// <summary>
+	/// The sales panel is shown: the search field takes the next scan or text.
+	/// </summary>
+	public void Activate() => EntrySearchProduct.Focus();
+
+	/// <summary>
+	/// Reset: the basket's lines are removed (the customer stays).
+	/// </summary>
+	private void OnFavoriteItemsReset()
+	{
+		CanteenShoppingBasket?.ReceiptItems.Clear();
+		CanteenShoppingBasket?.UpdateTotalPrice();
+	}
+
+	private void OnShoppingBasketItemAdded() => EntrySearchProduct.Text = string.Empty;
 
 	public string? Address
 	{

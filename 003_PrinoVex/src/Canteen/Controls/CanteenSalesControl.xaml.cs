@@ -14,49 +14,20 @@ using Syncfusion.Maui.Popup;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class CanteenSalesControl : ContentView
 {
-    public static readonly BindableProperty ReceiptItemModelProperty = BindableProperty.Create(
-        nameof(ReceiptItemModel), typeof(ReceiptItemModel), typeof(CanteenSalesControl), null
-    );
+    public static readonly BindableProperty ReceiptItemModelProperty;
 
-    public static readonly BindableProperty CanteenShoppingBasketProperty = BindableProperty.Create(
-        nameof(CanteenShoppingBasket), typeof(CanteenShoppingBasketModel), typeof(CanteenSalesControl), null
-    );
+    public static readonly BindableProperty CanteenShoppingBasketProperty;
 
-    public static readonly BindableProperty SalesDateTextProperty = BindableProperty.Create(
-        nameof(SalesDateText), typeof(string), typeof(CanteenSalesControl), string.Empty
-    );
+    public static readonly BindableProperty SalesDateTextProperty;
 
-    public static readonly BindableProperty TotalSalesProperty = BindableProperty.Create(
-        nameof(TotalSales), typeof(double), typeof(CanteenSalesControl), 0d
-    );
+    public static readonly BindableProperty TotalSalesProperty;
 
-    public static readonly BindableProperty AddressProperty = BindableProperty.Create(
-        nameof(Address), typeof(string), typeof(CanteenSalesControl), string.Empty
-    );
+    public static readonly BindableProperty AddressProperty;
 
-    public static readonly BindableProperty ZipCityProperty = BindableProperty.Create(
-        nameof(ZipCity), typeof(string), typeof(CanteenSalesControl), string.Empty
-    );
+    public static readonly BindableProperty ZipCityProperty;
 
     private readonly TriggerOnDelayCompleted _TriggerFocusBarcode = null;
     private readonly TriggerOnDelayCompleted _TriggerClearBarcodeField = null;
-
-    public string Address
-    {
-        get => (string)GetValue(AddressProperty);
-        set => SetValue(AddressProperty, value);
-    }
-
-    public string SalesDateText
-    {
-        get => (string)GetValue(SalesDateTextProperty);
-        set => SetValue(SalesDateTextProperty, value);
-    }
-
-    public CanteenSalesControl()
-    {
-        InitializeComponent();
-    }
 
     private void GridReceipt_Loaded(Object sender, EventArgs e)
     {
@@ -68,7 +39,8 @@ public partial class CanteenSalesControl : ContentView
 
         // Unsubscribe from the previous list before swapping, so a replaced basket no longer
         // drives the checkout button.
-        ReceiptItemList.CollectionChanged -= ReceiptItemList_CollectionChanged;
+        if (ReceiptItemList != null)
+            ReceiptItemList.CollectionChanged -= ReceiptItemList_CollectionChanged;
 
         SetValue(CanteenShoppingBasketProperty, newValue);
 
@@ -100,6 +72,7 @@ public partial class CanteenSalesControl : ContentView
         {
             while (itemEnumerator.MoveNext())
             {
+                TotalSales += itemEnumerator.Current.TotalPrice;
             }
         }
         catch (Exception)
@@ -109,9 +82,6 @@ public partial class CanteenSalesControl : ContentView
 
     public event RequestTextEntryHandler RequestTextEntry;
     public event NextHandler Next;
-    public delegate Task<bool> RequestTextEntryHandler(object requestor, 
-                ManualEntryDataModel manualEntryData);
-    public delegate Task NextHandler(object sender, object args);
 
     private void EntrySearchProduct_Loaded(
         object sender,
@@ -165,8 +135,8 @@ public partial class CanteenSalesControl : ContentView
             return;
         }
 
-        // The returned task is discarded, so this method does not wait for the host page; the
-        // article is added only through OnTextEntryCompleted.
-        _  = eventHandler(this, manualEntryData);
+        // The host page shows the keyboard; the article is added only through
+        // OnTextEntryCompleted.
+        eventHandler(this, manualEntryData);
     }
 }

@@ -63,19 +63,6 @@ public partial class CheckoutControl : ContentView
         protected set => ButtonPaymentManagement.IsVisible = value;
     }
 
-    private async void UpdatePaymentButtonsVisibility()
-    {
-        // Only canteen managers see the cash button, and this is re-evaluated on every call.
-        ButtonCashPaymentIsVisible = App.Engine.LoggedOnUser.CanteenManager;
-        // The management button only changes when the basket has a member; with no basket or an
-        // empty member Guid it keeps its previous visibility.
-        if (CanteenShoppingBasket != null && CanteenShoppingBasket.MemberRowGuid != Guid.Empty)
-        {
-            var memberData = await MemberData.Convert(await App.Engine.Database.GetMemberDataByMemberGuid(CanteenShoppingBasket.MemberRowGuid));
-            ButtonPaymentManagementIsVisible = memberData.IsManagementOrVolunteer();
-        }
-    }
-
     private async void ClearCheckout()
     {
         ReceiptItemList.Clear();

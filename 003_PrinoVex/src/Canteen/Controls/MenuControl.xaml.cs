@@ -103,7 +103,7 @@ public partial class MenuControl
 		var page = new StartOfDayPage(PrinoVex.Enums.GlobalDefaults.eChashManagementTypes.EOD, "Kantine");
 
 		// Register the event handler
-		page.OnFinished += async (_, _) =>
+		page.Finished += async (_, _) =>
 		{
 			// If the cash count is invalid, the flow stops here. No mail is sent and no reports
 			// are generated.
@@ -137,7 +137,7 @@ public partial class MenuControl
 	/// </summary>
 	private async void CheckListsPage_OnNext(object sender, List<bool> checks)
 	{
-		var result = await App.Engine!.GenerateCanteenReportsAsync(DateTime.Now, checks);
+		var result = await App.Engine!.GenerateCanteenChecklistReportAsync(DateTime.Now, checks);
 
 		var page = new EoDViewerPage("Klik hier >> Dag afsluiten\r\n(Controleer eerst of de rapporten zijn geprint)", "Einde dag PDF rapporten");
 		page.LoadDocument(result.FileFolderPath);
@@ -157,6 +157,11 @@ public partial class MenuControl
 	#endregion
 
 	#region Methods
+	/// <summary>
+	/// Highlights the restart (member login) button.
+	/// </summary>
+	public void MemberLogin() => MenuItemHighlight = EnumCanteenMenuItems.member_login;
+
 	private static async Task SendCanteenCashAlerts(DateTime date)
 	{
 		double totalSales = await FinanceHelper.GetTotalSalesCanteen(date);

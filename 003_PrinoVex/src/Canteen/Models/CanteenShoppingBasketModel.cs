@@ -43,6 +43,21 @@ public partial class CanteenShoppingBasketModel : ObservableObject
         UpdateTotalPrice();
     }
 
+    /// <summary>
+    /// A product typed by its name: the catalogue's product of that name goes in, one piece.
+    /// </summary>
+    public string AddArticle
+    {
+        set => _ = AddArticleAsync(value);
+    }
+
+    private async Task AddArticleAsync(string lineItemName)
+    {
+        CanteenItems item = await App.Engine.Database.GetCanteenItemByLineItemNameAsync(lineItemName);
+        if (item != null && item.RowGuid != Guid.Empty)
+            await AddItemAsync(item, 1, Newtonsoft.Json.JsonConvert.SerializeObject(new CanteenMetaData { ItemGuid = item.RowGuid }));
+    }
+
     public void AddDeposit(double amount)
     {
         // A zero top-up is ignored and adds no line to the basket.

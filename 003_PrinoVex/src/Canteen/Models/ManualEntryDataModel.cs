@@ -13,10 +13,16 @@ namespace PrinoVex.Canteen.Models
     /// </summary>
     public class ManualEntryDataModel
     {
-        public delegate void OnTextEntryCompletedHandler();
-        private event OnTextEntryCompletedHandler? OnTextEntryCompleted;
+        public delegate void OnTextEntryCompletedHandler(object sender, string? text);
+        public event OnTextEntryCompletedHandler? OnTextEntryCompleted;
 
         private Entry? VarEntry = null;
+
+        /// <summary>
+        /// The entry the text is typed for, and the title shown above the keyboard.
+        /// </summary>
+        public Entry? Entry { get => VarEntry; set => VarEntry = value; }
+        public string? Title { get; set; }
 
         private string? _VarIndexOfMemId;
         public string? VarIndexOfMemId { get => _VarIndexOfMemId; }
@@ -58,7 +64,7 @@ namespace PrinoVex.Canteen.Models
         public void StreetAddress() 
         {
 
-            OnTextEntryCompleted?.Invoke();
+            OnTextEntryCompleted?.Invoke(this, VarEntry?.Text);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace PrinoVex.Canteen.PageViewModels
         /// Het winkelmandje van het scherm
         /// </summary>
         [ObservableProperty]
-        private PrinoVex.Canteen.Models.CanteenShoppingBasketModel canteenShoppingBasket;
+        private PrinoVex.Canteen.Models.CanteenShoppingBasketModel canteenShoppingBasket = new();
 
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace PrinoVex.Canteen.PageViewModels
         /// De huidige geselecteerde member
         /// </summary>
         [ObservableProperty]
-        private PrinoVex.Models.MemberData memberData;
+        private PrinoVex.Models.MemberData memberData = new();
 
 
         /// <summary>
@@ -173,6 +173,40 @@ namespace PrinoVex.Canteen.PageViewModels
         [ObservableProperty]
         private PrinoVex.Canteen.Models.ManualEntryDataModel qwertyKeyboardEntryDataModel;
 
+
+        /// <summary>
+        /// De titel boven de pagina
+        /// </summary>
+        [ObservableProperty]
+        private string title;
+
+        /// <summary>
+        /// Is de handmatige invoer zichtbaar
+        /// </summary>
+        [ObservableProperty]
+        private bool gridManualEntryIsVisible;
+
+        /// <summary>
+        /// Is de login control zichtbaar
+        /// </summary>
+        [ObservableProperty]
+        private bool loginCtrlIsVisible;
+
+        /// <summary>
+        /// A canteen manager who is logged on gets the manager's menu (sales overview, petty cash,
+        /// inventory, reports).
+        /// </summary>
+        /// <summary>
+        /// Empties the basket (and its customer) and the status line for the next customer.
+        /// </summary>
+        public void Clear()
+        {
+            CanteenShoppingBasket.Clear();
+            StatusMessage = string.Empty;
+            GridStatusMessageIsVisible = false;
+        }
+
+        public void SetPageMode() => CanteenManager = App.Engine.LoggedOnUser.CanteenManager;
         #endregion
     }
 }
