@@ -234,4 +234,43 @@ public sealed partial class CanteenTests : IDisposable
         _host.Invoke(() => { control.FivtyEuroCentCoins = 2; control.TenEuroCentCoins = 1; return true; });
         Assert.Equal((10.1, 0.1), _host.Invoke(() => (control.TotalCashCounted, Math.Round(control.CashDifference, 2))));
     }
+    /// <summary>
+    /// The till total the end of day checks against the cash alert: the day's canteen sales in
+    /// cash with the day's start amount, end-of-day corrections and skimmed cash; sales on
+    /// account and the gun cage's ammunition stay out.
+    /// </summary>
+    [Fact]
+    public async Task TillTotal_CountsCanteenCashAndTheDaysCashLines()
+    {
+        Guid system = App.Engine.Database.SystemRowGuid;
+        Guid member = Guid.NewGuid();
+        foreach (var (name, total, type, item, who) in new[]
+        {
+            ("Cola", 12.5, EnumPaymentType.cash, ReceiptItem.eItemType.canteen_sales, member),
+            ("Bier", 3.0, EnumPaymentType.credit, ReceiptItem.eItemType.canteen_sales, member),
+            ("9mm", 7.0, EnumPaymentType.cash, ReceiptItem.eItemType.ammunition, member),
+            ("Start - contant in kas", 100.0, EnumPaymentType.cash, ReceiptItem.eItemType.not_selected, system),
+            ("!!Kas correctie (einde dag)!!", -2.5, EnumPaymentType.cash, ReceiptItem.eItemType.not_selected, system),
+            ("!!Kas afgeroomd!!", -50.0, EnumPaymentType.cash, ReceiptItem.eItemType.not_selected, system),
+        })
+            await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = name, Quantity = 1, TotalPrice = total, PaymentType = type, ItemType = item, MemberRowGuid = who }, false);
+
+        Assert.Equal(60, await Helpers.FinanceHelper.GetTotalSalesCanteen(DateTime.Now));
+    }
+
+    /// <summary>
+    /// The sales panel adds a product while its stock allows and reports when the last piece went
+    /// into the basket.
+    /// </summary>
+    [Fact]
+    public async Task SalesPanel_AddsProductUpToItsStock()
+    {
+        CanteenItems cola = await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Cola", PricePerItem = 2, Amount = 3 }, false);
+        var basket = _host.Invoke(() => new CanteenShoppingBasketModel { MemberRowGuid = Guid.NewGuid() });
+        var control = _host.Invoke(() => new CanteenSalesControl { BindingContext = basket });
+
+        Assert.True(await _host.Invoke(() => control.TryAddProduct(cola.RowGuid, 2)));
+        Assert.False(await _host.Invoke(() => control.TryAddProduct(cola.RowGuid, 1)));
+        Assert.Equal((3u, 6.0), (basket.GetItemQuantity(cola.RowGuid), basket.TotalPrice));
+    }
 }

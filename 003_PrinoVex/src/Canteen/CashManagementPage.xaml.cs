@@ -42,7 +42,7 @@ public partial class CashManagementPage : ContentPage
 
             // Clear must finish before the new member's data is written, or stale fields from the
             // previous member could remain.
-            await _PageViewModel.Clear();
+            await _PageViewModel.ResetSessionAsync();
             await _PageViewModel.MemberData.Update(_MemberData);
             _PageViewModel.MemberRowGuid = _MemberData.RowGuid;
 
@@ -121,14 +121,9 @@ public partial class CashManagementPage : ContentPage
 
     #region RegisterMemberControl Events
 
-    private void RegisterMemberCtrl_OnMemberIdSubmitted(Guid RowGuid)
+    private void RegisterMemberCtrl_OnMemberIdSubmitted(int MemberID)
     {
-        // An unknown RowGuid yields ID 0 from FirstOrDefault, and that 0 is still passed on to the
-        // lookup.
-        CLTNotifyEventCallback((from data in App.Engine.ShooterData
-                                where data.RowGuid == RowGuid
-                                select data.ID
-        ).FirstOrDefault());
+        CLTNotifyEventCallback(MemberID);
     }
 
     #endregion RegisterMemberControl Events
