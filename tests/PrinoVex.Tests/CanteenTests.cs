@@ -1,9 +1,7 @@
-using Microsoft.Maui.Devices;
 using PrinoVex.Canteen.Args;
 using PrinoVex.Canteen.Controls;
 using PrinoVex.Canteen.Models;
 using PrinoVex.Database.Models;
-using PrinoVex.Host;
 using PrinoVex.Models;
 
 namespace PrinoVex.Tests;
@@ -13,46 +11,8 @@ namespace PrinoVex.Tests;
 /// process-wide platform parts, so these run with StartTests).
 /// </summary>
 [Collection(nameof(StartTests))]
-public sealed class CanteenTests : IDisposable
+public sealed class CanteenTests : StartedProgramTest
 {
-    private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexCanteen-" + Guid.NewGuid());
-    private readonly HostPlatform _host;
-
-    public CanteenTests()
-    {
-        Directory.CreateDirectory(_folder);
-        Environment.SetEnvironmentVariable("HOME", _folder);
-        _host = new HostPlatform(DevicePlatform.WinUI);
-        _host.Start();
-
-        // A database an earlier test left open (with that test's folder) is closed first.
-        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
-        App.Engine.ReleaseDbForBackup();
-
-        // The database the engine opens once the licence has passed (Engine.Start: InstantiateNew).
-        string dbFile = Path.Combine(Directory.CreateDirectory(Core.Engine.GetBrivevioPath).FullName, "BrivevioAdmin.db3");
-        File.WriteAllBytes(dbFile, []);
-        App.Engine.InstantiateNew();
-        App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
-    }
-
-    public void Dispose()
-    {
-        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
-        App.Engine.ReleaseDbForBackup();
-        _host.Dispose();
-        Environment.SetEnvironmentVariable("HOME", _home);
-        Directory.Delete(_folder, true);
-    }
-
-    private static async Task Until(Func<bool> condition)
-    {
-        for (int i = 0; i < 200 && !condition(); i++)
-            await Task.Delay(50);
-        Assert.True(condition());
-    }
-
     /// <summary>
     /// A product filled in on the canteen's product management is stored with its price, stock
     /// and the columns the product model carries, and then appears in the control's list.

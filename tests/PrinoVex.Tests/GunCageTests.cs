@@ -1,7 +1,5 @@
-using Microsoft.Maui.Devices;
 using PrinoVex.Database.Models;
 using PrinoVex.GunCage.Controls;
-using PrinoVex.Host;
 using PrinoVex.Models;
 
 namespace PrinoVex.Tests;
@@ -11,42 +9,8 @@ namespace PrinoVex.Tests;
 /// the test's own; the start sets the process-wide platform parts, so these run with StartTests).
 /// </summary>
 [Collection(nameof(StartTests))]
-public sealed class GunCageTests : IDisposable
+public sealed class GunCageTests : StartedProgramTest
 {
-    private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexGunCage-" + Guid.NewGuid());
-    private readonly HostPlatform _host;
-
-    public GunCageTests()
-    {
-        Directory.CreateDirectory(_folder);
-        Environment.SetEnvironmentVariable("HOME", _folder);
-        _host = new HostPlatform(DevicePlatform.WinUI);
-        _host.Start();
-
-        // The database the engine opens once the licence has passed (Engine.Start: InstantiateNew).
-        string dbFile = Path.Combine(Directory.CreateDirectory(Core.Engine.GetBrivevioPath).FullName, "BrivevioAdmin.db3");
-        File.WriteAllBytes(dbFile, []);
-        App.Engine.InstantiateNew();
-        App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
-    }
-
-    public void Dispose()
-    {
-        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
-        App.Engine.ReleaseDbForBackup();
-        _host.Dispose();
-        Environment.SetEnvironmentVariable("HOME", _home);
-        Directory.Delete(_folder, true);
-    }
-
-    private static async Task Until(Func<Task<bool>> condition)
-    {
-        for (int i = 0; i < 200 && !await condition(); i++)
-            await Task.Delay(50);
-        Assert.True(await condition());
-    }
-
     private static async Task<(ShooterDataModel member, Weapons weapon)> MemberAndClubWeapon()
     {
         ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4711, Name = "Visser", RowGuid = Guid.NewGuid() }, false))!;

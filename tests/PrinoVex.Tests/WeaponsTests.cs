@@ -1,6 +1,4 @@
-using Microsoft.Maui.Devices;
 using PrinoVex.Database.Models;
-using PrinoVex.Host;
 using PrinoVex.Models;
 using PrinoVex.WeaponsManagement;
 using PrinoVex.WeaponsManagement.Controls;
@@ -9,46 +7,11 @@ namespace PrinoVex.Tests;
 
 /// <summary>
 /// The weapons management (weapon cleaning) through its page and controls, on the app engine's own
-/// database (a data folder of the test's own; the start sets the process-wide platform parts, so
-/// these run with StartTests). The set-up is the one GunCageTests.cs has (held out of the build
-/// with the hand-out control).
+/// database (StartedProgramTest).
 /// </summary>
 [Collection(nameof(StartTests))]
-public sealed class WeaponsTests : IDisposable
+public sealed class WeaponsTests : StartedProgramTest
 {
-    private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexWeapons-" + Guid.NewGuid());
-    private readonly HostPlatform _host;
-
-    public WeaponsTests()
-    {
-        Directory.CreateDirectory(_folder);
-        Environment.SetEnvironmentVariable("HOME", _folder);
-        _host = new HostPlatform(DevicePlatform.WinUI);
-        _host.Start();
-
-        string dbFile = Path.Combine(Directory.CreateDirectory(Core.Engine.GetBrivevioPath).FullName, "BrivevioAdmin.db3");
-        File.WriteAllBytes(dbFile, []);
-        App.Engine.InstantiateNew();
-        App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
-    }
-
-    public void Dispose()
-    {
-        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
-        App.Engine.ReleaseDbForBackup();
-        _host.Dispose();
-        Environment.SetEnvironmentVariable("HOME", _home);
-        Directory.Delete(_folder, true);
-    }
-
-    private static async Task Until(Func<Task<bool>> condition)
-    {
-        for (int i = 0; i < 200 && !await condition(); i++)
-            await Task.Delay(50);
-        Assert.True(await condition());
-    }
-
     /// <summary>A club weapon handed out <paramref name="uses"/> times and not cleaned since.</summary>
     private static async Task<Weapons> WeaponUsed(int clubNumber, int uses, bool available = true)
     {

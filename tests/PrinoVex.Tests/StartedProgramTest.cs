@@ -1,0 +1,53 @@
+using Microsoft.Maui.Devices;
+using PrinoVex.Host;
+
+namespace PrinoVex.Tests;
+
+/// <summary>
+/// Set-up of the tests that run on the started program with the app engine's own database, in a
+/// data folder of the test's own (the start sets the process-wide platform parts, so the subclasses
+/// run with StartTests). At the end the engine's database is closed again: App.Engine is shared by
+/// the whole test run.
+/// </summary>
+public abstract class StartedProgramTest : IDisposable
+{
+    private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexTest-" + Guid.NewGuid());
+    protected readonly HostPlatform _host;
+
+    protected StartedProgramTest()
+    {
+        Directory.CreateDirectory(_folder);
+        Environment.SetEnvironmentVariable("HOME", _folder);
+        _host = new HostPlatform(DevicePlatform.WinUI);
+        _host.Start();
+
+        // A database an earlier test left open (with that test's folder) is closed first.
+        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
+        App.Engine.ReleaseDbForBackup();
+
+        // The database the engine opens once the licence has passed (Engine.Start: InstantiateNew).
+        string dbFile = Path.Combine(Directory.CreateDirectory(Core.Engine.GetBrivevioPath).FullName, "BrivevioAdmin.db3");
+        File.WriteAllBytes(dbFile, []);
+        App.Engine.InstantiateNew();
+        App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
+    }
+
+    public void Dispose()
+    {
+        App.Engine.LockDbForBackup().GetAwaiter().GetResult();
+        App.Engine.ReleaseDbForBackup();
+        _host.Dispose();
+        Environment.SetEnvironmentVariable("HOME", _home);
+        Directory.Delete(_folder, true);
+    }
+
+    protected static async Task Until(Func<Task<bool>> condition)
+    {
+        for (int i = 0; i < 200 && !await condition(); i++)
+            await Task.Delay(50);
+        Assert.True(await condition());
+    }
+
+    protected static Task Until(Func<bool> condition) => Until(() => Task.FromResult(condition()));
+}
