@@ -46,6 +46,8 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
 
         public DatabaseEngine Db => App.Engine.Database;
 
+        public HostPlatform Host => _host;
+
         public async Task InitializeAsync()
         {
             Environment.SetEnvironmentVariable("HOME", _folder);
@@ -184,6 +186,29 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         Assert.Equal("Visser", fields["Name"]);
         Assert.Equal("4102", fields["MemberID"]);
         Assert.Equal(1, images);
+    }
+
+    /// <summary>
+    /// The checklist opens as the member page opens it: in the app's PDF viewer page, pushed on the
+    /// window's navigation; the viewer bound to the page's document shows the checklist's page.
+    /// </summary>
+    [Fact]
+    public async Task NewMemberChecklist_OpensInTheAppsPdfViewerPage()
+    {
+        PdfResult result = await new PdfReports.NewMemberChecklist().GenerateFromForm(new NewMemberChecklistDataModel { Surname = "Visser", MemberID = 4103, Member_foto = Photo });
+        var page = station.Host.Invoke(() =>
+        {
+            var viewer = new Views.PdfViewerPage("Checklist nieuwe leden", "< Terug");
+            viewer.LoadDocument(result.FileFolderPath!);
+            return viewer;
+        });
+        await station.Host.Invoke(() => station.Host.Window!.Page!.Navigation.PushAsync(page));
+        var pdfViewer = station.Host.Invoke(() => page.FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer"));
+
+        int pages = await station.WaitFor(() => Task.FromResult(station.Host.Invoke(() => pdfViewer.PageCount)), count => count == 1);
+
+        Assert.Equal(1, pages);
+        Assert.Equal(result.FileFolderPath, station.Host.Invoke(() => ((ViewModels.PdfViewerPageViewModel)page.BindingContext).FileFolderPath));
     }
 
     [Fact]
