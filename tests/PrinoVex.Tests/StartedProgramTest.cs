@@ -35,9 +35,11 @@ public abstract class StartedProgramTest : IDisposable
 
     public void Dispose()
     {
+        // The window stops first, so the work its controls queued on the main thread (such as the
+        // member overview loading its guests) has run before the database closes.
+        _host.Dispose();
         App.Engine.LockDbForBackup().GetAwaiter().GetResult();
         App.Engine.ReleaseDbForBackup();
-        _host.Dispose();
         Environment.SetEnvironmentVariable("HOME", _home);
         Directory.Delete(_folder, true);
     }
