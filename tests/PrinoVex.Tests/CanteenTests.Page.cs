@@ -55,14 +55,20 @@ public sealed partial class CanteenTests
     }
 
     /// <summary>
-    /// A cash sale with a wallet top-up: both lines are booked as cash, the top-up opens the
+    /// A cash sale with a top-up typed on the top-up panel: both lines are booked as cash, the top-up opens the
     /// member's wallet with its amount, and the products do not touch the wallet.
     /// </summary>
     [Fact]
     public async Task Sale_Cash_BooksLinesAndTopsUpTheWallet()
     {
         var (page, member, _) = await OpenSale(0);
-        _host.Invoke(() => { ((CanteenPageViewModel)page.BindingContext).CanteenShoppingBasket.AddDeposit(20); return true; });
+        _host.Invoke(() =>
+        {
+            var topUp = page.FindByName<TopUpBalanceControl>("TopUpBalanceCtrl");
+            topUp.CashValue = 20;
+            topUp.FindByName<Button>("ButtonToCheckout").SendClicked();
+            return true;
+        });
 
         _host.Invoke(() => { page.FindByName<CheckoutControl>("CheckoutCtrl").FindByName<Button>("ButtonPaymentCash").SendClicked(); return true; });
         await Until(() => Sales(member.RowGuid).Result.Count == 2);
