@@ -55,8 +55,8 @@ public sealed partial class CanteenTests
     }
 
     /// <summary>
-    /// A cash sale with a top-up typed on the top-up panel: both lines are booked as cash, the top-up opens the
-    /// member's wallet with its amount, and the products do not touch the wallet.
+    /// A cash sale with a top-up typed on the top-up panel: both lines are booked as cash, the
+    /// top-up opens the member's wallet with its amount, and the products do not touch the wallet.
     /// </summary>
     [Fact]
     public async Task Sale_Cash_BooksLinesAndTopsUpTheWallet()

@@ -220,7 +220,7 @@ public sealed partial class CanteenTests : StartedProgramTest
 
     /// <summary>
     /// The sales panel adds a product while its stock allows and reports when the last piece went
-    /// into the basket.
+    /// into the basket; its reset empties the basket again.
     /// </summary>
     [Fact]
     public async Task SalesPanel_AddsProductUpToItsStock()
@@ -232,5 +232,11 @@ public sealed partial class CanteenTests : StartedProgramTest
         Assert.True(await _host.Invoke(() => control.TryAddProduct(cola.RowGuid, 2)));
         Assert.False(await _host.Invoke(() => control.TryAddProduct(cola.RowGuid, 1)));
         Assert.Equal((3u, 6.0), (basket.GetItemQuantity(cola.RowGuid), basket.TotalPrice));
+
+        // Reset empties the basket's lines; the customer stays.
+        Guid customer = basket.MemberRowGuid;
+        _host.Invoke(() => { control.FindByName<Button>("ResetButton").SendClicked(); return true; });
+        await Until(() => basket.ReceiptItems.Count == 0);
+        Assert.Equal((0.0, customer), (basket.TotalPrice, basket.MemberRowGuid));
     }
 }
