@@ -106,6 +106,17 @@ namespace PrinoVex
 		/// </summary>
 		public Task ShutdownApplication() => Engine.ShutdownApplication();
 
+		/// <summary>
+		/// Ends the application through the engine's shutdown (Engine.ShutdownApp once its final
+		/// tasks are done).
+		/// </summary>
+		public static void ShutDown() => Engine.ShutdownApplication().Forget();
+
+		/// <summary>
+		/// A short notice to the user (a toast) while the app closes.
+		/// </summary>
+		public static Task ShowNotification(string message) => CommunityToolkit.Maui.Alerts.Toast.Make(message).Show();
+
 		public static async void ExitApplication()
 		{
 			MainThread.BeginInvokeOnMainThread(async () => await Page.Navigation.PopToRootAsync());

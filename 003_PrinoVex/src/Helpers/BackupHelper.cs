@@ -1,5 +1,4 @@
 using PrinoVex.Core;
-using PrinoVex.Database.Helpers;
 using PrinoVex.Send;
 using Microsoft.Extensions.Logging;
 
@@ -18,7 +17,7 @@ namespace PrinoVex.Helpers
             string fileName = Path.Combine(Engine.GetBackupPath, "backup.zip");
 
             // Create a backup of our database
-            EncryptionResponse response = await FileHelper.EncryptedZip(new[] { path }, fileName);
+            FileEncryptionResponse response = await FileHelper.EncryptedZip(new[] { path }, fileName);
 
             // If our backup was created - Send it to the client
             if (response.Completed)

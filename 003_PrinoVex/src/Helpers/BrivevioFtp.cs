@@ -12,16 +12,22 @@ namespace PrinoVex.Helpers
     internal class BrivevioFtp
     {
         public delegate void CompletedHandler(BrivevioFtp source, BrivevioFtpArguments args);
-        public event CompletedHandler? Completed;
+        public event CompletedHandler? OnCompleted;
         private readonly ILogger<BrivevioFtp> _Log = App.Engine.LogFactory.CreateLogger<BrivevioFtp>();
         private Task? _FtpTask;
         private readonly BrivevioFtpArguments _BrivevioFtpArguments;
         private FtpSettings _FtpSettings;
 
+        public BrivevioFtp(BrivevioFtpArguments args)
+        {
+            _BrivevioFtpArguments = args;
+            _FtpSettings = new FtpSettings(App.Engine.LogFactory.CreateLogger<FtpSettings>());
+        }
+
         /// <summary>
         /// Backup van database en log uploaden, daarna event Completed raisen.
         /// </summary>
-        public void StartBackup()
+        public void SaveDbToFTP()
         {
             _FtpTask = Task.Run(async () =>
             {
@@ -35,7 +41,7 @@ namespace PrinoVex.Helpers
                 // again here rather than captured.
                 var page = (App.Page as NavigationPage)?.CurrentPage as IContentPageBusyIndicator;
                 page?.ShutDownMessages(string.Empty);
-                Completed?.Invoke(this, _BrivevioFtpArguments);
+                OnCompleted?.Invoke(this, _BrivevioFtpArguments);
             }, TaskContinuationOptions.RunContinuationsAsynchronously | TaskContinuationOptions.NotOnFaulted | TaskContinuationOptions.NotOnCanceled);
         }
 
@@ -263,7 +269,7 @@ namespace PrinoVex.Helpers
                 }
                 else
                 {
-                    fileName = fileFolderPath.Substring(fileFolderPath.LastIndexOf('\\') + 1);
+                    fileName = fileFolderPath.Substring(fileFolderPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 }
                 string remoteFilePath;
                 // FtpBackupLocation is joined without a separator, so it must already end with the

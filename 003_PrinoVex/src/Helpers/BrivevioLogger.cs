@@ -54,7 +54,10 @@ public partial class BrivevioLoggerHelper : ILoggerProvider, IDisposable
         // the work that logs.
         lock (_fileLock)
         {
-            try { File.AppendAllText(_filePath, line + Environment.NewLine); }
+            // One file a day, the date before the extension (BrivevioLog20261213.txt), as the log
+            // backup (BrivevioFtp.BackupLog) reads it.
+            string path = Path.Combine(Path.GetDirectoryName(_filePath)!, Path.GetFileNameWithoutExtension(_filePath) + DateTime.Now.ToString("yyyyMMdd") + Path.GetExtension(_filePath));
+            try { File.AppendAllText(path, line + Environment.NewLine); }
             catch (IOException) { }
         }
     }
@@ -65,7 +68,7 @@ public partial class BrivevioLoggerHelper : ILoggerProvider, IDisposable
 public static class BrivevioLoggerExtensions
 {
     /// <summary>
-    /// Adds the file log (MauiProgram: Documents/Brivevio/Logging/BrivevioLog.txt).
+    /// Adds the file log (MauiProgram: Documents/Brivevio/Logging/BrivevioLog.txt, one file a day).
     /// </summary>
     public static ILoggingBuilder AddFile(this ILoggingBuilder builder, string filePath)
     {

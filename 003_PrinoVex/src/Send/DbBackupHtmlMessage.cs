@@ -9,8 +9,21 @@ namespace PrinoVex.Send
         /// Wachtwoord1 en 2, CRC-32 opnemen in de mail.
         /// </summary>
         /// <param name="Response">Inhoud van het e-mail</param>
-        public DbBackupHtmlMessage(Database.Helpers.EncryptionResponse Response)
+        public DbBackupHtmlMessage(Helpers.FileEncryptionResponse Response)
+            : this()
+        {
+            Add(Response);
+        }
+
+        public DbBackupHtmlMessage()
             : base()
+        {
+        }
+
+        /// <summary>
+        /// Puts the passwords and CRC of a made backup into the mail (BackupHelper).
+        /// </summary>
+        public void Add(Helpers.FileEncryptionResponse Response)
         {
             // Appends to whatever Body the base left, so these lines follow any text already
             // present.
