@@ -15,7 +15,7 @@ internal partial class MailTemplates
 		Ammunition destination = await App.Engine.Database.GetAmmunitionByGuid(AmmunitionDestinationRowGuid);
 		// The caliber is taken from the source row only; the destination row's caliber is not
 		// read.
-		Caliber caliber = await App.Engine.Database.GetCaliberByGuid(source.CaliberGuid);
+		Caliber caliber = await App.Engine.Database.GetCaliberByRowGuid(source.CaliberRowGuid);
 
 		// The old and new stock shown here are computed from the rows as just read, so the mail
 		// describes the move only if it is sent before the stored amounts are changed; called

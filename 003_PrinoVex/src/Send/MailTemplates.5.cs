@@ -97,60 +97,6 @@ namespace PrinoVex.Send
 
             return true;
         }
-
-        /// <summary>
-        /// Queues a too-much-cash notice to the treasurers only; without a settings row it still
-        /// sends, just with no BCC.
-        /// </summary>
-        public static async Task SendCashAlertEmail(string location, double cash, DateTime date)
-        {
-            List<string> bcc = new List<string>();
-            var setting = await App.Engine.Database.LoadSetting("BccMailServicesSettings");
-            
-            if (Guid.Empty != setting.RowGuid)
-            {
-                BccMailServicesSettings settings = (BccMailServicesSettings)setting;
-
-                if (!string.IsNullOrWhiteSpace(settings.BccAddress) )   
-                {
-                    bcc.Add(settings.BccAddress);
-                }
-            }
-          
-            // The "C" format follows the current culture, so the currency symbol and separators
-            // depend on the device running this.
-            string text = "Geachte penningmeester,<br><br><p>Tijdens het einde van de dag is er geconstateerd dat er een grote hoeveelheid contanten in de kas zitten van de " + location + ".</p><p>Er is een bedrag van " + cash.ToString("C") + " geteld op " + date.ToString("dd-MM-yyyy") + " bij de " + location + ".</p>";
-            text += "<br>Met vriendelijk groet, <br>Basis administratie systeem 'Voorbeeld' Zeestad";
-
-            List<string> recipiants = new List<string>();
-            recipiants.AddRange(await App.Engine.GetTreasurerEmailAddresses());
-
-            BrivevioEmailMessage message = new()
-            {
-                Subject = "Melding: Kassa dient afgeroomd te worden bij Vereniging 'Voorbeeld' Zeestad op " + DateTime.Now.ToString("dd-MM-yyyy"),
-                Body = text,
-                To = recipiants,
-                BodyFormat = Microsoft.Maui.ApplicationModel.Communication.EmailBodyFormat.Html,
-                Bcc = bcc
-            };
-            // With no treasurer addresses the loop does not run and nothing is queued, and the
-            // caller is not told.
-            foreach (var target in message.To)
-            {
-                // Only Data is set here, so To, Body, Subject, State and Type keep their defaults.
-                var mailboxQueue = new MailboxQueue
-                {
-                    Data = JsonConvert.SerializeObject(new QueueEmailMessageModel
-                    {
-                        To = message.To,
-                        Body = message.Body,
-                        Subject = message.Subject,
-                        Bcc = message.Bcc
-                    })
-                };
-               await App.Engine.Database.AddToQueue(mailboxQueue);
-            }
-        }
     }
 
 }

@@ -19,7 +19,7 @@ internal partial class MailTemplates
   {
     List<string> bcc = new();
 
-    Setting settingValue = await App.Engine.Database.Settings.GetValueAsync("BccMailServicesSettings");
+    Setting settingValue = await App.Engine.Database.LoadSetting("BccMailServicesSettings");
 
     // An empty RowGuid means the setting was not found. In that case no extra blind copy is added.
     if (Guid.Empty != settingValue.RowGuid)
@@ -37,7 +37,7 @@ internal partial class MailTemplates
 
     // ToString("C") formats with the current culture's currency. The body is HTML, matching
     // BodyFormat below.
-    string body = "Geachte Penningmeester,<br><br><p>Het volgende lid: " + memberData.FullName + " is gestopt bij Schietvereniging Voorbeeld en heeft nog een schuld / tegoed staan van :" + memberData.MemberWallet.CashValue.ToString("C") + "</p><p>Het verzoek is om dit bedrag terug te storten / inkasseren (in het geval van een negatief saldo naar het volgende rekeningnummer: " + memberData.Bank_Nr + ".</p><p>Deze aanvraag is verstuurd door: </p>" + App.Engine.LoggedOnUser.ShortName + "<br />" + App.Engine.LoggedOnUser.Mobiel + "<br />";
+    string body = "Geachte Penningmeester,<br><br><p>Het volgende lid: " + memberData.FullName + " is gestopt bij Schietvereniging Voorbeeld en heeft nog een schuld / tegoed staan van :" + memberData.MemberWallet.Balance.ToString("C") + "</p><p>Het verzoek is om dit bedrag terug te storten / inkasseren (in het geval van een negatief saldo naar het volgende rekeningnummer: " + memberData.Bank_Nr + ".</p><p>Deze aanvraag is verstuurd door: </p>" + App.Engine.LoggedOnUser.ShortName + "<br />" + App.Engine.LoggedOnUser.Mobiel + "<br />";
     body += "<br>Met vriendelijk groet, <br>Basis administratie systeem 'Voorbeeld'";
 
     List<string> to = new();
@@ -94,7 +94,7 @@ internal partial class MailTemplates
     string[] aryTreasurerEmailaddresses = await App.Engine.GetTreasurerEmailAddresses();
 
     to.AddRange(aryTreasurerEmailaddresses);
-    Setting settingValue = await App.Engine.Database.Settings.GetValueAsync("BccMailServicesSettings");
+    Setting settingValue = await App.Engine.Database.LoadSetting("BccMailServicesSettings");
 
     if (settingValue.RowGuid != Guid.Empty)
     {
