@@ -362,4 +362,59 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         Assert.False(response.iDealLinkValid);
         Assert.Empty(response.iDealLink);
     }
+
+    /// <summary>Books a sales line of today as the checkout does.</summary>
+    private Task<SalesData> Sell(string item, ReceiptItem.eItemType type, EnumPaymentType payment, double price, int quantity, string metaData = "") =>
+        station.Db.SaveSalesData(new SalesData { LineItemName = item, ItemType = type, PaymentType = payment, PricePerItem = price, Quantity = quantity, TotalPrice = price * quantity, MetaData = metaData, CreatedDate = DateTime.Now }, false);
+
+    /// <summary>A report page set built as the engine's end of day builds it (a MultiPageReport saved under a name and the day).</summary>
+    private static async Task<string> Report(string name, Func<Syncfusion.Pdf.PdfDocument, Task> add)
+    {
+        PdfReports.MultiPageReport report = new();
+        await add(report.Document);
+        PdfResult result = await report.SaveDocument(name, DateTime.Today);
+        Assert.True(result.Success);
+        return PdfText(File.ReadAllBytes(result.FileFolderPath!));
+    }
+
+    [Fact]
+    public async Task CanteenSalesReport_ListsTheDaysCanteenSales_AndKeepsTheDaysCashForTheNextReport()
+    {
+        await Sell("Koffie", ReceiptItem.eItemType.canteen_sales, EnumPaymentType.cash, 1.25, 2);
+        await Sell("Tosti", ReceiptItem.eItemType.canteen_sales, EnumPaymentType.credit, 3, 1);
+        await Sell("Patronen 9mm", ReceiptItem.eItemType.ammunition, EnumPaymentType.cash, 0.35, 50);
+        await Sell("!!Kas correctie!!", ReceiptItem.eItemType.not_selected, EnumPaymentType.cash, -20, 1);
+
+        string first = await Report("CanteenChecklist", document => new PdfReports.CanteenSalesReport().GenerateFromForm(document, DateTime.Today));
+        string second = await Report("CanteenChecklist", document => new PdfReports.CanteenSalesReport().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"Koffie 2 {1.25:F2} {2.5:F2}", first);
+        Assert.Contains($"Tosti 1 {3:F2} {3:F2}", first);
+        Assert.DoesNotContain("Patronen", first);
+        Assert.Contains($"cash (Kas correctie): {-20:F2} Save amount: {20:F2}", first);
+        Assert.Contains($"Kassa geldlade: {0:F2}", first);
+        // The balances the first report stored are the ones the next report of the day shows.
+        Assert.Equal(2.5, await station.Db.GetBalance(Shared.Extensions.CALCULATED_CASH, DateTime.Today, Shared.VatRate.Geen));
+        Assert.Contains($"Kassa geldlade: {2.5:F2}", second);
+        Assert.Contains($"Geld in kluis: {3:F2}", second);
+    }
+
+    [Fact]
+    public void CanteenSales_SplitsTheVatPerRate_AndTellsCashFromOtherPayments()
+    {
+        List<CanteenSalesModel> sales =
+        [
+            new() { Name = "Bier", Quantity = 2, Price = 3.025, Total = 6.05, PaymentType = EnumPaymentType.cash, Vat = Shared.VatRate.Hoog },
+            new() { Name = "Tosti", Quantity = 1, Price = 3.27, Total = 3.27, PaymentType = EnumPaymentType.credit, Vat = Shared.VatRate.Laag },
+            new() { Name = "Retour", Quantity = 1, Price = -2, Total = -2, PaymentType = EnumPaymentType.cash, Vat = Shared.VatRate.Hoog },
+        ];
+
+        Assert.Equal(0.70, CanteenSales.VaultBalanceHigh(sales), 2);
+        Assert.Equal(3.35, CanteenSales.FreeVatHigh(sales), 2);
+        Assert.Equal(0.27, CanteenSales.VaultBalanceLow(sales), 2);
+        Assert.Equal(3.00, CanteenSales.FreeVatLow(sales), 2);
+        Assert.Equal(6.05, CanteenSales.CashInlay(sales), 2);
+        Assert.Equal(2.00, CanteenSales.CashReturned(sales), 2);
+        Assert.Equal(3.27, CanteenSales.WithdrawalBalance(sales), 2);
+    }
 }

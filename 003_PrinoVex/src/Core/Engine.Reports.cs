@@ -28,5 +28,10 @@ namespace PrinoVex.Core
 
     /// <summary>The name the fee letters are signed with: the first treasurer's.</summary>
     public async Task<string> GetTreasurerName() => (await Database.GetTreasurerNames()).FirstOrDefault() ?? string.Empty;
+
+    /// <summary>The day's canteen sales lines, as the canteen sales report totals them.</summary>
+    public async Task<List<Models.CanteenSalesModel>> GetSoldItems(DateTime date) =>
+        [.. (await Database.GetSalesDataByDateAsync(date.Date, false)).Where(s => s.ItemType == Models.ReceiptItem.eItemType.canteen_sales)
+            .Select(s => new Models.CanteenSalesModel { Name = s.LineItemName, Quantity = s.Quantity, Price = s.PricePerItem, Total = s.TotalPrice, PaymentType = s.PaymentType })];
   }
 }

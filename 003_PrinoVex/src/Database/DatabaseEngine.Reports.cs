@@ -58,4 +58,50 @@ public partial class DatabaseEngine
         DateTime today = DateTime.Now.Date, tomorrow = today.AddDays(1);
         return await _database.Table<IntroduceeRegister>().Where(i => i.MemberRowGuid == member.RowGuid && i.EntryDate >= today && i.EntryDate < tomorrow).CountAsync() > 0;
     }
+
+    /// <summary>The setting a calculated day balance is kept in: the key, its VAT rate's name unless Geen, and the day.</summary>
+    private static string BalanceKey(string key, DateTime date, Shared.VatRate rate = Shared.VatRate.Geen) =>
+        $"Balance_{key}{(rate == Shared.VatRate.Geen ? "" : rate.ToString())}_{date:yyyyMMdd}";
+
+    /// <summary>Stores today's value of a calculated balance (the canteen sales report's Shared.Extensions keys).</summary>
+    public Task SaveCalculatedBalance(string key, decimal amount) =>
+        SaveSetting(new Setting { Key = BalanceKey(key, DateTime.Now), Value = amount.ToString(System.Globalization.CultureInfo.InvariantCulture) });
+
+    /// <summary>The balance stored under the key (and VAT rate) for the day; 0 when none was stored.</summary>
+    public async Task<double> GetBalance(string key, DateTime date, Shared.VatRate rate)
+    {
+        Setting setting = await LoadSetting(BalanceKey(key, date, rate));
+        return double.TryParse(setting?.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double value) ? value : 0;
+    }
+
+    /// <summary>The day's sales lines, deleted ones left out.</summary>
+    private Task<List<SalesData>> DaySales(DateTime date)
+    {
+        DateTime day = date.Date, next = day.AddDays(1);
+        return _database.Table<SalesData>().Where(i => i.LastChangeDate >= day && i.LastChangeDate < next && !i.IsDeleted).ToListAsync();
+    }
+
+    /// <summary>The day's cash corrections (the "Kas correctie" bookings) with what they were booked as.</summary>
+    public async Task<List<(SalesData Correction, string Description)>> GetCashCorrectionAsync(DateTime date) =>
+        [.. (await DaySales(date)).Where(i => i.LineItemName?.Contains("Kas correctie", StringComparison.OrdinalIgnoreCase) == true).Select(i => (i, i.LineItemName.Trim('!')))];
+
+    /// <summary>The day's sales lines whose meta data names the item, paid the given way (and named so, unless the name is empty).</summary>
+    private async Task<List<SalesData>> SoldByMetaData(Guid rowGuid, DateTime date, EnumPaymentType paymentType, string lineItemName) =>
+        [.. (await DaySales(date)).Where(i => i.PaymentType == paymentType && i.MetaData?.Contains(rowGuid.ToString(), StringComparison.OrdinalIgnoreCase) == true
+            && (string.IsNullOrEmpty(lineItemName) || i.LineItemName == lineItemName))];
+
+    /// <summary>How many sales lines of the day sold the item, paid the given way.</summary>
+    public async Task<uint> CountSoldItemsByMetaDataRowGuid(Guid rowGuid, DateTime date, EnumPaymentType paymentType, string lineItemName) =>
+        (uint)(await SoldByMetaData(rowGuid, date, paymentType, lineItemName)).Count;
+
+    /// <summary>How many of the item were sold that day, paid the given way.</summary>
+    public async Task<uint> GetSoldQuantityByMetaDataRowGuid(Guid rowGuid, DateTime date, EnumPaymentType paymentType, string lineItemName) =>
+        (uint)Math.Max(0, (await SoldByMetaData(rowGuid, date, paymentType, lineItemName)).Sum(i => i.Quantity));
+
+    /// <summary>Whether the key names a canteen item.</summary>
+    public async Task<bool> IsCanteenItemByItemData(Guid rowGuid) =>
+        rowGuid != Guid.Empty && await _database.Table<CanteenItems>().Where(i => i.RowGuid == rowGuid).CountAsync() > 0;
+
+    /// <summary>Every canteen item (GetCanteenItems), under the name the canteen sales report and the delta sync call it.</summary>
+    public Task<List<CanteenItems>> GetCanteenItemsAll() => GetCanteenItems();
 }

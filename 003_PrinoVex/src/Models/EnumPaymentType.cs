@@ -11,5 +11,7 @@ public enum EnumPaymentType
     ideal,
     credit,
     depreciated,
-    brivevio_sponsored
+    brivevio_sponsored,
+    pin,
+    PayPal
 }

@@ -19,6 +19,37 @@ namespace PrinoVex.PdfReports
 {
     partial class CanteenSalesReport
     {
+        private Helpers.PdfHelper _PdfHelper = new();
+
+        /// <summary>A blank line; returns the offset below it.</summary>
+        private float EmptyRow(PdfPage page, float yOffset)
+        {
+            _PdfHelper.EmptyRow(page, ref yOffset);
+            return yOffset;
+        }
+
+        /// <summary>
+        /// One line of the quick-action item's cash sales: the item (numbered by index) and its
+        /// price, in the columns of the second header.
+        /// </summary>
+        private float GetCanteenSalesRow(PdfPage page, float yOffset, int index, DateTime date)
+        {
+            PdfStandardFont font = new PdfStandardFont(PdfFontFamily.Courier, Shared.FontHelper.SmallFont, PdfFontStyle.Regular);
+            PdfStringFormat format = new PdfStringFormat(PdfTextAlignment.Right, PdfVerticalAlignment.Middle);
+            float width = page.Graphics.ClientSize.Width / 20;
+            var item = App.AppSettings.SetQuickActionItem1;
+            page.Graphics.DrawString($"{index + 1}. {item.Name}", font, PdfBrushes.Black, width - 10, yOffset, format);
+            page.Graphics.DrawString(item.PricePerItem.ToString("C2"), font, PdfBrushes.Black, (2 * width) + 50, yOffset, format);
+            return yOffset + Math.Max(font.Height * 1.5f, 15);
+        }
+
+        /// <summary>Closes the drawn table with a line under it, on the page it ended on.</summary>
+        private Task AddNextPageStrokesAsync(PdfPageBase page, RectangleF bounds)
+        {
+            page.Graphics.DrawLine(PdfPens.Black, new PointF(bounds.Left, bounds.Bottom), new PointF(bounds.Right, bounds.Bottom));
+            return Task.CompletedTask;
+        }
+
         public async Task<PdfPage> GetInitialPage(PdfDocument document, DateTime date)
         {
             // Continues on the last existing page so that a report can be added to an existing
@@ -350,7 +381,7 @@ namespace PrinoVex.PdfReports
             // always drawn.
             if (await App.Engine.Database.IsCanteenItemByItemData(App.AppSettings.SetQuickActionItem1.Guid)) result = GetCanteenSalesHeader1(page, result);
             result = GetCanteenSalesHeader2(page, result);
-            foreach (var item in App.Engine.Database.GetCanteenItemsAll())
+            foreach (var item in await App.Engine.Database.GetCanteenItemsAll())
             {
                 // Items with zero sales are passed as null, so their row is skipped and takes no
                 // space.
