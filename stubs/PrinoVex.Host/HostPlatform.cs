@@ -2,7 +2,7 @@
 // It does only the platform's part: a dispatcher on the main thread, the Essentials values the
 // platform supplies (device, display, app info, preferences, network state, main thread, the
 // app package files, the launcher), MauiProgram's app, the
-// App from its services, CreateWindow with an activation state and the window's lifecycle calls.
+// App from its services (also as IPlatformApplication.Current), CreateWindow with an activation state and the window's lifecycle calls.
 using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Maui.ApplicationModel;
@@ -82,6 +82,7 @@ public sealed class HostPlatform : IDisposable
         var context = new MauiContext(mauiApp.Services);
         var application = mauiApp.Services.GetRequiredService<IApplication>();
         Application.Current = (Application)application;
+        IPlatformApplication.Current = new HostPlatformApplication(mauiApp.Services, application);
         _window = application.CreateWindow(new ActivationState(context));
         _window.Created();
         _window.Activated();
@@ -107,6 +108,13 @@ public sealed class HostPlatform : IDisposable
 
     private static void SetInternal(Type type, string method, object value) =>
         type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [value]);
+
+    /// <summary>The running app and its services, as the platform's application object offers them.</summary>
+    private sealed class HostPlatformApplication(IServiceProvider services, IApplication application) : IPlatformApplication
+    {
+        public IServiceProvider Services => services;
+        public IApplication Application => application;
+    }
 
     private sealed class HostDispatcherProvider(HostDispatcher dispatcher, Thread mainThread) : IDispatcherProvider
     {

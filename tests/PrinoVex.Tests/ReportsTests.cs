@@ -417,4 +417,61 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         Assert.Equal(2.00, CanteenSales.CashReturned(sales), 2);
         Assert.Equal(3.27, CanteenSales.WithdrawalBalance(sales), 2);
     }
+
+    /// <summary>A caliber with one ammunition of it in stock, as the gun cage's stock screens store them.</summary>
+    private async Task<Ammunition> Ammunition(string caliber, string description, int stock)
+    {
+        Caliber saved = new() { RowGuid = Guid.NewGuid(), Name = caliber };
+        await station.Db.Connection.InsertAsync(saved);
+        Ammunition ammunition = new() { RowGuid = Guid.NewGuid(), Description = description, CaliberRowGuid = saved.RowGuid, Amount = stock };
+        await station.Db.Connection.InsertAsync(ammunition);
+        return ammunition;
+    }
+
+    private static string Money(double amount) => (string)new Converters.CurrencyToDouble().Convert(amount, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture)!;
+
+    [Fact]
+    public async Task GunCageSalesReport_TotalsTheDaysSalesPerAmmunition_ByPaymentType()
+    {
+        Ammunition ammunition = await Ammunition("7.62x39", "Sellier 7.62", 480);
+        await Sell("Sellier 7.62", ReceiptItem.eItemType.ammunition, EnumPaymentType.cash, 0.5, 20, $"[{{\"AmmunitionRowGuid\":\"{ammunition.RowGuid}\"}}]");
+        await Sell("Sellier 7.62", ReceiptItem.eItemType.ammunition, EnumPaymentType.ideal, 0.5, 30, $"[{{\"AmmunitionRowGuid\":\"{ammunition.RowGuid}\"}}]");
+
+        string text = await Report("GunCagePortait", document => new PdfReports.GunCageSalesReport().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"VERKOOPLIJST MUNITIE EN SCHIJVEN DD: {DateTime.Today:dd-MM-yyyy}", text);
+        Assert.Contains($"Sellier 7.62 50 {Money(15)} {Money(10)} 480", text);
+    }
+
+    [Fact]
+    public async Task AmmunitionSalesReport_PutsEachSaleUnderItsCaliber_AndEndsWithTheVaultStock()
+    {
+        Ammunition ammunition = await Ammunition(".357 Magnum", "Magtech .357", 200);
+        ShooterDataModel member = await station.SaveMember(4711, "Kees", "Schutter", "Lid", "kees@example.org");
+        await station.Db.SaveSalesData(new SalesData { LineItemName = "Magtech .357", ItemType = ReceiptItem.eItemType.ammunition, PaymentType = EnumPaymentType.cash, Quantity = 25, MemberRowGuid = member.RowGuid, MetaData = ammunition.RowGuid.ToString() }, false);
+
+        string text = await Report("GunCageSalesReportLandscape", document => new PdfReports.AmmunitionSalesReport().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"Verkoop munitie Schietvereniging Voorbeeld -- Datum: {DateTime.Today:dd-MM-yyyy}", text);
+        Assert.Contains(".357 Magnum", text);
+        Assert.Contains("Kees Schutter", text);
+        Assert.Matches(@"Kluisvoorraad( 0)* 200", text);
+    }
+
+    [Fact]
+    public async Task WeaponsHandoutOverviewReport_ListsTheDaysHandouts_HandInsAndWeaponsToClean()
+    {
+        ShooterDataModel member = await station.SaveMember(5150, "Anna", "Wapens", "Lid", "anna@example.org");
+        Weapons weapon = new() { RowGuid = Guid.NewGuid(), Name = "Glock", WeaponModel = "17", SerialNumber = "GL-0017" };
+        await station.Db.Connection.InsertAsync(weapon);
+        await station.Db.Connection.InsertAsync(new WeaponsHandoutHistory { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, WeaponsRowGuid = weapon.RowGuid, HandoutDate = DateTime.Today.AddHours(10), HandinDate = DateTime.Today.AddHours(12) });
+
+        string text = await Report("GunCagePortait", document => new PdfReports.WeaponsHandoutOverviewReport().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"Wapenuitgiftelijst DD: {DateTime.Today:dd-MM-yyyy}", text);
+        string line = $"5150 Anna Wapens Glock 17 GL-0017 {DateTime.Today:dd-MM-yyyy}";
+        Assert.Contains($"Wapens van de vereniging Lid nr. Naam lid Wapen Nummer Datum uit Tot {line}", text);
+        Assert.Contains($"Door leden ingenomen Lid nr. Naam lid Wapen Nummer Datum in Tot {line}", text);
+        Assert.Contains($"Onderhoud {line}", text);
+    }
 }

@@ -104,4 +104,10 @@ public partial class DatabaseEngine
 
     /// <summary>Every canteen item (GetCanteenItems), under the name the canteen sales report and the delta sync call it.</summary>
     public Task<List<CanteenItems>> GetCanteenItemsAll() => GetCanteenItems();
+
+    /// <summary>The open connection, which the weapons hand-out report queries directly.</summary>
+    public SQLite.SQLiteAsyncConnection Connection => _database;
+
+    /// <summary>Every caliber (GetCalibersAsync), under the name the ammunition report calls it.</summary>
+    public Task<List<Caliber>> GetCalibers() => GetCalibersAsync();
 }

@@ -18,7 +18,7 @@ namespace PrinoVex.PdfReports;
 
 internal partial class AmmunitionSalesReport
 {
-    private readonly ILogger<AmmunitionSalesReport> _Log = App.Engine.System.LoggerFactory.CreateLogger<AmmunitionSalesReport>();
+    private readonly ILogger<AmmunitionSalesReport> _Log = App.Engine.LogFactory.CreateLogger<AmmunitionSalesReport>();
 
     /// <summary>
     /// Loaded once per report instance, sorted by name, which fixes the caliber column order.
@@ -63,6 +63,51 @@ internal partial class AmmunitionSalesReport
             // index 2. ColumnNumber must therefore stay below the grid's column count minus two.
             row.Cells[sale.ColumnNumber + 2].Value = sale.SoldQuantity.ToString();
         }
+    }
+
+    /// <summary>
+    /// The day's ammunition sales on a new page: one row per sale (time, member, or "Derving" for
+    /// written-off stock) with the number under its caliber's column, then the vault stock per
+    /// caliber. Returns the page, as the end of day adds it.
+    /// </summary>
+    public async Task<PdfPage> GenerateFromForm(PdfDocument document, DateTime date)
+    {
+        PdfPage page = document.Pages.Add();
+        _DateWidth = 80;
+        _NameWidth = 120;
+        float yOffset = await CreateHeader(page, 0, date);
+
+        List<Ammunition> ammunitions = await App.Engine.Database.GetAllAmmunitionsAsync();
+        PdfGrid pdfGrid = new PdfGrid();
+        pdfGrid.Style = new PdfGridStyle { Font = _PdfHelper.GetFont(7f, PdfFontStyle.Regular), CellPadding = new PdfPaddings(2, 2, 2, 2) };
+        pdfGrid.Columns.Add(_Calibers.Count + 2);
+        pdfGrid.Columns[0].Width = _DateWidth;
+        pdfGrid.Columns[1].Width = _NameWidth;
+        PdfGridRow header = pdfGrid.Headers.Add(1)[0];
+        header.Cells[0].Value = "Datum";
+        header.Cells[1].Value = "Naam";
+        for (int i = 0; i < _Calibers.Count; i++) header.Cells[i + 2].Value = _Calibers[i].Name;
+
+        foreach (var sale in (await App.Engine.Database.GetSalesDataByDateAsync(date.Date, false)).Where(s => s.ItemType == PrinoVex.Models.ReceiptItem.eItemType.ammunition))
+        {
+            Ammunition? ammunition = ammunitions.FirstOrDefault(a => sale.MetaData?.Contains(a.RowGuid.ToString(), StringComparison.OrdinalIgnoreCase) == true);
+            int column = ammunition is null ? -1 : _Calibers.FindIndex(c => c.RowGuid == ammunition.CaliberRowGuid);
+            if (column < 0) continue;
+            PdfGridRow row = pdfGrid.Rows.Add();
+            row.Cells[0].Value = sale.LastChangeDate.ToString("dd-MM-yyyy HH:mm:ss");
+            ShooterDataModel member = await App.Engine.Database.GetMemberDataByMemberGuid(sale.MemberRowGuid);
+            row.Cells[1].Value = sale.PaymentType == PrinoVex.Models.EnumPaymentType.depreciated ? "Derving" : member?.DisplayName ?? "";
+            row.Cells[column + 2].Value = sale.Quantity.ToString();
+        }
+
+        AddStockRow(pdfGrid, [.. _Calibers.Select((caliber, i) => new ReportData
+        {
+            ColumnNumber = i,
+            SoldQuantity = (uint)Math.Max(0, ammunitions.Where(a => a.CaliberRowGuid == caliber.RowGuid && !a.IsDeleted).Sum(a => a.Amount)),
+        })]);
+        PdfLayoutResult result = pdfGrid.Draw(page, new PointF(10f, yOffset));
+        await CreateFooter(result.Page, result.Bounds.Bottom);
+        return result.Page;
     }
 
     private async Task<float> CreateHeader(PdfPage page, float yOffset, DateTime date)

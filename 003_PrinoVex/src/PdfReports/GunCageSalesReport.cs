@@ -19,6 +19,43 @@ internal partial class GunCageSalesReport
     private PdfHelper _PdfHelper = new();
     private CurrencyToDouble _c2d = new();
 
+    /// <summary>The day's gun cage sales on a new page of the document, as the end of day adds it.</summary>
+    public Task<PdfPage> GenerateFromForm(PdfDocument document, DateTime date) => MakePdf(document, date);
+
+    /// <summary>
+    ///     The day's ammunition sales under the ammunition header: per ammunition sold, the number
+    ///     sold, the amounts paid by iDEAL and in cash, and what is left in stock.
+    /// </summary>
+    private async Task<float> GetAmmunition(PdfPage page, float yOffset, DateTime date)
+    {
+        yOffset = GetAmmunitionHeader(page, yOffset);
+        var sales = (await App.Engine.Database.GetSalesDataByDateAsync(date.Date, false)).Where(s => s.ItemType == PrinoVex.Models.ReceiptItem.eItemType.ammunition).ToList();
+        List<PdfReports.Models.GunCageSalesReport.ReportData> rows = [];
+        foreach (var ammo in await App.Engine.Database.GetAllAmmunitionsAsync())
+        {
+            var sold = sales.Where(s => s.MetaData?.Contains(ammo.RowGuid.ToString(), StringComparison.OrdinalIgnoreCase) == true).ToList();
+            if (sold.Count == 0) continue;
+            rows.Add(new() { Ammo = ammo, Sold = (uint)Math.Max(0, sold.Sum(s => s.Quantity)), iDeal = sold.Where(s => s.PaymentType == PrinoVex.Models.EnumPaymentType.ideal).Sum(s => s.TotalPrice), Contant = sold.Where(s => s.PaymentType == PrinoVex.Models.EnumPaymentType.cash).Sum(s => s.TotalPrice), Remaining = ammo.Amount.ToString() });
+        }
+        if (rows.Count == 0) return GetNext(page, yOffset);
+
+        PdfGrid grid = new PdfGrid { Style = new() { CellPadding = new PdfPaddings(2, 2, 2, 2), Font = _PdfHelper.GetFont(7) } };
+        grid.Columns.Add(5);
+        var header = grid.Headers.Add(1)[0];
+        string[] titles = ["Munitie", "Verkocht", "iDEAL", "Contant", "Voorraad"];
+        for (int i = 0; i < titles.Length; i++) header.Cells[i].Value = titles[i];
+        foreach (var row in rows)
+        {
+            var line = grid.Rows.Add();
+            line.Cells[0].Value = row.Ammo.Description;
+            line.Cells[1].Value = row.Sold.ToString();
+            line.Cells[2].Value = _c2d.Convert(row.iDeal, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            line.Cells[3].Value = _c2d.Convert(row.Contant, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            line.Cells[4].Value = row.Remaining;
+        }
+        return GetNext(page, grid.Draw(page, new PointF(10, yOffset)).Bounds.Height + yOffset);
+    }
+
     /// <summary>
     ///     Handles the <see cref="MakePdf" />.
     /// </summary>

@@ -6,6 +6,7 @@ using PrinoVex.ViewModels;
 using PrinoVex.Models;
 using PrinoVex.Helpers;
 using PrinoVex.Converters;
+using WeaponsHistory = PrinoVex.Database.Models.WeaponsHandoutHistory;
 
 namespace PrinoVex.PdfReports;
 
@@ -32,6 +33,9 @@ internal partial class WeaponsHandoutOverviewReport
     /// Adds one page to the document and fills it. If any step throws, the error is logged and null
     /// is returned, so callers must check for null before using the page.
     /// </summary>
+    /// <summary>The day's hand-out overview on a new page of the document, as the end of day adds it.</summary>
+    public Task<PdfPage> GenerateFromForm(PdfDocument document, DateTime date) => Report(document, date);
+
     public async Task<PdfPage> Report(PdfDocument document, DateTime date)
     {
         try
