@@ -474,4 +474,19 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         Assert.Contains($"Door leden ingenomen Lid nr. Naam lid Wapen Nummer Datum in Tot {line}", text);
         Assert.Contains($"Onderhoud {line}", text);
     }
+
+    [Fact]
+    public async Task PistolRangeReport_CountsTheDaysShootersPerCaliberTypeAndRange()
+    {
+        WeaponTypes pistol = new() { RowGuid = Guid.NewGuid(), Name = "Pistool" };
+        CaliberTypes caliber = new() { RowGuid = Guid.NewGuid(), Name = "Groot kaliber" };
+        await station.Db.Connection.InsertAsync(pistol);
+        await station.Db.Connection.InsertAsync(caliber);
+        foreach (EnumRangeType range in new[] { EnumRangeType.Handgun, EnumRangeType.Handgun, EnumRangeType.Rifle25Mtr })
+            await station.Db.Connection.InsertAsync(new AttendanceHistory { RowGuid = Guid.NewGuid(), EntryDate = DateTime.Now, RangeType = range, CaliberTypeRowGuid = caliber.RowGuid, WeaponTypeRowGuid = pistol.RowGuid });
+
+        string text = await Report("PistolRangePortrait", document => new PdfReports.PistolRangeReport(DateTime.Today).GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"BAANGEBRUIK DD: {DateTime.Today:dd-MM-yyyy} Kaliber Handgun Rifle Rifle25Mtr Groot kaliber 2 0 1", text);
+    }
 }

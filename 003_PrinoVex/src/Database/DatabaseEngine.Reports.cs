@@ -49,8 +49,11 @@ public partial class DatabaseEngine
     }
 
     /// <summary>The attendances of the day.</summary>
-    public Task<List<AttendanceHistory>> GetAllAttendenceHistory(DateTime date) =>
-        _database.Table<AttendanceHistory>().Where(i => i.EntryDate >= date.Date && i.EntryDate < date.Date.AddDays(1) && !i.IsDeleted).OrderBy(i => i.EntryDate).ToListAsync();
+    public Task<List<AttendanceHistory>> GetAllAttendenceHistory(DateTime date)
+    {
+        DateTime day = date.Date, next = day.AddDays(1);
+        return _database.Table<AttendanceHistory>().Where(i => i.EntryDate >= day && i.EntryDate < next && !i.IsDeleted).OrderBy(i => i.EntryDate).ToListAsync();
+    }
 
     /// <summary>Whether the member has introduced guests today (IntroduceeRegister).</summary>
     public async Task<bool> HasIntroducees(MemberData member)

@@ -19,6 +19,46 @@ namespace PrinoVex.PdfReports
 
         readonly List<AttendanceHistory> _Attendees;
 
+        /// <summary>A report on the attendances of the given day.</summary>
+        public PistolRangeReport(DateTime date)
+        {
+            _Attendees = GetAttendees(date);
+            _c2d = new();
+        }
+
+        /// <summary>
+        /// The day's range use on a new page of the document, as the end of day adds it: per
+        /// caliber type the number of shooters on each range (of the weapon types the club keeps).
+        /// </summary>
+        public async Task<PdfPage> GenerateFromForm(PdfDocument document, DateTime date)
+        {
+            PdfPage page = document.Pages.Add();
+            float yOffset = 0;
+            _PdfHelper.HeaderTextRowCentered(page, ref yOffset, App.Engine.ClubSettings.Name.ToUpper());
+            _PdfHelper.HeaderTextRowCentered(page, ref yOffset, $"BAANGEBRUIK DD: {date:dd-MM-yyyy}");
+
+            EnumRangeType[] ranges = [EnumRangeType.Handgun, EnumRangeType.Rifle, EnumRangeType.Rifle25Mtr];
+            List<Guid> weaponTypes = [.. (await App.Engine.Database.SelectAllFromWeaponTypesAsync()).Select(w => w.RowGuid)];
+            PdfGrid grid = new();
+            grid.Style.Font = _PdfHelper.GetFont(8);
+            grid.Style.CellPadding = new PdfPaddings(2, 2, 2, 2);
+            grid.Columns.Add(ranges.Length + 1);
+            PdfGridRow header = grid.Headers.Add(1)[0];
+            header.Cells[0].Value = "Kaliber";
+            for (int i = 0; i < ranges.Length; i++) header.Cells[i + 1].Value = ranges[i].ToString();
+            foreach (CaliberTypes caliberType in await App.Engine.Database.GetCaliberTypesListAsync())
+            {
+                int[] shooters = [.. ranges.Select(r => GetAttendeesByFilter(caliberType.RowGuid, weaponTypes, [r], this).Count)];
+                if (shooters.Sum() == 0) continue;
+                PdfGridRow row = grid.Rows.Add();
+                row.Cells[0].Value = caliberType.Name;
+                for (int i = 0; i < shooters.Length; i++) row.Cells[i + 1].Value = shooters[i].ToString();
+            }
+            PdfGridLayoutResult result = grid.Draw(page, new Syncfusion.Drawing.PointF(0, yOffset));
+            _TablePistolRange_YOffset = result.Bounds.Bottom;
+            return result.Page;
+        }
+
         static List<AttendanceHistory> GetAttendees(DateTime date)
         {
             List<AttendanceHistory> attendees = new List<AttendanceHistory>();
