@@ -113,4 +113,36 @@ public partial class DatabaseEngine
 
     /// <summary>Every caliber (GetCalibersAsync), under the name the ammunition report calls it.</summary>
     public Task<List<Caliber>> GetCalibers() => GetCalibersAsync();
+
+    /// <summary>Every canteen item, under the name the canteen report's item table calls it.</summary>
+    public Task<List<CanteenItems>> GetAllCanteenItemsAsync() => GetCanteenItems();
+
+    /// <summary>The member of the key, under the name the canteen report calls it.</summary>
+    public Task<ShooterDataModel> GetShooter(Guid memberRowGuid) => GetMemberDataByMemberGuid(memberRowGuid);
+
+    /// <summary>What the day's sales lines of one kind brought in, paid the given way.</summary>
+    private async Task<double> DayTotal(DateTime date, ReceiptItem.eItemType itemType, EnumPaymentType paymentType) =>
+        (await DaySales(date)).Where(i => i.ItemType == itemType && i.PaymentType == paymentType).Sum(i => i.TotalPrice);
+
+    /// <summary>What the day's sales of the item brought in, paid the given way.</summary>
+    public async Task<double> GetSoldTotalByMetaDataRowGuid(Guid rowGuid, DateTime date, EnumPaymentType paymentType) =>
+        (await SoldByMetaData(rowGuid, date, paymentType, "")).Sum(i => i.TotalPrice);
+
+    /// <summary>The day's wallet top-ups, paid the given way.</summary>
+    public Task<double> GetCashTopupTotalByMetaDataRowGuid(DateTime date, EnumPaymentType paymentType) => DayTotal(date, ReceiptItem.eItemType.top_up_amount, paymentType);
+
+    /// <summary>The day's canteen sales, paid the given way.</summary>
+    public Task<double> GetCanteenSalesTotal(DateTime date, EnumPaymentType paymentType) => DayTotal(date, ReceiptItem.eItemType.canteen_sales, paymentType);
+
+    /// <summary>The day's target sales, paid the given way.</summary>
+    public Task<double> GetTargetSalesTotal(DateTime date, EnumPaymentType paymentType) => DayTotal(date, ReceiptItem.eItemType.targets, paymentType);
+
+    /// <summary>The day's cash skimmed off the till (the "!!Kas afgeroomd!!" bookings).</summary>
+    private async Task<List<SalesData>> DaySkims(DateTime date) => [.. (await DaySales(date)).Where(i => i.LineItemName == constCashSkimmedLineItemName)];
+
+    /// <summary>The day's last skim, which names who took the cash; an empty booking when there was none.</summary>
+    public async Task<SalesData> GetCashSkimmed(DateTime date) => (await DaySkims(date)).OrderBy(i => i.LastChangeDate).LastOrDefault() ?? new SalesData();
+
+    /// <summary>How much cash was skimmed off the till that day.</summary>
+    public async Task<double> GetTotalCashSkimmed(DateTime date) => Math.Abs((await DaySkims(date)).Sum(i => i.TotalPrice));
 }

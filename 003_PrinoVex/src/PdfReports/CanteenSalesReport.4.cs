@@ -23,10 +23,10 @@ namespace PrinoVex.PdfReports
         {
             List<object> dataSource = new List<object>();
             List<CanteenItems> items = await App.Engine.Database.GetAllCanteenItemsAsync();
-            List<GunCageSalesReport.ReportData> reportData = new List<GunCageSalesReport.ReportData>();
+            List<Models.GunCageSalesReport.ReportData> reportData = new List<Models.GunCageSalesReport.ReportData>();
             foreach (CanteenItems item in items)
             {
-                GunCageSalesReport.ReportData barTotals = new GunCageSalesReport.ReportData
+                Models.GunCageSalesReport.ReportData barTotals = new Models.GunCageSalesReport.ReportData
                 {
                     Soort = item.Name,
                     Aantal = $"{item.Denomination}x",
@@ -38,7 +38,7 @@ namespace PrinoVex.PdfReports
                 };
                 reportData.Add(barTotals);
             }
-            foreach (GunCageSalesReport.ReportData row in reportData)
+            foreach (Models.GunCageSalesReport.ReportData row in reportData)
             {
                 // The order of these properties sets the grid column order: Soort, Eenheid, Prijs,
                 // Aantal, iDeal, Tegoed, Contant. The column formats below are assigned by that

@@ -10,13 +10,13 @@ namespace PrinoVex.PdfReports
     {
         public static async Task<float> RunAndGetFilepath(DateTime date)
         {
-            List<GunCageSalesReport.ReportData> ReportDataList = new List<GunCageSalesReport.ReportData>();
+            List<Models.GunCageSalesReport.ReportData> ReportDataList = new List<Models.GunCageSalesReport.ReportData>();
             float position = 0;
 
             // The three totals are awaited one after another, each a separate query for the same
             // date and one payment type. Unit, price and count stay zero because this row carries
             // only per-method top-up totals.
-            ReportDataList.Add(new GunCageSalesReport.ReportData
+            ReportDataList.Add(new Models.GunCageSalesReport.ReportData
             {
                 Soort = "Opwaarderen te goed",
                 Eenheid = 0u,

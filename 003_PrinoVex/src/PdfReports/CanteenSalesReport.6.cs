@@ -1,3 +1,4 @@
+using PrinoVex.Helpers;
 using PrinoVex.Converters;
 using PrinoVex.PdfReports.Models;
 using Syncfusion.Drawing;
@@ -83,13 +84,13 @@ namespace PrinoVex.PdfReports
         {
             var items = await App.Engine.Database.GetCanteenItems();
             var lines = new List<object>();
-            var list = new List<GunCageSalesReport.ReportData>();
+            var list = new List<Models.GunCageSalesReport.ReportData>();
 
             foreach (var item in items)
             {
                 var amountSell = await GetAmountSold(item.RowGuid, date);
 
-                var reportData = new GunCageSalesReport.ReportData();
+                var reportData = new Models.GunCageSalesReport.ReportData();
                 reportData.Soort = item.LineItemName;
                 reportData.Eenheid = 1;
                 reportData.Prijs = item.PricePerItem;
@@ -105,7 +106,7 @@ namespace PrinoVex.PdfReports
             }
             // The last row has no product name, price or quantity; it only carries the day's cash
             // top-up total in the turnover column.
-            var reportData2 = new GunCageSalesReport.ReportData();
+            var reportData2 = new Models.GunCageSalesReport.ReportData();
             var totalCash = await App.Engine.Database.GetCashTopupTotalByMetaDataRowGuid(date, PrinoVex.Models.EnumPaymentType.cash);
             reportData2.Tegoed = totalCash;
             list.Add(reportData2);

@@ -48,12 +48,12 @@ namespace PrinoVex.PdfReports
 			rightAligned.Alignment = PdfTextAlignment.Right;
 
 			Guid memberRowGuid = (await App.Engine.Database.GetCashSkimmed(date)).MemberRowGuid;
-			Models.MemberData member = new Models.MemberData();
+			PrinoVex.Models.MemberData member = new PrinoVex.Models.MemberData();
 			// Guid.Empty means no member is recorded for this date, so no lookup is made and the
 			// label uses the default MemberData instance.
 			if (memberRowGuid != Guid.Empty)
 			{
-				member = await Models.MemberData.Convert(await App.Engine.Database.GetShooter(memberRowGuid));
+				member = await PrinoVex.Models.MemberData.Convert(await App.Engine.Database.GetShooter(memberRowGuid));
 			}
 
 			// The date uses a fixed dd-MM-yyyy pattern, while the amount follows the current

@@ -20,6 +20,43 @@ namespace PrinoVex.PdfReports
     partial class CanteenSalesReport
     {
         private Helpers.PdfHelper _PdfHelper = new();
+        private Converters.CurrencyToDouble _c2d = new();
+
+        /// <summary>A label with its amount in a one-row grid 10 points in; returns the offset below it.</summary>
+        private float AmountRow(PdfPage page, float yOffset, string label, double amount)
+        {
+            PdfGrid grid = new PdfGrid { Style = new PdfGridStyle { Font = _PdfHelper.GetFont(7f, PdfFontStyle.Bold), CellPadding = new PdfPaddings(2, 2, 2, 2) } };
+            grid.Columns.Add(2);
+            grid.Columns[1].Width = 72;
+            PdfGridRow row = grid.Rows.Add();
+            PdfStringFormat right = new PdfStringFormat { Alignment = PdfTextAlignment.Right };
+            row.Cells[0].Value = label;
+            row.Cells[0].StringFormat = right;
+            row.Cells[1].Value = _c2d.Convert(amount, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row.Cells[1].StringFormat = right;
+            return grid.Draw(page, new PointF(10, yOffset)).Bounds.Height + yOffset;
+        }
+
+        /// <summary>The cash in the till at the start of the day.</summary>
+        private async Task<float> GetTotalInCash(PdfPage page, float yOffset, DateTime date) =>
+            AmountRow(page, yOffset, "IN KAS BIJ AANVANG", await App.Engine.Database.GetStartingCashAmount());
+
+        /// <summary>The cash in the till at the end of the day: the start amount with the day's cash lines (sales, corrections, skims).</summary>
+        private async Task<float> GetTotalInCashAtEnd(PdfPage page, float yOffset, DateTime date) =>
+            AmountRow(page, yOffset, "IN KAS BIJ EINDE DAG", await App.Engine.Database.GetStartingCashAmount()
+                + (await App.Engine.Database.GetSalesDataByDateAsync(date.Date, false)).Where(s => s.PaymentType == EnumPaymentType.cash).Sum(s => s.TotalPrice));
+
+        /// <summary>The cash skimmed off the till, drawn by DrawCashSkimmed.</summary>
+        private Task<float> GetCashSkimmed(PdfPage page, float yOffset, DateTime date) => DrawCashSkimmed(date, page, yOffset);
+
+        /// <summary>How many of the item were sold that day, whatever the payment.</summary>
+        private async Task<uint> GetAmountSold(Guid rowGuid, DateTime date)
+        {
+            uint sold = 0;
+            foreach (EnumPaymentType paymentType in Enum.GetValues<EnumPaymentType>())
+                sold += await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(rowGuid, date, paymentType, "");
+            return sold;
+        }
 
         /// <summary>A blank line; returns the offset below it.</summary>
         private float EmptyRow(PdfPage page, float yOffset)

@@ -1,6 +1,6 @@
 namespace PrinoVex.PdfReports.Models
 {
-    internal partial class GunCageSalesReport
+    public partial class GunCageSalesReport
     {
         /// <summary>
         /// Holds one table line: name, unit count, unit price and line total.

@@ -17,6 +17,10 @@ namespace PrinoVex.PdfReports.Models
             public double iDeal { get; set; }
             public double Contant { get; set; }
             public string Remaining { get; set; }
+            /// <summary>The count as the canteen's item table prints it (e.g. "6x").</summary>
+            public string Aantal { get; set; }
+            /// <summary>The amount paid from wallet balances.</summary>
+            public double Tegoed { get; set; }
         }
     }
 }
