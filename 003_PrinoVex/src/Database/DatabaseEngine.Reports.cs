@@ -118,7 +118,7 @@ public partial class DatabaseEngine
     public Task<List<CanteenItems>> GetAllCanteenItemsAsync() => GetCanteenItems();
 
     /// <summary>The member of the key, under the name the canteen report calls it.</summary>
-    public Task<ShooterDataModel> GetShooter(Guid memberRowGuid) => GetMemberDataByMemberGuid(memberRowGuid);
+    public Task<ShooterDataModel> GetShooter(Guid memberRowGuid) => GetMember(memberRowGuid);
 
     /// <summary>What the day's sales lines of one kind brought in, paid the given way.</summary>
     private async Task<double> DayTotal(DateTime date, ReceiptItem.eItemType itemType, EnumPaymentType paymentType) =>
@@ -145,4 +145,10 @@ public partial class DatabaseEngine
 
     /// <summary>How much cash was skimmed off the till that day.</summary>
     public async Task<double> GetTotalCashSkimmed(DateTime date) => Math.Abs((await DaySkims(date)).Sum(i => i.TotalPrice));
+
+    /// <summary>The day's ammunition sales, paid the given way.</summary>
+    public Task<double> GetAmmunitionSalesTotal(DateTime date, EnumPaymentType paymentType) => DayTotal(date, ReceiptItem.eItemType.ammunition, paymentType);
+
+    /// <summary>The member of the key, under the name the gun cage report calls it.</summary>
+    public Task<ShooterDataModel> GetMember(Guid memberRowGuid) => GetMemberDataByMemberGuid(memberRowGuid);
 }

@@ -39,14 +39,14 @@ namespace PrinoVex.PdfReports
             var memberGuid = (await SalesData.Get(App.Engine.Database, date)).MemberRowGuid;
             // Created up front so the Dispose call after drawing always has an object, even when
             // no member is looked up.
-            var member = new Models.MemberData();
+            var member = new PrinoVex.Models.MemberData();
             if (Guid.Empty == memberGuid)
             {
                 row.Cells[0].Value = "GEEN AFDRACHT - DD: " + date.ToString("dd-MM-yyyy");
             }
             else
             {
-                member = await Models.MemberData.Convert(await App.Engine.Database.GetMemberDataByMemberGuid(memberGuid));
+                member = await PrinoVex.Models.MemberData.Convert(await App.Engine.Database.GetMemberDataByMemberGuid(memberGuid));
                 row.Cells[0].Value = "AFDRACHT AAN " + member.FullName + " DD: " + date.ToString("dd-MM-yyyy");
             }
             row.Cells[0].StringFormat = formatString;
@@ -112,8 +112,8 @@ namespace PrinoVex.PdfReports
             row.Cells[0].StringFormat = formatString;
             var cell = row.Cells[1];
 
-            var totalTargetSalesCash = await App.Engine.Database.GetTargetSalesTotal(date, Models.EnumPaymentType.cash);
-            var totalAmmoCash = await App.Engine.Database.GetAmmunitionSalesTotal(date, Models.EnumPaymentType.cash);
+            var totalTargetSalesCash = await App.Engine.Database.GetTargetSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash);
+            var totalAmmoCash = await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash);
             // Only cash payments count in this subtotal; target and ammunition cash are added
             // before formatting, e.g. 40 + 25.50 = 65.50.
             cell.Value = _c2d.Convert(totalTargetSalesCash + totalAmmoCash, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);

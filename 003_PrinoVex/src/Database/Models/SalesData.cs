@@ -5,7 +5,7 @@ namespace PrinoVex.Database.Models;
 /// <summary>
 /// One sales line.
 /// </summary>
-public class SalesData : DatabaseModelBase
+public partial class SalesData : DatabaseModelBase
 {
     private string _lineItemName;
     private double _firstAmount;
