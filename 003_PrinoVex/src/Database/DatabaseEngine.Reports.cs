@@ -151,4 +151,7 @@ public partial class DatabaseEngine
 
     /// <summary>The member of the key, under the name the gun cage report calls it.</summary>
     public Task<ShooterDataModel> GetMember(Guid memberRowGuid) => GetMemberDataByMemberGuid(memberRowGuid);
+
+    /// <summary>The ammunition of a caliber (GetAmmunition), under the name the ammunition report calls it.</summary>
+    public Task<List<Ammunition>> GetAmmunitionForSalesReportByCaliber(Guid caliberRowGuid) => GetAmmunition(caliberRowGuid);
 }

@@ -53,7 +53,7 @@ namespace PrinoVex.PdfReports
                 uint cal_total = 0;
                 foreach (Ammunition a in ammo)
                 {
-                    cal_total += a.Amount;
+                    cal_total += (uint)a.Amount;
                 }
             }
 
