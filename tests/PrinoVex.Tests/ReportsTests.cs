@@ -362,4 +362,131 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         Assert.False(response.iDealLinkValid);
         Assert.Empty(response.iDealLink);
     }
+
+    /// <summary>Books a sales line of today as the checkout does.</summary>
+    private Task<SalesData> Sell(string item, ReceiptItem.eItemType type, EnumPaymentType payment, double price, int quantity, string metaData = "") =>
+        station.Db.SaveSalesData(new SalesData { LineItemName = item, ItemType = type, PaymentType = payment, PricePerItem = price, Quantity = quantity, TotalPrice = price * quantity, MetaData = metaData, CreatedDate = DateTime.Now }, false);
+
+    /// <summary>A report page set built as the engine's end of day builds it (a MultiPageReport saved under a name and the day).</summary>
+    private static async Task<string> Report(string name, Func<Syncfusion.Pdf.PdfDocument, Task> add)
+    {
+        PdfReports.MultiPageReport report = new();
+        await add(report.Document);
+        PdfResult result = await report.SaveDocument(name, DateTime.Today);
+        Assert.True(result.Success);
+        return PdfText(File.ReadAllBytes(result.FileFolderPath!));
+    }
+
+    [Fact]
+    public async Task CanteenSalesReport_ListsTheDaysCanteenSales_AndKeepsTheDaysCashForTheNextReport()
+    {
+        await Sell("Koffie", ReceiptItem.eItemType.canteen_sales, EnumPaymentType.cash, 1.25, 2);
+        await Sell("Tosti", ReceiptItem.eItemType.canteen_sales, EnumPaymentType.credit, 3, 1);
+        await Sell("Patronen 9mm", ReceiptItem.eItemType.ammunition, EnumPaymentType.cash, 0.35, 50);
+        await Sell("!!Kas correctie!!", ReceiptItem.eItemType.not_selected, EnumPaymentType.cash, -20, 1);
+
+        string first = await Report("CanteenChecklist", document => new PdfReports.CanteenSalesReport().GenerateFromForm(document, DateTime.Today));
+        string second = await Report("CanteenChecklist", document => new PdfReports.CanteenSalesReport().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"Koffie 2 {1.25:F2} {2.5:F2}", first);
+        Assert.Contains($"Tosti 1 {3:F2} {3:F2}", first);
+        Assert.DoesNotContain("Patronen", first);
+        Assert.Contains($"cash (Kas correctie): {-20:F2} Save amount: {20:F2}", first);
+        Assert.Contains($"Kassa geldlade: {0:F2}", first);
+        // The balances the first report stored are the ones the next report of the day shows.
+        Assert.Equal(2.5, await station.Db.GetBalance(Shared.Extensions.CALCULATED_CASH, DateTime.Today, Shared.VatRate.Geen));
+        Assert.Contains($"Kassa geldlade: {2.5:F2}", second);
+        Assert.Contains($"Geld in kluis: {3:F2}", second);
+    }
+
+    [Fact]
+    public void CanteenSales_SplitsTheVatPerRate_AndTellsCashFromOtherPayments()
+    {
+        List<CanteenSalesModel> sales =
+        [
+            new() { Name = "Bier", Quantity = 2, Price = 3.025, Total = 6.05, PaymentType = EnumPaymentType.cash, Vat = Shared.VatRate.Hoog },
+            new() { Name = "Tosti", Quantity = 1, Price = 3.27, Total = 3.27, PaymentType = EnumPaymentType.credit, Vat = Shared.VatRate.Laag },
+            new() { Name = "Retour", Quantity = 1, Price = -2, Total = -2, PaymentType = EnumPaymentType.cash, Vat = Shared.VatRate.Hoog },
+        ];
+
+        Assert.Equal(0.70, CanteenSales.VaultBalanceHigh(sales), 2);
+        Assert.Equal(3.35, CanteenSales.FreeVatHigh(sales), 2);
+        Assert.Equal(0.27, CanteenSales.VaultBalanceLow(sales), 2);
+        Assert.Equal(3.00, CanteenSales.FreeVatLow(sales), 2);
+        Assert.Equal(6.05, CanteenSales.CashInlay(sales), 2);
+        Assert.Equal(2.00, CanteenSales.CashReturned(sales), 2);
+        Assert.Equal(3.27, CanteenSales.WithdrawalBalance(sales), 2);
+    }
+
+    /// <summary>A caliber with one ammunition of it in stock, as the gun cage's stock screens store them.</summary>
+    private async Task<Ammunition> Ammunition(string caliber, string description, int stock)
+    {
+        Caliber saved = new() { RowGuid = Guid.NewGuid(), Name = caliber };
+        await station.Db.Connection.InsertAsync(saved);
+        Ammunition ammunition = new() { RowGuid = Guid.NewGuid(), Description = description, CaliberRowGuid = saved.RowGuid, Amount = stock };
+        await station.Db.Connection.InsertAsync(ammunition);
+        return ammunition;
+    }
+
+    private static string Money(double amount) => (string)new Converters.CurrencyToDouble().Convert(amount, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture)!;
+
+    [Fact]
+    public async Task GunCageSalesReport_TotalsTheDaysSalesPerAmmunition_ByPaymentType()
+    {
+        Ammunition ammunition = await Ammunition("7.62x39", "Sellier 7.62", 480);
+        await Sell("Sellier 7.62", ReceiptItem.eItemType.ammunition, EnumPaymentType.cash, 0.5, 20, $"[{{\"AmmunitionRowGuid\":\"{ammunition.RowGuid}\"}}]");
+        await Sell("Sellier 7.62", ReceiptItem.eItemType.ammunition, EnumPaymentType.ideal, 0.5, 30, $"[{{\"AmmunitionRowGuid\":\"{ammunition.RowGuid}\"}}]");
+
+        string text = await Report("GunCagePortait", document => new PdfReports.GunCageSalesReport().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"VERKOOPLIJST MUNITIE EN SCHIJVEN DD: {DateTime.Today:dd-MM-yyyy}", text);
+        Assert.Contains($"Sellier 7.62 50 {Money(15)} {Money(10)} 480", text);
+    }
+
+    [Fact]
+    public async Task AmmunitionSalesReport_PutsEachSaleUnderItsCaliber_AndEndsWithTheVaultStock()
+    {
+        Ammunition ammunition = await Ammunition(".357 Magnum", "Magtech .357", 200);
+        ShooterDataModel member = await station.SaveMember(4711, "Kees", "Schutter", "Lid", "kees@example.org");
+        await station.Db.SaveSalesData(new SalesData { LineItemName = "Magtech .357", ItemType = ReceiptItem.eItemType.ammunition, PaymentType = EnumPaymentType.cash, Quantity = 25, MemberRowGuid = member.RowGuid, MetaData = ammunition.RowGuid.ToString() }, false);
+
+        string text = await Report("GunCageSalesReportLandscape", document => new PdfReports.AmmunitionSalesReport().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"Verkoop munitie Schietvereniging Voorbeeld -- Datum: {DateTime.Today:dd-MM-yyyy}", text);
+        Assert.Contains(".357 Magnum", text);
+        Assert.Contains("Kees Schutter", text);
+        Assert.Matches(@"Kluisvoorraad( 0)* 200", text);
+    }
+
+    [Fact]
+    public async Task WeaponsHandoutOverviewReport_ListsTheDaysHandouts_HandInsAndWeaponsToClean()
+    {
+        ShooterDataModel member = await station.SaveMember(5150, "Anna", "Wapens", "Lid", "anna@example.org");
+        Weapons weapon = new() { RowGuid = Guid.NewGuid(), Name = "Glock", WeaponModel = "17", SerialNumber = "GL-0017" };
+        await station.Db.Connection.InsertAsync(weapon);
+        await station.Db.Connection.InsertAsync(new WeaponsHandoutHistory { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, WeaponsRowGuid = weapon.RowGuid, HandoutDate = DateTime.Today.AddHours(10), HandinDate = DateTime.Today.AddHours(12) });
+
+        string text = await Report("GunCagePortait", document => new PdfReports.WeaponsHandoutOverviewReport().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"Wapenuitgiftelijst DD: {DateTime.Today:dd-MM-yyyy}", text);
+        string line = $"5150 Anna Wapens Glock 17 GL-0017 {DateTime.Today:dd-MM-yyyy}";
+        Assert.Contains($"Wapens van de vereniging Lid nr. Naam lid Wapen Nummer Datum uit Tot {line}", text);
+        Assert.Contains($"Door leden ingenomen Lid nr. Naam lid Wapen Nummer Datum in Tot {line}", text);
+        Assert.Contains($"Onderhoud {line}", text);
+    }
+
+    [Fact]
+    public async Task PistolRangeReport_CountsTheDaysShootersPerCaliberTypeAndRange()
+    {
+        WeaponTypes pistol = new() { RowGuid = Guid.NewGuid(), Name = "Pistool" };
+        CaliberTypes caliber = new() { RowGuid = Guid.NewGuid(), Name = "Groot kaliber" };
+        await station.Db.Connection.InsertAsync(pistol);
+        await station.Db.Connection.InsertAsync(caliber);
+        foreach (EnumRangeType range in new[] { EnumRangeType.Handgun, EnumRangeType.Handgun, EnumRangeType.Rifle25Mtr })
+            await station.Db.Connection.InsertAsync(new AttendanceHistory { RowGuid = Guid.NewGuid(), EntryDate = DateTime.Now, RangeType = range, CaliberTypeRowGuid = caliber.RowGuid, WeaponTypeRowGuid = pistol.RowGuid });
+
+        string text = await Report("PistolRangePortrait", document => new PdfReports.PistolRangeReport(DateTime.Today).GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains($"BAANGEBRUIK DD: {DateTime.Today:dd-MM-yyyy} Kaliber Handgun Rifle Rifle25Mtr Groot kaliber 2 0 1", text);
+    }
 }
