@@ -1,5 +1,6 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Maui.Devices;
+using System.IO.Compression;
 using System.Reflection;
 using Newtonsoft.Json;
 using PrinoVex.ControlsMobile;
@@ -279,4 +280,60 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
         Assert.Equal("abc", Encryption.Decrypt("YWJj"));
         Assert.Equal(string.Empty, Encryption.Decrypt("not base64!"));
     }
+
+    /// <summary>
+    /// Runs a test that opens station type controls: they save the station's roles and stay on
+    /// App.StationTypeChangedEvent, so the engine's roles are put back and the event let go after.
+    /// </summary>
+    private static async Task KeepingTheStationType(Func<Task> test)
+    {
+        bool[] roles = [App.Engine.IsStandAlone, App.Engine.IsGunCage, App.Engine.IsAttendanceKiosk, App.Engine.IsCanteen, App.Engine.IsWorkstation, App.Engine.IsPaymentProcessor, App.Engine.IsGunCageDisplay];
+        try
+        {
+            await test();
+        }
+        finally
+        {
+            typeof(App).GetField(nameof(App.StationTypeChangedEvent), BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
+            App.Engine.SetStandalone(roles[0]);
+            App.Engine.SetAsGunCage(roles[1]);
+            App.Engine.SetAsAttendanceKiosk(roles[2]);
+            App.Engine.SetAsCanteen(roles[3]);
+            App.Engine.SetAsWorkstation(roles[4]);
+            App.Engine.SetAsPaymentProcessor(roles[5]);
+            App.Engine.SetAsGunCageDisplay(roles[6]);
+        }
+    }
+
+    private static async Task WaitForStationTypeSaved()
+    {
+        for (int i = 0; i < 50 && (await App.Engine.Database.LoadSetting("IsWorkstation")).RowGuid == Guid.Empty; i++)
+            await Task.Delay(100);
+        await Task.Delay(300);
+    }
+
+    /// <summary>
+    /// Station type (settings, job 2): a role ticked on the station type control is saved as its
+    /// setting and applied to the engine; the roles changing makes a control already open load the
+    /// saved types (App.StationTypeChangedEvent).
+    /// </summary>
+    [Fact]
+    public Task StationType_TickedRoleIsSavedAppliedAndLoadedByAnOpenControl() => KeepingTheStationType(async () =>
+    {
+        await App.Engine.Database.ToDefault();
+        var open = database.Host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl { IsStandAlone = false });
+        await WaitForStationTypeSaved();
+        var control = database.Host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl());
+        database.Host.Invoke(() => control.IsGunCage = true);
+        for (int i = 0; i < 50 && !(open.IsGunCage && open.IsStandAlone); i++)
+            await Task.Delay(100);
+        await WaitForStationTypeSaved();
+
+        Assert.True(App.Engine.IsGunCage);
+        Assert.True(App.Engine.IsStandAlone);
+        Assert.Equal("1", (await App.Engine.Database.LoadSetting("IsGunCage")).Value);
+        Assert.Equal("1", (await App.Engine.Database.LoadSetting("StandAloneMode")).Value);
+        Assert.True(open.IsGunCage);
+        Assert.True(open.IsStandAlone);
+    });
 }

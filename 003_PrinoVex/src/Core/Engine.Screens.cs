@@ -16,4 +16,14 @@ internal partial class Engine
     public static Color GreenColor => Colors.Green;
 
     public static ImageSource GetOkImage => ImageSource.FromFile("ok.png");
+
+    /// <summary>
+    /// The station type control's "back to default": the settings are erased (the users stay),
+    /// then the application closes, as the control's Edit_Clicked does in two steps.
+    /// </summary>
+    public async Task EraseAndShutdown()
+    {
+        await Database.ToDefault();
+        await ShutdownApplication();
+    }
 }

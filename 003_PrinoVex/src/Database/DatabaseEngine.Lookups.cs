@@ -39,7 +39,7 @@ public partial class DatabaseEngine
 
   public Task<ShooterDataModel> GetShooterDataByID(int memberID) => GetMemberDataByMemberID(memberID);
 
-  private Task CreateKioskManager() => EnsureKioskManagerExists();
+  internal Task CreateKioskManager() => EnsureKioskManagerExists();
 
   /// <summary>
   /// Writes the SQL the connection runs to the log (the connection's tracer).

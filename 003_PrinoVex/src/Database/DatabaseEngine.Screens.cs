@@ -71,4 +71,10 @@ public partial class DatabaseEngine
             wallet.Balance = 0;
         await _database.UpdateAllAsync(wallets);
     }
+
+    /// <summary>
+    /// Back to default: every stored setting is removed, so each reads as never saved and its
+    /// default applies again; members and users stay.
+    /// </summary>
+    public Task<int> ToDefault() => _database.DeleteAllAsync<Setting>();
 }

@@ -31,7 +31,7 @@ public partial class SettingsPage : ContentPage
         // The page subscribes to role changes so panel visibility follows the signed-in user's
         // roles while the page is open.
         App.Engine.OnRolesChanged += Engine_OnRolesChanged;
-        pageViewModel.UpdateRoles();
+        GetCustomSettings();
     }
 
     private void GetCustomSettings()
@@ -85,7 +85,7 @@ public partial class SettingsPage : ContentPage
 
     private void Engine_OnRolesChanged(object sender, EventArgs e)
     {
-        pageViewModel.UpdateRoles();
+        GetCustomSettings();
     }
 
     private void EmailTypeCtrl_OnEmailTypeChanged(EmailTypeControl sender)

@@ -10,7 +10,7 @@ public partial class RestoreFromBackupPage : ContentPage
 {
     public delegate void RestoreCompleted(RestoreFromBackupPage source, RestoreResultsArgs args);
 
-    private readonly ILogger<RestoreFromBackupPage> _Log;
+    private readonly ILogger<RestoreFromBackupPage> _Log = App.Logger.CreateLogger<RestoreFromBackupPage>();
     private FileResult? _fileResult;
     private RestoreCompleted? _restoreCompleted;
 

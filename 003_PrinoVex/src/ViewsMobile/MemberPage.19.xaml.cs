@@ -27,7 +27,7 @@ public partial class MemberPage : ContentPage
 
 	private async void OnSettingsPage(object sender, EventArgs e)
 	{
-		await base.Navigation.PushAsync(new SettingsPage());
+		await base.Navigation.PushAsync(new Views.SettingsPage());
 	}
 
 	/// <summary>

@@ -12,7 +12,7 @@ public partial class DefaultEmailrecipientsControl : ContentView
     /// Raised only by Ok, after the settings are saved, so the host can close the panel; Apply
     /// saves without raising it and Cancel does not raise it.
     /// </summary>
-    public event OnCloseHandler OnActionHandler;
+    public event OnCloseHandler OnClose;
 
     public DefaultEmailrecipientsControl()
     {
@@ -78,7 +78,7 @@ public partial class DefaultEmailrecipientsControl : ContentView
     private async void ButtonOkay_Clicked(object sender, EventArgs e)
     {
         await SaveSettings();
-        OnActionHandler?.Invoke(this, EventArgs.Empty);
+        OnClose?.Invoke(this, EventArgs.Empty);
     }
 
     private async void ButtonApply_Clicked(object sender, EventArgs e)

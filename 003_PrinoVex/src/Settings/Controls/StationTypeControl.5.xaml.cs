@@ -1,5 +1,6 @@
 using PrinoVex.Database.Models;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Settings.Controls;
 
@@ -19,7 +20,7 @@ public partial class StationTypeControl : ContentView
   /// </summary>
   private async void StationTypeChangedEvent()
   {
-    App.Engine.Log.Debug($"STATION TYPE CHANGED ON STATIONTYPECONTROL");
+    App.Engine.Logger.LogDebug($"STATION TYPE CHANGED ON STATIONTYPECONTROL");
     await LoadControl();
   }
 
@@ -29,7 +30,7 @@ public partial class StationTypeControl : ContentView
   /// </summary>
   public async Task LoadControl()
   {
-    var standAloneSetting = await App.Engine.Database.LoadSetting("IsStandAlone");
+    var standAloneSetting = await App.Engine.Database.LoadSetting("StandAloneMode");
     if (standAloneSetting.RowGuid != Guid.Empty)
       IsStandAlone = standAloneSetting.Value == "1";
     var gunCageSetting = await App.Engine.Database.LoadSetting("IsGunCage");

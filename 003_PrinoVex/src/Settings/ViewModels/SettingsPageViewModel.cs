@@ -207,6 +207,9 @@ namespace PrinoVex.Settings.ViewModels
 
         #endregion
 
+        /// <summary>The settings page's call: recompute the section flags for this page.</summary>
+        public void UpdateRoles() => UpdateControlVisibility(this);
+
         /// <summary>
         /// Recomputes every section flag from App.Engine.LoggedOnUser on each call, so it must run
         /// again after a logon change or a change of IsGunCage. Requires a logged-on user; each
