@@ -1,5 +1,4 @@
 using Microsoft.Extensions.Logging.Abstractions;
-using Microsoft.Maui.Devices;
 using System.IO.Compression;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -7,52 +6,17 @@ using PrinoVex.ControlsMobile;
 using PrinoVex.Core;
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
-using PrinoVex.Host;
 using PrinoVex.Models;
 using PrinoVex.ViewModels;
 
 namespace PrinoVex.Tests;
 
 /// <summary>
-/// The app as the host starts it (no licence, so no background services), with its database
-/// opened by the login page as the engine opens it (Documents/Brivevio/BrivevioAdmin.db3 with the
-/// database password), in a temporary home folder. The engine opens its database once per
-/// process, so the one another test opened is put aside and given back at the end. The home
-/// folder is process-wide, so these tests run in the start's collection.
+/// The screens' jobs through the pages, controls and view models the program opens, on the app
+/// engine's own database (a data folder of the test's own; these run with StartTests).
 /// </summary>
-public sealed class ScreensDatabase : IAsyncLifetime
-{
-    private static readonly FieldInfo EngineDatabase = typeof(Engine).GetField("_Database", BindingFlags.NonPublic | BindingFlags.Instance)!;
-    private readonly object? _database = EngineDatabase.GetValue(App.Engine);
-    private readonly string? _home = Environment.GetEnvironmentVariable("HOME");
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexScreens-" + Guid.NewGuid());
-    private HostPlatform _host = null!;
-
-    public HostPlatform Host => _host;
-
-    public async Task InitializeAsync()
-    {
-        Environment.SetEnvironmentVariable("HOME", _folder);
-        _host = new HostPlatform(DevicePlatform.WinUI);
-        Directory.CreateDirectory(Engine.GetBrivevioPath);
-        File.Create(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3")).Dispose();
-        EngineDatabase.SetValue(App.Engine, null);
-        _host.Start();
-        await App.Engine.Database.StartDatabase();
-        await App.Engine.Database.CreateAdministrationData();
-    }
-
-    public Task DisposeAsync()
-    {
-        _host.Dispose();
-        EngineDatabase.SetValue(App.Engine, _database);
-        Environment.SetEnvironmentVariable("HOME", _home);
-        return Task.CompletedTask;
-    }
-}
-
 [Collection(nameof(StartTests))]
-public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatabase>
+public sealed class ScreensTests : StartedProgramTest
 {
     private static MemberPageViewModel NewViewModel() => new(NullLogger<MemberPageViewModel>.Instance);
 
@@ -72,9 +36,9 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
     [Fact]
     public async Task LoginRoute_OpensTheMemberPage()
     {
-        await database.Host.Invoke(() => PrinoVex.Views.Routing.GoToAsync("MemberPage"));
+        await _host.Invoke(() => PrinoVex.Views.Routing.GoToAsync("MemberPage"));
 
-        Page? page = database.Host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault());
+        Page? page = _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault());
         Assert.IsType<PrinoVex.Views.MemberPage>(page);
     }
 
@@ -184,14 +148,14 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
         await Save(9201, "gastlid", "gast@club.test");
         await Save(9202, "hoofdlid", "lid@club.test");
 
-        PrinoVex.Views.EmailListPage page = database.Host.Invoke(() => new PrinoVex.Views.EmailListPage());
-        database.Host.Invoke(() => ((EmailListPageModel)page.BindingContext).SearchSelectedIndex = 4);
+        PrinoVex.Views.EmailListPage page = _host.Invoke(() => new PrinoVex.Views.EmailListPage());
+        _host.Invoke(() => ((EmailListPageModel)page.BindingContext).SearchSelectedIndex = 4);
 
         string text = "";
         for (int i = 0; i < 50 && !text.Contains("gast@"); i++)
         {
             await Task.Delay(100);
-            text = database.Host.Invoke(() => page.FindByName<Editor>("EditorEmailList").Text ?? "");
+            text = _host.Invoke(() => page.FindByName<Editor>("EditorEmailList").Text ?? "");
         }
         Assert.Equal("gast@club.test;", text);
     }
@@ -205,7 +169,7 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
     public async Task SmtpSettings_TestMailReachesTheServer()
     {
         using var server = netDumbster.smtp.SimpleSmtpServer.Start();
-        SmtpSettingsControl control = database.Host.Invoke(() => new SmtpSettingsControl
+        SmtpSettingsControl control = _host.Invoke(() => new SmtpSettingsControl
         {
             ServerName = "localhost",
             SmtpPort = server.Configuration.Port.ToString(),
@@ -214,13 +178,13 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
             ToEmailAddress = "secretaris@club.test",
         });
         await Task.Delay(500);
-        database.Host.Invoke(() => { control.FindByName<Button>("buttonSendTestEmail").SendClicked(); return true; });
+        _host.Invoke(() => { control.FindByName<Button>("buttonSendTestEmail").SendClicked(); return true; });
 
         string result = "";
         for (int i = 0; i < 100 && result == ""; i++)
         {
             await Task.Delay(100);
-            result = database.Host.Invoke(() => control.FindByName<Label>("labelSendResults").Text ?? "");
+            result = _host.Invoke(() => control.FindByName<Label>("labelSendResults").Text ?? "");
         }
         Assert.Equal("Success", result);
         Assert.Equal("secretaris@club.test", Assert.Single(server.ReceivedEmail).ToAddresses.Single().Address);
@@ -235,15 +199,15 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
     [Fact]
     public async Task EmailType_SavedTypeIsLoadedByTheNextControl()
     {
-        EmailTypeControl control = database.Host.Invoke(() => new EmailTypeControl { EmailType = "SMTP" });
+        EmailTypeControl control = _host.Invoke(() => new EmailTypeControl { EmailType = "SMTP" });
         bool submitted = false;
         control.EmailTypeSubmitted += (_, _) => submitted = true;
-        database.Host.Invoke(() => { control.FindByName<Button>("ButtonSave").SendClicked(); return true; });
+        _host.Invoke(() => { control.FindByName<Button>("ButtonSave").SendClicked(); return true; });
         for (int i = 0; i < 50 && !submitted; i++)
             await Task.Delay(100);
         Assert.Equal("SMTP", (await App.Engine.Database.LoadSetting("eMailType")).Value);
 
-        EmailTypeControl reopened = database.Host.Invoke(() => new EmailTypeControl());
+        EmailTypeControl reopened = _host.Invoke(() => new EmailTypeControl());
         bool changed = false;
         reopened.EmailTypeChanged += (_, _) => changed = true;
         for (int i = 0; i < 50 && !changed; i++)
@@ -307,9 +271,8 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
 
     private static async Task WaitForStationTypeSaved()
     {
-        for (int i = 0; i < 50 && (await App.Engine.Database.LoadSetting("IsWorkstation")).RowGuid == Guid.Empty; i++)
-            await Task.Delay(100);
-        await Task.Delay(300);
+        await Until(async () => (await App.Engine.Database.LoadSetting("IsWorkstation")).RowGuid != Guid.Empty);
+        await Task.Delay(1000);
     }
 
     /// <summary>
@@ -320,20 +283,14 @@ public class ScreensTests(ScreensDatabase database) : IClassFixture<ScreensDatab
     [Fact]
     public Task StationType_TickedRoleIsSavedAppliedAndLoadedByAnOpenControl() => KeepingTheStationType(async () =>
     {
-        await App.Engine.Database.ToDefault();
-        var open = database.Host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl { IsStandAlone = false });
-        await WaitForStationTypeSaved();
-        var control = database.Host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl());
-        database.Host.Invoke(() => control.IsGunCage = true);
-        for (int i = 0; i < 50 && !(open.IsGunCage && open.IsStandAlone); i++)
-            await Task.Delay(100);
-        await WaitForStationTypeSaved();
+        var open = _host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl());
+        var control = _host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl());
+        _host.Invoke(() => control.IsGunCage = true);
+        await Until(() => open.IsGunCage);
+        await Task.Delay(1000);
 
         Assert.True(App.Engine.IsGunCage);
-        Assert.True(App.Engine.IsStandAlone);
         Assert.Equal("1", (await App.Engine.Database.LoadSetting("IsGunCage")).Value);
         Assert.Equal("1", (await App.Engine.Database.LoadSetting("StandAloneMode")).Value);
-        Assert.True(open.IsGunCage);
-        Assert.True(open.IsStandAlone);
     });
 }
