@@ -160,7 +160,7 @@ namespace PrinoVex.Controls
             //
             // Have a look if theres any guests associated with this MemberData
             //
-            List<IntroduceeRegister> guests = await App.Engine.Database.GetIntroducees(MemberData);
+            List<IntroduceeRegister> guests = await App.Engine.Database.GetIntroduceeRegister(MemberData, DateTime.MinValue);
             // With no introducees the grid is hidden, so it takes no space under the member
             // details.
             if (guests.Count == 0)

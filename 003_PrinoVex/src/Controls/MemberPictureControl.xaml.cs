@@ -195,7 +195,7 @@ public partial class MemberPictureControl : ContentView, SignedInMembersInterfac
 
         // The database is queried with the current MemberData and no cancellation token, so a slow
         // query cannot be abandoned when the member changes again.
-        var introducees = await App.Engine.Database.GetIntroducees(MemberData, default);
+        var introducees = await App.Engine.Database.GetIntroduceeRegister(MemberData, DateTime.MinValue);
         if (introducees.Count == 0)
         {
             // No guests, hide the whole control

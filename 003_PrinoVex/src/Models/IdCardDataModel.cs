@@ -6,7 +6,7 @@ namespace PrinoVex.Models
     /// Holds the fields read from one ID card. Each accessor is a static step taking the instance
     /// explicitly and reporting through the shared nextState, status and reserved references.
     /// </summary>
-    public class IdCardDataModel
+    public partial class IdCardDataModel
     {
         /// <summary>
         /// Order matters: IdentityDataModel converts this enum by numeric cast, so the first four

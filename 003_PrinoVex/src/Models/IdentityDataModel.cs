@@ -1,4 +1,5 @@
 using System;
+using PrinoVex.ViewModels;
 
 namespace PrinoVex.Models
 {
@@ -30,6 +31,17 @@ namespace PrinoVex.Models
         /// string gives that string.
         /// </summary>
         private string _error_log;
+
+        public string Initials { get => _initials; set => _initials = value; }
+        public string Surname { get => _surname; set => _surname = value; }
+        public string ID_Number { get => _ID_Number; set => _ID_Number = value; }
+        public string CountryCode { get => _countryCode; set => _countryCode = value; }
+        public DateTime Dob { get => _DOB; set => _DOB = value; }
+        public string Nationality { get => _nationality; set => _nationality = value; }
+        public string Sex { get => _sex; set => _sex = value; }
+        public DateTime ValidUnil { get => _validuntil; set => _validuntil = value; }
+        public eValidity Validity { get => _validity; set => _validity = value; }
+        public string ErrorLog { get => _error_log; set => _error_log = value; }
 
         private static string GetSurname(ref int nextState, ref int status, ref int reserved, IdentityDataModel IdentityDataModel)
         {

@@ -11,7 +11,7 @@ namespace PrinoVex.ViewModels;
 
 public partial class IDScanPageViewModel : ObservableObject
 {
-    public ObservableCollection<CameraModel> CameraInputs { get; set; }
+    public ObservableCollection<CameraModel> CameraInputs { get; set; } = new();
     [ObservableProperty]
     private bool cameraCountIsVisible;
     [ObservableProperty]

@@ -6,6 +6,9 @@ using Microsoft.Extensions.Logging;
 namespace PrinoVex.Views;
 public partial class EnrollMatchShooterPage : ContentPage
 {
+	private delegate void MatchShooterAdded(object sender, EventArgs e);
+	private event MatchShooterAdded? ShooterAdded;
+
 	/// <summary>
 	/// Fills the page fields from the scanned values and returns true when the reading is accepted.
 	/// The Portuguese-style branch always returns true once it has run.

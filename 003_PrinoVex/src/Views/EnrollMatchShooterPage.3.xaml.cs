@@ -25,51 +25,6 @@ namespace PrinoVex.Views
         public delegate void MatchShooterAdded();
 
         /// <summary>
-        /// Binds a new view model and, when any camera exists, selects the first back-facing one
-        /// and enables Data Matrix barcode detection. With no cameras the barcode decoder is never
-        /// set up.
-        /// </summary>
-        public EnrollMatchShooterPage()
-        {
-            InitializeComponent();
-
-            _PageViewModel = new IDScanPageViewModel();
-            BindingContext = _PageViewModel;
-
-            // The loop keeps the default camera when no back-facing one is found.
-            if (CameraViewCtrl.Cameras.Count > 0)
-            {
-                foreach (CameraInfo camera in CameraViewCtrl.Cameras)
-                {
-                    if (camera.Position == CameraPosition.Back)
-                    {
-                        CameraViewCtrl.Camera = camera;    // Get rear facing camera
-                        break;
-                    }
-                }
-                // ZoomFactor is reset whenever a camera exists, including when the default camera
-                // was kept.
-                CameraViewCtrl.ZoomFactor = 0.0f;
-
-                CameraViewCtrl.BarCodeDecoder = new ZXingBarcodeDecoder();
-                CameraViewCtrl.BarCodeDetectionEnabled = true;
-                // Only Data Matrix is decoded, and one code per frame. TryHarder and TryInverted
-                // trade decode speed for reads of rotated, dark-on-light or light-on-dark codes.
-                CameraViewCtrl.BarCodeOptions = new BarcodeDecodeOptions
-                {
-                    PossibleFormats = new[] { BarcodeFormat.DATA_MATRIX },
-                    AutoRotate = true,
-                    ReadMultipleCodes = false,
-                    TryHarder = true,
-                    TryInverted = true,
-                };
-                // Ten detection frames per second limits decoding work while a document is held in
-                // front of the lens.
-                CameraViewCtrl.BarCodeDetectionFrameRate = 10;
-            }
-        }
-
-        /// <summary>
         /// Classifies the snapshot by the image-analysis lines in ID_ImageDetailsList and fills the
         /// view model. Returns false only when the passport branch finds no details file, the
         /// receipt check digit fails, or the passport details file is missing. Every other path

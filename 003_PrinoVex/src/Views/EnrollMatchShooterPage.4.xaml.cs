@@ -14,7 +14,7 @@ public partial class EnrollMatchShooterPage
         BarcodeReaderCtrl.IsVisible = false;
         // The scanner is hidden before the prompt, and the city field gets focus only after the
         // alert is dismissed.
-        await AlertMessageCtrl.WaitForResponse("Vul uw geboorteplaats in en klik daarna op 'Aanmelden'.", Colors.Green, default, true);
+        await AlertMessageCtrl.ShowAlertAsync("Vul uw geboorteplaats in en klik daarna op 'Aanmelden'.", Colors.Green, default, true);
         EntryCityOfResidence.Focus();
         _PageViewModel.GridIdPhotoIsVisible = true;
     }
@@ -35,7 +35,7 @@ public partial class EnrollMatchShooterPage
             // SaveSnapShot returns false when no snapshot was written; ProcessMedia then runs only
             // on a saved file, and always on the same path, so each capture overwrites the
             // previous one.
-            if (await CameraViewCtrl.SaveSnapShot(ImageFormat.JPEG, photoPath))
+            if (await CameraViewCtrl.SaveSnapShot(Camera.MAUI.ImageFormat.JPEG, photoPath))
                 await ProcessMedia(photoPath);
         }
         catch (Exception ex)

@@ -20,8 +20,6 @@ namespace PrinoVex.Views;
 public partial class EnrollMatchShooterPage : ContentPage
 {
     private readonly ILogger<EnrollMatchShooterPage> _Log;
-    private delegate void MatchShooterAdded(object sender, EventArgs e);
-    private event MatchShooterAdded? ShooterAdded;
 
     private CancellationTokenSource cancellationTokenSource;
     private readonly TriggerOnDelayCompleted _TriggerOnDelayCompleted;
@@ -35,11 +33,63 @@ public partial class EnrollMatchShooterPage : ContentPage
     private IdCardDataModel? _IdCardDataModel = null;
     private CancellationTokenSource? _cts;
 
+    /// <summary>
+    /// Binds a new view model and, when any camera exists, selects the first back-facing one
+    /// and enables Data Matrix barcode detection. With no cameras the barcode decoder is never
+    /// set up.
+    /// </summary>
+    public EnrollMatchShooterPage()
+    {
+        InitializeComponent();
+
+        _PageViewModel = new IDScanPageViewModel();
+        BindingContext = _PageViewModel;
+        _Log = App.Logger.CreateLogger<EnrollMatchShooterPage>();
+        // The camera list is read two seconds after the camera started (StartCamera), the photo half a
+        // second after the capture was asked for (CaptureImage).
+        _TriggerOnDelayCompleted = new TriggerOnDelayCompleted();
+        _TriggerOnDelayCompleted.DelayCompleted += (_, _) => MainThread.BeginInvokeOnMainThread(() => OnCameraViewTriggered(this, new TriggerOnDelayCompletedEventArgs { Completed = true }));
+        _CaptureImageCompleted = new TriggerOnDelayCompleted();
+        _CaptureImageCompleted.DelayCompleted += (_, _) => MainThread.BeginInvokeOnMainThread(CapturePhoto);
+
+        // The loop keeps the default camera when no back-facing one is found.
+        if (CameraViewCtrl.Cameras.Count > 0)
+        {
+            foreach (CameraInfo camera in CameraViewCtrl.Cameras)
+            {
+                if (camera.Position == CameraPosition.Back)
+                {
+                    CameraViewCtrl.Camera = camera;    // Get rear facing camera
+                    break;
+                }
+            }
+            // ZoomFactor is reset whenever a camera exists, including when the default camera
+            // was kept.
+            CameraViewCtrl.ZoomFactor = 0.0f;
+
+            CameraViewCtrl.BarCodeDecoder = new ZXingBarcodeDecoder();
+            CameraViewCtrl.BarCodeDetectionEnabled = true;
+            // Only Data Matrix is decoded, and one code per frame. TryHarder and TryInverted
+            // trade decode speed for reads of rotated, dark-on-light or light-on-dark codes.
+            CameraViewCtrl.BarCodeOptions = new BarcodeDecodeOptions
+            {
+                PossibleFormats = new[] { BarcodeFormat.DATA_MATRIX },
+                AutoRotate = true,
+                ReadMultipleCodes = false,
+                TryHarder = true,
+                TryInverted = true,
+            };
+            // Ten detection frames per second limits decoding work while a document is held in
+            // front of the lens.
+            CameraViewCtrl.BarCodeDetectionFrameRate = 10;
+        }
+    }
+
     private void OnCameraViewTriggered(object? sender, TriggerOnDelayCompletedEventArgs e)
     {
         if (e.Completed == true)
         {
-            _PageViewModel.CameraCount.Clear();
+            _PageViewModel.CameraInputs.Clear();
 
             int i = 1;
             foreach (CameraInfo ci in CameraViewCtrl.Cameras)
@@ -48,12 +98,12 @@ public partial class EnrollMatchShooterPage : ContentPage
                 {
                     // Only rear cameras are listed, numbered from 1 in enumeration order, so the
                     // last rear camera found ends up selected.
-                    _PageViewModel.CameraCount.Add(new CameraModel { DeviceId = ci.DeviceId, Name = ci.Name + "(" + i + ")", Camera = ci });
+                    _PageViewModel.CameraInputs.Add(new CameraModel { Description = ci.DeviceId, Label = ci.Name + "(" + i + ")", CameraInfo = ci });
                     i++;
 
                     // The camera picker is shown only once there is more than one rear camera to
                     // choose from.
-                    _PageViewModel.CameraCountIsVisible = _PageViewModel.CameraCount.Count > 1;
+                    _PageViewModel.CameraCountIsVisible = _PageViewModel.CameraInputs.Count > 1;
                     CameraViewCtrl.Camera = ci;
                 }
 
