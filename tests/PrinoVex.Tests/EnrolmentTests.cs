@@ -57,4 +57,27 @@ public sealed class EnrolmentTests : StartedProgramTest
         Assert.Equal(Convert.ToBase64String(photo), shooter.Afbeelding);
         await Until(() => _host.Invoke(() => viewModel.KnsaNumber == 0 && string.IsNullOrEmpty(viewModel.GuestName)));
     }
+
+    /// <summary>
+    /// A KNSA number of fewer than four digits is no complete entry: Aanmelden stores nothing, and
+    /// the page is emptied as after every Aanmelden.
+    /// </summary>
+    [Fact]
+    public async Task MatchShooter_ShortKnsaNumber_IsNotStored()
+    {
+        EnrollMatchShooterPage page = await OpenMatchShooterPage([0xFF, 0xD8, 1]);
+        var viewModel = Assert.IsType<IDScanPageViewModel>(_host.Invoke(() => page.BindingContext));
+        _host.Invoke(() => { page.FindByName<Button>("ButtonTakePhoto").SendClicked(); return true; });
+        await Until(() => File.Exists(viewModel.IdPhotoFilePath ?? ""));
+
+        Enter(page, "EntryGuestName", "P. Pietersen");
+        Enter(page, "EntryIdType", "Rijbewijs");
+        Enter(page, "EntryIdNumber", "5012345678");
+        Enter(page, "EntryCityOfResidence", "Zwolle");
+        Enter(page, "EntryKnsaNumber", "999");
+        _host.Invoke(() => { page.FindByName<Button>("ButtonRegisterGuest").SendClicked(); return true; });
+
+        await Until(() => _host.Invoke(() => string.IsNullOrEmpty(viewModel.GuestName)));
+        Assert.Null(await App.Engine.Database.GetMemberData(999, false));
+    }
 }
