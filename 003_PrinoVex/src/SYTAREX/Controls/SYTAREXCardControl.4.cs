@@ -9,19 +9,19 @@ public partial class SytarexCardControl : ContentView
     /// Clears all ten result panels one after another, awaiting each, so a panel starts clearing
     /// only after the previous one has finished.
     /// </summary>
-    private async Task ClearScoreCardResultsForReloadAsync()
+    private async Task ClearForReload()
     {
         // If any ClearForReload throws, the panels after it are not cleared.
-        await SytarexScoreCardResultCtrl1.ClearForReload();
-        await SytarexScoreCardResultCtrl2.ClearForReload();
-        await SytarexScoreCardResultCtrl3.ClearForReload();
-        await SytarexScoreCardResultCtrl4.ClearForReload();
-        await SytarexScoreCardResultCtrl5.ClearForReload();
-        await SytarexScoreCardResultCtrl6.ClearForReload();
-        await SytarexScoreCardResultCtrl7.ClearForReload();
-        await SytarexScoreCardResultCtrl8.ClearForReload();
-        await SytarexScoreCardResultCtrl9.ClearForReload();
-        await SytarexScoreCardResultCtrl10.ClearForReload();
+        await SytarexScoreCardResultCtrl1.ClearCard();
+        await SytarexScoreCardResultCtrl2.ClearCard();
+        await SytarexScoreCardResultCtrl3.ClearCard();
+        await SytarexScoreCardResultCtrl4.ClearCard();
+        await SytarexScoreCardResultCtrl5.ClearCard();
+        await SytarexScoreCardResultCtrl6.ClearCard();
+        await SytarexScoreCardResultCtrl7.ClearCard();
+        await SytarexScoreCardResultCtrl8.ClearCard();
+        await SytarexScoreCardResultCtrl9.ClearCard();
+        await SytarexScoreCardResultCtrl10.ClearCard();
     }
 
     private static async void OnShoppingBasketChanged(BindableObject bindable, object oldValue, object newValue)

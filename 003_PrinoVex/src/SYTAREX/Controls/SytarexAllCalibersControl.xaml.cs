@@ -233,6 +233,16 @@ public partial class SytarexAllCalibersControl : ContentView
         return usedCalibers;
     }
 
+    /// <summary>
+    /// Resets the selection and the list to select from (the SYTAREX card clears its calibre choices).
+    /// </summary>
+    public void Clear()
+    {
+        comboBoxSytarexCaliber.SelectedIndex = -1;
+        SytarexCaliberSelectedItem = new();
+        SytarexCaliberModelList.Clear();
+    }
+
     public void SetSelection()
     {
         // An existing selection always wins; the default is applied only while the selected item

@@ -49,10 +49,10 @@ public partial class SytarexCardControl : ContentView
             if (button.RowGuid != SytarexTypeRowGuid)
                 continue;
 
-            SytarexTypes sytarexType = await SytarexTypes.GetAsync(button.RowGuid);
+            SytarexTypes sytarexType = await App.Engine.Database.GetSytarexTypesByRowGuid(button.RowGuid);
 
             MainThread.BeginInvokeOnMainThread(() => SytarexAllCalibersCtrl.IsVisible = sytarexType.MultipleCalibersAllowed);
-            MainThread.BeginInvokeOnMainThread(() => button.IsSelected = true);
+            MainThread.BeginInvokeOnMainThread(() => button.IsBrivevioButtonSelected = true);
 
             // Single-caliber types with a default caliber get it preselected; an unmatched default
             // selects a blank caliber model.

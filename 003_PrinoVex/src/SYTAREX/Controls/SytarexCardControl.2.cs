@@ -24,7 +24,7 @@ public partial class SytarexCardControl : ContentView
     {
         foreach (var button in _SytarexButtons)
         {
-            button.Selected(button.RowGuid == SytarexTypeRowGuid);
+            button.IsBrivevioButtonSelected = button.RowGuid == SytarexTypeRowGuid;
         }
 
         foreach (var sytarexType in _SytarexTypes)
@@ -109,7 +109,7 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    public async void ResetCard()
+    public async void Clear()
     {
         _CardCompleted = false;
 
@@ -132,6 +132,7 @@ public partial class SytarexCardControl : ContentView
         await SytarexScoreCardResultCtrl7.ClearCard();
         await SytarexScoreCardResultCtrl8.ClearCard();
         await SytarexScoreCardResultCtrl9.ClearCard();
+        await SytarexScoreCardResultCtrl10.ClearCard();
     }
 
     public async void HideCard()

@@ -7,6 +7,7 @@ public partial class SytarexCardControl : ContentView
 {
 	public SytarexCardControl()
 	{
+		_SytarexButtons = new();
 		// Builds the XAML layout; the card stays hidden until IsVisible is set.
 		InitializeComponent();
 	}

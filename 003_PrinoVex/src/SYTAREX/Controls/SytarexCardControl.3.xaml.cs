@@ -5,16 +5,59 @@ namespace PrinoVex.SYTAREX.Controls;
 public partial class SytarexCardControl : ContentView
 {
     #region BindableProperty
-    private GunCageShoppingBasketModel GunCageShoppingBasket { get; set; }
+    public GunCageShoppingBasketModel GunCageShoppingBasket
+    {
+        get => (GunCageShoppingBasketModel)GetValue(GunCageShoppingBasketProperty);
+        set => SetValue(GunCageShoppingBasketProperty, value);
+    }
+
     /// <summary>
     /// Defaults to false, so the card starts outside sale mode.
     /// </summary>
-    private bool SaleMode { get; set; }
+    public bool SaleMode
+    {
+        get => (bool)GetValue(SaleModeProperty);
+        set => SetValue(SaleModeProperty, value);
+    }
 
     /// <summary>
     /// Holds Guid.Empty until assigned.
     /// </summary>
-    private System.Guid SytarexCardRowGuid { get; set; }
+    public System.Guid SytarexCardRowGuid
+    {
+        get => (System.Guid)GetValue(SytarexCardRowGuidProperty);
+        set => SetValue(SytarexCardRowGuidProperty, value);
+    }
+
+    public MemberData MemberData
+    {
+        get => (MemberData)GetValue(MemberDataProperty);
+        set => SetValue(MemberDataProperty, value);
+    }
+
+    public System.Guid MemberDataRowGuid
+    {
+        get => (System.Guid)GetValue(MemberDataRowGuidProperty);
+        set => SetValue(MemberDataRowGuidProperty, value);
+    }
+
+    public System.Guid SytarexTypeRowGuid
+    {
+        get => (System.Guid)GetValue(SytarexTypeRowGuidProperty);
+        set => SetValue(SytarexTypeRowGuidProperty, value);
+    }
+
+    public System.Guid CaliberRowGuid
+    {
+        get => (System.Guid)GetValue(CaliberRowGuidProperty);
+        set => SetValue(CaliberRowGuidProperty, value);
+    }
+
+    public bool Show
+    {
+        get => (bool)GetValue(ShowProperty);
+        set => SetValue(ShowProperty, value);
+    }
 
     #endregion
 }

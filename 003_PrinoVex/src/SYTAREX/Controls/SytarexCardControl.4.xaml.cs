@@ -40,7 +40,7 @@ namespace PrinoVex.SYTAREX.Controls
             };
 
             // The saved card is reassigned so the result below links to its stored RowGuid.
-            sytarexCard = await App.Engine.Database.SaveSytarexCard(sytarexCard, false);
+            sytarexCard = await App.Engine.Database.SaveSytarexCards(sytarexCard, false);
 
             bool giveCardrAlongWithNewOne = await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Geeft u ook meteeen de eerste kaart mee aan de schutter?", "Ja", "Nee");
 
@@ -56,7 +56,7 @@ namespace PrinoVex.SYTAREX.Controls
                     CardHandOutDate = DateTime.Now,
                 };
 
-                await App.Engine.Database.SaveSytarexResult(sytarexResult, false);
+                await App.Engine.Database.SaveSytarexResults(sytarexResult, false);
 
                 await App.Engine.Print(sytarexResult);
 

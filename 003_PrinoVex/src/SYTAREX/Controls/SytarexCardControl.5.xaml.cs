@@ -33,7 +33,7 @@ public partial class SytarexCardControl : ContentView
         {
             // In sale mode the card is fetched for the current calendar year instead of checking
             // readiness.
-            SytarexCards sytarexCard = await App.Engine.Database.GetSytarexCard(MemberDataRowGuid, SytarexTypeRowGuid, CaliberRowGuid, 1, DateTime.Now.Year);
+            SytarexCards sytarexCard = await App.Engine.Database.GetSytarexCard(MemberDataRowGuid, SytarexTypeRowGuid, CaliberRowGuid, DateTime.Now.Year, 1);
             SytarexCardRowGuid = sytarexCard.RowGuid;
         }
         else
@@ -67,16 +67,16 @@ public partial class SytarexCardControl : ContentView
         if (targetNumber < 6)
         {
             TargetModel target = TargetModel.Convert(await App.Engine.Database.GetTargetByName("SYTAREX competitiekaart"));
-            uint amount = GunCageShoppingBasket.GetTargetAmount(target) + 1;
+            uint amount = GunCageShoppingBasket.GetAmountPerUnitTarget(target) + 1;
 
-            GunCageShoppingBasket.UpdateTargetSales(target, amount);
+            GunCageShoppingBasket.AddTarget(target, amount);
         }
         else
         {
             TargetModel target = TargetModel.Convert(await App.Engine.Database.GetTargetByName("Extra competitiekaart"));
-            uint amount = GunCageShoppingBasket.GetTargetAmount(target) + 1;
+            uint amount = GunCageShoppingBasket.GetAmountPerUnitTarget(target) + 1;
 
-            GunCageShoppingBasket.UpdateTargetSales(target, amount);
+            GunCageShoppingBasket.AddTarget(target, amount);
 
             // Items changed is raised only for extra cards; handing out a regular card never
             // raises it here.

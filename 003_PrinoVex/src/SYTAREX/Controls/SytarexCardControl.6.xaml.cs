@@ -29,14 +29,6 @@ public partial class SytarexCardControl : ContentView
         }
     }
 
-    public async void PrintSytarexCard(Guid sytarexCardRowGuid, uint targetNumber)
-    {
-        var result = await App.Engine.Database.GetSytarexResult(sytarexCardRowGuid, targetNumber);
-        await App.Engine.Print(result);
-        Clear();
-        Show = false;
-    }
-
     public SettingsItem? SettingsItem = null;
     public bool SaleMode
     {

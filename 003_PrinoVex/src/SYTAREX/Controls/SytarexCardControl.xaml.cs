@@ -39,7 +39,7 @@ public partial class SytarexCardControl : ContentView
     /// </summary>
     public static readonly BindableProperty GunCageShoppingBasketProperty = BindableProperty.Create(
         nameof(GunCageShoppingBasket), typeof(GunCageShoppingBasketModel), typeof(SytarexCardControl),
-        propertyChanged: GunCageShoppingBasketPropertyChanged, defaultValue: new GunCageShoppingBasketModel(),
+        propertyChanged: OnShoppingBasketChanged, defaultValue: new GunCageShoppingBasketModel(),
         defaultBindingMode: BindingMode.TwoWay);
 
     /// <summary>
@@ -48,11 +48,11 @@ public partial class SytarexCardControl : ContentView
     /// </summary>
     public static readonly BindableProperty MemberDataRowGuidProperty =
         BindableProperty.Create(nameof(MemberDataRowGuid), typeof(Guid), typeof(SytarexCardControl),
-            propertyChanged: MemberDataRowGuidPropertyChanged, defaultValue: Guid.Empty,
+            propertyChanged: OnMemberDataRowGuidChanged, defaultValue: Guid.Empty,
             defaultBindingMode: BindingMode.TwoWay);
 
     public static readonly BindableProperty SytarexCardRowGuidProperty = BindableProperty.Create(nameof(SytarexCardRowGuid),
-        typeof(Guid), typeof(SytarexCardControl), propertyChanged: SytarexCardRowGuidPropertyChanged, defaultValue: Guid.Empty,
+        typeof(Guid), typeof(SytarexCardControl), propertyChanged: OnBindablePropertyChanged, defaultValue: Guid.Empty,
         defaultBindingMode: BindingMode.TwoWay);
 
     public static readonly BindableProperty SytarexTypeRowGuidProperty = BindableProperty.Create(nameof(SytarexTypeRowGuid),
@@ -60,7 +60,7 @@ public partial class SytarexCardControl : ContentView
         defaultBindingMode: BindingMode.TwoWay);
 
     public static readonly BindableProperty CaliberRowGuidProperty = BindableProperty.Create(nameof(CaliberRowGuid),
-        typeof(Guid), typeof(SytarexCardControl), propertyChanged: CaliberRowGuidPropertyChanged, defaultValue: Guid.Empty,
+        typeof(Guid), typeof(SytarexCardControl), propertyChanged: OnBindablePropertyChanged, defaultValue: Guid.Empty,
         defaultBindingMode: BindingMode.TwoWay);
 
     /// <summary>
@@ -68,7 +68,7 @@ public partial class SytarexCardControl : ContentView
     /// source, not only read from it.
     /// </summary>
     public static readonly BindableProperty SaleModeProperty = BindableProperty.Create(nameof(SaleMode), typeof(bool),
-        typeof(SytarexCardControl), propertyChanged: SaleModePropertyChanged, defaultValue: false,
+        typeof(SytarexCardControl), propertyChanged: OnCardPropertyChanged, defaultValue: false,
         defaultBindingMode: BindingMode.TwoWay);
 
     public static readonly BindableProperty ShowProperty = BindableProperty.Create(nameof(Show), typeof(bool),

@@ -13,8 +13,10 @@ namespace PrinoVex.SYTAREX.Controls
         {
             try
             {
+                await LockLoad();
                 // Get Player
-                var results = await App.Engine.Database.GetSytarexResult(SytarexCardRowGuid, TargetNumber);
+                var results = await App.Engine.Database.GetSytarexResultsCurrentAsync(SytarexCardRowGuid, TargetNumber);
+                await UpdateViewAsync();
                 UnlockLoad();
             }
             catch (Exception ex)
@@ -26,7 +28,7 @@ namespace PrinoVex.SYTAREX.Controls
         private async Task UpdateViewAsync()
         {
             // Controls may only be touched on the UI thread, so the update is marshalled there.
-            await MainThread.InvokeOnMainThreadAsync(UpdateView);
+            await MainThread.InvokeOnMainThreadAsync(LoadData);
         }
 
         private async void OnSytarexResultChanged(SytarexResults sytarexResult)

@@ -9,11 +9,11 @@ public partial class SytarexScoreCardResultControl : Grid
 {
     public async Task LoadData()
     {
-        var card = await App.Engine.Database.Get<SytarexResults>(f => f.RowGuid == SytarexCardRowGuid);
-        SytarexScore = SytarexScoreCardResultModel.Convert(card);
+        var card = await App.Engine.Database.GetSytarexResultsCurrentAsync(SytarexCardRowGuid, TargetNumber);
+        SytarexScore = SytarexScoreCardResultModel.FromDatabaseModel(card);
 
         // Basket cards with the same card number are added so cards not yet saved still count.
-        var ExistingCards = await App.Engine.Database.GetSytarexResults(SytarexCardRowGuid);
+        var ExistingCards = await App.Engine.Database.GetResultsBySytarexCard(SytarexCardRowGuid);
         foreach (var SytarexResultElement in from el in GunCageShoppingBasket.SytarexResults where TargetNumber == el.CardNumber select el)
         {
             ExistingCards.Add(SytarexResultElement);

@@ -24,13 +24,13 @@ public partial class SytarexScoreCardResultControl
 
         // Each matching result overwrites the score, so the last match wins.
         foreach (SytarexResults sytarexResult in GunCageShoppingBasket.SytarexResults.Where(IsCurrentSytarexResult))
-            SytarexScore = SytarexScoreCardResultModel.Convert(sytarexResult);
+            SytarexScore = SytarexScoreCardResultModel.FromDatabaseModel(sytarexResult);
 
         // Score label shows exactly when the hand-out button is hidden.
         LabelScoreIsVisible = !ButtonHandOutIsVisible;
     }
 
-    private async Task WaitForLoadLockAsync()
+    private async Task LockLoad()
     {
         // Polls with a 1 ms blocking try, then yields 100 ms between attempts, so the caller never
         // blocks long on the semaphore.

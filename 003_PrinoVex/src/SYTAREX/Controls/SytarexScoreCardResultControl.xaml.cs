@@ -1,6 +1,8 @@
+using System.Diagnostics;
 using CommunityToolkit.Mvvm.Messaging;
 using PrinoVex.Database.Models;
 using PrinoVex.SYTAREX.Models;
+using PrinoVex.Models;
 
 namespace PrinoVex.SYTAREX.Controls;
 
@@ -31,47 +33,47 @@ public partial class SytarexScoreCardResultControl : Grid
     /// number is 0, booleans are false, and CardText and SytarexScore are null.
     /// </summary>
     public static readonly BindableProperty SytarexCardRowGuidProperty =
-       BindableProperty.Create(nameof(SytarexCardRowGuid), typeof(Guid), typeof(SytarexScoreCardResultControl), propertyChanged: OnSytarexCardRowGuidPropertyChanged);
+       BindableProperty.Create(nameof(SytarexCardRowGuid), typeof(Guid), typeof(SytarexScoreCardResultControl), propertyChanged: LastSytarexResultsChanged);
 
     public static readonly BindableProperty TargetNumberProperty =
-       BindableProperty.Create(nameof(TargetNumber), typeof(uint), typeof(SytarexScoreCardResultControl), propertyChanged: OnTargetNumberChanged);
+       BindableProperty.Create(nameof(TargetNumber), typeof(uint), typeof(SytarexScoreCardResultControl), propertyChanged: TargetNumberPropertyChanged);
 
     public static readonly BindableProperty SaleModeProperty =
-       BindableProperty.Create(nameof(SaleMode), typeof(bool), typeof(SytarexScoreCardResultControl), propertyChanged: OnSaleModePropertyChanged);
+       BindableProperty.Create(nameof(SaleMode), typeof(bool), typeof(SytarexScoreCardResultControl), propertyChanged: SaleModePropertyChanged);
 
     public static readonly BindableProperty GunCageShoppingBasketProperty =
-       BindableProperty.Create(nameof(GunCageShoppingBasket), typeof(bool), typeof(SytarexScoreCardResultControl), propertyChanged: OnGunCageShoppingBasketPropertyChanged);
+       BindableProperty.Create(nameof(GunCageShoppingBasket), typeof(PrinoVex.Models.GunCageShoppingBasketModel), typeof(SytarexScoreCardResultControl), propertyChanged: GunCageShoppingBasketPropertyChanged);
 
     public static readonly BindableProperty CardTextProperty =
-       BindableProperty.Create(nameof(CardText), typeof(string), typeof(SytarexScoreCardResultControl), propertyChanged: OnCardTextPropertyChanged);
+       BindableProperty.Create(nameof(CardText), typeof(string), typeof(SytarexScoreCardResultControl), propertyChanged: CardTextPropertyChanged);
 
     public static readonly BindableProperty CardColorProperty =
-       BindableProperty.Create(nameof(CardColor), typeof(Color), typeof(SytarexScoreCardResultControl), propertyChanged: OnCardColorPropertyChanged);
+       BindableProperty.Create(nameof(CardColor), typeof(Color), typeof(SytarexScoreCardResultControl), propertyChanged: CardColorPropertyChanged);
 
     public static readonly BindableProperty CardPosition1Property =
-       BindableProperty.Create(nameof(CardPosition1), typeof(LayoutOptions), typeof(SytarexScoreCardResultControl), propertyChanged: OnCardPosition1PropertyChanged);
+       BindableProperty.Create(nameof(CardPosition1), typeof(LayoutOptions), typeof(SytarexScoreCardResultControl), propertyChanged: CardPosition1PropertyChanged);
 
     public static readonly BindableProperty CardPosition2Property =
-       BindableProperty.Create(nameof(CardPosition2), typeof(LayoutOptions), typeof(SytarexScoreCardResultControl), propertyChanged: OnCardPosition2PropertyChanged);
+       BindableProperty.Create(nameof(CardPosition2), typeof(LayoutOptions), typeof(SytarexScoreCardResultControl), propertyChanged: CardPosition2PropertyChanged);
 
     public static readonly BindableProperty ColumnPosition1Property =
-       BindableProperty.Create(nameof(ColumnPosition1), typeof(int), typeof(SytarexScoreCardResultControl), propertyChanged: OnColumnPosition1PropertyChanged);
+       BindableProperty.Create(nameof(ColumnPosition1), typeof(int), typeof(SytarexScoreCardResultControl), propertyChanged: ColumnPosition1PropertyChanged);
 
     public static readonly BindableProperty ColumnPosition2Property =
-       BindableProperty.Create(nameof(ColumnPosition2), typeof(int), typeof(SytarexScoreCardResultControl), propertyChanged: OnColumnPosition2PropertyChanged);
+       BindableProperty.Create(nameof(ColumnPosition2), typeof(int), typeof(SytarexScoreCardResultControl), propertyChanged: ColumnPosition2PropertyChanged);
 
     public static readonly BindableProperty ButtonHandOutIsVisibleProperty =
-       BindableProperty.Create(nameof(ButtonHandOutIsVisible), typeof(bool), typeof(SytarexScoreCardResultControl), propertyChanged: OnButtonHandOutIsVisiblePropertyChanged);
+       BindableProperty.Create(nameof(ButtonHandOutIsVisible), typeof(bool), typeof(SytarexScoreCardResultControl), propertyChanged: ButtonHandOutIsVisiblePropertyChanged);
 
     public static readonly BindableProperty LabelScoreIsVisibleProperty =
-       BindableProperty.Create(nameof(LabelScoreIsVisible), typeof(bool), typeof(SytarexScoreCardResultControl), propertyChanged: OnLabelScoreIsVisiblePropertyChanged);
+       BindableProperty.Create(nameof(LabelScoreIsVisible), typeof(bool), typeof(SytarexScoreCardResultControl), propertyChanged: LabelScoreIsVisiblePropertyChanged);
 
     public static readonly BindableProperty ButtonPrintAgainIsVisibleProperty =
-       BindableProperty.Create(nameof(ButtonPrintAgainIsVisible), typeof(bool), typeof(SytarexScoreCardResultControl), propertyChanged: OnButtonPrintAgainIsVisiblePropertyChanged);
+       BindableProperty.Create(nameof(ButtonPrintAgainIsVisible), typeof(bool), typeof(SytarexScoreCardResultControl), propertyChanged: ButtonPrintAgainIsVisiblePropertyChanged);
 
 
     public static readonly BindableProperty SytarexScoreProperty =
-       BindableProperty.Create(nameof(SytarexScore), typeof(SytarexScoreCardResultModel), typeof(SytarexScoreCardResultControl), propertyChanged: OniccScorePropertyChanged);
+       BindableProperty.Create(nameof(SytarexScore), typeof(SytarexScoreCardResultModel), typeof(SytarexScoreCardResultControl), propertyChanged: SytarexScorePropertyChanged);
 
 
 
@@ -339,5 +341,193 @@ public partial class SytarexScoreCardResultControl : Grid
     {
         control.CardText = $"{"€ 0,50"}\r\n{"10de kaart"}";
         state = 72;
+    }
+
+    public Guid SytarexCardRowGuid
+    {
+        get => (Guid)GetValue(SytarexCardRowGuidProperty);
+        set => SetValue(SytarexCardRowGuidProperty, value);
+    }
+
+    public uint TargetNumber
+    {
+        get => (uint)GetValue(TargetNumberProperty);
+        set => SetValue(TargetNumberProperty, value);
+    }
+
+    public bool SaleMode
+    {
+        get => (bool)GetValue(SaleModeProperty);
+        set => SetValue(SaleModeProperty, value);
+    }
+
+    public GunCageShoppingBasketModel GunCageShoppingBasket
+    {
+        get => (GunCageShoppingBasketModel)GetValue(GunCageShoppingBasketProperty);
+        set => SetValue(GunCageShoppingBasketProperty, value);
+    }
+
+    public string CardText
+    {
+        get => (string)GetValue(CardTextProperty);
+        set => SetValue(CardTextProperty, value);
+    }
+
+    public Color CardColor
+    {
+        get => (Color)GetValue(CardColorProperty);
+        set => SetValue(CardColorProperty, value);
+    }
+
+    public LayoutOptions CardPosition1
+    {
+        get => (LayoutOptions)GetValue(CardPosition1Property);
+        set => SetValue(CardPosition1Property, value);
+    }
+
+    public LayoutOptions CardPosition2
+    {
+        get => (LayoutOptions)GetValue(CardPosition2Property);
+        set => SetValue(CardPosition2Property, value);
+    }
+
+    public int ColumnPosition1
+    {
+        get => (int)GetValue(ColumnPosition1Property);
+        set => SetValue(ColumnPosition1Property, value);
+    }
+
+    public int ColumnPosition2
+    {
+        get => (int)GetValue(ColumnPosition2Property);
+        set => SetValue(ColumnPosition2Property, value);
+    }
+
+    public bool ButtonHandOutIsVisible
+    {
+        get => (bool)GetValue(ButtonHandOutIsVisibleProperty);
+        set => SetValue(ButtonHandOutIsVisibleProperty, value);
+    }
+
+    public bool LabelScoreIsVisible
+    {
+        get => (bool)GetValue(LabelScoreIsVisibleProperty);
+        set => SetValue(LabelScoreIsVisibleProperty, value);
+    }
+
+    public bool ButtonPrintAgainIsVisible
+    {
+        get => (bool)GetValue(ButtonPrintAgainIsVisibleProperty);
+        set => SetValue(ButtonPrintAgainIsVisibleProperty, value);
+    }
+
+    public SytarexScoreCardResultModel SytarexScore
+    {
+        get => (SytarexScoreCardResultModel)GetValue(SytarexScoreProperty);
+        set => SetValue(SytarexScoreProperty, value);
+    }
+
+    private static async void SytarexCardRowGuidPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] SytarexCardRowGuid property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}'");
+    }
+
+    private static async void TargetNumberPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] TargetNumber property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+        (bindable as SytarexScoreCardResultControl)?.SetCardText();
+    }
+
+    private static async void SaleModePropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] SaleMode property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+    }
+
+    private static async void GunCageShoppingBasketPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] GunCageShoppingBasket property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+    }
+
+    private static async void CardTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] CardText property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+        // The control re-assigns the incoming value to its own property. When the values are
+        // equal, no further change callback is raised.
+        var obj = bindable as SytarexScoreCardResultControl;
+        if (obj != null)
+        {
+            obj.CardText = (string)newValue;
+        }
+        else
+        {
+            // FindByName looks up the root x:Name declared in the XAML of this control.
+            obj = (SytarexScoreCardResultControl)((SytarexScoreCardResultControl)bindable).FindByName("SytarexScoreCardResultControlCtrl");
+            obj.CardText = (string)newValue;
+        }
+    }
+
+    private static async void CardColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] CardColor property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+        var obj = bindable as SytarexScoreCardResultControl;
+        if (obj != null)
+        {
+            obj.CardColor = (Color)newValue;
+        }
+    }
+
+    private static async void CardPosition1PropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] CardPosition1 property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+    }
+
+    private static async void CardPosition2PropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] CardPosition2 property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+    }
+
+    private static async void ColumnPosition1PropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] ColumnPosition1 property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+    }
+
+    private static async void ColumnPosition2PropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] ColumnPosition2 property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+    }
+
+    private static async void ButtonHandOutIsVisiblePropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] ButtonHandOutIsVisible property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+        var obj = bindable as SytarexScoreCardResultControl;
+        if (obj != null)
+        {
+            obj.ButtonHandOutIsVisible = (bool)newValue;
+        }
+    }
+
+    private static async void LabelScoreIsVisiblePropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] LabelScoreIsVisible property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+        var obj = bindable as SytarexScoreCardResultControl;
+        if (obj != null)
+        {
+            obj.LabelScoreIsVisible = (bool)newValue;
+        }
+    }
+
+    private static async void ButtonPrintAgainIsVisiblePropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] ButtonPrintAgainIsVisible property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
+        var obj = bindable as SytarexScoreCardResultControl;
+        if (obj != null)
+        {
+            obj.ButtonPrintAgainIsVisible = (bool)newValue;
+        }
+    }
+
+    private static async void SytarexScorePropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        Debug.WriteLine($"[SytarexScoreCardResultControl] SytarexScore property changed time='{DateTime.Now.ToString("MM-dd-yyyy HH:mm:ss")}' CurControl varName='SytarexScoreCardResultControl' '{bindable.GetHashCode()}' <- '{oldValue}'");
     }
 }
