@@ -138,4 +138,31 @@ public sealed class GunCageTests : StartedProgramTest
         Assert.True(_host.Invoke(() => shown.MemberOverviewCtrlIsVisible));
         Assert.Equal("Schietkaart", _host.Invoke(() => shown.ReceiptItemList.Single().LineItemName));
     }
+
+    /// <summary>
+    /// At the checkout the SYTAREX card (sale mode) shows the member's card of this year; handing
+    /// out the first score card puts the result and one competition card in the basket.
+    /// </summary>
+    [Fact]
+    public async Task SytarexCard_HandedOutAtCheckout_PutsTheCardInTheBasket()
+    {
+        var (member, _) = await MemberAndClubWeapon();
+        Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { RowGuid = Guid.NewGuid(), Name = "9mm" }, false);
+        SytarexTypes type = await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { RowGuid = Guid.NewGuid(), Name = "Pistool", DefaultSytarexCaliber = caliber.RowGuid }, false);
+        SytarexCards card = await App.Engine.Database.SaveSytarexCards(new SytarexCards { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, SytarexTypeRowGuid = type.RowGuid, CaliberRowGuid = caliber.RowGuid, SytarexYear = DateTime.Now.Year, SytarexCardNumber = 1 });
+        await App.Engine.Database.SaveTarget(new Target { RowGuid = Guid.NewGuid(), TargetName = "SYTAREX competitiekaart", Price = 2.5 }, false);
+        var basket = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
+
+        var control = _host.Invoke(() => new SYTAREX.Controls.SytarexCardControl { SaleMode = true, GunCageShoppingBasket = basket, MemberDataRowGuid = member.RowGuid });
+        _host.Invoke(() => control.Show = true);
+        await Until(() => _host.Invoke(() => control.SytarexCardRowGuid) == card.RowGuid);
+        var first = _host.Invoke(() => control.FindByName<SYTAREX.Controls.SytarexScoreCardResultControl>("SytarexScoreCardResultCtrl1"));
+        await Until(() => _host.Invoke(() => first.ButtonHandOutIsVisible));
+        _host.Invoke(() => { first.FindByName<Button>("ButtonHandOut").SendClicked(); return true; });
+
+        await Until(() => _host.Invoke(() => basket.ReceiptItems.Count) == 1);
+        Assert.Equal(1u, _host.Invoke(() => basket.SytarexResults.Single().CardNumber));
+        Assert.Equal(card.RowGuid, _host.Invoke(() => basket.SytarexResults.Single().SytarexCardRowGuid));
+        Assert.Equal(2.5, _host.Invoke(() => basket.ReceiptItems.Single().PricePerItem), 3);
+    }
 }

@@ -238,16 +238,15 @@ public partial class SytarexAllCalibersControl : ContentView
     /// </summary>
     public void Clear()
     {
-        comboBoxSytarexCaliber.SelectedIndex = -1;
-        SytarexCaliberSelectedItem = new();
         SytarexCaliberModelList.Clear();
+        SytarexCaliberSelectedItem = new();
     }
 
     public void SetSelection()
     {
         // An existing selection always wins; the default is applied only while the selected item
-        // has an empty RowGuid.
-        if (SytarexCaliberSelectedItem.RowGuid != Guid.Empty)
+        // has an empty RowGuid (or none: the combo box clears it when its index is reset).
+        if ((SytarexCaliberSelectedItem?.RowGuid ?? Guid.Empty) != Guid.Empty)
         {
             return;
         }
@@ -258,7 +257,7 @@ public partial class SytarexAllCalibersControl : ContentView
 
         // Assigning only on change avoids raising the property change again, which would queue
         // another SetSelection.
-        if (SytarexCaliberSelectedItem.RowGuid != sytarexCaliber.RowGuid)
+        if ((SytarexCaliberSelectedItem?.RowGuid ?? Guid.Empty) != sytarexCaliber.RowGuid)
         {
             SytarexCaliberSelectedItem = sytarexCaliber;
         }
