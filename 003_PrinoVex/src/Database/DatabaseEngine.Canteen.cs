@@ -40,10 +40,6 @@ namespace PrinoVex.Database
 
         public Task<double> GetCanteenSalesSalesTotal(DateTime date, EnumPaymentType type) => GetSalesTotal(date, type, ReceiptItem.eItemType.canteen_sales);
 
-        public Task<double> GetAmmunitionSalesTotal(DateTime date, EnumPaymentType type) => GetSalesTotal(date, type, ReceiptItem.eItemType.ammunition);
-
-        public Task<double> GetTargetSalesTotal(DateTime date, EnumPaymentType type) => GetSalesTotal(date, type, ReceiptItem.eItemType.targets);
-
         /// <summary>
         /// The system lines of one name (start amount, corrections, skimmed cash) booked on that day.
         /// </summary>
@@ -66,11 +62,6 @@ namespace PrinoVex.Database
         /// The start-of-day cash corrections of that day.
         /// </summary>
         public Task<double> CashCorrection(DateTime date) => GetSystemLinesTotal(date, "!!Kas correctie (begin dag)!!");
-
-        /// <summary>
-        /// The cash the treasurer took from the till that day (booked as a negative amount).
-        /// </summary>
-        public Task<double> GetTotalCashSkimmed(DateTime date) => GetSystemLinesTotal(date, constCashSkimmedLineItemName);
 
         /// <summary>
         /// The start amount of the last day before this one that had one booked.
