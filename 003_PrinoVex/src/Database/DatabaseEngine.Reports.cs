@@ -143,8 +143,8 @@ public partial class DatabaseEngine
     /// <summary>The day's last skim, which names who took the cash; an empty booking when there was none.</summary>
     public async Task<SalesData> GetCashSkimmed(DateTime date) => (await DaySkims(date)).OrderBy(i => i.LastChangeDate).LastOrDefault() ?? new SalesData();
 
-    /// <summary>How much cash was skimmed off the till that day.</summary>
-    public async Task<double> GetTotalCashSkimmed(DateTime date) => Math.Abs((await DaySkims(date)).Sum(i => i.TotalPrice));
+    /// <summary>How much cash was skimmed off the till that day, as it was booked (a negative amount).</summary>
+    public async Task<double> GetTotalCashSkimmed(DateTime date) => (await DaySkims(date)).Sum(i => i.TotalPrice);
 
     /// <summary>The day's ammunition sales, paid the given way.</summary>
     public Task<double> GetAmmunitionSalesTotal(DateTime date, EnumPaymentType paymentType) => DayTotal(date, ReceiptItem.eItemType.ammunition, paymentType);
