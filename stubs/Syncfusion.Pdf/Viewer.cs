@@ -17,7 +17,7 @@ namespace Syncfusion.Pdf
 
     public abstract partial class PdfPageBase
     {
-        public virtual PdfPageRotateAngle Rotation => PdfPageRotateAngle.RotateAngle0;
+        public virtual PdfPageRotateAngle Rotation { get => PdfPageRotateAngle.RotateAngle0; set { } }
 
         public virtual PdfLoadedAnnotationCollection Annotations => throw new NotSupportedException("Only a loaded page holds annotations here");
 
@@ -196,7 +196,12 @@ namespace Syncfusion.Pdf.Parsing
     {
         private PdfLoadedAnnotationCollection? annotations;
 
-        public override PdfPageRotateAngle Rotation => (PdfPageRotateAngle)(((Page.Elements.GetInteger("/Rotate") % 360 + 360) % 360) / 90);
+        /// <summary>The page's /Rotate (a turn of 90 degrees a step; Engine.RotatePages sets it).</summary>
+        public override PdfPageRotateAngle Rotation
+        {
+            get => (PdfPageRotateAngle)(((Page.Elements.GetInteger("/Rotate") % 360 + 360) % 360) / 90);
+            set => Page.Elements.SetInteger("/Rotate", (int)value * 90);
+        }
 
         public override PdfLoadedAnnotationCollection Annotations => annotations ??= new PdfLoadedAnnotationCollection(this);
         internal PdfLoadedAnnotationCollection? LoadedAnnotations => annotations;

@@ -37,14 +37,16 @@ internal partial class Engine
     }
 
     /// <summary>
-    /// Lifts the backup lockout and opens the database file again.
+    /// Lifts the backup lockout and opens the database file again (a restored file may be of an
+    /// older version: its start brings the tables up to date).
     /// </summary>
-    public Task RestartDatabase()
+    public async Task RestartDatabase()
     {
         if (LockoutDbForBackup)
             ReleaseDbForBackup();
         InstantiateNew();
-        return Task.CompletedTask;
+        if (_Database != null)
+            await _Database.StartDatabase();
     }
 
     /// <summary>

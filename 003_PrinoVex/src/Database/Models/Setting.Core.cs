@@ -6,7 +6,7 @@ public partial class Setting
     [SQLite.Ignore]
     public string SettingGUID { get => RowGuid.ToString(); set => RowGuid = Guid.Parse(value); }
 
-    /// <summary>The blind-copy settings this row holds (MailTemplates).</summary>
-    [SQLite.Ignore]
+    /// <summary>The blind-copy settings this row holds (MailTemplates); neither stored nor synced.</summary>
+    [SQLite.Ignore, Newtonsoft.Json.JsonIgnore]
     public PrinoVex.Models.BccMailServicesSettings BccMailServicesSettings => (PrinoVex.Models.BccMailServicesSettings)this;
 }
