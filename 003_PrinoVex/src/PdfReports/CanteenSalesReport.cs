@@ -19,6 +19,74 @@ namespace PrinoVex.PdfReports
 {
     partial class CanteenSalesReport
     {
+        private Helpers.PdfHelper _PdfHelper = new();
+        private Converters.CurrencyToDouble _c2d = new();
+
+        /// <summary>A label with its amount in a one-row grid 10 points in; returns the offset below it.</summary>
+        private float AmountRow(PdfPage page, float yOffset, string label, double amount)
+        {
+            PdfGrid grid = new PdfGrid { Style = new PdfGridStyle { Font = _PdfHelper.GetFont(7f, PdfFontStyle.Bold), CellPadding = new PdfPaddings(2, 2, 2, 2) } };
+            grid.Columns.Add(2);
+            grid.Columns[1].Width = 72;
+            PdfGridRow row = grid.Rows.Add();
+            PdfStringFormat right = new PdfStringFormat { Alignment = PdfTextAlignment.Right };
+            row.Cells[0].Value = label;
+            row.Cells[0].StringFormat = right;
+            row.Cells[1].Value = _c2d.Convert(amount, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row.Cells[1].StringFormat = right;
+            return grid.Draw(page, new PointF(10, yOffset)).Bounds.Height + yOffset;
+        }
+
+        /// <summary>The cash in the till at the start of the day.</summary>
+        private async Task<float> GetTotalInCash(PdfPage page, float yOffset, DateTime date) =>
+            AmountRow(page, yOffset, "IN KAS BIJ AANVANG", await App.Engine.Database.GetStartingCashAmount());
+
+        /// <summary>The cash in the till at the end of the day: the start amount with the day's cash lines (sales, corrections, skims).</summary>
+        private async Task<float> GetTotalInCashAtEnd(PdfPage page, float yOffset, DateTime date) =>
+            AmountRow(page, yOffset, "IN KAS BIJ EINDE DAG", await App.Engine.Database.GetStartingCashAmount()
+                + (await App.Engine.Database.GetSalesDataByDateAsync(date.Date, false)).Where(s => s.PaymentType == EnumPaymentType.cash).Sum(s => s.TotalPrice));
+
+        /// <summary>The cash skimmed off the till, drawn by DrawCashSkimmed.</summary>
+        private Task<float> GetCashSkimmed(PdfPage page, float yOffset, DateTime date) => DrawCashSkimmed(date, page, yOffset);
+
+        /// <summary>How many of the item were sold that day, whatever the payment.</summary>
+        private async Task<uint> GetAmountSold(Guid rowGuid, DateTime date)
+        {
+            uint sold = 0;
+            foreach (EnumPaymentType paymentType in Enum.GetValues<EnumPaymentType>())
+                sold += await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(rowGuid, date, paymentType, "");
+            return sold;
+        }
+
+        /// <summary>A blank line; returns the offset below it.</summary>
+        private float EmptyRow(PdfPage page, float yOffset)
+        {
+            _PdfHelper.EmptyRow(page, ref yOffset);
+            return yOffset;
+        }
+
+        /// <summary>
+        /// One line of the quick-action item's cash sales: the item (numbered by index) and its
+        /// price, in the columns of the second header.
+        /// </summary>
+        private float GetCanteenSalesRow(PdfPage page, float yOffset, int index, DateTime date)
+        {
+            PdfStandardFont font = new PdfStandardFont(PdfFontFamily.Courier, Shared.FontHelper.SmallFont, PdfFontStyle.Regular);
+            PdfStringFormat format = new PdfStringFormat(PdfTextAlignment.Right, PdfVerticalAlignment.Middle);
+            float width = page.Graphics.ClientSize.Width / 20;
+            var item = App.AppSettings.SetQuickActionItem1;
+            page.Graphics.DrawString($"{index + 1}. {item.Name}", font, PdfBrushes.Black, width - 10, yOffset, format);
+            page.Graphics.DrawString(item.PricePerItem.ToString("C2"), font, PdfBrushes.Black, (2 * width) + 50, yOffset, format);
+            return yOffset + Math.Max(font.Height * 1.5f, 15);
+        }
+
+        /// <summary>Closes the drawn table with a line under it, on the page it ended on.</summary>
+        private Task AddNextPageStrokesAsync(PdfPageBase page, RectangleF bounds)
+        {
+            page.Graphics.DrawLine(PdfPens.Black, new PointF(bounds.Left, bounds.Bottom), new PointF(bounds.Right, bounds.Bottom));
+            return Task.CompletedTask;
+        }
+
         public async Task<PdfPage> GetInitialPage(PdfDocument document, DateTime date)
         {
             // Continues on the last existing page so that a report can be added to an existing
@@ -350,7 +418,7 @@ namespace PrinoVex.PdfReports
             // always drawn.
             if (await App.Engine.Database.IsCanteenItemByItemData(App.AppSettings.SetQuickActionItem1.Guid)) result = GetCanteenSalesHeader1(page, result);
             result = GetCanteenSalesHeader2(page, result);
-            foreach (var item in App.Engine.Database.GetCanteenItemsAll())
+            foreach (var item in await App.Engine.Database.GetCanteenItemsAll())
             {
                 // Items with zero sales are passed as null, so their row is skipped and takes no
                 // space.
