@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace PrinoVex.PdfReports
 {
-  internal class MultiPageReport
+  internal class MultiPageReport : IDisposable
   {
     private readonly ILogger<MultiPageReport> _Log = App.Engine.LogFactory.CreateLogger<MultiPageReport>();
     private PdfResult _Result;
@@ -27,6 +27,12 @@ namespace PrinoVex.PdfReports
       _Document = new PdfDocument();
       _Document.PageSettings.Orientation = orientation;
     }
+
+    /// <summary>Waits for a report that adds its pages to Document (the page it returns is already in it).</summary>
+    public async Task AddPage(Task<PdfPage> page) => await page;
+
+    /// <summary>Closes the document (SaveDocument has already closed it after saving).</summary>
+    public void Dispose() => _Document.Close(true);
 
     public async Task<PdfResult> SaveDocument(string fileName, DateTime date)
     {
