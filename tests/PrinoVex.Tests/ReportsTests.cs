@@ -489,4 +489,20 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
 
         Assert.Contains($"BAANGEBRUIK DD: {DateTime.Today:dd-MM-yyyy} Kaliber Handgun Rifle Rifle25Mtr Groot kaliber 2 0 1", text);
     }
+
+    [Fact]
+    public async Task TillStartAmounts_ComeFromTheSystemsStartBookings_OfTheDayAndOfTheLastDayBefore()
+    {
+        async Task Book(string line, double amount, DateTime when) =>
+            await station.Db.Connection.InsertAsync(new SalesData { RowGuid = Guid.NewGuid(), MemberRowGuid = station.Db.SystemRowGuid, LineItemName = line, TotalPrice = amount, LastChangeDate = when });
+        DateTime day = DateTime.Today.AddYears(-1);
+        await Book("Start - contant in kas", 150, day.AddDays(-3).AddHours(9));
+        await Book("Start - contant in kas", 175, day.AddDays(-1).AddHours(9));
+        await Book("Start - contant in kas", 180, day.AddHours(9));
+        await Book("!!Kas correctie!!", -4.5, day.AddHours(17));
+
+        Assert.Equal(180, await station.Db.GetSalesDataStartAmount(day));
+        Assert.Equal(175, await station.Db.GetStartAmountPreviousReport(day));
+        Assert.Equal(-4.5, await station.Db.CashCorrection(day));
+    }
 }

@@ -154,4 +154,23 @@ public partial class DatabaseEngine
 
     /// <summary>The ammunition of a caliber (GetAmmunition), under the name the ammunition report calls it.</summary>
     public Task<List<Ammunition>> GetAmmunitionForSalesReportByCaliber(Guid caliberRowGuid) => GetAmmunition(caliberRowGuid);
+
+    /// <summary>The system account's bookings of one name (the till's start amounts and corrections).</summary>
+    private async Task<List<SalesData>> SystemBookings(string lineItemName)
+    {
+        Guid system = _SystemRowGuid;
+        return await _database.Table<SalesData>().Where(i => i.MemberRowGuid == system && i.LineItemName == lineItemName && !i.IsDeleted).ToListAsync();
+    }
+
+    /// <summary>The cash the till started the day with (that day's "Start - contant in kas" bookings).</summary>
+    public async Task<double> GetSalesDataStartAmount(DateTime date) =>
+        (await SystemBookings("Start - contant in kas")).Where(i => i.LastChangeDate.Date == date.Date).Sum(i => i.TotalPrice);
+
+    /// <summary>The start amount of the last day before this one that booked one; 0 when none did.</summary>
+    public async Task<double> GetStartAmountPreviousReport(DateTime date) =>
+        (await SystemBookings("Start - contant in kas")).Where(i => i.LastChangeDate < date.Date).OrderBy(i => i.LastChangeDate).LastOrDefault()?.TotalPrice ?? 0;
+
+    /// <summary>The day's cash corrections ("!!Kas correctie!!"); the end-of-day ones are CashCorrectionEOD.</summary>
+    public async Task<double> CashCorrection(DateTime date) =>
+        (await SystemBookings("!!Kas correctie!!")).Where(i => i.LastChangeDate.Date == date.Date).Sum(i => i.TotalPrice);
 }
