@@ -173,4 +173,8 @@ public partial class DatabaseEngine
     /// <summary>The day's cash corrections ("!!Kas correctie!!"); the end-of-day ones are CashCorrectionEOD.</summary>
     public async Task<double> CashCorrection(DateTime date) =>
         (await SystemBookings("!!Kas correctie!!")).Where(i => i.LastChangeDate.Date == date.Date).Sum(i => i.TotalPrice);
+
+    /// <summary>How many of the item (named in the lines' meta data) were sold that day, whatever the payment.</summary>
+    public async Task<uint> GetSoldQuantity(Guid rowGuid, DateTime date) =>
+        (uint)Math.Max(0, (await DaySales(date)).Where(i => i.MetaData?.Contains(rowGuid.ToString(), StringComparison.OrdinalIgnoreCase) == true).Sum(i => i.Quantity));
 }

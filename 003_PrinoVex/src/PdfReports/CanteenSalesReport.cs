@@ -50,13 +50,7 @@ namespace PrinoVex.PdfReports
         private Task<float> GetCashSkimmed(PdfPage page, float yOffset, DateTime date) => DrawCashSkimmed(date, page, yOffset);
 
         /// <summary>How many of the item were sold that day, whatever the payment.</summary>
-        private async Task<uint> GetAmountSold(Guid rowGuid, DateTime date)
-        {
-            uint sold = 0;
-            foreach (EnumPaymentType paymentType in Enum.GetValues<EnumPaymentType>())
-                sold += await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(rowGuid, date, paymentType, "");
-            return sold;
-        }
+        private Task<uint> GetAmountSold(Guid rowGuid, DateTime date) => App.Engine.Database.GetSoldQuantity(rowGuid, date);
 
         /// <summary>A blank line; returns the offset below it.</summary>
         private float EmptyRow(PdfPage page, float yOffset)

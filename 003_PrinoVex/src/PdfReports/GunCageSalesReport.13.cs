@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using PrinoVex.Database.Models;
-using PrinoVex.Database.Services;
 using PrinoVex.Models;
 using Syncfusion.Drawing;
 using Syncfusion.Pdf;

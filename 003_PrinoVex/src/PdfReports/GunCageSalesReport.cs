@@ -19,6 +19,9 @@ internal partial class GunCageSalesReport
     private PdfHelper _PdfHelper = new();
     private CurrencyToDouble _c2d = new();
 
+    /// <summary>How many of the target were sold that day, whatever the payment.</summary>
+    private Task<uint> GetTargetsSold(Guid targetRowGuid, DateTime date) => App.Engine.Database.GetSoldQuantity(targetRowGuid, date);
+
     /// <summary>The day's gun cage sales on a new page of the document, as the end of day adds it.</summary>
     public Task<PdfPage> GenerateFromForm(PdfDocument document, DateTime date) => MakePdf(document, date);
 
