@@ -177,4 +177,8 @@ public partial class DatabaseEngine
     /// <summary>How many of the item (named in the lines' meta data) were sold that day, whatever the payment.</summary>
     public async Task<uint> GetSoldQuantity(Guid rowGuid, DateTime date) =>
         (uint)Math.Max(0, (await DaySales(date)).Where(i => i.MetaData?.Contains(rowGuid.ToString(), StringComparison.OrdinalIgnoreCase) == true).Sum(i => i.Quantity));
+
+    /// <summary>The ammunition's latest start-of-day count; an empty count when there is none.</summary>
+    public async Task<AmmunitionStock_SOD> GetAmmunitionStock_SOD(Guid ammunitionRowGuid) =>
+        (await _database.Table<AmmunitionStock_SOD>().Where(i => i.ammunition_id == ammunitionRowGuid && !i.IsDeleted).ToListAsync()).OrderBy(i => i.LastChangeDate).LastOrDefault() ?? new AmmunitionStock_SOD();
 }

@@ -6,7 +6,7 @@ namespace PrinoVex.Database.Models
     /// One stock amount per ammunition, linked by ammunition_id; the uint type keeps the amount at
     /// zero or above.
     /// </summary>
-    public class AmmunitionStock_SOD : DatabaseModelBase
+    public partial class AmmunitionStock_SOD : DatabaseModelBase
     {
         private uint _amount;
 
