@@ -21,6 +21,9 @@ namespace PrinoVex.PdfReports.Models
             public string Aantal { get; set; }
             /// <summary>The amount paid from wallet balances.</summary>
             public double Tegoed { get; set; }
+
+            /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
+            private static void PublisherIdentityPermissionAttributeIMPLTYPEFLAGS() { }
         }
     }
 }

@@ -1,8 +1,9 @@
 using System;
 
-namespace PrinoVex.PdfReports.Models.GunCageSalesReport
+namespace PrinoVex.PdfReports.Models
 {
-    internal partial class ReportData
+    public partial class GunCageSalesReport {
+    public partial class ReportData
     {
         /// <summary>
         /// Plain field store for one report row; every read and write goes through the static
@@ -139,4 +140,5 @@ namespace PrinoVex.PdfReports.Models.GunCageSalesReport
             return result;
         }
     }
+}
 }
