@@ -505,4 +505,21 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         Assert.Equal(175, await station.Db.GetStartAmountPreviousReport(day));
         Assert.Equal(-4.5, await station.Db.CashCorrection(day));
     }
+
+    [Fact]
+    public async Task ShotRegister_ListsTheDaysShooters_AndTheGuestsAMemberBrought()
+    {
+        ShooterDataModel alone = await station.SaveMember(6001, "Piet", "Alleen", "Lid", "piet@example.org");
+        ShooterDataModel host = await station.SaveMember(6002, "Joke", "Gastvrij", "Lid", "joke@example.org");
+        foreach (ShooterDataModel member in new[] { alone, host })
+            await station.Db.Connection.InsertAsync(new AttendanceHistory { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, EntryDate = DateTime.Now, RangeType = EnumRangeType.Handgun });
+        await station.Db.Connection.InsertAsync(new IntroduceeRegister { RowGuid = Guid.NewGuid(), MemberRowGuid = host.RowGuid, EntryDate = DateTime.Now, SurName = "Bezoeker", Initials = "K.", IdType = "Paspoort", IdNumber = "NX1234567" });
+
+        string text = await Report("GunCagePortait", document => new PdfReports.ShotRegister().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains("SCHIETREGISTER", text);
+        Assert.Contains("6001 Piet Alleen", text);
+        Assert.Contains("6002 Joke Gastvrij", text);
+        Assert.Contains("1 Bezoeker K. Paspoort NX1234567", text);
+    }
 }

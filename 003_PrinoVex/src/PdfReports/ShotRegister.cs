@@ -21,7 +21,7 @@ namespace PrinoVex.PdfReports
         private PrinoVex.Helpers.PdfHelper _PdfHelper = new();
         private PrinoVex.Converters.CurrencyToDouble _c2d;
         private Microsoft.Extensions.Logging.ILogger<ShotRegister> _Log = App.Engine.LogFactory.CreateLogger<ShotRegister>();
-        private readonly System.Collections.Generic.List<PrinoVex.PdfReports.Models.MemberGuestDataModel> _membersWithGuests;
+        private readonly System.Collections.Generic.List<PrinoVex.PdfReports.Models.MemberGuestDataModel> _membersWithGuests = new();
 
         public async System.Threading.Tasks.Task<Syncfusion.Pdf.PdfPage> Initialize(Syncfusion.Pdf.PdfDocument document, System.DateTime date)
         {
