@@ -499,7 +499,7 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         await Book("Start - contant in kas", 150, day.AddDays(-3).AddHours(9));
         await Book("Start - contant in kas", 175, day.AddDays(-1).AddHours(9));
         await Book("Start - contant in kas", 180, day.AddHours(9));
-        await Book("!!Kas correctie!!", -4.5, day.AddHours(17));
+        await Book("!!Kas correctie (begin dag)!!", -4.5, day.AddHours(10));
 
         Assert.Equal(180, await station.Db.GetSalesDataStartAmount(day));
         Assert.Equal(175, await station.Db.GetStartAmountPreviousReport(day));

@@ -120,22 +120,18 @@ public partial class DatabaseEngine
     /// <summary>The member of the key, under the name the canteen report calls it.</summary>
     public Task<ShooterDataModel> GetShooter(Guid memberRowGuid) => GetMember(memberRowGuid);
 
-    /// <summary>What the day's sales lines of one kind brought in, paid the given way.</summary>
-    private async Task<double> DayTotal(DateTime date, ReceiptItem.eItemType itemType, EnumPaymentType paymentType) =>
-        (await DaySales(date)).Where(i => i.ItemType == itemType && i.PaymentType == paymentType).Sum(i => i.TotalPrice);
-
     /// <summary>What the day's sales of the item brought in, paid the given way.</summary>
     public async Task<double> GetSoldTotalByMetaDataRowGuid(Guid rowGuid, DateTime date, EnumPaymentType paymentType) =>
         (await SoldByMetaData(rowGuid, date, paymentType, "")).Sum(i => i.TotalPrice);
 
     /// <summary>The day's wallet top-ups, paid the given way.</summary>
-    public Task<double> GetCashTopupTotalByMetaDataRowGuid(DateTime date, EnumPaymentType paymentType) => DayTotal(date, ReceiptItem.eItemType.top_up_amount, paymentType);
+    public Task<double> GetCashTopupTotalByMetaDataRowGuid(DateTime date, EnumPaymentType paymentType) => GetSalesTotal(date, paymentType, ReceiptItem.eItemType.top_up_amount);
 
     /// <summary>The day's canteen sales, paid the given way.</summary>
-    public Task<double> GetCanteenSalesTotal(DateTime date, EnumPaymentType paymentType) => DayTotal(date, ReceiptItem.eItemType.canteen_sales, paymentType);
+    public Task<double> GetCanteenSalesTotal(DateTime date, EnumPaymentType paymentType) => GetCanteenSalesSalesTotal(date, paymentType);
 
     /// <summary>The day's target sales, paid the given way.</summary>
-    public Task<double> GetTargetSalesTotal(DateTime date, EnumPaymentType paymentType) => DayTotal(date, ReceiptItem.eItemType.targets, paymentType);
+    public Task<double> GetTargetSalesTotal(DateTime date, EnumPaymentType paymentType) => GetSalesTotal(date, paymentType, ReceiptItem.eItemType.targets);
 
     /// <summary>The day's cash skimmed off the till (the "!!Kas afgeroomd!!" bookings).</summary>
     private async Task<List<SalesData>> DaySkims(DateTime date) => [.. (await DaySales(date)).Where(i => i.LineItemName == constCashSkimmedLineItemName)];
@@ -143,36 +139,17 @@ public partial class DatabaseEngine
     /// <summary>The day's last skim, which names who took the cash; an empty booking when there was none.</summary>
     public async Task<SalesData> GetCashSkimmed(DateTime date) => (await DaySkims(date)).OrderBy(i => i.LastChangeDate).LastOrDefault() ?? new SalesData();
 
-    /// <summary>How much cash was skimmed off the till that day.</summary>
-    public async Task<double> GetTotalCashSkimmed(DateTime date) => Math.Abs((await DaySkims(date)).Sum(i => i.TotalPrice));
+    /// <summary>How much cash was skimmed off the till that day, as it was booked (a negative amount).</summary>
+    public async Task<double> GetTotalCashSkimmed(DateTime date) => (await DaySkims(date)).Sum(i => i.TotalPrice);
 
     /// <summary>The day's ammunition sales, paid the given way.</summary>
-    public Task<double> GetAmmunitionSalesTotal(DateTime date, EnumPaymentType paymentType) => DayTotal(date, ReceiptItem.eItemType.ammunition, paymentType);
+    public Task<double> GetAmmunitionSalesTotal(DateTime date, EnumPaymentType paymentType) => GetSalesTotal(date, paymentType, ReceiptItem.eItemType.ammunition);
 
     /// <summary>The member of the key, under the name the gun cage report calls it.</summary>
     public Task<ShooterDataModel> GetMember(Guid memberRowGuid) => GetMemberDataByMemberGuid(memberRowGuid);
 
     /// <summary>The ammunition of a caliber (GetAmmunition), under the name the ammunition report calls it.</summary>
     public Task<List<Ammunition>> GetAmmunitionForSalesReportByCaliber(Guid caliberRowGuid) => GetAmmunition(caliberRowGuid);
-
-    /// <summary>The system account's bookings of one name (the till's start amounts and corrections).</summary>
-    private async Task<List<SalesData>> SystemBookings(string lineItemName)
-    {
-        Guid system = _SystemRowGuid;
-        return await _database.Table<SalesData>().Where(i => i.MemberRowGuid == system && i.LineItemName == lineItemName && !i.IsDeleted).ToListAsync();
-    }
-
-    /// <summary>The cash the till started the day with (that day's "Start - contant in kas" bookings).</summary>
-    public async Task<double> GetSalesDataStartAmount(DateTime date) =>
-        (await SystemBookings("Start - contant in kas")).Where(i => i.LastChangeDate.Date == date.Date).Sum(i => i.TotalPrice);
-
-    /// <summary>The start amount of the last day before this one that booked one; 0 when none did.</summary>
-    public async Task<double> GetStartAmountPreviousReport(DateTime date) =>
-        (await SystemBookings("Start - contant in kas")).Where(i => i.LastChangeDate < date.Date).OrderBy(i => i.LastChangeDate).LastOrDefault()?.TotalPrice ?? 0;
-
-    /// <summary>The day's cash corrections ("!!Kas correctie!!"); the end-of-day ones are CashCorrectionEOD.</summary>
-    public async Task<double> CashCorrection(DateTime date) =>
-        (await SystemBookings("!!Kas correctie!!")).Where(i => i.LastChangeDate.Date == date.Date).Sum(i => i.TotalPrice);
 
     /// <summary>How many of the item (named in the lines' meta data) were sold that day, whatever the payment.</summary>
     public async Task<uint> GetSoldQuantity(Guid rowGuid, DateTime date) =>
