@@ -5,7 +5,7 @@ namespace PrinoVex.Helpers
     /// <summary>
     /// Calculates the expected cash totals for a day.
     /// </summary>
-    internal class FinanceHelper
+    internal partial class FinanceHelper
     {
         /// <summary>
         /// Calculates the expected canteen cash total.
