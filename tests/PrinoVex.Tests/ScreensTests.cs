@@ -293,4 +293,35 @@ public sealed class ScreensTests : StartedProgramTest
         Assert.Equal("1", (await App.Engine.Database.LoadSetting("IsGunCage")).Value);
         Assert.Equal("1", (await App.Engine.Database.LoadSetting("StandAloneMode")).Value);
     });
+
+    /// <summary>
+    /// Signed-in members (training register, job 4): the panel shows a card for each member
+    /// signed in today and adds the card of a member who signs in while it is open.
+    /// </summary>
+    [Fact]
+    public async Task SignedInMembers_ShowsTodaysAndNewlySignedInMembers()
+    {
+        await App.Engine.Database.CreateAdministrationData();
+        Guid signedIn = (await App.Engine.Database.GetAttendanceStatusTypeByName("Aangemeld")).RowGuid;
+        async Task SignIn(int number, string name)
+        {
+            ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = number, Naam = name, Roepnaam = name, RowGuid = Guid.NewGuid() }, false))!;
+            await App.Engine.Database.SaveAttendance(new Attendance { MemberRowGuid = member.RowGuid, EntryDate = DateTime.Now, StatusTypeRowGuid = signedIn });
+        }
+        await SignIn(9301, "Eerst");
+        await App.Engine.Database.SaveAttendance(new Attendance { MemberRowGuid = Guid.NewGuid(), EntryDate = DateTime.Now.AddDays(-1), StatusTypeRowGuid = signedIn });
+
+        var panel = _host.Invoke(() => new PrinoVex.Controls.SignedInMembersControl { MemberOverviewType = Enums.GlobalDefaults.eMemberOverviewType.Name });
+        string[] Cards() => _host.Invoke(() => panel.FindByName<FlexLayout>("FlexLayoutCtrl").Children.OfType<Label>().Select(card => card.Text).ToArray());
+        // Each card waits up to five seconds for the member's wallet, which no payment processor
+        // answers here.
+        for (int i = 0; i < 300 && Cards().Length < 1; i++)
+            await Task.Delay(100);
+        await SignIn(9302, "Later");
+        for (int i = 0; i < 300 && Cards().Length < 2; i++)
+            await Task.Delay(100);
+
+        Assert.Contains("Eerst", Cards()[0]);
+        Assert.Contains("Later", Cards()[1]);
+    }
 }

@@ -49,11 +49,11 @@ public partial class SignedInMembersControl : ContentView
         }
 
         // The old tile is removed before the member is added again, so the refreshed tile is not
-        // shown beside the old one.
+        // shown beside the old one; a member without a tile gets none.
         if (memberView is not null)
             await RemoveFromFlexControl(memberView);
 
-        if (signedInMembers is not null)
-            await Add(signedInMembers.GetMemberData());
+        if (memberView is not null)
+            await Add(signedInMembers!.GetMemberData());
     }
 }

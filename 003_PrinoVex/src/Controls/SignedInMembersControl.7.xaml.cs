@@ -40,7 +40,7 @@ public partial class SignedInMembersControl : ContentView
 
         _Log.LogDebug("SignedInMembersControl Load - Started");
 
-        _Afgemeld = (await App.Engine.Database.GetStatusTypeByName("NOAHbase00123")).RowGuid;
+        _Afgemeld = (await App.Engine.Database.GetAttendanceStatusTypeByName("NOAHbase00123")).RowGuid;
 
         await ClearFlexControl();
 

@@ -66,7 +66,7 @@ public partial class SignedInMembersControl : ContentView
     private void RegisterEventHandlers()
     {
         App.Engine.Database.OnAttendanceChanged += Database_OnAttendanceChanged;
-        App.Engine.Database.OnIntroduceeChanged += Database_OnGuestsChanged;
+        App.Engine.Database.GuestsChanged += Database_OnGuestsChanged;
         App.Engine.Database.OnDatabaseShutdown += Engine_OnDatabaseShutdown;
     }
 
@@ -77,7 +77,7 @@ public partial class SignedInMembersControl : ContentView
     private void UnregisterEventHandlers(DatabaseEngine database)
     {
         database.OnAttendanceChanged -= Database_OnAttendanceChanged;
-        database.OnIntroduceeChanged -= Database_OnGuestsChanged;
+        database.GuestsChanged -= Database_OnGuestsChanged;
         database.OnDatabaseShutdown -= Engine_OnDatabaseShutdown;
         // The clear runs on a thread-pool task and is not awaited, so unregistering returns before
         // the view is emptied; a failure there does not reach this caller.
@@ -95,14 +95,7 @@ public partial class SignedInMembersControl : ContentView
     /// <summary>
     /// A guest registered with a member changes that member's card, so the card is built again.
     /// </summary>
-    private void Database_OnGuestsChanged(DatabaseEngine source, EventArgs args)
-    {
-        foreach (SignedInMembersInterface card in FlexLayoutCtrl.Children.OfType<SignedInMembersInterface>().ToList())
-        {
-            if (card.GetMemberData() is MemberData memberData)
-                RefreshMember(memberData.RowGuid);
-        }
-    }
+    private void Database_OnGuestsChanged(DatabaseEngine source, Guid memberRowGuid) => RefreshMember(memberRowGuid);
 
     private void Engine_OnDatabaseShutdown(DatabaseEngine source, EventArgs args) => UnregisterEventHandlers(source);
 

@@ -1,4 +1,5 @@
 using PrinoVex.Database.Models;
+using PrinoVex.Models;
 
 namespace PrinoVex.Database;
 
@@ -77,4 +78,21 @@ public partial class DatabaseEngine
     /// default applies again; members and users stay.
     /// </summary>
     public Task<int> ToDefault() => _database.DeleteAllAsync<Setting>();
+
+    /// <summary>
+    /// Set once the signed-in members panel has loaded the members signed in so far.
+    /// </summary>
+    public bool _CatchUpQueueHasBeenWorkedThrough;
+
+    /// <summary>
+    /// Attendance already cleared: the signed-in members panel shows no card for it.
+    /// </summary>
+    public List<Attendance> AttendanceClear { get; } = [];
+
+    public Task<MemberData> GetMemberDataAsync(ShooterDataModel shooter) => MemberData.Create(shooter);
+
+    /// <summary>
+    /// The guests the member registered today (the member's card shows them).
+    /// </summary>
+    public Task<List<IntroduceeRegister>> GetIntroducees(MemberData memberData) => GetIntroduceeRegister(memberData, DateTime.Today);
 }

@@ -11,13 +11,18 @@ public partial class DatabaseEngine
     /// <summary>
     /// The members signed in today (attendance of today still with the status "Aangemeld").
     /// </summary>
-    public async Task<int> GetAttendanceCount()
+    public async Task<int> GetAttendanceCount() => (await GetSignedInMembersAsync()).Count;
+
+    /// <summary>
+    /// The attendance rows of the members signed in today (the signed-in members panel).
+    /// </summary>
+    public async Task<List<Attendance>> GetSignedInMembersAsync()
     {
         AttendanceStatusType signedIn = await GetAttendanceStatusTypeByName("Aangemeld");
         DateTime today = DateTime.Now.Date, tomorrow = today.AddDays(1);
         return await _database.Table<Attendance>()
             .Where(i => !i.IsDeleted && i.StatusTypeRowGuid == signedIn.RowGuid && i.EntryDate >= today && i.EntryDate < tomorrow)
-            .CountAsync();
+            .ToListAsync();
     }
 
     /// <summary>
