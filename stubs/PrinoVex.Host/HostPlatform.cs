@@ -1,6 +1,7 @@
 // The start on this machine: a stand-in for the platform's host (on Windows, WinUI/App.xaml.cs).
 // It does only the platform's part: a dispatcher on the main thread, the Essentials values the
-// platform supplies (device, display, app info, preferences, network state, main thread, the
+// platform supplies (device, display, app info, preferences, network state, main thread and its
+// synchronization context, the
 // app package files, the launcher), MauiProgram's app, the
 // App from its services (also as IPlatformApplication.Current), CreateWindow with an activation state and the window's lifecycle calls.
 using System.Collections.Concurrent;
@@ -31,7 +32,7 @@ public sealed class HostPlatform : IDisposable
         Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
         _dispatcher = new HostDispatcher(this);
         var started = new ManualResetEventSlim();
-        _mainThread = new Thread(() => { started.Set(); foreach (var action in _queue.GetConsumingEnumerable()) action(); }) { IsBackground = true, Name = "main" };
+        _mainThread = new Thread(() => { SynchronizationContext.SetSynchronizationContext(new HostSynchronizationContext(this)); started.Set(); foreach (var action in _queue.GetConsumingEnumerable()) action(); }) { IsBackground = true, Name = "main" };
         _mainThread.Start();
         started.Wait();
 
@@ -114,6 +115,23 @@ public sealed class HostPlatform : IDisposable
     {
         public IServiceProvider Services => services;
         public IApplication Application => application;
+    }
+
+    /// <summary>
+    /// The main thread's synchronization context, as a platform's UI thread has one: what is
+    /// awaited there continues on the main thread.
+    /// </summary>
+    private sealed class HostSynchronizationContext(HostPlatform host) : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback d, object? state) => host.Post(() => d(state));
+
+        public override void Send(SendOrPostCallback d, object? state)
+        {
+            if (host.IsMainThread) d(state);
+            else host.Invoke(() => { d(state); return true; });
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
     }
 
     private sealed class HostDispatcherProvider(HostDispatcher dispatcher, Thread mainThread) : IDispatcherProvider

@@ -61,7 +61,7 @@ public sealed class EngineTests : StartedProgramTest
         }
         finally
         {
-            pump.Cancel();
+            await StopMailPump(mail, pump);
             App.Engine.EmailService = previous;
         }
     }

@@ -65,15 +65,14 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
             App.Engine.EmailService = mail;
         }
 
-        public Task DisposeAsync()
+        public async Task DisposeAsync()
         {
-            _mailPump.Cancel();
+            await StartedProgramTest.StopMailPump(App.Engine.EmailService, _mailPump);
             App.Engine.EmailService = null!;
             _host.Dispose();
             EngineDatabase.SetValue(App.Engine, _database);
             Smtp.Stop();
             Environment.SetEnvironmentVariable("HOME", _home);
-            return Task.CompletedTask;
         }
 
         /// <summary>The mail settings the SMTP settings screen saves, pointed at a server on this machine.</summary>

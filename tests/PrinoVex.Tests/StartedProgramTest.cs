@@ -52,4 +52,17 @@ public abstract class StartedProgramTest : IDisposable
     }
 
     protected static Task Until(Func<bool> condition) => Until(() => Task.FromResult(condition()));
+
+    /// <summary>
+    /// Stops a mail pump a test started: cancelled and woken from its wait, it reads the queue once
+    /// more and ends. This waits for that read, so the pump reads no database closed after the test.
+    /// </summary>
+    internal static async Task StopMailPump(Services.EmailService mail, CancellationTokenSource pump)
+    {
+        var read = new TaskCompletionSource();
+        mail.MailQueueDepth += (_, _) => read.TrySetResult();
+        pump.Cancel();
+        mail.ClearAllDelays();
+        await read.Task.WaitAsync(TimeSpan.FromSeconds(10));
+    }
 }
