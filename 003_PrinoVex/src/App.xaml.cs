@@ -53,6 +53,8 @@ namespace PrinoVex
 			// The pages LoginPage's area routing opens (Routing.GoToAsync), one route each.
 			Microsoft.Maui.Controls.Routing.RegisterRoute("DisplayGunCagePage", typeof(GunCageDisplay.StartPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("WeaponsManagementPage", typeof(WeaponsManagement.WeaponsManagementPage));
+			// The enrolment page the training register's menu opens (TrainingRegister/Controls/MenuControl.6: WedstrijdSchutterInschrijvenClick).
+			Microsoft.Maui.Controls.Routing.RegisterRoute("EnrollMatchShooterPage", typeof(Views.EnrollMatchShooterPage));
 		}
 
 		public static Page Page
@@ -105,6 +107,17 @@ namespace PrinoVex
 		/// Shuts the application down through the engine (the sync servers first).
 		/// </summary>
 		public Task ShutdownApplication() => Engine.ShutdownApplication();
+
+		/// <summary>
+		/// Ends the application through the engine's shutdown (Engine.ShutdownApp once its final
+		/// tasks are done).
+		/// </summary>
+		public static void ShutDown() => Engine.ShutdownApplication().Forget();
+
+		/// <summary>
+		/// A short notice to the user (a toast) while the app closes.
+		/// </summary>
+		public static Task ShowNotification(string message) => CommunityToolkit.Maui.Alerts.Toast.Make(message).Show();
 
 		public static async void ExitApplication()
 		{

@@ -1,6 +1,7 @@
 using PrinoVex.Canteen.Args;
 using PrinoVex.Canteen.Controls;
 using PrinoVex.Canteen.Models;
+using PrinoVex.Controls;
 using PrinoVex.Database.Models;
 using PrinoVex.Models;
 
@@ -11,7 +12,7 @@ namespace PrinoVex.Tests;
 /// process-wide platform parts, so these run with StartTests).
 /// </summary>
 [Collection(nameof(StartTests))]
-public sealed class CanteenTests : StartedProgramTest
+public sealed partial class CanteenTests : StartedProgramTest
 {
     /// <summary>
     /// A product filled in on the canteen's product management is stored with its price, stock
@@ -172,5 +173,64 @@ public sealed class CanteenTests : StartedProgramTest
         Assert.Equal((false, false, true), finished[1]);
         Assert.False(basket.IsCashPayment);
         Assert.True(basket.IsCommercial);
+    }
+    /// <summary>
+    /// The till count: the register should hold the day's cash sales and corrections; counting
+    /// notes and coins gives the counted total and the difference, short or over.
+    /// </summary>
+    [Fact]
+    public async Task CashCount_ComparesCountedCashWithTheRegister()
+    {
+        Guid system = App.Engine.Database.SystemRowGuid;
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "Cola", Quantity = 5, PricePerItem = 2.5, TotalPrice = 12.5, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.canteen_sales, MemberRowGuid = Guid.NewGuid() }, false);
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "Bier", Quantity = 1, PricePerItem = 3, TotalPrice = 3, PaymentType = EnumPaymentType.credit, ItemType = ReceiptItem.eItemType.canteen_sales, MemberRowGuid = Guid.NewGuid() }, false);
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "!!Kas correctie (einde dag)!!", Quantity = 1, TotalPrice = -2.5, PaymentType = EnumPaymentType.cash, MemberRowGuid = system }, false);
+        var control = _host.Invoke(() => new CashCalculatorControl());
+
+        await Until(() => _host.Invoke(() => control.TotalCashInRegister) == 10);
+        Assert.Equal(3, _host.Invoke(() => control.CreditSalesTotal));
+        _host.Invoke(() => { control.FiveEuroBills = 1; control.TwoEuroCoins = 2; control.FivtyEuroCentCoins = 1; return true; });
+        Assert.Equal((9.5, -0.5), _host.Invoke(() => (control.TotalCashCounted, control.CashDifference)));
+        _host.Invoke(() => { control.FivtyEuroCentCoins = 2; control.TenEuroCentCoins = 1; return true; });
+        Assert.Equal((10.1, 0.1), _host.Invoke(() => (control.TotalCashCounted, Math.Round(control.CashDifference, 2))));
+    }
+    /// <summary>
+    /// The till total the end of day checks against the cash alert: the day's canteen sales in
+    /// cash with the day's start amount, end-of-day corrections and skimmed cash; sales on
+    /// account and the gun cage's ammunition stay out.
+    /// </summary>
+    [Fact]
+    public async Task TillTotal_CountsCanteenCashAndTheDaysCashLines()
+    {
+        Guid system = App.Engine.Database.SystemRowGuid;
+        Guid member = Guid.NewGuid();
+        foreach (var (name, total, type, item, who) in new[]
+        {
+            ("Cola", 12.5, EnumPaymentType.cash, ReceiptItem.eItemType.canteen_sales, member),
+            ("Bier", 3.0, EnumPaymentType.credit, ReceiptItem.eItemType.canteen_sales, member),
+            ("9mm", 7.0, EnumPaymentType.cash, ReceiptItem.eItemType.ammunition, member),
+            ("Start - contant in kas", 100.0, EnumPaymentType.cash, ReceiptItem.eItemType.not_selected, system),
+            ("!!Kas correctie (einde dag)!!", -2.5, EnumPaymentType.cash, ReceiptItem.eItemType.not_selected, system),
+            ("!!Kas afgeroomd!!", -50.0, EnumPaymentType.cash, ReceiptItem.eItemType.not_selected, system),
+        })
+            await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = name, Quantity = 1, TotalPrice = total, PaymentType = type, ItemType = item, MemberRowGuid = who }, false);
+
+        Assert.Equal(60, await Helpers.FinanceHelper.GetTotalSalesCanteen(DateTime.Now));
+    }
+
+    /// <summary>
+    /// The sales panel adds a product while its stock allows and reports when the last piece went
+    /// into the basket.
+    /// </summary>
+    [Fact]
+    public async Task SalesPanel_AddsProductUpToItsStock()
+    {
+        CanteenItems cola = await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Cola", PricePerItem = 2, Amount = 3 }, false);
+        var basket = _host.Invoke(() => new CanteenShoppingBasketModel { MemberRowGuid = Guid.NewGuid() });
+        var control = _host.Invoke(() => new CanteenSalesControl { BindingContext = basket });
+
+        Assert.True(await _host.Invoke(() => control.TryAddProduct(cola.RowGuid, 2)));
+        Assert.False(await _host.Invoke(() => control.TryAddProduct(cola.RowGuid, 1)));
+        Assert.Equal((3u, 6.0), (basket.GetItemQuantity(cola.RowGuid), basket.TotalPrice));
     }
 }
