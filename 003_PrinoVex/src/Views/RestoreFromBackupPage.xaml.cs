@@ -1,4 +1,5 @@
 using PrinoVex.Database.Helpers;
+using PrinoVex.Helpers;
 using PrinoVex.Models;
 using PrinoVex.Settings.Controls;
 using PrinoVex.ViewModels;
