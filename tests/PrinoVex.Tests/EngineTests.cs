@@ -1,9 +1,15 @@
+using System.IO.Compression;
 using System.Reflection;
+using FubarDev.FtpServer;
+using FubarDev.FtpServer.FileSystem.DotNet;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Devices;
 using netDumbster.smtp;
 using Newtonsoft.Json;
 using PrinoVex.Core;
+using PrinoVex.Database;
+using PrinoVex.Database.Models;
 using PrinoVex.Host;
 using PrinoVex.Models;
 using PrinoVex.Send;
@@ -14,19 +20,122 @@ using UglyToad.PdfPig;
 namespace PrinoVex.Tests;
 
 /// <summary>
-/// The engine's jobs on a started program: a mail template through the mail queue, the day's
-/// reports in one file, and the application's shutdown through the message queue.
+/// The engine's jobs on a started program: closing the day with the database backup on an FTP
+/// server (an FTP server on this machine), a mail template through the mail queue, and the
+/// application's shutdown through the message queue.
 /// </summary>
 [Collection(nameof(StartTests))]
 public sealed class EngineTests : StartedProgramTest
 {
-    private static Task Save(string key, string value) => App.Engine.Database.SaveSetting(new Database.Models.Setting { Key = key, Value = value }, false);
+    private static readonly FieldInfo ShutdownInitiated = typeof(Engine).GetField("_ShutdownInitiated", BindingFlags.NonPublic | BindingFlags.Instance)!;
+
+    private static Task Save(string key, string value) => App.Engine.Database.SaveSetting(new Setting { Key = key, Value = value }, false);
+
+    /// <summary>The FTP server the settings page points the backup at, on this machine's port 21.</summary>
+    private static async Task<(IFtpServerHost server, ServiceProvider services)> StartFtpServer(string root)
+    {
+        var services = new ServiceCollection()
+            .Configure<DotNetFileSystemOptions>(o => o.RootPath = root)
+            .Configure<FtpServerOptions>(o => { o.ServerAddress = "127.0.0.1"; o.Port = 21; })
+            .AddFtpServer(builder => builder.UseDotNetFileSystem().EnableAnonymousAuthentication())
+            .BuildServiceProvider();
+        IFtpServerHost server = services.GetRequiredService<IFtpServerHost>();
+        await server.StartAsync(CancellationToken.None);
+        return (server, services);
+    }
 
     private static async Task WaitFor(Func<bool> done, int seconds = 60)
     {
         for (DateTime until = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < until;)
             await Task.Delay(100);
         Assert.True(done());
+    }
+
+    /// <summary>
+    /// A workstation closes the day (the end of day the canteen's menu calls): the day's attendance
+    /// is removed, and the shutdown that follows backs the database up on the FTP server of the
+    /// settings; that zip restores the member. A workstation then stays up with a new day.
+    /// </summary>
+    [Fact]
+    public async Task EndOfDay_ClearsTheDay_AndTheShutdownUploadsADatabaseBackupThatRestores()
+    {
+        string root = Directory.CreateDirectory(Path.Combine(Engine.GetBrivevioPath, "ftp", "backup")).Parent!.FullName;
+        var (server, services) = await StartFtpServer(root);
+        App.Engine.SetAsWorkstation(true);
+        try
+        {
+            DatabaseEngine db = App.Engine.Database;
+            ShooterDataModel member = (await db.SaveMember(new ShooterDataModel { Lid_NR = 5120, Name = "Bakker", RowGuid = Guid.NewGuid() }, false))!;
+            Guid signedIn = (await db.GetAttendanceStatusTypeByName(DatabaseEngine.constAangemeld)).RowGuid;
+            await db.SaveAttendance(new Attendance { MemberRowGuid = member.RowGuid, EntryDate = DateTime.Now, StatusTypeRowGuid = signedIn });
+            await Save("FtpServer", "127.0.0.1");
+            await Save("FtpUsername", "anonymous");
+            await Save("FtpPassword", "backup@voorbeeld.test");
+            await Save("FtpDatabaseUploadLocation", "/backup/");
+            DateTime started = App.Engine.StartupTime;
+
+            await App.Engine.EndOfDay(DateTime.Now, false, false);
+
+            string zip = Path.Combine(root, "backup", "BrivevioAdmin_EOD_Workstation.zip");
+            await WaitFor(() => File.Exists(zip) && App.Engine.StartupTime != started);
+            Assert.Equal(0, (await App.Engine.Database.GetAttendanceByMemberGuid(member.RowGuid, DateTime.Now.Date)).ID);
+
+            string restored = Directory.CreateDirectory(Path.Combine(Engine.GetBrivevioPath, "restored")).FullName;
+            ZipFile.ExtractToDirectory(zip, restored);
+            DatabaseEngine copy = new(Path.Combine(restored, "BrivevioAdmin.db3"), App.Engine.DatabasePassword);
+            Assert.Equal("Bakker", (await copy.GetMemberByRowGuid(member.RowGuid)).Name);
+            copy.Dispose();
+        }
+        finally
+        {
+            App.Engine.SetAsWorkstation(false);
+            ShutdownInitiated.SetValue(App.Engine, false);
+            await server.StopAsync(CancellationToken.None);
+            await services.DisposeAsync();
+        }
+    }
+
+    /// <summary>
+    /// Without FTP settings the shutdown makes no backup and goes straight to its final tasks.
+    /// </summary>
+    [Fact]
+    public async Task EndOfDay_WithoutFtpSettings_ShutsDownWithoutABackup()
+    {
+        App.Engine.SetAsWorkstation(true);
+        try
+        {
+            DateTime started = App.Engine.StartupTime;
+
+            await App.Engine.EndOfDay(DateTime.Now, false, false);
+
+            Assert.NotEqual(started, App.Engine.StartupTime);
+            Assert.Empty(Directory.GetFiles(Engine.GetBackupPath));
+        }
+        finally
+        {
+            App.Engine.SetAsWorkstation(false);
+            ShutdownInitiated.SetValue(App.Engine, false);
+        }
+    }
+
+    /// <summary>
+    /// The gun cage's reports of the day (the register's menu and the timed end of day ask for
+    /// them) stand in one file: the sales list, the weapons hand-out list and the shot register,
+    /// then the ammunition sales and range use, turned a quarter.
+    /// </summary>
+    [Fact]
+    public async Task GunCageReports_StandInOneFile_TheLandscapeReportsTurned()
+    {
+        string file = await App.Engine.GenerateGunCagereportsAsync(DateTime.Today);
+
+        using PdfDocument pdf = PdfDocument.Open(file);
+        var pages = pdf.GetPages().ToList();
+        string text = string.Join("\n", pages.Select(p => p.Text));
+        string[] titles = ["VERKOOPLIJST MUNITIE EN SCHIJVEN", "Wapenuitgiftelijst", "SCHIETREGISTER", "Verkoop munitie", "BAANGEBRUIK"];
+        Assert.All(titles, t => Assert.Contains(t, text));
+        Assert.Equal(titles.OrderBy(t => text.IndexOf(t)), titles);
+        Assert.Equal(90, pages.Last().Rotation.Value);
+        Assert.Equal(0, pages.First().Rotation.Value);
     }
 
     /// <summary>
@@ -38,7 +147,6 @@ public sealed class EngineTests : StartedProgramTest
     {
         using SimpleSmtpServer smtp = SimpleSmtpServer.Start(Configuration.Configure().WithRandomPort().Port);
         using CancellationTokenSource pump = new();
-        EmailService previous = App.Engine.EmailService;
         EmailService mail = new(App.Logger.CreateLogger<EmailService>());
         mail.StartProcessor(pump.Token);
         App.Engine.EmailService = mail;
@@ -61,8 +169,11 @@ public sealed class EngineTests : StartedProgramTest
         }
         finally
         {
+            // The pump ends at its next round, woken now while the database is still open.
             pump.Cancel();
-            App.Engine.EmailService = previous;
+            mail.ClearAllDelays();
+            await Task.Delay(500);
+            App.Engine.EmailService = null!;
         }
     }
 

@@ -59,46 +59,4 @@ internal partial class Engine
         PP_SalesDataHistoryChanged?.Invoke(this, new CoreEventArgs.SalesDataHistoryEventArgs { SalesDataHistory = salesDataHistory, FromNetMQ = fromNetMQ });
         await Task.CompletedTask;
     }
-
-    private async Task CheckForEndOfDayAsync()
-    {
-        try
-        {
-            // The 60-second cycle is cancelled during the check and always re-armed in the finally
-            // block, even when the check throws.
-            _60SecondCycle.Cancel();
-            _StartupTime = await ValidateStartupTime(_StartupTime);
-
-            var lastStartupSetting = await App.Engine.Database.LoadSetting("LastStartupDate");
-            // An empty RowGuid means the setting has never been stored; only the startup date is
-            // recorded on first run.
-            if (Guid.Empty == lastStartupSetting.RowGuid)
-            {
-                await App.Engine.Database.SaveSetting(new Setting { Key = "LastStartupDate", Value = _StartupTime.Ticks.ToString() }, false);
-                return;
-            }
-
-            // The stored value holds ticks since DateTime.MinValue, so it is rebuilt onto a
-            // default DateTime.
-            var lastStartupDate = new DateTime().AddTicks(long.Parse(lastStartupSetting.Value));
-            // End-of-day runs only when a real earlier date differs from today; the stored date is
-            // not rewritten on that path.
-            if (lastStartupDate.Date != DateTime.MinValue.Date && lastStartupDate.Date != DateTime.Now.Date)
-            {
-                await ProcessEndOfDayAsync();
-            }
-            else
-            {
-                await App.Engine.Database.SaveSetting(new Setting { Key = "LastStartupDate", Value = _StartupTime.Ticks.ToString() }, false);
-            }
-        }
-        catch (Exception ex)
-        {
-            _Log?.LogError(ex, "Error checking for end of day.");
-        }
-        finally
-        {
-            _60SecondCycle.SetDelay(60000);
-        }
-    }
 }

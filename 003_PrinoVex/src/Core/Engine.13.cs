@@ -1,4 +1,5 @@
 using PrinoVex.Helpers;
+using PrinoVex.Helpers.Models;
 using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Core;
@@ -11,7 +12,7 @@ internal partial class Engine
     /// Runs the closing routine for this workstation's role. Canteen is checked before weapons
     /// desk, so a station flagged as both takes the canteen path.
     /// </summary>
-    private async Task EndOfDay(System.DateTime startupTime, bool fromTimer = true, bool fromNetMQ = false)
+    internal async Task EndOfDay(System.DateTime startupTime, bool fromTimer = true, bool fromNetMQ = false)
     {
         if (this.IsCanteen)
         {

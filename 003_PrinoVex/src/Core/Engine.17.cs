@@ -46,7 +46,7 @@ namespace PrinoVex.Core
                     .GenerateFromForm(report.Document, reportingDate.Date);
 
                 lastPage = await new ShotRegister()
-                    .GenerateFromForm(report.Document, reportingDate.Date);
+                    .Initialize(report.Document, reportingDate.Date);
 
                 var pdfResult = await report.SaveDocument("GunCagePortait", reportingDate);
 
@@ -75,6 +75,21 @@ namespace PrinoVex.Core
             {
                 throw;
             }
+        }
+
+        public async Task<string> GenerateLandscapeGunCageReportsAsync(DateTime date)
+        {
+            var doc = new MultiPageReport(Syncfusion.Pdf.PdfPageOrientation.Landscape);
+            await new AmmunitionSalesReport().GenerateFromForm(doc.Document, date.Date);
+            await new PistolRangeReport(DateTime.Now.Date).GenerateFromForm(doc.Document, date.Date);
+            if (App.Engine.ReportRangeUsage)
+            {
+                await new PistolRangeReport(DateTime.Now.Date).GenerateFromForm(doc.Document, date.Date);
+            }
+            var ammo = await doc.SaveDocument("GunCageSalesReportLandscape", date);
+            var rotatedAmmoReport = this.RotatePages(ammo.FileFolderPath, "GunCageSalesReportRotated");
+            return rotatedAmmoReport;
+
         }
     }
 }

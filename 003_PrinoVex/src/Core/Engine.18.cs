@@ -63,21 +63,6 @@ internal partial class Engine
         return true;
     }
 
-    public async Task<string> GenerateLandscapeGunCageReportsAsync(DateTime date)
-    {
-        var doc = new MultiPageReport(Syncfusion.Pdf.PdfPageOrientation.Landscape);
-        await new AmmunitionSalesReport().GenerateFromForm(doc.Document, date.Date);
-        await new PistolRangeReport(DateTime.Now.Date).GenerateFromForm(doc.Document, date.Date);
-        if (App.Engine.ReportRangeUsage)
-        {
-            await new PistolRangeReport(DateTime.Now.Date).GenerateFromForm(doc.Document, date.Date);
-        }
-        var ammo = await doc.SaveDocument("GunCageSalesReportLandscape", date);
-        var rotatedAmmoReport = this.RotatePages(ammo.FileFolderPath, "GunCageSalesReportRotated");
-        return rotatedAmmoReport;
-
-    }
-
     public async Task<string> GenerateGunCageReportsAsync(DateTime reportingDate)
     {
         var doc = new MultiPageReport(Syncfusion.Pdf.PdfPageOrientation.Portrait);

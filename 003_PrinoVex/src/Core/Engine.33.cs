@@ -45,6 +45,9 @@ internal partial class Engine
         // stored names exactly.
         await CheckEndOfDayAtAppStart();
 
+        // The one-minute cycle checks for the end of the day (CheckForEndOfDayAsync).
+        Start60SecondTimer();
+
 #if WINDOWS
         try
         {

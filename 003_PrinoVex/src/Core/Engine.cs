@@ -468,6 +468,7 @@ namespace PrinoVex.Core
         private void On60SecondsTimerElapsed()
         {
             this._Log.LogDebug("heartbeat service...");
+            this.CheckForEndOfDayAsync().Forget();
         }
         #endregion Events
 
@@ -716,31 +717,12 @@ namespace PrinoVex.Core
         public Task<bool> IsLicenseValid() => new Licensing.License().IsValid();
 
         /// <summary>
-        /// Refreshes the communications password from the stored Communications key.
+        /// Refreshes the communications and database passwords from their stored keys
+        /// (Engine.13); an empty key is only logged.
         /// </summary>
-        public async Task CommunicationsPasswordRefresh()
-        {
-            var ck = await BrivevioCrypto.GetCommunicationsKey();
-            if (string.IsNullOrEmpty(ck))
-            {
-                this._Log?.LogInformation("Communications password is empty. Please check your installation.");
-            }
-            this._CommunicationsPassword = ck;
-        }
+        public Task CommunicationsPasswordRefresh() => this.GetCommunicationsPassword();
 
-        /// <summary>
-        /// Refreshes the database password from the stored Database key. An empty key is only
-        /// logged.
-        /// </summary>
-        public async Task DatabasePasswordRefresh()
-        {
-            var dbp = await BrivevioCrypto.GetDatabaseKey();
-            if (string.IsNullOrEmpty(dbp))
-            {
-                this._Log?.LogInformation("Database password is empty. Please check your installation.");
-            }
-            this._DatabasePassword = dbp;
-        }
+        public Task DatabasePasswordRefresh() => this.GetDatabasePassword();
 
         /// <summary>
         /// Opens the encrypted database in Documents/Brivevio with the database password, once.

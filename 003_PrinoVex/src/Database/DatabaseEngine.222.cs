@@ -20,12 +20,4 @@ public partial class DatabaseEngine:  IDisposable
         return await UpdateIndexes();
     }
 
-    public async Task<bool> ClearAttendance()
-    {
-        await _database.DeleteAllAsync<AttendanceHistory>();
-        // Always reports true; a failed delete throws instead.
-        await _database.DeleteAllAsync<Attendance>();
-
-        return true;
-    }
 }
