@@ -75,4 +75,11 @@ public partial class IDCheckHelper
             return DangerousGetHandleIsNewCapture(ref a, ref b, ref c, ex, ref e, ref f, ref g, ref i, ref k, ref n, ref p, ref q, ref s, text, ref isValid);
         }
     }
+
+    /// <summary>The text to show for a message; there are no translations, so it is the message itself.</summary>
+    public static bool GetString(string text, out string message)
+    {
+        message = text;
+        return !string.IsNullOrEmpty(text);
+    }
 }

@@ -9,6 +9,9 @@ namespace PrinoVex.Models
     {
         public DateTime dt { get; set; }
 
+        /// <summary>The date as read ("yyyy-MM-dd"), or "error" when none was found.</summary>
+        public string Data { get; set; } = string.Empty;
+
         /// <summary>
         /// For example 5 March 1990 gives "05-03-1990"; the default DateTime gives "01-01-0001".
         /// </summary>

@@ -12,5 +12,11 @@ namespace PrinoVex.Models
         public string Sex { get => _sex; set => _sex = value; }
         public DateTime ValidUntil { get => _validuntil; set => _validuntil = value; }
         public eValidity Validity { get => _validity; set => _validity = value; }
+
+        // The card's template: country, document type and the fields the enrolment matches a read ID row against.
+        public string Country { get; set; } = string.Empty;
+        public string IdTypeCode { get; set; } = string.Empty;
+        public string IdentityCardType { get; set; } = string.Empty;
+        public List<IdTemplateFieldModel> IdTemplateFieldModelList { get; set; } = [];
     }
 }

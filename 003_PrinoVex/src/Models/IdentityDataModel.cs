@@ -42,6 +42,8 @@ namespace PrinoVex.Models
         public DateTime ValidUnil { get => _validuntil; set => _validuntil = value; }
         public eValidity Validity { get => _validity; set => _validity = value; }
         public string ErrorLog { get => _error_log; set => _error_log = value; }
+        public string FirstName { get; set; } = string.Empty;
+        public string City { get; set; } = string.Empty;
 
         private static string GetSurname(ref int nextState, ref int status, ref int reserved, IdentityDataModel IdentityDataModel)
         {

@@ -31,7 +31,7 @@ public partial class IDScanPageViewModel : ObservableObject
     [ObservableProperty]
     private string statusMessage;
     [ObservableProperty]
-    private string firstName;
+    private string firstName = string.Empty;
     [ObservableProperty]
     private Color statusMessageColor;
     [ObservableProperty]
@@ -71,9 +71,9 @@ public partial class IDScanPageViewModel : ObservableObject
     [ObservableProperty]
     private string imageBase64;
     [ObservableProperty]
-    private string surname;
+    private string surname = string.Empty;
     [ObservableProperty]
-    private string initials;
+    private string initials = string.Empty;
     [ObservableProperty]
     private string dateOfBirth;
     [ObservableProperty]
@@ -96,8 +96,8 @@ public partial class IDScanPageViewModel : ObservableObject
     private bool gridIdPhotoIsVisible;
     [ObservableProperty]
     private ImageSource idPhotoImage;
-    internal ObservableCollection<string> ID_DetailsList;
-    internal ObservableCollection<string> ID_ImageDetailsList;
+    internal ObservableCollection<string> ID_DetailsList = new();
+    internal ObservableCollection<string> ID_ImageDetailsList = new();
     [ObservableProperty]
     private double imageHeight;
     [ObservableProperty]

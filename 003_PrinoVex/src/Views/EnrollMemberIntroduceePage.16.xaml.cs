@@ -1,5 +1,6 @@
 using PrinoVex.Database.Models;
 using PrinoVex.Helpers;
+using Microsoft.Extensions.Logging;
 
 namespace PrinoVex.Views;
 
@@ -18,7 +19,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             string.IsNullOrWhiteSpace(_PageViewModel.FirstName) ||
             string.IsNullOrWhiteSpace(_PageViewModel.Initials) ||
             string.IsNullOrWhiteSpace(_PageViewModel.CityOfResidence) ||
-            _PageViewModel.IdType is null ||
+            _PageViewModel.IdType == default ||
             string.IsNullOrWhiteSpace(_PageViewModel.IdNumber) ||
             string.IsNullOrWhiteSpace(_PageViewModel.IdPhotoFilePath))
         {
@@ -26,10 +27,11 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             return;
         }
 
-        App.Engine.Logger.Log($"{LanguageResources.EnrollMemberIntorduceePage_Log_1_Text} {_PageViewModel.IdNumber}");
+        App.Engine.Logger.LogInformation($"{LanguageResources.EnrollMemberIntorduceePage_Log_1_Text} {_PageViewModel.IdNumber}");
         this.ProgressBar.IsVisible = true;
         IntroduceeRegister introduceRegister = new()
         {
+            RowGuid = Guid.NewGuid(),
             EntryDate = DateTime.Now,
             SurName = this._PageViewModel.Surname,
             FirstName = this._PageViewModel.FirstName,
@@ -56,7 +58,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             introduceRegister.IdBackPage = ConversionHelper.ConvertStreamToBase64String(stream);
         }
         // Both duplicate checks run on the built record, after the images are encoded.
-        bool alreadyRegisteredToday = await App.Engine.Database.IsIntroduceeRegistered(introduceRegister);
+        bool alreadyRegisteredToday = await App.Engine.Database.AlreadyRegistered(introduceRegister);
         if (alreadyRegisteredToday)
         {
             await DisplayAlertAsync("Introducee al geregistreerd", "Deze introducee is al geregistreerd voor vandaag.", "Okay");
@@ -65,7 +67,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             await Close();
             return;
         }
-        bool registeredTooOften = await App.Engine.Database.IsIntroduceeRegisteredTooOften(introduceRegister);
+        bool registeredTooOften = await App.Engine.Database.VisitLimitReached(TimeSpan.FromDays(365), introduceRegister);
         if (registeredTooOften)
         {
             // The limit is three registrations within the last 365 days; a guest with two earlier

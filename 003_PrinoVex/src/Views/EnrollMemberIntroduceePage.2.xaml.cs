@@ -13,6 +13,27 @@ namespace PrinoVex.Views;
 
 public partial class EnrollMemberIntroduceePage : ContentPage
 {
+    private RegisterMemberControl RegisterMemberCtrl;
+    private MemberOverviewControl MemberOverviewCtrl;
+    private StatusMessageControl StatusMessageCtrl;
+    private Grid GridGetGuestDetails;
+    private CameraView CameraViewCtrl;
+    private Image CapturedImage;
+    private Label LabelPassportData;
+    private Grid GridIdPhoto;
+    private ImageButton ImageButtonPhoto;
+    private Entry EntryDate;
+    private Entry EntryGuestName;
+    private Entry EntryCityOfResidence;
+    private Entry EntryIdType;
+    private Entry EntryIdNumber;
+    private Entry EntryMemberName;
+    private Button ButtonRegisterGuest;
+    private Button ButtonBack;
+    private QwertyKeyboardControl QwertyKeyboardCtrl;
+    private AlertMessageControl AlertMessageCtrl;
+    private IdCardSelectorControl IdCardSelectorCtrl;
+
     private void SetCamera(CameraPosition pos)
     {
         #region Camera capability - height and width

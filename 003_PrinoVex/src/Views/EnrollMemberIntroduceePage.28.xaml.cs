@@ -19,20 +19,6 @@ namespace PrinoVex.Views;
 
 public partial class EnrollMemberIntroduceePage : ContentPage
 {
-    /// <summary>
-    /// Returns false, after telling the user, when the member is flagged as a guest shooter, since
-    /// guests may not bring a guest; every other member passes.
-    /// </summary>
-    private async Task<bool> CheckMemberMayBringIntroducee(MemberData memberData)
-    {
-        bool isAllowed = true;
-        if (memberData.IsGuestMatchShooter)
-        {
-            await DisplayAlertAsync("Schutter niet geauthoriseerd.", "Deze schutter is zelf een 'introducee' en mag geen introducee meenemen. Neem contact op met het bestuur.", "Okay");
-            isAllowed = false;
-        }
-        return isAllowed;
-    }
 
     /// <summary>
     /// Reads the captured photo, shows it, sends it to image analysis and then navigates to the

@@ -14,7 +14,7 @@ namespace PrinoVex.Views
         {
             // Awaited so the focus moves only after this prompt returns; the token lets the page
             // cancel the wait.
-            await this.AlertMessageCtrl.WaitForResponse("Scan de KNSA pas van de begeleider of vul het lid nummer in.", Colors.Green, this._Cts!.Token, true);
+            await this.AlertMessageCtrl.ShowAlertAsync("Scan de KNSA pas van de begeleider of vul het lid nummer in.", Colors.Green, this._Cts!.Token, true);
             // Sends typed or scanned input to the member number entry.
             this.RegisterMemberCtrl.Focus();
         }

@@ -9,7 +9,13 @@ public partial class EnrollMemberIntroduceePage : ContentPage
     {
         none = 0,
         processing_id = 1,
-        processing_avatar = 2
+        processing_avatar = 2,
+        // The steps of reading the ID photo (EnrollMemberIntroduceePage.xaml.cs, ProcessCapturedImage).
+        PhotoCapture,
+        PhotoLoaded,
+        PhotoCompleteFlag,
+        RetryAgainFlag,
+        PhotoError
     }
 
     async void OnQwertyKeyboardToggled(QwertyKeyboardControl source)

@@ -34,26 +34,6 @@ public partial class EnrollMemberIntroduceePage : ContentPage
     private eImageProcessingState _eImageProcessingState = eImageProcessingState.PhotoCapture;
     private CancellationTokenSource? _Cts = null;
 
-    private RegisterMemberControl RegisterMemberCtrl;
-    private MemberOverviewControl MemberOverviewCtrl;
-    private StatusMessageControl StatusMessageCtrl;
-    private Grid GridGetGuestDetails;
-    private CameraView CameraViewCtrl;
-    private Image CapturedImage;
-    private Label LabelPassportData;
-    private Grid GridIdPhoto;
-    private ImageButton ImageButtonPhoto;
-    private Entry EntryDate;
-    private Entry EntryGuestName;
-    private Entry EntryCityOfResidence;
-    private Entry EntryIdType;
-    private Entry EntryIdNumber;
-    private Entry EntryMemberName;
-    private Button ButtonRegisterGuest;
-    private Button ButtonBack;
-    private QwertyKeyboardControl QwertyKeyboardCtrl;
-    private AlertMessageControl AlertMessageCtrl;
-    private IdCardSelectorControl IdCardSelectorCtrl;
 
     private async Task LoadIdCards(string countryCode)
     {
@@ -69,12 +49,12 @@ public partial class EnrollMemberIntroduceePage : ContentPage
         // later steps treat as "no birth date".
         if (DateTime.TryParse(EntryDate.Text, out DateTime idDt))
         {
-            _IdentityDataModel.DateOfBirth = idDt;
-            _PageViewModel.dateOfBirth = idDt;
+            _IdentityDataModel.Dob = idDt;
+            _IdentityDataModel.Dob = idDt;
         }
         else
         {
-            _IdentityDataModel.DateOfBirth = DateTime.MinValue;
+            _IdentityDataModel.Dob = DateTime.MinValue;
         }
 
         string testDate = EntryDate.Text;
@@ -89,8 +69,8 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                     // date parsed above is kept.
                     if (JsonExtractedDateResult.Data != "error" && JsonExtractedDateResult.Data != "{}")
                     {
-                        _PageViewModel.dateOfBirth = IdCardHelper.ParseCountryDate(JsonExtractedDateResult.Data, _countryCode);
-                        _IdentityDataModel.DateOfBirth = _PageViewModel.dateOfBirth;
+                        _IdentityDataModel.Dob = IdCardHelper.ParseCountryDate(JsonExtractedDateResult.Data, _countryCode);
+                        _IdentityDataModel.Dob = _IdentityDataModel.Dob;
                     }
                 }
             }
@@ -105,11 +85,11 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             // time to build the idRow2
             // ID check digit + nationality
             builder.Append(_PageViewModel.IDNummerLookupVal + _PageViewModel.NationalityTextLookupVal);
-            builder.Append(dobCheckDigit + DateTimeFormatInfo.CurrentInfo.Calendar.ToFourDigitYear(_IdentityDataModel.DateOfBirth.Year)); // use 4 digits because field will be filled out.
+            builder.Append(dobCheckDigit + DateTimeFormatInfo.CurrentInfo.Calendar.ToFourDigitYear(_IdentityDataModel.Dob.Year)); // use 4 digits because field will be filled out.
             // The builder already holds the padded digit; only the composite check input below
             // uses the trimmed one.
             dobCheckDigit = dobCheckDigit.TrimEnd('<');
-            string finalVal = IdCardHelper.GetCheckDigit(_PageViewModel.IDNummerLookupVal + dobCheckDigit + DateTimeFormatInfo.CurrentInfo.Calendar.ToFourDigitYear(_IdentityDataModel.DateOfBirth.Year));
+            string finalVal = IdCardHelper.GetCheckDigit(_PageViewModel.IDNummerLookupVal + dobCheckDigit + DateTimeFormatInfo.CurrentInfo.Calendar.ToFourDigitYear(_IdentityDataModel.Dob.Year));
             // Index 9 is just after a nine-character ID number. GetString and GetBestCardMatch
             // expect the ID check digit there: number in 0-8, check digit in 9.
             builder.Insert(9, finalVal);
@@ -149,8 +129,8 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                     DateParseResponse JsonDateResult = await IdCardHelper.UseAIToExtractDate(_countryCode, EntryDate.Text);
                     if (JsonDateResult.Data != "error" && JsonDateResult.Data != "{}")
                     {
-                        _PageViewModel.dateOfBirth = IdCardHelper.ParseCountryDate(JsonDateResult.Data, _countryCode);
-                        _IdentityDataModel.DateOfBirth = _PageViewModel.dateOfBirth;
+                        _IdentityDataModel.Dob = IdCardHelper.ParseCountryDate(JsonDateResult.Data, _countryCode);
+                        _IdentityDataModel.Dob = _IdentityDataModel.Dob;
                     }
                 }
                 catch (Exception ex)
@@ -367,7 +347,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             Id = foundCard?.Id.ToString() ?? "",
             Nationality = foundCard?.Nationality ?? "",
             Country = foundCard?.Country ?? "", 
-            DateOfBirth = _IdentityDataModel.DateOfBirth.ToString("dd-MM-yyyy"),
+            DateOfBirth = _IdentityDataModel.Dob.ToString("dd-MM-yyyy"),
             CityOfResidence = _IdentityDataModel.City,
             ExtractedId = extractedIdRow2,
             CardResult = foundCard?.CardResult ?? null
@@ -383,10 +363,10 @@ public partial class EnrollMemberIntroduceePage : ContentPage
     /// </summary>
     private void UpdateMemberNameAndOverview()
     {
-        RegisterMemberCtrl.MemberFullName = _IdentityDataModel.FirstName + " " + _IdentityDataModel.LastName;
+        RegisterMemberCtrl.MemberFullName = _IdentityDataModel.FirstName + " " + _IdentityDataModel.Surname;
         MemberOverviewCtrl.ID_Number = _IdentityDataModel.ID_Number;
-        MemberOverviewCtrl.DateOfBirth = _IdentityDataModel.DateOfBirth.ToString("dd-MM-yyyy");
-        MemberOverviewCtrl.MemberName = _IdentityDataModel.FirstName + " " + _IdentityDataModel.LastName;
+        MemberOverviewCtrl.DateOfBirth = _IdentityDataModel.Dob.ToString("dd-MM-yyyy");
+        MemberOverviewCtrl.MemberName = _IdentityDataModel.FirstName + " " + _IdentityDataModel.Surname;
         MemberOverviewCtrl.Nationality = _IdentityDataModel.Nationality;
         MemberOverviewCtrl.City = _IdentityDataModel.City;
     }
@@ -555,7 +535,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
         {
             // The birth date is recovered from the row only when no date is known yet. Characters
             // 13-18 hold the six date characters passed to the AI parser.
-            if (_PageViewModel.dateOfBirth == DateTime.MinValue)
+            if (_IdentityDataModel.Dob == DateTime.MinValue)
             {
                 // strip the idrow2
                 var fixerservice = new OCRFixers(_Log);
@@ -567,8 +547,8 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                     DateParseResponse JsonDateResult = await IdCardHelper.UseAIToExtractDate(_countryCode, IdCardHelper.IdFieldFormat(idRow2.Substring(13, 6)));
                     if (JsonDateResult.Data != "error" && JsonDateResult.Data != "{}")
                     {
-                        _PageViewModel.dateOfBirth = IdCardHelper.ParseCountryDate(JsonDateResult.Data, _countryCode);
-                        _IdentityDataModel.DateOfBirth = _PageViewModel.dateOfBirth;
+                        _IdentityDataModel.Dob = IdCardHelper.ParseCountryDate(JsonDateResult.Data, _countryCode);
+                        _IdentityDataModel.Dob = _IdentityDataModel.Dob;
                     }
                     UpdateMemberNameAndOverview();
                 }

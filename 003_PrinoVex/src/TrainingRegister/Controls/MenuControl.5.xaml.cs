@@ -123,22 +123,6 @@ namespace PrinoVex.TrainingRegister.Controls
             await App.Page.Navigation.PushAsync(page);
         }
 
-        private async void ButtonIntroduceeRegistration_Clicked(object sender, EventArgs e)
-        {
-            bool isEnabled = ButtonIntroduceeRegistration.IsEnabled;
-
-            ButtonIntroduceeRegistration.IsEnabled = false;
-
-            try
-            {
-                await Navigation.PushAsync(new EnrollMemberIntroduceePage());
-            }
-            finally
-            {
-                ButtonIntroduceeRegistration.IsEnabled = isEnabled;
-            }
-        }
-
         private async void TrainingRegisterMenu_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             manager = new EmailManager();

@@ -22,6 +22,23 @@ public partial class MenuControl
 
     void ButtonSytarexScores_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.sytarex_scores);
 
+    /// <summary>Opens the introducee registration (moved from MenuControl.5).</summary>
+    private async void ButtonIntroduceeRegistration_Clicked(object sender, EventArgs e)
+    {
+        bool isEnabled = ButtonIntroduceeRegistration.IsEnabled;
+
+        ButtonIntroduceeRegistration.IsEnabled = false;
+
+        try
+        {
+            await Navigation.PushAsync(new Views.EnrollMemberIntroduceePage());
+        }
+        finally
+        {
+            ButtonIntroduceeRegistration.IsEnabled = isEnabled;
+        }
+    }
+
     public void HandoutTargets() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_targets);
 
     public void Submit() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.submit);
