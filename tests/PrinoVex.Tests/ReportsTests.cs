@@ -489,4 +489,37 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
 
         Assert.Contains($"BAANGEBRUIK DD: {DateTime.Today:dd-MM-yyyy} Kaliber Handgun Rifle Rifle25Mtr Groot kaliber 2 0 1", text);
     }
+
+    [Fact]
+    public async Task TillStartAmounts_ComeFromTheSystemsStartBookings_OfTheDayAndOfTheLastDayBefore()
+    {
+        async Task Book(string line, double amount, DateTime when) =>
+            await station.Db.Connection.InsertAsync(new SalesData { RowGuid = Guid.NewGuid(), MemberRowGuid = station.Db.SystemRowGuid, LineItemName = line, TotalPrice = amount, LastChangeDate = when });
+        DateTime day = DateTime.Today.AddYears(-1);
+        await Book("Start - contant in kas", 150, day.AddDays(-3).AddHours(9));
+        await Book("Start - contant in kas", 175, day.AddDays(-1).AddHours(9));
+        await Book("Start - contant in kas", 180, day.AddHours(9));
+        await Book("!!Kas correctie (begin dag)!!", -4.5, day.AddHours(10));
+
+        Assert.Equal(180, await station.Db.GetSalesDataStartAmount(day));
+        Assert.Equal(175, await station.Db.GetStartAmountPreviousReport(day));
+        Assert.Equal(-4.5, await station.Db.CashCorrection(day));
+    }
+
+    [Fact]
+    public async Task ShotRegister_ListsTheDaysShooters_AndTheGuestsAMemberBrought()
+    {
+        ShooterDataModel alone = await station.SaveMember(6001, "Piet", "Alleen", "Lid", "piet@example.org");
+        ShooterDataModel host = await station.SaveMember(6002, "Joke", "Gastvrij", "Lid", "joke@example.org");
+        foreach (ShooterDataModel member in new[] { alone, host })
+            await station.Db.Connection.InsertAsync(new AttendanceHistory { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, EntryDate = DateTime.Now, RangeType = EnumRangeType.Handgun });
+        await station.Db.Connection.InsertAsync(new IntroduceeRegister { RowGuid = Guid.NewGuid(), MemberRowGuid = host.RowGuid, EntryDate = DateTime.Now, SurName = "Bezoeker", Initials = "K.", IdType = "Paspoort", IdNumber = "NX1234567" });
+
+        string text = await Report("GunCagePortait", document => new PdfReports.ShotRegister().GenerateFromForm(document, DateTime.Today));
+
+        Assert.Contains("SCHIETREGISTER", text);
+        Assert.Contains("6001 Piet Alleen", text);
+        Assert.Contains("6002 Joke Gastvrij", text);
+        Assert.Contains("1 Bezoeker K. Paspoort NX1234567", text);
+    }
 }
