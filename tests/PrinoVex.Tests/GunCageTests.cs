@@ -62,11 +62,12 @@ public sealed class GunCageTests : StartedProgramTest
     }
 
     /// <summary>
-    /// Ammunition sold at the gun cage and paid in cash: the basket's booking books the sale (cash,
-    /// the basket's total) and takes the rounds from the stock.
+    /// Ammunition sold at the gun cage and paid in cash at the checkout: the cash button books the
+    /// sale (cash, the basket's total) and takes the rounds from the stock; Afronden closes the
+    /// basket.
     /// </summary>
     [Fact]
-    public async Task Ammunition_PaidInCash_SaleBookedAndStockTaken()
+    public async Task Checkout_PaidInCash_SaleBookedAndStockTaken()
     {
         var (member, _) = await MemberAndClubWeapon();
         var ammunition = new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm FMJ", Vendor = "Geco", Amount = 500, AmountPerUnit = 50, Price = 12.5, IsForSale = true };
@@ -74,14 +75,19 @@ public sealed class GunCageTests : StartedProgramTest
         var basket = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
         _host.Invoke(() => { basket.AddAmmunition(model, 100, false, false); return true; });
 
-        // What the checkout's cash button does (CheckoutControl.ButtonPaymentCash_Clicked).
-        basket.PaymentType = EnumPaymentType.cash;
-        await basket.UpdateDatabaseAsync();
+        var checkout = _host.Invoke(() => new CheckoutControl { GunCageShoppingBasket = basket });
+        await _host.Invoke(() => checkout.ReloadData());
+        Button Named(string text) => _host.Invoke(() => checkout.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == text));
+        Button cash = Named("Betaal met contant"), finalize = Named("Afronden");
+        _host.Invoke(() => { cash.SendClicked(); return true; });
+        await Until(async () => (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Count == 1);
 
         SalesData sale = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Single();
         Assert.Equal(EnumPaymentType.cash, sale.PaymentType);
         Assert.Equal(25.0, sale.TotalPrice, 3);
-        Assert.Equal(400, (await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid)).Amount);
+        await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid)).Amount == 400);
+        _host.Invoke(() => { finalize.SendClicked(); return true; });
+        await Until(() => _host.Invoke(() => basket.ReceiptItems.Count == 0 && basket.MemberRowGuid == Guid.Empty));
     }
 
     private static async Task<AmmunitionModel> ForSale(Ammunition ammunition)
