@@ -171,4 +171,27 @@ public sealed class GunCageTests : StartedProgramTest
         Assert.Equal(card.RowGuid, _host.Invoke(() => basket.SytarexResults.Single().SytarexCardRowGuid));
         Assert.Equal(2.5, _host.Invoke(() => basket.ReceiptItems.Single().PricePerItem), 3);
     }
+
+    /// <summary>
+    /// The stock actions move rounds of a calibre from the stock to the ammunition for sale; a move
+    /// of more rounds than the stock holds is refused and changes nothing.
+    /// </summary>
+    [Fact]
+    public async Task AmmunitionStock_MovedToForSale_MoreThanHeldRefused()
+    {
+        Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { RowGuid = Guid.NewGuid(), Name = "9mm" }, false);
+        var stock = new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm voorraad", CaliberRowGuid = caliber.RowGuid, Amount = 1000 };
+        var forSale = new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm verkoop", CaliberRowGuid = caliber.RowGuid, Amount = 50, IsForSale = true };
+        await App.Engine.Database.SaveAmmunition(stock, false);
+        await App.Engine.Database.SaveAmmunition(forSale, false);
+
+        var actions = _host.Invoke(() => new AmmoStockActionsControl { Caliber = caliber });
+        await Until(() => _host.Invoke(() => actions.AmountInStock) == "1000");
+        _host.Invoke(() => { actions.AmountToTransfer = 200; actions.FindByName<Button>("ButtonMoveStock").SendClicked(); return true; });
+
+        await Until(() => _host.Invoke(() => actions.ForSaleStock) == "250");
+        Assert.Equal(800, (await App.Engine.Database.GetAmmunitionByGuid(stock.RowGuid)).Amount);
+        Assert.False(await App.Engine.Database.MoveAmmunitionStockToForSale(stock.RowGuid, forSale.RowGuid, 801));
+        Assert.Equal(250, (await App.Engine.Database.GetAmmunitionByGuid(forSale.RowGuid)).Amount);
+    }
 }

@@ -39,4 +39,49 @@ public partial class DatabaseEngine
   /// </summary>
   public async Task<List<Ammunition>> GetAmmunition() =>
     await _database.Table<Ammunition>().Where(i => !i.IsDeleted).ToListAsync();
+
+  /// <summary>
+  /// The ammunition categories of a calibre: all of them, or those for sale or not for sale.
+  /// </summary>
+  public async Task<List<AmmunitionCategories>> GetAmmunitionCategoriesForCaliber(Guid caliberRowGuid, Enums.GlobalDefaults.eFilterAmmunitionStock filter)
+  {
+    List<AmmunitionCategories> categories = await _database.Table<AmmunitionCategories>()
+      .Where(i => !i.IsDeleted && i.CaliberRowGuid == caliberRowGuid).ToListAsync();
+    return filter switch
+    {
+      Enums.GlobalDefaults.eFilterAmmunitionStock.for_sale => categories.Where(i => i.IsForSale).ToList(),
+      Enums.GlobalDefaults.eFilterAmmunitionStock.not_for_sale => categories.Where(i => !i.IsForSale).ToList(),
+      _ => categories
+    };
+  }
+
+  /// <summary>
+  /// The ammunition kept under a category (an empty one when it has none).
+  /// </summary>
+  public async Task<Ammunition> GetAmmunitionStock(AmmunitionCategories category) =>
+    await _database.Table<Ammunition>().Where(i => !i.IsDeleted && i.AmmunitionCategoryRowGuid == category.RowGuid).FirstOrDefaultAsync()
+    ?? new Ammunition();
+
+  /// <summary>
+  /// The ammunition of a calibre held in stock, not for sale.
+  /// </summary>
+  public async Task<List<Ammunition>> GetAmmunitionStockByCaliber(Guid caliberRowGuid) =>
+    await _database.Table<Ammunition>().Where(i => !i.IsDeleted && !i.IsForSale && i.CaliberRowGuid == caliberRowGuid).ToListAsync();
+
+  /// <summary>
+  /// Moves rounds from one ammunition (the stock) to another (for sale); false when either is
+  /// unknown or the stock holds fewer rounds.
+  /// </summary>
+  public async Task<bool> MoveAmmunitionStockToForSale(Guid fromAmmunitionRowGuid, Guid toAmmunitionRowGuid, uint amount)
+  {
+    Ammunition from = await GetAmmunitionByGuid(fromAmmunitionRowGuid);
+    Ammunition to = await GetAmmunitionByGuid(toAmmunitionRowGuid);
+    if (from.RowGuid == Guid.Empty || to.RowGuid == Guid.Empty || from.Amount < amount)
+      return false;
+    from.Amount -= (int)amount;
+    to.Amount += (int)amount;
+    await SaveAmmunition(from, false);
+    await SaveAmmunition(to, false);
+    return true;
+  }
 }

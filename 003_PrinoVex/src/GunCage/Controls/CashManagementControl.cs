@@ -42,7 +42,7 @@ namespace PrinoVex.GunCage.Controls
                     await App.Engine.Database.SaveSalesData(oldkas, false);
 
                     // The history entry is built from the record after it has been saved.
-                    App.Engine.MessageQueue.PP_SaveSalesDataHistory(Database.Models.SalesDataHistory.Convert(oldkas));
+                    App.Engine.MessageQueue.PP_SaveSalesDataHistory(Database.Models.SalesDataHistory.FromSalesData(oldkas));
 
                     SalesChangedEvent?.Invoke(this, null);
 
