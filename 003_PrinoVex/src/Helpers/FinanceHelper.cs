@@ -5,14 +5,14 @@ namespace PrinoVex.Helpers
     /// <summary>
     /// Calculates the expected cash totals for a day.
     /// </summary>
-    internal class FinanceHelper
+    internal partial class FinanceHelper
     {
         /// <summary>
         /// Calculates the expected canteen cash total.
         /// </summary>
         /// <param name="date">The date.</param>
         /// <returns></returns>
-        public static async Task<double> CalculateCanteenCashTotal(DateTime date)
+        public static async Task<double> GetTotalSalesCanteen(DateTime date)
         {
             // Only cash payments count toward the till, so card or other payment types are left
             // out of the canteen figure.
