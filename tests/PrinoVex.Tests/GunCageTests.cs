@@ -194,4 +194,29 @@ public sealed class GunCageTests : StartedProgramTest
         Assert.False(await App.Engine.Database.MoveAmmunitionStockToForSale(stock.RowGuid, forSale.RowGuid, 801));
         Assert.Equal(250, (await App.Engine.Database.GetAmmunitionByGuid(forSale.RowGuid)).Amount);
     }
+
+    /// <summary>
+    /// The start-of-day cash count: the register holds the day's cash sales; a count that matches
+    /// it books a start-of-day correction of nothing and closes the page.
+    /// </summary>
+    [Fact]
+    public async Task StartOfDay_CountMatchingTheRegister_BooksTheCorrectionAndCloses()
+    {
+        Guid system = App.Engine.Database.SystemRowGuid;
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "9mm", Quantity = 1, PricePerItem = 5, TotalPrice = 5, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.ammunition, MemberRowGuid = Guid.NewGuid() }, false);
+        bool finished = false;
+
+        var page = _host.Invoke(() => new GunCage.StartOfDayPage(Enums.GlobalDefaults.eChashManagementTypes.SOD, "Schietbaan"));
+        page.Finished += (_, _) => finished = true;
+        await _host.Invoke(() => App.Page.Navigation.PushAsync(page));
+        var count = _host.Invoke(() => page.FindByName<Controls.CashCalculatorControl>("CashCalculatorCtrl"));
+        await Until(() => _host.Invoke(() => count.TotalCashInRegister) == 5);
+        _host.Invoke(() => { count.FiveEuroBills = 1; return true; });
+        _host.Invoke(() => { page.FindByName<Button>("ButtonStartOfDayCorrection").SendClicked(); return true; });
+
+        await Until(() => finished);
+        SalesData correction = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(system)).Single(s => s.LineItemName == "!!Kas correctie (begin dag)!!");
+        Assert.Equal(0.0, correction.TotalPrice);
+        Assert.DoesNotContain(page, _host.Invoke(() => App.Page.Navigation.NavigationStack.ToList()));
+    }
 }

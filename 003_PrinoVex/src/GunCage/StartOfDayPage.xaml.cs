@@ -92,7 +92,7 @@ public partial class StartOfDayPage
         }
 
         await App.Engine.Database.SaveSalesData(salesData, false);
-        App.Engine.MessageQueue.PP_SaveSalesDataHistory(SalesDataHistory.Convert(salesData));
+        App.Engine.MessageQueue.PP_SaveSalesDataHistory(SalesDataHistory.FromSalesData(salesData));
 
         // Only differences above 25 either way send the alert e-mail, e.g. -25.01 does but 25.00
         // does not.
