@@ -10,6 +10,8 @@ namespace PrinoVex.GunCage.Controls
         public delegate void RemoveItemHandler(SalesReceiptControl source, object item);
         public event RemoveItemHandler RemoveItemCommand;
         public static readonly BindableProperty ReceiptItemModelProperty = BindableProperty.Create("ReceiptItemList", typeof(ObservableCollection<ReceiptItem>), typeof(SalesReceiptControl), null, BindingMode.TwoWay);
+        /// <summary>The registered name is ReceiptItemList: XAML finds the property by that name.</summary>
+        public static readonly BindableProperty ReceiptItemListProperty = ReceiptItemModelProperty;
         public static readonly BindableProperty SalesDateTextProperty = BindableProperty.Create("SalesDateText", typeof(string), typeof(SalesReceiptControl), null, BindingMode.TwoWay);
         /// <summary>
         /// The default is read once, when the type's static fields are set up, so
