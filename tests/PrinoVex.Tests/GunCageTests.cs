@@ -62,11 +62,12 @@ public sealed class GunCageTests : StartedProgramTest
     }
 
     /// <summary>
-    /// Ammunition sold at the gun cage and paid in cash: the basket's booking books the sale (cash,
-    /// the basket's total) and takes the rounds from the stock.
+    /// Ammunition sold at the gun cage and paid in cash at the checkout: the cash button books the
+    /// sale (cash, the basket's total) and takes the rounds from the stock; Afronden closes the
+    /// basket.
     /// </summary>
     [Fact]
-    public async Task Ammunition_PaidInCash_SaleBookedAndStockTaken()
+    public async Task Checkout_PaidInCash_SaleBookedAndStockTaken()
     {
         var (member, _) = await MemberAndClubWeapon();
         var ammunition = new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm FMJ", Vendor = "Geco", Amount = 500, AmountPerUnit = 50, Price = 12.5, IsForSale = true };
@@ -74,14 +75,19 @@ public sealed class GunCageTests : StartedProgramTest
         var basket = _host.Invoke(() => new GunCageShoppingBasketModel { MemberRowGuid = member.RowGuid });
         _host.Invoke(() => { basket.AddAmmunition(model, 100, false, false); return true; });
 
-        // What the checkout's cash button does (CheckoutControl.ButtonPaymentCash_Clicked).
-        basket.PaymentType = EnumPaymentType.cash;
-        await basket.UpdateDatabaseAsync();
+        var checkout = _host.Invoke(() => new CheckoutControl { GunCageShoppingBasket = basket });
+        await _host.Invoke(() => checkout.ReloadData());
+        Button Named(string text) => _host.Invoke(() => checkout.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == text));
+        Button cash = Named("Betaal met contant"), finalize = Named("Afronden");
+        _host.Invoke(() => { cash.SendClicked(); return true; });
+        await Until(async () => (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Count == 1);
 
         SalesData sale = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Single();
         Assert.Equal(EnumPaymentType.cash, sale.PaymentType);
         Assert.Equal(25.0, sale.TotalPrice, 3);
-        Assert.Equal(400, (await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid)).Amount);
+        await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(ammunition.RowGuid)).Amount == 400);
+        _host.Invoke(() => { finalize.SendClicked(); return true; });
+        await Until(() => _host.Invoke(() => basket.ReceiptItems.Count == 0 && basket.MemberRowGuid == Guid.Empty));
     }
 
     private static async Task<AmmunitionModel> ForSale(Ammunition ammunition)
@@ -164,5 +170,53 @@ public sealed class GunCageTests : StartedProgramTest
         Assert.Equal(1u, _host.Invoke(() => basket.SytarexResults.Single().CardNumber));
         Assert.Equal(card.RowGuid, _host.Invoke(() => basket.SytarexResults.Single().SytarexCardRowGuid));
         Assert.Equal(2.5, _host.Invoke(() => basket.ReceiptItems.Single().PricePerItem), 3);
+    }
+
+    /// <summary>
+    /// The stock actions move rounds of a calibre from the stock to the ammunition for sale; a move
+    /// of more rounds than the stock holds is refused and changes nothing.
+    /// </summary>
+    [Fact]
+    public async Task AmmunitionStock_MovedToForSale_MoreThanHeldRefused()
+    {
+        Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { RowGuid = Guid.NewGuid(), Name = "9mm" }, false);
+        var stock = new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm voorraad", CaliberRowGuid = caliber.RowGuid, Amount = 1000 };
+        var forSale = new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm verkoop", CaliberRowGuid = caliber.RowGuid, Amount = 50, IsForSale = true };
+        await App.Engine.Database.SaveAmmunition(stock, false);
+        await App.Engine.Database.SaveAmmunition(forSale, false);
+
+        var actions = _host.Invoke(() => new AmmoStockActionsControl { Caliber = caliber });
+        await Until(() => _host.Invoke(() => actions.AmountInStock) == "1000");
+        _host.Invoke(() => { actions.AmountToTransfer = 200; actions.FindByName<Button>("ButtonMoveStock").SendClicked(); return true; });
+
+        await Until(() => _host.Invoke(() => actions.ForSaleStock) == "250");
+        Assert.Equal(800, (await App.Engine.Database.GetAmmunitionByGuid(stock.RowGuid)).Amount);
+        Assert.False(await App.Engine.Database.MoveAmmunitionStockToForSale(stock.RowGuid, forSale.RowGuid, 801));
+        Assert.Equal(250, (await App.Engine.Database.GetAmmunitionByGuid(forSale.RowGuid)).Amount);
+    }
+
+    /// <summary>
+    /// The start-of-day cash count: the register holds the day's cash sales; a count that matches
+    /// it books a start-of-day correction of nothing and closes the page.
+    /// </summary>
+    [Fact]
+    public async Task StartOfDay_CountMatchingTheRegister_BooksTheCorrectionAndCloses()
+    {
+        Guid system = App.Engine.Database.SystemRowGuid;
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "9mm", Quantity = 1, PricePerItem = 5, TotalPrice = 5, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.ammunition, MemberRowGuid = Guid.NewGuid() }, false);
+        bool finished = false;
+
+        var page = _host.Invoke(() => new GunCage.StartOfDayPage(Enums.GlobalDefaults.eChashManagementTypes.SOD, "Schietbaan"));
+        page.Finished += (_, _) => finished = true;
+        await _host.Invoke(() => App.Page.Navigation.PushAsync(page));
+        var count = _host.Invoke(() => page.FindByName<Controls.CashCalculatorControl>("CashCalculatorCtrl"));
+        await Until(() => _host.Invoke(() => count.TotalCashInRegister) == 5);
+        _host.Invoke(() => { count.FiveEuroBills = 1; return true; });
+        _host.Invoke(() => { page.FindByName<Button>("ButtonStartOfDayCorrection").SendClicked(); return true; });
+
+        await Until(() => finished);
+        SalesData correction = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(system)).Single(s => s.LineItemName == "!!Kas correctie (begin dag)!!");
+        Assert.Equal(0.0, correction.TotalPrice);
+        Assert.DoesNotContain(page, _host.Invoke(() => App.Page.Navigation.NavigationStack.ToList()));
     }
 }
