@@ -53,6 +53,7 @@ namespace PrinoVex
 			// The pages LoginPage's area routing opens (Routing.GoToAsync), one route each.
 			Microsoft.Maui.Controls.Routing.RegisterRoute("DisplayGunCagePage", typeof(GunCageDisplay.StartPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("WeaponsManagementPage", typeof(WeaponsManagement.WeaponsManagementPage));
+			Microsoft.Maui.Controls.Routing.RegisterRoute("CanteenPage", typeof(Canteen.CanteenPage));
 			// The enrolment page the training register's menu opens (TrainingRegister/Controls/MenuControl.6: WedstrijdSchutterInschrijvenClick).
 			Microsoft.Maui.Controls.Routing.RegisterRoute("EnrollMatchShooterPage", typeof(Views.EnrollMatchShooterPage));
 		}
