@@ -54,8 +54,6 @@ namespace PrinoVex
 			Microsoft.Maui.Controls.Routing.RegisterRoute("DisplayGunCagePage", typeof(GunCageDisplay.StartPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("WeaponsManagementPage", typeof(WeaponsManagement.WeaponsManagementPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("CanteenPage", typeof(Canteen.CanteenPage));
-			// The enrolment page the training register's menu opens (TrainingRegister/Controls/MenuControl.6: WedstrijdSchutterInschrijvenClick).
-			Microsoft.Maui.Controls.Routing.RegisterRoute("EnrollMatchShooterPage", typeof(Views.EnrollMatchShooterPage));
 		}
 
 		public static Page Page

@@ -16,11 +16,14 @@ namespace PrinoVex.Tests;
 [Collection(nameof(StartTests))]
 public sealed class EnrolmentTests : StartedProgramTest
 {
-    /// <summary>The match shooter page opened by its route, its camera running and seeing <paramref name="frame"/>.</summary>
+    /// <summary>
+    /// The match shooter page pushed as the training register menu's handler pushes it (MenuControl.6,
+    /// left out with that menu version), its camera running and seeing <paramref name="frame"/>.
+    /// </summary>
     private async Task<EnrollMatchShooterPage> OpenMatchShooterPage(byte[] frame)
     {
-        await _host.Invoke(() => Views.Routing.GoToAsync("EnrollMatchShooterPage"));
-        var page = Assert.IsType<EnrollMatchShooterPage>(_host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()));
+        var page = _host.Invoke(() => new EnrollMatchShooterPage());
+        await _host.Invoke(() => App.Page.Navigation.PushAsync(page));
         var camera = _host.Invoke(() => page.FindByName<CameraView>("CameraViewCtrl"));
         camera.Camera = new CameraInfo { Name = "ID", Position = CameraPosition.Back };
         await camera.StartCameraAsync();
