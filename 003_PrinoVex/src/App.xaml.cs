@@ -41,6 +41,8 @@ namespace PrinoVex
 			Microsoft.Maui.Controls.Routing.RegisterRoute("AttendanceKioskPage", typeof(TrainingRegister.SignInOutPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("FinancialManagementPage", typeof(FinancialManagement.FinancePage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("MemberPage", typeof(Views.MemberPage));
+			Microsoft.Maui.Controls.Routing.RegisterRoute("HomePage", typeof(Views.LandingPage));
+			Microsoft.Maui.Controls.Routing.RegisterRoute("SettingsPage", typeof(Settings.SettingsPage));
 
 			_PowerMonitorHelper = powerMonitorHelper;
 			// Power suspend and resume events are routed through the same lifecycle handlers, so

@@ -200,7 +200,7 @@ public sealed class ScreensTests : StartedProgramTest
     {
         EmailTypeControl control = _host.Invoke(() => new EmailTypeControl { EmailType = "SMTP" });
         bool submitted = false;
-        control.EmailTypeSubmitted += (_, _) => submitted = true;
+        control.OnEmailTypeSubmitted += (_, _) => submitted = true;
         _host.Invoke(() => { control.FindByName<Button>("ButtonSave").SendClicked(); return true; });
         for (int i = 0; i < 50 && !submitted; i++)
             await Task.Delay(100);
@@ -208,7 +208,7 @@ public sealed class ScreensTests : StartedProgramTest
 
         EmailTypeControl reopened = _host.Invoke(() => new EmailTypeControl());
         bool changed = false;
-        reopened.EmailTypeChanged += (_, _) => changed = true;
+        reopened.OnEmailTypeChanged += (_, _) => changed = true;
         for (int i = 0; i < 50 && !changed; i++)
             await Task.Delay(100);
         Assert.Equal("SMTP", reopened.EmailType);

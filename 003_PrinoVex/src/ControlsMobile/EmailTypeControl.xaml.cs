@@ -12,13 +12,13 @@ public partial class EmailTypeControl : ContentView
     /// Raised when the choice changes in the combo box or is loaded from the settings store.
     /// </summary>
     public delegate void EmailTypeChangedHandler(EmailTypeControl source, EventArgs args);
-    public event EmailTypeChangedHandler EmailTypeChanged;
+    public event EmailTypeChangedHandler OnEmailTypeChanged;
 
     /// <summary>
     /// Raised only after the choice has been saved from a button click.
     /// </summary>
     public delegate void EmailTypeSubmittedHandler(EmailTypeControl source, EventArgs args);
-    public event EmailTypeSubmittedHandler EmailTypeSubmitted;
+    public event EmailTypeSubmittedHandler OnEmailTypeSubmitted;
 
     public static readonly BindableProperty EmailTypeProperty =
         BindableProperty.Create("EmailType", typeof(string), typeof(EmailTypeControl),
@@ -99,11 +99,11 @@ public partial class EmailTypeControl : ContentView
             // Only the first added item is read; ElementAt(0) throws if AddedItems is non-null but
             // empty.
             EmailType = e.AddedItems.ElementAt(0) as string ?? string.Empty;
-            // The choice is saved before EmailTypeChanged fires, so handlers that reload the
+            // The choice is saved before OnEmailTypeChanged fires, so handlers that reload the
             // setting see the new value.
             await Save();
 
-            EmailTypeChanged?.Invoke(this, EventArgs.Empty);
+            OnEmailTypeChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -133,12 +133,12 @@ public partial class EmailTypeControl : ContentView
             if (string.IsNullOrWhiteSpace(EmailType))
             {
                 EmailType = "iPhone / Android e-mail";
-                EmailTypeChanged?.Invoke(this, EventArgs.Empty);
+                OnEmailTypeChanged?.Invoke(this, EventArgs.Empty);
 
                 return;
             }
 
-            EmailTypeChanged?.Invoke(this, EventArgs.Empty);
+            OnEmailTypeChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -156,6 +156,6 @@ public partial class EmailTypeControl : ContentView
 
         await Save();
 
-        EmailTypeSubmitted?.Invoke(this, EventArgs.Empty);
+        OnEmailTypeSubmitted?.Invoke(this, EventArgs.Empty);
     }
 }

@@ -10,9 +10,10 @@ public partial class DatabaseEngine : IDisposable
 
     public async Task<SytarexTypes> SaveSytarexTypes(SytarexTypes sytarexType, bool FromNetMQ = false)
     {
+        // A new type gets its RowGuid here, so each new type is a row of its own.
         if (sytarexType.RowGuid == Guid.Empty)
         {
-            _Log.LogInformation("Unable to SaveSytarexTypes to the database.");
+            sytarexType.RowGuid = Guid.NewGuid();
         }
 
         // The record is serialized only when Information logging is enabled.
@@ -41,7 +42,9 @@ public partial class DatabaseEngine : IDisposable
             // Update the database
 
             await LockDb("SaveSYTAREX_Types");
-            int result = await _database.InsertAsync(sytarexType);
+            // A known type is updated in its own row rather than added again.
+            sytarexType.ID = response.RecordExists ? response.LocalID : 0;
+            int result = response.RecordExists ? await _database.UpdateAsync(sytarexType) : await _database.InsertAsync(sytarexType);
             UnlockDb("SaveSYTAREX_Types");
 
             // Listeners are notified only when the insert reports exactly one row written.

@@ -88,7 +88,7 @@ public partial class SettingsPage : ContentPage
         GetCustomSettings();
     }
 
-    private void EmailTypeCtrl_OnEmailTypeChanged(EmailTypeControl sender)
+    private void EmailTypeCtrl_OnEmailTypeChanged(EmailTypeControl sender, EventArgs args)
     {
         // Only system administrators and secretaries can switch mail panels. For anyone else the
         // visibility bound in XAML stays as it is.

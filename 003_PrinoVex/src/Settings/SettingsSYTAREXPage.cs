@@ -16,12 +16,12 @@ namespace PrinoVex.Settings;
 
 public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 {
-	private async void HandleCloseButtonPressed(object? sender, EventArgs e)
+	private async void MenuCtrl_OnClose(object? sender, EventArgs e)
 	{
 		await Close();
 	}
 
-	private async void HandleMenuButtonPressed(EnumSytarexMenuItems menuItem)
+	private async void MenuCtrl_OnMenuClickded(SYTAREX.Controls.MenuControl sender, EnumSytarexMenuItems menuItem)
 	{
 		await MoveToMenuPosition(menuItem);
 	}
@@ -67,7 +67,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 				}
 				else
 				{
-					MenuCtrl.MemberLogin();
+					MenuCtrl.MenuItemHighlight = EnumSytarexMenuItems.member_login;
 				}
 
 				break;
@@ -81,7 +81,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 				}
 				else
 				{
-					MenuCtrl.MemberLogin();
+					MenuCtrl.MenuItemHighlight = EnumSytarexMenuItems.member_login;
 				}
 
 				break;

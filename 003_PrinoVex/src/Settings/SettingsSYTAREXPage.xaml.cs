@@ -6,6 +6,7 @@ using PrinoVex.Models;
 using PrinoVex.Services;
 using PrinoVex.Settings.ViewModels;
 using Microsoft.Extensions.Logging;
+using CommunityToolkit.Maui.Alerts;
 
 namespace PrinoVex.Settings;
 
@@ -26,7 +27,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 		_PageViewModel = new SettingsSYTAREXPageViewModel();
 		BindingContext = _PageViewModel;
 
-        _Log = new Logger<SettingsSYTAREXPage>(MauiProgram.LoggerFactory);
+        _Log = new Logger<SettingsSYTAREXPage>(App.Engine.LogFactory);
 
         _TriggerPopupHide = new TriggerOnDelayCompleted();
         
@@ -44,7 +45,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
         {
             App.Engine.MessageQueue.AttendanceDataChanged += MessageQueue_AttendanceDataChanged;
 
-            MenuCtrl.OnMenuClickded += MenuCtrl_OnMenuClickded;
+            MenuCtrl.OnMenuClicked += MenuCtrl_OnMenuClickded;
 
             MenuCtrl.OnClose += MenuCtrl_OnClose;
 
@@ -65,7 +66,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
         {
             App.Engine.MessageQueue.AttendanceDataChanged -= MessageQueue_AttendanceDataChanged;
 
-            MenuCtrl.OnMenuClickded -= MenuCtrl_OnMenuClickded;
+            MenuCtrl.OnMenuClicked -= MenuCtrl_OnMenuClickded;
 
             MenuCtrl.OnClose -= MenuCtrl_OnClose;
 
@@ -115,13 +116,13 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
         _PageViewModel.BusyIndicatorIsVisible = true;
     }
 
-    private void MessageQueue_AttendanceDataChanged(Database.Models.Attendance attendance)
+    private void MessageQueue_AttendanceDataChanged(Core.MessageQueue source, Database.Models.Attendance attendance)
     {
         // Attendance events can arrive off the UI thread. The check below ignores attendance for
         // any member other than the one currently shown.
         Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(async () =>
         {
-            if (attendance.Lid_Nr == _PageViewModel.MemberData.Lid_nr)
+            if (attendance.MemberRowGuid == _PageViewModel.MemberData.RowGuid)
             {
                 RegisterMemberCtrl.Reset();
 
@@ -135,7 +136,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
         _PageViewModel.SytarexType = model;
     }
 
-    private void SytarexCalibersSelectionCtrl_OnCaliberChanged(SytarexCaliberModel model)
+    private void SytarexCalibersSelectionCtrl_OnCaliberChanged(SytarexCalibersSelectionControl source, SytarexCaliberModel model)
     {
         _PageViewModel.SytarexCaliber = model;
     }
@@ -145,7 +146,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
         _PageViewModel.NewSytarexType = model;
     }
 
-    private void AllSytarexCalibersSelectionCtrl_OnCaliberChanged(SytarexCaliberModel model)
+    private void AllSytarexCalibersSelectionCtrl_OnCaliberChanged(SytarexCalibersSelectionControl source, SytarexCaliberModel model)
     {
         _PageViewModel.NewSytarexCaliber = model;
     }

@@ -27,7 +27,7 @@ public partial class SytarexTypesManagementControl : ContentView
 
         foreach (var sytarexTypes in sytarexTypesList)
         {
-            SytarexTypesList.Add(await SytarexTypeModel.Convert(sytarexTypes));
+            SytarexTypesList.Add(await SytarexTypeModel.FromSytarexTypeAsync(sytarexTypes));
         }
     }
 
@@ -84,7 +84,7 @@ public partial class SytarexTypesManagementControl : ContentView
         Reset();
     }
 
-    private SytarexCaliberModel SytarexCaliberSelectedItem
+    public SytarexCaliberModel SytarexCaliberSelectedItem
     {
         get { return (SytarexCaliberModel)GetValue(SytarexCaliberSelectedItemProperty); }
         set
@@ -108,7 +108,7 @@ public partial class SytarexTypesManagementControl : ContentView
         }
     }
 
-    private ObservableCollection<SytarexTypeModel> SytarexTypesList
+    public ObservableCollection<SytarexTypeModel> SytarexTypesList
     {
         get { return (ObservableCollection<SytarexTypeModel>)GetValue(SytarexTypesModelListProperty); }
         set

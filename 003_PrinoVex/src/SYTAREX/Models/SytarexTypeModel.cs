@@ -55,6 +55,7 @@ namespace PrinoVex.SYTAREX.Models
                 Name = sytarexType.Name,
                 Description = sytarexType.Description,
                 RowGuid = sytarexType.RowGuid,
+                RowID = sytarexType.ID,
                 DefaultSytarexCaliber = sytarexType.DefaultSytarexCaliber,
                 MultipleCalibersAllowed = sytarexType.MultipleCalibersAllowed,
             };

@@ -87,8 +87,23 @@ public partial class DefaultEmailrecipientsControl : ContentView
     }
 
     /// <summary>
+    /// Cancel drops the changes: the saved values are shown again.
+    /// </summary>
+    private async void ButtonCancel_Clicked(object sender, EventArgs e) => await Load();
+
+    // An address entered switches its recipient on, an emptied one off; Load sets the saved
+    // switches after the addresses.
+    private void entryTreasurerEmail_TextChanged(object sender, TextChangedEventArgs e) => checkboxTreasurerActivated.IsChecked = !string.IsNullOrWhiteSpace(e.NewTextValue);
+    private void entrySecretaryEmail_TextChanged(object sender, TextChangedEventArgs e) => checkboxSecretaryActivated.IsChecked = !string.IsNullOrWhiteSpace(e.NewTextValue);
+    private void entryChairmanEmail_TextChanged(object sender, TextChangedEventArgs e) => checkboxChairmanActivated.IsChecked = !string.IsNullOrWhiteSpace(e.NewTextValue);
+    private void entryCWandMEmail_TextChanged(object sender, TextChangedEventArgs e) => checkboxCWandMActivated.IsChecked = !string.IsNullOrWhiteSpace(e.NewTextValue);
+    private void entryBoardEmail_TextChanged(object sender, TextChangedEventArgs e) => checkboxBoardActivated.IsChecked = !string.IsNullOrWhiteSpace(e.NewTextValue);
+    private void entryMembersAdminEmail_TextChanged(object sender, TextChangedEventArgs e) => checkboxMembersAdminActivated.IsChecked = !string.IsNullOrWhiteSpace(e.NewTextValue);
+
+    /// <summary>
     /// Flags are stored as "1" or "0" to match what Load compares against. Each key is saved in its
-    /// own call, so a failure partway leaves earlier keys written and later ones unchanged.
+    /// own call, so a failure partway leaves earlier keys written and later ones unchanged. An
+    /// entry never typed in (no text yet) is stored empty.
     /// </summary>
     private async Task SaveSettings()
     {
@@ -99,11 +114,11 @@ public partial class DefaultEmailrecipientsControl : ContentView
         await App.Engine.Database.SaveSetting(new() { Key = "BoardDefaultEmailEnabled", Value = checkboxBoardActivated.IsChecked ? "1" : "0" }, false);
         await App.Engine.Database.SaveSetting(new() { Key = "MembersAdminDefaultEmailEnabled", Value = checkboxMembersAdminActivated.IsChecked ? "1" : "0" }, false);
 
-        await App.Engine.Database.SaveSetting(new() { Key = "TreasurerDefaultEmail", Value = entryTreasurerEmail.Text }, false);
-        await App.Engine.Database.SaveSetting(new() { Key = "SecretaryDefaultEmail", Value = entrySecretaryEmail.Text }, false);
-        await App.Engine.Database.SaveSetting(new() { Key = "ChairmanDefaultEmail", Value = entryChairmanEmail.Text }, false);
-        await App.Engine.Database.SaveSetting(new() { Key = "CWandMDefaultEmail", Value = entryCWandMEmail.Text }, false);
-        await App.Engine.Database.SaveSetting(new() { Key = "BoardDefaultEmail", Value = entryBoardEmail.Text }, false);
-        await App.Engine.Database.SaveSetting(new() { Key = "MembersAdminDefaultEmail", Value = entryMembersAdminEmail.Text }, false);
+        await App.Engine.Database.SaveSetting(new() { Key = "TreasurerDefaultEmail", Value = entryTreasurerEmail.Text ?? string.Empty }, false);
+        await App.Engine.Database.SaveSetting(new() { Key = "SecretaryDefaultEmail", Value = entrySecretaryEmail.Text ?? string.Empty }, false);
+        await App.Engine.Database.SaveSetting(new() { Key = "ChairmanDefaultEmail", Value = entryChairmanEmail.Text ?? string.Empty }, false);
+        await App.Engine.Database.SaveSetting(new() { Key = "CWandMDefaultEmail", Value = entryCWandMEmail.Text ?? string.Empty }, false);
+        await App.Engine.Database.SaveSetting(new() { Key = "BoardDefaultEmail", Value = entryBoardEmail.Text ?? string.Empty }, false);
+        await App.Engine.Database.SaveSetting(new() { Key = "MembersAdminDefaultEmail", Value = entryMembersAdminEmail.Text ?? string.Empty }, false);
     }
 }

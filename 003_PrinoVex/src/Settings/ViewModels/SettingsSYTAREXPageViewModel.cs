@@ -12,9 +12,9 @@ internal partial class SettingsSYTAREXPageViewModel : ObservableObject
     private EnumSytarexMenuItems _activeMenuItem;
     private int _popupHeight;
     private int _popupWidth;
-    private MemberData _popupMemberData;
+    private MemberData _popupMemberData = new();
     private Attendance _popupAttendanceData;
-    private MemberData _memberData;
+    private MemberData _memberData = new();
     private bool _signedInMembersIsVisible;
     private bool _registerMemberCtrlIsVisible;
     private bool _sytarexTypesSelectionCtrlIsVisible;
@@ -28,7 +28,7 @@ internal partial class SettingsSYTAREXPageViewModel : ObservableObject
     private SytarexTypeModel _newSytarexType;
     private SytarexCaliberModel _newSytarexCaliber;
 
-    CancellationTokenSource _cts;
+    CancellationTokenSource _cts = new();
 
 
     // publics //
@@ -51,6 +51,28 @@ internal partial class SettingsSYTAREXPageViewModel : ObservableObject
     public SytarexCaliberModel SytarexCaliber { get => _sytarexCaliber; set => SetProperty(ref _sytarexCaliber, value); }
     public SytarexTypeModel NewSytarexType { get => _newSytarexType; set => SetProperty(ref _newSytarexType, value); }
     public SytarexCaliberModel NewSytarexCaliber { get => _newSytarexCaliber; set => SetProperty(ref _newSytarexCaliber, value); }
+    /// <summary>The busy indicator's flag under the name the page's transfer steps use.</summary>
+    public bool BusyIndicatorIsVisible { get => BusyIndicatorIsBusy; set => BusyIndicatorIsBusy = value; }
+    /// <summary>The address of the NAS the SYTAREX configuration came from.</summary>
+    public string IpAddress { get => _ipAddress; set => SetProperty(ref _ipAddress, value); }
+    private string _ipAddress;
+
+    /// <summary>
+    /// Loads a member as the page's current member (the display is told at once).
+    /// </summary>
+    public Task MemberDataUpdate(ShooterDataModel shooterDataModel) => LoadMemberDataAsync(shooterDataModel);
+
+    /// <summary>
+    /// Forgets the member and the SYTAREX choices, ready for the next member.
+    /// </summary>
+    public async Task Clear()
+    {
+        SytarexType = null;
+        SytarexCaliber = null;
+        NewSytarexType = null;
+        NewSytarexCaliber = null;
+        await ClearMemberDataAsync();
+    }
 
 
     private async Task LoadMemberDataAsync(ShooterDataModel shooterDataModel)
@@ -60,12 +82,12 @@ internal partial class SettingsSYTAREXPageViewModel : ObservableObject
         _cts.Cancel();
         MemberData = await MemberData.Convert(shooterDataModel);
         // The display is told right away, without the five-second delay the timer uses.
-        App.Engine.MessageQueue.GunCageDisplayMemberData(MemberData.RowGuid);
+        App.Engine.MessageQueue.UpdateGunCageDisplayMemberData(MemberData.RowGuid);
     }
 
     private async Task RefreshMemberDataAsync(Guid rowGuid)
     {
-        var shooter = await App.Engine.Database.GetShooterDataByRowGuid(rowGuid);
+        var shooter = await App.Engine.Database.GetMemberByRowGuid(rowGuid);
         // Reloads from the database by row GUID, so the refreshed member reflects stored data
         // rather than in-memory edits.
         await MemberDataUpdate(shooter);
@@ -94,7 +116,7 @@ internal partial class SettingsSYTAREXPageViewModel : ObservableObject
 
             // Sends the member current at send time, not at restart time, so updates made during
             // the delay are what the display shows.
-            App.Engine.MessageQueue.GunCageDisplayMemberData(MemberData.RowGuid);
+            App.Engine.MessageQueue.UpdateGunCageDisplayMemberData(MemberData.RowGuid);
         });
     }
 
@@ -102,7 +124,7 @@ internal partial class SettingsSYTAREXPageViewModel : ObservableObject
     {
         await MemberData.Clear();
         // Runs only after the clear has finished.
-        SendClearMemberData();
+        RestartDisplayTimer();
     }
 
     private async Task ShowRegisterMemberAsync()
@@ -112,7 +134,7 @@ internal partial class SettingsSYTAREXPageViewModel : ObservableObject
         PopupAttendanceData = new();
         // The popup member and attendance are reset before the register control is shown, so it
         // opens without the previous member's data.
-        await MemberDataClear();
+        await ClearMemberDataAsync();
 
         RegisterMemberCtrlIsVisible = true;
         MemberOverviewCtrlIsVisible = false;

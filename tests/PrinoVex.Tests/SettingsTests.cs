@@ -1,0 +1,133 @@
+using PrinoVex.Database.Models;
+using PrinoVex.Services;
+using PrinoVex.Settings;
+using PrinoVex.Settings.Controls;
+using PrinoVex.SYTAREX.Controls;
+using PrinoVex.SYTAREX.Models;
+using PrinoVex.Views;
+using Routing = PrinoVex.Views.Routing;
+using SettingsPage = PrinoVex.Settings.SettingsPage;
+
+namespace PrinoVex.Tests;
+
+/// <summary>
+/// The settings: the landing and settings pages the login's routing opens, the SYTAREX types
+/// management on the settings page and the SYTAREX settings page it opens, and the default mail
+/// recipients (on the started program, so these run with StartTests).
+/// </summary>
+[Collection(nameof(StartTests))]
+public sealed class SettingsTests : StartedProgramTest
+{
+    private Page? Top() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault());
+
+    private void Click(Element parent, string button) =>
+        _host.Invoke(() => { parent.FindByName<Button>(button).SendClicked(); return true; });
+
+    /// <summary>
+    /// The gun cage's login opens the landing page by its route; its settings button opens the
+    /// settings page (the login's settings route opens the same page), whose SYTAREX types
+    /// management opens the SYTAREX settings page.
+    /// </summary>
+    [Fact]
+    public async Task LoginRoutes_OpenLandingAndSettingsPages_AndTheSytarexSettingsPage()
+    {
+        await _host.Invoke(() => Routing.GoToAsync("HomePage"));
+        LandingPage landing = Assert.IsType<LandingPage>(Top());
+
+        _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonSettings").SendClicked(); return true; });
+        await Until(() => Top() is SettingsPage);
+        SettingsPage settings = (SettingsPage)Top()!;
+
+        Click(settings.FindByName<SytarexTypesManagementControl>("SytarexTypesManagementCtrl"), "ButtonChangeSYTAREX");
+        await Until(() => Top() is SettingsSYTAREXPage);
+
+        await _host.Invoke(() => Routing.GoToAsync("SettingsPage"));
+        Assert.IsType<SettingsPage>(Top());
+    }
+
+    /// <summary>
+    /// A SYTAREX type filled in on the management control is stored with its default calibre and
+    /// listed; changed and saved again, it stays one type with the new name.
+    /// </summary>
+    [Fact]
+    public async Task SytarexTypesManagement_SavesTypeAndChangesItInPlace()
+    {
+        Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9mm" }, false);
+        var control = _host.Invoke(() => new SytarexTypesManagementControl());
+        var list = _host.Invoke(() => (Syncfusion.Maui.ListView.SfListView)control.FindByName("listViewSytarexTypes"));
+
+        _host.Invoke(() =>
+        {
+            control.FindByName<Entry>("EntryName").Text = "Pistool";
+            control.FindByName<Entry>("EntryDescription").Text = "Pistool 25m";
+            control.FindByName<SytarexAllCalibersControl>("SytarexAllCalibersCtrl").SytarexCaliberSelectedItem = new SytarexCaliberModel { RowGuid = caliber.RowGuid, Name = "9mm" };
+            return true;
+        });
+        Click(control, "ButtonSave");
+        await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Count == 1);
+        await Until(() => _host.Invoke(() => list.ItemsSource is IList<SytarexTypeModel> { Count: 1 }));
+        SytarexTypeModel listed = _host.Invoke(() => ((IList<SytarexTypeModel>)list.ItemsSource!)[0]);
+        Assert.Equal(("Pistool", "Pistool 25m", "9mm"), (listed.Name, listed.Description, listed.CaliberName));
+
+        _host.Invoke(() =>
+        {
+            list.SelectedItem = listed;
+            control.listViewSytarexTypes_SelectionChanged(list, null!);
+            control.FindByName<Entry>("EntryName").Text = "Pistool 50m";
+            return true;
+        });
+        // The calibre list of the chosen type loads and marks the type's default calibre.
+        await Until(() => _host.Invoke(() => control.SytarexCaliberSelectedItem.RowGuid) == caliber.RowGuid);
+        Click(control, "ButtonSave");
+        await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Any(t => t.Name == "Pistool 50m"));
+        SytarexTypes stored = Assert.Single(await App.Engine.Database.GetSytarexTypes());
+        Assert.Equal((listed.RowGuid, caliber.RowGuid), (stored.RowGuid, stored.DefaultSytarexCaliber));
+    }
+
+    /// <summary>
+    /// The SYTAREX settings page's save step writes the database's SYTAREX types into the
+    /// configuration file; taking that file into use brings its types back into the database, in
+    /// place.
+    /// </summary>
+    [Fact]
+    public async Task SytarexConfiguration_TypesWrittenToTheFileAreReadBack()
+    {
+        SytarexTypes type = await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { Name = "Geweer", Description = "Geweer 100m" }, false);
+
+        Assert.True(await SytarexSettingsService.SaveSYTAREXTypes());
+        using (SqliteService db = SqliteService.GetDb())
+            Assert.Equal("Geweer", Assert.IsType<SytarexTypes>(db.GetRecordFromGuid(typeof(SytarexTypes), type.RowGuid)).Name);
+
+        type.Name = "Karabijn";
+        await App.Engine.Database.SaveSytarexTypes(type, false);
+        Assert.True(await SytarexSettingsService.UsageSytarexConfigurationFile());
+        Assert.Equal("Geweer", Assert.Single(await App.Engine.Database.GetSytarexTypes()).Name);
+    }
+
+    /// <summary>
+    /// The default mail recipients: the panel shows the stored addresses; an address typed switches
+    /// its recipient on; Ok stores the addresses (an untouched one empty) and switches and closes
+    /// the panel (the settings page returns to the start); Cancel drops what was typed since.
+    /// </summary>
+    [Fact]
+    public async Task DefaultEmailRecipients_OkStoresThem_CancelDropsChanges()
+    {
+        await App.Engine.Database.SaveSetting(new Setting { Key = "BoardDefaultEmail", Value = "bestuur@club.nl" }, false);
+        await _host.Invoke(() => Routing.GoToAsync("SettingsPage"));
+        SettingsPage page = Assert.IsType<SettingsPage>(Top());
+        var control = _host.Invoke(() => page.FindByName<DefaultEmailrecipientsControl>("DefaultEmailRecipientsCtrl"));
+
+        await Until(() => _host.Invoke(() => control.FindByName<Entry>("entryBoardEmail").Text) == "bestuur@club.nl");
+        _host.Invoke(() => { control.FindByName<Entry>("entryTreasurerEmail").Text = "penning@club.nl"; return true; });
+        Assert.True(_host.Invoke(() => control.FindByName<CheckBox>("checkboxTreasurerActivated").IsChecked));
+        Click(control, "ButtonOkay");
+        await Until(() => Top() is not SettingsPage);
+        Assert.Equal(("penning@club.nl", ""), ((await App.Engine.Database.LoadSetting("TreasurerDefaultEmail")).Value, (await App.Engine.Database.LoadSetting("SecretaryDefaultEmail")).Value));
+        Assert.Equal(("1", "0"), ((await App.Engine.Database.LoadSetting("TreasurerDefaultEmailEnabled")).Value, (await App.Engine.Database.LoadSetting("BoardDefaultEmailEnabled")).Value));
+
+        _host.Invoke(() => { control.FindByName<Entry>("entryTreasurerEmail").Text = ""; return true; });
+        Click(control, "ButtonCancel");
+        await Until(() => _host.Invoke(() => control.FindByName<Entry>("entryTreasurerEmail").Text) == "penning@club.nl");
+        Assert.True(_host.Invoke(() => control.FindByName<CheckBox>("checkboxTreasurerActivated").IsChecked));
+    }
+}
