@@ -54,6 +54,7 @@ namespace PrinoVex
 			Microsoft.Maui.Controls.Routing.RegisterRoute("DisplayGunCagePage", typeof(GunCageDisplay.StartPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("WeaponsManagementPage", typeof(WeaponsManagement.WeaponsManagementPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("CanteenPage", typeof(Canteen.CanteenPage));
+			Microsoft.Maui.Controls.Routing.RegisterRoute("SytarexPage", typeof(SYTAREX.SytarexScoresPage));
 		}
 
 		public static Page Page

@@ -117,9 +117,9 @@ public partial class StartPage
                 _PageViewModel.ActiveMenuItem = EnumTrainingMenuItems.ammo_management;
                 break;
             case EnumTrainingMenuItems.sytarex_scores:
-                // When AbortAction returns false the score page is not opened and the member is
+                // When AbortAction returns true the score page is not opened and the member is
                 // asked to log in.
-                if (!await AbortAction())
+                if (await AbortAction())
                 {
                     MenuCtrl.MemberLogin();
                     if (_PageViewModel.AccordionIsVisible)

@@ -9,5 +9,6 @@ public enum EnumSytarexMenuItems
     not_set,
     member_login,
     submit,
-    select_sytarex_type
+    select_sytarex_type,
+    sytarexCaliberKeuze
 }

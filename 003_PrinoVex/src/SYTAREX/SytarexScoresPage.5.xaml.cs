@@ -10,7 +10,6 @@ using RectangleF = System.Drawing.RectangleF;
 
 namespace PrinoVex.SYTAREX;
 
-[global::Microsoft.Maui.Controls.Xaml.XamlFilePath("SYTAREX\\SytarexScoresPage.xaml")]
 public partial class SytarexScoresPage : ContentPage, IDisposable
 {
 	public delegate void CloseHandler(SytarexScoresPage source, EventArgs args);

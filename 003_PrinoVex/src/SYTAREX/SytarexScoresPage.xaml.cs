@@ -24,7 +24,7 @@ public partial class SytarexScoresPage : ContentPage, IDisposable
 
     public SytarexScoresPage()
     {
-        _Log = App.Engine.Services.GetService<ILogger<SytarexScoresPage>>()!;
+        _Log = App.Logger.CreateLogger<SytarexScoresPage>();
 
         _Log.LogDebug("Starting..");
 
@@ -41,7 +41,7 @@ public partial class SytarexScoresPage : ContentPage, IDisposable
 
         App.Engine.MessageQueue.AttendanceDataChanged += MessageQueue_AttendanceDataChanged;
 
-        MenuCtrl.OnMenuClickded += MenuCtrl_OnMenuClickded;
+        MenuCtrl.OnMenuClicked += MenuCtrl_OnMenuClickded;
         MenuCtrl.OnClose += MenuCtrl_OnClose;
         _TriggerOnDelayCompleted.OnDelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
 
@@ -97,7 +97,7 @@ public partial class SytarexScoresPage : ContentPage, IDisposable
                     return;
                 }
 
-                if (attendance.Lid_nr == _PageViewModel.MemberData.Lid_nr)                
+                if (attendance.MemberId == _PageViewModel.MemberData.Lid_nr)                
                     SignedInMembersCtrl.SetMemberIDs(true);           
             }
             finally
@@ -114,7 +114,7 @@ public partial class SytarexScoresPage : ContentPage, IDisposable
     {
         App.Engine.MessageQueue.AttendanceDataChanged -= MessageQueue_AttendanceDataChanged;
 
-        MenuCtrl.OnMenuClickded -= MenuCtrl_OnMenuClickded;
+        MenuCtrl.OnMenuClicked -= MenuCtrl_OnMenuClickded;
         MenuCtrl.OnClose -= MenuCtrl_OnClose;       
         _TriggerOnDelayCompleted.Cancel();
         _TriggerOnDelayCompleted.OnDelayCompleted -= TriggerOnDelayCompleted_OnDelayCompleted;
@@ -125,7 +125,7 @@ public partial class SytarexScoresPage : ContentPage, IDisposable
         _TriggerPopupHide.OnDelayCompleted -= TriggerPopupHide_OnDelayCompleted;
 
         // Listeners are told last, once this page no longer reacts to any event.
-        OnClose?.Invoke();
+        OnClose?.Invoke(this, EventArgs.Empty);
     }
 
     private void TriggerOnDelayCompleted_OnDelayCompleted()

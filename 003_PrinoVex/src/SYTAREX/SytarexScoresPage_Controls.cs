@@ -35,10 +35,10 @@ public partial class SytarexScoresPage
 
         try
         {
-            var ftpClient = new AsyncFtpClient(ftpSettings.Host, ftpSettings.User, ftpSettings.Password);
+            var ftpClient = new AsyncFtpClient(ftpSettings.FtpServer, ftpSettings.Username, ftpSettings.Password);
             await ftpClient.AutoConnect();
 
-            string remoteDirectory = ftpSettings.RemoteDirectory;
+            string remoteDirectory = ftpSettings.FtpSytarexLocation;
             // The remote name keeps only the local file name, so the local folder structure is not
             // copied to the server.
             string remoteFilePath = $"{remoteDirectory}/{Path.GetFileName(fileFolderPath)}";
@@ -48,7 +48,7 @@ public partial class SytarexScoresPage
             // An existing remote file with the same name is replaced, and no verification is done
             // after transfer.
             await ftpClient.UploadFile(fileFolderPath, remoteFilePath, FtpRemoteExists.Overwrite, false, FtpVerify.None,
-                new Progress<FtpProgress>(SytarexReportFormFtpUploadProgress));
+                new Progress<FtpProgress>(OnFtpUploadProgress));
         }
         catch (Exception ex)
         {
@@ -70,7 +70,7 @@ public partial class SytarexScoresPage
     private async void OnMemberSelected(int MemberID)
     {
         // async void, so exceptions from ShowMemberAsync are not observed by any caller.
-        await MainThread.InvokeOnMainThreadAsync(() => ShowMemberAsync(MemberID));
+        await MainThread.InvokeOnMainThreadAsync(() => LoadMemberByMemberID(MemberID));
     }
 
 

@@ -150,7 +150,7 @@ namespace PrinoVex.SYTAREX.Controls
             }
         }
 
-        private void ButtonMemberLogin_Clicked(object sender, EventArgs e) => MemberLogin();
+        private void ButtonMemberLogin_Clicked(object sender, EventArgs e) => OnMenuClicked?.Invoke(this, EnumSytarexMenuItems.member_login);
 
         private void ButtonSelectSYTAREXType_Clicked(object sender, EventArgs e) => UpdateAttendance();
 
@@ -163,7 +163,10 @@ namespace PrinoVex.SYTAREX.Controls
             OnClose?.Invoke(this, EventArgs.Empty);
         }
 
-        private void MemberLogin() => OnMenuClicked?.Invoke(this, EnumSytarexMenuItems.member_login);
+        /// <summary>
+        /// The host's return to the login step: the login button is highlighted.
+        /// </summary>
+        public void MemberLogin() => MenuItemHighlight = EnumSytarexMenuItems.member_login;
 
         private void Submit() => OnMenuClicked?.Invoke(this, EnumSytarexMenuItems.submit);
 

@@ -48,7 +48,7 @@ public partial class SytarexScoreCardControl : ContentView
 		control.SytarexScoreCard = (SytarexScoreCardModel)newValue;
     }
 
-	private void Clear()
+	public void Clear()
 	{
 		this.SytarexScoreCard = new SytarexScoreCardModel();
 	}

@@ -16,9 +16,9 @@ namespace PrinoVex.SYTAREX.PageViewModels
         EnumSytarexMenuItems activeMenuItem;
         int popupHeight;
         int popupWidth;
-        MemberData popupMemberData;
+        MemberData popupMemberData = new();
         Attendance popupAttendanceData;
-        MemberData memberData;
+        MemberData memberData = new();
         bool isSignedInMembersVisible;
         bool registerMemberCtrlIsVisible;
         bool memberOverviewCtrlIsVisible;
@@ -137,7 +137,7 @@ namespace PrinoVex.SYTAREX.PageViewModels
             
             // Cancelling the previous token drops any delayed send still waiting, so only the most
             // recent clear reaches the display.
-            _cts.Cancel();
+            _cts?.Cancel();
             _cts = new CancellationTokenSource();
             // The 6-second limit is longer than the 5-second delay, so on its own it does not stop
             // the send. It only bounds how long the token stays live.
@@ -166,12 +166,12 @@ namespace PrinoVex.SYTAREX.PageViewModels
 
             await MemberDataUpdate(shooterData);
         }
-        async Task MemberDataUpdate(ShooterDataModel shooterDataModel)
+        internal async Task MemberDataUpdate(ShooterDataModel shooterDataModel)
         {
 
             // Cancels a pending delayed clear so it cannot reach the display after this member's
             // data.
-            _cts.Cancel();
+            _cts?.Cancel();
 
             MemberData memberData = await MemberData.Convert(shooterDataModel);
             MemberData = memberData;
@@ -179,6 +179,16 @@ namespace PrinoVex.SYTAREX.PageViewModels
             // Sent straight away, with no delay, unlike the clear.
             App.Engine.MessageQueue.UpdateGunCageDisplayMemberData(MemberData.RowGuid);
         }
+        /// <summary>The page's reset: back to the member login, with no member loaded.</summary>
+        internal Task Clear() => ShowMemberLogin();
+
+        internal Task SetMemberByRowGuid(Guid rowGuid) => MemberDataLoad(rowGuid);
+
+        /// <summary>The FTP settings the page uploads SYTAREX PDFs with.</summary>
+        internal FtpSettings FtpSettings { get; } = new();
+
+        internal Task<bool> CheckFtpSettingsAsync() => FtpSettings.IsValidForSYTAREX();
+
         async Task ShowMemberLogin()
         {
             ActiveMenuItem = EnumSytarexMenuItems.member_login;
