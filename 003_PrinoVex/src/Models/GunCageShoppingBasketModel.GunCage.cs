@@ -72,21 +72,7 @@ public partial class GunCageShoppingBasketModel
 
         foreach (ReceiptItem item in ReceiptItems.ToList())
         {
-            await App.Engine.Database.SaveSalesData(new SalesData
-            {
-                RowGuid = Guid.NewGuid(),
-                LineItemName = item.LineItemName,
-                Quantity = (int)item.Quantity,
-                PricePerItem = item.PricePerItem,
-                TotalPrice = item.TotalPrice,
-                PaymentType = PaymentType,
-                ItemType = item.ItemType,
-                MemberRowGuid = MemberRowGuid,
-                LoggedOnUserRowGuid = item.LoggedOnUserRowGuid,
-                MetaData = item.MetaData,
-                TransactionId = transactionId,
-                LastChangeDate = DateTime.Now
-            }, false);
+            await App.Engine.Database.SaveSalesData(SalesData.FromReceiptItem(item, PaymentType, MemberRowGuid, transactionId), false);
 
             if (item.ItemType == ReceiptItem.eItemType.ammunition)
             {

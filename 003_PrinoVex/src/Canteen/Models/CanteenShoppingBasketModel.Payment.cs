@@ -54,21 +54,7 @@ public partial class CanteenShoppingBasketModel
         string transactionId = Guid.NewGuid().ToString();
         foreach (ReceiptItem item in lines)
         {
-            await App.Engine.Database.SaveSalesData(new SalesData
-            {
-                RowGuid = Guid.NewGuid(),
-                LineItemName = item.LineItemName,
-                Quantity = (int)item.Quantity,
-                PricePerItem = item.PricePerItem,
-                TotalPrice = item.TotalPrice,
-                PaymentType = paymentType,
-                ItemType = item.ItemType,
-                MemberRowGuid = MemberRowGuid,
-                LoggedOnUserRowGuid = item.LoggedOnUserRowGuid,
-                MetaData = item.MetaData,
-                TransactionId = transactionId,
-                LastChangeDate = DateTime.Now
-            }, false);
+            await App.Engine.Database.SaveSalesData(SalesData.FromReceiptItem(item, paymentType, MemberRowGuid, transactionId), false);
 
             if (item.ItemType == ReceiptItem.eItemType.canteen_sales && !string.IsNullOrEmpty(item.MetaData))
             {
