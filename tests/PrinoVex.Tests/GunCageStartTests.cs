@@ -92,4 +92,33 @@ public sealed class GunCageStartTests : StartedProgramTest
         Click(page.FindByName<TrainingRegister.Controls.MenuControl>("MenuCtrl"), "ButtonSytarexScores");
         await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is SytarexScoresPage);
     }
+
+    /// <summary>
+    /// The start page's menu dispatch: the weapon hand-out needs a member (without one the page
+    /// returns to the login); with the member signed in it shows the hand-out control, and the
+    /// checkout item the checkout, both on the page's basket.
+    /// </summary>
+    [Fact]
+    public async Task GunCageStartPage_MenuHandoutNeedsMember_ThenReachesTheControls()
+    {
+        await MemberWithCard();
+        var page = _host.Invoke(() => new GunCage.StartPage());
+        await _host.Invoke(() => App.Page.Navigation.PushAsync(page));
+        var vm = (GunCage.PageViewModels.StartPageViewModel)page.BindingContext;
+        var menu = page.FindByName<TrainingRegister.Controls.MenuControl>("MenuCtrl");
+
+        Click(menu, "ButtonHandoutWeapon");
+        await Until(() => _host.Invoke(() => vm.RegisterMemberCtrlIsVisible));
+        Assert.False(_host.Invoke(() => vm.WeaponsHandoutCtrlIsVisible));
+
+        _host.Invoke(() => { page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(7002); return true; });
+        await Until(() => _host.Invoke(() => vm.GunCageShoppingBasket.MemberRowGuid) != Guid.Empty);
+        Click(menu, "ButtonHandoutWeapon");
+        await Until(() => _host.Invoke(() => vm.WeaponsHandoutCtrlIsVisible));
+        Assert.Same(vm.GunCageShoppingBasket, _host.Invoke(() => page.FindByName<GunCage.Controls.WeaponsHandoutControl>("WeaponsHandoutCtrl").GunCageShoppingBasket));
+
+        Click(menu, "ButtonSubmit");
+        await Until(() => _host.Invoke(() => vm.CheckoutCtrlIsVisible && !vm.WeaponsHandoutCtrlIsVisible));
+        Assert.Same(vm.GunCageShoppingBasket, _host.Invoke(() => page.FindByName<GunCage.Controls.CheckoutControl>("CheckoutCtrl").GunCageShoppingBasket));
+    }
 }
