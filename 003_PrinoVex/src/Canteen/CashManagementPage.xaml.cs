@@ -130,7 +130,7 @@ public partial class CashManagementPage : ContentPage
 
     #region CashManagementControl Events
 
-    private void CashManagementControl_OnSalesChanged()
+    private void CashManagementControl_OnSalesChanged(GunCage.Controls.CashManagementControl source, EventArgs args)
     {
         // Fire-and-forget: exceptions from these queries are discarded, and each total is assigned
         // as soon as it arrives, so the screen can briefly show a mix of old and new figures.

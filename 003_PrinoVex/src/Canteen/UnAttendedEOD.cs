@@ -26,7 +26,7 @@ class UnAttendedEOD
 
         // The line is saved first and only then queued for history.
         await App.Engine.Database.SaveSalesData(cashManagement, false);
-        App.Engine.MessageQueue.PP_SaveSalesDataHistory(SalesDataHistory.Convert(cashManagement));
+        App.Engine.MessageQueue.PP_SaveSalesDataHistory(SalesDataHistory.FromSalesData(cashManagement));
         // Uses the absolute value, so shortages and surpluses both alert: -30 and 30 send mail, 25
         // does not.
         if (Math.Abs(_cashDifference) > 25)

@@ -13,7 +13,9 @@ namespace PrinoVex.Helpers
         /// </summary>
         public TriggerOnDelayCompleted(int interval)
         {
-            _Timer = new System.Timers.Timer(interval) { AutoReset = false };
+            // An interval of 0 gives no default delay: the caller passes one to each SetDelay.
+            _Timer = new System.Timers.Timer { AutoReset = false };
+            if (interval > 0) _Timer.Interval = interval;
             _Timer.Elapsed += (_, _) => RaiseDelayCompleted();
         }
 

@@ -16,6 +16,8 @@ namespace PrinoVex.GunCage.Controls
         /// </summary>
         public delegate void SalesChanged(CashManagementControl source, EventArgs args);
         public event SalesChanged SalesChangedEvent;
+
+        public CashManagementControl() => InitializeComponent();
         
         public static readonly global::Microsoft.Maui.Controls.BindableProperty SalesTotalProperty = global::Microsoft.Maui.Controls.BindableProperty.Create("SalesTotal", typeof(double), typeof(CashManagementControl), 0.0);
         public static readonly global::Microsoft.Maui.Controls.BindableProperty IdealSalesTotalProperty = global::Microsoft.Maui.Controls.BindableProperty.Create("IdealSalesTotal", typeof(double), typeof(CashManagementControl), 0.0);
