@@ -45,6 +45,9 @@ namespace PrinoVex.Database
             // The lock covers stamping, the newer-record check, the key rewrite and the insert, so
             // these steps run as one unit against the database.
             await LockDb(nameof(SaveAmmunition));
+            // A new ammunition (one the settings form made) gets its RowGuid here, as SaveRecord gives one.
+            if (ammunitionStock.RowGuid == Guid.Empty)
+                ammunitionStock.RowGuid = Guid.NewGuid();
             if (!FromNetMQ)
                 ammunitionStock.LastChangeDate = DateTime.Now;
             var isNewer = await IsNewerRecord(ammunitionStock, FromNetMQ);

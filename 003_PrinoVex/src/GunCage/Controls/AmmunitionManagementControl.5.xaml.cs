@@ -4,12 +4,122 @@ using PrinoVex.Models;
 using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Inputs.DropDownControls;
 using System.ComponentModel;
+using System.Collections.ObjectModel;
+using Syncfusion.Maui.ListView;
 
 namespace PrinoVex.GunCage.Controls
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AmmunitionManagementControl : ContentView, INotifyPropertyChanged
     {
+        public static readonly BindableProperty AmmunitionCategoryProperty =
+            BindableProperty.Create(
+                "AmmunitionCategoryList",
+                typeof(ObservableCollection<AmmunitionCategoryModel>),
+                typeof(AmmunitionManagementControl),
+                new ObservableCollection<AmmunitionCategoryModel>(),
+                BindingMode.TwoWay);
+    
+        public static readonly BindableProperty CaliberModelProperty =
+            BindableProperty.Create(
+                "CaliberList",
+                typeof(ObservableCollection<CaliberModel>),
+                typeof(AmmunitionManagementControl),
+                new ObservableCollection<CaliberModel>(),
+                BindingMode.TwoWay);
+
+        private readonly ILogger<AmmunitionManagementControl> _Log;
+
+        public static readonly BindableProperty AmmunitionModelListProperty =
+            BindableProperty.Create(
+                "AmmunitionList",
+                typeof(ObservableCollection<AmmunitionModel>),
+                typeof(AmmunitionManagementControl),
+                new ObservableCollection<AmmunitionModel>(),
+                BindingMode.TwoWay);
+
+        public static readonly BindableProperty AmmunitionModelProperty =
+            BindableProperty.Create(
+                "AmmunitionStock",
+                typeof(AmmunitionModel),
+                typeof(AmmunitionManagementControl),
+                new AmmunitionModel(),
+                BindingMode.TwoWay);
+
+        public AmmunitionManagementControl()
+        {
+            InitializeComponent();
+            _Log = App.Logger.CreateLogger<AmmunitionManagementControl>();
+            _ = Load();
+        }
+
+        /// <summary>
+        /// Fills the caliber and category choices and the list of ammunition from the database.
+        /// </summary>
+        public async Task Load()
+        {
+            var calibers = await App.Engine.Database.GetCalibers();
+            var categories = await App.Engine.Database.GetAmmunitionCategories();
+            var ammunition = new List<AmmunitionModel>();
+            foreach (var item in await App.Engine.Database.GetAmmunition())
+                ammunition.Add(await AmmunitionModel.Convert(item));
+
+            await MainThread.InvokeOnMainThreadAsync(() =>
+            {
+                CaliberList = new(calibers.Select(CaliberModel.ToCaliberModel));
+                AmmunitionCategoryList = new(categories.Select(AmmunitionCategoryModel.FromDatabaseModel));
+                AmmunitionList = new(ammunition);
+            });
+        }
+
+        /// <summary>
+        /// Only a single selected AmmunitionModel is taken. It becomes the edited item, which the form
+        /// fields bind to.
+        /// </summary>
+        private void OnListViewSelectionChanged(object? sender, ItemSelectionChangedEventArgs? e)
+        {
+            try
+            {
+                if (sender is not SfListView ListView || ListView.SelectionBehavior == null) return;
+
+                var SelectedItemsList = ListView.SelectionBehavior.SelectedItem;
+
+                if (SelectedItemsList is not AmmunitionModel SelectedItem) return;
+
+                SetValue(AmmunitionModelProperty, SelectedItem);
+            }
+            catch (Exception Ex)
+            {
+            }
+        }
+
+        public ObservableCollection<AmmunitionCategoryModel> AmmunitionCategoryList
+        {
+            get => (ObservableCollection<AmmunitionCategoryModel>) GetValue(AmmunitionCategoryProperty);
+            set => SetValue(AmmunitionCategoryProperty, value);
+        }
+    
+        public ObservableCollection<CaliberModel> CaliberList
+        {
+            get => (ObservableCollection<CaliberModel>) GetValue(CaliberModelProperty);
+            set => SetValue(CaliberModelProperty, value);
+        }
+
+        public ObservableCollection<AmmunitionModel> AmmunitionList
+        {
+            get => (ObservableCollection<AmmunitionModel>) GetValue(AmmunitionModelListProperty);
+            set => SetValue(AmmunitionModelListProperty, value);
+        }
+
+        /// <summary>
+        /// The edited item, which the form fields bind to; a save replaces it with the stored item.
+        /// </summary>
+        public AmmunitionModel AmmunitionStock
+        {
+            get => (AmmunitionModel) GetValue(AmmunitionModelProperty);
+            set => SetValue(AmmunitionModelProperty, value);
+        }
+
         /// <summary>
         /// Saves the form as one ammunition item: each numeric field is parsed in turn and the
         /// first failure logs, alerts and stops, so later fields are not checked and nothing is
@@ -109,7 +219,7 @@ namespace PrinoVex.GunCage.Controls
 
             Ammunition ammunition = new()
             {
-                Amount = amount,
+                Amount = (int)amount,
                 AmountPerUnit = count,
                 AmmunitionCategoryRowGuid = CategoryModel.RowGuid,
                 CaliberRowGuid = caliberModel.RowGuid,
@@ -118,7 +228,7 @@ namespace PrinoVex.GunCage.Controls
                 Description = this.EntryAmmunitionDescription.Text,
                 Grain = this.EntryGrain.Text,
                 Price = price,
-                DisplayOrder = order,
+                DisplayOrder = (int)order,
                 RowGuid = AmmunitionStock.RowGuid
             };
             // The item keeps the RowGuid of the stock being edited and looks up its database ID,

@@ -13,44 +13,6 @@ namespace PrinoVex.GunCage.Controls;
 
 public partial class AmmunitionManagementControl : ContentView
 {
-    public static readonly BindableProperty AmmunitionCategoryProperty =
-        BindableProperty.Create(
-            "AmmunitionCategoryList",
-            typeof(ObservableCollection<AmmunitionCategoryModel>),
-            typeof(AmmunitionManagementControl),
-            new ObservableCollection<AmmunitionCategoryModel>(),
-            BindingMode.TwoWay);
-    
-    public static readonly BindableProperty CaliberModelProperty =
-        BindableProperty.Create(
-            "CaliberList",
-            typeof(ObservableCollection<CaliberModel>),
-            typeof(AmmunitionManagementControl),
-            new ObservableCollection<CaliberModel>(),
-            BindingMode.TwoWay);
-
-    private readonly ILogger<AmmunitionManagementControl> _Log;
-
-    public static readonly BindableProperty AmmunitionModelListProperty =
-        BindableProperty.Create(
-            "AmmunitionList",
-            typeof(ObservableCollection<AmmunitionModel>),
-            typeof(AmmunitionManagementControl),
-            new ObservableCollection<AmmunitionModel>(),
-            BindingMode.TwoWay);
-
-    public static readonly BindableProperty AmmunitionModelProperty =
-        BindableProperty.Create(
-            "AmmunitionStock",
-            typeof(AmmunitionModel),
-            typeof(AmmunitionManagementControl),
-            new AmmunitionModel(),
-            BindingMode.TwoWay);
-
-    public AmmunitionManagementControl()
-    {
-        InitializeComponent();
-    }
 
     /// <summary>
     /// Saving goes ahead only when both the chosen caliber and the chosen category resolve to
@@ -273,27 +235,6 @@ public partial class AmmunitionManagementControl : ContentView
     }
     
     /// <summary>
-    /// Only a single selected AmmunitionModel is taken. It becomes the edited item, which the form
-    /// fields bind to.
-    /// </summary>
-    private void OnListViewSelectionChanged(object? sender, ItemSelectionChangedEventArgs? e)
-    {
-        try
-        {
-            if (sender is not SfListView ListView || ListView.SelectionBehavior == null) return;
-
-            var SelectedItemsList = ListView.SelectionBehavior.SelectedItem;
-
-            if (SelectedItemsList is not AmmunitionModel SelectedItem) return;
-
-            SetValue(AmmunitionModelProperty, SelectedItem);
-        }
-        catch (Exception Ex)
-        {
-        }
-    }
-
-    /// <summary>
     /// Rebuilds the bound list from the stored rows. The old entries are cleared first, so if the
     /// read returns no rows the list stays empty and the current selection is left as it was.
     /// </summary>
@@ -419,27 +360,4 @@ public partial class AmmunitionManagementControl : ContentView
         }
     }
 
-    private ObservableCollection<AmmunitionCategoryModel> AmmunitionCategoryList
-    {
-        get => (ObservableCollection<AmmunitionCategoryModel>) GetValue(AmmunitionCategoryProperty);
-        set => SetValue(AmmunitionCategoryProperty, value);
-    }
-    
-    private ObservableCollection<CaliberModel> CaliberList
-    {
-        get => (ObservableCollection<CaliberModel>) GetValue(CaliberModelProperty);
-        set => SetValue(CaliberModelProperty, value);
-    }
-
-    private ObservableCollection<AmmunitionModel> AmmunitionList
-    {
-        get => (ObservableCollection<AmmunitionModel>) GetValue(AmmunitionModelListProperty);
-        set => SetValue(AmmunitionModelListProperty, value);
-    }
-
-    /// <summary>
-    /// Read-only, because the edited item is replaced only through SetValue on its bindable
-    /// property.
-    /// </summary>
-    private AmmunitionModel AmmunitionStock => (AmmunitionModel) GetValue(AmmunitionModelProperty);
 }
