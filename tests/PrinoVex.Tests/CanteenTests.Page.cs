@@ -2,8 +2,11 @@ using PrinoVex.Canteen;
 using PrinoVex.Canteen.Controls;
 using PrinoVex.Canteen.PageViewModels;
 using PrinoVex.Database.Models;
+using CashManagementControl = PrinoVex.GunCage.Controls.CashManagementControl;
+using PrinoVex.GunCage.PageViewModels;
 using PrinoVex.Models;
 using PrinoVex.TrainingRegister.Controls;
+using MenuControl = PrinoVex.Canteen.Controls.MenuControl;
 
 namespace PrinoVex.Tests;
 
@@ -92,5 +95,60 @@ public sealed partial class CanteenTests
         Assert.Empty(await Sales(member.RowGuid));
         Assert.Equal(4, (await App.Engine.Database.GetMemberWalletByGuidAsync(member.RowGuid)).Balance);
         Assert.Single(_host.Invoke(() => viewModel.CanteenShoppingBasket.ReceiptItems));
+    }
+    /// <summary>
+    /// The menu's panels: the sales panel opens only once the basket has a customer; before that
+    /// the click leaves every panel hidden.
+    /// </summary>
+    [Fact]
+    public async Task Menu_CanteenSales_NeedsACustomer()
+    {
+        await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4715, Name = "Mulder", RowGuid = Guid.NewGuid() }, false);
+        await _host.Invoke(() => Views.Routing.GoToAsync("CanteenPage"));
+        var page = Assert.IsType<CanteenPage>(_host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()));
+        var viewModel = _host.Invoke(() => (CanteenPageViewModel)page.BindingContext);
+        void Click() => _host.Invoke(() => { page.FindByName<MenuControl>("MenuCtrl").FindByName<Button>("ButtonCanteenSales").SendClicked(); return true; });
+
+        Click();
+        await Task.Delay(300);
+        Assert.False(_host.Invoke(() => viewModel.CanteenSalesCtrlIsVisible));
+
+        _host.Invoke(() => { page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(4715); return true; });
+        await Until(() => viewModel.CanteenShoppingBasket.MemberRowGuid != Guid.Empty);
+        Click();
+        await Until(() => _host.Invoke(() => viewModel.CanteenSalesCtrlIsVisible && viewModel.MemberOverviewCtrlIsVisible));
+    }
+
+    /// <summary>
+    /// Petty cash from the canteen's menu: the cash page opens, a member number shows the
+    /// register, and cash skimmed off is booked as a negative cash line of the system member,
+    /// after which the page reads the register's totals again.
+    /// </summary>
+    [Fact]
+    public async Task Menu_CashManagement_BooksSkimmedCash()
+    {
+        await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4716, Name = "Bos", RowGuid = Guid.NewGuid() }, false);
+        await _host.Invoke(() => Views.Routing.GoToAsync("CanteenPage"));
+        var page = Assert.IsType<CanteenPage>(_host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()));
+        _host.Invoke(() => { page.FindByName<MenuControl>("MenuCtrl").FindByName<Button>("ButtonCashManagement").SendClicked(); return true; });
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is CashManagementPage);
+        var cashPage = _host.Invoke(() => (CashManagementPage)App.Page.Navigation.NavigationStack.Last());
+        var viewModel = _host.Invoke(() => (CashManagementPageViewModel)cashPage.BindingContext);
+
+        _host.Invoke(() => { cashPage.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(4716); return true; });
+        await Until(() => _host.Invoke(() => viewModel.CashManagementIsVisible));
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "Cola", Quantity = 4, TotalPrice = 10, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.canteen_sales, MemberRowGuid = Guid.NewGuid() }, false);
+        _host.Invoke(() =>
+        {
+            var control = cashPage.GetVisualTreeDescendants().OfType<CashManagementControl>().Single();
+            control.CashSkimmed = "7";
+            control.GetVisualTreeDescendants().OfType<Button>().Single(b => b.StyleId == "ButtonCashSkimmed").SendClicked();
+            return true;
+        });
+
+        await Until(() => App.Engine.Database.GetSalesData(DateTime.Now.Date).Result.Any(s => s.LineItemName == "!!Kas afgeroomd!!"));
+        SalesData skimmed = (await App.Engine.Database.GetSalesData(DateTime.Now.Date)).Single(s => s.LineItemName == "!!Kas afgeroomd!!");
+        Assert.Equal((-7.0, EnumPaymentType.cash, App.Engine.Database.SystemRowGuid), (skimmed.TotalPrice, skimmed.PaymentType, skimmed.MemberRowGuid));
+        await Until(() => _host.Invoke(() => viewModel.SalesTotal) != 0);
     }
 }

@@ -98,7 +98,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
                 break;
 
             case EnumCanteenMenuItems.member_details:
-                await this.Navigation.PushAsync(new MemberManagementPage());
+                await this.Navigation.PushAsync(new Views.MemberPage());
                 break;
 
             // Once the pushed page is on the stack, the menu is put back to member login for when
@@ -121,7 +121,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
                 if (this.IsValideMenuLocation(menuItem) == false) { return; }
                 if (this._PageViewModel.MemberData.SystemAdministrator == false &&
                     this._PageViewModel.MemberData.CanteenManager == false) { return; }
-                await this.Navigation.PushAsync(new AdministratorPage());
+                await this.Navigation.PushAsync(new Views.SettingsPage());
                 break;
 
             case EnumCanteenMenuItems.present_members:

@@ -503,6 +503,10 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
             case EnumCanteenMenuItems.login_nonmember:
                 _PageViewModel.Title = "Non-Member – Guest Registration";
                 break;
+
+            default:
+                _ = MoveToMenuPosition(menuItem);
+                break;
         }
     }
     #endregion

@@ -21,5 +21,6 @@ public enum EnumCanteenMenuItems
     inventory_management,
     login_mode,
     login_nonmember,
-    close_module
+    close_module,
+    register_new_member, member_details, administrator_functions
 }
