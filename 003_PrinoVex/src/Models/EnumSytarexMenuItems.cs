@@ -17,5 +17,6 @@ public enum EnumSytarexMenuItems
     all_types_select_caliber_new_gf,
     all_types_select_caliber_new_pf,
     all_types_select_caliber_new_work,
-    all_types_select_caliber_old_work
+    all_types_select_caliber_old_work,
+    sytarexCaliberKeuze
 }

@@ -67,7 +67,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 				}
 				else
 				{
-					MenuCtrl.MenuItemHighlight = EnumSytarexMenuItems.member_login;
+					MenuCtrl.MemberLogin();
 				}
 
 				break;
@@ -81,7 +81,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 				}
 				else
 				{
-					MenuCtrl.MenuItemHighlight = EnumSytarexMenuItems.member_login;
+					MenuCtrl.MemberLogin();
 				}
 
 				break;

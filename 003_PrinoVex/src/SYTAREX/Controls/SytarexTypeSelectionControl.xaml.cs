@@ -1,11 +1,10 @@
-using System.Collections.ObjectModel;
 using PrinoVex.SYTAREX.Models;
 
 namespace PrinoVex.SYTAREX.Controls;
 
 /// <summary>
-/// The choice of a SYTAREX type: a picker over the types in the database, telling its page the
-/// type chosen.
+/// The SYTAREX type choice the scores and settings pages name (SytarexTypeSelectionCtrl) and no file
+/// declares: it lists the stored SYTAREX types and tells its host which one was chosen.
 /// </summary>
 public partial class SytarexTypeSelectionControl : ContentView
 {
@@ -13,37 +12,27 @@ public partial class SytarexTypeSelectionControl : ContentView
 
     public event SytarexTypeChangedHandler? OnSytarexTypeChanged;
 
-    readonly ObservableCollection<SytarexTypeModel> _SytarexTypes = new();
-
     public SytarexTypeSelectionControl()
     {
         InitializeComponent();
-        SytarexTypePicker.ItemsSource = _SytarexTypes;
-        ReloadSYTAREXLists();
+        _ = Clear();
     }
 
     /// <summary>
-    /// Reads the SYTAREX types in use from the database again; the choice is emptied.
+    /// Lists the stored types again, with none chosen.
     /// </summary>
-    public async void ReloadSYTAREXLists()
+    public async Task Clear()
     {
-        List<SytarexTypeModel> sytarexTypes = new();
-        foreach (var sytarexType in (await App.Engine.Database.GetSytarexTypes()).Where(t => !t.IsDeleted))
+        var sytarexTypes = new List<SytarexTypeModel>();
+        foreach (var sytarexType in await App.Engine.Database.GetSytarexTypes())
             sytarexTypes.Add(await SytarexTypeModel.FromSytarexTypeAsync(sytarexType));
 
-        await MainThread.InvokeOnMainThreadAsync(() =>
-        {
-            _SytarexTypes.Clear();
-            foreach (var sytarexType in sytarexTypes)
-                _SytarexTypes.Add(sytarexType);
-        });
+        await MainThread.InvokeOnMainThreadAsync(() => PickerSytarexType.ItemsSource = sytarexTypes);
     }
 
-    public Task Clear() => MainThread.InvokeOnMainThreadAsync(() => SytarexTypePicker.SelectedIndex = -1);
-
-    private void SytarexTypePicker_SelectedIndexChanged(object? sender, EventArgs e)
+    private void PickerSytarexType_SelectedIndexChanged(object? sender, EventArgs e)
     {
-        if (SytarexTypePicker.SelectedItem is SytarexTypeModel sytarexType)
+        if (PickerSytarexType.SelectedItem is SytarexTypeModel sytarexType)
             OnSytarexTypeChanged?.Invoke(sytarexType);
     }
 }
