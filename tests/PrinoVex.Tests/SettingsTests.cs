@@ -1,7 +1,10 @@
 using PrinoVex.Database.Models;
+using PrinoVex.Models;
 using PrinoVex.Services;
 using PrinoVex.Settings;
 using PrinoVex.Settings.Controls;
+using PrinoVex.Settings.ViewModels;
+using PrinoVex.TrainingRegister.Controls;
 using PrinoVex.SYTAREX.Controls;
 using PrinoVex.SYTAREX.Models;
 using PrinoVex.Views;
@@ -82,6 +85,39 @@ public sealed class SettingsTests : StartedProgramTest
         await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Any(t => t.Name == "Pistool 50m"));
         SytarexTypes stored = Assert.Single(await App.Engine.Database.GetSytarexTypes());
         Assert.Equal((listed.RowGuid, caliber.RowGuid), (stored.RowGuid, stored.DefaultSytarexCaliber));
+    }
+
+    /// <summary>
+    /// The SYTAREX settings page: its menu's login step shows the register control (once: the step
+    /// leads to itself only once); the member number entered opens the member and the choice of
+    /// SYTAREX type, whose choice the page keeps; the submit step starts over without the member.
+    /// </summary>
+    [Fact]
+    public async Task SytarexSettingsPage_MemberLogin_TypeChoice_Submit()
+    {
+        await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4711, Name = "Bakker", RowGuid = Guid.NewGuid() }, false);
+        await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { Name = "Pistool" }, false);
+        await _host.Invoke(() => Routing.GoToAsync("SettingsPage"));
+        Click(((SettingsPage)Top()!).FindByName<SytarexTypesManagementControl>("SytarexTypesManagementCtrl"), "ButtonChangeSYTAREX");
+        await Until(() => Top() is SettingsSYTAREXPage);
+        var page = (SettingsSYTAREXPage)Top()!;
+        // The platform gives the shown page its handler; the page then subscribes to its menu.
+        _host.Invoke(() => { UiTestPlatform.Attach(page); return true; });
+        var viewModel = _host.Invoke(() => (SettingsSYTAREXPageViewModel)page.BindingContext);
+        var menu = _host.Invoke(() => page.FindByName<PrinoVex.SYTAREX.Controls.MenuControl>("MenuCtrl"));
+
+        Click(menu, "ButtonMemberLogin");
+        await Until(() => viewModel.RegisterMemberCtrlIsVisible && viewModel.ActiveMenuItem == EnumSytarexMenuItems.member_login);
+
+        _host.Invoke(() => { page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(4711); return true; });
+        await Until(() => viewModel.MemberData.Lid_nr == 4711 && viewModel.SytarexTypesSelectionCtrlIsVisible);
+        var picker = _host.Invoke(() => page.FindByName<SytarexTypeSelectionControl>("SytarexTypeSelectionCtrl").SytarexTypePicker);
+        await Until(() => _host.Invoke(() => picker.ItemsSource?.Count == 1));
+        _host.Invoke(() => picker.SelectedIndex = 0);
+        Assert.Equal("Pistool", viewModel.SytarexType?.Name);
+
+        Click(menu, "ButtonSubmit");
+        await Until(() => viewModel.MemberData.Lid_nr == 0 && viewModel.SytarexType is null);
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ internal static class UiTestPlatform
             DispatcherProvider.SetCurrent(new ImmediateDispatcherProvider());
     }
 
-    public static void Attach(View view)
+    public static void Attach(VisualElement view)
     {
         UseImmediateDispatcher();
         var services = new ServiceCollection().AddSingleton<IAnimationManager>(new AnimationManager(new StoppedTicker()));
