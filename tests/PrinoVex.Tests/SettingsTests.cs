@@ -77,6 +77,7 @@ public sealed class SettingsTests : StartedProgramTest
             list.SelectedItem = listed;
             control.listViewSytarexTypes_SelectionChanged(list, null!);
             control.FindByName<Entry>("EntryName").Text = "Pistool 50m";
+            control.FindByName<CheckBox>("CheckBoxMultipleCalibersAllowed").IsChecked = true;
             return true;
         });
         // The calibre list of the chosen type loads and marks the type's default calibre.
@@ -84,7 +85,34 @@ public sealed class SettingsTests : StartedProgramTest
         Click(control, "ButtonSave");
         await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Any(t => t.Name == "Pistool 50m"));
         SytarexTypes stored = Assert.Single(await App.Engine.Database.GetSytarexTypes());
-        Assert.Equal((listed.RowGuid, caliber.RowGuid), (stored.RowGuid, stored.DefaultSytarexCaliber));
+        Assert.Equal((listed.RowGuid, caliber.RowGuid, true), (stored.RowGuid, stored.DefaultSytarexCaliber, stored.MultipleCalibersAllowed));
+    }
+
+    /// <summary>
+    /// Delete on the management control with no type chosen changes nothing; with a type chosen it
+    /// marks that type deleted.
+    /// </summary>
+    [Fact]
+    public async Task SytarexTypesManagement_DeleteMarksTheChosenTypeDeleted()
+    {
+        SytarexTypes type = await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { Name = "Geweer" }, false);
+        var control = _host.Invoke(() => new SytarexTypesManagementControl());
+        var list = _host.Invoke(() => (Syncfusion.Maui.ListView.SfListView)control.FindByName("listViewSytarexTypes"));
+        await Until(() => _host.Invoke(() => list.ItemsSource is IList<SytarexTypeModel> { Count: 1 }));
+
+        Click(control, "ButtonDelete");
+        await Task.Delay(300);
+        Assert.Equal(type.RowGuid, (await App.Engine.Database.GetSytarexTypesByRowGuid(type.RowGuid)).RowGuid);
+
+        _host.Invoke(() =>
+        {
+            list.SelectedItem = ((IList<SytarexTypeModel>)list.ItemsSource!)[0];
+            control.listViewSytarexTypes_SelectionChanged(list, null!);
+            return true;
+        });
+        Click(control, "ButtonDelete");
+        await Until(async () => (await App.Engine.Database.GetSytarexTypesByRowGuid(type.RowGuid)).RowGuid == Guid.Empty);
+        Assert.True(Assert.Single(await App.Engine.Database.GetSytarexTypes()).IsDeleted);
     }
 
     /// <summary>

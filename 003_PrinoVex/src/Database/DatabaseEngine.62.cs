@@ -10,13 +10,13 @@ namespace PrinoVex.Database
     public partial class DatabaseEngine : IDisposable
     {
         /// <summary>
-        /// Returns null when no row matches the GUID or the only match is soft-deleted, so callers
-        /// must check the result before use.
+        /// Returns an empty type (Guid.Empty RowGuid) when no row matches the GUID or the only match
+        /// is soft-deleted, as its callers check.
         /// </summary>
         public async Task<SytarexTypes> GetSytarexTypesByRowGuid(Guid? sytarexTypeRowGuid)
         {
             var sytarexTypes = await _database.QueryAsync<SytarexTypes>("SELECT * FROM SytarexTypes WHERE RowGuid = ? AND IsDeleted = 0", sytarexTypeRowGuid);
-            return sytarexTypes.FirstOrDefault();
+            return sytarexTypes.FirstOrDefault() ?? new SytarexTypes();
         }
 
         /// <summary>

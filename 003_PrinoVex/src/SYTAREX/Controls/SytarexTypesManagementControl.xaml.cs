@@ -64,8 +64,8 @@ public partial class SytarexTypesManagementControl : ContentView
         }
 
         // The record keeps the selected type's RowGuid and takes the caliber from the two-way
-        // bound caliber control.
-        await App.Engine.Database.SaveSytarexTypes(new SytarexTypes() { Description = EntryDescription.Text, Name = EntryName.Text, RowGuid = SelectedSytarexTypes.RowGuid, DefaultSytarexCaliber = SytarexCaliberSelectedItem.RowGuid, MultipleCalibersAllowed = SelectedSytarexTypes.MultipleCalibersAllowed }, false);
+        // bound caliber control and the multiple-calibres choice from its checkbox.
+        await App.Engine.Database.SaveSytarexTypes(new SytarexTypes() { Description = EntryDescription.Text, Name = EntryName.Text, RowGuid = SelectedSytarexTypes.RowGuid, DefaultSytarexCaliber = SytarexCaliberSelectedItem.RowGuid, MultipleCalibersAllowed = CheckBoxMultipleCalibersAllowed.IsChecked }, false);
         Clear();
         Load();
     }
