@@ -74,15 +74,19 @@ public sealed class GunCageStartTests : StartedProgramTest
     }
 
     /// <summary>
-    /// The gun cage's start page: the member typed in at its login is signed in and becomes the
+    /// The gun cage's start page, opened by the gun cage button of the landing page that the
+    /// gun cage's login routes to: the member typed in at its login is signed in and becomes the
     /// basket's member; its menu's SYTAREX item opens the scores page on top.
     /// </summary>
     [Fact]
     public async Task GunCageStartPage_MemberSignedIn_MenuOpensTheScoresPage()
     {
         var (member, _, _) = await MemberWithCard();
-        var page = _host.Invoke(() => new GunCage.StartPage());
-        await _host.Invoke(() => App.Page.Navigation.PushAsync(page));
+        await _host.Invoke(() => Views.Routing.GoToAsync("HomePage"));
+        var landing = (Views.LandingPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonGunCage").SendClicked(); return true; });
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is GunCage.StartPage);
+        var page = (GunCage.StartPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
         var vm = (GunCage.PageViewModels.StartPageViewModel)page.BindingContext;
 
         _host.Invoke(() => { page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(7002); return true; });

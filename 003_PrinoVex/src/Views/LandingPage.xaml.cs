@@ -47,7 +47,7 @@ public partial class LandingPage : ContentPage
 
     private async void ImageButtonGunCage_Clicked(object sender, EventArgs e)
     {
-        await Navigation.PushAsync(new PrinoVex.TrainingRegister.SignInOutPage());
+        await Navigation.PushAsync(new PrinoVex.GunCage.StartPage());
     }
 
     private async void ImageButtonLogin_Clicked(object sender, EventArgs e)
