@@ -1,3 +1,4 @@
+using System.Reflection;
 using Syncfusion.Maui.PdfViewer;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
@@ -7,7 +8,12 @@ using PointF = Syncfusion.Drawing.PointF;
 
 namespace PrinoVex.Tests;
 
-/// <summary>The PDF viewer (part 004) on a document made for the test: pages, search, annotations saved, redaction.</summary>
+/// <summary>
+/// The PDF viewer (part 004) on a document made for the test: pages, search, annotations saved,
+/// redaction. They run with the start: a host started alongside would take over the process-wide
+/// dispatcher and display, and the viewer's work would run on its main thread beside the test's.
+/// </summary>
+[Collection(nameof(StartTests))]
 public class PdfViewerTests
 {
     /// <summary>Three pages; page n says "Page n" at the top and page 2 also "apricot", page 3 "secret code 1234" below it.</summary>
@@ -33,6 +39,8 @@ public class PdfViewerTests
     internal static SfPdfViewer LoadedViewer(byte[] document)
     {
         UiTestPlatform.UseImmediateDispatcher();
+        // No display here (an earlier start's stays process-wide): the viewer then loads on its first size change.
+        typeof(DeviceDisplay).GetMethod("SetCurrent", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [null]);
         var viewer = new SfPdfViewer();
         UiTestPlatform.Attach(viewer);
         TreeLayout.AttachTree(viewer);
