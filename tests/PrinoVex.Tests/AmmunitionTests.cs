@@ -14,8 +14,8 @@ namespace PrinoVex.Tests;
 public sealed class AmmunitionTests : StartedProgramTest
 {
     /// <summary>
-    /// The ammunition management as the settings page's XAML makes it, once its caliber,
-    /// category and ammunition lists are loaded.
+    /// The ammunition management of the settings page as the login's SettingsPage route opens
+    /// it, once its caliber, category and ammunition lists are loaded.
     /// </summary>
     private async Task<(AmmunitionManagementControl control, Caliber caliber)> OpenControl(Ammunition? stock)
     {
@@ -28,7 +28,8 @@ public sealed class AmmunitionTests : StartedProgramTest
             await App.Engine.Database.SaveAmmunition(stock, false);
         }
 
-        var control = _host.Invoke(() => new AmmunitionManagementControl());
+        await _host.Invoke(() => Views.Routing.GoToAsync("SettingsPage"));
+        var control = _host.Invoke(() => Assert.IsType<Settings.SettingsPage>(App.Page.Navigation.NavigationStack.Last()).FindByName<AmmunitionManagementControl>("AmmunitionManagementCtrl"));
         await Until(() => _host.Invoke(() => control.CaliberList.Count == 1 && control.AmmunitionList.Count == (stock == null ? 0 : 1)));
         return (control, caliber);
     }

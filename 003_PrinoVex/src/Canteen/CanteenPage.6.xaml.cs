@@ -121,7 +121,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
                 if (this.IsValideMenuLocation(menuItem) == false) { return; }
                 if (this._PageViewModel.MemberData.SystemAdministrator == false &&
                     this._PageViewModel.MemberData.CanteenManager == false) { return; }
-                await this.Navigation.PushAsync(new Views.SettingsPage());
+                await this.Navigation.PushAsync(new Settings.SettingsPage());
                 break;
 
             case EnumCanteenMenuItems.present_members:
