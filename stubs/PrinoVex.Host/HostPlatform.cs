@@ -20,6 +20,9 @@ public sealed class HostPlatform : IDisposable
     private readonly Thread _mainThread;
     private readonly HostDispatcher _dispatcher;
     private IWindow? _window;
+    // The host whose main thread started the work running now (it flows, as the execution context
+    // does, into the timers, tasks and continuations started there).
+    private static readonly AsyncLocal<HostPlatform?> s_origin = new();
 
     /// <summary>
     /// Runs the start on a main thread of its own; platform is the device platform the host
@@ -32,7 +35,7 @@ public sealed class HostPlatform : IDisposable
         Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
         _dispatcher = new HostDispatcher(this);
         var started = new ManualResetEventSlim();
-        _mainThread = new Thread(() => { SynchronizationContext.SetSynchronizationContext(new HostSynchronizationContext(this)); started.Set(); foreach (var action in _queue.GetConsumingEnumerable()) action(); }) { IsBackground = true, Name = "main" };
+        _mainThread = new Thread(() => { SynchronizationContext.SetSynchronizationContext(new HostSynchronizationContext(this)); s_origin.Value = this; started.Set(); foreach (var action in _queue.GetConsumingEnumerable()) if (!_queue.IsAddingCompleted) action(); }) { IsBackground = true, Name = "main" };
         _mainThread.Start();
         started.Wait();
 
@@ -48,7 +51,7 @@ public sealed class HostPlatform : IDisposable
         SetInternal(typeof(Connectivity), "SetCurrent", new HostConnectivity());
         DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new HostFontNamedSizes());
         typeof(MainThread).GetMethod("SetCustomImplementation", BindingFlags.NonPublic | BindingFlags.Static)!
-            .Invoke(null, [new Func<bool>(() => Thread.CurrentThread == _mainThread), new Action<Action>(Post)]);
+            .Invoke(null, [new Func<bool>(() => Thread.CurrentThread == _mainThread), new Action<Action>(action => _dispatcher.Dispatch(action))]);
         DispatcherProvider.SetCurrent(new HostDispatcherProvider(_dispatcher, _mainThread));
     }
 
@@ -58,7 +61,7 @@ public sealed class HostPlatform : IDisposable
 
     /// <summary>
     /// Runs the action on the main thread; once the host is disposed its main loop has ended, and
-    /// what is posted then (a late sync status, say) is dropped.
+    /// what is posted then (a late sync status, say) or still queued is dropped.
     /// </summary>
     public void Post(Action action)
     {
@@ -143,10 +146,14 @@ public sealed class HostPlatform : IDisposable
     {
         public bool IsDispatchRequired => !host.IsMainThread;
 
-        /// <summary>A host that has shut down takes no more work: the call answers false.</summary>
+        /// <summary>
+        /// A host that has shut down takes no more work, and the work of one that has shut down (a
+        /// timer of its page, say) goes to no other host: MainThread goes to the last app's
+        /// dispatcher, process-wide. Either call answers false.
+        /// </summary>
         public bool Dispatch(Action action)
         {
-            if (host._queue.IsAddingCompleted) return false;
+            if (host._queue.IsAddingCompleted || s_origin.Value?._queue.IsAddingCompleted == true) return false;
             host.Post(action);
             return true;
         }

@@ -29,6 +29,17 @@ public sealed class EngineTests : StartedProgramTest
 {
     private static readonly FieldInfo ShutdownInitiated = typeof(Engine).GetField("_ShutdownInitiated", BindingFlags.NonPublic | BindingFlags.Instance)!;
 
+    /// <summary>
+    /// The end of day goes by the station's roles, which are the engine's (process-wide; a
+    /// settings page's station type control applies its own): these tests close a workstation's day.
+    /// </summary>
+    private static bool[] AsWorkstationOnly()
+    {
+        bool[] roles = StationRoles();
+        PutBackStationRoles([roles[0], false, false, false, true, false, false]);
+        return roles;
+    }
+
     private static Task Save(string key, string value) => App.Engine.Database.SaveSetting(new Setting { Key = key, Value = value }, false);
 
     /// <summary>The FTP server the settings page points the backup at, on this machine's port 21.</summary>
@@ -61,7 +72,7 @@ public sealed class EngineTests : StartedProgramTest
     {
         string root = Directory.CreateDirectory(Path.Combine(Engine.GetBrivevioPath, "ftp", "backup")).Parent!.FullName;
         var (server, services) = await StartFtpServer(root);
-        App.Engine.SetAsWorkstation(true);
+        bool[] roles = AsWorkstationOnly();
         try
         {
             DatabaseEngine db = App.Engine.Database;
@@ -88,7 +99,7 @@ public sealed class EngineTests : StartedProgramTest
         }
         finally
         {
-            App.Engine.SetAsWorkstation(false);
+            PutBackStationRoles(roles);
             ShutdownInitiated.SetValue(App.Engine, false);
             await server.StopAsync(CancellationToken.None);
             await services.DisposeAsync();
@@ -101,7 +112,7 @@ public sealed class EngineTests : StartedProgramTest
     [Fact]
     public async Task EndOfDay_WithoutFtpSettings_ShutsDownWithoutABackup()
     {
-        App.Engine.SetAsWorkstation(true);
+        bool[] roles = AsWorkstationOnly();
         try
         {
             DateTime started = App.Engine.StartupTime;
@@ -113,7 +124,7 @@ public sealed class EngineTests : StartedProgramTest
         }
         finally
         {
-            App.Engine.SetAsWorkstation(false);
+            PutBackStationRoles(roles);
             ShutdownInitiated.SetValue(App.Engine, false);
         }
     }

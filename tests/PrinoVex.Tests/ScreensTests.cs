@@ -250,21 +250,14 @@ public sealed class ScreensTests : StartedProgramTest
     /// </summary>
     private static async Task KeepingTheStationType(Func<Task> test)
     {
-        bool[] roles = [App.Engine.IsStandAlone, App.Engine.IsGunCage, App.Engine.IsAttendanceKiosk, App.Engine.IsCanteen, App.Engine.IsWorkstation, App.Engine.IsPaymentProcessor, App.Engine.IsGunCageDisplay];
+        bool[] roles = StationRoles();
         try
         {
             await test();
         }
         finally
         {
-            typeof(App).GetField(nameof(App.StationTypeChangedEvent), BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
-            App.Engine.SetStandalone(roles[0]);
-            App.Engine.SetAsGunCage(roles[1]);
-            App.Engine.SetAsAttendanceKiosk(roles[2]);
-            App.Engine.SetAsCanteen(roles[3]);
-            App.Engine.SetAsWorkstation(roles[4]);
-            App.Engine.SetAsPaymentProcessor(roles[5]);
-            App.Engine.SetAsGunCageDisplay(roles[6]);
+            PutBackStationRoles(roles);
         }
     }
 

@@ -44,6 +44,20 @@ public abstract class StartedProgramTest : IDisposable
         Directory.Delete(_folder, true);
     }
 
+    protected static bool[] StationRoles() => [App.Engine.IsStandAlone, App.Engine.IsGunCage, App.Engine.IsAttendanceKiosk, App.Engine.IsCanteen, App.Engine.IsWorkstation, App.Engine.IsPaymentProcessor, App.Engine.IsGunCageDisplay];
+
+    protected static void PutBackStationRoles(bool[] roles)
+    {
+        typeof(App).GetField(nameof(App.StationTypeChangedEvent), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, null);
+        App.Engine.SetStandalone(roles[0]);
+        App.Engine.SetAsGunCage(roles[1]);
+        App.Engine.SetAsAttendanceKiosk(roles[2]);
+        App.Engine.SetAsCanteen(roles[3]);
+        App.Engine.SetAsWorkstation(roles[4]);
+        App.Engine.SetAsPaymentProcessor(roles[5]);
+        App.Engine.SetAsGunCageDisplay(roles[6]);
+    }
+
     protected static async Task Until(Func<Task<bool>> condition)
     {
         for (int i = 0; i < 200 && !await condition(); i++)
