@@ -10,7 +10,8 @@ namespace PrinoVex.ControlsModels
     {
         #region Fields
 
-        private ObservableCollection<SearchType> searchTypes;
+        // The member pages search by name (0) or by member number (1).
+        private ObservableCollection<SearchType> searchTypes = [new SearchType { Name = "Naam", ID = 0 }, new SearchType { Name = "Lidnummer", ID = 1 }];
 
         /// <summary>
         /// Each [ObservableProperty] field produces a public property with a capitalised name that

@@ -13,9 +13,9 @@ public partial class DatabaseEngine
 {
     public Task<MemberCategories> GetMemberCategory(Guid rowGuid) => GetMemberCategoryAsync(rowGuid);
 
-    /// <summary>The members of a category (ShooterDataModel.MemberCategorie holds its key), deleted ones left out.</summary>
+    /// <summary>The members of a category (the member page writes its name to S_Lid), deleted ones left out.</summary>
     public Task<List<ShooterDataModel>> GetAllMembers(MemberCategories category) =>
-        _database.Table<ShooterDataModel>().Where(i => i.MemberCategorie == category.ID && !i.IsDeleted).ToListAsync();
+        _database.Table<ShooterDataModel>().Where(i => i.S_Lid == category.Name && !i.IsDeleted).ToListAsync();
 
     /// <summary>The member's attendances from the given day on.</summary>
     public Task<int> GetAttendanceHistoryCount(Guid memberRowGuid, DateTime from) => AttendanceSameDayEntryCount(memberRowGuid, from);

@@ -77,7 +77,7 @@ namespace PrinoVex.PdfReports
                 }
                 // The file name depends only on the surname, so two members with the same surname
                 // overwrite each other's card.
-                result.FileFolderPath = System.IO.Path.Combine(Engine.GetPdfPath, $"BrivevioGastLidmaatschap_{data.Surname}.pdf");
+                result.FileFolderPath = System.IO.Path.Combine(Engine.GetPdfPath, $"voorhang_aspirant_lid_{data.Surname}.pdf");
                 // Deleting first is required because FileMode.OpenOrCreate does not truncate.
                 // Saving a smaller PDF over an older, larger one would otherwise leave stale
                 // trailing bytes.

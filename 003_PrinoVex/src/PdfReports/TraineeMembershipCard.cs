@@ -193,18 +193,16 @@ class TraineeMembershipCard
         // The photo is expected as a Base64 string of image data that PdfBitmap can read. If the
         // image fails to load or draw, the error is logged and the certificate is kept without the
         // photo.
-        using (MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(memberFoto)))
+        try
         {
-            try
-            {
-                bitmap = new PdfBitmap(memoryStream);
-                graphics.DrawImage(bitmap, bound);
-            }
-            catch (Exception ex)
-            {
-                if (_Log != null && _Log.IsEnabled(LogLevel.Error))
-                    _Log.LogError(ex, "");
-            }
+            using MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(memberFoto));
+            bitmap = new PdfBitmap(memoryStream);
+            graphics.DrawImage(bitmap, bound);
+        }
+        catch (Exception ex)
+        {
+            if (_Log != null && _Log.IsEnabled(LogLevel.Error))
+                _Log.LogError(ex, "");
         }
     }
 }

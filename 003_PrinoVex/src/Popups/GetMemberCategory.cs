@@ -15,7 +15,7 @@ namespace PrinoVex.Popups
 
         public Guid MemberCategoriesRowGuid { get; set; }
 
-        public async void InitializePopup() {
+        public async Task InitializePopup() {
             // The list loads once, before the template exists, and each content the template
             // builds shares it.
             List<MemberCategories> itemSource = await App.Engine.Database.GetMemberCategories();

@@ -593,7 +593,7 @@ namespace PrinoVex.ViewModels
         private int _searchSelectedIndex_S_Lid;
 
         [ObservableProperty]
-        private MemberData _popupMemberData;
+        private MemberData _popupMemberData = new();
 
         /// <summary>
         /// Reloads the shown member, falling back to PreviousMemberID when the current record has

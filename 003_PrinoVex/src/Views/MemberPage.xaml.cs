@@ -77,7 +77,9 @@ public partial class MemberPage : ContentPage
         // combo box.
         _PageViewModel.OnLid_CatChanged += UpdateLid_Cat;
         dynamicXlsGenerator = new DynamicXlsGenerator();
-        this.PropertyChanged += OnPageMemberDataChanged;
+        _PageViewModel.MemberData.PropertyChanged += OnPageMemberDataChanged;
+        // The lists and the first member load as the page is made.
+        RefreshView();
     }
 
     /// <summary>
@@ -109,7 +111,7 @@ public partial class MemberPage : ContentPage
         if (sender == null)
             return;
         var fieldName = e.PropertyName;
-        // The page's own PropertyChanged is only acted on for "Lid_Cat"; all other names are
+        // The member's PropertyChanged is only acted on for "Lid_Cat"; all other names are
         // ignored.
         switch (fieldName)
         {
@@ -226,8 +228,10 @@ public partial class MemberPage : ContentPage
             FileTypes = FilePickerFileType.Jpeg,
         };
         // If the picker is cancelled, the previous result is overwritten with whatever PickAsync
-        // returns.
+        // returns, and the member keeps its photo.
         _fileResult = await FilePicker.PickAsync(options);
+        if (_fileResult != null)
+            _PageViewModel.MemberData.FileName = _fileResult.FullPath;
     }
     #endregion
 
@@ -236,8 +240,7 @@ public partial class MemberPage : ContentPage
     {
         try
         {
-            _PageViewModel.PopupAttendanceData = await App.Engine.Database.GetAttendanceByMemberGuid(_PageViewModel.MemberData.RowGuid, DateTime.Now.Date);
-            PopupAttendance.ShowRelativeToView(ScrollViewMemberPage, PopupRelativePosition.AlignBottomRight, double.NaN, double.NaN);
+            ShowAttendancePopup(new Attendance { MemberRowGuid = _PageViewModel.MemberData.RowGuid });
         }
         catch (Exception ex)
         {
@@ -261,7 +264,7 @@ public partial class MemberPage : ContentPage
 
     private async void GenerateAttendanceOverview(object sender, EventArgs e)
     {
-        await OverviewAttendance.Generate();
+        await OverviewAttendance.Generate(GridMaster);
     }
 
     private async void Pdf(object sender, EventArgs e)

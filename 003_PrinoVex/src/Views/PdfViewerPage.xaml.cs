@@ -33,7 +33,8 @@ public partial class PdfViewerPage : Microsoft.Maui.Controls.ContentPage
 
         if (!string.IsNullOrWhiteSpace(filePath))
         {
-            using FileStream? fileStream = File.Exists(filePath) ? File.Open(filePath, FileMode.Open) : null;
+            // Read-only and shared: the loaded document still holds the file open.
+            using FileStream? fileStream = File.Exists(filePath) ? File.OpenRead(filePath) : null;
 
             PrintHelper helper = new();
 
@@ -43,6 +44,8 @@ public partial class PdfViewerPage : Microsoft.Maui.Controls.ContentPage
             else if (DeviceInfo.Current.Platform == DevicePlatform.WinUI)
                 await helper.Print(fileStream, filePath, Window.Handler.PlatformView as Microsoft.UI.Xaml.Window);
 #endif
+            else
+                PrintPDF();
 
             fileStream.Flush();
             fileStream.Close();

@@ -58,7 +58,8 @@ public partial class MemberPage : ContentPage
 
             // The viewer opens only when generation reports Success. A failed result shows no page
             // and no message to the user.
-            var result = await PrinoVex.PdfReports.GuestMembershipCardBack.GenerateFromForm();
+            // The member report, as the desktop page's "Ledenrapport" prints it.
+            var result = await new PrinoVex.PdfReports.MemberFinancialOverview().GenerateFromForm();
             if (result.Success)
             {
                 var viewer = new PdfViewerPage("PDF viewer", "< Terug");

@@ -83,7 +83,7 @@ namespace PrinoVex.XlsReports
                 stream.Position = 0;
 
                 // The name carries only the day, so reports made on the same day share one path.
-                result.FileFolderPath = Path.Combine(Engine.GetPdfPath, "SytarexReport_" + DateTime.Now.ToString("yyyyMMdd") + ".xlsx");
+                result.FileFolderPath = Path.Combine(Engine.GetPdfPath, "MemberExport_" + DateTime.Now.ToString("yyyyMMdd") + ".xlsx");
                 new SaveService().SaveAndView(result.FileFolderPath, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", stream);
                 result.Success = true;
                 return result;

@@ -12,20 +12,22 @@ namespace PrinoVex.XlsReports;
 internal class OverviewAttendance
 {
 	/// <summary>
-	/// Shows the category picker and returns without waiting for a choice.
+	/// Shows the category picker on the page's layout and returns without waiting for a choice.
 	/// </summary>
-	public static async Task Generate()
+	public static async Task Generate(Layout page)
 	{
 		GetMemberCategory popup = new();
 		popup.HeaderTitle = "Aanwezigheidsoverzicht van ...";
-		popup.Show();
-		// The handler is attached after Show; Generate runs only once a category is chosen, and
-		// its result is discarded.
+		// Generate runs only once a category is chosen, and its result is discarded.
 		popup.OnMemberCategorySelected += async delegate (GetMemberCategory sender, MemberCategories membercategories)
 		{
 			popup.Dismiss();
+			page.Remove(popup);
 			await Generate(membercategories.RowGuid);
 		};
+		await popup.InitializePopup();
+		page.Add(popup);
+		popup.Show();
 	}
 
 	public static async Task<XlsxResult> Generate(Guid memberCategoriesRowGuid)
@@ -101,7 +103,7 @@ internal class OverviewAttendance
 		// out.
 		stream.Position = 0;
 		// The name carries only the date, so a second export on the same day gets the same path.
-		result.FileFolderPath = Path.Combine(PrinoVex.Core.Engine.GetPdfPath, "FeesFinancialReport_" + DateTime.Now.ToString("yyyyMMdd") + ".xlsx");
+		result.FileFolderPath = Path.Combine(PrinoVex.Core.Engine.GetPdfPath, "AttendanceOverview_" + DateTime.Now.ToString("yyyyMMdd") + ".xlsx");
 
 		// open file
 		SaveService saveService = new();

@@ -56,7 +56,8 @@ internal partial class SytarexReport
             worksheet.Range["D" + current_row.ToString()].Text = member.Roepnaam;
             worksheet.Range["E" + current_row.ToString()].Text = member.E_Mail;
             // The boolean is written as the text "Ja" or "Nee" rather than as a cell value.
-            worksheet.Range["F" + current_row.ToString()].Text = (member.Deelnemers_SYTAREX_wedstrijd) ? "Ja" : "Nee";
+            // The member page's SYTAREX box writes Registered_For_SYTAREX.
+            worksheet.Range["F" + current_row.ToString()].Text = (member.Registered_For_SYTAREX) ? "Ja" : "Nee";
             worksheet.Range["G" + current_row.ToString()].Text = member.Verlof_NR;
             worksheet.Range["H" + current_row.ToString()].Text = member.Hoofdlid_KNSA_bij;
             worksheet.Range["I" + current_row.ToString()].Text = member.Club_Nr;
