@@ -57,6 +57,9 @@ namespace PrinoVex
 			Microsoft.Maui.Controls.Routing.RegisterRoute("WeaponsManagementPage", typeof(WeaponsManagement.WeaponsManagementPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("CanteenPage", typeof(Canteen.CanteenPage));
 			Microsoft.Maui.Controls.Routing.RegisterRoute("SytarexPage", typeof(SYTAREX.SytarexScoresPage));
+			// The kiosk mode is the attendance kiosk; a workstation's page is the home page.
+			Microsoft.Maui.Controls.Routing.RegisterRoute("KioskModePage", typeof(TrainingRegister.SignInOutPage));
+			Microsoft.Maui.Controls.Routing.RegisterRoute("WorkstationPage", typeof(Views.LandingPage));
 		}
 
 		public static Page Page

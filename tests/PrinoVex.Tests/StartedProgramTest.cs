@@ -44,6 +44,23 @@ public abstract class StartedProgramTest : IDisposable
         Directory.Delete(_folder, true);
     }
 
+    /// <summary>
+    /// The login as a user does it: LoginPage's area button (by its x:Name, visible on the page),
+    /// the member number typed on the authentication control, then the page the login routes to
+    /// (the top of the window's navigation once it is no longer LoginPage).
+    /// </summary>
+    protected async Task<Page> LoginThrough(string areaButton, int memberNumber)
+    {
+        var login = (Views.LoginPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        var button = login.FindByName<ImageButton>(areaButton);
+        Assert.True(_host.Invoke(() => button.IsVisible && login.FindByName<FlexLayout>("GridButtons").IsVisible), areaButton + " is not shown");
+        _host.Invoke(() => { button.SendClicked(); return true; });
+        var entry = login.FindByName<ControlsMobile.AuthenticationControl>("AuthenticationCtrl").FindByName<TrainingRegister.Controls.RegisterMemberControl>("RegisterMemberCtrl").FindByName<Entry>("MemberNumber");
+        _host.Invoke(() => { entry.Text = memberNumber.ToString(); entry.SendCompleted(); return true; });
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) != login);
+        return _host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+    }
+
     protected static bool[] StationRoles() => [App.Engine.IsStandAlone, App.Engine.IsGunCage, App.Engine.IsAttendanceKiosk, App.Engine.IsCanteen, App.Engine.IsWorkstation, App.Engine.IsPaymentProcessor, App.Engine.IsGunCageDisplay];
 
     protected static void PutBackStationRoles(bool[] roles)

@@ -199,9 +199,12 @@ namespace PrinoVex.ControlsMobile
             if (MemberData == null)
                 return;
             // LoggedOnUser is set before the event fires so that handlers already see the new
-            // user.
-            App.Engine.LoggedOnUser = MemberData;
-            AuthenticationResponse response = new() { Authenticated = true, Username = MemberData.FullName, EmployeeProfile = MemberData };
+            // user. The panel goes on with a member of its own, so clearing it below leaves the
+            // logged-on user as it is.
+            MemberData member = MemberData;
+            App.Engine.LoggedOnUser = member;
+            MemberData = new MemberData();
+            AuthenticationResponse response = new() { Authenticated = true, Username = member.FullName, EmployeeProfile = member };
             OnDidAuthenticate?.Invoke(this, response);
             OnAuthenticated?.Invoke(response, PrivilegedAccessRequired);
         }

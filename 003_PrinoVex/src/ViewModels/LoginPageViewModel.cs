@@ -32,8 +32,11 @@ internal partial class LoginPageViewModel : ObservableObject
     [ObservableProperty]
     private bool gridAuthenticationIsVisible;
 
+    /// <summary>
+    /// The area buttons show when the page opens.
+    /// </summary>
     [ObservableProperty]
-    private bool gridButtonsIsVisible;
+    private bool gridButtonsIsVisible = true;
 
     /// <summary>
     /// IsGunCage, IsGunCageDisplay, IsAttendanceKiosk, IsCanteen and IsWorkstation are separate

@@ -11,10 +11,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
 {
     private readonly ILogger<LoginPage> _Logger;
     /// <summary>
-    /// The order of these members matters: login routing compares their numbers against Settings
-    /// (3). GunCage=0, MemberPage=1 and SytarexPage=2 sit below it, financial_management=4 and
-    /// WeaponsManagement=5 above it. Reordering or inserting members changes which branch a login
-    /// takes.
+    /// Where an area button sends the member who passed the login; each opens its own page.
     /// </summary>
     public enum EnumLoginDestination
     {
@@ -23,7 +20,10 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
         SytarexPage,
         Settings,
         financial_management,
-        WeaponsManagement
+        WeaponsManagement,
+        KioskMode,
+        GunCageDisplay,
+        Canteen
     }
     private EnumLoginDestination _loginDestination = EnumLoginDestination.GunCage;
     private readonly LoginPageViewModel _PageViewModel;
@@ -46,6 +46,7 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
         _PageViewModel = (BindingContext as LoginPageViewModel) ?? throw new ArgumentNullException($"{nameof(BindingContext)} is not of type {nameof(LoginPageViewModel)}");
 
         AuthenticationCtrl.OnAuthenticated += AuthenticationCtrl_OnAuthenticated;
+        AuthenticationCtrl.OnDidAuthenticate += AuthenticationCtrl_OnDidAuthenticate;
 
         // The engine is renewed before this page subscribes, so the handlers below attach to the
         // new instance.
@@ -123,9 +124,8 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
         _PageViewModel.GridAuthenticationIsVisible = true;
         AuthenticationCtrl.SetFocus();
         _PageViewModel.GridButtonsIsVisible = false;
-        // The kiosk-style buttons set Settings but leave AuthorizationType unchanged, so the view
-        // model keeps whatever the last destination button wrote there.
-        _loginDestination = EnumLoginDestination.Settings; // enums are sequential. KioskMode starts at enums.settings + 1
+        _loginDestination = EnumLoginDestination.KioskMode;
+        _PageViewModel.AuthorizationType = _loginDestination.ToString();
     }
 
     private async void ImageButtonGunCageDisplay_Clicked(object? sender, EventArgs e)
@@ -135,9 +135,9 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
         _PageViewModel.GridAuthenticationIsVisible = true;
         AuthenticationCtrl.SetFocus();
         _PageViewModel.GridButtonsIsVisible = false;
-        // This button sets MemberPage, the same destination as the member button, but with no
-        // privileged access required.
-        _loginDestination = EnumLoginDestination.MemberPage; // enums are sequential. KioskMode starts at enums.settings + 1
+        // The display is a kiosk: any identified member may open it.
+        _loginDestination = EnumLoginDestination.GunCageDisplay;
+        _PageViewModel.AuthorizationType = EnumLoginDestination.KioskMode.ToString();
     }
 
     private async void ImageButtonCanteen_Clicked(object? sender, EventArgs e)
@@ -149,7 +149,8 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
         _PageViewModel.GridAuthenticationIsVisible = true;
         AuthenticationCtrl.SetFocus();
         _PageViewModel.GridButtonsIsVisible = false;
-        _loginDestination = EnumLoginDestination.Settings; // enums are sequential. KioskMode starts at enums.settings + 1
+        _loginDestination = EnumLoginDestination.Canteen;
+        _PageViewModel.AuthorizationType = _loginDestination.ToString();
     }
 
     private async void ImageButtonWeaponsManagement_Clicked(object? sender, EventArgs e)
@@ -208,112 +209,126 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
     }
 
     /// <summary>
-    /// Runs when the authentication control reports success. Where it goes depends on the chosen
-    /// destination and on whether privileged access was granted.
+    /// The login panel closes and the area buttons come back after every result, so the page
+    /// shows its buttons again after a cancel or on the way back from an area.
+    /// </summary>
+    private void AuthenticationCtrl_OnDidAuthenticate(ControlsMobile.AuthenticationControl source, AuthenticationResponse response)
+    {
+        _PageViewModel.GridAuthenticationIsVisible = false;
+        _PageViewModel.GridButtonsIsVisible = true;
+    }
+
+    /// <summary>
+    /// Runs when the authentication control reports success: the member passed the authorization
+    /// the area button asked for, and the chosen destination's page opens.
     /// </summary>
     private async void AuthenticationCtrl_OnAuthenticated(AuthenticationResponse response, bool privilegedAccess)
     {
-        // enums are sequential. KioskMode starts at enums.settings + 1
-        if ((privilegedAccess && (int)_loginDestination > ((int)EnumLoginDestination.Settings)) ||
-            (!privilegedAccess && (int)_loginDestination < ((int)EnumLoginDestination.Settings)))
+        // The user is assigned before the target page opens, because it depends on the
+        // logged-on user.
+        await App.Engine.AssignLoggedOnUser(response.EmployeeProfile, response.AccessToken!); // initiate PIN processing, and continue with the after authenticate steps
+
+        _PageViewModel.BusyIndicatorRunning = false;
+
+        switch (_loginDestination)
         {
-            // The user must be assigned before EngineStarted runs, because the start steps and the
-            // target page depend on the logged-on user.
-            await App.Engine.AssignLoggedOnUser(response.EmployeeProfile, response.AccessToken!); // initiate PIN processing, and continue with the after authenticate steps
+            case EnumLoginDestination.GunCage:
 
-            // Reruns the engine start steps (database prepare or upgrade, role routing) now that a
-            // user is assigned.
-            EngineStarted();
-
-            _PageViewModel.BusyIndicatorRunning = false;
-
-            switch (_loginDestination)
-            {
-                case EnumLoginDestination.GunCage:
-
-                    await MainThread.InvokeOnMainThreadAsync(() =>
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    Routing.GoToAsync("HomePage", new Dictionary<string, object>
                     {
-                        Routing.GoToAsync("HomePage", new Dictionary<string, object>
-                        {
-                            [nameof(LoginPageViewModel.IsGunCage)] = App.Engine.IsGunCage,
-                            [nameof(LoginPageViewModel.IsAttendanceKiosk)] = App.Engine.IsAttendanceKiosk,
-                            [nameof(LoginPageViewModel.IsCanteen)] = App.Engine.IsCanteen,
-                            [nameof(LoginPageViewModel.IsWorkstation)] = App.Engine.IsWorkstation,
-                            [nameof(LoginPageViewModel.IsGunCageDisplay)] = App.Engine.IsGunCageDisplay
-                        });
+                        [nameof(LoginPageViewModel.IsGunCage)] = App.Engine.IsGunCage,
+                        [nameof(LoginPageViewModel.IsAttendanceKiosk)] = App.Engine.IsAttendanceKiosk,
+                        [nameof(LoginPageViewModel.IsCanteen)] = App.Engine.IsCanteen,
+                        [nameof(LoginPageViewModel.IsWorkstation)] = App.Engine.IsWorkstation,
+                        [nameof(LoginPageViewModel.IsGunCageDisplay)] = App.Engine.IsGunCageDisplay
                     });
-                    _PageViewModel.BusyIndicatorRunning = false;
-                    // Each successful path clears the entry status, so a return to this page
-                    // starts with an empty status.
-                    AuthenticationCtrl.Reset(clearEntryStatus: true);
-                    break;
+                });
+                _PageViewModel.BusyIndicatorRunning = false;
+                // Each successful path clears the entry status, so a return to this page
+                // starts with an empty status.
+                AuthenticationCtrl.Reset(clearEntryStatus: true);
+                break;
 
-                case EnumLoginDestination.MemberPage:
+            case EnumLoginDestination.MemberPage:
 
-                    await MainThread.InvokeOnMainThreadAsync(() =>
-                    {
-                        Routing.GoToAsync("MemberPage");
-                    });
-                    _PageViewModel.BusyIndicatorRunning = false;
-                    AuthenticationCtrl.Reset(clearEntryStatus: true);
-                    break;
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    Routing.GoToAsync("MemberPage");
+                });
+                _PageViewModel.BusyIndicatorRunning = false;
+                AuthenticationCtrl.Reset(clearEntryStatus: true);
+                break;
 
-                case EnumLoginDestination.SytarexPage:
+            case EnumLoginDestination.SytarexPage:
 
-                    await MainThread.InvokeOnMainThreadAsync(() =>
-                    {
-                        Routing.GoToAsync("SytarexPage");
-                    });
-                    _PageViewModel.BusyIndicatorRunning = false;
-                    AuthenticationCtrl.Reset(clearEntryStatus: true);
-                    break;
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    Routing.GoToAsync("SytarexPage");
+                });
+                _PageViewModel.BusyIndicatorRunning = false;
+                AuthenticationCtrl.Reset(clearEntryStatus: true);
+                break;
 
-                case EnumLoginDestination.Settings:
+            case EnumLoginDestination.Settings:
 
-                    await MainThread.InvokeOnMainThreadAsync(() =>
-                    {
-                        Routing.GoToAsync("SettingsPage");
-                    });
-                    _PageViewModel.BusyIndicatorRunning = false;
-                    AuthenticationCtrl.Reset(clearEntryStatus: true);
-                    break;
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    Routing.GoToAsync("SettingsPage");
+                });
+                _PageViewModel.BusyIndicatorRunning = false;
+                AuthenticationCtrl.Reset(clearEntryStatus: true);
+                break;
 
-                case EnumLoginDestination.financial_management:
+            case EnumLoginDestination.financial_management:
 
-                    await MainThread.InvokeOnMainThreadAsync(() =>
-                    {
-                        Routing.GoToAsync("FinancialManagementPage");
-                    });
-                    _PageViewModel.BusyIndicatorRunning = false;
-                    AuthenticationCtrl.Reset(clearEntryStatus: true);
-                    break;
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    Routing.GoToAsync("FinancialManagementPage");
+                });
+                _PageViewModel.BusyIndicatorRunning = false;
+                AuthenticationCtrl.Reset(clearEntryStatus: true);
+                break;
 
-                case EnumLoginDestination.WeaponsManagement:
-                    await MainThread.InvokeOnMainThreadAsync(() =>
-                    {
-                        Routing.GoToAsync("WeaponsManagementPage");
-                    });
-                    _PageViewModel.BusyIndicatorRunning = false;
-                    AuthenticationCtrl.Reset(clearEntryStatus: true);
-                    break;
-            }
-        }
-        // KioskModePage
-        else if(privilegedAccess && (int)_loginDestination < ((int)EnumLoginDestination.Settings))
-        {
-            await MainThread.InvokeOnMainThreadAsync(() =>
-            {
-                Routing.GoToAsync("KioskModePage");
-            });
-            _PageViewModel.BusyIndicatorRunning = false;
-            // Unlike the other exits, this clears the typed username and password, so nothing
-            // stays filled in after entering kiosk mode.
-            AuthenticationCtrl.ResetAndEraseUsernameAndPassword();
-        }
-        else
-        {
-            _PageViewModel.BusyIndicatorRunning = false;
-            AuthenticationCtrl.Reset(clearEntryStatus: true);
+            case EnumLoginDestination.WeaponsManagement:
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    Routing.GoToAsync("WeaponsManagementPage");
+                });
+                _PageViewModel.BusyIndicatorRunning = false;
+                AuthenticationCtrl.Reset(clearEntryStatus: true);
+                break;
+
+            case EnumLoginDestination.GunCageDisplay:
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    Routing.GoToAsync("DisplayGunCagePage");
+                });
+                _PageViewModel.BusyIndicatorRunning = false;
+                AuthenticationCtrl.Reset(clearEntryStatus: true);
+                break;
+
+            case EnumLoginDestination.Canteen:
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    Routing.GoToAsync("CanteenPage");
+                });
+                _PageViewModel.BusyIndicatorRunning = false;
+                AuthenticationCtrl.Reset(clearEntryStatus: true);
+                break;
+
+            // KioskModePage
+            case EnumLoginDestination.KioskMode:
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    Routing.GoToAsync("KioskModePage");
+                });
+                _PageViewModel.BusyIndicatorRunning = false;
+                // Unlike the other exits, this clears the typed username and password, so
+                // nothing stays filled in after entering kiosk mode.
+                AuthenticationCtrl.ResetAndEraseUsernameAndPassword();
+                break;
         }
     }
     
@@ -391,7 +406,10 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
     {
         UpdateRoles();
 
-        LoadPageIfSinglePurpose();
+        // Only the login page the window shows routes: a role changed elsewhere (the settings
+        // page's station roles) opens no page on top of that page.
+        if (App.Page.Navigation.NavigationStack.LastOrDefault() == this)
+            LoadPageIfSinglePurpose();
     }
 
     private void LoginPage_OnDispose(BrivevioContentPage page, EventArgs args)
