@@ -1,0 +1,251 @@
+using ClosedXML.Excel;
+using PrinoVex.Database.Models;
+using PrinoVex.ViewModels;
+using UglyToad.PdfPig;
+
+namespace PrinoVex.Tests;
+
+/// <summary>
+/// Member administration on the member page (issue 18), opened by a secretary through LoginPage's
+/// member button, driven through the page's buttons and menus; the files it writes are read back
+/// (these run with StartTests).
+/// </summary>
+[Collection(nameof(StartTests))]
+public sealed class MemberPageTests : StartedProgramTest
+{
+    private static async Task<ShooterDataModel> Member(int number, string name, Action<ShooterDataModel>? with = null)
+    {
+        var member = new ShooterDataModel { Lid_NR = number, Naam = name, Voornamen = "Jan", RowGuid = Guid.NewGuid() };
+        with?.Invoke(member);
+        return (await App.Engine.Database.SaveMember(member, false))!;
+    }
+
+    /// <summary>The secretary (4900) and two members; the page opens on the secretary, the first member.</summary>
+    private async Task<(Views.MemberPage page, MemberPageViewModel vm)> OpenAsSecretary()
+    {
+        await Member(4900, "Secretaris", m => m.Secretary = true);
+        await Member(4901, "Aalbers");
+        await Member(4902, "Bakker");
+        var page = Assert.IsType<Views.MemberPage>(await LoginThrough("ImageButtonMemberPage", 4900));
+        var vm = (MemberPageViewModel)page.BindingContext;
+        await Until(() => _host.Invoke(() => vm.MemberData.Lid_nr == 4900 && vm.SearchTypes_Gender.Count == 2));
+        return (page, vm);
+    }
+
+    private T Find<T>(Element parent, Func<T, bool> match) where T : Element =>
+        _host.Invoke(() => ((IVisualTreeElement)parent).GetVisualTreeDescendants().OfType<T>().First(match));
+
+    /// <summary>Clicks the button of that text; on the member page, among its buttons (the open popups are left out).</summary>
+    private void Click(Element parent, string text)
+    {
+        Button button = Find<Button>(parent is Views.MemberPage page ? page.FindByName<ScrollView>("ScrollViewMemberPage") : parent, b => b.Text == text);
+        _host.Invoke(() => { button.SendClicked(); return true; });
+    }
+
+    private void Menu(Page page, string name) =>
+        _host.Invoke(() => { ((IMenuItemController)page.FindByName<MenuFlyoutItem>(name)).Activate(); return true; });
+
+    private async Task Show(MemberPageViewModel vm, int number)
+    {
+        for (int i = 0; i < 5 && _host.Invoke(() => vm.MemberData.Lid_nr) != number; i++)
+            await _host.Invoke(() => vm.NextRecord());
+        Assert.Equal(number, _host.Invoke(() => vm.MemberData.Lid_nr));
+    }
+
+    private static async Task<XLWorkbook> Workbook(string prefix)
+    {
+        // Each member the report reads waits up to five seconds for its wallet.
+        string path = Path.Combine(Core.Engine.GetPdfPath, prefix + DateTime.Now.ToString("yyyyMMdd") + ".xlsx");
+        for (int i = 0; ; i++)
+        {
+            try { return new XLWorkbook(path); }
+            catch (IOException) when (i < 400) { await Task.Delay(100); }
+        }
+    }
+
+    /// <summary>The data rows of the sheet: the key column's text and the value column's.</summary>
+    private static Dictionary<string, string> Rows(IXLWorksheet sheet, string key, string column) =>
+        sheet.RowsUsed().Skip(1).ToDictionary(r => r.Cell(key).GetString(), r => r.Cell(column).GetString());
+
+    /// <summary>Shows the member, ticks or chooses on the page, and saves with the page's button.</summary>
+    private async Task Edit(Views.MemberPage page, MemberPageViewModel vm, int number, Action edit)
+    {
+        await Show(vm, number);
+        _host.Invoke(() => { edit(); return true; });
+        Click(page, "Opslaan");
+        await Until(() => _host.Invoke(() => !vm.DataChanged));
+    }
+
+    /// <summary>
+    /// Point 1: the page opens with its lists and the first member; the header's search finds by
+    /// name and by member number, and letters typed as a member number search nothing.
+    /// </summary>
+    [Fact]
+    public async Task Opens_WithListsAndMember_SearchesByNameAndNumber()
+    {
+        await App.Engine.Database.SaveMemberCategories(new MemberCategories { Name = "Senior", RowGuid = Guid.NewGuid() });
+        var (page, vm) = await OpenAsSecretary();
+        Assert.Equal(14, _host.Invoke(() => vm.SearchTypes_Member_Category.Count));
+        Assert.Contains("Senior", _host.Invoke(() => vm.SearchTypes_S_Lid.Select(s => s.Name).ToList()));
+
+        var header = page.FindByName<ControlsMobile.HeaderBarMemberPageControl>("headerBar");
+        var searchType = header.FindByName<Syncfusion.Maui.Inputs.SfComboBox>("ComboBoxSearchType");
+        var search = header.FindByName<Entry>("searchEntry");
+        _host.Invoke(() => search.Text = "Bakk");
+        await Until(() => _host.Invoke(() => vm.MemberData.Naam) == "Bakker");
+
+        _host.Invoke(() => searchType.SelectedIndex = 1);
+        _host.Invoke(() => search.Text = "4901");
+        await Until(() => _host.Invoke(() => vm.MemberData.Naam) == "Aalbers");
+        _host.Invoke(() => search.Text = "49x");
+        await Task.Delay(300);
+        Assert.Equal("Aalbers", _host.Invoke(() => vm.MemberData.Naam));
+    }
+
+    /// <summary>
+    /// Point 3: the attendance button shows the member and today's attendance in the popup; for a
+    /// new member not yet saved the popup shows an empty member.
+    /// </summary>
+    [Fact]
+    public async Task Attendance_ShowsMemberAndTodaysAttendance()
+    {
+        var (page, vm) = await OpenAsSecretary();
+        ShooterDataModel bakker = await App.Engine.Database.GetMemberDataByMemberID(4902);
+        Attendance attendance = (await App.Engine.Database.SaveAttendance(new Attendance { MemberRowGuid = bakker.RowGuid, EntryDate = DateTime.Now, RowGuid = Guid.NewGuid() }))!;
+        await Show(vm, 4902);
+        Click(page, "Aanwezigheid");
+        var popup = page.FindByName<Syncfusion.Maui.Popup.SfPopup>("PopupAttendance");
+        await Until(() => _host.Invoke(() => popup.IsOpen && vm.PopupMemberData.Naam == "Bakker"));
+        Assert.Equal((650d, 250d), _host.Invoke(() => (popup.WidthRequest, popup.HeightRequest)));
+        Assert.Equal(attendance.RowGuid, _host.Invoke(() => ((Layout)popup.Content).OfType<Controls.MemberOverviewControl>().Single().Attendance!.RowGuid));
+
+        Click(page, "Nieuw lid");
+        await Until(() => _host.Invoke(() => vm.MemberData.Naam) != "Bakker");
+        Click(page, "Aanwezigheid");
+        await Until(() => _host.Invoke(() => string.IsNullOrEmpty(vm.PopupMemberData.Naam)));
+    }
+
+    /// <summary>
+    /// Point 5: the SYTAREX participants are the members whose SYTAREX box is ticked on the page;
+    /// the column export writes the chosen columns to a file of its own.
+    /// </summary>
+    [Fact]
+    public async Task SytarexParticipantsAndColumnExport_WriteTheirOwnFiles()
+    {
+        var (page, vm) = await OpenAsSecretary();
+        await Edit(page, vm, 4901, () => page.FindByName<CheckBox>("CheckboxRegisterForSYTAREX").IsChecked = true);
+
+        Menu(page, "SytarexReportWin");
+        using (XLWorkbook sytarex = await Workbook("SytarexReport_"))
+            Assert.Equal(new Dictionary<string, string> { ["Secretaris"] = "Nee", ["Aalbers"] = "Ja", ["Bakker"] = "Nee" }, Rows(sytarex.Worksheet(1), "B", "F"));
+
+        Menu(page, "DynamicReport");
+        var popup = page.FindByName<Syncfusion.Maui.Popup.SfPopup>("PopupXlsAttributesSelection");
+        var list = Find<Syncfusion.Maui.ListView.SfListView>(popup, _ => true);
+        foreach (string field in new[] { "Naam", "Lid_nr" })
+            _host.Invoke(() => list.SelectedItem = vm.XlsSelectedAttributes.First(a => a.FieldName == field));
+        Click(popup, "Exporteren");
+        using (XLWorkbook export = await Workbook("MemberExport_"))
+            Assert.Equal(new Dictionary<string, string> { ["4900"] = "Secretaris", ["4901"] = "Aalbers", ["4902"] = "Bakker" }, Rows(export.Worksheet(1), "A", "B"));
+        using (XLWorkbook sytarex = await Workbook("SytarexReport_"))
+            Assert.Equal("Deelnemer SYTAREX/Wedstrijd", sytarex.Worksheet(1).Cell("F1").GetString());
+    }
+
+    /// <summary>
+    /// Point 6: the attendance per member category lists the members of the category chosen in
+    /// its popup (as the page's category box stored it) with their attendances this year.
+    /// </summary>
+    [Fact]
+    public async Task AttendancePerCategory_ListsTheChosenCategorysMembers()
+    {
+        foreach (string name in new[] { "Senior", "Junior" })
+            await App.Engine.Database.SaveMemberCategories(new MemberCategories { Name = name, RowGuid = Guid.NewGuid() });
+        var (page, vm) = await OpenAsSecretary();
+        var category = page.FindByName<Syncfusion.Maui.Inputs.SfComboBox>("ComboBoxSearchType_S_Lid");
+        await Edit(page, vm, 4901, () => category.SelectedIndex = 0);
+        await Edit(page, vm, 4902, () => category.SelectedIndex = 1);
+        ShooterDataModel aalbers = await App.Engine.Database.GetMemberDataByMemberID(4901);
+        for (int i = 0; i < 2; i++)
+            await App.Engine.Database.SaveAttendanceHistory(new AttendanceHistory { MemberRowGuid = aalbers.RowGuid, EntryDate = DateTime.Now, RowGuid = Guid.NewGuid() }, false);
+
+        Menu(page, "AttendanceReport");
+        await Until(() => _host.Invoke(() => ((IVisualTreeElement)page).GetVisualTreeDescendants().OfType<Popups.GetMemberCategory>().Any()));
+        var popup = Find<Popups.GetMemberCategory>(page, _ => true);
+        var choice = Find<Syncfusion.Maui.Inputs.SfComboBox>(popup, _ => true);
+        _host.Invoke(() => choice.SelectedIndex = 0);
+
+        using XLWorkbook overview = await Workbook("AttendanceOverview_");
+        Assert.Equal(new Dictionary<string, string> { ["4901"] = "2" }, Rows(overview.Worksheet(1), "A", "E"));
+        Assert.False(_host.Invoke(() => popup.IsOpen));
+    }
+
+    /// <summary>
+    /// Point 7: the card-authorisation export lists the members whose box is ticked, and returns
+    /// to the member page.
+    /// </summary>
+    [Fact]
+    public async Task CardAuthorisation_WritesTheAuthorisedMembers()
+    {
+        var (page, vm) = await OpenAsSecretary();
+        await Edit(page, vm, 4902, () => page.FindByName<CheckBox>("CheckboxCardAuthorization").IsChecked = true);
+
+        Click(page, "Pasautorisatie");
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is Views.ExportToXlsPage);
+        var export = (Views.ExportToXlsPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        _host.Invoke(() => export.FindByName<Syncfusion.Maui.Inputs.SfComboBox>("ComboBoxSearchType").SelectedIndex = 0);
+
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
+        using XLWorkbook workbook = new(Path.Combine(Core.Engine.GetXlsPath, "pasauthorisatie.xlsx"));
+        Assert.Equal(["Bakker"], workbook.Worksheet(1).RowsUsed().Skip(1).Select(r => r.Cell("D").GetString()));
+    }
+
+    /// <summary>
+    /// Point 8: the candidate card holds the member's data in a file of its own (not the guest
+    /// card's).
+    /// </summary>
+    [Fact]
+    public async Task CandidateCard_HasTheMembersDataInItsOwnFile()
+    {
+        var (page, vm) = await OpenAsSecretary();
+        await Show(vm, 4901);
+
+        Click(page, "Kandidaatkaart");
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is Views.PdfViewerPage);
+        string file = Path.Combine(Core.Engine.GetPdfPath, "voorhang_aspirant_lid_Aalbers.pdf");
+        using PdfDocument document = PdfDocument.Open(file);
+        Assert.True(document.TryGetForm(out UglyToad.PdfPig.AcroForms.AcroForm? form));
+        Assert.Equal("4901", form.Fields.OfType<UglyToad.PdfPig.AcroForms.Fields.AcroTextField>().Single(f => f.Information.PartialName == "Membership_number").Value);
+        Assert.False(File.Exists(Path.Combine(Core.Engine.GetPdfPath, "BrivevioGastLidmaatschap_Aalbers.pdf")));
+    }
+
+    /// <summary>
+    /// Point 9: the member report lists the members; the viewer's save prints the document through
+    /// the viewer's print service and returns to the member page.
+    /// </summary>
+    [Fact]
+    public async Task MemberReport_ViewerSavePrintsAndCloses()
+    {
+        var (page, _) = await OpenAsSecretary();
+        Click(page, "Ledenrapport");
+        // Each member the report reads waits up to five seconds for its wallet.
+        for (int i = 0; i < 400 && _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is not Views.PdfViewerPage; i++)
+            await Task.Delay(100);
+        var viewerPage = (Views.PdfViewerPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        using (PdfDocument report = PdfDocument.Open(Path.Combine(Core.Engine.GetPdfPath, "FeesFinancialReport_" + DateTime.Now.ToString("yyyyMMdd") + ".pdf")))
+        {
+            string text = string.Join(" ", report.GetPages().Select(p => p.Text));
+            Assert.Contains("Aalbers", text);
+            Assert.Contains("Bakker", text);
+        }
+
+        // The platform lays the viewer out, which loads the document.
+        var viewer = viewerPage.FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer");
+        _host.Invoke(() => { UiTestPlatform.Attach(viewer); TreeLayout.AttachTree(viewer); UiTestPlatform.Layout(viewer, 800, 1000); return true; });
+        await Until(() => _host.Invoke(() => viewer.PageCount) > 0);
+        int printed = Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count;
+        // The save item of the viewer's file menu.
+        _host.Invoke(() => typeof(Syncfusion.Maui.PdfViewer.SfPdfViewer).GetMethod("RequestSave", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(viewer, null));
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
+        Assert.Equal(printed + 1, Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count);
+    }
+}
