@@ -54,7 +54,7 @@ public sealed partial class CanteenTests
         Assert.Equal(("Cola", 2, 5.0, EnumPaymentType.credit), (sale.LineItemName, sale.Quantity, sale.TotalPrice, sale.PaymentType));
         await Until(() => App.Engine.Database.GetMemberWalletByGuidAsync(member.RowGuid).Result.Balance == 5);
         Assert.Equal(8u, (await App.Engine.Database.GetCanteenItemByGuid(cola.RowGuid)).Amount);
-        Assert.Empty(_host.Invoke(() => ((CanteenPageViewModel)page.BindingContext).CanteenShoppingBasket.ReceiptItems));
+        await Until(() => _host.Invoke(() => ((CanteenPageViewModel)page.BindingContext).CanteenShoppingBasket.ReceiptItems.Count == 0));
     }
 
     /// <summary>

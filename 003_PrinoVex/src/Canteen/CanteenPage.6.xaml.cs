@@ -18,6 +18,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         this.CheckOutCtrlIsVisible(false);
         this._PageViewModel.TopUpBalanceCtrlIsVisible = false;
         this._PageViewModel.CanteenSalesCtrlIsVisible = false;
+        this._PageViewModel.GridManualEntryIsVisible = false;
         this._PageViewModel.CIMCtrlIsVisible = false;
 
         switch (menuItem)
@@ -85,6 +86,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
                 if (this.IsValideMenuLocation(menuItem) == false) { return; }
                 this._PageViewModel.MemberOverviewCtrlIsVisible = true;
                 this._PageViewModel.CanteenSalesCtrlIsVisible = true;
+                this._PageViewModel.GridManualEntryIsVisible = true;
                 // Activate runs before the active item is set, so it still sees the previous item.
                 this.CanteenSalesCtrl.Activate();
                 this._PageViewModel.ActiveMenuItem = EnumCanteenMenuItems.canteen_sales;

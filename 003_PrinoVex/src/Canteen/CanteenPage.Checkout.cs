@@ -45,21 +45,36 @@ public partial class CanteenPage
     }
 
     /// <summary>
-    /// The payment method chosen on the checkout: cash, or on account (the member's wallet). The
-    /// basket is booked as sales; a wallet short of the total is refused and the basket stays.
-    /// An iDEAL payment is booked once it is paid, not here.
+    /// The payment method chosen on the checkout: cash, on account (the member's wallet) or iDEAL.
+    /// Cash and on account are booked at once; a wallet short of the total is refused and the
+    /// basket stays. An iDEAL payment is started through Mollie and booked once it is paid.
     /// </summary>
     private async void CheckoutCtrl_Finished(bool IsCashPayment, bool IsIdeal, bool isManagement)
     {
         if (IsIdeal)
+        {
+            if (!await CheckoutCtrl.CreatePaymentIDeal(() => _ = BookBasketAsync(EnumPaymentType.ideal)))
+                SetStatusMessage("De iDEAL-betaling kon niet worden gestart.", Colors.Red);
+            CheckoutCtrl.BusyIndicatorRunning = false;
             return;
+        }
 
+        await BookBasketAsync(IsCashPayment ? EnumPaymentType.cash : EnumPaymentType.credit);
+    }
+
+    /// <summary>
+    /// Books the basket as sales paid the given way; once booked the receipt is printed, the
+    /// member is mailed a confirmation and the basket is emptied.
+    /// </summary>
+    private async Task BookBasketAsync(EnumPaymentType paymentType)
+    {
         CanteenShoppingBasketModel basket = _PageViewModel.CanteenShoppingBasket;
         try
         {
-            if (await basket.UpdateDatabaseAsync(IsCashPayment ? EnumPaymentType.cash : EnumPaymentType.credit))
+            if (await basket.UpdateDatabaseAsync(paymentType))
             {
                 SetStatusMessage($"Afgerekend: € {basket.TotalPrice:F2}", Colors.Green);
+                await CheckoutCtrl.PrintReceiptAndSendConfirmation(paymentType);
                 basket.Clear();
                 ApplyMenuItem(EnumCanteenMenuItems.member_login);
             }

@@ -322,10 +322,13 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
     /// <param name="keyboard"></param>
     private void ApplyKeyboardText(QwertyKeyboardControl keyboard)
     {
-        // The keyboard is hidden first, then its text is copied into the entry that
-        // ShowQwertyKeyboard stored, so that stored model must be set before OK can be pressed.
+        // The text is copied into the entry that ShowQwertyKeyboard stored and the entry is
+        // completed, which hands the text to its owner (the sales panel adds the product); the
+        // keyboard is hidden last, as copying the text may ask for it again.
+        ManualEntryDataModel entryDataModel = _PageViewModel.QwertyKeyboardEntryDataModel;
+        entryDataModel.Entry.Text = keyboard.Text;
+        entryDataModel.StreetAddress();
         _PageViewModel.QwertyKeyboardCtrl_IsVisible = false;
-        _PageViewModel.QwertyKeyboardEntryDataModel.Entry.Text = keyboard.Text;
     }
 
     /// <summary>
@@ -383,9 +386,14 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
             {
                 await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
-                    // An unknown member number yields an empty ShooterDataModel rather than null,
-                    // so the steps below still run and the basket gets that empty model's RowGuid.
+                    // An unknown member number yields an empty ShooterDataModel (or null): it is
+                    // refused and the basket keeps its customer.
                     ShooterDataModel member = await App.Engine.Database.GetMemberDataByMemberID(MemberID, true) ?? new ShooterDataModel();
+                    if (member.RowGuid == Guid.Empty)
+                    {
+                        SetStatusMessage($"Lidnummer {MemberID} is onbekend", Colors.Red);
+                        return;
+                    }
 
                     // Clearing first removes whatever was entered for the previous shooter before
                     // the new member data is loaded.
@@ -485,16 +493,16 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         switch (menuItem)
         {
             case EnumCanteenMenuItems.login_mode:
-                _PageViewModel.RegisterMemberCtrlIsVisible = false;
+                _PageViewModel.RegisterMemberCtrlIsVisible = true;
                 _PageViewModel.MemberOverviewCtrlIsVisible = false;
                 _PageViewModel.Title = "Voor wie is deze shopping basket ?";
                 break;
 
             case EnumCanteenMenuItems.member_login:
-                // Entering member login clears any earlier status message and hides both member
-                // controls before the register control gets focus.
+                // Entering member login clears any earlier status message, hides the member
+                // overview and shows the member-number entry, which gets focus.
                 SetStatusMessage(string.Empty, Colors.Transparent);
-                _PageViewModel.RegisterMemberCtrlIsVisible = false;
+                _PageViewModel.RegisterMemberCtrlIsVisible = true;
                 _PageViewModel.MemberOverviewCtrlIsVisible = false;
                 _PageViewModel.Title = "Sign in to BRIVEVIO";
                 RegisterMemberCtrl.SetFocus();

@@ -40,6 +40,7 @@ public partial class CashCalculatorControl : ContentView
     {
         // Each query is awaited in turn, so the loads run one after another and the total is set
         // only after all of them finish.
+        this._CashSkimmed = await App.Engine.Database.GetTotalCashSkimmed(DateTime.Now);
         this.StartAmountPreviousReport = await App.Engine.Database.GetStartAmountPreviousReport(DateTime.Now);
         this.SalesTotal = await App.Engine.Database.GetSalesAmountByType(EnumPaymentType.cash);
         this.IdealSalesTotal = await App.Engine.Database.GetSalesAmountByType(EnumPaymentType.ideal);
@@ -51,7 +52,7 @@ public partial class CashCalculatorControl : ContentView
         // amounts. For example 12.345 rounds to 12.35 (ToEven would give 12.34 only for exact
         // binary halves) and 100.0 stays 100.00.
         this.TotalCashInRegister = Math.Round(this.SalesTotal, 2) + 
-            Math.Round(this.CashCorrectionEOB, 2) + Math.Round(this.CashCorrectionSOB, 2) + Math.Round(this.StartAmountPreviousReport, 2);
+            Math.Round(this.CashCorrectionEOB, 2) + Math.Round(this.CashCorrectionSOB, 2) + Math.Round(this.StartAmountPreviousReport, 2) + Math.Round(this._CashSkimmed, 2);
     }
 
     /// <summary>

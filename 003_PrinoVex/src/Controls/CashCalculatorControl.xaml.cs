@@ -76,6 +76,11 @@ public partial class CashCalculatorControl : ContentView
     private Entry _FocusedEntry;
 
     /// <summary>
+    /// The day's cash skimmed off the till, read by SetCashTotals.
+    /// </summary>
+    private double _CashSkimmed;
+
+    /// <summary>
     /// This flag is available to suppress re-entrant property-change handling while values are
     /// being updated.
     /// </summary>
@@ -278,13 +283,14 @@ public partial class CashCalculatorControl : ContentView
     private static void OnFiveEuroCentCoinsChanged(BindableObject bindable, object oldValue, object newValue) => ((CashCalculatorControl)bindable).CountChanged(FiveEuroCentValueProperty, ((CashCalculatorControl)bindable).CalculateNumber(0.05, (double)newValue));
 
     /// <summary>
-    /// The sales totals, the start amount of the previous report and the corrections make up the
-    /// cash that should be in the register, as SetCashTotals adds them up.
+    /// The sales totals, the start amount of the previous report, the corrections and the cash
+    /// skimmed off (booked negative) make up the cash that should be in the register, as
+    /// SetCashTotals adds them up.
     /// </summary>
     private static void OnTotalsChanged(BindableObject bindable, object oldValue, object newValue)
     {
         var control = (CashCalculatorControl)bindable;
-        control.TotalCashInRegister = Math.Round(control.SalesTotal, 2) + Math.Round(control.CashCorrectionEOB, 2) + Math.Round(control.CashCorrectionSOB, 2) + Math.Round(control.StartAmountPreviousReport, 2);
+        control.TotalCashInRegister = Math.Round(control.SalesTotal, 2) + Math.Round(control.CashCorrectionEOB, 2) + Math.Round(control.CashCorrectionSOB, 2) + Math.Round(control.StartAmountPreviousReport, 2) + Math.Round(control._CashSkimmed, 2);
         control.UpdateCashCounted();
     }
 

@@ -36,6 +36,10 @@ internal partial class Engine
         //
         MessageQueue.Start();
 
+        // Start the mail pump, which sends the queued mails.
+        //
+        await StartEmailServiceAsync();
+
         //  Check the connection.
         //
         VerifyInternetConnectivity();

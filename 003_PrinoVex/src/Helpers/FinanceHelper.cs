@@ -20,10 +20,11 @@ namespace PrinoVex.Helpers
             var dataCollectionStart = await App.Engine.Database.GetSalesDataStartAmount(date);
             var cashCorrection = await App.Engine.Database.CashCorrectionEOD(date);
             var totalCashSkimmed = await App.Engine.Database.GetTotalCashSkimmed(date);
+            var cashTopUps = await App.Engine.Database.GetCashTopupTotalByMetaDataRowGuid(date, EnumPaymentType.cash);
 
-            // The cash taken out is added, not subtracted, so the total reflects everything the
-            // till handled that day rather than what remains in the drawer.
-            return canteenSaleSummary + dataCollectionStart + cashCorrection + totalCashSkimmed;
+            // The cash taken out is booked as a negative amount, so adding it leaves what remains
+            // in the drawer; the wallet top-ups paid in cash are in the drawer too.
+            return canteenSaleSummary + dataCollectionStart + cashCorrection + totalCashSkimmed + cashTopUps;
         }
 
         /// <summary>

@@ -21,6 +21,7 @@ public partial class CheckoutControl : ContentView
     public CheckoutControl()
     {
         InitializeComponent();
+        ListReceiptItems.ItemTemplate = CreateReceiptItemTemplate();
         // Uses the application-wide logger factory, so App.LoggerFactory must be set before this
         // control is constructed.
         _Log = App.Logger.CreateLogger<CheckoutControl>();
@@ -69,7 +70,8 @@ public partial class CheckoutControl : ContentView
                                                                                                     typeof(CanteenShoppingBasketModel),
                                                                                                      typeof(CheckoutControl),
                                                                                                      null,
-                                                                                                     BindingMode.OneWay);
+                                                                                                     BindingMode.OneWay,
+                                                                                                     propertyChanged: CanteenShoppingBasketPropertyChanged);
 
     /// <summary>
     /// The default "no_data" is what bindings see until a barcode value is assigned.
@@ -127,25 +129,31 @@ public partial class CheckoutControl : ContentView
     public CanteenShoppingBasketModel CanteenShoppingBasket
     {
         get => (CanteenShoppingBasketModel)GetValue(CanteenShoppingBasketProperty);
-        // Detaches from the previous basket before storing the new one. Otherwise the old basket
-        // would keep calling CheckStates for a control it no longer feeds.
-        set
+        set => SetValue(CanteenShoppingBasketProperty, value);
+    }
+
+    /// <summary>
+    /// Runs for every new basket, also one the page's binding sets past the CLR setter.
+    /// Detaches from the previous basket, so the old basket does not keep calling CheckStates for
+    /// a control it no longer feeds.
+    /// </summary>
+    private static void CanteenShoppingBasketPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+    {
+        var control = (CheckoutControl)bindable;
+        if (oldValue is CanteenShoppingBasketModel old)
         {
-            if (CanteenShoppingBasket != null)
-                CanteenShoppingBasket.OnMemberChanged -= CanteenShoppingBasket_OnMemberChanged;
+            old.OnMemberChanged -= control.CanteenShoppingBasket_OnMemberChanged;
+            old.ReceiptItems.CollectionChanged -= control.ReceiptItemList_CollectionChanged;
+        }
 
-            SetValue(CanteenShoppingBasketProperty, value);
-
-            // The receipt list follows the basket's own collection. Items added to the basket then
-            // update this control through the same collection instance.
-            if (value != null)
-                ReceiptItemList = value.ReceiptItems;
-
-            ReceiptItemList.CollectionChanged += ReceiptItemList_CollectionChanged;
-
-            // Reads back through the getter, so it subscribes to whatever value was just stored.
-            if (CanteenShoppingBasket != null)
-                CanteenShoppingBasket.OnMemberChanged += CanteenShoppingBasket_OnMemberChanged;
+        // The receipt list follows the basket's own collection. Items added to the basket then
+        // update this control through the same collection instance.
+        if (newValue is CanteenShoppingBasketModel value)
+        {
+            control.ReceiptItemList = value.ReceiptItems;
+            control.ReceiptItemList.CollectionChanged += control.ReceiptItemList_CollectionChanged;
+            value.OnMemberChanged += control.CanteenShoppingBasket_OnMemberChanged;
+            control.CheckStates();
         }
     }
 
