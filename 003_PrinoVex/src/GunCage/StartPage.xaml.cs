@@ -186,6 +186,11 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
 
     private Task ShowSytarexCards()
     {
+        // The card control hands out (sale mode) the score cards of the basket's member, into the basket.
+        SytarexCardCtrl.GunCageShoppingBasket = _PageViewModel.GunCageShoppingBasket;
+        SytarexCardCtrl.SaleMode = true;
+        SytarexCardCtrl.MemberDataRowGuid = _PageViewModel.GunCageShoppingBasket.MemberRowGuid;
+        SytarexCardCtrl.Show = true;
         _PageViewModel.SytarexCardCtrlShow = true;
         return Task.CompletedTask;
     }

@@ -19,6 +19,14 @@ public partial class SytarexScoresPage
 
     private void MenuCtrl_OnClose(MenuControl source, EventArgs args) => MenuCtrl_OnClose();
 
+    /// <summary>
+    /// The keypad types the score of the score card's chosen target; the back key takes off its
+    /// last digit.
+    /// </summary>
+    private void MenuCtrl_OnKeyPressed(MenuControl source, int number) => SytarexScoreCardCtrl.KeyPressed(number);
+
+    private void MenuCtrl_OnBackSpace(MenuControl source, EventArgs args) => SytarexScoreCardCtrl.BackSpace();
+
     private void MessageQueue_AttendanceDataChanged(Core.MessageQueue source, Database.Models.Attendance attendance) => MessageQueue_AttendanceDataChanged(attendance);
 
     /// <summary>

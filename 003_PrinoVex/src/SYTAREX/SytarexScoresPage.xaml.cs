@@ -43,6 +43,8 @@ public partial class SytarexScoresPage : ContentPage, IDisposable
 
         MenuCtrl.OnMenuClicked += MenuCtrl_OnMenuClickded;
         MenuCtrl.OnClose += MenuCtrl_OnClose;
+        MenuCtrl.OnKeyPressed += MenuCtrl_OnKeyPressed;
+        MenuCtrl.OnBackSpace += MenuCtrl_OnBackSpace;
         _TriggerOnDelayCompleted.OnDelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
 
         SytarexTypeSelectionCtrl.OnSytarexTypeChanged += SytarexTypeSelectionCtrl_OnSytarexTypeChanged;
@@ -116,6 +118,8 @@ public partial class SytarexScoresPage : ContentPage, IDisposable
 
         MenuCtrl.OnMenuClicked -= MenuCtrl_OnMenuClickded;
         MenuCtrl.OnClose -= MenuCtrl_OnClose;       
+        MenuCtrl.OnKeyPressed -= MenuCtrl_OnKeyPressed;
+        MenuCtrl.OnBackSpace -= MenuCtrl_OnBackSpace;
         _TriggerOnDelayCompleted.Cancel();
         _TriggerOnDelayCompleted.OnDelayCompleted -= TriggerOnDelayCompleted_OnDelayCompleted;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
@@ -38,6 +39,30 @@ public partial class SytarexScoreCardControl : ContentView
 	public SytarexScoreCardControl()
 	{
 		InitializeComponent();
+	}
+
+	/// <summary>
+	/// The target the keypad types into: the row tapped last, else the card's first target.
+	/// </summary>
+	private SytarexScoreModel _SelectedScore;
+
+	private SytarexScoreModel SelectedScore => this.SytarexScoreCard.SytarexRegisteredScores.Contains(_SelectedScore)
+		? _SelectedScore
+		: this.SytarexScoreCard.SytarexRegisteredScores.OrderBy(s => s.CardNumber).FirstOrDefault();
+
+	/// <summary>
+	/// A keypad digit is added to the chosen target's score, which stores it.
+	/// </summary>
+	public void KeyPressed(int number)
+	{
+		if (this.SelectedScore is SytarexScoreModel score)
+			score.Score = score.Score * 10 + (uint)number;
+	}
+
+	public void BackSpace()
+	{
+		if (this.SelectedScore is SytarexScoreModel score)
+			score.Score /= 10;
 	}
 
     private static void SytarexScoreCardModelPropertyChanged(BindableObject bindable, object oldValue, object newValue)
@@ -112,11 +137,13 @@ public partial class SytarexScoreCardControl : ContentView
 	}
 
     /// <summary>
-    /// Selection is cleared right after it happens so rows never stay highlighted; it is queued on
-    /// the main thread to run after the list finishes its own selection handling.
+    /// The tapped row becomes the keypad's target. Selection is cleared right after it happens so
+    /// rows never stay highlighted; it is queued on the main thread to run after the list finishes
+    /// its own selection handling.
     /// </summary>
     private void LstViewSytarexScoreCard_SelectionChanged(object? sender, ItemSelectionChangedEventArgs e)
     {
+		_SelectedScore = e.AddedItems.OfType<SytarexScoreModel>().FirstOrDefault() ?? _SelectedScore;
 		MainThread.BeginInvokeOnMainThread(() =>
 		{
 			this.LstViewSytarexScoreCard.SelectedItems.Clear();
