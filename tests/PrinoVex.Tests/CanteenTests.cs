@@ -175,7 +175,8 @@ public sealed partial class CanteenTests : StartedProgramTest
         Assert.True(basket.IsCommercial);
     }
     /// <summary>
-    /// The till count: the register should hold the day's cash sales and corrections; counting
+    /// The till count: the register should hold the day's cash sales and top-ups, the corrections
+    /// and less the cash skimmed off; counting
     /// notes and coins gives the counted total and the difference, short or over.
     /// </summary>
     [Fact]
@@ -185,6 +186,8 @@ public sealed partial class CanteenTests : StartedProgramTest
         await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "Cola", Quantity = 5, PricePerItem = 2.5, TotalPrice = 12.5, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.canteen_sales, MemberRowGuid = Guid.NewGuid() }, false);
         await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "Bier", Quantity = 1, PricePerItem = 3, TotalPrice = 3, PaymentType = EnumPaymentType.credit, ItemType = ReceiptItem.eItemType.canteen_sales, MemberRowGuid = Guid.NewGuid() }, false);
         await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "!!Kas correctie (einde dag)!!", Quantity = 1, TotalPrice = -2.5, PaymentType = EnumPaymentType.cash, MemberRowGuid = system }, false);
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "Opwaarderen", Quantity = 1, TotalPrice = 4, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.top_up_amount, MemberRowGuid = Guid.NewGuid() }, false);
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "!!Kas afgeroomd!!", Quantity = 1, TotalPrice = -4, PaymentType = EnumPaymentType.cash, MemberRowGuid = system }, false);
         var control = _host.Invoke(() => new CashCalculatorControl());
 
         await Until(() => _host.Invoke(() => control.TotalCashInRegister) == 10);
@@ -195,9 +198,9 @@ public sealed partial class CanteenTests : StartedProgramTest
         Assert.Equal((10.1, 0.1), _host.Invoke(() => (control.TotalCashCounted, Math.Round(control.CashDifference, 2))));
     }
     /// <summary>
-    /// The till total the end of day checks against the cash alert: the day's canteen sales in
-    /// cash with the day's start amount, end-of-day corrections and skimmed cash; sales on
-    /// account and the gun cage's ammunition stay out.
+    /// The till total the end of day checks against the cash alert: the day's canteen sales and
+    /// wallet top-ups in cash with the day's start amount, end-of-day corrections and skimmed
+    /// cash; sales on account and the gun cage's ammunition stay out.
     /// </summary>
     [Fact]
     public async Task TillTotal_CountsCanteenCashAndTheDaysCashLines()
@@ -212,10 +215,11 @@ public sealed partial class CanteenTests : StartedProgramTest
             ("Start - contant in kas", 100.0, EnumPaymentType.cash, ReceiptItem.eItemType.not_selected, system),
             ("!!Kas correctie (einde dag)!!", -2.5, EnumPaymentType.cash, ReceiptItem.eItemType.not_selected, system),
             ("!!Kas afgeroomd!!", -50.0, EnumPaymentType.cash, ReceiptItem.eItemType.not_selected, system),
+            ("Opwaarderen", 20.0, EnumPaymentType.cash, ReceiptItem.eItemType.top_up_amount, member),
         })
             await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = name, Quantity = 1, TotalPrice = total, PaymentType = type, ItemType = item, MemberRowGuid = who }, false);
 
-        Assert.Equal(60, await Helpers.FinanceHelper.GetTotalSalesCanteen(DateTime.Now));
+        Assert.Equal(80, await Helpers.FinanceHelper.GetTotalSalesCanteen(DateTime.Now));
     }
 
     /// <summary>

@@ -189,8 +189,8 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
         // The card control hands out (sale mode) the score cards of the basket's member, into the basket.
         SytarexCardCtrl.GunCageShoppingBasket = _PageViewModel.GunCageShoppingBasket;
         SytarexCardCtrl.SaleMode = true;
-        SytarexCardCtrl.MemberDataRowGuid = _PageViewModel.GunCageShoppingBasket.MemberRowGuid;
         SytarexCardCtrl.Show = true;
+        SytarexCardCtrl.MemberDataRowGuid = _PageViewModel.GunCageShoppingBasket.MemberRowGuid;
         _PageViewModel.SytarexCardCtrlShow = true;
         return Task.CompletedTask;
     }

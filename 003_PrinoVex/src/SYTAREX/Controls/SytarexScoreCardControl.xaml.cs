@@ -143,7 +143,12 @@ public partial class SytarexScoreCardControl : ContentView
     /// </summary>
     private void LstViewSytarexScoreCard_SelectionChanged(object? sender, ItemSelectionChangedEventArgs e)
     {
-		_SelectedScore = e.AddedItems.OfType<SytarexScoreModel>().FirstOrDefault() ?? _SelectedScore;
+		// The clearing raises this event again with nothing added; it has nothing to clear (the
+		// main thread runs the clearing at once, so clearing again would never end).
+		if (e.AddedItems.Count == 0)
+			return;
+
+		_SelectedScore = e.AddedItems.OfType<SytarexScoreModel>().First();
 		MainThread.BeginInvokeOnMainThread(() =>
 		{
 			this.LstViewSytarexScoreCard.SelectedItems.Clear();

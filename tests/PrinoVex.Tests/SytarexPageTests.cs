@@ -1,0 +1,124 @@
+using PrinoVex.Controls;
+using PrinoVex.Database.Models;
+using PrinoVex.SYTAREX;
+using PrinoVex.SYTAREX.Controls;
+using PrinoVex.SYTAREX.PageViewModels;
+using PrinoVex.TrainingRegister.Controls;
+
+namespace PrinoVex.Tests;
+
+/// <summary>
+/// The SYTAREX scores page as a weapons manager opens it from LoginPage's SYTAREX button (these run
+/// with StartTests).
+/// </summary>
+[Collection(nameof(StartTests))]
+public sealed class SytarexPageTests : StartedProgramTest
+{
+    /// <summary>
+    /// A member's card chosen, the keypad types the scores of the targets tapped: each is stored
+    /// as the card's result row, the back key takes off a digit, and a score above 150 is stored
+    /// as 0.
+    /// </summary>
+    [Fact]
+    public async Task Keypad_TypesTheScoresOfTheTappedTargets()
+    {
+        bool[] roles = StationRoles();
+        try
+        {
+            PutBackStationRoles([false, true, true, true, true, false, true]);
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7010, Name = "Wapen", RowGuid = Guid.NewGuid(), WeaponsManager = true }, false);
+            ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7011, Name = "Smit", RowGuid = Guid.NewGuid() }, false))!;
+            SytarexTypes type = await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { Name = "P", Description = "Precisie", RowGuid = Guid.NewGuid() }, false);
+            Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9 mm", RowGuid = Guid.NewGuid() });
+            SytarexCards card = await App.Engine.Database.SaveSytarexCards(new SytarexCards { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, SytarexTypeRowGuid = type.RowGuid, CaliberRowGuid = caliber.RowGuid, SytarexYear = DateTime.Now.Year });
+
+            var page = Assert.IsType<SytarexScoresPage>(await LoginThrough("ImageButtonSytarex", 7010));
+            var vm = _host.Invoke(() => (SytarexScoresPageViewModel)page.BindingContext);
+            var menu = page.FindByName<SYTAREX.Controls.MenuControl>("MenuCtrl");
+            _host.Invoke(() => { menu.FindByName<Button>("ButtonMemberLogin").SendClicked(); return true; });
+            await Until(() => _host.Invoke(() => vm.RegisterMemberCtrlIsVisible));
+            var number = page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").FindByName<Entry>("MemberNumber");
+            _host.Invoke(() => { number.Text = "7011"; number.SendCompleted(); return true; });
+            await Until(() => _host.Invoke(() => vm.SytarexTypesSelectionCtrlIsVisible && vm.MemberData.RowGuid == member.RowGuid));
+            var types = page.FindByName<SytarexTypeSelectionControl>("SytarexTypeSelectionCtrl").FindByName<Picker>("PickerSytarexType");
+            await Until(() => _host.Invoke(() => types.ItemsSource?.Count == 1));
+            _host.Invoke(() => types.SelectedIndex = 0);
+            var scoreCard = page.FindByName<SytarexScoreCardControl>("SytarexScoreCardCtrl");
+            await Until(() => _host.Invoke(() => scoreCard.SytarexScoreCard.SytarexRegisteredScores.Count) == 10);
+
+            var keypad = menu.FindByName<NumericControl>("NumericCtrl");
+            void Tap(int target) => _host.Invoke(() =>
+            {
+                var list = scoreCard.FindByName<Syncfusion.Maui.ListView.SfListView>("LstViewSytarexScoreCard");
+                list.SelectedItem = scoreCard.SytarexScoreCard.SytarexRegisteredScores.Single(s => s.CardNumber == target);
+                return true;
+            });
+            // Each key is pressed once the score of the one before is stored, as a user types.
+            async Task Key(string button, uint target, uint stored)
+            {
+                _host.Invoke(() => { keypad.FindByName<Button>(button).SendClicked(); return true; });
+                await Until(async () => (await App.Engine.Database.GetResultsBySytarexCard(card.RowGuid)).Any(r => r.CardNumber == target && r.Score == stored));
+            }
+
+            Tap(2);
+            await Key("ButtonNine", 2, 9);
+            await Key("ButtonFive", 2, 95);
+            await Key("ButtonBackSpace", 2, 9);
+            await Key("ButtonTwo", 2, 92);
+            Tap(3);
+            await Key("ButtonEight", 3, 8);
+            await Key("ButtonSix", 3, 86);
+            await Key("ButtonFour", 3, 0);
+            await Key("ButtonSeven", 3, 7);
+            Assert.Equal(92u, (await App.Engine.Database.GetResultsBySytarexCard(card.RowGuid)).Single(r => r.CardNumber == 2).Score);
+        }
+        finally
+        {
+            App.Engine.RemoveLoggedOnUser(App.Engine.LoggedOnUser);
+            PutBackStationRoles(roles);
+        }
+    }
+
+    /// <summary>
+    /// The gun cage's "SYTAREX-kaarten" for the member signed in at its start page: the card
+    /// control shows the member's card of this year and hands a target's score card out into the
+    /// basket (the result to be stored and the card sold).
+    /// </summary>
+    [Fact]
+    public async Task GunCageSytarexCards_HandOutGoesIntoTheBasket()
+    {
+        bool[] roles = StationRoles();
+        try
+        {
+            PutBackStationRoles([false, true, true, true, true, false, true]);
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7020, Name = "Wapen", RowGuid = Guid.NewGuid(), WeaponsManager = true }, false);
+            ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7021, Name = "Bakker", RowGuid = Guid.NewGuid() }, false))!;
+            Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9 mm", RowGuid = Guid.NewGuid() });
+            SytarexTypes type = await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { Name = "P", Description = "Precisie", RowGuid = Guid.NewGuid(), DefaultSytarexCaliber = caliber.RowGuid }, false);
+            SytarexCards card = await App.Engine.Database.SaveSytarexCards(new SytarexCards { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, SytarexTypeRowGuid = type.RowGuid, CaliberRowGuid = caliber.RowGuid, SytarexYear = DateTime.Now.Year, SytarexCardNumber = 1 });
+            await App.Engine.Database.SaveTarget(new Target { RowGuid = Guid.NewGuid(), TargetName = "SYTAREX competitiekaart", Price = 1.5 });
+
+            var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 7020));
+            _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonGunCage").SendClicked(); return true; });
+            await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is GunCage.StartPage);
+            var page = (GunCage.StartPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+            var basket = _host.Invoke(() => ((GunCage.PageViewModels.StartPageViewModel)page.BindingContext).GunCageShoppingBasket);
+            var number = page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").FindByName<Entry>("MemberNumber");
+            _host.Invoke(() => { number.Text = "7021"; number.SendCompleted(); return true; });
+            await Until(() => _host.Invoke(() => basket.MemberRowGuid) == member.RowGuid);
+
+            _host.Invoke(() => { page.FindByName<Button>("SytarexCardsBtn").SendClicked(); return true; });
+            var cards = page.FindByName<SytarexCardControl>("SytarexCardCtrl");
+            await Until(() => _host.Invoke(() => cards.IsVisible && cards.SytarexCardRowGuid == card.RowGuid));
+            _host.Invoke(() => { cards.FindByName<SytarexScoreCardResultControl>("SytarexScoreCardResultCtrl2").FindByName<Button>("ButtonHandOut").SendClicked(); return true; });
+
+            await Until(() => _host.Invoke(() => basket.SytarexResults.Any(r => r.CardNumber == 2 && r.SytarexCardRowGuid == card.RowGuid)));
+            await Until(() => _host.Invoke(() => basket.ReceiptItems.Any(i => i.LineItemName == "SYTAREX competitiekaart")));
+        }
+        finally
+        {
+            App.Engine.RemoveLoggedOnUser(App.Engine.LoggedOnUser);
+            PutBackStationRoles(roles);
+        }
+    }
+}
