@@ -15,6 +15,19 @@ namespace PrinoVex.Tests;
 public sealed class SytarexPageTests : StartedProgramTest
 {
     /// <summary>
+    /// A weapons manager (7010) who logs in, and a member (7011) with a card of this year of one
+    /// SYTAREX type whose default calibre is the card's.
+    /// </summary>
+    private static async Task<(ShooterDataModel member, SytarexCards card)> ManagerAndMemberWithCard()
+    {
+        PutBackStationRoles([false, true, true, true, true, false, true]);
+        await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7010, Name = "Wapen", RowGuid = Guid.NewGuid(), WeaponsManager = true }, false);
+        ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7011, Name = "Smit", RowGuid = Guid.NewGuid() }, false))!;
+        Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9 mm", RowGuid = Guid.NewGuid() });
+        SytarexTypes type = await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { Name = "P", Description = "Precisie", RowGuid = Guid.NewGuid(), DefaultSytarexCaliber = caliber.RowGuid }, false);
+        return (member, await App.Engine.Database.SaveSytarexCards(new SytarexCards { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, SytarexTypeRowGuid = type.RowGuid, CaliberRowGuid = caliber.RowGuid, SytarexYear = DateTime.Now.Year, SytarexCardNumber = 1 }));
+    }
+    /// <summary>
     /// A member's card chosen, the keypad types the scores of the targets tapped: each is stored
     /// as the card's result row, the back key takes off a digit, and a score above 150 is stored
     /// as 0.
@@ -25,12 +38,7 @@ public sealed class SytarexPageTests : StartedProgramTest
         bool[] roles = StationRoles();
         try
         {
-            PutBackStationRoles([false, true, true, true, true, false, true]);
-            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7010, Name = "Wapen", RowGuid = Guid.NewGuid(), WeaponsManager = true }, false);
-            ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7011, Name = "Smit", RowGuid = Guid.NewGuid() }, false))!;
-            SytarexTypes type = await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { Name = "P", Description = "Precisie", RowGuid = Guid.NewGuid() }, false);
-            Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9 mm", RowGuid = Guid.NewGuid() });
-            SytarexCards card = await App.Engine.Database.SaveSytarexCards(new SytarexCards { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, SytarexTypeRowGuid = type.RowGuid, CaliberRowGuid = caliber.RowGuid, SytarexYear = DateTime.Now.Year });
+            var (member, card) = await ManagerAndMemberWithCard();
 
             var page = Assert.IsType<SytarexScoresPage>(await LoginThrough("ImageButtonSytarex", 7010));
             var vm = _host.Invoke(() => (SytarexScoresPageViewModel)page.BindingContext);
@@ -90,21 +98,16 @@ public sealed class SytarexPageTests : StartedProgramTest
         bool[] roles = StationRoles();
         try
         {
-            PutBackStationRoles([false, true, true, true, true, false, true]);
-            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7020, Name = "Wapen", RowGuid = Guid.NewGuid(), WeaponsManager = true }, false);
-            ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7021, Name = "Bakker", RowGuid = Guid.NewGuid() }, false))!;
-            Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9 mm", RowGuid = Guid.NewGuid() });
-            SytarexTypes type = await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { Name = "P", Description = "Precisie", RowGuid = Guid.NewGuid(), DefaultSytarexCaliber = caliber.RowGuid }, false);
-            SytarexCards card = await App.Engine.Database.SaveSytarexCards(new SytarexCards { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, SytarexTypeRowGuid = type.RowGuid, CaliberRowGuid = caliber.RowGuid, SytarexYear = DateTime.Now.Year, SytarexCardNumber = 1 });
+            var (member, card) = await ManagerAndMemberWithCard();
             await App.Engine.Database.SaveTarget(new Target { RowGuid = Guid.NewGuid(), TargetName = "SYTAREX competitiekaart", Price = 1.5 });
 
-            var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 7020));
+            var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 7010));
             _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonGunCage").SendClicked(); return true; });
             await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is GunCage.StartPage);
             var page = (GunCage.StartPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
             var basket = _host.Invoke(() => ((GunCage.PageViewModels.StartPageViewModel)page.BindingContext).GunCageShoppingBasket);
             var number = page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").FindByName<Entry>("MemberNumber");
-            _host.Invoke(() => { number.Text = "7021"; number.SendCompleted(); return true; });
+            _host.Invoke(() => { number.Text = "7011"; number.SendCompleted(); return true; });
             await Until(() => _host.Invoke(() => basket.MemberRowGuid) == member.RowGuid);
 
             _host.Invoke(() => { page.FindByName<Button>("SytarexCardsBtn").SendClicked(); return true; });
