@@ -40,10 +40,10 @@ internal static class SyncStation
     private static async Task StoreCommunicationsKey(string password)
     {
         var security = new BrivevioSecurity();
-        var encrypted = security.EncryptString(password, "<PRIVATE_KEY>");
+        var encrypted = security.EncryptString(password, "STRING_ENCRYPTION_KEY_PLACEHOLDER");
         File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, "Communications.dec"), JsonConvert.SerializeObject(encrypted));
         using var stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(encrypted.Data));
-        var file = await security.EncryptStreamToFileAsync(stream, Path.Combine(Engine.GetBrivevioPath, "Communications.enc"), "<FILE_ENCRYPTION_KEY>");
+        var file = await security.EncryptStreamToFileAsync(stream, Path.Combine(Engine.GetBrivevioPath, "Communications.enc"), "FILE_ENCRYPTION_KEY_PLACEHOLDER");
         file.FileName = Path.GetFileName(file.FileName);
         File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, "Communications.key"), JsonConvert.SerializeObject(file));
     }

@@ -67,7 +67,7 @@ internal partial class Engine
 		{
 			// A setting counts as stored only when its RowGuid is not Guid.Empty; otherwise the
 			// current role is left unchanged.
-			var isDatabaseStandalone = await App.Engine.Database.LoadSetting("Standalone");
+			var isDatabaseStandalone = await App.Engine.Database.LoadSetting("StandAloneMode");
 
 			if (isDatabaseStandalone.RowGuid != Guid.Empty)
 			{

@@ -736,6 +736,8 @@ namespace PrinoVex.Core
             {
                 this._Database = new DatabaseEngine(dbFileName, this.DatabasePassword);
                 this._Database.StatusMessageChanged += (sender, e) => OnDbStatusMessageChanged?.Invoke(sender, e);
+                // Its start tells whether it still needs the administration data (Engine_OnEngineStarted).
+                this._Database.OnStartCompleted += (sender, e) => (this.DbStartCompleted, this.DbPrepopulateDataNeeded) = (true, e.FirstRun);
             }
         }
 

@@ -128,6 +128,8 @@ internal partial class BrivevioCrypto
         string decryptedText = string.Empty;
         BrivevioSecurity security = new BrivevioSecurity();
 
+        // Both keys are the ones every key file is written with (Licensing/License.cs and the
+        // activation page).
         using (var memoryStream = new MemoryStream())
         {
             // The file named inside the ".key" package is decrypted into memory, with its CRC hash
@@ -135,7 +137,7 @@ internal partial class BrivevioCrypto
             await security.DecryptFileToStreamAsync(
                 Path.Combine(Core.Engine.GetBrivevioPath, fileResponse.FileName),
                 memoryStream,
-                "<FILE_ENCRYPTION_KEY>",
+                "FILE_ENCRYPTION_KEY_PLACEHOLDER",
                 fileResponse.Base64IV,
                 fileResponse.Base64Salt,
                 fileResponse.CrcHash);
@@ -160,7 +162,7 @@ internal partial class BrivevioCrypto
                 stringResponse.Base64IV,
                 stringResponse.Base64Salt,
                 bytesString,
-                "<PRIVATE_KEY>");
+                "STRING_ENCRYPTION_KEY_PLACEHOLDER");
         }
 
         return decryptedText;

@@ -31,10 +31,16 @@ public partial class ActivationPage : ContentPage
         await App.Engine.CommunicationsPasswordRefresh(); // want nieuw ingestelde encryptie
         await App.Engine.DatabasePasswordRefresh();
 
+        // A fresh install has no database file yet: it is made here, so the engine opens it with the
+        // database password just stored.
+        new FileStream(Path.Combine(Core.Engine.GetBrivevioPath, "BrivevioAdmin.db3"), FileMode.OpenOrCreate).Dispose();
+        App.Engine.InstantiateNew();
         this.RegisterEventHandlers();
 
         if (this.pageViewModel.IsFirstInstall)
             await App.Engine.Database.PopulateDbFirstInstall(this.pageViewModel.SysAdminPassword);
+
+        await this.NavButton_Clicked(sender, e);
 
         await App.Engine.Database.SaveSetting(new Setting { Key = "CubName", Value = this.pageViewModel.ClubName }, true);
 

@@ -23,7 +23,7 @@ public partial class ActivationPage : ContentPage
     /// <summary>
     /// Persists the chosen operating mode flags.
     /// </summary>
-    private async void NavButton_Clicked(object sender, EventArgs e)
+    private async Task NavButton_Clicked(object sender, EventArgs e)
     {
         // Persist mode flags
         await App.Engine.Database.SaveSetting(new Setting
@@ -53,7 +53,7 @@ public partial class ActivationPage : ContentPage
     private async Task<bool> ConfigureManagementClient(string commsPassword)
     {
         BrivevioSecurity security = new BrivevioSecurity();
-        StringEncryptionResponse machineHashStringEncryptionResponse = security.EncryptString(commsPassword, "COMMS_PASSWORD_KEY_PLACEHOLDER");
+        StringEncryptionResponse machineHashStringEncryptionResponse = security.EncryptString(commsPassword, "STRING_ENCRYPTION_KEY_PLACEHOLDER");
 
         using (MemoryStream memoryStream = new MemoryStream())
         using (StreamWriter disconnectionCauses = new StreamWriter(memoryStream))
@@ -78,7 +78,7 @@ public partial class ActivationPage : ContentPage
 
             // The file is encrypted with a different key from the one used for the password, and
             // its description goes separately to Communications.key.
-            FileEncryptionResponse fileEncryptionResponse = await security.EncryptStreamToFileAsync(memoryStream, Path.Combine(Core.Engine.GetBrivevioPath, "Communications.enc"), "COMMS_FILE_KEY_PLACEHOLDER");
+            FileEncryptionResponse fileEncryptionResponse = await security.EncryptStreamToFileAsync(memoryStream, Path.Combine(Core.Engine.GetBrivevioPath, "Communications.enc"), "FILE_ENCRYPTION_KEY_PLACEHOLDER");
 
             // Trims the data-folder prefix and the following separator, so the key file records a
             // name relative to that folder. For example, "<brivevio>/Communications.enc" becomes

@@ -10,7 +10,7 @@ public partial class ActivationPage : ContentPage
     private async Task<bool> CreateGlobalFunctions(string dbPassword)
     {
         var security = new BrivevioSecurity();
-        var e = security.EncryptString(dbPassword, "<application-security-key>");
+        var e = security.EncryptString(dbPassword, "STRING_ENCRYPTION_KEY_PLACEHOLDER");
 		using var msEncrypted = new MemoryStream();
 		using var sw = new StreamWriter(msEncrypted);
 		sw.Write(e.Data);
@@ -27,7 +27,7 @@ public partial class ActivationPage : ContentPage
 			swEncryption.Flush();
 		}
 		
-		var e1 = await security.EncryptStreamToFileAsync(msEncrypted, Path.Combine(Engine.GetBrivevioPath, "Database.enc"), "<application-file-password>");
+		var e1 = await security.EncryptStreamToFileAsync(msEncrypted, Path.Combine(Engine.GetBrivevioPath, "Database.enc"), "FILE_ENCRYPTION_KEY_PLACEHOLDER");
         
         // Store the name relative to the Brivevio folder. The extra 1 drops the separator, so this
         // assumes FileName begins with that path.
