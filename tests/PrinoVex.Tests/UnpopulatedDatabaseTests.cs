@@ -13,20 +13,22 @@ public sealed class UnpopulatedDatabaseTests : StartedProgramTest
 {
     /// <summary>
     /// The database's start tells the engine that it needs its administration data; the engine's
-    /// start (as once the licence has passed) makes it and opens the attendance kiosk, where a
-    /// member signing in is stored as signed in.
+    /// start (as once the licence has passed) reads the station's standalone choice, makes the
+    /// data and opens the attendance kiosk, where a member signing in is stored as signed in.
     /// </summary>
     [Fact]
-    public async Task EngineStart_MakesTheAdministrationData_SoAKioskSignInIsStoredSignedIn()
+    public async Task EngineStart_ReadsTheStandaloneChoice_MakesTheAdministrationData_SoAKioskSignInIsStoredSignedIn()
     {
         bool[] roles = StationRoles();
         try
         {
-            PutBackStationRoles([false, false, true, false, false, false, false]);
+            PutBackStationRoles([true, false, true, false, false, false, false]);
+            await App.Engine.Database.SaveSetting(new Setting { Key = "StandAloneMode", Value = "0" }, false);
             await App.Engine.Database.SaveSetting(new Setting { Key = "LocalIP", Value = $"127.{Random.Shared.Next(1, 255)}.{Random.Shared.Next(0, 256)}.1" }, false);
             var member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4802, Name = "Jansen", RowGuid = Guid.NewGuid() }, false))!;
 
             await App.Engine.Start();
+            Assert.False(App.Engine.IsStandAlone);
             await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is SignInOutPage);
             var kiosk = (SignInOutPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
             var entry = kiosk.FindByName<RegisterMemberControl>("RegisterMemberCtrl").FindByName<Entry>("MemberNumber");
