@@ -37,6 +37,12 @@ public sealed class UnpopulatedDatabaseTests : StartedProgramTest
             Guid signedIn = Guid.Empty;
             await Until(async () => (signedIn = (await App.Engine.Database.GetAttendanceStatusTypeByName("Aangemeld")).RowGuid) != Guid.Empty);
             await Until(async () => await App.Engine.Database.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn) is not null);
+
+            // The kiosk returns to its scan view after its status delay; the database stays open until then.
+            var viewModel = (TrainingRegisterViewModels.SignInOutPageViewModel)kiosk.BindingContext;
+            await Until(() => _host.Invoke(() => viewModel.GridStatusMessageIsVisible));
+            await Until(() => _host.Invoke(() => viewModel.RegisterMemberCtrlIsVisible && !viewModel.GridStatusMessageIsVisible));
+            await Task.Delay(500);
         }
         finally
         {
