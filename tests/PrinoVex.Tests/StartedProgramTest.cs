@@ -31,6 +31,9 @@ public abstract class StartedProgramTest : IDisposable
         File.WriteAllBytes(dbFile, []);
         App.Engine.InstantiateNew();
         App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
+        // The new database is not upgraded by the engine yet (an earlier test's engine start left
+        // the flag set, and LoginPage's single-purpose routing reads it).
+        typeof(Core.Engine).GetProperty(nameof(Core.Engine.DbUpgradeCompleted))!.SetValue(App.Engine, false);
     }
 
     public void Dispose()
