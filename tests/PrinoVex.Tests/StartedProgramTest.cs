@@ -41,6 +41,9 @@ public abstract class StartedProgramTest : IDisposable
         // The window stops first, so the work its controls queued on the main thread (such as the
         // member overview loading its guests) has run before the database closes.
         _host.Dispose();
+        // The members a test logged in leave the process-wide engine with it.
+        for (var user = App.Engine.LoggedOnUser; user.Lid_nr != 0; user = App.Engine.LoggedOnUser)
+            App.Engine.RemoveLoggedOnUser(user);
         App.Engine.LockDbForBackup().GetAwaiter().GetResult();
         App.Engine.ReleaseDbForBackup();
         Environment.SetEnvironmentVariable("HOME", _home);
