@@ -67,7 +67,7 @@ public partial class CashCalculatorControl : ContentView
     /// <summary>
     /// CashDifference has its own change callback, which runs whenever the difference value is set.
     /// </summary>
-    public static readonly BindableProperty CashDifferenceProperty = BindableProperty.Create(nameof(CashDifference), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnCashDifferenceChanged);
+    public static readonly BindableProperty CashDifferenceProperty = BindableProperty.Create(nameof(CashDifference), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, defaultBindingMode: BindingMode.TwoWay, propertyChanged: OnCashDifferenceChanged);
 
     public static readonly BindableProperty CashCorrectionSOBProperty = BindableProperty.Create(nameof(CashCorrectionSOB), typeof(double), typeof(CashCalculatorControl), defaultValue: 0d, propertyChanged: OnTotalsChanged);
 

@@ -14,6 +14,17 @@ public partial class AmmunitionStockManagementPage : ContentPage {
   private readonly AmmunitionStockManagementPageViewModel _PageViewModel;
   private readonly TriggerOnDelayCompleted _TriggerOnDelayCompleted;
 
+  public AmmunitionStockManagementPage() {
+    InitializeComponent();
+    _PageViewModel = (AmmunitionStockManagementPageViewModel)BindingContext;
+    _PageViewModel.MemberData = new MemberData();
+    _PageViewModel.RegisterMemberCtrlIsVisible = true;
+    // The delay ends on the timer's thread; the page changes on the main thread.
+    _TriggerOnDelayCompleted = new TriggerOnDelayCompleted(0, () => MainThread.BeginInvokeOnMainThread(OnDelayCompleted));
+  }
+
+  private void RegisterMemberCtrl_OnMemberIdSubmitted(int memberId) => LoadMemberData(memberId);
+
   public async void LoadMemberData(int MemberID) {
     await MainThread.InvokeOnMainThreadAsync(async () => {
       var ShooterData = await App.Engine.Database.GetMemberDataByMemberID(MemberID, true);
@@ -69,6 +80,7 @@ public partial class AmmunitionStockManagementPage : ContentPage {
   }
 
   private async Task Load() {
+    await AmmoStockManagementCtrl.UpdateCaliberList();
   }
 
   private void OnDelayCompleted() {

@@ -76,6 +76,12 @@ public partial class StartOfDayAmmunitionPage : ContentPage
         listViewAmmunitionCheck.SetBinding(SfListView.ItemsSourceProperty, new Binding(nameof(StartOfDayAmmunitionPageViewModel.AmmunitionList)));
         grid.Children.Add(listViewAmmunitionCheck);
 
+        // The count is booked and the page closed from here: the back button is hidden.
+        var buttonReady = new Button { Text = "Gereed", VerticalOptions = LayoutOptions.End };
+        buttonReady.Clicked += async (_, _) => await ProcessStockCount(NumericCtrl);
+        Grid.SetColumn(buttonReady, 1);
+        grid.Children.Add(buttonReady);
+
         Content = grid;
     }
     

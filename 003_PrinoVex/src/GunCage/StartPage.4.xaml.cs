@@ -28,6 +28,8 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
         if (setting.RowGuid != Guid.Empty && setting.Value == "True")
         {
             await StartDayRountime();
+            // The routine runs once a day: its flag goes once the count has opened.
+            await App.Engine.Database.DeleteSetting("StartOfDayRoutine");
         }
     }
 

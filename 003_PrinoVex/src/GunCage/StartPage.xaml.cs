@@ -38,6 +38,10 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
         MenuCtrl.OnStartBusyIndicator += MenuCtrl_OnStartBusyIndicator;
         MenuCtrl.OnStopBusyIndicator += MenuCtrl_OnStopBusyIndicator;
         CheckoutCtrl.GunCageShoppingBasket = _PageViewModel.GunCageShoppingBasket;
+        SalesReceiptCtrl.RemoveItemCommand += (_, item) => _PageViewModel.GunCageShoppingBasket.DeleteReceiptItem((ReceiptItem)item);
+        // A finished checkout starts again at the member login; a top-up goes on to the checkout.
+        CheckoutCtrl.OnClosed += (_, _) => OnRestartRequested();
+        TopUpBalanceCtrl.APrepareNextAccountRequested += (_, _) => MenuCtrl.Submit();
     }     
 
     public void StartBusyIndication()
@@ -128,6 +132,8 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
             await Location_OnMenuItemClicked(menuItem);
         else
             await OpenMenuItemAsync(menuItem);
+        // The quick link to the checkout stands beside the receipt, as the sales panels show it.
+        _PageViewModel.QuickLinkCheckoutCtrlIsVisible = _PageViewModel.SalesReceiptCtrlIsVisible;
 
         // A panel that has just been shown loads what it lists.
         if (_PageViewModel.MunitionHandoutCtrlIsVisible) await MunitionHandoutCtrl.Load();

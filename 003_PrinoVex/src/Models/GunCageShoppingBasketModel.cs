@@ -21,7 +21,7 @@ public partial class GunCageShoppingBasketModel : ObservableObject
     private bool _IsCaliberTypeVisbile = false;
     private bool _IsWeaponSelectionVisbile = false;
 
-    public ObservableCollection<ReceiptItem> ReceiptItems;
+    public ObservableCollection<ReceiptItem> ReceiptItems { get; }
     public ObservableCollection<SytarexResults> SytarexResults;
 
     public GunCageShoppingBasketModel()

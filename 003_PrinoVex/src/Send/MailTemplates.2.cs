@@ -33,7 +33,7 @@ internal partial class MailTemplates
 
 		var emailAddresses = new List<string>();
 		Setting bccSetting = await App.Engine.GetBccMailSettingsAsync();
-		var bccMailSettings = JsonConvert.DeserializeObject<BccMailServicesSettings>(bccSetting.Value);
+		var bccMailSettings = JsonConvert.DeserializeObject<BccMailServicesSettings>(bccSetting.Value ?? string.Empty);
 		// A null or empty-JSON setting yields null here, which skips only the extra BCC address;
 		// treasurer and board still receive copies.
 		if (bccMailSettings != null)

@@ -28,7 +28,7 @@ namespace PrinoVex.GunCage.Controls
                 {
                     Database.Models.SalesData oldkas = new Database.Models.SalesData();
                     oldkas.LastChangeDate = DateTime.Now.Date;
-                    oldkas.LineItemName = "!!Kas correctie!!";
+                    oldkas.LineItemName = "!!Kas correctie (begin dag)!!";
                     oldkas.MemberRowGuid = App.Engine.Database.SystemRowGuid;
                     oldkas.LoggedOnUserRowGuid = App.Engine.LoggedOnUser.RowGuid;
                     oldkas.PricePerItem = diff; // kas erbij tellen of er vanaf doen.
@@ -88,6 +88,7 @@ namespace PrinoVex.GunCage.Controls
 
 
                     await App.Engine.Database.SaveSalesData(oldkas, false);
+                    SalesChangedEvent?.Invoke(this, null);
 
                 }
 

@@ -212,7 +212,7 @@ namespace PrinoVex.GunCage.Controls
             void AddActionRow(int row, string text, BrivevioEntry entry, string path, Button button, string buttonText, EventHandler clicked)
             {
                 actionGrid.Add(new Label { Text = text, VerticalTextAlignment = TextAlignment.Center }, 0, row);
-                entry.SetBinding(Entry.TextProperty, Bind(path));
+                entry.SetBinding(Entry.TextProperty, new Binding(path, source: this));
                 actionGrid.Add(entry, 1, row);
                 button.Text = buttonText;
                 button.Clicked += clicked;

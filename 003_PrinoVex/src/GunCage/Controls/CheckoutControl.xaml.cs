@@ -49,8 +49,8 @@ public partial class CheckoutControl : ContentView
 
     public ObservableCollection<ReceiptItem> ReceiptItemList { get; set; }
     public GunCageShoppingBasketModel GunCageShoppingBasket { get; set; }
-    public bool ButtonCashPaymentIsVisible { get; set; }
-    public bool ButtonPaymentProcessedIsVisible { get; set; }
+    public bool ButtonCashPaymentIsVisible { get; set { field = value; OnPropertyChanged(); } }
+    public bool ButtonPaymentProcessedIsVisible { get; set { field = value; OnPropertyChanged(); } }
     public bool ButtonFinalizeIsVisible { get; set; }
 	public bool ButtonFinalizeIsEnabled { get; set; } = false;
     public bool SytarexCardReaderIsSaleMode { get; set; }

@@ -9,7 +9,7 @@ namespace PrinoVex.GunCage.Controls
     {
         public delegate void RemoveItemHandler(SalesReceiptControl source, object item);
         public event RemoveItemHandler RemoveItemCommand;
-        public static readonly BindableProperty ReceiptItemModelProperty = BindableProperty.Create("ReceiptItemList", typeof(ObservableCollection<ReceiptItem>), typeof(SalesReceiptControl), null, BindingMode.TwoWay);
+        public static readonly BindableProperty ReceiptItemModelProperty = BindableProperty.Create("ReceiptItemList", typeof(ObservableCollection<ReceiptItem>), typeof(SalesReceiptControl), null, BindingMode.TwoWay, propertyChanged: ReceiptItemListChanged);
         /// <summary>The registered name is ReceiptItemList: XAML finds the property by that name.</summary>
         public static readonly BindableProperty ReceiptItemListProperty = ReceiptItemModelProperty;
         public static readonly BindableProperty SalesDateTextProperty = BindableProperty.Create("SalesDateText", typeof(string), typeof(SalesReceiptControl), null, BindingMode.TwoWay);
@@ -29,16 +29,25 @@ namespace PrinoVex.GunCage.Controls
             }
             set
             {
-                if (ReceiptItemList != null) // unsubscribe the handler first
-                {
-                    ReceiptItemList.CollectionChanged -= ReceiptItemList_CollectionChanged;
-                }
-
                 this.SetValue(ReceiptItemModelProperty, value);
-                if (ReceiptItemList != null) // only need to subscribe once, after a new ReceiptItemList is set
-                {
-                    ReceiptItemList.CollectionChanged += ReceiptItemList_CollectionChanged;
-                }
+            }
+        }
+
+        /// <summary>
+        /// A list set by the page's binding does not pass the setter: the total follows the list
+        /// from here.
+        /// </summary>
+        private static void ReceiptItemListChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var control = (SalesReceiptControl)bindable;
+            if (oldValue is ObservableCollection<ReceiptItem> oldList) // unsubscribe the handler first
+            {
+                oldList.CollectionChanged -= control.ReceiptItemList_CollectionChanged;
+            }
+            if (newValue is ObservableCollection<ReceiptItem> newList) // only need to subscribe once, after a new ReceiptItemList is set
+            {
+                newList.CollectionChanged += control.ReceiptItemList_CollectionChanged;
+                control.UpdateSalesTotal();
             }
         }
         public string SalesDateText
@@ -131,6 +140,8 @@ namespace PrinoVex.GunCage.Controls
                 this.TotalSales += item.TotalPrice;
             }            
         }
+
+        private void RemoveItemBtn_Clicked(object sender, EventArgs e) => RemoveItemBtnClicked(this, ListReceiptItems);
 
         public void RemoveItemBtnClicked(SalesReceiptControl source, object item)
         {

@@ -117,6 +117,9 @@ public partial class WeaponHandInControl : ContentView
             return;
         if (await HandInWeapon(SelectedWeapon.RowGuid))
         {
+            // The hand-in form: the weapon, the weapons manager who takes it in and the member.
+            MemberData member = await MemberData.Convert(await App.Engine.Database.GetMemberByRowGuid(GunCageShoppingBasket.MemberRowGuid));
+            await new PdfReports.LoanWeaponHandIn().Generate(SelectedWeapon, App.Engine.LoggedOnUser, member);
             await Clear();
             ReloadData();
             OnNext?.Invoke(this, EventArgs.Empty);

@@ -16,6 +16,8 @@ public partial class MenuControl
 
     void ButtonHandoutWeapon_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_weapon);
 
+    void ButtonHandinWeapon_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handin_weapon);
+
     void ButtonTopUpBalance_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.top_up_balance);
 
     void ButtonAddAmmo_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.ammo_management);
