@@ -59,14 +59,14 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
     /// Answers the alert a page asked for: the window has no platform to show it, so the page
     /// keeps it pending with its arguments.
     /// </summary>
-    private async Task Answer(bool accept)
+    private async Task Answer(string title, bool accept)
     {
         var pending = typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance)!;
         AlertArguments? Asked() => _host.Invoke(() =>
             App.Page.Navigation.NavigationStack.Concat(App.Page.Navigation.ModalStack).Append(App.Page)
                 .SelectMany(p => (List<Action>)pending.GetValue(p)!).Select(a => a.Target!)
                 .SelectMany(t => t.GetType().GetFields().Select(f => f.GetValue(t))).OfType<AlertArguments>()
-                .FirstOrDefault(a => !a.Result.Task.IsCompleted));
+                .FirstOrDefault(a => a.Title == title && !a.Result.Task.IsCompleted));
         await Until(() => Asked() is not null);
         Asked()!.SetResult(accept);
     }
@@ -139,5 +139,145 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
 
         await Until(() => _host.Invoke(() => vm.RegisterMemberCtrlIsVisible && !vm.CheckoutCtrlIsVisible && vm.GunCageShoppingBasket.MemberRowGuid == Guid.Empty));
         Assert.Equal(EnumPaymentType.cash, (await App.Engine.Database.GetSalesDataByMemberGuidAsync(member.RowGuid)).Single().PaymentType);
+    }
+
+    /// <summary>
+    /// Point 5: the menu's hand-in item lists the weapons the member holds; Volgende with none chosen
+    /// takes nothing in; the chosen weapon comes back and its hand-in form is made.
+    /// </summary>
+    [Fact]
+    public async Task HandIn_FromTheMenu_WeaponBack_FormMade()
+    {
+        var (page, vm) = await OpenStartPage();
+        ShooterDataModel member = await Member(4903);
+        Weapons Lent(int number) => new() { Name = "Pistool " + number, WeaponClubNumber = number, Available = false, Status = "Uitgeleend", MemberRowGuid = member.RowGuid, RowGuid = Guid.NewGuid() };
+        Weapons first = Lent(11), second = Lent(12);
+        await App.Engine.Database.SaveWeapon(first, false);
+        await App.Engine.Database.SaveWeapon(second, false);
+        SignIn(page, 4903);
+        await Until(() => _host.Invoke(() => vm.WeaponsHandoutCtrlIsVisible));
+
+        Menu(page, "ButtonHandinWeapon");
+        var handIn = page.FindByName<WeaponHandInControl>("WeaponHandInCtrl");
+        var list = handIn.FindByName<CollectionView>("lvWeapons");
+        await Until(() => _host.Invoke(() => vm.WeaponHandInCtrlIsVisible && list.ItemsSource is List<Weapons> { Count: 2 }));
+        Click(handIn, "ButtonNext");
+        await Task.Delay(200);
+        Assert.False((await App.Engine.Database.GetWeaponByGuid(first.RowGuid)).Available);
+
+        _host.Invoke(() => list.SelectedItem = ((List<Weapons>)list.ItemsSource).Single(w => w.RowGuid == first.RowGuid));
+        await Until(() => _host.Invoke(() => handIn.SelectedWeapon.RowGuid) == first.RowGuid);
+        Click(handIn, "ButtonNext");
+        await Until(() => Directory.GetFiles(Core.Engine.GetPdfPath, "WeaponsLoanHandIn_11_*.pdf").Length == 1);
+        Assert.True((await App.Engine.Database.GetWeaponByGuid(first.RowGuid)).Available);
+        Assert.False((await App.Engine.Database.GetWeaponByGuid(second.RowGuid)).Available);
+    }
+
+    /// <summary>
+    /// Point 6: Kasbeheer; an emptied count books nothing; a count of 30 against the register's two
+    /// cash sales of 12 books 18 as the correction, and the register total shown becomes 30.
+    /// </summary>
+    [Fact]
+    public async Task CashManagement_EmptyCountBooksNothing_CorrectionMovesTheTotal()
+    {
+        var (page, _) = await OpenStartPage();
+        foreach (double price in new[] { 5.0, 7.0 })
+            await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "9mm", Quantity = 1, PricePerItem = price, TotalPrice = price, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.ammunition, MemberRowGuid = Guid.NewGuid() }, false);
+        Menu(page, "ButtonCashManagement");
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is GunCage.CashManagementPage);
+        var cashPage = (GunCage.CashManagementPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        await Member(4904, "Treasurer");
+        SignIn(cashPage, 4904);
+        var cash = _host.Invoke(() => cashPage.GetVisualTreeDescendants().OfType<CashManagementControl>().Single());
+        await Until(() => _host.Invoke(() => cash.IsVisible && cash.TotalCashInRegister == 12));
+        var count = _host.Invoke(() => cash.GetVisualTreeDescendants().OfType<Entry>().First(e => e.StyleId == "BrivevioEntryCashCorrectionAfterCount"));
+
+        _host.Invoke(() => count.Text = "");
+        Click(cash, "ButtonCorrectCashAfterCount");
+        await Task.Delay(200);
+        Assert.Empty(await App.Engine.Database.GetSalesDataByMemberGuidAsync(App.Engine.Database.SystemRowGuid));
+
+        _host.Invoke(() => count.Text = "30");
+        Click(cash, "ButtonCorrectCashAfterCount");
+        await Answer("Corrigeren van de kas...", true);
+        await Until(() => _host.Invoke(() => cash.TotalCashInRegister) == 30);
+        Assert.Equal(18.0, (await App.Engine.Database.GetSalesDataByMemberGuidAsync(App.Engine.Database.SystemRowGuid)).Single().TotalPrice, 3);
+    }
+
+    /// <summary>
+    /// Point 9: the start page's ammunition count lists the ammunition for sale; a row's change
+    /// puts the keypad on that ammunition; Gereed with no count writes nothing and, answered Nee,
+    /// keeps the page; a count of 20 answered Ja is booked and the page closes.
+    /// </summary>
+    [Fact]
+    public async Task StartOfDayAmmunitionCount_GereedBooksTheCountAndCloses()
+    {
+        var (page, _) = await OpenStartPage();
+        AmmunitionModel nine = await ForSale("9mm", 12.5);
+        await ForSale(".22", 4);
+        Click(page, "AmmunitionCheckBtn");
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is GunCage.StartOfDayAmmunitionPage);
+        var countPage = (GunCage.StartOfDayAmmunitionPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        var rows = _host.Invoke(() => countPage.GetVisualTreeDescendants().OfType<Syncfusion.Maui.ListView.SfListView>().Single());
+        await Until(() => _host.Invoke(() => rows.ItemsSource?.Cast<AmmunitionModel>().Count()) == 2);
+
+        // The row the list shows for the 9mm (the list view of this machine draws no rows).
+        var row = _host.Invoke(() =>
+        {
+            var control = (SOD_AmmunitionCheckRowControl)rows.ItemTemplate.CreateContent();
+            control.BindingContext = rows.ItemsSource!.Cast<AmmunitionModel>().Single(a => a.RowGuid == nine.RowGuid);
+            control.CorrectionAmount = 500;
+            return control;
+        });
+        Click(row, "ButtonAmmunitionChange");
+        await Answer("Weet u het zeker?", true);
+        var keypad = _host.Invoke(() => countPage.GetVisualTreeDescendants().OfType<PrinoVex.Controls.NumericControl>().Single());
+        await Until(() => _host.Invoke(() => keypad.BindingContext) is AmmunitionModel { RowGuid: var guid } && guid == nine.RowGuid);
+
+        Click(countPage, "Gereed");
+        await Answer("Voorraad bijwerken", false);
+        Assert.Equal(500, (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount);
+        Assert.Same(countPage, _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()));
+
+        _host.Invoke(() => keypad.KeyPadNumber = 20);
+        Click(countPage, "Gereed");
+        await Answer("Voorraad bijwerken", true);
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
+        await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount == 520);
+    }
+
+    /// <summary>
+    /// Point 10: the day's start routine opens the cash count once; a count of 50 against the
+    /// register's 15 answered Nee books nothing; answered Ja, the difference of 35 is booked as the
+    /// day's start correction and, being above 25, mailed; back on the start page the routine does
+    /// not open again.
+    /// </summary>
+    [Fact]
+    public async Task StartOfDayCashCount_DifferenceBookedAndMailed_RoutineOnce()
+    {
+        foreach (var (key, value) in new[] { ("StartOfDayRoutine", "True"), ("TreasurerDefaultEmailEnabled", "1"), ("TreasurerDefaultEmail", "penningmeester@voorbeeld.test") })
+            await App.Engine.Database.SaveSetting(new Setting { Key = key, Value = value }, false);
+        foreach (double price in new[] { 5.0, 10.0 })
+            await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "9mm", Quantity = 1, PricePerItem = price, TotalPrice = price, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.ammunition, MemberRowGuid = Guid.NewGuid() }, false);
+        var (page, _) = await OpenStartPage();
+        await Answer("Start van de dag routine", true);
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is GunCage.StartOfDayPage);
+        var countPage = (GunCage.StartOfDayPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        var count = countPage.FindByName<Controls.CashCalculatorControl>("CashCalculatorCtrl");
+        await Until(() => _host.Invoke(() => count.TotalCashInRegister) == 15);
+        _host.Invoke(() => { count.FivtyEuroBills = 1; return true; });
+
+        Click(countPage, "ButtonStartOfDayCorrection");
+        await Answer("Corrigeren van de kas...", false);
+        Assert.Empty(await App.Engine.Database.GetSalesDataByMemberGuidAsync(App.Engine.Database.SystemRowGuid));
+
+        Click(countPage, "ButtonStartOfDayCorrection");
+        await Answer("Corrigeren van de kas...", true);
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
+        SalesData correction = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(App.Engine.Database.SystemRowGuid)).Single();
+        Assert.Equal(("!!Kas correctie (begin dag)!!", 35.0), (correction.LineItemName, correction.TotalPrice));
+        await Until(async () => (await App.Engine.Database.GetFirstFromQueue(nameof(MailboxQueue))).RowGuid != Guid.Empty);
+        await Task.Delay(500);
+        Assert.Same(page, _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()));
     }
 }
