@@ -280,4 +280,52 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
         await Task.Delay(500);
         Assert.Same(page, _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()));
     }
+
+    /// <summary>
+    /// Points 7 and 8: Munitie beheer refuses a member without the ammunition role; an ammunition
+    /// manager gets the calibres, and the 9mm's transfer from the stock to the ammunition for sale
+    /// moves 100 rounds and queues its mail, with no BCC setting ever saved.
+    /// </summary>
+    [Fact]
+    public async Task AmmunitionManagement_ManagerOnly_TransferMovesAndMails()
+    {
+        Caliber nine = await App.Engine.Database.SaveCaliber(new Caliber { RowGuid = Guid.NewGuid(), Name = "9mm" }, false);
+        await App.Engine.Database.SaveCaliber(new Caliber { RowGuid = Guid.NewGuid(), Name = ".22" }, false);
+        // The categories are stored as the sync stores them: a local save of a new category stores
+        // an empty one (DatabaseEngine.SaveAmmunitionCategory takes GetAmmunitionCategory(0)).
+        async Task<Ammunition> Stock(string name, int level, bool forSale, int amount)
+        {
+            AmmunitionCategories category = await App.Engine.Database.SaveAmmunitionCategory(new AmmunitionCategories { RowGuid = Guid.NewGuid(), Name = name, CaliberRowGuid = nine.RowGuid, StockLevel = level, IsForSale = forSale }, true);
+            var ammunition = new Ammunition { RowGuid = Guid.NewGuid(), Description = name, CaliberRowGuid = nine.RowGuid, AmmunitionCategoryRowGuid = category.RowGuid, Amount = amount, AmountPerUnit = 50, IsForSale = forSale };
+            await App.Engine.Database.SaveAmmunition(ammunition, false);
+            return ammunition;
+        }
+        Ammunition stock = await Stock("Voorraad", 2, false, 1000), forSale = await Stock("Verkoop", 1, true, 50);
+        await Member(4905);
+        await Member(4906, "AmmunitionManager");
+        var (page, _) = await OpenStartPage();
+
+        Menu(page, "ButtonAddAmmo");
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is GunCage.AmmunitionStockManagementPage);
+        var ammoPage = (GunCage.AmmunitionStockManagementPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        SignIn(ammoPage, 4905);
+        await Answer("Geen toegang", true);
+        SignIn(ammoPage, 4906);
+        var management = ammoPage.FindByName<AmmoStockManagementControlV2>("AmmoStockManagementCtrl");
+        await Until(() => _host.Invoke(() => management.IsVisible && management.CaliberList.Count == 2));
+
+        _host.Invoke(() => management.SelectedCaliber = management.CaliberList.Single(c => c.RowGuid == nine.RowGuid));
+        AmmunitionTransferControl? Transfer() => _host.Invoke(() => management.GetVisualTreeDescendants().OfType<AmmunitionTransferControl>().SingleOrDefault());
+        await Until(() => Transfer()?.AmmunitionSource?.RowGuid == stock.RowGuid && Transfer()?.AmmunitionDestination?.RowGuid == forSale.RowGuid);
+        var transfer = Transfer()!;
+        Click(transfer, "pickerButton");
+        _host.Invoke(() => transfer.FindByName<Syncfusion.Maui.Picker.SfPicker>("picker").Columns[0].SelectedIndex = 1);
+        Click(transfer, "OK");
+        await Answer("Wilt u 100 stuks Voorraad overzetten naar Verkoop?", true);
+        await Answer("100", true);
+
+        Assert.Equal(900, (await App.Engine.Database.GetAmmunitionByGuid(stock.RowGuid)).Amount);
+        Assert.Equal(150, (await App.Engine.Database.GetAmmunitionByGuid(forSale.RowGuid)).Amount);
+        Assert.NotEqual(Guid.Empty, (await App.Engine.Database.GetFirstFromQueue(nameof(MailboxQueue))).RowGuid);
+    }
 }
