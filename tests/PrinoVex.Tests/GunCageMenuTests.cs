@@ -56,19 +56,19 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
     private void Menu(GunCage.StartPage page, string button) => Click(page.FindByName<MenuControl>("MenuCtrl"), button);
 
     /// <summary>
-    /// Answers the alert a page asked for: the window has no platform to show it, so the page
-    /// keeps it pending with its arguments.
+    /// The alert a page asked for and that is not answered yet: the window has no platform to show
+    /// it, so the page keeps it pending with its arguments.
     /// </summary>
+    private AlertArguments? Asked(string title) => _host.Invoke(() =>
+        App.Page.Navigation.NavigationStack.Concat(App.Page.Navigation.ModalStack).Append(App.Page)
+            .SelectMany(p => (List<Action>)typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(p)!)
+            .Select(a => a.Target!).SelectMany(t => t.GetType().GetFields().Select(f => f.GetValue(t))).OfType<AlertArguments>()
+            .FirstOrDefault(a => a.Title == title && !a.Result.Task.IsCompleted));
+
     private async Task Answer(string title, bool accept)
     {
-        var pending = typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance)!;
-        AlertArguments? Asked() => _host.Invoke(() =>
-            App.Page.Navigation.NavigationStack.Concat(App.Page.Navigation.ModalStack).Append(App.Page)
-                .SelectMany(p => (List<Action>)pending.GetValue(p)!).Select(a => a.Target!)
-                .SelectMany(t => t.GetType().GetFields().Select(f => f.GetValue(t))).OfType<AlertArguments>()
-                .FirstOrDefault(a => a.Title == title && !a.Result.Task.IsCompleted));
-        await Until(() => Asked() is not null);
-        Asked()!.SetResult(accept);
+        await Until(() => Asked(title) is not null);
+        Asked(title)!.SetResult(accept);
     }
 
     private static async Task<AmmunitionModel> ForSale(string description, double price)
@@ -278,7 +278,7 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
         Assert.Equal(("!!Kas correctie (begin dag)!!", 35.0), (correction.LineItemName, correction.TotalPrice));
         await Until(async () => (await App.Engine.Database.GetFirstFromQueue(nameof(MailboxQueue))).RowGuid != Guid.Empty);
         await Task.Delay(500);
-        Assert.Same(page, _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()));
+        Assert.Null(Asked("Start van de dag routine"));
     }
 
     /// <summary>
