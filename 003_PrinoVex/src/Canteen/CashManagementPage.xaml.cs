@@ -19,7 +19,6 @@ public partial class CashManagementPage : ContentPage
 
         _PageViewModel = new CashManagementPageViewModel
         {
-            RegisterMemberCtrlIsVisible = false,
             MemberOverviewCtrlIsVisible = false,
             GridStatusMessageIsVisible = false,
             CashManagementIsVisible = false

@@ -214,7 +214,7 @@ public partial class RangeDetailsPage : ContentPage
         RangeTimeCtrl = new RangeTimeControl();
         RangeTimeCtrl.SetBinding(RangeTimeControl.RangeBookingProperty, "RangeBooking");
         HandlerProperties.SetDisconnectPolicy(RangeTimeCtrl, HandlerDisconnectPolicy.Manual);
-        RangeTimeCtrl.SetBinding(IsVisibleProperty, "RangeTimeCtrlIsVisible");
+        RangeTimeCtrl.SetBinding(IsVisibleProperty, "RangeTimeControlIsVisible");
         mainGrid.Add(RangeTimeCtrl, 0, 2);
 
         HandgunRangeUsageCtrl = new HandgunRangeUsageControl();

@@ -54,9 +54,18 @@ public partial class RangeDetailsPage : ContentPage
         _PageViewModel = new RangeDetailsPageViewModel(rangeBooking, mem);
         BindingContext = _PageViewModel;
         MemberOverviewCtrl.BindingContext = _PageViewModel.MemberOverviewControlViewModel;
-        _ePos = EnumRangeDetailsPagePosition.start;
-        // Runs on a thread-pool thread; with _ePos at start, MoveNext matches no case, so the page
-        // opens with no section shown until a handler sets a position.
+        _ePos = EnumRangeDetailsPagePosition.range_selection;
+        HandgunCaliberSelectionCtrl.OnCaliberSelected += (source, caliber, caliberType) => HandgunRangeUsageCtrl_Completed(caliber, caliberType);
+        RifleCaliberSelectionCtrl.CaliberSelected += (source, caliber, caliberType) => RifleRangeUsageCtrl_Completed(caliber, caliberType);
+        RangeTimeCtrl.OnTimeSelected += (source, timeSlot) => RangeTimeCtrl_Completed(timeSlot);
+        RangeTimeCtrl.RangeClosed += (source, e) => RangeDetailsCompleted?.Invoke(_PageViewModel.RangeBooking);
+        SmallHandgunDisciplineCtrl.DisciplineSelected += (source, discipline) => DisciplineControle_Completed(discipline);
+        LargeHandgunDisciplineCtrl.OnDisciplineSelected += (source, discipline) => DisciplineControle_Completed(discipline);
+        SmallRifleDisciplineCtrl.DisciplineSelected += (source, discipline) => DisciplineControle_Completed(discipline);
+        LargeRifleDisciplineCtrl.SelectedDisciplineHandler += (source, discipline) => DisciplineControle_Completed(discipline);
+        HandgunRangeUsageCtrl.HandgunRangeSelected += (source, rangeNumber) => _PageViewModel.RangeBooking.RangeNumber = rangeNumber;
+        RifleRangeUsageCtrl.HandlerRiffleRangeSelected += (source, rangeNumber) => _PageViewModel.RangeBooking.RangeNumber = rangeNumber;
+        // Runs on a thread-pool thread.
         Task.Run(MoveNext);
     }
     /// <summary>
@@ -133,8 +142,7 @@ public partial class RangeDetailsPage : ContentPage
                     break;
                 case EnumRangeDetailsPagePosition.amount_selected:
                     Console.WriteLine("Entered EnumRangeDetailsPagePosition amount_selected:: " + _PageViewModel.RangeBooking.RangeType.ToString());
-                    // amount_selected calls no Show method, so the flow stops here until another
-                    // handler sets a new position.
+                    ShowRangeNumber();
                     break;
                 case EnumRangeDetailsPagePosition.range_number_selection:
                     Console.WriteLine("Entered EnumRangeDetailsPagePosition range_number_selection:: " + _PageViewModel.RangeBooking.RangeType.ToString());
@@ -182,6 +190,7 @@ public partial class RangeDetailsPage : ContentPage
         _PageViewModel.GridRangeSelectionIsVisible = false;
         _PageViewModel.ButtonNextIsVisible = false;
         _PageViewModel.ButtonBackIsVisible = false;
+        _PageViewModel.RangeTimeControlIsVisible = false;
         _PageViewModel.RangeMap = string.Empty;
         this._PageViewModel.ShowTimeSelector = false;
         this._PageViewModel.ShowRangeSelector = false;
@@ -232,9 +241,7 @@ public partial class RangeDetailsPage : ContentPage
     private void HandgunRangeUsageCtrl_Completed(string strCaliber, PrinoVex.Models.EnumCaliberType caliberType)
     {
         this.SetCaliber(strCaliber, caliberType);
-        // Resetting to range_selected makes MoveNext branch on RangeType again, which for Handgun
-        // shows caliber selection once more.
-        _ePos = EnumRangeDetailsPagePosition.range_selected;
+        _ePos = EnumRangeDetailsPagePosition.time_selection;
         MoveNext();
     }
     /// <summary>
@@ -502,6 +509,8 @@ public partial class RangeDetailsPage : ContentPage
         {
             _ePos = EnumRangeDetailsPagePosition.range_number_selection;
             HideAll();
+            _PageViewModel.HandgunRangeUsageControlIsVisible = _PageViewModel.RangeBooking.RangeType == PrinoVex.Models.EnumRangeType.Handgun;
+            _PageViewModel.RifleRangeUsageControlIsVisible = !_PageViewModel.HandgunRangeUsageControlIsVisible;
             ButtonBack.IsVisible = true;
             List<RangeInfo> colRangeInfo = new List<RangeInfo>();
             try

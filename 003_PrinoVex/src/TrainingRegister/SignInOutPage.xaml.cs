@@ -187,6 +187,7 @@ namespace PrinoVex.TrainingRegister
 
             async void _RangeDetailsPage_OnSignOut(RangeBooking e)
             {
+                await Navigation.PopAsync();
                 if (e.Cancelled)
                 {
                     _PageViewModel.SetStatusMessage("Geannuleerd", false);

@@ -74,11 +74,12 @@ public partial class EnrollMemberIntroduceePage
         return isAllowed;
     }
 
-    /// <summary>The page opens asking for the member who brings the guest (the prompt goes once the member identified).</summary>
-    protected override void OnAppearing()
+    /// <summary>The page opens asking for the member who brings the guest (the prompt goes once the member identified), with the ID-card layouts loaded.</summary>
+    protected override async void OnAppearing()
     {
         base.OnAppearing();
         RequestGuarantorScan();
+        await LoadIdCards(_countryCode);
     }
 
     /// <summary>

@@ -58,7 +58,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
         }
 
         string testDate = EntryDate.Text;
-        if (testDate != "")
+        if (!string.IsNullOrEmpty(testDate))
         {
             if (!string.IsNullOrEmpty(testDate))
             {

@@ -2,12 +2,15 @@ namespace PrinoVex.TrainingRegister.Controls;
 
 /// <summary>
 /// The members LargeHandgunDisciplineControle.cs calls that no file declares: its step table (set
-/// up empty), the six buttons' click handlers, and the highlight and reset that run its steps in
+/// up empty), the event its listener takes, the six buttons' click handlers, and the highlight and reset that run its steps in
 /// order.
 /// </summary>
 public partial class LargeHandgunDisciplineControle
 {
     static void InitializeStepTable() => stepTable = [];
+
+    /// <summary>The discipline chosen, for the page that hosts the control.</summary>
+    public event DisciplineSelectedHandler OnDisciplineSelected { add => DisciplineSelected += value; remove => DisciplineSelected -= value; }
 
     void ButtonDiscipline1_Clicked(object? sender, EventArgs e) { int a = 0, b = 0, c = 0; ButtonClickedStep1(ref a, ref b, ref c, this, sender); }
 

@@ -12,13 +12,6 @@ namespace PrinoVex.TrainingRegister.Controls
 
         public event OnStartBusyIndicatorHandler? OnStartBusyIndicator;
 
-        private async void WedstrijdSchutterInschrijvenClick(object? sender, EventArgs e)
-        {
-            EnrollMatchShooterPage page = new EnrollMatchShooterPage();
-            page.OnMatchShooterAdded += Page_OnMatchShooterAdded;
-            await Navigation.PushAsync(page);
-        }
-
         private async void DagAfsluitenClick(object? sender, EventArgs e)
         {
             bool confirm = await App.Page.DisplayAlertAsync("Weet u het zeker...", "U gaat de dag aflsluiten?\r\n\r\nAlle schutters worden afgemeld en de rapportage wordt voorbereid.\r\n\r\nAls u zeker weet dat er niet meer wordt geschoten en iedereen is afgemeld, klik dan op 'Ja'.", "Ja", "Nee");

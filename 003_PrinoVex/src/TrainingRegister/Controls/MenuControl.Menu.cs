@@ -7,7 +7,7 @@ namespace PrinoVex.TrainingRegister.Controls;
 
 /// <summary>
 /// The menu items that MenuControl.xaml.cs raised through its (left out) obfuscated blocks, and the
-/// members MenuControl.2 calls: each button raises its item through OnMenuClickded.
+/// members MenuControl.2 calls: each button raises its item through OnMenuClickded, or opens its page.
 /// </summary>
 public partial class MenuControl
 {
@@ -38,6 +38,17 @@ public partial class MenuControl
             ButtonIntroduceeRegistration.IsEnabled = isEnabled;
         }
     }
+
+    /// <summary>Opens the guest match shooter enrolment (moved from MenuControl.6).</summary>
+    private async void WedstrijdSchutterInschrijvenClick(object? sender, EventArgs e)
+    {
+        Views.EnrollMatchShooterPage page = new Views.EnrollMatchShooterPage();
+        page.OnMatchShooterAdded += Page_OnMatchShooterAdded;
+        await Navigation.PushAsync(page);
+    }
+
+    /// <summary>A guest match shooter was enrolled: the menu's count of members signed in is read again.</summary>
+    void Page_OnMatchShooterAdded(Views.EnrollMatchShooterPage source, uint knsaNumber) => UpdateAttendance();
 
     public void HandoutTargets() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_targets);
 

@@ -15,6 +15,12 @@ public partial class RangeTimeControl : Grid
     public RangeTimeControl()
     {
         InitializeComponent();
+        TuesdayHandgunTimeSlotsCtrl.TimeSelected += (source, timeSlot) => TimeSelected(timeSlot);
+        ThursdayHandgunTimeSlotsCtrl.TimeSelected += (source, timeSlot) => TimeSelected(timeSlot);
+        SaturdayHandgunTimeSlotsCtrl.TimeSelected += (source, timeSlot) => TimeSelected(timeSlot);
+        TuesdayRifleTimeSlotsCtrl.TimeSelected += (source, timeSlot) => TimeSelected(timeSlot);
+        ThursdayRifleTimeSlotsCtrl.TimeSelected += (source, timeSlot) => TimeSelected(timeSlot);
+        SaturdayRifleTimeSlotsCtrl.TimeSelected += (source, timeSlot) => TimeSelected(timeSlot);
     }
 
     /// <summary>
@@ -185,10 +191,9 @@ public partial class RangeTimeControl : Grid
                 SaturdayRifleTimeSlotsCtrl.IsVisible = true;
                 break;
             // On any day other than Tuesday, Thursday or Saturday, listeners are told the range is
-            // closed before this page is popped from the navigation stack.
+            // closed; the page that hosts this control ends the booking.
             default:
                 RangeClosed?.Invoke(this, EventArgs.Empty);
-                await Navigation.PopAsync();
                 break;
         }
     }
@@ -210,7 +215,6 @@ public partial class RangeTimeControl : Grid
                 break;
             default:
                 RangeClosed?.Invoke(this, EventArgs.Empty);
-                await Navigation.PopAsync();
                 break;
         }
     }
