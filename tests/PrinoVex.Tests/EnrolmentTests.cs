@@ -17,8 +17,8 @@ namespace PrinoVex.Tests;
 public sealed class EnrolmentTests : StartedProgramTest
 {
     /// <summary>
-    /// The match shooter page pushed as the training register menu's handler pushes it (MenuControl.6,
-    /// left out with that menu version), its camera running and seeing <paramref name="frame"/>.
+    /// The match shooter page pushed as the training register menu's handler pushes it
+    /// (MenuControl.Menu's WedstrijdSchutterInschrijvenClick), its camera running and seeing <paramref name="frame"/>.
     /// </summary>
     private async Task<EnrollMatchShooterPage> OpenMatchShooterPage(byte[] frame)
     {

@@ -599,10 +599,10 @@ public partial class RangeDetailsPage : ContentPage
                         // settings. For handgun with iLow 1 and iOffset 9 that adds lanes 2 to 9.
                         // Every record in the loop repeats the whole set, so two records produce
                         // duplicate lane numbers.
-                        while (rangeInfo.RangeNumber < iOffset)
+                        for (int lane = rangeInfo.RangeNumber + 1; lane <= iOffset; lane++)
                         {
                             RangeInfo hlpRangeInfo = new RangeInfo();
-                            hlpRangeInfo.RangeNumber = rangeInfo.RangeNumber + 1;
+                            hlpRangeInfo.RangeNumber = lane;
                             hlpRangeInfo.MaxReservation = rangeInfo.MaxReservation;
                             hlpRangeInfo.OutOfOrder = rangeInfo.OutOfOrder;
                             hlpRangeInfo.Hand = rangeInfo.Hand;
