@@ -2,8 +2,8 @@ namespace PrinoVex.TrainingRegister.Controls;
 
 /// <summary>
 /// The members LargeHandgunDisciplineControle.cs calls that no file declares: its step table (set
-/// up empty), the event its listener takes, the six buttons' click handlers, and the highlight and reset that run its steps in
-/// order.
+/// up empty), the event its listener takes, the six buttons' click handlers, and the highlight and
+/// reset that run its steps in order.
 /// </summary>
 public partial class LargeHandgunDisciplineControle
 {
