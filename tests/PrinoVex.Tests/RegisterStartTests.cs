@@ -49,6 +49,7 @@ public sealed class RegisterStartTests : StartedProgramTest
 
     private async Task Run(Func<Task> test)
     {
+        // The database as activation populates it (the attendance status types among it).
         await App.Engine.Database.CreateAdministrationData();
         bool[] roles = StationRoles();
         bool reporting = App.Engine.ReportRangeUsage;
