@@ -40,10 +40,10 @@ internal static class SyncStation
     private static async Task StoreCommunicationsKey(string password)
     {
         var security = new BrivevioSecurity();
-        var encrypted = security.EncryptString(password, "<PRIVATE_KEY>");
+        var encrypted = security.EncryptString(password, "STRING_ENCRYPTION_KEY_PLACEHOLDER");
         File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, "Communications.dec"), JsonConvert.SerializeObject(encrypted));
         using var stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(encrypted.Data));
-        var file = await security.EncryptStreamToFileAsync(stream, Path.Combine(Engine.GetBrivevioPath, "Communications.enc"), "<FILE_ENCRYPTION_KEY>");
+        var file = await security.EncryptStreamToFileAsync(stream, Path.Combine(Engine.GetBrivevioPath, "Communications.enc"), "FILE_ENCRYPTION_KEY_PLACEHOLDER");
         file.FileName = Path.GetFileName(file.FileName);
         File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, "Communications.key"), JsonConvert.SerializeObject(file));
     }
@@ -125,6 +125,11 @@ public sealed class SyncStationFixture : IDisposable
     public void Dispose()
     {
         App.Engine.MessageQueue.Suspend(false).GetAwaiter().GetResult();
+        // The mail pump the engine's start started stops before the database closes (unless an
+        // engine stop earlier in the process stopped it for good).
+        var pump = (CancellationTokenSource)typeof(Engine).GetField("_CtsEmailService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(App.Engine)!;
+        if (!pump.IsCancellationRequested)
+            StartedProgramTest.StopMailPump(App.Engine.EmailService, pump).GetAwaiter().GetResult();
         // The engine's database is closed (the backup lock's way), so the next start opens its own.
         App.Engine.LockDbForBackup().GetAwaiter().GetResult();
         App.Engine.ReleaseDbForBackup();
