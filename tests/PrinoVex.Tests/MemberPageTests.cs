@@ -201,20 +201,25 @@ public sealed class MemberPageTests : StartedProgramTest
 
     /// <summary>
     /// Point 8: the candidate card holds the member's data in a file of its own (not the guest
-    /// card's).
+    /// card's); the trainee card of a member without a photo is made without one.
     /// </summary>
     [Fact]
-    public async Task CandidateCard_HasTheMembersDataInItsOwnFile()
+    public async Task Cards_CandidateInItsOwnFile_TraineeWithoutPhoto()
     {
         var (page, vm) = await OpenAsSecretary();
         await Show(vm, 4901);
 
-        Click(page, "Kandidaatkaart");
-        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is Views.PdfViewerPage);
-        string file = Path.Combine(Core.Engine.GetPdfPath, "voorhang_aspirant_lid_Aalbers.pdf");
-        using PdfDocument document = PdfDocument.Open(file);
-        Assert.True(document.TryGetForm(out UglyToad.PdfPig.AcroForms.AcroForm? form));
-        Assert.Equal("4901", form.Fields.OfType<UglyToad.PdfPig.AcroForms.Fields.AcroTextField>().Single(f => f.Information.PartialName == "Membership_number").Value);
+        foreach (var (button, file, field) in new[] { ("Kandidaatkaart", "voorhang_aspirant_lid_Aalbers.pdf", "Membership_number"), ("Aspirantkaart", "BrivevioAspirantLidmaatschap_Aalbers.pdf", "lidmaatschap_nummer") })
+        {
+            Click(page, button);
+            await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is Views.PdfViewerPage);
+            using (PdfDocument document = PdfDocument.Open(Path.Combine(Core.Engine.GetPdfPath, file)))
+            {
+                Assert.True(document.TryGetForm(out UglyToad.PdfPig.AcroForms.AcroForm? form));
+                Assert.Equal("4901", form.Fields.OfType<UglyToad.PdfPig.AcroForms.Fields.AcroTextField>().Single(f => f.Information.PartialName == field).Value);
+            }
+            await _host.Invoke(() => App.Page.Navigation.PopAsync());
+        }
         Assert.False(File.Exists(Path.Combine(Core.Engine.GetPdfPath, "BrivevioGastLidmaatschap_Aalbers.pdf")));
     }
 
