@@ -192,7 +192,7 @@ public partial class MainPage : BrivevioContentPage
             VerticalOptions = LayoutOptions.End,
         };
         buttonLogin.Clicked += ButtonLogin_Clicked;
-        buttonLogin.SetBinding(VisualElement.IsVisibleProperty, "IsVisibleFaceID");
+        buttonLogin.SetBinding(VisualElement.IsVisibleProperty, "PinCodeEntryControlVisible");
         grid.Add(buttonLogin, 0, 5);
         ButtonLogin = buttonLogin;
 

@@ -71,12 +71,4 @@ public partial class MainPage : CustomControls.BrivevioContentPage
             await Navigation.PushAsync(new MemberPage());
         }
     }
-
-    private static async void BackupDatabase()
-    {
-        // The database is stopped before the backup is sent and restarted afterwards.
-        await App.Engine.StopDatabase(true);
-        await BackupHelper.SendBackup();
-        await App.Engine.RestartDatabase();
-    }
 }

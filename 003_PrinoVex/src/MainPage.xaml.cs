@@ -1,5 +1,6 @@
 using PrinoVex.ControlsMobile;
 using PrinoVex.CustomControls;
+using PrinoVex.Helpers;
 using PrinoVex.ViewModels;
 using Microsoft.Extensions.Logging;
 using Plugin.Maui.Biometric;
@@ -172,20 +173,35 @@ public partial class MainPage : BrivevioContentPage
 			_pageViewModel.AttemptBackupAndResore();
 	}
 
-	private void ButtonPreviousVersion_Clicked(object? sender, EventArgs e) =>
+	private async void ButtonPreviousVersion_Clicked(object? sender, EventArgs e)
+	{
 		_pageViewModel.PreviousVersionRestore = !_pageViewModel.PreviousVersionRestore;
+		await _pageViewModel.PopulatePreviousVersionsBackup();
+	}
 
 	private async void ButtonRollback_Clicked(object? sender, EventArgs e)
 	{
 		_pageViewModel.CurrentFunctionality = Functionalities.RestoreDatabase;
 		await ExecuteRollback();
-		_pageViewModel.AttemptBackupAndResore();
 	}
 
-	private void ButtonBackupDatabase_Clicked(object? sender, EventArgs e)
+	/// <summary>
+	/// The local version (the zip in the Backup folder), then the database's encrypted backup that
+	/// is mailed with its passwords and CRC, which the member page's restore reads.
+	/// </summary>
+	private async void ButtonBackupDatabase_Clicked(object? sender, EventArgs e)
 	{
 		_pageViewModel.CurrentFunctionality = Functionalities.BackupDatabase;
-		_pageViewModel.AttemptBackupAndResore();
+		await _pageViewModel.BackupCreate();
+		BackupDatabase();
+	}
+
+	private static async void BackupDatabase()
+	{
+		// The database is stopped before the backup is sent and restarted afterwards.
+		await App.Engine.StopDatabase(true);
+		await BackupHelper.SendBackup();
+		await App.Engine.RestartDatabase();
 	}
 
 	private void ButtonBack_Clicked(object? sender, EventArgs e)
@@ -202,6 +218,7 @@ public partial class MainPage : BrivevioContentPage
 				AppLogging.TraceCall());
 			return;
 		}
+		await _pageViewModel.BackupRestore();
 	}
 
 	private void ComboBoxPreviousVersions_SelectionChanged(object? sender,

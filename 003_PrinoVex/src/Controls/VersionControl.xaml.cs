@@ -5,5 +5,9 @@ namespace PrinoVex.Controls
 {
     public partial class VersionControl : global::Microsoft.Maui.Controls.ContentView
     {
+        public VersionControl()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -5,5 +5,9 @@ namespace PrinoVex.Controls
 {
     public partial class VersionRowControl : global::Microsoft.Maui.Controls.ContentView
     {
+        public VersionRowControl()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -67,13 +67,10 @@ public partial class DatabaseEngine
                     return shooterDataModel;
                 }
 
-                /// New member
+                /// New member: it keeps its RowGuid, by which the other stations and tables know it.
                 shooterDataModel.Id = 0;
                 // Id 0 lets SQLite assign the key on insert, and LastChange is set in UTC.
                 shooterDataModel.LastChange = DateTime.UtcNow;
-                shooterDataModel.RowGuid =
-                    Guid
-                        .NewGuid(); /// This makes the row non-identifiable with its former self. That breaches reference integrity for other tables (logmessages, membership)
                 int inserted = await _database.InsertAsync(shooterDataModel);
                 UnlockDb(nameof(SaveMember));
                 if (1 == inserted)

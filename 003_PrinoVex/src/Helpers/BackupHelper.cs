@@ -10,11 +10,12 @@ namespace PrinoVex.Helpers
         /// Packs the database into an encrypted archive and mails it. The user is alerted whether
         /// or not sending succeeds, but a failure to create the archive is only logged.
         /// </summary>
-        public static async Task DbBackup()
+        public static async Task SendBackup()
         {
             string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), Path.Combine("Brivevio", "BrivevioAdmin.db3"));
 
-            string fileName = Path.Combine(Engine.GetBackupPath, "backup.zip");
+            // Named as the restore page accepts it.
+            string fileName = Path.Combine(Engine.GetBackupPath, "backup.brivevio");
 
             // Create a backup of our database
             FileEncryptionResponse response = await FileHelper.EncryptedZip(new[] { path }, fileName);

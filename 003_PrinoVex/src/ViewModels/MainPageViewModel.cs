@@ -63,7 +63,10 @@ internal partial class MainPageViewModel : ObservableObject
     /// </summary>
     public MainPageViewModel()
     {
-        IsVisibleBackupRestore = UserDataRepository.GetUserFromEmail(Engine.GetCurrentUser.email).autoLogout;
+        _Log = App.Logger.CreateLogger<MainPageViewModel>();
+        // The page opens before anyone has logged on (its PIN opens the login): the PIN entry and
+        // the backup box show from the start.
+        IsVisibleBackupRestore = true;
         PinCodeEntryControlVisible = IsVisibleBackupRestore;
         if (PinCodeEntryControlVisible && (Engine.GetDefaultOS == DevicePlatform.Android || Engine.GetDefaultOS == DevicePlatform.iOS || Engine.GetDefaultOS == DevicePlatform.MacCatalyst))
         {
@@ -74,7 +77,7 @@ internal partial class MainPageViewModel : ObservableObject
                 IsVisibleMemberPage = true;
             }
         }
-        BackupVisible = false;
+        BackupVisible = true;
         PinCode = String.Empty;
         PreviousVersions = new ObservableCollection<SearchType>();
         PopulatePreviousVersionsDefault();
@@ -95,6 +98,9 @@ internal partial class MainPageViewModel : ObservableObject
 #endif
     }
 
+    /// <summary>The backup and restore buttons give way to the list of previous versions.</summary>
+    partial void OnPreviousVersionRestoreChanged(bool value) => BackupVisible = !value;
+
     /// <summary>
     /// Populates the PreviousVersions collection with default items.
     /// </summary>
@@ -107,7 +113,7 @@ internal partial class MainPageViewModel : ObservableObject
     /// <summary>
     /// Populates the PreviousVersions collection with backup items read from the Backup directory.
     /// </summary>
-    private async Task PopulatePreviousVersionsBackup()
+    internal async Task PopulatePreviousVersionsBackup()
     {
         try
         {
@@ -121,16 +127,8 @@ internal partial class MainPageViewModel : ObservableObject
 
             foreach (string backupPath in Directory.EnumerateFiles(path, "*.zip"))
             {
-                string dateFile = Path.GetFileName(backupPath).Replace(".zip", "");
-                if (dateFile.Length != 26)
-                {
-                    continue;
-                }
-                if (!dateFile.Substring(0, 9).EndsWith('_'))
-                {
-                    continue;
-                }
-                string date = dateFile.Substring(9);
+                // BackupCreate names a version by its time alone (yyyyMMddHHmmssfff.zip).
+                string date = Path.GetFileName(backupPath).Replace(".zip", "");
                 if (date.Length != 17)
                 {
                     continue;
@@ -308,7 +306,7 @@ internal partial class MainPageViewModel : ObservableObject
                                     "Bestanden naar server kopiëren"}, async (Msg) => { await MainWindowViewModel.ShowToast(Msg); });
 
                             Dictionary<string, SyncSettings> syncSettings;
-                            string syncSettingsContent = File.ReadAllText(syncSettingsPath);
+                            string syncSettingsContent = File.Exists(syncSettingsPath) ? File.ReadAllText(syncSettingsPath) : string.Empty;
                             if (syncSettingsContent is null || syncSettingsContent.Length == 0)
                             {
                                 syncSettings = new Dictionary<string, SyncSettings>();
@@ -319,7 +317,7 @@ internal partial class MainPageViewModel : ObservableObject
                                 syncSettings = converted.ToDictionary(d => d.ID, d => d);
                             }
 
-                            string path2 = Directory.EnumerateDirectories(path1).First(r => r.EndsWith(Engine.GetPlatform));
+                            string path2 = Directory.EnumerateDirectories(path1).FirstOrDefault(r => r.EndsWith(Engine.GetPlatform));
                             if (syncSettings.ContainsKey("Settings") && syncSettings["Settings"].Backup)
                             {
                                 string configDestinationFolder = $"{file}/Configuration";

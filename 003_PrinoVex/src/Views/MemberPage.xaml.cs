@@ -418,6 +418,7 @@ public partial class MemberPage : ContentPage
         {
             Error_Label.Text = "Data hersteld..!!";
             Error_Label.IsVisible = true;
+            RestoreResultsArgs(ev);
         };
 
         await Navigation.PushAsync(pgvm);

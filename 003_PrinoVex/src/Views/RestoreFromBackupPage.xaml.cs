@@ -115,10 +115,11 @@ public partial class RestoreFromBackupPage : ContentPage
         try
         {
             // The database is stopped before decrypting so the backup can be written over its
-            // files; it is restarted only once decryption reports completion.
+            // files; it is restarted whether or not decryption completes.
             await App.Engine.StopDatabase(true);
 
             var response = await FileHelper.DecryptZip(_fileResult!.FullPath, Core.Engine.GetBackupPath, pageViewModel.Password1, pageViewModel.Password2, pageViewModel.Crc);
+            await App.Engine.RestartDatabase();
 
             // Any error should have been through the dialogue box.
             if (!response.Completed)
@@ -133,11 +134,10 @@ public partial class RestoreFromBackupPage : ContentPage
 
                 return;
             }
-
-            await App.Engine.RestartDatabase();
         }
         catch (Exception ex)
         {
+            await App.Engine.RestartDatabase();
             // Clearing the chosen file forces a fresh pick before retrying. The null-forgiving
             // operator holds because the guard above required a non-empty file name.
             _fileResult!.FileName = string.Empty;
