@@ -15,11 +15,16 @@ public abstract class StartedProgramTest : IDisposable
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexTest-" + Guid.NewGuid());
     protected readonly HostPlatform _host;
 
-    protected StartedProgramTest()
+    protected StartedProgramTest() : this(DevicePlatform.WinUI)
+    {
+    }
+
+    /// <summary>The start as the platform's host makes it (MacCatalyst opens MainPage).</summary>
+    protected StartedProgramTest(DevicePlatform platform)
     {
         Directory.CreateDirectory(_folder);
         Environment.SetEnvironmentVariable("HOME", _folder);
-        _host = new HostPlatform(DevicePlatform.WinUI);
+        _host = new HostPlatform(platform);
         _host.Start();
 
         // A database an earlier test left open (with that test's folder) is closed first.

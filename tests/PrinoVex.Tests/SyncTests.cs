@@ -246,6 +246,25 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     }
 
     /// <summary>
+    /// A member saved here reaches the other station by delta sync; a sign-in here, which live
+    /// sync carries, then shows that member signed in there (the member kept its RowGuid).
+    /// </summary>
+    [Fact]
+    public async Task SignInOfAMemberSyncedEarlierShowsOnOtherStation()
+    {
+        Guid member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4713, Naam = "Lid 4713", RowGuid = Guid.NewGuid() }, false))!.RowGuid;
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "6", SyncStationFixture.Password);
+        var otherDatabase = other.OpenDatabase();
+        ShooterDataModel? there = null;
+        for (var watch = Stopwatch.StartNew(); there is null && watch.Elapsed < TimeSpan.FromSeconds(60); await Task.Delay(500))
+            try { there = await otherDatabase.GetMemberByCompetitionNumber(4713); } catch (SQLite.SQLiteException) { }
+        Assert.NotNull(there);
+        for (int tries = 0; tries < 30 && !await SignInArrives(otherDatabase, member, TimeSpan.FromSeconds(2)); tries++) { }
+
+        Assert.True(await otherDatabase.IsAttendanceRegistered(there.RowGuid, DateTime.Now.Date));
+    }
+
+    /// <summary>
     /// A station with another communications password is found, but what it sends is refused.
     /// </summary>
     [Fact]
