@@ -66,7 +66,7 @@ public sealed class ActivationTests : IDisposable
     /// The alert the page asked for: without a platform view it waits on the page, as the
     /// platform's alert waits for its OK.
     /// </summary>
-    private static string? ShownAlert(Page page) =>
+    internal static string? ShownAlert(Page page) =>
         ((List<Action>)typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(page)!)
         .Select(show => show.Target?.GetType().GetField("args")?.GetValue(show.Target)).OfType<AlertArguments>().FirstOrDefault()?.Title;
 

@@ -1,5 +1,7 @@
+using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.Devices;
 using PrinoVex.ControlsMobile;
+using PrinoVex.Database.Models;
 using PrinoVex.Core;
 using PrinoVex.ViewModels;
 using PrinoVex.Views;
@@ -8,8 +10,9 @@ using Syncfusion.Maui.Inputs;
 namespace PrinoVex.Tests;
 
 /// <summary>
-/// MainPage, the page the MacCatalyst start opens: its PIN login and the local versions of its
-/// backup box (these run with StartTests).
+/// MainPage, the page the MacCatalyst start opens: its PIN login, the local versions of its backup
+/// box, its mailed backup that the member page's restore puts back, and the member page's About
+/// (these run with StartTests).
 /// </summary>
 [Collection(nameof(StartTests))]
 public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatalyst)
@@ -20,6 +23,10 @@ public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatal
 
     private T Find<T>(string styleId) where T : Element =>
         _host.Invoke(() => TopPage.GetVisualTreeDescendants().OfType<T>().Single(v => v.StyleId == styleId));
+
+    /// <summary>Hands the program a device part, as the platform's host does.</summary>
+    private static void SetDefault(Type part, object? device) =>
+        part.GetMethod("SetDefault", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.Invoke(null, [device]);
 
     private void Click(Button button) => _host.Invoke(() => { button.SendClicked(); return true; });
 
@@ -75,5 +82,129 @@ public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatal
         Click(Find<Button>("ButtonRollback"));
         await Until(() => File.Exists(file) && File.ReadAllText(file) == "voor de backup");
         await Until(() => App.Engine.Database is not null && !App.Engine.LockoutDbForBackup);
+    }
+
+    /// <summary>
+    /// Back from the backup box to the PIN login, then the member administration's login of a
+    /// secretary: the member page.
+    /// </summary>
+    private async Task<Views.MemberPage> MemberPageThroughThePin()
+    {
+        Click(Find<Button>("ButtonBack"));
+        var pin = Find<PinCodeEntryControl>("PinCodeEntryControl");
+        _host.Invoke(() => pin.FindByName<Entry>("EntryPinCode").Text = "beheer-4711");
+        Click(Find<Button>("ButtonLogin"));
+        await Until(() => Top() is LoginPage);
+        await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4901, Name = "Smit", Secretary = true, RowGuid = Guid.NewGuid() }, false);
+        return Assert.IsType<Views.MemberPage>(await LoginThrough("ImageButtonMemberPage", 4901));
+    }
+
+    /// <summary>
+    /// The backup button mails the encrypted database with its passwords and CRC; on the member
+    /// page's restore, a wrong CRC is refused and leaves the database open, the right one puts
+    /// the backup back and the roles ticked there are saved.
+    /// </summary>
+    [Fact]
+    public async Task MailedBackup_RestoresOnTheMemberPage()
+    {
+        bool[] roles = StationRoles();
+        var mail = new MailApp();
+        try
+        {
+            PutBackStationRoles([false, false, true, true, true, false, true]);
+            await SyncStation.StoreKey("Database", "club-sleutel");
+            await App.Engine.DatabasePasswordRefresh();
+            await App.Engine.Database.PopulateDbFirstInstall("beheer-4711");
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4902, Naam = "Voor de backup", RowGuid = Guid.NewGuid() }, false);
+            SetDefault(typeof(Email), mail);
+
+            Click(Find<Button>("ButtonBackupDatabase"));
+            await Until(() => mail.Sent is not null);
+            await Until(() => App.Engine.Database is not null && !App.Engine.LockoutDbForBackup);
+            string Field(string name) => mail.Sent!.Body.Split("\r\n").Single(l => l.StartsWith(name + ": "))[(name.Length + 2)..];
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4903, Naam = "Na de backup", RowGuid = Guid.NewGuid() }, false);
+
+            var memberPage = await MemberPageThroughThePin();
+            _host.Invoke(() => { memberPage.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "Database terugzetten").SendClicked(); return true; });
+            await Until(() => Top() is RestoreFromBackupPage);
+            var restore = (RestoreFromBackupPage)Top();
+            // Its station type control loads the saved roles and saves what that changed.
+            await Task.Delay(1000);
+            SetDefault(typeof(FilePicker), new PickerOf(mail.Sent!.Attachments!.Single().FullPath));
+            _host.Invoke(() => { restore.FindByName<Button>("ButtonFileBrowser").SendClicked(); return true; });
+            await Until(() => _host.Invoke(() => restore.FindByName<Entry>("entryFilename").Text) == "backup.brivevio");
+            void Restore(string crc) => _host.Invoke(() =>
+            {
+                restore.FindByName<Entry>("entryPassword1").Text = Field("Wachtwoord 1");
+                restore.FindByName<Entry>("entryPassword2").Text = Field("Wachtwoord 2");
+                restore.FindByName<Entry>("entryCrc").Text = crc;
+                restore.FindByName<Button>("ButtonRestoreFile").SendClicked();
+                return true;
+            });
+
+            Restore("AAAAAAAAAAA=");
+            await Until(() => _host.Invoke(() => ActivationTests.ShownAlert(restore)) == "Restore failed");
+            await Until(() => App.Engine.Database is not null);
+            Assert.NotNull(await App.Engine.Database.GetMemberByCompetitionNumber(4903));
+
+            // The station type control saves each tick and applies it to the engine.
+            _host.Invoke(() => restore.FindByName<Settings.Controls.StationTypeControl>("StationTypeCtrl").FindByName<Syncfusion.Maui.Buttons.SfCheckBox>("CheckBoxIsGunCage").IsChecked = true);
+            await Until(() => App.Engine.IsGunCage);
+            await Task.Delay(1000);
+            Restore(Field("CRC"));
+            await Until(async () => App.Engine.Database is { } database && await database.GetMemberByCompetitionNumber(4903) is null);
+            Assert.NotNull(await App.Engine.Database.GetMemberByCompetitionNumber(4902));
+            await Until(async () => (await App.Engine.Database.LoadSetting("IsGunCage")).Value == "1");
+            await Task.Delay(1000);
+        }
+        finally
+        {
+            SetDefault(typeof(Email), null);
+            SetDefault(typeof(FilePicker), null);
+            PutBackStationRoles(roles);
+        }
+    }
+
+    /// <summary>About, from the member page's menu, shows the program's version.</summary>
+    [Fact]
+    public async Task About_FromTheMemberPageMenu_ShowsTheVersion()
+    {
+        await App.Engine.Database.PopulateDbFirstInstall("beheer-4711");
+        bool[] roles = StationRoles();
+        try
+        {
+            PutBackStationRoles([false, true, true, true, true, false, true]);
+            var memberPage = await MemberPageThroughThePin();
+            _host.Invoke(() => { ((IMenuItemController)memberPage.FindByName<MenuFlyoutItem>("MenuFlyoutItemAbout")).Activate(); return true; });
+            await Until(() => Top() is AboutPage);
+
+            Assert.Contains(_host.Invoke(() => TopPage.GetVisualTreeDescendants().OfType<Label>().Select(l => l.Text).ToList()), t => t == AppInfo.VersionString);
+        }
+        finally
+        {
+            PutBackStationRoles(roles);
+        }
+    }
+
+    /// <summary>The device's mail app: it keeps the message composed.</summary>
+    private sealed class MailApp : IEmail
+    {
+        public EmailMessage? Sent { get; private set; }
+
+        public bool IsComposeSupported => true;
+
+        public Task ComposeAsync(EmailMessage? message)
+        {
+            Sent = message;
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>The file picker, where the user picks the given file.</summary>
+    private sealed class PickerOf(string file) : IFilePicker
+    {
+        public Task<FileResult?> PickAsync(PickOptions? options = null) => Task.FromResult<FileResult?>(new FileResult(file));
+
+        public Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null) => Task.FromResult<IEnumerable<FileResult?>>([new FileResult(file)]);
     }
 }

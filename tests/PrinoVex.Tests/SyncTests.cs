@@ -23,7 +23,7 @@ internal static class SyncStation
         var host = new HostPlatform(DevicePlatform.WinUI);
         host.Start();
         Directory.CreateDirectory(Engine.GetBrivevioPath);
-        await StoreCommunicationsKey(communicationsPassword);
+        await StoreKey("Communications", communicationsPassword);
         File.WriteAllBytes(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3"), []);
         App.Engine.InstantiateNew();
         await App.Engine.Database.PopulateDbFirstInstall("sysadmin-password");
@@ -35,17 +35,17 @@ internal static class SyncStation
     }
 
     /// <summary>
-    /// Communications.dec, .enc and .key as BrivevioCrypto.FileDecryptedAsync reads them back.
+    /// A key's .dec, .enc and .key files (Communications, Database) as BrivevioCrypto.FileDecryptedAsync reads them back.
     /// </summary>
-    private static async Task StoreCommunicationsKey(string password)
+    internal static async Task StoreKey(string name, string password)
     {
         var security = new BrivevioSecurity();
         var encrypted = security.EncryptString(password, "STRING_ENCRYPTION_KEY_PLACEHOLDER");
-        File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, "Communications.dec"), JsonConvert.SerializeObject(encrypted));
+        File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, name + ".dec"), JsonConvert.SerializeObject(encrypted));
         using var stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(encrypted.Data));
-        var file = await security.EncryptStreamToFileAsync(stream, Path.Combine(Engine.GetBrivevioPath, "Communications.enc"), "FILE_ENCRYPTION_KEY_PLACEHOLDER");
+        var file = await security.EncryptStreamToFileAsync(stream, Path.Combine(Engine.GetBrivevioPath, name + ".enc"), "FILE_ENCRYPTION_KEY_PLACEHOLDER");
         file.FileName = Path.GetFileName(file.FileName);
-        File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, "Communications.key"), JsonConvert.SerializeObject(file));
+        File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, name + ".key"), JsonConvert.SerializeObject(file));
     }
 
     /// <summary>

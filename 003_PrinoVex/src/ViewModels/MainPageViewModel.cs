@@ -64,10 +64,11 @@ internal partial class MainPageViewModel : ObservableObject
     public MainPageViewModel()
     {
         _Log = App.Logger.CreateLogger<MainPageViewModel>();
-        // The page opens before anyone has logged on (its PIN opens the login): the PIN entry and
-        // the backup box show from the start.
+        // The page opens before anyone has logged on (its PIN opens the login): the PIN entry, the
+        // backup box and the way back from a backup or restore to the login show from the start.
         IsVisibleBackupRestore = true;
         PinCodeEntryControlVisible = IsVisibleBackupRestore;
+        IsVisibleMemberPage = IsVisibleBackupRestore;
         if (PinCodeEntryControlVisible && (Engine.GetDefaultOS == DevicePlatform.Android || Engine.GetDefaultOS == DevicePlatform.iOS || Engine.GetDefaultOS == DevicePlatform.MacCatalyst))
         {
             var biometric = Plugin.Maui.Biometric.BiometricAuthenticationService.Default;
