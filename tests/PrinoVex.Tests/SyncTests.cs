@@ -246,22 +246,19 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     }
 
     /// <summary>
-    /// A member saved here reaches the other station by delta sync; a sign-in here, which live
-    /// sync carries, then shows that member signed in there (the member kept its RowGuid).
+    /// The other station's member comes here by delta sync; signed in here, the member shows as
+    /// signed in there once live sync carries the sign-in (the member kept its RowGuid here).
     /// </summary>
     [Fact]
     public async Task SignInOfAMemberSyncedEarlierShowsOnOtherStation()
     {
-        Guid member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4713, Naam = "Lid 4713", RowGuid = Guid.NewGuid() }, false))!.RowGuid;
-        using var other = SyncStation.StartOther(SyncStationFixture.Net + "6", SyncStationFixture.Password);
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "6", SyncStationFixture.Password, 4713);
         var otherDatabase = other.OpenDatabase();
-        ShooterDataModel? there = null;
-        for (var watch = Stopwatch.StartNew(); there is null && watch.Elapsed < TimeSpan.FromSeconds(60); await Task.Delay(500))
-            try { there = await otherDatabase.GetMemberByCompetitionNumber(4713); } catch (SQLite.SQLiteException) { }
-        Assert.NotNull(there);
-        for (int tries = 0; tries < 30 && !await SignInArrives(otherDatabase, member, TimeSpan.FromSeconds(2)); tries++) { }
+        ShooterDataModel? member = await WaitForMember(4713, TimeSpan.FromSeconds(60));
+        Assert.NotNull(member);
+        for (int tries = 0; tries < 30 && !await SignInArrives(otherDatabase, member.RowGuid, TimeSpan.FromSeconds(2)); tries++) { }
 
-        Assert.True(await otherDatabase.IsAttendanceRegistered(there.RowGuid, DateTime.Now.Date));
+        Assert.True(await otherDatabase.IsAttendanceRegistered((await otherDatabase.GetMemberByCompetitionNumber(4713)).RowGuid, DateTime.Now.Date));
     }
 
     /// <summary>
