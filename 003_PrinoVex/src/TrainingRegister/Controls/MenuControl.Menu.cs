@@ -7,7 +7,7 @@ namespace PrinoVex.TrainingRegister.Controls;
 
 /// <summary>
 /// The menu items that MenuControl.xaml.cs raised through its (left out) obfuscated blocks, and the
-/// members MenuControl.2 calls: each button raises its item through OnMenuClickded.
+/// members MenuControl.2 calls: each button raises its item through OnMenuClickded, or opens its page.
 /// </summary>
 public partial class MenuControl
 {
@@ -15,6 +15,8 @@ public partial class MenuControl
     public void MemberLogin() => ButtonMemberLogin_Clicked(this, EventArgs.Empty);
 
     void ButtonHandoutWeapon_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_weapon);
+
+    void ButtonHandinWeapon_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handin_weapon);
 
     void ButtonTopUpBalance_Clicked(object sender, EventArgs e) => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.top_up_balance);
 
@@ -38,6 +40,17 @@ public partial class MenuControl
             ButtonIntroduceeRegistration.IsEnabled = isEnabled;
         }
     }
+
+    /// <summary>Opens the guest match shooter enrolment (moved from MenuControl.6).</summary>
+    private async void WedstrijdSchutterInschrijvenClick(object? sender, EventArgs e)
+    {
+        Views.EnrollMatchShooterPage page = new Views.EnrollMatchShooterPage();
+        page.OnMatchShooterAdded += Page_OnMatchShooterAdded;
+        await Navigation.PushAsync(page);
+    }
+
+    /// <summary>A guest match shooter was enrolled: the menu's count of members signed in is read again.</summary>
+    void Page_OnMatchShooterAdded(Views.EnrollMatchShooterPage source, uint knsaNumber) => UpdateAttendance();
 
     public void HandoutTargets() => OnMenuClickded?.Invoke(this, EnumTrainingMenuItems.handout_targets);
 
