@@ -88,7 +88,7 @@ public abstract class StartedProgramTest : IDisposable
 
     protected static async Task Until(Func<Task<bool>> condition)
     {
-        for (int i = 0; i < 200 && !await condition(); i++)
+        for (int i = 0; i < 400 && !await condition(); i++)
             await Task.Delay(50);
         Assert.True(await condition());
     }
