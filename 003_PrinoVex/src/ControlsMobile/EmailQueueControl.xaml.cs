@@ -33,6 +33,8 @@ public partial class EmailQueueControl : ContentView
     public EmailQueueControl()
 	{
 		InitializeComponent();
+		// The queue is listed as the control opens, without waiting.
+		_ = Load();
 	}
 
     public async Task Load()

@@ -27,6 +27,8 @@ public partial class DatabaseEngine
         if (weaponCategory.ID == 0)
         {
             await LockDb("SaveWeaponCategory");
+            // A new category gets its RowGuid here, by which it is found, changed and deleted.
+            if (weaponCategory.RowGuid == Guid.Empty) weaponCategory.RowGuid = Guid.NewGuid();
             var affected = await _database.InsertAsync(weaponCategory);
             UnlockDb("SaveWeapon");
             if (1 == affected)

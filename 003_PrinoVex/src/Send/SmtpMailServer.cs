@@ -49,11 +49,14 @@ namespace PrinoVex.Send
                     From = settings.FromEmailAddress
                 };
 
-                // A null recipient or attachment list is replaced with an empty one, so the loops
-                // below run zero times instead of throwing.
+                // A null recipient, blind-copy or attachment list is replaced with an empty one, so
+                // the loops below run zero times instead of throwing.
                 this.eMailMessage.To ??= new List<string>();
                 foreach (var item in this.eMailMessage.To)
                     smtpMailServer.To.Add(item);
+                this.eMailMessage.Bcc ??= new List<string>();
+                foreach (var item in this.eMailMessage.Bcc)
+                    smtpMailServer.Bcc.Add(item);
 
                 // Replies and bounces go to the configured sender address, not to _ReplyTo.
                 smtpMailServer.ReplyTo = settings.FromEmailAddress;

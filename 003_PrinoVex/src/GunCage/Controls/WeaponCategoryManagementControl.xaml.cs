@@ -21,6 +21,7 @@ namespace PrinoVex.GunCage.Controls
         public WeaponCategoryManagementControl()
         {
             InitializeComponent();
+            _Log = App.Logger.CreateLogger<WeaponCategoryManagementControl>();
             // Loading starts on a thread pool thread, so the first fill of the bound collection
             // happens off the UI thread.
             Task.Run(() => Load());
@@ -58,9 +59,11 @@ namespace PrinoVex.GunCage.Controls
         {
             try
             {
+                // The chosen category is changed in place; with none chosen a new one is made.
+                var category = await App.Engine.Database.getWeaponCategory(SelectedWeaponCategory.RowGuid);
                 // An empty or non-numeric category number makes int.Parse throw, and the catch
                 // below logs it without saving.
-                var category = new Database.Models.WeaponCategory { Description = EntryDescription.Text, Name = EntryCategory.Text, ExperienceLevel = int.Parse(EntryCategoryNumber.Text) };
+                (category.Description, category.Name, category.ExperienceLevel) = (EntryDescription.Text, EntryCategory.Text, int.Parse(EntryCategoryNumber.Text));
                 await App.Engine.Database.SaveWeaponCategory(category, false);
                 // Reset runs only after a successful save, so on failure the entries keep what was
                 // typed.
@@ -97,7 +100,7 @@ namespace PrinoVex.GunCage.Controls
             Load();
         }
 
-        private ObservableCollection<WeaponCategoryModel> WeaponCategoryList
+        public ObservableCollection<WeaponCategoryModel> WeaponCategoryList
         {
             get { return (ObservableCollection<WeaponCategoryModel>)GetValue(WeaponCategoryModelListProperty); }
             set { SetValue(WeaponCategoryModelListProperty, value); }

@@ -63,13 +63,14 @@ public partial class StationTypeControl : ContentView
     }
 
     /// <summary>
-    /// Static property-changed callback; it saves only when the bindable is this control.
+    /// Static property-changed callback; it saves the changed role only when the bindable is this
+    /// control and the change is not the stored value being loaded.
     /// </summary>
-    private static async void OnStationTypeChanged(BindableObject bindable, object oldValue, object newValue)
+    private static async void OnStationTypeChanged(BindableObject bindable, string role, object newValue)
     {
-        if (bindable is StationTypeControl control)
+        if (bindable is StationTypeControl { _loading: 0 } control)
         {
-            await control.SaveStationType();
+            await control.SaveStationType(role, (bool)newValue);
         }
     }
 }

@@ -12,7 +12,11 @@ public partial class StationTypeControl : ContentView
     // The control subscribes to a static event and never unsubscribes, so the event keeps every
     // constructed instance reachable.
     App.StationTypeChangedEvent += StationTypeChangedEvent;
+    _ = LoadControl();
   }
+
+  /// <summary>Above 0 while LoadControl sets the stored roles, which are then not saved again.</summary>
+  private int _loading;
 
   /// <summary>
   /// Event handlers cannot return a Task, so any exception from LoadControl is raised on the UI
@@ -30,6 +34,7 @@ public partial class StationTypeControl : ContentView
   /// </summary>
   public async Task LoadControl()
   {
+    _loading++;
     var standAloneSetting = await App.Engine.Database.LoadSetting("StandAloneMode");
     if (standAloneSetting.RowGuid != Guid.Empty)
       IsStandAlone = standAloneSetting.Value == "1";
@@ -51,6 +56,7 @@ public partial class StationTypeControl : ContentView
     var workstationSetting = await App.Engine.Database.LoadSetting("IsWorkstation");
     if (workstationSetting.RowGuid != Guid.Empty)
       IsWorkstation = workstationSetting.Value == "1";
+    _loading--;
     IsUpgradeVisible = await IsUpgradeNeeded();
   }
 

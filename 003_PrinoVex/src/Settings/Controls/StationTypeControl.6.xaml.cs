@@ -3,64 +3,30 @@ namespace PrinoVex.Settings.Controls;
 public partial class StationTypeControl : ContentView
 {
     /// <summary>
-    /// Stores each station role as its own "1"/"0" setting, then applies it to the running engine.
-    /// Roles are saved and applied independently, so several can be on at once; this method does
-    /// not enforce any exclusivity between them.
+    /// Stores the one station role that changed as its own "1"/"0" setting, then applies it to the
+    /// running engine. Roles are saved and applied independently, so several can be on at once;
+    /// this method does not enforce any exclusivity between them.
     /// </summary>
-    private async Task SaveStationType()
+    private async Task SaveStationType(string role, bool value)
     {
-        // The false argument is passed identically on every save.
+        // The standalone role is stored under "StandAloneMode"; the others under their own name.
         await App.Engine.Database.SaveSetting(new()
         {
-            Key = "StandAloneMode",
-            Value = IsStandAlone ? "1" : "0",
+            Key = role == nameof(IsStandAlone) ? "StandAloneMode" : role,
+            Value = value ? "1" : "0",
         }, false);
 
-        await App.Engine.Database.SaveSetting(new()
-        {
-            Key = "IsGunCage",
-            Value = IsGunCage ? "1" : "0",
-        }, false);
-
-        await App.Engine.Database.SaveSetting(new()
-        {
-            Key = "IsAttendanceKiosk",
-            Value = IsAttendanceKiosk ? "1" : "0",
-        }, false);
-
-        await App.Engine.Database.SaveSetting(new()
-        {
-            Key = "IsCanteen",
-            Value = IsCanteen ? "1" : "0",
-        }, false);
-
-        await App.Engine.Database.SaveSetting(new()
-        {
-            Key = "IsGunCageDisplay",
-            Value = IsGunCageDisplay ? "1" : "0",
-        }, false);
-
-        await App.Engine.Database.SaveSetting(new()
-        {
-            Key = "IsPaymentProcessor",
-            Value = IsPaymentProcessor ? "1" : "0",
-        }, false);
-
-        await App.Engine.Database.SaveSetting(new()
-        {
-            Key = "IsWorkstation",
-            Value = IsWorkstation ? "1" : "0",
-        }, false);
-
-
-        // Roles are applied only after every setting has been awaited, so a save that throws
+        // The role is applied only after its setting has been awaited, so a save that throws
         // leaves the running engine unchanged.
-        App.Engine.SetAsAttendanceKiosk(IsAttendanceKiosk);
-        App.Engine.SetAsGunCage(IsGunCage);
-        App.Engine.SetStandalone(IsStandAlone);
-        App.Engine.SetAsCanteen(IsCanteen);
-        App.Engine.SetAsWorkstation(IsWorkstation);
-        App.Engine.SetAsPaymentProcessor(IsPaymentProcessor);
-        App.Engine.SetAsGunCageDisplay(IsGunCageDisplay);
+        switch (role)
+        {
+            case nameof(IsAttendanceKiosk): App.Engine.SetAsAttendanceKiosk(value); break;
+            case nameof(IsGunCage): App.Engine.SetAsGunCage(value); break;
+            case nameof(IsStandAlone): App.Engine.SetStandalone(value); break;
+            case nameof(IsCanteen): App.Engine.SetAsCanteen(value); break;
+            case nameof(IsWorkstation): App.Engine.SetAsWorkstation(value); break;
+            case nameof(IsPaymentProcessor): App.Engine.SetAsPaymentProcessor(value); break;
+            case nameof(IsGunCageDisplay): App.Engine.SetAsGunCageDisplay(value); break;
+        }
     }
 }

@@ -196,7 +196,7 @@ public partial class StationTypeControl : ContentView
 
     #region Event Handlers
 
-    // A station flag that changes is saved at once (OnStationTypeChanged); the other properties only hold a value.
+    // A station flag that the user changes is saved at once, that flag alone (OnStationTypeChanged); the other properties only hold a value.
     private static void OnIsStandAlonePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
     private static void OnIsGunCagePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
     private static void OnIsAttendanceKioskPropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
@@ -209,13 +209,13 @@ public partial class StationTypeControl : ContentView
     private static void OnIsDeleteAllVisiblePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
     private static void OnIsRebuildAllVisiblePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
     private static void OnIsUpgradeVisiblePropertyChanging(BindableObject bindable, object oldValue, object newValue) { }
-    private static void OnIsStandAlonePropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
-    private static void OnIsGunCagePropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
-    private static void OnIsAttendanceKioskPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
-    private static void OnIsCanteenPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
-    private static void OnIsPaymentProcessorPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
-    private static void OnIsWorkstationPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
-    private static void OnIsGunCageDisplayPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, oldValue, newValue);
+    private static void OnIsStandAlonePropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, nameof(IsStandAlone), newValue);
+    private static void OnIsGunCagePropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, nameof(IsGunCage), newValue);
+    private static void OnIsAttendanceKioskPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, nameof(IsAttendanceKiosk), newValue);
+    private static void OnIsCanteenPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, nameof(IsCanteen), newValue);
+    private static void OnIsPaymentProcessorPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, nameof(IsPaymentProcessor), newValue);
+    private static void OnIsWorkstationPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, nameof(IsWorkstation), newValue);
+    private static void OnIsGunCageDisplayPropertyChanged(BindableObject bindable, object oldValue, object newValue) => OnStationTypeChanged(bindable, nameof(IsGunCageDisplay), newValue);
     private static void OnBusyIndicatorTitlePropertyChanged(BindableObject bindable, object oldValue, object newValue) { }
     private static void OnBusyIndicatorRunningPropertyChanged(BindableObject bindable, object oldValue, object newValue) { }
     private static void OnIsDeleteAllVisiblePropertyChanged(BindableObject bindable, object oldValue, object newValue) { }

@@ -27,6 +27,8 @@ public partial class UserTagAssignmentControl : ContentView
         InitializeComponent();
 
         UserTagList = [];
+        // The members are listed as the control opens, without waiting.
+        _ = RefreshControl();
     }
 
     /// <summary>
