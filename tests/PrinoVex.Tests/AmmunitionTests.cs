@@ -41,7 +41,7 @@ public sealed class AmmunitionTests : StartedProgramTest
 
     /// <summary>
     /// A stock correction: the ammunition picked from the list fills the form, the counted amount
-    /// typed over it is saved onto that same row, and the form then shows the stored item.
+    /// typed over it is saved onto that same row, which the list then shows; the form starts a new item.
     /// </summary>
     [Fact]
     public async Task StockCorrection_SavesTheCountOnTheChosenAmmunition()
@@ -62,7 +62,7 @@ public sealed class AmmunitionTests : StartedProgramTest
         await Until(() => App.Engine.Database.GetAmmunitionByGuid(stock.RowGuid).Result.Amount == 150);
         Ammunition stored = Assert.Single(await App.Engine.Database.GetAmmunition());
         Assert.Equal(("FMJ", "Geco", 50u, 12.5, caliber.RowGuid), (stored.Description, stored.Vendor, stored.AmountPerUnit, stored.Price, stored.CaliberRowGuid));
-        await Until(() => _host.Invoke(() => control.AmmunitionStock.Amount == 150 && control.AmmunitionStock.RowGuid == stock.RowGuid));
+        await Until(() => _host.Invoke(() => control.AmmunitionList.Single().Amount == 150 && control.AmmunitionStock.RowGuid == Guid.Empty));
     }
     /// <summary>
     /// A new ammunition is stored only with a caliber chosen and numbers that parse: without the

@@ -385,6 +385,8 @@ public partial class DatabaseEngine : IDisposable
     // into weapon.ID.
     if (weapon.ID == 0)
     {
+      // A new weapon gets its RowGuid here, by which it is found, changed and deleted.
+      if (weapon.RowGuid == Guid.Empty) weapon.RowGuid = Guid.NewGuid();
       // The lock covers only the database call. Notifications run after it is released.
       await LockDb("SaveWeapon");
       var affected = await _database.InsertAsync(weapon);

@@ -31,9 +31,10 @@ namespace PrinoVex.Database
                 // We can't trust what we get from the UI, we must check if there is a new version of the record to be had first:
                 IsNewerRecordResponse IsNewerRecord = await IsNewerAmmunitionCategory(ammunitionCategory);
 
-                // Only saves from this app are swapped for the newer stored version. Records
-                // arriving from other devices are written as received.
-                if (!FromNetMQ && IsNewerRecord.IsNewerRecord)
+                // Only saves from this app of a stored category are swapped for the stored
+                // version (a new one is stored as typed). Records arriving from other devices are
+                // written as received.
+                if (!FromNetMQ && IsNewerRecord.IsNewerRecord && IsNewerRecord.RecordExists)
                 {
                     if (_Log.IsEnabled(LogLevel.Information))
                         _Log.LogInformation("Fetching Ammunition Category record from database with {IsEqualArgument} = {IsEqualArgument_value}, since App tried to update a older version of a Ammunition Category!"
@@ -66,6 +67,8 @@ namespace PrinoVex.Database
                         ammunitionCategory.ID = 0;
                     }
 
+                    // A new category gets its RowGuid here, by which it is found again.
+                    if (ammunitionCategory.RowGuid == Guid.Empty) ammunitionCategory.RowGuid = Guid.NewGuid();
                     await LockDb(nameof(SaveAmmunitionCategory));
                     RowsAffected = await _database.InsertAsync(ammunitionCategory);
                     UnlockDb(nameof(SaveAmmunitionCategory));

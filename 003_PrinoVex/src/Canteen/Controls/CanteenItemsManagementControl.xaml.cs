@@ -114,6 +114,9 @@ namespace PrinoVex.Canteen.Controls
             }
         }
 
+        /// <summary>The product chosen in the list fills the form.</summary>
+        private void LstViewCanteenItems_SelectionChanged(object? sender, ItemSelectionChangedEventArgs e) => SetSelectedItem(sender);
+
         private void CheckBoxShowDeletedItems_CheckedChanged(object? sender, CheckedChangedEventArgs e)
         {
             Load();

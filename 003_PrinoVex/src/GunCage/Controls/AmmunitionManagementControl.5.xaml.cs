@@ -243,9 +243,35 @@ namespace PrinoVex.GunCage.Controls
                 await App.Page.DisplayAlertAsync("Actie", "Het opslaan is niet gelukt. \r\n\r\nNeem contact op met support.", "Okay");
                 return;
             }
-            // The shown stock is rebuilt from the saved item; a failed conversion falls back to an
-            // empty model.
-            this.AmmunitionStock = (await AmmunitionModel.Convert(ammunition)) ?? new();
+            // The list is reloaded with the saved item and the form starts a new one, so the next
+            // item typed is stored beside it.
+            this.AmmunitionStock = new();
+            await Load();
+        }
+
+        private async void OnDeleteButtonClicked(object? sender, EventArgs e)
+        {
+            if (await App.Page.DisplayAlertAsync("Delete ammunition",
+                    "Are you sure you want to delete ammunition type: '" + AmmunitionStock.Description + "'",
+                    "Yes", "No") == false) return;
+
+            // The list is refreshed only when the delete reports success, so a failed delete leaves
+            // the displayed list unchanged.
+            if (await DeleteDatabase()) await Load();
+        }
+
+        /// <summary>
+        /// Marks the stored item of the form deleted; an item never stored (or none chosen) is
+        /// not found, and false is returned.
+        /// </summary>
+        async Task<bool> DeleteDatabase()
+        {
+            Ammunition stored = await App.Engine.Database.GetAmmunitionByGuid(AmmunitionStock.RowGuid);
+            if (stored.RowGuid == Guid.Empty) return false;
+            stored.IsDeleted = true;
+            await App.Engine.Database.SaveAmmunition(stored, false);
+            AmmunitionStock = new();
+            return true;
         }
     }
 }

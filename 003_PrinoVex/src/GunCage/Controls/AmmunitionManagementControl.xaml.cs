@@ -39,17 +39,6 @@ public partial class AmmunitionManagementControl : ContentView
         catch (Exception Ex) {  }
     }
 
-    private async void OnDeleteButtonClicked(object? sender, EventArgs e)
-    {
-        if (await Shell.Current.CurrentPage.DisplayAlert("Delete ammunition",
-                "Are you sure you want to delete ammunition type: '" + AmmunitionStock.Description + "'",
-                "Yes", "No") == false) return;
-
-        // The list is refreshed only when the delete reports success, so a failed delete leaves
-        // the displayed list unchanged.
-        if (await DeleteDatabase()) await RefreshAmmunitionList(this, new EventArgs());
-    }
-
     /// <summary>
     /// Pickers are filled as they are attached, matched by StyleId. The caliber and category lists
     /// must therefore already be loaded at that point, or the pickers stay empty.

@@ -142,10 +142,12 @@ public partial class WeaponsManagementControl : ContentView
     }
   }
 
-  private void ButtonSave_OnClicked(object sender, EventArgs e)
+  private async void ButtonSave_OnClicked(object sender, EventArgs e)
   {
     try
     {
+      // With no weapon chosen (or after cancel) the form holds a new weapon.
+      SelectedWeapon ??= GetNewWeapon();
       _ = new WeaponsManagement.WeaponsManagementPage
       {
         BindingContext = SelectedWeapon
@@ -154,6 +156,20 @@ public partial class WeaponsManagementControl : ContentView
       // The photo picked since selection exists only in Base64Image until this line copies it onto
       // the selected weapon.
       SelectedWeapon.Base64Image = Base64Image;
+
+      // The form is written over the stored weapon (a new one when none is stored), as the weapon
+      // management's add does; a non-numeric club number throws before anything is saved.
+      Weapons weapon = await App.Engine.Database.GetWeaponByGuid(SelectedWeapon.RowGuid);
+      weapon.WeaponClubNumber = int.Parse(EntryWeaponClubNumber.Text);
+      (weapon.WeaponVendor, weapon.WeaponModel, weapon.WeaponRegistration, weapon.Barcode) = (EntryWeaponVendor.Text, EntryWeaponModel.Text, EntryWeaponRegistration.Text, EntryBarcode.Text);
+      (weapon.MaintenanceEnabled, weapon.IsCheckedOut, weapon.Photo) = (CheckBoxMaintenance.IsChecked, CheckBoxIsCheckedOut.IsChecked, Base64Image);
+      weapon.CaliberRowGuid = (comboBoxCaliber.SelectedItem as CaliberModel)?.RowGuid ?? Guid.Empty;
+      weapon.WeaponCategoryRowGuid = (comboBoxWeaponCategory.SelectedItem as WeaponCategoryModel)?.RowGuid ?? Guid.Empty;
+      weapon.WeaponTypesRowGuid = (comboBoxWeaponType.SelectedItem as WeaponTypes)?.RowGuid ?? Guid.Empty;
+      weapon.CaliberTypesRowGuid = (comboBoxCaliberType.SelectedItem as CaliberTypes)?.RowGuid ?? Guid.Empty;
+      await App.Engine.Database.SaveWeapon(weapon, false);
+      SelectedWeapon.RowGuid = weapon.RowGuid;
+      GetWeaponCategoryList();
     }
     catch (Exception exception)
     {
@@ -161,10 +177,13 @@ public partial class WeaponsManagementControl : ContentView
     }
   }
 
-  private void ButtonDelete_OnClicked(object sender, EventArgs e)
+  private async void ButtonDelete_OnClicked(object sender, EventArgs e)
   {
     try
     {
+      // The chosen weapon is marked deleted and the list reloaded.
+      await App.Engine.Database.DeleteWeapon(SelectedWeapon.RowGuid);
+      GetWeaponCategoryList();
       // Clearing the selection leaves bound elements seeing null for SelectedWeapon.
       SelectedWeapon = null;
     }
@@ -310,7 +329,7 @@ public partial class WeaponsManagementControl : ContentView
     set => SetValue(WeaponTypeListProperty, value);
   }
 
-  private ObservableCollection<CaliberModel> CaliberList
+  public ObservableCollection<CaliberModel> CaliberList
   {
     get => (ObservableCollection<CaliberModel>)GetValue(CaliberModelProperty);
     set => SetValue(CaliberModelProperty, value);

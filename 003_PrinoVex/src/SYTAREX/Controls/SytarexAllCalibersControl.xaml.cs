@@ -92,12 +92,9 @@ public partial class SytarexAllCalibersControl : ContentView
 
     private async void SytarexAllCalibersControl_Loaded(object? sender, EventArgs e)
     {
-        // Loads on appear only when an item is already selected, since the Guid properties trigger
-        // Load themselves when set.
-        if (SytarexCaliberSelectedItem.RowGuid != Guid.Empty)
-        {
-            await Load();
-        }
+        // Loads on appear, also with no calibre chosen yet (a new type needs the list to choose
+        // its default calibre from); the Guid properties trigger Load themselves when set.
+        await Load();
     }
 
     private void SytarexAllCalibersControl_Unloaded(object? sender, EventArgs e)
