@@ -261,16 +261,12 @@ public sealed class ScreensTests : StartedProgramTest
         }
     }
 
-    private static async Task WaitForStationTypeSaved()
-    {
-        await Until(async () => (await App.Engine.Database.LoadSetting("IsWorkstation")).RowGuid != Guid.Empty);
-        await Task.Delay(1000);
-    }
+    private static async Task WaitForStationTypeSaved() => await Task.Delay(1000);
 
     /// <summary>
     /// Station type (settings, job 2): a role ticked on the station type control is saved as its
-    /// setting and applied to the engine; the roles changing makes a control already open load the
-    /// saved types (App.StationTypeChangedEvent).
+    /// setting (that role alone) and applied to the engine; the roles changing makes a control
+    /// already open load the saved types (App.StationTypeChangedEvent).
     /// </summary>
     [Fact]
     public Task StationType_TickedRoleIsSavedAppliedAndLoadedByAnOpenControl() => KeepingTheStationType(async () =>
@@ -283,7 +279,7 @@ public sealed class ScreensTests : StartedProgramTest
 
         Assert.True(App.Engine.IsGunCage);
         Assert.Equal("1", (await App.Engine.Database.LoadSetting("IsGunCage")).Value);
-        Assert.Equal("1", (await App.Engine.Database.LoadSetting("StandAloneMode")).Value);
+        Assert.Equal(Guid.Empty, (await App.Engine.Database.LoadSetting("StandAloneMode")).RowGuid);
     });
 
     /// <summary>

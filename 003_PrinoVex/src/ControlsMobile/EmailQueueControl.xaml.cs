@@ -18,7 +18,7 @@ public partial class EmailQueueControl : ContentView
     BindableProperty.Create("MailItemList", typeof(ObservableCollection<MailItem>), typeof(EmailQueueControl),
         new ObservableCollection<MailItem>(), BindingMode.TwoWay);
 
-    private ObservableCollection<MailItem> MailItemList
+    public ObservableCollection<MailItem> MailItemList
     {
         get
         {

@@ -13,6 +13,8 @@ public partial class AmmunitionCategoryManagementControl: ContentView
 	public AmmunitionCategoryManagementControl()
 	{
 		InitializeComponent();
+		// The calibre and category lists are loaded as the control opens, without waiting.
+		_ = Load();
     }
 
     public static readonly BindableProperty AmmunitionCategoryListProperty = BindableProperty.Create("AmmunitionCategoryList", typeof(ObservableCollection<AmmunitionCategoryModel>), typeof(AmmunitionCategoryManagementControl), new ObservableCollection<AmmunitionCategoryModel>(), BindingMode.OneWay);

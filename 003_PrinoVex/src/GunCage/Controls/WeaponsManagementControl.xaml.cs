@@ -31,14 +31,14 @@ public partial class WeaponsManagementControl : ContentView
 
   #region Bindable Properties
   /// <summary>
-  /// Registered as WeaponsModel while the wrapper property is WeaponsList; bindings must use the
-  /// registered name.
+  /// Registered under the wrapper property's name (WeaponsList), which the bindings use and its
+  /// change notification carries.
   /// </summary>
-  public static readonly BindableProperty WeaponsModelProperty = BindableProperty.Create(nameof(WeaponsModel), typeof(ObservableCollection<WeaponsModel>), typeof(WeaponsManagementControl), null);
+  public static readonly BindableProperty WeaponsModelProperty = BindableProperty.Create(nameof(WeaponsList), typeof(ObservableCollection<WeaponsModel>), typeof(WeaponsManagementControl), null);
 
-  public static readonly BindableProperty CaliberModelProperty = BindableProperty.Create(nameof(CaliberModel), typeof(ObservableCollection<CaliberModel>), typeof(WeaponsManagementControl), null);
+  public static readonly BindableProperty CaliberModelProperty = BindableProperty.Create(nameof(CaliberList), typeof(ObservableCollection<CaliberModel>), typeof(WeaponsManagementControl), null);
 
-  public static readonly BindableProperty WeaponCategoryModelProperty = BindableProperty.Create(nameof(WeaponCategoryModel), typeof(ObservableCollection<WeaponCategoryModel>), typeof(WeaponsManagementControl), null);
+  public static readonly BindableProperty WeaponCategoryModelProperty = BindableProperty.Create(nameof(WeaponCategoryList), typeof(ObservableCollection<WeaponCategoryModel>), typeof(WeaponsManagementControl), null);
 
   public static readonly BindableProperty WeaponTypeListProperty = BindableProperty.Create(nameof(WeaponTypeList), typeof(ObservableCollection<WeaponTypes>), typeof(WeaponsManagementControl), null);
 
@@ -308,22 +308,22 @@ public partial class WeaponsManagementControl : ContentView
 
   #region Member Variables
   /// <summary>
-  /// All list and selection properties are backed by bindable properties, so XAML bindings see
-  /// every assignment.
+  /// All list and selection properties are backed by bindable properties, so XAML bindings (of the
+  /// public lists) see every assignment.
   /// </summary>
-  private ObservableCollection<WeaponsModel> WeaponsList
+  public ObservableCollection<WeaponsModel> WeaponsList
   {
     get => (ObservableCollection<WeaponsModel>)GetValue(WeaponsModelProperty);
     set => SetValue(WeaponsModelProperty, value);
   }
 
-  private ObservableCollection<WeaponCategoryModel> WeaponCategoryList
+  public ObservableCollection<WeaponCategoryModel> WeaponCategoryList
   {
     get => (ObservableCollection<WeaponCategoryModel>)GetValue(WeaponCategoryModelProperty);
     set => SetValue(WeaponCategoryModelProperty, value);
   }
 
-  private ObservableCollection<WeaponTypes> WeaponTypeList
+  public ObservableCollection<WeaponTypes> WeaponTypeList
   {
     get => (ObservableCollection<WeaponTypes>)GetValue(WeaponTypeListProperty);
     set => SetValue(WeaponTypeListProperty, value);
@@ -335,7 +335,7 @@ public partial class WeaponsManagementControl : ContentView
     set => SetValue(CaliberModelProperty, value);
   }
 
-  private ObservableCollection<CaliberTypes> CaliberTypeList
+  public ObservableCollection<CaliberTypes> CaliberTypeList
   {
     get => (ObservableCollection<CaliberTypes>)GetValue(CaliberTypeListProperty);
     set => SetValue(CaliberTypeListProperty, value);
