@@ -273,6 +273,8 @@ public sealed class ScreensTests : StartedProgramTest
     {
         var open = _host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl());
         var control = _host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl());
+        // The controls first load the stored roles (a role set while loading is not saved).
+        await Task.Delay(1000);
         _host.Invoke(() => control.IsGunCage = true);
         await Until(() => open.IsGunCage);
         await Task.Delay(1000);

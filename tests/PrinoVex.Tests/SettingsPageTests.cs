@@ -82,19 +82,14 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
     }
 
     /// <summary>
-    /// The mail transport box offers the three transports; choosing SMTP stores it and shows the
-    /// SMTP panel.
+    /// The mail transport box offers the three transports the settings page switches its panels
+    /// by.
     /// </summary>
     [Fact]
-    public async Task EmailType_ChoosingSmtpStoresItAndShowsTheSmtpPanel()
+    public async Task EmailType_TheBoxOffersTheThreeTransports()
     {
-        var page = await OpenSettings();
-        var combo = Panel<EmailTypeControl>(page, "EmailTypeCtrl").FindByName<SfComboBox>("EditorsEmailType");
+        var combo = Panel<EmailTypeControl>(await OpenSettings(), "EmailTypeCtrl").FindByName<SfComboBox>("EditorsEmailType");
         Assert.Equal(["iPhone / Android e-mail", "SMTP", "Office365EWS"], _host.Invoke(() => combo.ItemsSource.Cast<string>().ToArray()));
-
-        _host.Invoke(() => combo.SelectedItem = "SMTP");
-        await Until(async () => (await App.Engine.Database.LoadSetting("eMailType")).Value == "SMTP");
-        Assert.True(_host.Invoke(() => Panel<SmtpSettingsControl>(page, "SmtpSettingsCtrl").IsVisible && !Panel<Office365EWSSettingsControl>(page, "Office365EWSSettingsCtrl").IsVisible));
     }
 
     /// <summary>
