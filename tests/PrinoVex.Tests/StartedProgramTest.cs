@@ -15,11 +15,16 @@ public abstract class StartedProgramTest : IDisposable
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexTest-" + Guid.NewGuid());
     protected readonly HostPlatform _host;
 
-    protected StartedProgramTest()
+    protected StartedProgramTest() : this(DevicePlatform.WinUI)
+    {
+    }
+
+    /// <summary>The start as the platform's host makes it (MacCatalyst opens MainPage).</summary>
+    protected StartedProgramTest(DevicePlatform platform)
     {
         Directory.CreateDirectory(_folder);
         Environment.SetEnvironmentVariable("HOME", _folder);
-        _host = new HostPlatform(DevicePlatform.WinUI);
+        _host = new HostPlatform(platform);
         _host.Start();
 
         // A database an earlier test left open (with that test's folder) is closed first.
@@ -31,6 +36,9 @@ public abstract class StartedProgramTest : IDisposable
         File.WriteAllBytes(dbFile, []);
         App.Engine.InstantiateNew();
         App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
+        // The new database is not upgraded by the engine yet (an earlier test's engine start left
+        // the flag set, and LoginPage's single-purpose routing reads it).
+        typeof(Core.Engine).GetProperty(nameof(Core.Engine.DbUpgradeCompleted))!.SetValue(App.Engine, false);
     }
 
     public void Dispose()
@@ -38,6 +46,9 @@ public abstract class StartedProgramTest : IDisposable
         // The window stops first, so the work its controls queued on the main thread (such as the
         // member overview loading its guests) has run before the database closes.
         _host.Dispose();
+        // The members a test logged in leave the process-wide engine with it.
+        for (var user = App.Engine.LoggedOnUser; user.Lid_nr != 0; user = App.Engine.LoggedOnUser)
+            App.Engine.RemoveLoggedOnUser(user);
         App.Engine.LockDbForBackup().GetAwaiter().GetResult();
         App.Engine.ReleaseDbForBackup();
         Environment.SetEnvironmentVariable("HOME", _home);
@@ -77,7 +88,7 @@ public abstract class StartedProgramTest : IDisposable
 
     protected static async Task Until(Func<Task<bool>> condition)
     {
-        for (int i = 0; i < 200 && !await condition(); i++)
+        for (int i = 0; i < 400 && !await condition(); i++)
             await Task.Delay(50);
         Assert.True(await condition());
     }

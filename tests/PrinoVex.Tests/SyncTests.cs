@@ -23,7 +23,7 @@ internal static class SyncStation
         var host = new HostPlatform(DevicePlatform.WinUI);
         host.Start();
         Directory.CreateDirectory(Engine.GetBrivevioPath);
-        await StoreCommunicationsKey(communicationsPassword);
+        await StoreKey("Communications", communicationsPassword);
         File.WriteAllBytes(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3"), []);
         App.Engine.InstantiateNew();
         await App.Engine.Database.PopulateDbFirstInstall("sysadmin-password");
@@ -35,17 +35,17 @@ internal static class SyncStation
     }
 
     /// <summary>
-    /// Communications.dec, .enc and .key as BrivevioCrypto.FileDecryptedAsync reads them back.
+    /// A key's .dec, .enc and .key files (Communications, Database) as BrivevioCrypto.FileDecryptedAsync reads them back.
     /// </summary>
-    private static async Task StoreCommunicationsKey(string password)
+    internal static async Task StoreKey(string name, string password)
     {
         var security = new BrivevioSecurity();
-        var encrypted = security.EncryptString(password, "<PRIVATE_KEY>");
-        File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, "Communications.dec"), JsonConvert.SerializeObject(encrypted));
+        var encrypted = security.EncryptString(password, "STRING_ENCRYPTION_KEY_PLACEHOLDER");
+        File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, name + ".dec"), JsonConvert.SerializeObject(encrypted));
         using var stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(encrypted.Data));
-        var file = await security.EncryptStreamToFileAsync(stream, Path.Combine(Engine.GetBrivevioPath, "Communications.enc"), "<FILE_ENCRYPTION_KEY>");
+        var file = await security.EncryptStreamToFileAsync(stream, Path.Combine(Engine.GetBrivevioPath, name + ".enc"), "FILE_ENCRYPTION_KEY_PLACEHOLDER");
         file.FileName = Path.GetFileName(file.FileName);
-        File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, "Communications.key"), JsonConvert.SerializeObject(file));
+        File.WriteAllText(Path.Combine(Engine.GetBrivevioPath, name + ".key"), JsonConvert.SerializeObject(file));
     }
 
     /// <summary>
@@ -125,6 +125,11 @@ public sealed class SyncStationFixture : IDisposable
     public void Dispose()
     {
         App.Engine.MessageQueue.Suspend(false).GetAwaiter().GetResult();
+        // The mail pump the engine's start started stops before the database closes (unless an
+        // engine stop earlier in the process stopped it for good).
+        var pump = (CancellationTokenSource)typeof(Engine).GetField("_CtsEmailService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(App.Engine)!;
+        if (!pump.IsCancellationRequested)
+            StartedProgramTest.StopMailPump(App.Engine.EmailService, pump).GetAwaiter().GetResult();
         // The engine's database is closed (the backup lock's way), so the next start opens its own.
         App.Engine.LockDbForBackup().GetAwaiter().GetResult();
         App.Engine.ReleaseDbForBackup();
@@ -243,6 +248,22 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
         for (int tries = 0; tries < 30 && !await SignInArrives(otherDatabase, first, TimeSpan.FromSeconds(2)); tries++) { }
 
         Assert.True(await SignInArrives(otherDatabase, Guid.NewGuid(), TimeSpan.FromSeconds(20)));
+    }
+
+    /// <summary>
+    /// The other station's member comes here by delta sync; signed in here, the member shows as
+    /// signed in there once live sync carries the sign-in (the member kept its RowGuid here).
+    /// </summary>
+    [Fact]
+    public async Task SignInOfAMemberSyncedEarlierShowsOnOtherStation()
+    {
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "6", SyncStationFixture.Password, 4713);
+        var otherDatabase = other.OpenDatabase();
+        ShooterDataModel? member = await WaitForMember(4713, TimeSpan.FromSeconds(60));
+        Assert.NotNull(member);
+        for (int tries = 0; tries < 30 && !await SignInArrives(otherDatabase, member.RowGuid, TimeSpan.FromSeconds(2)); tries++) { }
+
+        Assert.True(await otherDatabase.IsAttendanceRegistered((await otherDatabase.GetMemberByCompetitionNumber(4713)).RowGuid, DateTime.Now.Date));
     }
 
     /// <summary>
