@@ -150,8 +150,8 @@ public sealed class EngineTests : StartedProgramTest
     }
 
     /// <summary>
-    /// The cash alert the canteen's end of day sends is queued and reaches the treasurer's address
-    /// through the mail service.
+    /// The cash alert the canteen's end of day sends is queued and reaches the treasurer's address,
+    /// and the stored BCC address, through the mail service.
     /// </summary>
     [Fact]
     public async Task CashAlert_ReachesTheTreasurerThroughTheMailQueue()
@@ -170,12 +170,13 @@ public sealed class EngineTests : StartedProgramTest
             }));
             await Save("TreasurerDefaultEmailEnabled", "1");
             await Save("TreasurerDefaultEmail", "penningmeester@voorbeeld.test");
+            await Save("BccMailServicesSettings", JsonConvert.SerializeObject(new BccMailServicesSettings { BccAddress = "kopie@voorbeeld.test" }));
 
             await MailTemplates.SendCashAlertEmail("kantine", 450, DateTime.Now);
 
             await WaitFor(() => smtp.ReceivedEmailCount > 0);
             SmtpMessage received = smtp.ReceivedEmail.Single();
-            Assert.Equal("penningmeester@voorbeeld.test", received.ToAddresses.Single().Address);
+            Assert.Equal(("penningmeester@voorbeeld.test", "kopie@voorbeeld.test"), (received.ToAddresses.Single().Address, received.BccAddresses.Single().Address));
             Assert.Contains("Kassa dient afgeroomd", received.Headers["Subject"]);
         }
         finally

@@ -1,17 +1,13 @@
-using netDumbster.smtp;
 using Newtonsoft.Json;
 using PrinoVex.Canteen.Controls;
 using PrinoVex.ControlsMobile;
 using PrinoVex.Database.Models;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.Models;
-using PrinoVex.Send;
 using PrinoVex.Send.Models;
-using PrinoVex.Services;
 using PrinoVex.Settings.Controls;
 using PrinoVex.Settings.Controls.Models;
 using PrinoVex.SYTAREX.Controls;
-using Microsoft.Extensions.Logging;
 using Syncfusion.Maui.Buttons;
 using Syncfusion.Maui.Inputs;
 using Syncfusion.Maui.ListView;
@@ -90,46 +86,6 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
     {
         var combo = Panel<EmailTypeControl>(await OpenSettings(), "EmailTypeCtrl").FindByName<SfComboBox>("EditorsEmailType");
         Assert.Equal(["iPhone / Android e-mail", "SMTP", "Office365EWS"], _host.Invoke(() => combo.ItemsSource.Cast<string>().ToArray()));
-    }
-
-    /// <summary>
-    /// The BCC address and SMTP server applied on the settings page: a mail the program queues
-    /// reaches the server for its To and its BCC address.
-    /// </summary>
-    [Fact]
-    public async Task BccAddress_AppliedOnTheSettingsPage_ReceivesTheMail()
-    {
-        using SimpleSmtpServer smtp = SimpleSmtpServer.Start(Configuration.Configure().WithRandomPort().Port);
-        using CancellationTokenSource pump = new();
-        EmailService mail = new(App.Logger.CreateLogger<EmailService>());
-        mail.StartProcessor(pump.Token);
-        App.Engine.EmailService = mail;
-        try
-        {
-            var page = await OpenSettings();
-            _host.Invoke(() =>
-            {
-                page.FindByName<BccMailSettingsControl>("BccMailSettingsCtrl").FindByName<Entry>("entryBccAddress").Text = "kopie@club.test";
-                var smtpPanel = page.FindByName<SmtpSettingsControl>("SmtpSettingsCtrl");
-                (smtpPanel.ServerName, smtpPanel.SmtpPort, smtpPanel.ConnectionSecurity, smtpPanel.FromEmailAddress) = ("localhost", smtp.Configuration.Port.ToString(), "Normal", "club@club.test");
-                return true;
-            });
-            Click(page, "ButtonApply");
-            await Until(async () => (await App.Engine.Database.LoadSetting("SMTPEmailSettings")).RowGuid != Guid.Empty && (await App.Engine.Database.LoadSetting("BccMailServicesSettings")).RowGuid != Guid.Empty);
-            await App.Engine.Database.SaveSetting(new Setting { Key = "TreasurerDefaultEmailEnabled", Value = "1" }, false);
-            await App.Engine.Database.SaveSetting(new Setting { Key = "TreasurerDefaultEmail", Value = "penning@club.test" }, false);
-
-            await MailTemplates.SendCashAlertEmail("kantine", 450, DateTime.Now);
-
-            await Until(() => smtp.ReceivedEmailCount > 0);
-            SmtpMessage received = smtp.ReceivedEmail.Single();
-            Assert.Equal(("penning@club.test", "kopie@club.test"), (received.ToAddresses.Single().Address, received.BccAddresses.Single().Address));
-        }
-        finally
-        {
-            await StopMailPump(mail, pump);
-            App.Engine.EmailService = null!;
-        }
     }
 
     /// <summary>
