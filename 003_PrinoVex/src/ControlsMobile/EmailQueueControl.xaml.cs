@@ -18,7 +18,7 @@ public partial class EmailQueueControl : ContentView
     BindableProperty.Create("MailItemList", typeof(ObservableCollection<MailItem>), typeof(EmailQueueControl),
         new ObservableCollection<MailItem>(), BindingMode.TwoWay);
 
-    private ObservableCollection<MailItem> MailItemList
+    public ObservableCollection<MailItem> MailItemList
     {
         get
         {
@@ -33,6 +33,8 @@ public partial class EmailQueueControl : ContentView
     public EmailQueueControl()
 	{
 		InitializeComponent();
+		// The queue is listed as the control opens, without waiting.
+		_ = Load();
 	}
 
     public async Task Load()
