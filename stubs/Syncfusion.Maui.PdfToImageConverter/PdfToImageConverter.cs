@@ -33,11 +33,15 @@ public partial class PdfToImageConverter : IDisposable
     public Stream? Convert(int pageIndex, Rect region, float scale)
         => Render(pageIndex, new RenderOptions(Dpi: Dpi(scale), Bounds: new System.Drawing.RectangleF((float)region.X, (float)region.Y, (float)region.Width, (float)region.Height)));
 
+    /// <summary>
+    /// As Convert, off the caller's thread; a render cancelled before it starts answers no picture
+    /// (the viewer checks the cancellation itself and drops a picture rendered after it).
+    /// </summary>
     public Task<Stream?> ConvertAsync(int pageIndex, Size size, float scale, CancellationToken cancellationToken = default)
-        => Task.Run(() => Convert(pageIndex, size, scale), cancellationToken);
+        => Task.Run(() => cancellationToken.IsCancellationRequested ? null : Convert(pageIndex, size, scale));
 
     public Task<Stream?> ConvertAsync(int pageIndex, Rect region, float scale, CancellationToken cancellationToken = default)
-        => Task.Run(() => Convert(pageIndex, region, scale), cancellationToken);
+        => Task.Run(() => cancellationToken.IsCancellationRequested ? null : Convert(pageIndex, region, scale));
 
     public void Dispose() => _document = null;
 

@@ -63,6 +63,45 @@ public class PdfViewerTests
         Assert.Equal(1, viewer.PageNumber);
     }
 
+    /// <summary>
+    /// Paging quickly, again and again, through a long document on the host's main thread, as the program runs the
+    /// viewer: the renders of the pages left behind are cancelled, and the viewer goes on.
+    /// </summary>
+    [Fact]
+    public async Task FastPagingCancelsRendersWithoutFailing()
+    {
+        using var document = new PdfDocument();
+        for (int i = 0; i < 40; i++)
+            document.Pages.Add();
+        using var stream = new MemoryStream();
+        document.Save(stream);
+        using var host = new PrinoVex.Host.HostPlatform(Microsoft.Maui.Devices.DevicePlatform.WinUI);
+        typeof(DeviceDisplay).GetMethod("SetCurrent", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, [null]);
+        bool loaded = false;
+        SfPdfViewer viewer = host.Invoke(() =>
+        {
+            var viewer = new SfPdfViewer();
+            UiTestPlatform.Attach(viewer);
+            TreeLayout.AttachTree(viewer);
+            UiTestPlatform.Layout(viewer, 800, 1000);
+            viewer.DocumentLoaded += (_, _) => loaded = true;
+            viewer.LoadDocument(new MemoryStream(stream.ToArray()));
+            return viewer;
+        });
+        for (int i = 0; i < 100 && !loaded; i++)
+            await Task.Delay(50);
+        Assert.True(loaded, "the document did not load");
+
+        for (int step = 0; step < 200; step++)
+        {
+            host.Invoke(() => { viewer.GoToPage(step % 40 + 1); return true; });
+            await Task.Delay(step % 3);
+        }
+        await Task.Delay(1000);
+
+        Assert.Equal(40, host.Invoke(() => viewer.PageNumber));
+    }
+
     [Fact]
     public async Task TextSearchFindsTheWordOnItsPage()
     {
