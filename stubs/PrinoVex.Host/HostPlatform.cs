@@ -2,13 +2,18 @@
 // It does only the platform's part: a dispatcher on the main thread, the Essentials values the
 // platform supplies (device, display, app info, preferences, network state, main thread and its
 // synchronization context, the
-// app package files, the launcher), MauiProgram's app, the
-// App from its services (also as IPlatformApplication.Current), CreateWindow with an activation state and the window's lifecycle calls.
+// app package files, the launcher, the clipboard, a mail app keeping drafts, a file picker),
+// MauiProgram's app, the App from its services (also as IPlatformApplication.Current) with a
+// handler that closes the window and quits, CreateWindow with an activation state, the window's
+// lifecycle calls, and a handler without a platform view for each view the window shows.
 using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.ApplicationModel.Communication;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Handlers;
 using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;
 
@@ -20,15 +25,17 @@ public sealed class HostPlatform : IDisposable
     private readonly Thread _mainThread;
     private readonly HostDispatcher _dispatcher;
     private IWindow? _window;
+    private readonly TaskCompletionSource _ended = new(TaskCreationOptions.RunContinuationsAsynchronously);
     // The host whose main thread started the work running now (it flows, as the execution context
     // does, into the timers, tasks and continuations started there).
     private static readonly AsyncLocal<HostPlatform?> s_origin = new();
 
     /// <summary>
     /// Runs the start on a main thread of its own; platform is the device platform the host
-    /// stands in for (WinUI unless given).
+    /// stands in for (WinUI unless given), idiom the kind of device (unless given: Desktop on WinUI
+    /// and MacCatalyst, else Tablet).
     /// </summary>
-    public HostPlatform(DevicePlatform platform)
+    public HostPlatform(DevicePlatform platform, DeviceIdiom? idiom = null)
     {
         // The user's Documents folder, which the platform always has (Documents/Brivevio holds the
         // app's files).
@@ -39,12 +46,15 @@ public sealed class HostPlatform : IDisposable
         _mainThread.Start();
         started.Wait();
 
-        SetInternal(typeof(DeviceInfo), "SetCurrent", new HostDeviceInfo(platform));
+        SetInternal(typeof(DeviceInfo), "SetCurrent", new HostDeviceInfo(platform, idiom ?? (platform == DevicePlatform.WinUI || platform == DevicePlatform.MacCatalyst ? DeviceIdiom.Desktop : DeviceIdiom.Tablet)));
         SetInternal(typeof(DeviceDisplay), "SetCurrent", new HostDeviceDisplay());
         SetInternal(typeof(AppInfo), "SetCurrent", new HostAppInfo());
         SetInternal(typeof(Preferences), "SetDefault", new HostPreferences());
         SetInternal(typeof(FileSystem), "SetCurrent", new HostFileSystem());
         SetInternal(typeof(Launcher), "SetDefault", new HostLauncher());
+        SetInternal(typeof(Clipboard), "SetDefault", new HostClipboard());
+        SetInternal(typeof(Email), "SetDefault", new HostEmail());
+        SetInternal(typeof(FilePicker), "SetDefault", new HostFilePicker());
 #pragma warning disable CS0612, CS0618 // the named font sizes the XAML uses (FontSize="Body") come from this platform service
         DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new HostFontNamedSizeService());
 #pragma warning restore CS0612, CS0618
@@ -56,6 +66,12 @@ public sealed class HostPlatform : IDisposable
     }
 
     public Window? Window => _window as Window;
+
+    /// <summary>Ends when the app has closed its window or quit; the platform's host then ends.</summary>
+    public Task Ended => _ended.Task;
+
+    /// <summary>The mail app's drafts: a folder per composed message.</summary>
+    public static string Drafts => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Mail", "Drafts");
 
     public bool IsMainThread => Thread.CurrentThread == _mainThread;
 
@@ -87,7 +103,12 @@ public sealed class HostPlatform : IDisposable
         var application = mauiApp.Services.GetRequiredService<IApplication>();
         Application.Current = (Application)application;
         IPlatformApplication.Current = new HostPlatformApplication(mauiApp.Services, application);
+        ((Application)application).Handler = new HostApplicationHandler(this, context);
         _window = application.CreateWindow(new ActivationState(context));
+        var window = (Window)_window;
+        window.DescendantAdded += (_, e) => GiveHandler(e.Element, context);
+        foreach (var element in window.GetVisualTreeDescendants())
+            GiveHandler(element, context);
         _window.Created();
         _window.Activated();
         _window.Resumed();
@@ -99,9 +120,19 @@ public sealed class HostPlatform : IDisposable
     /// </summary>
     public void Stop()
     {
-        if (_window is null) return;
-        Invoke(() => { _window.Stopped(); _window.Destroying(); return true; });
-        _window = null;
+        if (Interlocked.Exchange(ref _window, null) is not { } window) return;
+        if (IsMainThread) { window.Stopped(); window.Destroying(); }
+        else Invoke(() => { window.Stopped(); window.Destroying(); return true; });
+        _ended.TrySetResult();
+    }
+
+    /// <summary>A view the window shows gets a handler, as the platform gives it one.</summary>
+    private static void GiveHandler(object element, IMauiContext context)
+    {
+        if (element is not VisualElement { Handler: null } view) return;
+        var handler = new HostViewHandler();
+        handler.SetMauiContext(context);
+        view.Handler = handler;
     }
 
     public void Dispose()
@@ -118,6 +149,42 @@ public sealed class HostPlatform : IDisposable
     {
         public IServiceProvider Services => services;
         public IApplication Application => application;
+    }
+
+    /// <summary>
+    /// A view's handler with no platform view behind it. It answers the requests a view waits
+    /// for: focus (no platform view took it), a navigation page's navigation (finished at once
+    /// with the stack asked for) and a scroll view's scroll (at once to the place asked for).
+    /// </summary>
+    private sealed class HostViewHandler() : ViewHandler<IView, object>(ViewMapper, new CommandMapper<IView, IViewHandler>(ViewCommandMapper)
+    {
+        [nameof(IView.Focus)] = (_, _, request) => (request as FocusRequest)?.TrySetResult(false),
+        [nameof(IStackNavigation.RequestNavigation)] = (_, view, request) => ((IStackNavigation)view).NavigationFinished(((NavigationRequest)request!).NavigationStack),
+        [nameof(IScrollView.RequestScrollTo)] = (_, view, request) =>
+        {
+            var scrollView = (IScrollView)view;
+            if (request is ScrollToRequest to)
+                (scrollView.HorizontalOffset, scrollView.VerticalOffset) = (to.HorizontalOffset, to.VerticalOffset);
+            scrollView.ScrollFinished();
+        },
+    })
+    {
+        protected override object CreatePlatformView() => new();
+    }
+
+    /// <summary>
+    /// The application's handler: the app closing its only window or quitting ends the host, as
+    /// the platform's host ends.
+    /// </summary>
+    private sealed class HostApplicationHandler : ElementHandler<IApplication, object>
+    {
+        public HostApplicationHandler(HostPlatform host, IMauiContext context) : base(ElementMapper, new CommandMapper<IApplication, HostApplicationHandler>
+        {
+            [nameof(IApplication.CloseWindow)] = (handler, _, _) => host.Stop(),
+            ["Terminate"] = (handler, _, _) => host.Stop(),
+        }) => SetMauiContext(context);
+
+        protected override object CreatePlatformElement() => new();
     }
 
     /// <summary>
@@ -193,7 +260,7 @@ public sealed class HostPlatform : IDisposable
         }
     }
 
-    private sealed class HostDeviceInfo(DevicePlatform platform) : IDeviceInfo
+    private sealed class HostDeviceInfo(DevicePlatform platform, DeviceIdiom idiom) : IDeviceInfo
     {
         public string Model => Environment.MachineName;
         public string Manufacturer => "PC";
@@ -201,7 +268,7 @@ public sealed class HostPlatform : IDisposable
         public string VersionString => Environment.OSVersion.VersionString;
         public Version Version => Environment.OSVersion.Version;
         public DevicePlatform Platform => platform;
-        public DeviceIdiom Idiom => platform == DevicePlatform.WinUI || platform == DevicePlatform.MacCatalyst ? DeviceIdiom.Desktop : DeviceIdiom.Tablet;
+        public DeviceIdiom Idiom => idiom;
         public DeviceType DeviceType => DeviceType.Physical;
     }
 
@@ -278,6 +345,48 @@ public sealed class HostPlatform : IDisposable
         public IEnumerable<ConnectionProfile> ConnectionProfiles => [ConnectionProfile.Ethernet];
         public NetworkAccess NetworkAccess => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? NetworkAccess.Internet : NetworkAccess.None;
         public event EventHandler<ConnectivityChangedEventArgs>? ConnectivityChanged { add { } remove { } }
+    }
+
+    /// <summary>The clipboard keeps the text copied last.</summary>
+    private sealed class HostClipboard : IClipboard
+    {
+        private string? _text;
+        public bool HasText => !string.IsNullOrEmpty(_text);
+        public Task SetTextAsync(string? text)
+        {
+            _text = text;
+            ClipboardContentChanged?.Invoke(this, EventArgs.Empty);
+            return Task.CompletedTask;
+        }
+        public Task<string?> GetTextAsync() => Task.FromResult(_text);
+        public event EventHandler<EventArgs>? ClipboardContentChanged;
+    }
+
+    /// <summary>
+    /// The device's mail app: a composed message is kept as a draft, a folder in Drafts holding
+    /// the message (recipients, subject, body) and a copy of each attachment.
+    /// </summary>
+    private sealed class HostEmail : IEmail
+    {
+        public bool IsComposeSupported => true;
+
+        public Task ComposeAsync(EmailMessage? message)
+        {
+            string draft = Directory.CreateDirectory(Path.Combine(Drafts, $"{DateTime.Now:yyyyMMdd-HHmmss}-{Guid.NewGuid():N}")).FullName;
+            File.WriteAllText(Path.Combine(draft, "message.txt"),
+                $"To: {string.Join("; ", message?.To ?? [])}\nCc: {string.Join("; ", message?.Cc ?? [])}\nBcc: {string.Join("; ", message?.Bcc ?? [])}\n" +
+                $"Subject: {message?.Subject}\nFormat: {message?.BodyFormat}\n\n{message?.Body}");
+            foreach (var attachment in message?.Attachments ?? [])
+                File.Copy(attachment.FullPath, Path.Combine(draft, attachment.FileName));
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>No user picks a file here: every pick answers as one the user cancelled.</summary>
+    private sealed class HostFilePicker : IFilePicker
+    {
+        public Task<FileResult?> PickAsync(PickOptions? options = null) => Task.FromResult<FileResult?>(null);
+        public Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null) => Task.FromResult<IEnumerable<FileResult?>>([]);
     }
 
     private sealed class HostPreferences : IPreferences

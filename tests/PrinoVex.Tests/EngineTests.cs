@@ -212,7 +212,7 @@ public sealed class EngineTests : StartedProgramTest
 /// <summary>
 /// The shutdown the login page's button asks for ends the sync servers through the message queue
 /// (their status lines in turn), and the message queue no longer starts. On this platform the
-/// application quits without the window's delayed close.
+/// application quits without the window's delayed close, and the host ends with it.
 /// </summary>
 [Collection(nameof(StartTests))]
 public sealed class ShutdownTests
@@ -231,6 +231,7 @@ public sealed class ShutdownTests
 
             Assert.Equal(["Afsluiten CommMgr...", "Afsluiten mCast...", "Afsluiten Delta sync...", "Afsluiten Live sync...", "Afsluiten iDeal/Wero...", ""], status);
             Assert.True(App.Engine.IsApplicationShuttingDown());
+            await host.Ended.WaitAsync(TimeSpan.FromSeconds(5));
         }
         finally
         {

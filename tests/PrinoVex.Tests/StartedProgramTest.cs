@@ -15,11 +15,16 @@ public abstract class StartedProgramTest : IDisposable
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "PrinoVexTest-" + Guid.NewGuid());
     protected readonly HostPlatform _host;
 
-    protected StartedProgramTest()
+    protected StartedProgramTest() : this(DevicePlatform.WinUI)
+    {
+    }
+
+    /// <summary>The start as the platform's host makes it, on the kind of device given.</summary>
+    protected StartedProgramTest(DevicePlatform platform, DeviceIdiom? idiom = null)
     {
         Directory.CreateDirectory(_folder);
         Environment.SetEnvironmentVariable("HOME", _folder);
-        _host = new HostPlatform(DevicePlatform.WinUI);
+        _host = new HostPlatform(platform, idiom);
         _host.Start();
 
         // A database an earlier test left open (with that test's folder) is closed first.
