@@ -180,8 +180,9 @@ public sealed class HostPlatform : IDisposable
     {
         public HostApplicationHandler(HostPlatform host, IMauiContext context) : base(ElementMapper, new CommandMapper<IApplication, HostApplicationHandler>
         {
-            [nameof(IApplication.CloseWindow)] = (handler, _, _) => host.Stop(),
-            ["Terminate"] = (handler, _, _) => host.Stop(),
+            [nameof(IApplication.CloseWindow)] = (_, _, _) => host.Stop(),
+            // Application.Quit's command (ApplicationHandler's internal TerminateCommandKey).
+            ["Terminate"] = (_, _, _) => host.Stop(),
         }) => SetMauiContext(context);
 
         protected override object CreatePlatformElement() => new();

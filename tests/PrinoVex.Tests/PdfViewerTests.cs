@@ -64,8 +64,9 @@ public class PdfViewerTests
     }
 
     /// <summary>
-    /// Paging quickly, again and again, through a long document on the host's main thread, as the program runs the
-    /// viewer: the renders of the pages left behind are cancelled, and the viewer goes on.
+    /// Paging quickly, again and again, through a long document on the host's main thread, as the
+    /// program runs the viewer: the renders of the pages left behind are cancelled, and the viewer
+    /// goes on.
     /// </summary>
     [Fact]
     public async Task FastPagingCancelsRendersWithoutFailing()
