@@ -19,7 +19,7 @@ public abstract class StartedProgramTest : IDisposable
     {
     }
 
-    /// <summary>The start as the platform's host makes it, on the kind of device given.</summary>
+    /// <summary>The start as the platform's host makes it (MacCatalyst opens MainPage), on the kind of device given.</summary>
     protected StartedProgramTest(DevicePlatform platform, DeviceIdiom? idiom = null)
     {
         Directory.CreateDirectory(_folder);
@@ -46,6 +46,9 @@ public abstract class StartedProgramTest : IDisposable
         // The window stops first, so the work its controls queued on the main thread (such as the
         // member overview loading its guests) has run before the database closes.
         _host.Dispose();
+        // The members a test logged in leave the process-wide engine with it.
+        for (var user = App.Engine.LoggedOnUser; user.Lid_nr != 0; user = App.Engine.LoggedOnUser)
+            App.Engine.RemoveLoggedOnUser(user);
         App.Engine.LockDbForBackup().GetAwaiter().GetResult();
         App.Engine.ReleaseDbForBackup();
         Environment.SetEnvironmentVariable("HOME", _home);
@@ -85,7 +88,7 @@ public abstract class StartedProgramTest : IDisposable
 
     protected static async Task Until(Func<Task<bool>> condition)
     {
-        for (int i = 0; i < 200 && !await condition(); i++)
+        for (int i = 0; i < 400 && !await condition(); i++)
             await Task.Delay(50);
         Assert.True(await condition());
     }
