@@ -70,6 +70,12 @@ public sealed class HostPlatform : IDisposable
     /// <summary>Ends when the app has closed its window or quit; the platform's host then ends.</summary>
     public Task Ended => _ended.Task;
 
+    /// <summary>
+    /// The alerts the pages asked the window to show, each waiting for its answer (no user answers
+    /// here: a test's own call does).
+    /// </summary>
+    public List<Microsoft.Maui.Controls.Internals.AlertArguments> Alerts { get; } = [];
+
     /// <summary>The mail app's drafts: a folder per composed message.</summary>
     public static string Drafts => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Mail", "Drafts");
 
@@ -109,6 +115,13 @@ public sealed class HostPlatform : IDisposable
         window.DescendantAdded += (_, e) => GiveHandler(e.Element, context);
         foreach (var element in window.GetVisualTreeDescendants())
             GiveHandler(element, context);
+        // The window's alert manager shows the alerts of pages that have their handler, through
+        // the platform's subscription (an internal interface of MAUI's, implemented by a proxy).
+        object alertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        FieldInfo subscription = alertManager.GetType().GetField("_subscription", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var alerts = (HostAlertSubscription)typeof(DispatchProxy).GetMethod(nameof(DispatchProxy.Create), 2, Type.EmptyTypes)!.MakeGenericMethod(subscription.FieldType, typeof(HostAlertSubscription)).Invoke(null, null)!;
+        alerts.Alerts = Alerts;
+        subscription.SetValue(alertManager, alerts);
         _window.Created();
         _window.Activated();
         _window.Resumed();
@@ -170,6 +183,19 @@ public sealed class HostPlatform : IDisposable
     })
     {
         protected override object CreatePlatformView() => new();
+    }
+
+    /// <summary>The platform's alert display: an alert asked for is kept until it is answered.</summary>
+    public class HostAlertSubscription : DispatchProxy
+    {
+        internal List<Microsoft.Maui.Controls.Internals.AlertArguments> Alerts = [];
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            if (args?[1] is Microsoft.Maui.Controls.Internals.AlertArguments alert)
+                Alerts.Add(alert);
+            return null;
+        }
     }
 
     /// <summary>
@@ -387,7 +413,7 @@ public sealed class HostPlatform : IDisposable
     private sealed class HostFilePicker : IFilePicker
     {
         public Task<FileResult?> PickAsync(PickOptions? options = null) => Task.FromResult<FileResult?>(null);
-        public Task<IEnumerable<FileResult?>> PickMultipleAsync(PickOptions? options = null) => Task.FromResult<IEnumerable<FileResult?>>([]);
+        public Task<IEnumerable<FileResult>?> PickMultipleAsync(PickOptions? options = null) => Task.FromResult<IEnumerable<FileResult>?>([]);
     }
 
     private sealed class HostPreferences : IPreferences

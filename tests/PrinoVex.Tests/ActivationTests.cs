@@ -52,9 +52,9 @@ public sealed class ActivationTests : IDisposable
             return true;
         });
 
-        for (int i = 0; i < 200 && host.Invoke(() => ShownAlert(page)) is null; i++)
+        for (int i = 0; i < 200 && host.Invoke(() => ShownAlert(host)) is null; i++)
             await Task.Delay(50);
-        Assert.Equal("Activatie succesvol", host.Invoke(() => ShownAlert(page)));
+        Assert.Equal("Activatie succesvol", host.Invoke(() => ShownAlert(host)));
         Assert.Equal(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3"), App.Engine.ConnectionInformation);
         Assert.Equal("1", (await App.Engine.Database.LoadSetting("StandAloneMode")).Value);
         Assert.Equal("db-wachtwoord-7", App.Engine.DatabasePassword);
@@ -63,12 +63,10 @@ public sealed class ActivationTests : IDisposable
     }
 
     /// <summary>
-    /// The alert the page asked for: without a platform view it waits on the page, as the
+    /// The last alert a page asked the window for: the host shows it until it is answered, as the
     /// platform's alert waits for its OK.
     /// </summary>
-    internal static string? ShownAlert(Page page) =>
-        ((List<Action>)typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(page)!)
-        .Select(show => show.Target?.GetType().GetField("args")?.GetValue(show.Target)).OfType<AlertArguments>().FirstOrDefault()?.Title;
+    internal static string? ShownAlert(HostPlatform host) => host.Alerts.LastOrDefault()?.Title;
 
     public void Dispose()
     {

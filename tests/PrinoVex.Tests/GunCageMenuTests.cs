@@ -55,15 +55,9 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
 
     private void Menu(GunCage.StartPage page, string button) => Click(page.FindByName<MenuControl>("MenuCtrl"), button);
 
-    /// <summary>
-    /// The alert a page asked for and that is not answered yet: the window has no platform to show
-    /// it, so the page keeps it pending with its arguments.
-    /// </summary>
+    /// <summary>The alert a page asked for and that is not answered yet, as the host shows it.</summary>
     private AlertArguments? Asked(string title) => _host.Invoke(() =>
-        App.Page.Navigation.NavigationStack.Concat(App.Page.Navigation.ModalStack).Append(App.Page)
-            .SelectMany(p => (List<Action>)typeof(Page).GetField("_pendingActions", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(p)!)
-            .Select(a => a.Target!).SelectMany(t => t.GetType().GetFields().Select(f => f.GetValue(t))).OfType<AlertArguments>()
-            .FirstOrDefault(a => a.Title == title && !a.Result.Task.IsCompleted));
+        _host.Alerts.FirstOrDefault(a => a.Title == title && !a.Result.Task.IsCompleted));
 
     private async Task Answer(string title, bool accept)
     {

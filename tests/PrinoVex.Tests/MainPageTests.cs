@@ -143,7 +143,7 @@ public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatal
             });
 
             Restore("AAAAAAAAAAA=");
-            await Until(() => _host.Invoke(() => ActivationTests.ShownAlert(restore)) == "Restore failed");
+            await Until(() => _host.Invoke(() => ActivationTests.ShownAlert(_host)) == "Restore failed");
             await Until(() => App.Engine.Database is not null);
             Assert.NotNull(await App.Engine.Database.GetMemberByCompetitionNumber(4903));
 
