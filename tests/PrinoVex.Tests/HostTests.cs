@@ -10,8 +10,8 @@ namespace PrinoVex.Tests;
 
 /// <summary>
 /// The platform's parts that the host supplies, used through the program's own pages from
-/// LoginPage: the clipboard, the file picker, the handlers of what the window shows (these run
-/// with StartTests).
+/// LoginPage: the clipboard and the handlers of what the window shows (these run with
+/// StartTests).
 /// </summary>
 [Collection(nameof(StartTests))]
 public sealed class HostTests : StartedProgramTest
