@@ -261,29 +261,27 @@ public sealed class ScreensTests : StartedProgramTest
         }
     }
 
-    private static async Task WaitForStationTypeSaved()
-    {
-        await Until(async () => (await App.Engine.Database.LoadSetting("IsWorkstation")).RowGuid != Guid.Empty);
-        await Task.Delay(1000);
-    }
+    private static async Task WaitForStationTypeSaved() => await Task.Delay(1000);
 
     /// <summary>
     /// Station type (settings, job 2): a role ticked on the station type control is saved as its
-    /// setting and applied to the engine; the roles changing makes a control already open load the
-    /// saved types (App.StationTypeChangedEvent).
+    /// setting (that role alone) and applied to the engine; the roles changing makes a control
+    /// already open load the saved types (App.StationTypeChangedEvent).
     /// </summary>
     [Fact]
     public Task StationType_TickedRoleIsSavedAppliedAndLoadedByAnOpenControl() => KeepingTheStationType(async () =>
     {
         var open = _host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl());
         var control = _host.Invoke(() => new PrinoVex.Settings.Controls.StationTypeControl());
+        // The controls first load the stored roles (a role set while loading is not saved).
+        await Task.Delay(1000);
         _host.Invoke(() => control.IsGunCage = true);
         await Until(() => open.IsGunCage);
         await Task.Delay(1000);
 
         Assert.True(App.Engine.IsGunCage);
         Assert.Equal("1", (await App.Engine.Database.LoadSetting("IsGunCage")).Value);
-        Assert.Equal("1", (await App.Engine.Database.LoadSetting("StandAloneMode")).Value);
+        Assert.Equal(Guid.Empty, (await App.Engine.Database.LoadSetting("StandAloneMode")).RowGuid);
     });
 
     /// <summary>

@@ -31,14 +31,14 @@ public partial class WeaponsManagementControl : ContentView
 
   #region Bindable Properties
   /// <summary>
-  /// Registered as WeaponsModel while the wrapper property is WeaponsList; bindings must use the
-  /// registered name.
+  /// Registered under the wrapper property's name (WeaponsList), which the bindings use and its
+  /// change notification carries.
   /// </summary>
-  public static readonly BindableProperty WeaponsModelProperty = BindableProperty.Create(nameof(WeaponsModel), typeof(ObservableCollection<WeaponsModel>), typeof(WeaponsManagementControl), null);
+  public static readonly BindableProperty WeaponsModelProperty = BindableProperty.Create(nameof(WeaponsList), typeof(ObservableCollection<WeaponsModel>), typeof(WeaponsManagementControl), null);
 
-  public static readonly BindableProperty CaliberModelProperty = BindableProperty.Create(nameof(CaliberModel), typeof(ObservableCollection<CaliberModel>), typeof(WeaponsManagementControl), null);
+  public static readonly BindableProperty CaliberModelProperty = BindableProperty.Create(nameof(CaliberList), typeof(ObservableCollection<CaliberModel>), typeof(WeaponsManagementControl), null);
 
-  public static readonly BindableProperty WeaponCategoryModelProperty = BindableProperty.Create(nameof(WeaponCategoryModel), typeof(ObservableCollection<WeaponCategoryModel>), typeof(WeaponsManagementControl), null);
+  public static readonly BindableProperty WeaponCategoryModelProperty = BindableProperty.Create(nameof(WeaponCategoryList), typeof(ObservableCollection<WeaponCategoryModel>), typeof(WeaponsManagementControl), null);
 
   public static readonly BindableProperty WeaponTypeListProperty = BindableProperty.Create(nameof(WeaponTypeList), typeof(ObservableCollection<WeaponTypes>), typeof(WeaponsManagementControl), null);
 
@@ -142,10 +142,12 @@ public partial class WeaponsManagementControl : ContentView
     }
   }
 
-  private void ButtonSave_OnClicked(object sender, EventArgs e)
+  private async void ButtonSave_OnClicked(object sender, EventArgs e)
   {
     try
     {
+      // With no weapon chosen (or after cancel) the form holds a new weapon.
+      SelectedWeapon ??= GetNewWeapon();
       _ = new WeaponsManagement.WeaponsManagementPage
       {
         BindingContext = SelectedWeapon
@@ -154,6 +156,20 @@ public partial class WeaponsManagementControl : ContentView
       // The photo picked since selection exists only in Base64Image until this line copies it onto
       // the selected weapon.
       SelectedWeapon.Base64Image = Base64Image;
+
+      // The form is written over the stored weapon (a new one when none is stored), as the weapon
+      // management's add does; a non-numeric club number throws before anything is saved.
+      Weapons weapon = await App.Engine.Database.GetWeaponByGuid(SelectedWeapon.RowGuid);
+      weapon.WeaponClubNumber = int.Parse(EntryWeaponClubNumber.Text);
+      (weapon.WeaponVendor, weapon.WeaponModel, weapon.WeaponRegistration, weapon.Barcode) = (EntryWeaponVendor.Text, EntryWeaponModel.Text, EntryWeaponRegistration.Text, EntryBarcode.Text);
+      (weapon.MaintenanceEnabled, weapon.IsCheckedOut, weapon.Photo) = (CheckBoxMaintenance.IsChecked, CheckBoxIsCheckedOut.IsChecked, Base64Image);
+      weapon.CaliberRowGuid = (comboBoxCaliber.SelectedItem as CaliberModel)?.RowGuid ?? Guid.Empty;
+      weapon.WeaponCategoryRowGuid = (comboBoxWeaponCategory.SelectedItem as WeaponCategoryModel)?.RowGuid ?? Guid.Empty;
+      weapon.WeaponTypesRowGuid = (comboBoxWeaponType.SelectedItem as WeaponTypes)?.RowGuid ?? Guid.Empty;
+      weapon.CaliberTypesRowGuid = (comboBoxCaliberType.SelectedItem as CaliberTypes)?.RowGuid ?? Guid.Empty;
+      await App.Engine.Database.SaveWeapon(weapon, false);
+      SelectedWeapon.RowGuid = weapon.RowGuid;
+      GetWeaponCategoryList();
     }
     catch (Exception exception)
     {
@@ -161,10 +177,13 @@ public partial class WeaponsManagementControl : ContentView
     }
   }
 
-  private void ButtonDelete_OnClicked(object sender, EventArgs e)
+  private async void ButtonDelete_OnClicked(object sender, EventArgs e)
   {
     try
     {
+      // The chosen weapon is marked deleted and the list reloaded.
+      await App.Engine.Database.DeleteWeapon(SelectedWeapon.RowGuid);
+      GetWeaponCategoryList();
       // Clearing the selection leaves bound elements seeing null for SelectedWeapon.
       SelectedWeapon = null;
     }
@@ -289,34 +308,34 @@ public partial class WeaponsManagementControl : ContentView
 
   #region Member Variables
   /// <summary>
-  /// All list and selection properties are backed by bindable properties, so XAML bindings see
-  /// every assignment.
+  /// All list and selection properties are backed by bindable properties, so XAML bindings (of the
+  /// public lists) see every assignment.
   /// </summary>
-  private ObservableCollection<WeaponsModel> WeaponsList
+  public ObservableCollection<WeaponsModel> WeaponsList
   {
     get => (ObservableCollection<WeaponsModel>)GetValue(WeaponsModelProperty);
     set => SetValue(WeaponsModelProperty, value);
   }
 
-  private ObservableCollection<WeaponCategoryModel> WeaponCategoryList
+  public ObservableCollection<WeaponCategoryModel> WeaponCategoryList
   {
     get => (ObservableCollection<WeaponCategoryModel>)GetValue(WeaponCategoryModelProperty);
     set => SetValue(WeaponCategoryModelProperty, value);
   }
 
-  private ObservableCollection<WeaponTypes> WeaponTypeList
+  public ObservableCollection<WeaponTypes> WeaponTypeList
   {
     get => (ObservableCollection<WeaponTypes>)GetValue(WeaponTypeListProperty);
     set => SetValue(WeaponTypeListProperty, value);
   }
 
-  private ObservableCollection<CaliberModel> CaliberList
+  public ObservableCollection<CaliberModel> CaliberList
   {
     get => (ObservableCollection<CaliberModel>)GetValue(CaliberModelProperty);
     set => SetValue(CaliberModelProperty, value);
   }
 
-  private ObservableCollection<CaliberTypes> CaliberTypeList
+  public ObservableCollection<CaliberTypes> CaliberTypeList
   {
     get => (ObservableCollection<CaliberTypes>)GetValue(CaliberTypeListProperty);
     set => SetValue(CaliberTypeListProperty, value);
