@@ -19,12 +19,12 @@ public abstract class StartedProgramTest : IDisposable
     {
     }
 
-    /// <summary>The start as the platform's host makes it (MacCatalyst opens MainPage).</summary>
-    protected StartedProgramTest(DevicePlatform platform)
+    /// <summary>The start as the platform's host makes it (MacCatalyst opens MainPage), on the kind of device given.</summary>
+    protected StartedProgramTest(DevicePlatform platform, DeviceIdiom? idiom = null)
     {
         Directory.CreateDirectory(_folder);
         Environment.SetEnvironmentVariable("HOME", _folder);
-        _host = new HostPlatform(platform);
+        _host = new HostPlatform(platform, idiom);
         _host.Start();
 
         // A database an earlier test left open (with that test's folder) is closed first.
