@@ -66,15 +66,17 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
     {
         await App.Engine.Database.SaveSetting(new Setting { Key = "IsCanteen", Value = "1" }, false);
         await App.Engine.Database.SaveSetting(new Setting { Key = "IsGunCage", Value = "1" }, false);
+        await App.Engine.Database.SaveSetting(new Setting { Key = "IsWorkstation", Value = "1" }, false);
         var control = Panel<Settings.Controls.StationTypeControl>(await OpenSettings(), "StationTypeCtrl");
         SfCheckBox Box(string text) => control.GetVisualTreeDescendants().OfType<SfCheckBox>().Single(b => b.Text == text);
-        await Until(() => _host.Invoke(() => Box("Kantine").IsChecked && Box("Telkamer").IsChecked && !Box("Payment Processor").IsChecked));
+        // The workstation role is the last one the control loads.
+        await Until(() => _host.Invoke(() => Box("Kantine").IsChecked && Box("Telkamer").IsChecked && Box("Bestuurs werkstation").IsChecked && !Box("Payment Processor").IsChecked));
 
         _host.Invoke(() => Box("Payment Processor").IsChecked = true);
         await Until(async () => (await App.Engine.Database.LoadSetting("IsPaymentProcessor")).Value == "1");
         Assert.True(App.Engine.IsPaymentProcessor);
         Assert.Equal(("1", "1"), ((await App.Engine.Database.LoadSetting("IsCanteen")).Value, (await App.Engine.Database.LoadSetting("IsGunCage")).Value));
-        Assert.Equal(Guid.Empty, (await App.Engine.Database.LoadSetting("IsWorkstation")).RowGuid);
+        Assert.Equal(Guid.Empty, (await App.Engine.Database.LoadSetting("IsAttendanceKiosk")).RowGuid);
     }
 
     /// <summary>
