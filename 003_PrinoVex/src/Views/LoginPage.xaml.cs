@@ -364,6 +364,10 @@ public partial class LoginPage : BrivevioContentPage, IContentPageBusyIndicator
     {
         await MainThread.InvokeOnMainThreadAsync(async () =>
         {
+            // Only the login page of the app's window answers; the page of a window that has
+            // closed stays subscribed to the engine.
+            if (App.Page.Navigation.NavigationStack.FirstOrDefault() != this)
+                return;
             // cannot start further without go connection
             if (App.Engine.ConnectionInformation != null)
             {
