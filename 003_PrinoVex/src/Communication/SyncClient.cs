@@ -353,13 +353,16 @@ internal abstract class SyncClient
                 var timeout = 300000;
                 Send(data, "Send message: " + clientServerRequest.Request);
                 var receiveTask = _RequestSocket.ReceiveFrameStringAsync();
+                // The reply is handled on the thread pool, not on this client's NetMQ runtime: a
+                // reply still being stored when the client stops must not resume on that runtime
+                // once it is disposed.
                 _ = receiveTask.ContinueWith(async (x, state) =>
                 {
                     _NoDataReceivedTrigger.Cancel();
                     await ProcessResponse(x.Result);
                     stopwatch.Stop();
                     _Log.LogDebug(clientServerRequest.Request + $" elapsed time: {stopwatch.Elapsed}");
-                }, TaskContinuationOptions.RunContinuationsAsynchronously | TaskContinuationOptions.NotOnFaulted | TaskContinuationOptions.NotOnCanceled, _WaitingForDataTokenSource.Token);
+                }, null, _WaitingForDataTokenSource.Token, TaskContinuationOptions.RunContinuationsAsynchronously | TaskContinuationOptions.NotOnFaulted | TaskContinuationOptions.NotOnCanceled, TaskScheduler.Default);
                 try
                 {
                     _NoDataReceivedTrigger.SetDelay(timeout);
