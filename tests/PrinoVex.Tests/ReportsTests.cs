@@ -274,7 +274,7 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
     {
         MemberCategories juniors = (await station.Db.SaveMemberCategories(new MemberCategories { RowGuid = Guid.NewGuid(), Name = "Junioren" }))!;
         ShooterDataModel member = await station.SaveMember(4401, "Eva", "Bos", "hoofdlid", "eva@voorbeeld.test");
-        member.MemberCategorie = juniors.ID;
+        member.S_Lid = juniors.Name;
         await station.Db.SaveMember(member, false);
         await station.SaveMember(4402, "Frank", "Mol", "hoofdlid", "frank@voorbeeld.test");
         foreach (DateTime visit in new[] { DateTime.Now, DateTime.Now.AddMinutes(-5), new DateTime(DateTime.Now.Year - 1, 12, 31) })
