@@ -5,6 +5,7 @@ using PrinoVex.Host;
 using PrinoVex.Settings;
 using PrinoVex.Settings.ViewModels;
 using PrinoVex.SYTAREX.Controls;
+using UglyToad.PdfPig;
 
 namespace PrinoVex.Tests;
 
@@ -85,9 +86,8 @@ public sealed class HostTests : StartedProgramTest
 public sealed class PhoneHostTests() : StartedProgramTest(DevicePlatform.Android, DeviceIdiom.Phone)
 {
     /// <summary>
-    /// LoginPage, as the activation leaves the window, opens the gun cage's landing page, whose
-    /// member button opens the phone member page; its mail lists page copies the list and composes
-    /// a mail to it, kept by the mail app as a draft.
+    /// The phone member page's mail lists page copies the list and composes a mail to it, kept by
+    /// the mail app as a draft.
     /// </summary>
     [Fact]
     public async Task PhoneMemberPage_MailListCopiedAndComposed()
@@ -95,13 +95,7 @@ public sealed class PhoneHostTests() : StartedProgramTest(DevicePlatform.Android
         bool[] roles = StationRoles();
         try
         {
-            PutBackStationRoles([false, true, true, true, true, false, true]);
-            await HostTests.Member(4903, "WeaponsManager");
-            _host.Invoke(() => Application.Current!.Windows[0].Page = new NavigationPage(new Views.LoginPage()));
-            var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 4903));
-
-            _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonMemberPage").SendClicked(); return true; });
-            await Until(() => HostTests.Top(_host) is ViewsMobile.MemberPage);
+            await OpenPhoneMemberPage(4903, "WeaponsManager");
             HostTests.Click(_host, HostTests.Top(_host).FindByName<Button>("ButtonEmailLists"));
             await Until(() => HostTests.Top(_host) is Views.EmailListPage);
             var list = (Views.EmailListPage)HostTests.Top(_host);
@@ -119,5 +113,84 @@ public sealed class PhoneHostTests() : StartedProgramTest(DevicePlatform.Android
         {
             PutBackStationRoles(roles);
         }
+    }
+
+    /// <summary>Issue 18 point 4: the phone page's "Afdrukken" prints the member report.</summary>
+    [Fact]
+    public async Task PhoneMemberPage_PrintsMemberReport()
+    {
+        bool[] roles = StationRoles();
+        try
+        {
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4904, Naam = "Aalbers", RowGuid = Guid.NewGuid() }, false);
+            var page = await OpenPhoneMemberPage(4905, "WeaponsManager");
+            await TapRadialMenu(page, "RadialMenuPrint");
+
+            await Until(() => HostTests.Top(_host) is Views.PdfViewerPage);
+            using PdfDocument report = PdfDocument.Open(Path.Combine(Core.Engine.GetPdfPath, "FeesFinancialReport_" + DateTime.Now.ToString("yyyyMMdd") + ".pdf"));
+            string text = string.Join(" ", report.GetPages().Select(p => p.Text));
+            Assert.Contains("Aalbers", text);
+            Assert.Contains("Visser", text);
+        }
+        finally
+        {
+            PutBackStationRoles(roles);
+        }
+    }
+
+    /// <summary>Issue 22 point 13: the phone page's settings reset every wallet's balance.</summary>
+    [Fact]
+    public async Task PhoneMemberPage_SettingsResetWallets()
+    {
+        bool[] roles = StationRoles();
+        try
+        {
+            var owner = new ShooterDataModel { Lid_NR = 4906, Naam = "Bakker", RowGuid = Guid.NewGuid() };
+            await App.Engine.Database.SaveMember(owner, false);
+            await App.Engine.Database.SaveWallet(new Wallet { RowGuid = Guid.NewGuid(), MemberRowGuid = owner.RowGuid, Balance = 12.5 }, false);
+            var page = await OpenPhoneMemberPage(4907, "SystemAdministrator");
+            await TapRadialMenu(page, "RadialMenuSettings");
+            await Until(() => HostTests.Top(_host) is Views.SettingsPage);
+
+            HostTests.Click(_host, HostTests.Top(_host).FindByName<ControlsMobile.StationTypeControl>("StationTypeCtrl").FindByName<Button>("ButtonResetWaller"));
+
+            await Until(async () => (await App.Engine.Database.GetWalletByMemberRowGuid(owner.RowGuid)).Balance == 0);
+        }
+        finally
+        {
+            PutBackStationRoles(roles);
+        }
+    }
+
+    /// <summary>
+    /// LoginPage, as the activation leaves the window, opens the gun cage's landing page for the
+    /// member, whose member button opens the phone member page.
+    /// </summary>
+    private async Task<ViewsMobile.MemberPage> OpenPhoneMemberPage(int number, string role)
+    {
+        PutBackStationRoles([false, true, true, true, true, false, true]);
+        await HostTests.Member(number, role);
+        _host.Invoke(() => Application.Current!.Windows[0].Page = new NavigationPage(new Views.LoginPage()));
+        var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", number));
+        _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonMemberPage").SendClicked(); return true; });
+        await Until(() => HostTests.Top(_host) is ViewsMobile.MemberPage);
+        return (ViewsMobile.MemberPage)HostTests.Top(_host);
+    }
+
+    /// <summary>Opens the page's radial menu and, once it has opened, taps the item as a finger does.</summary>
+    private async Task TapRadialMenu(ViewsMobile.MemberPage page, string item)
+    {
+        var menu = page.FindByName<Syncfusion.Maui.RadialMenu.SfRadialMenu>("radialMenu");
+        var tapped = page.FindByName<Syncfusion.Maui.RadialMenu.SfRadialMenuItem>(item);
+        var opened = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        _host.Invoke(() =>
+        {
+            menu.Opened += (_, _) => opened.TrySetResult();
+            UiTestPlatform.Layout(menu, 400, 400);
+            menu.IsOpen = true;
+            return true;
+        });
+        await opened.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        _host.Invoke(() => { UiTestPlatform.Tap((IView)tapped.Parent, tapped.Frame.Center); return true; });
     }
 }
