@@ -83,8 +83,22 @@ public sealed class HostTests : StartedProgramTest
 /// keeps what the program composes.
 /// </summary>
 [Collection(nameof(StartTests))]
-public sealed class PhoneHostTests() : StartedProgramTest(DevicePlatform.Android, DeviceIdiom.Phone)
+public sealed class PhoneHostTests() : StartedProgramTest(DevicePlatform.Android, DeviceIdiom.Phone), IAsyncLifetime
 {
+    private bool[] _roles = [];
+
+    public Task InitializeAsync()
+    {
+        _roles = StationRoles();
+        return Task.CompletedTask;
+    }
+
+    public Task DisposeAsync()
+    {
+        PutBackStationRoles(_roles);
+        return Task.CompletedTask;
+    }
+
     /// <summary>
     /// The phone member page's mail lists page copies the list and composes a mail to it, kept by
     /// the mail app as a draft.
@@ -92,79 +106,56 @@ public sealed class PhoneHostTests() : StartedProgramTest(DevicePlatform.Android
     [Fact]
     public async Task PhoneMemberPage_MailListCopiedAndComposed()
     {
-        bool[] roles = StationRoles();
-        try
-        {
-            await OpenPhoneMemberPage(4903, "WeaponsManager");
-            HostTests.Click(_host, HostTests.Top(_host).FindByName<Button>("ButtonEmailLists"));
-            await Until(() => HostTests.Top(_host) is Views.EmailListPage);
-            var list = (Views.EmailListPage)HostTests.Top(_host);
-            _host.Invoke(() => list.FindByName<Syncfusion.Maui.Inputs.SfComboBox>("ComboBoxSearchType").SelectedIndex = 6);
-            await Until(() => _host.Invoke(() => list.FindByName<Editor>("EditorEmailList").Text) == "lid4903@club.nl ");
-            HostTests.Click(_host, list.FindByName<Button>("ButtonCopyToClipboard"));
+        await OpenPhoneMemberPage(4903, "WeaponsManager");
+        HostTests.Click(_host, HostTests.Top(_host).FindByName<Button>("ButtonEmailLists"));
+        await Until(() => HostTests.Top(_host) is Views.EmailListPage);
+        var list = (Views.EmailListPage)HostTests.Top(_host);
+        _host.Invoke(() => list.FindByName<Syncfusion.Maui.Inputs.SfComboBox>("ComboBoxSearchType").SelectedIndex = 6);
+        await Until(() => _host.Invoke(() => list.FindByName<Editor>("EditorEmailList").Text) == "lid4903@club.nl ");
+        HostTests.Click(_host, list.FindByName<Button>("ButtonCopyToClipboard"));
 
-            await Until(() => Directory.Exists(HostPlatform.Drafts) && Directory.GetDirectories(HostPlatform.Drafts).Length == 1);
-            Assert.Equal("lid4903@club.nl ", await Clipboard.Default.GetTextAsync());
-            string draft = File.ReadAllText(Path.Combine(Directory.GetDirectories(HostPlatform.Drafts)[0], "message.txt"));
-            Assert.Contains("To: lid4903@club.nl\n", draft);
-            Assert.Contains("Subject: BRIVEVIO - ", draft);
-        }
-        finally
-        {
-            PutBackStationRoles(roles);
-        }
+        await Until(() => Directory.Exists(HostPlatform.Drafts) && Directory.GetDirectories(HostPlatform.Drafts).Length == 1);
+        Assert.Equal("lid4903@club.nl ", await Clipboard.Default.GetTextAsync());
+        string draft = File.ReadAllText(Path.Combine(Directory.GetDirectories(HostPlatform.Drafts)[0], "message.txt"));
+        Assert.Contains("To: lid4903@club.nl\n", draft);
+        Assert.Contains("Subject: BRIVEVIO - ", draft);
     }
 
     /// <summary>Issue 18 point 4: the phone page's "Afdrukken" prints the member report.</summary>
     [Fact]
     public async Task PhoneMemberPage_PrintsMemberReport()
     {
-        bool[] roles = StationRoles();
-        try
-        {
-            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4904, Naam = "Aalbers", RowGuid = Guid.NewGuid() }, false);
-            var page = await OpenPhoneMemberPage(4905, "WeaponsManager");
-            await TapRadialMenu(page, "RadialMenuPrint");
+        await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4904, Naam = "Aalbers", RowGuid = Guid.NewGuid() }, false);
+        var page = await OpenPhoneMemberPage(4905, "WeaponsManager");
+        await TapRadialMenu(page, "RadialMenuPrint");
 
-            await Until(() => HostTests.Top(_host) is Views.PdfViewerPage);
-            using PdfDocument report = PdfDocument.Open(Path.Combine(Core.Engine.GetPdfPath, "FeesFinancialReport_" + DateTime.Now.ToString("yyyyMMdd") + ".pdf"));
-            string text = string.Join(" ", report.GetPages().Select(p => p.Text));
-            Assert.Contains("Aalbers", text);
-            Assert.Contains("Visser", text);
-        }
-        finally
-        {
-            PutBackStationRoles(roles);
-        }
+        await Until(() => HostTests.Top(_host) is Views.PdfViewerPage);
+        using PdfDocument report = PdfDocument.Open(Path.Combine(Core.Engine.GetPdfPath, "FeesFinancialReport_" + DateTime.Now.ToString("yyyyMMdd") + ".pdf"));
+        string text = string.Join(" ", report.GetPages().Select(p => p.Text));
+        Assert.Contains("Aalbers", text);
+        Assert.Contains("Visser", text);
     }
 
     /// <summary>Issue 22 point 13: the phone page's settings reset every wallet's balance.</summary>
     [Fact]
     public async Task PhoneMemberPage_SettingsResetWallets()
     {
-        bool[] roles = StationRoles();
-        try
-        {
-            var owner = new ShooterDataModel { Lid_NR = 4906, Naam = "Bakker", RowGuid = Guid.NewGuid() };
-            await App.Engine.Database.SaveMember(owner, false);
-            await App.Engine.Database.SaveWallet(new Wallet { RowGuid = Guid.NewGuid(), MemberRowGuid = owner.RowGuid, Balance = 12.5 }, false);
-            var page = await OpenPhoneMemberPage(4907, "SystemAdministrator");
-            await TapRadialMenu(page, "RadialMenuSettings");
-            await Until(() => HostTests.Top(_host) is Views.SettingsPage);
+        var owner = new ShooterDataModel { Lid_NR = 4906, Naam = "Bakker", RowGuid = Guid.NewGuid() };
+        await App.Engine.Database.SaveMember(owner, false);
+        await App.Engine.Database.SaveWallet(new Wallet { RowGuid = Guid.NewGuid(), MemberRowGuid = owner.RowGuid, Balance = 12.5 }, false);
+        var page = await OpenPhoneMemberPage(4907, "SystemAdministrator");
+        await TapRadialMenu(page, "RadialMenuSettings");
+        await Until(() => HostTests.Top(_host) is Views.SettingsPage);
 
-            HostTests.Click(_host, HostTests.Top(_host).FindByName<ControlsMobile.StationTypeControl>("StationTypeCtrl").FindByName<Button>("ButtonResetWaller"));
+        HostTests.Click(_host, HostTests.Top(_host).FindByName<ControlsMobile.StationTypeControl>("StationTypeCtrl").FindByName<Button>("ButtonResetWaller"));
 
-            await Until(async () => (await App.Engine.Database.GetWalletByMemberRowGuid(owner.RowGuid)).Balance == 0);
-        }
-        finally
-        {
-            PutBackStationRoles(roles);
-        }
+        await Until(async () => (await App.Engine.Database.GetWalletByMemberRowGuid(owner.RowGuid)).Balance == 0);
     }
 
     /// <summary>
-    /// LoginPage, as the activation leaves the window, opens the gun cage's landing page for the
-    /// member, whose member button opens the phone member page.
+    /// On a gun cage station (its roles are put back after each test), LoginPage, as the activation
+    /// leaves the window, opens the gun cage's landing page for the member, whose member button
+    /// opens the phone member page.
     /// </summary>
     private async Task<ViewsMobile.MemberPage> OpenPhoneMemberPage(int number, string role)
     {
