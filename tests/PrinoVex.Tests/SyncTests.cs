@@ -142,12 +142,24 @@ public sealed class SyncStationFixture : IDisposable
 [Collection(nameof(StartTests))]
 public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFixture>
 {
-    private static async Task<ShooterDataModel?> WaitForMember(int memberNr, TimeSpan timeout)
+    /// <summary>
+    /// Waits for the member as long as the sync goes on. The delta sync asks for one table a round
+    /// trip, each request and reply encrypted with a key derived anew on both stations, and the
+    /// members come after eight other tables: on a busy machine that takes minutes. So the wait
+    /// ends once no sync request has started (the status each one reports to the engine) for the
+    /// time given, or after five minutes.
+    /// </summary>
+    private static async Task<ShooterDataModel?> WaitForMember(int memberNr, TimeSpan stalled)
     {
-        var watch = Stopwatch.StartNew();
+        var total = Stopwatch.StartNew();
+        long lastProgress = total.ElapsedMilliseconds;
+        Engine.DeltaSyncStatusUpdateHandler progress = (_, status) => { if (status != "") Interlocked.Exchange(ref lastProgress, total.ElapsedMilliseconds); };
+        App.Engine.OnDeltaSyncStatusUpdate += progress;
         ShooterDataModel? member;
-        while ((member = await App.Engine.Database.GetMemberByCompetitionNumber(memberNr)) is null && watch.Elapsed < timeout)
+        while ((member = await App.Engine.Database.GetMemberByCompetitionNumber(memberNr)) is null
+               && total.ElapsedMilliseconds - Interlocked.Read(ref lastProgress) < stalled.TotalMilliseconds && total.Elapsed < TimeSpan.FromMinutes(5))
             await Task.Delay(500);
+        App.Engine.OnDeltaSyncStatusUpdate -= progress;
         return member;
     }
 
