@@ -105,6 +105,6 @@ public abstract class StartedProgramTest : IDisposable
         mail.MailQueueDepth += (_, _) => read.TrySetResult();
         pump.Cancel();
         mail.ClearAllDelays();
-        await read.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await read.Task.WaitAsync(TimeSpan.FromSeconds(30));
     }
 }

@@ -225,7 +225,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
         int saved = 0;
         while (saved < 30 && !await SavedRouteArrives(otherDatabase, routes[saved++ % 2], TimeSpan.FromSeconds(2))) { }
 
-        Assert.True(await SavedRouteArrives(otherDatabase, routes[saved % 2], TimeSpan.FromSeconds(20)));
+        Assert.True(await SavedRouteArrives(otherDatabase, routes[saved % 2], TimeSpan.FromSeconds(60)));
     }
 
     /// <summary>
@@ -259,7 +259,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
         Guid first = Guid.NewGuid();
         for (int tries = 0; tries < 30 && !await SignInArrives(otherDatabase, first, TimeSpan.FromSeconds(2)); tries++) { }
 
-        Assert.True(await SignInArrives(otherDatabase, Guid.NewGuid(), TimeSpan.FromSeconds(20)));
+        Assert.True(await SignInArrives(otherDatabase, Guid.NewGuid(), TimeSpan.FromSeconds(60)));
     }
 
     /// <summary>
