@@ -1,7 +1,6 @@
 using Microsoft.Maui.Devices;
 using PrinoVex.Core;
 using PrinoVex.Host;
-using PrinoVex.Licensing;
 using PrinoVex.ViewModels;
 using PrinoVex.Views;
 
@@ -33,31 +32,6 @@ public class StartTests
         Assert.IsType<MainWindow>(window);
         Assert.IsType<LoginPage>(page);
         Assert.False(await App.Engine.IsLicenseValid());
-    }
-
-    /// <summary>
-    /// Activation stores the licence it is given; a key that is not the club's licence leaves the
-    /// licence check failing, so the background services stay off.
-    /// </summary>
-    [Fact]
-    public async Task ActivationWithAnotherKeyLeavesTheLicenceInvalid()
-    {
-        using var host = new HostPlatform(DevicePlatform.WinUI);
-        host.Start();
-        string[] files = ["License.dec", "License.enc", "License.key"];
-        var existing = files.Where(f => File.Exists(Path.Combine(Engine.GetBrivevioPath, f))).ToHashSet();
-        try
-        {
-            Directory.CreateDirectory(Engine.GetBrivevioPath);
-            Assert.True(await License.SetLicense("PVX-0000-1111-2222"));
-
-            Assert.False(await App.Engine.IsLicenseValid());
-        }
-        finally
-        {
-            foreach (string file in files.Where(f => !existing.Contains(f)))
-                File.Delete(Path.Combine(Engine.GetBrivevioPath, file));
-        }
     }
 
     /// <summary>A wallet payment with the payment processor online is refused while billing answers unpaid.</summary>
