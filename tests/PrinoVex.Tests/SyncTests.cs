@@ -147,12 +147,13 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     /// trip, each request and reply encrypted with a key derived anew on both stations, and the
     /// members come after eight other tables: on a busy machine that takes minutes. So the wait
     /// ends once no sync request has started (the status each one reports to the engine) for the
-    /// time given, or after five minutes.
+    /// time given, or after five minutes. Before the first request, the stations may first have to
+    /// find each other: that gets the time toFind, when given.
     /// </summary>
-    private static async Task<ShooterDataModel?> WaitForMember(int memberNr, TimeSpan stalled)
+    private static async Task<ShooterDataModel?> WaitForMember(int memberNr, TimeSpan stalled, TimeSpan? toFind = null)
     {
         var total = Stopwatch.StartNew();
-        long lastProgress = total.ElapsedMilliseconds;
+        long lastProgress = (long)((toFind ?? stalled) - stalled).TotalMilliseconds;
         Engine.DeltaSyncStatusUpdateHandler progress = (_, status) => { if (status != "") Interlocked.Exchange(ref lastProgress, total.ElapsedMilliseconds); };
         App.Engine.OnDeltaSyncStatusUpdate += progress;
         ShooterDataModel? member;
@@ -171,7 +172,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     {
         using var other = SyncStation.StartOther(SyncStationFixture.Net + "2", SyncStationFixture.Password, 4711);
 
-        ShooterDataModel? member = await WaitForMember(4711, TimeSpan.FromSeconds(60));
+        ShooterDataModel? member = await WaitForMember(4711, TimeSpan.FromSeconds(60), TimeSpan.FromMinutes(3));
 
         Assert.NotNull(member);
         Assert.Equal("Lid 4711", member.Naam);
@@ -271,7 +272,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     {
         using var other = SyncStation.StartOther(SyncStationFixture.Net + "6", SyncStationFixture.Password, 4713);
         var otherDatabase = other.OpenDatabase();
-        ShooterDataModel? member = await WaitForMember(4713, TimeSpan.FromSeconds(60));
+        ShooterDataModel? member = await WaitForMember(4713, TimeSpan.FromSeconds(60), TimeSpan.FromMinutes(3));
         Assert.NotNull(member);
         for (int tries = 0; tries < 30 && !await SignInArrives(otherDatabase, member.RowGuid, TimeSpan.FromSeconds(2)); tries++) { }
 
