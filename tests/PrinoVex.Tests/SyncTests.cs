@@ -179,6 +179,21 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     }
 
     /// <summary>
+    /// Once the message queue has stopped and started again (as on the app's sleep and resume), a
+    /// station found afterwards still gets its delta sync: the stopped communication manager hears
+    /// no more hosts, so its clients don't take the running one's place.
+    /// </summary>
+    [Fact]
+    public async Task MemberArrivesByDeltaSyncAfterTheMessageQueueRestarted()
+    {
+        await App.Engine.MessageQueue.Suspend(false);
+        App.Engine.MessageQueue.Start();
+        using var other = SyncStation.StartOther(SyncStationFixture.Net + "7", SyncStationFixture.Password, 4714);
+
+        Assert.NotNull(await WaitForMember(4714, TimeSpan.FromSeconds(60), TimeSpan.FromMinutes(3)));
+    }
+
+    /// <summary>
     /// Completes when one of the engine's station counts goes up (a station was added), whatever
     /// stations that earlier tests left behind are dropped meanwhile.
     /// </summary>

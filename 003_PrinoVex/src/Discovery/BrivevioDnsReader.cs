@@ -185,8 +185,8 @@ namespace PrinoVex.Discovery
             _sd.ServiceInstanceDiscovered += _sd_ServiceInstanceDiscovered;
             _mdns.AnswerReceived += _mdns_AnswerReceived;
 
-            // DnsProcessor is the shared instance; this subscription is not removed by
-            // UnregisterHandlers.
+            // DnsProcessor is the shared instance; UnregisterHandlers removes this subscription too,
+            // so a stopped reader hands no host on to the communication manager that stopped it.
             _DnsProcessor.HostDetected += _DnsProcessor_HostDetected;
         }
 
@@ -211,8 +211,8 @@ namespace PrinoVex.Discovery
         }
 
         /// <summary>
-        /// Only detaches the discovery handlers; the multicast service keeps running and host
-        /// notifications still pass through.
+        /// Only detaches the handlers; the multicast service keeps running, but no host notification
+        /// passes through any more.
         /// </summary>
         public void Stop()
         {
@@ -225,6 +225,7 @@ namespace PrinoVex.Discovery
             _sd.ServiceDiscovered -= _sd_ServiceDiscovered;
             _sd.ServiceInstanceDiscovered -= _sd_ServiceInstanceDiscovered;
             _mdns.AnswerReceived -= _mdns_AnswerReceived;
+            _DnsProcessor.HostDetected -= _DnsProcessor_HostDetected;
         }
     }
 }
