@@ -143,24 +143,15 @@ public sealed class SyncStationFixture : IDisposable
 public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFixture>
 {
     /// <summary>
-    /// Waits for the member as long as the sync goes on. The delta sync asks for one table a round
-    /// trip, each request and reply encrypted with a key derived anew on both stations, and the
-    /// members come after eight other tables: on a busy machine that takes minutes. So the wait
-    /// ends once no sync request has started (the status each one reports to the engine) for the
-    /// time given, or after five minutes. Before the first request, the stations may first have to
-    /// find each other: that gets the time toFind, when given.
+    /// Waits for the member to come by delta sync (the stations first find each other, then the
+    /// tables before the members come over, a round trip each).
     /// </summary>
-    private static async Task<ShooterDataModel?> WaitForMember(int memberNr, TimeSpan stalled, TimeSpan? toFind = null)
+    private static async Task<ShooterDataModel?> WaitForMember(int memberNr, TimeSpan timeout)
     {
-        var total = Stopwatch.StartNew();
-        long lastProgress = (long)((toFind ?? stalled) - stalled).TotalMilliseconds;
-        Engine.DeltaSyncStatusUpdateHandler progress = (_, status) => { if (status != "") Interlocked.Exchange(ref lastProgress, total.ElapsedMilliseconds); };
-        App.Engine.OnDeltaSyncStatusUpdate += progress;
+        var watch = Stopwatch.StartNew();
         ShooterDataModel? member;
-        while ((member = await App.Engine.Database.GetMemberByCompetitionNumber(memberNr)) is null
-               && total.ElapsedMilliseconds - Interlocked.Read(ref lastProgress) < stalled.TotalMilliseconds && total.Elapsed < TimeSpan.FromMinutes(5))
+        while ((member = await App.Engine.Database.GetMemberByCompetitionNumber(memberNr)) is null && watch.Elapsed < timeout)
             await Task.Delay(500);
-        App.Engine.OnDeltaSyncStatusUpdate -= progress;
         return member;
     }
 
@@ -172,7 +163,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     {
         using var other = SyncStation.StartOther(SyncStationFixture.Net + "2", SyncStationFixture.Password, 4711);
 
-        ShooterDataModel? member = await WaitForMember(4711, TimeSpan.FromSeconds(60), TimeSpan.FromMinutes(3));
+        ShooterDataModel? member = await WaitForMember(4711, TimeSpan.FromMinutes(2));
 
         Assert.NotNull(member);
         Assert.Equal("Lid 4711", member.Naam);
@@ -190,7 +181,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
         App.Engine.MessageQueue.Start();
         using var other = SyncStation.StartOther(SyncStationFixture.Net + "7", SyncStationFixture.Password, 4714);
 
-        Assert.NotNull(await WaitForMember(4714, TimeSpan.FromSeconds(60), TimeSpan.FromMinutes(3)));
+        Assert.NotNull(await WaitForMember(4714, TimeSpan.FromMinutes(2)));
     }
 
     /// <summary>
@@ -287,7 +278,7 @@ public class SyncTests(SyncStationFixture station) : IClassFixture<SyncStationFi
     {
         using var other = SyncStation.StartOther(SyncStationFixture.Net + "6", SyncStationFixture.Password, 4713);
         var otherDatabase = other.OpenDatabase();
-        ShooterDataModel? member = await WaitForMember(4713, TimeSpan.FromSeconds(60), TimeSpan.FromMinutes(3));
+        ShooterDataModel? member = await WaitForMember(4713, TimeSpan.FromMinutes(2));
         Assert.NotNull(member);
         for (int tries = 0; tries < 30 && !await SignInArrives(otherDatabase, member.RowGuid, TimeSpan.FromSeconds(2)); tries++) { }
 
