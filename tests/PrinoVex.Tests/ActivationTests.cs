@@ -27,9 +27,9 @@ public sealed class ActivationTests : IDisposable
     }
 
     /// <summary>
-    /// The database is made and opened with the password typed for it, the standalone tick is
-    /// saved, the engine reads back both typed passwords, and the licence, whose key this is not,
-    /// stays refused.
+    /// The database is made and opened with the password typed for it, which encrypts it (no
+    /// plain SQLite header, another key is refused), the standalone tick is saved, the engine
+    /// reads back both typed passwords, and the licence, whose key this is not, stays refused.
     /// </summary>
     [Fact]
     public async Task FreshInstall_EndsInSuccess_WithTheDatabaseMade_TheChoiceSaved_AndTheTypedPasswordsRead()
@@ -57,6 +57,12 @@ public sealed class ActivationTests : IDisposable
         Assert.Equal("Activatie succesvol", host.Invoke(() => ShownAlert(host)));
         Assert.Equal(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3"), App.Engine.ConnectionInformation);
         Assert.Equal("1", (await App.Engine.Database.LoadSetting("StandAloneMode")).Value);
+        Assert.NotEqual("SQLite format 3", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(App.Engine.ConnectionInformation!), 0, 15));
+        Assert.Throws<SQLite.SQLiteException>(() =>
+        {
+            using var otherKey = new SQLite.SQLiteConnection(new SQLite.SQLiteConnectionString(App.Engine.ConnectionInformation!, true, "een-ander-wachtwoord"));
+            return otherKey.ExecuteScalar<int>("SELECT COUNT(*) FROM Setting");
+        });
         Assert.Equal("db-wachtwoord-7", App.Engine.DatabasePassword);
         Assert.Equal("comms-wachtwoord-3", App.Engine.CommunicationsPassword);
         Assert.False(await App.Engine.IsLicenseValid());

@@ -163,7 +163,7 @@ public sealed class DatabaseTests : IAsyncLifetime
         await _db.SaveSetting(new Setting { Key = "CubName", Value = "SV De Roos" });
 
         Assert.Equal("SV De Roos", (await _db.LoadSetting("CubName")).Value);
-        using var file = new SQLiteConnection(DbFile);
+        using var file = new SQLiteConnection(new SQLiteConnectionString(DbFile, true, App.Engine.DatabasePassword));
         Assert.Equal(0, file.ExecuteScalar<int>("SELECT COUNT(*) FROM Setting WHERE Value LIKE '%De Roos%'"));
     }
 
@@ -172,7 +172,7 @@ public sealed class DatabaseTests : IAsyncLifetime
     {
         _db.Dispose();
         string oldFile = Path.Combine(_folder, "old.db3");
-        using (var old = new SQLiteConnection(oldFile))
+        using (var old = new SQLiteConnection(new SQLiteConnectionString(oldFile, true, App.Engine.DatabasePassword)))
         {
             old.Execute("CREATE TABLE ShooterDataModel (ID integer primary key autoincrement, RowGuid varchar, Name varchar, Lid_NR integer)");
             old.Execute("INSERT INTO ShooterDataModel (RowGuid, Name, Lid_NR) VALUES (?, 'Smit', 5001)", Guid.NewGuid().ToString());
@@ -190,7 +190,7 @@ public sealed class DatabaseTests : IAsyncLifetime
 
         Assert.True(_db.DatabaseUpgraded);
         Assert.Contains("Upgrading database...", messages);
-        using (var file = new SQLiteConnection(oldFile))
+        using (var file = new SQLiteConnection(new SQLiteConnectionString(oldFile, true, App.Engine.DatabasePassword)))
             Assert.Equal(0, file.ExecuteScalar<int>("SELECT COUNT(*) FROM IntroduceeRegister"));
         ShooterDataModel member = await _db.GetMemberDataByMemberID(5001);
         Assert.Equal("Smit", member.Name);

@@ -112,8 +112,6 @@ public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatal
         try
         {
             PutBackStationRoles([false, false, true, true, true, false, true]);
-            await SyncStation.StoreKey("Database", "club-sleutel");
-            await App.Engine.DatabasePasswordRefresh();
             await App.Engine.Database.PopulateDbFirstInstall("beheer-4711");
             await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4902, Naam = "Voor de backup", RowGuid = Guid.NewGuid() }, false);
             SetDefault(typeof(Email), mail);

@@ -293,37 +293,27 @@ public sealed class ScreensTests : StartedProgramTest
     public Task RestorePage_PutsTheBackupBack() => KeepingTheStationType(async () =>
     {
         // The backup is encrypted with the installation's database key (read from its key files).
-        FieldInfo key = typeof(Engine).GetField("_DatabasePassword", BindingFlags.NonPublic | BindingFlags.Instance)!;
-        string? installationKey = (string?)key.GetValue(App.Engine);
-        key.SetValue(App.Engine, "installatiesleutel");
-        try
-        {
-            await SavedMember("Voor de backup");
-            string backupFile = Path.Combine(Engine.GetBackupPath, "backup.brivevio");
-            await App.Engine.StopDatabase(true);
-            FileEncryptionResponse backup = await FileHelper.EncryptedZip([Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3")], backupFile);
-            await App.Engine.RestartDatabase();
-            MemberPageViewModel after = await SavedMember("Na de backup");
+        await SavedMember("Voor de backup");
+        string backupFile = Path.Combine(Engine.GetBackupPath, "backup.brivevio");
+        await App.Engine.StopDatabase(true);
+        FileEncryptionResponse backup = await FileHelper.EncryptedZip([Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3")], backupFile);
+        await App.Engine.RestartDatabase();
+        MemberPageViewModel after = await SavedMember("Na de backup");
 
-            var page = _host.Invoke(() => new PrinoVex.Views.RestoreFromBackupPage());
-            typeof(App).GetField(nameof(App.StationTypeChangedEvent), BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
-            await WaitForStationTypeSaved();
-            RestoreResultsArgs? result = null;
-            page.OnRestoreCompleted += (_, args) => result = args;
-            typeof(PrinoVex.Views.RestoreFromBackupPage).GetField("_fileResult", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(page, new FileResult(backupFile));
-            var viewModel = (RestoreFromBackupPageViewModel)page.BindingContext;
-            (viewModel.Password1, viewModel.Password2, viewModel.Crc) = (backup.Base64IV, backup.Base64Salt, backup.CrcHash);
-            _host.Invoke(() => { page.FindByName<Button>("ButtonRestoreFile").SendClicked(); return true; });
-            await Until(() => result is not null);
+        var page = _host.Invoke(() => new PrinoVex.Views.RestoreFromBackupPage());
+        typeof(App).GetField(nameof(App.StationTypeChangedEvent), BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
+        await WaitForStationTypeSaved();
+        RestoreResultsArgs? result = null;
+        page.OnRestoreCompleted += (_, args) => result = args;
+        typeof(PrinoVex.Views.RestoreFromBackupPage).GetField("_fileResult", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(page, new FileResult(backupFile));
+        var viewModel = (RestoreFromBackupPageViewModel)page.BindingContext;
+        (viewModel.Password1, viewModel.Password2, viewModel.Crc) = (backup.Base64IV, backup.Base64Salt, backup.CrcHash);
+        _host.Invoke(() => { page.FindByName<Button>("ButtonRestoreFile").SendClicked(); return true; });
+        await Until(() => result is not null);
 
-            Assert.True(result?.Completed);
-            Assert.Equal(Guid.Empty, (await App.Engine.Database.GetMemberDataByMemberID(after.MemberData.Lid_nr)).RowGuid);
-            Assert.Contains(await App.Engine.Database.GetShooterData("Voor de backup"), s => s.Naam == "Voor de backup");
-        }
-        finally
-        {
-            key.SetValue(App.Engine, installationKey);
-        }
+        Assert.True(result?.Completed);
+        Assert.Equal(Guid.Empty, (await App.Engine.Database.GetMemberDataByMemberID(after.MemberData.Lid_nr)).RowGuid);
+        Assert.Contains(await App.Engine.Database.GetShooterData("Voor de backup"), s => s.Naam == "Voor de backup");
     });
 
     /// <summary>

@@ -31,9 +31,11 @@ public abstract class StartedProgramTest : IDisposable
         App.Engine.LockDbForBackup().GetAwaiter().GetResult();
         App.Engine.ReleaseDbForBackup();
 
-        // The database the engine opens once the licence has passed (Engine.Start: InstantiateNew).
+        // The database the engine opens once the licence has passed (Engine.Start: InstantiateNew),
+        // encrypted with the database key the activation stored.
         string dbFile = Path.Combine(Directory.CreateDirectory(Core.Engine.GetBrivevioPath).FullName, "BrivevioAdmin.db3");
         File.WriteAllBytes(dbFile, []);
+        SyncStation.StoreKey("Database", "club-sleutel").GetAwaiter().GetResult();
         App.Engine.InstantiateNew();
         App.Engine.Database.StartDatabase().GetAwaiter().GetResult();
         // The new database is not upgraded by the engine yet (an earlier test's engine start left

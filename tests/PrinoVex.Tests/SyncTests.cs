@@ -11,8 +11,9 @@ namespace PrinoVex.Tests;
 
 /// <summary>
 /// One station of the club's sync on this machine: the program's start with a data folder of its
-/// own (Documents under the station's own HOME), the communications key stored as the engine reads
-/// it, its sync address in its LocalIP setting, a new database, then the engine's start. The
+/// own (Documents under the station's own HOME), the communications and database keys (one word
+/// here) stored as the engine reads them, its sync address in its LocalIP setting, a new database
+/// (encrypted with that key), then the engine's start. The
 /// licence check stays in force (no test passes it), so the station begins behind it.
 /// </summary>
 internal static class SyncStation
@@ -24,6 +25,7 @@ internal static class SyncStation
         host.Start();
         Directory.CreateDirectory(Engine.GetBrivevioPath);
         await StoreKey("Communications", communicationsPassword);
+        await StoreKey("Database", communicationsPassword);
         File.WriteAllBytes(Path.Combine(Engine.GetBrivevioPath, "BrivevioAdmin.db3"), []);
         App.Engine.InstantiateNew();
         await App.Engine.Database.PopulateDbFirstInstall("sysadmin-password");

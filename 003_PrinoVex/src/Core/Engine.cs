@@ -725,12 +725,15 @@ namespace PrinoVex.Core
         public Task DatabasePasswordRefresh() => this.GetDatabasePassword();
 
         /// <summary>
-        /// Opens the encrypted database in Documents/Brivevio with the database password, once.
+        /// Opens the encrypted database in Documents/Brivevio with the database password, once. The
+        /// password is read from its stored key first: LoginPage opens the database before the
+        /// engine's start reads it.
         /// </summary>
         public void InstantiateNew()
         {
             string dbFileName = Path.Combine(GetBrivevioPath, "BrivevioAdmin.db3");
             if (this._Database is not null || !File.Exists(dbFileName)) return;
+            Task.Run(this.DatabasePasswordRefresh).GetAwaiter().GetResult();
 
             using (_SemaphoreSlim_DbLock.Lock())
             {

@@ -8,6 +8,17 @@ namespace PrinoVex.Database;
 public partial class DatabaseEngine
 {
   /// <summary>
+  /// The database is opened through SQLite3 Multiple Ciphers (SQLite3MC.PCLRaw.bundle), which
+  /// encrypts a file opened with a key. sqlite-net's own start sets its e_sqlite3 provider (which
+  /// ignores the key), so that start runs first and the SQLite3MC provider is set after it.
+  /// </summary>
+  static DatabaseEngine()
+  {
+    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(SQLiteConnection).TypeHandle);
+    raw.SetProvider(new SQLite3Provider_sqlite3mc());
+  }
+
+  /// <summary>
   /// Opens the database file named by the connection string, with the key and the post-key
   /// action (REGEXP) the constructor put in it.
   /// </summary>
