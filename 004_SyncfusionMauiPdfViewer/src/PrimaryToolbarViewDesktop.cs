@@ -79,6 +79,7 @@ namespace Syncfusion.Maui.PdfViewer
 
             Dictionary<string, string> topToolbarLeadingItemsCount = new Dictionary<string, string>
                 {
+                     { "FilePicker", ToolbarMaterialFontName.File},
                      { undoText, ToolbarMaterialFontName.Undo},
                      { redoText, ToolbarMaterialFontName.Redo},
 

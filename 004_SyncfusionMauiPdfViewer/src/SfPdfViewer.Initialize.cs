@@ -135,6 +135,7 @@ namespace Syncfusion.Maui.PdfViewer
 			// The toolbar grid is added to the viewer only after both rows are filled, so the
 			// viewer's one child already holds the full layout.
 			if (ToolbarGridView != null) Children.Add(ToolbarGridView);
+			CreateFileOperationListView();
 		}
 
 		/// <summary>

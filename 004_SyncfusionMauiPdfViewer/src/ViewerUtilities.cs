@@ -230,7 +230,7 @@ namespace Syncfusion.Maui.PdfViewer
     {
         internal const string Annotation = "\u270E", AreaRedact = "\u25A7", Arrow = "\u2197", BackIcon = "\u2190", Bookmark = "\u2691", Circle = "\u25EF", CircleCheck = "\u2714",
             Close = "\u2715", Cloud = "\u2601", Comment = "\u2709", ContinuousPage = "\u2630", Delete = "\u2326", Edit = "\u270F", EditProperties = "\u2699", Eraser = "\u232B",
-            FitToPage = "\u2B1A", FitToWidth = "\u2194", FreeText = "T", Help = "?", Highlight = "\u2592", Ink = "\u2712", Insert = "\u2038", Key = "\u26BF", Line = "\u2571",
+            File = "\u25A4", FitToPage = "\u2B1A", FitToWidth = "\u2194", FreeText = "T", Help = "?", Highlight = "\u2592", Ink = "\u2712", Insert = "\u2038", Key = "\u26BF", Line = "\u2571",
             MoreOption = "\u22EE", NewParagraph = "\u00B6", NextPage = "\u203A", Notes = "\u2630", Opacity = "\u25D1", PageEdit = "\u2398", PageRedact = "\u25A9", PageSettings = "\u2699",
             Paragraph = "\u00B6", Plus = "+", Polygon = "\u2B20", Polyline = "\u2A4B", PreviousPage = "\u2039", Print = "\u2399", Rectangle = "\u25AD", Redo = "\u21B7", RightArrow = "\u2192",
             Search = "\u2315", Shape = "\u25A0", Signature = "\u270D", SinglePage = "\u25AF", Square = "\u25A1", Squiggly = "\u223F", Stamp = "\u2756", StickyNoteIcons = "\u2709",

@@ -21,11 +21,11 @@ public sealed class MemberPageTests : StartedProgramTest
     }
 
     /// <summary>The secretary (4900) and two members; the page opens on the secretary, the first member.</summary>
-    private async Task<(Views.MemberPage page, MemberPageViewModel vm)> OpenAsSecretary()
+    private async Task<(Views.MemberPage page, MemberPageViewModel vm)> OpenAsSecretary(Action<ShooterDataModel>? secretary = null, Action<ShooterDataModel>? aalbers = null, Action<ShooterDataModel>? bakker = null)
     {
-        await Member(4900, "Secretaris", m => m.Secretary = true);
-        await Member(4901, "Aalbers");
-        await Member(4902, "Bakker");
+        await Member(4900, "Secretaris", m => { m.Secretary = true; secretary?.Invoke(m); });
+        await Member(4901, "Aalbers", aalbers);
+        await Member(4902, "Bakker", bakker);
         var page = Assert.IsType<Views.MemberPage>(await LoginThrough("ImageButtonMemberPage", 4900));
         var vm = (MemberPageViewModel)page.BindingContext;
         await Until(() => _host.Invoke(() => vm.MemberData.Lid_nr == 4900 && vm.SearchTypes_Gender.Count == 2));
@@ -100,6 +100,33 @@ public sealed class MemberPageTests : StartedProgramTest
         _host.Invoke(() => search.Text = "49x");
         await Task.Delay(300);
         Assert.Equal("Aalbers", _host.Invoke(() => vm.MemberData.Naam));
+    }
+
+    /// <summary>
+    /// Issue 26, point 1: the gender and member type boxes show the member shown (nothing for a
+    /// value not in their list, which a save keeps), and what is chosen in them is stored.
+    /// </summary>
+    [Fact]
+    public async Task GenderAndTypeBoxes_FollowTheMember_ChoiceIsStored()
+    {
+        foreach (string name in new[] { "hoofdlid", "gastlid" })
+            await App.Engine.Database.SaveMemberCategories(new MemberCategories { Name = name, RowGuid = Guid.NewGuid() });
+        var (page, vm) = await OpenAsSecretary(m => m.S_Lid = "erelid", m => { m.Geslacht = "V"; m.S_Lid = "gastlid"; }, m => m.S_Lid = "hoofdlid");
+        var gender = page.FindByName<Syncfusion.Maui.Inputs.SfComboBox>("ComboBoxSearchType_Gender");
+        var type = page.FindByName<Syncfusion.Maui.Inputs.SfComboBox>("ComboBoxSearchType_S_Lid");
+        (string?, string?) Shown() => _host.Invoke(() => ((gender.SelectedItem as Models.SearchType)?.Name, (type.SelectedItem as Models.SearchType)?.Name));
+        Assert.Equal((null, null), Shown());
+
+        await Edit(page, vm, 4900, () => page.FindByName<CheckBox>("CheckboxRegisterForSYTAREX").IsChecked = true);
+        await Show(vm, 4901);
+        Assert.Equal(("V", "gastlid"), Shown());
+        await Show(vm, 4902);
+        Assert.Equal((null, "hoofdlid"), Shown());
+        await Edit(page, vm, 4902, () => { gender.SelectedIndex = 1; type.SelectedIndex = 1; });
+
+        ShooterDataModel secretary = await App.Engine.Database.GetMemberDataByMemberID(4900), bakker = await App.Engine.Database.GetMemberDataByMemberID(4902);
+        Assert.Equal(("erelid", true), (secretary.S_Lid, secretary.Registered_For_SYTAREX));
+        Assert.Equal(("V", "gastlid"), (bakker.Geslacht, bakker.S_Lid));
     }
 
     /// <summary>
@@ -224,32 +251,62 @@ public sealed class MemberPageTests : StartedProgramTest
     }
 
     /// <summary>
-    /// Point 9: the member report lists the members; the viewer's save prints the document through
-    /// the viewer's print service and returns to the member page.
+    /// Clicks the member report button and waits for the viewer (each member the report reads
+    /// waits up to five seconds for its wallet); the report lists the names. The platform lays the
+    /// viewer out, which loads the document.
+    /// </summary>
+    private async Task<(Views.PdfViewerPage, Syncfusion.Maui.PdfViewer.SfPdfViewer)> MemberReport(Views.MemberPage page, params string[] names)
+    {
+        Click(page, "Ledenrapport");
+        for (int i = 0; i < 400 && _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is not Views.PdfViewerPage; i++)
+            await Task.Delay(100);
+        var viewerPage = Assert.IsType<Views.PdfViewerPage>(_host.Invoke(() => App.Page.Navigation.NavigationStack.Last()));
+        using (PdfDocument report = PdfDocument.Open(Path.Combine(Core.Engine.GetPdfPath, "FeesFinancialReport_" + DateTime.Now.ToString("yyyyMMdd") + ".pdf")))
+        {
+            string text = string.Join(" ", report.GetPages().Select(p => p.Text));
+            Assert.All(names, name => Assert.Contains(name, text));
+        }
+        var viewer = viewerPage.FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer");
+        _host.Invoke(() => { TreeLayout.AttachTree(viewer); UiTestPlatform.Layout(viewer, 800, 1000); return true; });
+        await Until(() => _host.Invoke(() => viewer.PageCount) > 0);
+        return (viewerPage, viewer);
+    }
+
+    /// <summary>
+    /// Issue 26, point 2: after the member report's viewer is closed, the report is made and shown
+    /// again, with the member renamed in between.
+    /// </summary>
+    [Fact]
+    public async Task MemberReport_MadeAgainAfterItsViewerClosed()
+    {
+        var (page, vm) = await OpenAsSecretary();
+        var (viewerPage, _) = await MemberReport(page, "Aalbers", "Bakker");
+        _host.Invoke(() => { viewerPage.FindByName<Button>("ButtonBack").SendClicked(); return true; });
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
+
+        Entry surname = Find<Entry>(page, e => e.Placeholder == "Achternaam");
+        await Edit(page, vm, 4902, () => surname.Text = "Verbeek");
+        await MemberReport(page, "Aalbers", "Verbeek");
+    }
+
+    /// <summary>
+    /// Point 9: the member report lists the members; the save in the file menu of the viewer's
+    /// toolbar prints the document through the viewer's print service and returns to the member page.
     /// </summary>
     [Fact]
     public async Task MemberReport_ViewerSavePrintsAndCloses()
     {
         var (page, _) = await OpenAsSecretary();
-        Click(page, "Ledenrapport");
-        // Each member the report reads waits up to five seconds for its wallet.
-        for (int i = 0; i < 400 && _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is not Views.PdfViewerPage; i++)
-            await Task.Delay(100);
-        var viewerPage = (Views.PdfViewerPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
-        using (PdfDocument report = PdfDocument.Open(Path.Combine(Core.Engine.GetPdfPath, "FeesFinancialReport_" + DateTime.Now.ToString("yyyyMMdd") + ".pdf")))
-        {
-            string text = string.Join(" ", report.GetPages().Select(p => p.Text));
-            Assert.Contains("Aalbers", text);
-            Assert.Contains("Bakker", text);
-        }
-
-        // The platform lays the viewer out, which loads the document.
-        var viewer = viewerPage.FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer");
-        _host.Invoke(() => { UiTestPlatform.Attach(viewer); TreeLayout.AttachTree(viewer); UiTestPlatform.Layout(viewer, 800, 1000); return true; });
-        await Until(() => _host.Invoke(() => viewer.PageCount) > 0);
+        var (_, viewer) = await MemberReport(page, "Aalbers", "Bakker");
         int printed = Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count;
-        // The save item of the viewer's file menu.
-        _host.Invoke(() => typeof(Syncfusion.Maui.PdfViewer.SfPdfViewer).GetMethod("RequestSave", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.Invoke(viewer, null));
+        var toolbar = Find<Syncfusion.Maui.Toolbar.SfToolbar>(viewer, t => t.Items.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().Any(i => i.Name == "FilePicker"));
+        View file = _host.Invoke(() => toolbar.Items.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().Single(i => i.Name == "FilePicker").View!);
+        // The file item of the toolbar the platform laid out, tapped as a finger does; then its menu's save.
+        _host.Invoke(() => { UiTestPlatform.Tap((IView)file.Parent, file.Bounds.Center); return true; });
+
+        static bool Shown(Element? element) => element is not VisualElement view || (view.IsVisible && Shown(view.Parent));
+        Label save = Find<Label>(viewer, l => l.Text == "Save" && Shown(l));
+        _host.Invoke(() => { UiTestPlatform.TapGestures(save); return true; });
         await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
         Assert.Equal(printed + 1, Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count);
     }

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Animations;
 using Microsoft.Maui.Dispatching;
@@ -40,6 +41,13 @@ internal static class UiTestPlatform
     {
         listeningView.RaiseTouch(new PointerEventArgs(1, PointerActions.Pressed, PointerDeviceType.Touch, point));
         listeningView.RaiseTouch(new PointerEventArgs(1, PointerActions.Released, PointerDeviceType.Touch, point));
+    }
+
+    /// <summary>Taps a view that has tap gesture recognizers, as the platform's gesture handling raises them.</summary>
+    public static void TapGestures(View view)
+    {
+        foreach (TapGestureRecognizer tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+            typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(tap, [view, null]);
     }
 
     private sealed class BareHandler() : ViewHandler<IView, object>(ViewMapper)

@@ -590,7 +590,7 @@ namespace PrinoVex.ViewModels
         }
 
         [ObservableProperty]
-        private int _searchSelectedIndex_S_Lid;
+        private int _searchSelectedIndex_S_Lid = -1;
 
         [ObservableProperty]
         private MemberData _popupMemberData = new();
@@ -646,7 +646,7 @@ namespace PrinoVex.ViewModels
         private double _popupWidth;
 
         [ObservableProperty]
-        private int _searchSelectedIndex_Gender;
+        private int _searchSelectedIndex_Gender = -1;
 
         public ObservableCollection<SearchType> SearchTypes_S_Lid { get; } = new();
 

@@ -111,17 +111,27 @@ public partial class MemberPage : ContentPage
         if (sender == null)
             return;
         var fieldName = e.PropertyName;
-        // The member's PropertyChanged is only acted on for "Lid_Cat"; all other names are
-        // ignored.
+        // The category, gender and member type boxes follow the member shown (the gender and type
+        // boxes show nothing for a value not in their list); all other names are ignored.
         switch (fieldName)
         {
             case "Lid_Cat":
                 UpdateLid_Cat(_PageViewModel.MemberData.Lid_Cat);
                 break;
+            case "Geslacht":
+                _PageViewModel.SearchSelectedIndex_Gender = IndexOfName(_PageViewModel.SearchTypes_Gender, _PageViewModel.MemberData.Geslacht);
+                break;
+            case "S_Lid":
+                _PageViewModel.SearchSelectedIndex_S_Lid = IndexOfName(_PageViewModel.SearchTypes_S_Lid, _PageViewModel.MemberData.S_Lid);
+                break;
             default:
                 break;
         }
     }
+
+    /// <summary>The position of the entry of that name in the list; -1 (none) when no entry has it.</summary>
+    private static int IndexOfName(IList<SearchType> types, string name) => types.IndexOf(types.FirstOrDefault(t => t.Name == name));
+
     /// <summary>
     /// Event handler for ComboBoxSearchType_GenderSelectionChanged
     /// </summary>

@@ -83,8 +83,9 @@ public partial class PdfViewerPage : Microsoft.Maui.Controls.ContentPage
 
     private void ClosePDF()
     {
-        // Clear the Document from the PdfViewer Control to release the document resource
+        // Clear the Document from the PdfViewer Control and close its file to release the document resource
         PdfViewer.UnloadDocument();
+        pageViewModel.PdfDocumentStream?.Dispose();
     }
 
     private async void ButtonBack_Clicked(object sender, EventArgs e) => await ClosePdfWindow();
