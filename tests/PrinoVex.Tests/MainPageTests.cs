@@ -53,34 +53,49 @@ public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatal
     }
 
     /// <summary>
-    /// The backup box shows at the start; its backup makes a local version, which the list of
-    /// previous versions then offers. Rolling back with nothing chosen changes nothing; with the
-    /// version chosen, the files are put back as they were.
+    /// The backup box shows at the start; each backup makes a local version and the page keeps
+    /// three (a day's, the default) beside the mailed backup: after four the oldest is gone, and
+    /// the list of previous versions offers the three. Rolling back with nothing chosen changes
+    /// nothing; with the newest chosen, the files are put back as they were.
     /// </summary>
     [Fact]
-    public async Task LocalVersion_IsListedAndRolledBack()
+    public async Task LocalVersions_ThreeAreKept_AndRolledBack()
     {
+        // The database key the mailed backup is encrypted with.
+        await SyncStation.StoreKey("Database", "club-sleutel");
+        await App.Engine.DatabasePasswordRefresh();
         string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Engine.GetBrivevioPath, "Files")).FullName, "leden.txt");
-        File.WriteAllText(file, "voor de backup");
         var viewModel = _host.Invoke(() => (MainPageViewModel)TopPage.BindingContext);
         var backup = Find<Button>("ButtonBackupDatabase");
         Assert.True(_host.Invoke(() => viewModel.IsVisibleBackupRestore && backup.IsVisible));
-
-        Click(backup);
-        await Until(() => Directory.EnumerateFiles(Engine.GetBackupPath, "*.zip").Any() && _host.Invoke(() => viewModel.IsVisibleBackupRestore));
+        for (int version = 1; version <= 4; version++)
+        {
+            File.WriteAllText(file, $"versie {version}");
+            Click(backup);
+            await Until(() => Directory.EnumerateFiles(Engine.GetBackupPath, "*.zip").Count() == Math.Min(version, 3) && _host.Invoke(() => viewModel.IsVisibleBackupRestore));
+            // The mailed backup is sent (its alert shown) and the database open again.
+            await Until(() => _host.Invoke(() => _host.Alerts.Count) == version && App.Engine.Database is not null && !App.Engine.LockoutDbForBackup);
+        }
+        Assert.True(File.Exists(Path.Combine(Engine.GetBackupPath, "backup.brivevio")));
+        string Kept(string zip)
+        {
+            using var archive = System.IO.Compression.ZipFile.OpenRead(zip);
+            return new StreamReader(archive.GetEntry("Files/leden.txt")!.Open()).ReadToEnd();
+        }
+        Assert.Equal(["versie 2", "versie 3", "versie 4"], Directory.EnumerateFiles(Engine.GetBackupPath, "*.zip").Select(Kept).Order());
         File.WriteAllText(file, "na de backup");
 
         Click(Find<Button>("ButtonPreviousVersion"));
         var versions = Find<SfComboBox>("ComboBoxPreviousVersions");
-        await Until(() => _host.Invoke(() => viewModel.PreviousVersions.Count) == 2);
+        await Until(() => _host.Invoke(() => viewModel.PreviousVersions.Count) == 4);
         _host.Invoke(() => versions.SelectedIndex = 0);
         Click(Find<Button>("ButtonRollback"));
         await Task.Delay(300);
         Assert.Equal("na de backup", File.ReadAllText(file));
 
-        _host.Invoke(() => versions.SelectedIndex = 1);
+        _host.Invoke(() => versions.SelectedIndex = viewModel.PreviousVersions.MaxBy(v => v.ExtraInformation)!.ID);
         Click(Find<Button>("ButtonRollback"));
-        await Until(() => File.Exists(file) && File.ReadAllText(file) == "voor de backup");
+        await Until(() => File.Exists(file) && File.ReadAllText(file) == "versie 4");
         await Until(() => App.Engine.Database is not null && !App.Engine.LockoutDbForBackup);
     }
 

@@ -110,8 +110,8 @@ public sealed class RegisterStartTests : StartedProgramTest
 
     /// <summary>
     /// Point 2: with range-usage reporting on, the member who logged in at the kiosk signs out
-    /// and reports the range, calibre, time slot, discipline, rounds and lane, stored with the
-    /// attendance; on a day the range is closed (not Tuesday, Thursday or Saturday) the range
+    /// and reports the range, a large calibre, time slot, discipline, rounds and lane, stored with
+    /// the attendance; on a day the range is closed (not Tuesday, Thursday or Saturday) the range
     /// chosen ends the report and the sign-out is stored. A second member's second scan within
     /// 20 seconds is refused, and that member stays signed in.
     /// </summary>
@@ -138,13 +138,13 @@ public sealed class RegisterStartTests : StartedProgramTest
         if (open)
         {
             await Until(() => _host.Invoke(() => Step<HandgunCaliberSelectionControl>().IsVisible));
-            Click(_host.Invoke(() => Shown(Step<HandgunCaliberSelectionControl>(), ".22LR")));
+            Click(_host.Invoke(() => Shown(Step<HandgunCaliberSelectionControl>(), "9mm Luger")));
             await Until(() => _host.Invoke(() => Step<RangeTimeControl>().IsVisible));
             View slots = _host.Invoke(() => Step<RangeTimeControl>().Children.OfType<View>().Single(v => v.IsVisible));
             slot = _host.Invoke(() => slots.GetVisualTreeDescendants().OfType<Button>().First(b => b.Text.Contains(':')));
             Click(slot);
-            await Until(() => _host.Invoke(() => Step<SmallHandgunDisciplineControle>().IsVisible));
-            Click(_host.Invoke(() => Shown(Step<SmallHandgunDisciplineControle>(), "Vrij pistool")));
+            await Until(() => _host.Invoke(() => Step<LargeHandgunDisciplineControle>().IsVisible));
+            Click(_host.Invoke(() => Shown(Step<LargeHandgunDisciplineControle>(), "Sportpistool zwaar")));
             await Until(() => _host.Invoke(() => Step<AmountOfRoundsControl>().IsVisible));
             Click(_host.Invoke(() => Shown(Step<AmountOfRoundsControl>(), "10")));
             await Until(() => _host.Invoke(() => Step<HandgunRangeUsageControl>().IsVisible));
@@ -157,7 +157,7 @@ public sealed class RegisterStartTests : StartedProgramTest
         Assert.Equal(EnumRangeType.Handgun, attendance.RangeType);
         if (open)
         {
-            Assert.Equal((".22LR", "Vrij pistool", 10, 3), (attendance.Caliber, attendance.Discipline, attendance.Amount, attendance.RangeNumber));
+            Assert.Equal(("9mm Luger", "Sportpistool zwaar", 10, 3), (attendance.Caliber, attendance.Discipline, attendance.Amount, attendance.RangeNumber));
             Assert.Equal(DateTime.Parse(slot!.Text.Split('-')[0]), attendance.RangeStartTime);
         }
         await Until(() => TopPage() == page);

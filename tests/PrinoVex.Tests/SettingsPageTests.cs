@@ -207,23 +207,32 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
     }
 
     /// <summary>
-    /// A new ammunition category is stored as typed, and a second one beside it.
+    /// Ammunition categories: two new ones are stored as typed, a stock that is not a number
+    /// stores nothing, and the stock of the one chosen in the list is changed as typed.
     /// </summary>
     [Fact]
-    public async Task AmmunitionCategory_NewOnesAreStoredAsTyped()
+    public async Task AmmunitionCategory_NewOnesAndAChangeAreStoredAsTyped()
     {
         Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9mm" }, false);
         var control = Panel<AmmunitionCategoryManagementControl>(await OpenSettings(), "AmmunitionCategoryManagementCtrl");
         await Until(() => _host.Invoke(() => control.CaliberList.Count == 1));
-        foreach (var name in new[] { "Patronen", "Hagel" })
+        foreach (var (name, stock) in new[] { ("Patronen", "100"), ("Hagel", "500"), ("Kogels", "veel") })
         {
-            Type(control, ("EntryCategory", name), ("EntryDescription", name + " 9mm"), ("EntryStockLevel", "100"));
+            Type(control, ("EntryCategory", name), ("EntryDescription", name + " 9mm"), ("EntryStockLevel", stock));
             _host.Invoke(() => control.FindByName<SfComboBox>("comboBoxCaliber").SelectedIndex = 0);
             Click(control, "ButtonSave");
-            await Until(async () => (await App.Engine.Database.GetAmmunitionCategories()).Any(c => c.Name == name));
+            await Until(() => _host.Invoke(() => control.AmmunitionCategoryList.Any(c => c.Name == name) || stock == "veel"));
         }
+        await Task.Delay(300);
+        Assert.Equal(2, (await App.Engine.Database.GetAmmunitionCategories()).Count);
+
+        Choose(control, "listViewAmmunitionCategory", _host.Invoke(() => control.AmmunitionCategoryList.Single(c => c.Name == "Hagel")));
+        Type(control, ("EntryStockLevel", "750"));
+        _host.Invoke(() => control.FindByName<SfComboBox>("comboBoxCaliber").SelectedIndex = 0);
+        Click(control, "ButtonSave");
+        await Until(async () => (await App.Engine.Database.GetAmmunitionCategories()).Any(c => c.StockLevel == 750));
         var stored = await App.Engine.Database.GetAmmunitionCategories();
-        Assert.Equal([("Hagel", "Hagel 9mm", 100), ("Patronen", "Patronen 9mm", 100)], stored.Select(c => (c.Name, c.Description, c.StockLevel)).Order());
+        Assert.Equal([("Hagel", "Hagel 9mm", 750), ("Patronen", "Patronen 9mm", 100)], stored.Select(c => (c.Name, c.Description, c.StockLevel)).Order());
         Assert.All(stored, c => Assert.Equal(caliber.RowGuid, c.CaliberRowGuid));
     }
 
@@ -268,22 +277,31 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
     }
 
     /// <summary>
-    /// SYTAREX card types: the calibre box lists the calibres with none chosen yet; a new type with
-    /// its default calibre chosen there is stored.
+    /// SYTAREX card types: the calibre box lists the calibres with none chosen yet; a type saved
+    /// without a calibre is refused, and two new types, each with its default calibre chosen in
+    /// the box, are stored.
     /// </summary>
     [Fact]
-    public async Task SytarexTypes_NewTypeTakesItsCalibreFromTheList()
+    public async Task SytarexTypes_TwoNewTypesTakeTheirCalibreFromTheList()
     {
-        Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9mm" }, false);
-        await App.Engine.Database.SaveCaliber(new Caliber { Name = ".22" }, false);
+        Caliber nine = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9mm" }, false);
+        Caliber small = await App.Engine.Database.SaveCaliber(new Caliber { Name = ".22" }, false);
         var control = Panel<SytarexTypesManagementControl>(await OpenSettings(), "SytarexTypesManagementCtrl");
         var calibres = control.FindByName<SytarexAllCalibersControl>("SytarexAllCalibersCtrl");
         await Until(() => _host.Invoke(() => calibres.SytarexCaliberModelList.Count == 2));
 
         Type(control, ("EntryName", "Pistool"), ("EntryDescription", "Pistool 25m"));
-        _host.Invoke(() => calibres.FindByName<SfComboBox>("comboBoxSytarexCaliber").SelectedItem = calibres.SytarexCaliberModelList.Single(c => c.Name == "9mm"));
         Click(control, "ButtonSave");
-        await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Count == 1);
-        Assert.Equal(("Pistool", caliber.RowGuid), (await App.Engine.Database.GetSytarexTypes()).Select(t => (t.Name, t.DefaultSytarexCaliber)).Single());
+        await Until(() => _host.Invoke(() => _host.Alerts.LastOrDefault()?.Message) == "Er moet een standaard kaliber geselecteerd worden.");
+        _host.Invoke(() => { _host.Alerts.Last().SetResult(true); return true; });
+        foreach (var (name, caliber) in new[] { ("Pistool", "9mm"), ("Geweer", ".22") })
+        {
+            Type(control, ("EntryName", name), ("EntryDescription", name + " 25m"));
+            _host.Invoke(() => calibres.FindByName<SfComboBox>("comboBoxSytarexCaliber").SelectedItem = calibres.SytarexCaliberModelList.Single(c => c.Name == caliber));
+            Click(control, "ButtonSave");
+            await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Any(t => t.Name == name));
+            await Until(() => _host.Invoke(() => control.FindByName<Entry>("EntryName").Text == "" && calibres.SytarexCaliberModelList.Count == 2));
+        }
+        Assert.Equal([("Geweer", small.RowGuid), ("Pistool", nine.RowGuid)], (await App.Engine.Database.GetSytarexTypes()).Select(t => (t.Name, t.DefaultSytarexCaliber)).Order());
     }
 }

@@ -50,8 +50,16 @@ public partial class DatabaseEngine
 
   #region Ammunition
 
-  private Task<IsNewerRecordResponse> IsNewerAmmunitionCategory(AmmunitionCategories ammunitionCategory) =>
-    IsNewerRecord(ammunitionCategory);
+  /// <summary>
+  /// Whether the stored copy of the category is newer than the one being saved (IsNewerRecord
+  /// answers the opposite: whether the record given is the newer one).
+  /// </summary>
+  private async Task<IsNewerRecordResponse> IsNewerAmmunitionCategory(AmmunitionCategories ammunitionCategory)
+  {
+    IsNewerRecordResponse response = await IsNewerRecord(ammunitionCategory);
+    response.IsNewerRecord = response is IsNewerRecordResponse.Older;
+    return response;
+  }
 
   /// <summary>
   /// The ammunition category with that key, or an empty one.

@@ -31,9 +31,9 @@ namespace PrinoVex.Database
                 // We can't trust what we get from the UI, we must check if there is a new version of the record to be had first:
                 IsNewerRecordResponse IsNewerRecord = await IsNewerAmmunitionCategory(ammunitionCategory);
 
-                // Only saves from this app of a stored category are swapped for the stored
-                // version (a new one is stored as typed). Records arriving from other devices are
-                // written as received.
+                // A save from this app is swapped for the stored version only when that one is
+                // newer; otherwise (and for a new category) it is stored as typed. Records arriving
+                // from other devices are written as received.
                 if (!FromNetMQ && IsNewerRecord.IsNewerRecord && IsNewerRecord.RecordExists)
                 {
                     if (_Log.IsEnabled(LogLevel.Information))

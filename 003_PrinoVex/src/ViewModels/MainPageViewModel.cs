@@ -209,20 +209,16 @@ internal partial class MainPageViewModel : ObservableObject
                 int dayPerWeek = (int)DayOfWeek.Tuesday + 1;
                 for (int i = 0; i < dayPerWeek; i++)
                 {
-                    if (Directory.EnumerateFiles(pathBackup).Count() < dayPerWeek * Engine.GetSettings.backupKeep)
+                    if (Directory.EnumerateFiles(pathBackup, "*.zip").Count() < dayPerWeek * Engine.GetSettings.backupKeep)
                     {
                         break;
                     }
                     DateTime newestZipDate = DateTime.Now;
                     string? newestZip = null;
-                    foreach (string backupFile in Directory.EnumerateFiles(pathBackup))
+                    foreach (string backupFile in Directory.EnumerateFiles(pathBackup, "*.zip"))
                     {
-                        string dateFile = Path.GetFileName(backupFile).Replace(".zip", "");
-                        if (dateFile.Length != 26)
-                        {
-                            continue;
-                        }
-                        string date = dateFile.Substring(9);
+                        // Named as below: yyyyMMddHHmmssfff.zip.
+                        string date = Path.GetFileName(backupFile).Replace(".zip", "");
                         if (date.Length != 17)
                         {
                             continue;

@@ -74,7 +74,8 @@ public partial class SytarexTypesManagementControl : ContentView
     {
         EntryDescription.Text = string.Empty;
         EntryName.Text = string.Empty;
-        SytarexAllCalibersCtrl.Clear();
+        // The calibre box is emptied and filled again, so the next type can take its calibre.
+        _ = SytarexAllCalibersCtrl.Load();
         CheckBoxMultipleCalibersAllowed.IsChecked = false;
     }
 

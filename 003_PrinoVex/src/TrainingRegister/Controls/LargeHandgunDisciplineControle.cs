@@ -382,4 +382,9 @@ public partial class LargeHandgunDisciplineControle : global::Microsoft.Maui.Con
     {
         InitializeStepTable();
     }
+
+    public LargeHandgunDisciplineControle()
+    {
+        InitializeComponent();
+    }
 }
