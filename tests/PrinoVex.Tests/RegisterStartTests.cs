@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using Camera.MAUI;
 using PrinoVex.Controls;
 using PrinoVex.Database.Models;
@@ -111,12 +112,39 @@ public sealed class RegisterStartTests : StartedProgramTest
     /// <summary>
     /// Point 2: with range-usage reporting on, the member who logged in at the kiosk signs out
     /// and reports the range, a large calibre, time slot, discipline, rounds and lane, stored with
-    /// the attendance; on a day the range is closed (not Tuesday, Thursday or Saturday) the range
-    /// chosen ends the report and the sign-out is stored. A second member's second scan within
-    /// 20 seconds is refused, and that member stays signed in.
+    /// the attendance. A second member's second scan within 20 seconds is refused, and that member
+    /// stays signed in. The range is open on Tuesday, Thursday and Saturday by the clock
+    /// (RangeTimeControl), so the flow runs in a child process of this assembly whose clock
+    /// libfaketime moves to the next open day.
     /// </summary>
     [Fact]
-    public Task Kiosk_RangeUsage_IsStoredWithTheSignOut() => Run(async () =>
+    public void Kiosk_RangeUsage_IsStoredWithTheSignOut()
+    {
+        int days = Enumerable.Range(0, 7).First(d => DateTime.Now.AddDays(d).DayOfWeek is DayOfWeek.Tuesday or DayOfWeek.Thursday or DayOfWeek.Saturday);
+        using var child = Process.Start(new ProcessStartInfo("faketime", ["-f", $"+{days}d", "dotnet", typeof(SyncStation).Assembly.Location, "--range-day"]) { RedirectStandardOutput = true, RedirectStandardError = true })!;
+        Task<string> output = child.StandardOutput.ReadToEndAsync(), error = child.StandardError.ReadToEndAsync();
+        bool exited = child.WaitForExit(TimeSpan.FromMinutes(3));
+        if (!exited) child.Kill(true);
+        Assert.True(exited && child.ExitCode == 0, output.Result + error.Result);
+    }
+
+    /// <summary>The range-usage flow in the child (SyncStation.Main's --range-day): 0 when it passes, else the exception printed and 1.</summary>
+    internal static async Task<int> RangeDay()
+    {
+        try
+        {
+            using var test = new RegisterStartTests();
+            await test.Run(test.RangeUsageOnAnOpenDay);
+            return 0;
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine(e);
+            return 1;
+        }
+    }
+
+    private async Task RangeUsageOnAnOpenDay()
     {
         ShooterDataModel other = await Member(5201), shooter = await Member(5202);
         var (page, viewModel) = await OpenKiosk(true, 5202);
@@ -133,35 +161,48 @@ public sealed class RegisterStartTests : StartedProgramTest
 
         await Until(() => _host.Invoke(() => range.GetVisualTreeDescendants().OfType<Button>().Any(b => b.Text == "Pistoolbaan" && ((View)b.Parent.Parent.Parent).IsVisible)));
         Click(_host.Invoke(() => Shown(range, "Pistoolbaan")));
-        bool open = DateTime.Now.DayOfWeek is DayOfWeek.Tuesday or DayOfWeek.Thursday or DayOfWeek.Saturday;
-        Button? slot = null;
-        if (open)
-        {
-            await Until(() => _host.Invoke(() => Step<HandgunCaliberSelectionControl>().IsVisible));
-            Click(_host.Invoke(() => Shown(Step<HandgunCaliberSelectionControl>(), "9mm Luger")));
-            await Until(() => _host.Invoke(() => Step<RangeTimeControl>().IsVisible));
-            View slots = _host.Invoke(() => Step<RangeTimeControl>().Children.OfType<View>().Single(v => v.IsVisible));
-            slot = _host.Invoke(() => slots.GetVisualTreeDescendants().OfType<Button>().First(b => b.Text.Contains(':')));
-            Click(slot);
-            await Until(() => _host.Invoke(() => Step<LargeHandgunDisciplineControle>().IsVisible));
-            Click(_host.Invoke(() => Shown(Step<LargeHandgunDisciplineControle>(), "Sportpistool zwaar")));
-            await Until(() => _host.Invoke(() => Step<AmountOfRoundsControl>().IsVisible));
-            Click(_host.Invoke(() => Shown(Step<AmountOfRoundsControl>(), "10")));
-            await Until(() => _host.Invoke(() => Step<HandgunRangeUsageControl>().IsVisible));
-            await Task.Delay(800);
-            Click(_host.Invoke(() => Shown(Step<HandgunRangeUsageControl>(), "Baan 3")));
-        }
+        await Until(() => _host.Invoke(() => Step<HandgunCaliberSelectionControl>().IsVisible));
+        Click(_host.Invoke(() => Shown(Step<HandgunCaliberSelectionControl>(), "9mm Luger")));
+        await Until(() => _host.Invoke(() => Step<RangeTimeControl>().IsVisible));
+        View slots = _host.Invoke(() => Step<RangeTimeControl>().Children.OfType<View>().Single(v => v.IsVisible));
+        Button slot = _host.Invoke(() => slots.GetVisualTreeDescendants().OfType<Button>().First(b => b.Text.Contains(':')));
+        Click(slot);
+        await Until(() => _host.Invoke(() => Step<LargeHandgunDisciplineControle>().IsVisible));
+        Click(_host.Invoke(() => Shown(Step<LargeHandgunDisciplineControle>(), "Sportpistool zwaar")));
+        await Until(() => _host.Invoke(() => Step<AmountOfRoundsControl>().IsVisible));
+        Click(_host.Invoke(() => Shown(Step<AmountOfRoundsControl>(), "10")));
+        await Until(() => _host.Invoke(() => Step<HandgunRangeUsageControl>().IsVisible));
+        await Task.Delay(800);
+        Click(_host.Invoke(() => Shown(Step<HandgunRangeUsageControl>(), "Baan 3")));
 
         await Until(async () => await SignedOut(shooter) is not null);
         Attendance attendance = (await SignedOut(shooter))!;
-        Assert.Equal(EnumRangeType.Handgun, attendance.RangeType);
-        if (open)
-        {
-            Assert.Equal(("9mm Luger", "Sportpistool zwaar", 10, 3), (attendance.Caliber, attendance.Discipline, attendance.Amount, attendance.RangeNumber));
-            Assert.Equal(DateTime.Parse(slot!.Text.Split('-')[0]), attendance.RangeStartTime);
-        }
+        Assert.Equal((EnumRangeType.Handgun, "9mm Luger", "Sportpistool zwaar", 10, 3), (attendance.RangeType, attendance.Caliber, attendance.Discipline, attendance.Amount, attendance.RangeNumber));
+        Assert.Equal(DateTime.Parse(slot.Text.Split('-')[0]), attendance.RangeStartTime);
         await Until(() => TopPage() == page);
         Assert.True(await SignedIn(other));
+    }
+
+    /// <summary>
+    /// With range-usage reporting on, the sign-out scan of the member who logged in at the kiosk
+    /// opens the range details page; leaving it with "Terug" cancels: the member stays signed in.
+    /// </summary>
+    [Fact]
+    public Task Kiosk_RangeDetailsLeftWithTerug_KeepsTheMemberSignedIn() => Run(async () =>
+    {
+        ShooterDataModel shooter = await Member(5203);
+        var (page, viewModel) = await OpenKiosk(true, 5203);
+
+        Type(page, "5203");
+        await Until(() => TopPage() is RangeDetailsPage);
+        Page range = TopPage();
+        Button back = _host.Invoke(() => range.GetVisualTreeDescendants().OfType<Button>().First(b => b.Text == "Terug"));
+        await Until(() => _host.Invoke(() => back.IsVisible && ((View)back.Parent.Parent).IsVisible));
+        Click(back);
+
+        await Until(() => _host.Invoke(() => viewModel.StatusMessage) == "Geannuleerd");
+        await Until(() => TopPage() == page);
+        Assert.True(await SignedIn(shooter));
     });
 
     /// <summary>

@@ -9,9 +9,6 @@ using PrinoVex.Host;
 using PrinoVex.Models;
 using PrinoVex.Settings.Controls;
 using PrinoVex.Settings.Controls.Models;
-using PrinoVex.TrainingRegister;
-using PrinoVex.TrainingRegister.Controls;
-using PrinoVex.TrainingRegisterViewModels;
 using TrainingMenu = PrinoVex.TrainingRegister.Controls.MenuControl;
 
 namespace PrinoVex.Tests;
@@ -42,43 +39,6 @@ public sealed partial class RegisterTests : IAsyncLifetime
         _db.Dispose();
         Directory.Delete(_folder, true);
         return Task.CompletedTask;
-    }
-
-    /// <summary>
-    /// The attendance kiosk as the login page opens it (its route): a card scan signs the member
-    /// in, a second scan within 20 seconds is refused, a later scan signs the member out.
-    /// </summary>
-    [Fact]
-    public async Task AttendanceKiosk_ScanSignsIn_QuickRescanRefused_LaterScanSignsOut()
-    {
-        ShooterDataModel member = (await _db.SaveMember(new ShooterDataModel { Lid_NR = 4321, Name = "Visser", RowGuid = Guid.NewGuid() }, false))!;
-        Guid signedIn = (await _db.GetAttendanceStatusTypeByName("Aangemeld")).RowGuid;
-        using (UseAsEngineDatabase())
-        {
-            using var host = new HostPlatform(DevicePlatform.WinUI);
-            Window window = host.Start();
-            var (viewModel, scan) = await OpenKiosk(host, window);
-            void Scan() => scan(4321);
-
-            Scan();
-            await Until(() => Task.FromResult(host.Invoke(() => viewModel.LastMemberRowIDScanned) == member.RowGuid));
-            Assert.NotNull(await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn));
-            Assert.Equal(1, await _db.GetAttendanceCount());
-
-            Scan();
-            await Until(() => Task.FromResult(host.Invoke(() => viewModel.StatusMessage).StartsWith("U heeft te snel")));
-            Assert.NotNull(await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn));
-
-            host.Invoke(() => viewModel.LastMemberRowIDScannedTime = DateTime.Now.AddMinutes(-1));
-            Scan();
-            await Until(async () => await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn) is null);
-            Assert.Equal("Afgemeld", host.Invoke(() => viewModel.StatusMessage));
-            Assert.Equal(0, await _db.GetAttendanceCount());
-
-            // The page returns to the scan view after its status delay; the host stays up until then.
-            await Until(() => Task.FromResult(host.Invoke(() => viewModel.RegisterMemberCtrlIsVisible && !viewModel.GridStatusMessageIsVisible)));
-            await Task.Delay(500);
-        }
     }
 
     /// <summary>
@@ -234,59 +194,6 @@ public sealed partial class RegisterTests : IAsyncLifetime
     private sealed class Restore(Action restore) : IDisposable
     {
         public void Dispose() => restore();
-    }
-
-    /// <summary>
-    /// With range-usage reporting on, a sign-out scan opens the range details page instead of
-    /// signing out; leaving it with "Terug" cancels: the member stays signed in.
-    /// </summary>
-    [Fact]
-    public async Task AttendanceKiosk_WithRangeReporting_CancelledRangeDetailsKeepMemberSignedIn()
-    {
-        ShooterDataModel member = (await _db.SaveMember(new ShooterDataModel { Lid_NR = 4322, Name = "Smit", RowGuid = Guid.NewGuid() }, false))!;
-        Guid signedIn = (await _db.GetAttendanceStatusTypeByName("Aangemeld")).RowGuid;
-        bool reporting = App.Engine.ReportRangeUsage;
-        using var database = UseAsEngineDatabase();
-        App.Engine.SetReportRangeUsage(true);
-        try
-        {
-            using var host = new HostPlatform(DevicePlatform.WinUI);
-            Window window = host.Start();
-            var (viewModel, scan) = await OpenKiosk(host, window);
-            void Scan() => scan(4322);
-
-            Scan();
-            await Until(() => Task.FromResult(host.Invoke(() => viewModel.LastMemberRowIDScanned) == member.RowGuid));
-            host.Invoke(() => viewModel.LastMemberRowIDScannedTime = DateTime.Now.AddMinutes(-1));
-            Scan();
-            await Until(() => Task.FromResult(host.Invoke(() => ((NavigationPage)window.Page!).CurrentPage is RangeDetailsPage)));
-
-            host.Invoke(() =>
-            {
-                var rangeDetails = (RangeDetailsPage)((NavigationPage)window.Page!).CurrentPage;
-                rangeDetails.GetVisualTreeDescendants().OfType<Button>().First(button => button.Text == "Terug").SendClicked();
-                return true;
-            });
-
-            await Until(() => Task.FromResult(host.Invoke(() => viewModel.StatusMessage) == "Geannuleerd"));
-            Assert.NotNull(await _db.GetAttendanceByMemberRowGuid(member.RowGuid, DateTime.Now.Date, signedIn));
-            await Until(() => Task.FromResult(host.Invoke(() => viewModel.RegisterMemberCtrlIsVisible && !viewModel.GridStatusMessageIsVisible)));
-            await Task.Delay(500);
-        }
-        finally
-        {
-            App.Engine.SetReportRangeUsage(reporting);
-        }
-    }
-
-    /// <summary>The kiosk page by its route, loaded as its appearing loads it, and its card scan.</summary>
-    private static async Task<(SignInOutPageViewModel ViewModel, Action<int> Scan)> OpenKiosk(HostPlatform host, Window window)
-    {
-        await host.Invoke(() => Views.Routing.GoToAsync("AttendanceKioskPage"));
-        var page = Assert.IsType<SignInOutPage>(host.Invoke(() => ((NavigationPage)window.Page!).CurrentPage));
-        var viewModel = (SignInOutPageViewModel)page.BindingContext;
-        await host.Invoke(viewModel.Load);
-        return (viewModel, memberId => host.Invoke(() => { page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(memberId); return true; }));
     }
 
     private static async Task Until(Func<Task<bool>> condition)

@@ -52,9 +52,11 @@ internal static class SyncStation
     /// The other station runs as a child process of the test (App.Engine is one per process):
     /// `dotnet PrinoVex.Tests.dll --sync-station LOCALIP PASSWORD [MEMBERNR]`, with its own HOME. It
     /// prints "ready" once its engine has started and stops when its standard input closes.
+    /// `--range-day` runs the kiosk's range-usage flow instead (RegisterStartTests.RangeDay).
     /// </summary>
     public static async Task<int> Main(string[] args)
     {
+        if (args is ["--range-day"]) return await RegisterStartTests.RangeDay();
         if (args.Length < 3 || args[0] != "--sync-station") return 2;
         using var host = await Start(Environment.GetEnvironmentVariable("HOME")!, args[1], args[2], args.Length > 3 ? int.Parse(args[3]) : null);
         Console.WriteLine("ready");
