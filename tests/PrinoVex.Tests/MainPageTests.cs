@@ -61,9 +61,6 @@ public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatal
     [Fact]
     public async Task LocalVersions_ThreeAreKept_AndRolledBack()
     {
-        // The database key the mailed backup is encrypted with.
-        await SyncStation.StoreKey("Database", "club-sleutel");
-        await App.Engine.DatabasePasswordRefresh();
         string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Engine.GetBrivevioPath, "Files")).FullName, "leden.txt");
         var viewModel = _host.Invoke(() => (MainPageViewModel)TopPage.BindingContext);
         var backup = Find<Button>("ButtonBackupDatabase");
