@@ -68,10 +68,10 @@ public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatal
         for (int version = 1; version <= 4; version++)
         {
             File.WriteAllText(file, $"versie {version}");
-            Click(backup);
+            await ClickAndWaitForTheDatabase(backup);
             await Until(() => Directory.EnumerateFiles(Engine.GetBackupPath, "*.zip").Count() == Math.Min(version, 3) && _host.Invoke(() => viewModel.IsVisibleBackupRestore));
-            // The mailed backup is sent (its alert shown) and the database open again.
-            await Until(() => _host.Invoke(() => _host.Alerts.Count) == version && App.Engine.Database is not null && !App.Engine.LockoutDbForBackup);
+            // The mailed backup is sent (its alert shown).
+            await Until(() => _host.Invoke(() => _host.Alerts.Count) == version);
         }
         Assert.True(File.Exists(Path.Combine(Engine.GetBackupPath, "backup.brivevio")));
         string Kept(string zip)
@@ -128,9 +128,8 @@ public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatal
             await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4902, Naam = "Voor de backup", RowGuid = Guid.NewGuid() }, false);
             SetDefault(typeof(Email), mail);
 
-            Click(Find<Button>("ButtonBackupDatabase"));
+            await ClickAndWaitForTheDatabase(Find<Button>("ButtonBackupDatabase"));
             await Until(() => mail.Sent is not null);
-            await Until(() => App.Engine.Database is not null && !App.Engine.LockoutDbForBackup);
             string Field(string name) => mail.Sent!.Body.Split("\r\n").Single(l => l.StartsWith(name + ": "))[(name.Length + 2)..];
             await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4903, Naam = "Na de backup", RowGuid = Guid.NewGuid() }, false);
 

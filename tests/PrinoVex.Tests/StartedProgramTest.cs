@@ -88,6 +88,20 @@ public abstract class StartedProgramTest : IDisposable
         App.Engine.SetAsGunCageDisplay(roles[6]);
     }
 
+    private static readonly System.Reflection.FieldInfo DbStartCompleted = typeof(Core.Engine).GetField(nameof(DbStartCompleted), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+
+    /// <summary>
+    /// Clicks a button whose work closes the database and opens it again (a backup), and waits
+    /// until the reopened database has started (its tables checked): closing it before then, by
+    /// the next backup or the test's end, ends that start on a closed connection.
+    /// </summary>
+    protected async Task ClickAndWaitForTheDatabase(Button button)
+    {
+        DbStartCompleted.SetValue(App.Engine, false);
+        _host.Invoke(() => { button.SendClicked(); return true; });
+        await Until(() => App.Engine.Database is not null && !App.Engine.LockoutDbForBackup && (bool)DbStartCompleted.GetValue(App.Engine)!);
+    }
+
     protected static async Task Until(Func<Task<bool>> condition)
     {
         for (int i = 0; i < 400 && !await condition(); i++)
