@@ -88,9 +88,10 @@ public sealed class SytarexPageTests : StartedProgramTest
     }
 
     /// <summary>
-    /// The gun cage's "SYTAREX-kaarten" for the member signed in at its start page: the card
-    /// control shows the member's card of this year and hands a target's score card out into the
-    /// basket (the result to be stored and the card sold).
+    /// The gun cage's "Kaarten uitgifte" at its start page: with no member signed in it shows no
+    /// targets; for a member signed in, its "SYTAREX Kaarten" shows the member's card of this year,
+    /// and score cards 1 and 2 handed out go into the basket (the results to be stored and two
+    /// cards sold).
     /// </summary>
     [Fact]
     public async Task GunCageSytarexCards_HandOutGoesIntoTheBasket()
@@ -106,17 +107,32 @@ public sealed class SytarexPageTests : StartedProgramTest
             await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is GunCage.StartPage);
             var page = (GunCage.StartPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
             var basket = _host.Invoke(() => ((GunCage.PageViewModels.StartPageViewModel)page.BindingContext).GunCageShoppingBasket);
+            var targets = page.FindByName<GunCage.Controls.TargetsHandoutControl>("TargetsHandoutCtrl");
+            Button? Shown(Element parent, string name) => _host.Invoke(() => parent.GetVisualTreeDescendants().OfType<Button>().FirstOrDefault(b => (b.StyleId == name || b.Text == name) && b.IsVisible));
+            void Tap(Button button) => _host.Invoke(() => { button.SendClicked(); return true; });
+            var menu = page.FindByName<TrainingRegister.Controls.MenuControl>("MenuCtrl");
+            Tap(Shown(menu, "ButtonHandoutTargets")!);
+            await Task.Delay(300);
+            Assert.False(_host.Invoke(() => targets.IsVisible));
+
             var number = page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").FindByName<Entry>("MemberNumber");
             _host.Invoke(() => { number.Text = "7011"; number.SendCompleted(); return true; });
             await Until(() => _host.Invoke(() => basket.MemberRowGuid) == member.RowGuid);
-
-            _host.Invoke(() => { page.FindByName<Button>("SytarexCardsBtn").SendClicked(); return true; });
+            Tap(Shown(menu, "ButtonHandoutTargets")!);
             var cards = page.FindByName<SytarexCardControl>("SytarexCardCtrl");
-            await Until(() => _host.Invoke(() => cards.IsVisible && cards.SytarexCardRowGuid == card.RowGuid));
-            _host.Invoke(() => { cards.FindByName<SytarexScoreCardResultControl>("SytarexScoreCardResultCtrl2").FindByName<Button>("ButtonHandOut").SendClicked(); return true; });
+            // The card closes once a score card is handed out; the next is handed out from the targets again.
+            foreach (int tile in new[] { 1, 2 })
+            {
+                await Until(() => _host.Invoke(() => targets.IsVisible && !cards.IsVisible) && Shown(targets, "SYTAREX Kaarten") is not null);
+                Tap(Shown(targets, "SYTAREX Kaarten")!);
+                await Until(() => _host.Invoke(() => cards.IsVisible && cards.SytarexCardRowGuid == card.RowGuid));
+                var result = cards.FindByName<SytarexScoreCardResultControl>("SytarexScoreCardResultCtrl" + tile);
+                await Until(() => Shown(result, "ButtonHandOut") is not null);
+                Tap(Shown(result, "ButtonHandOut")!);
+            }
 
-            await Until(() => _host.Invoke(() => basket.SytarexResults.Any(r => r.CardNumber == 2 && r.SytarexCardRowGuid == card.RowGuid)));
-            await Until(() => _host.Invoke(() => basket.ReceiptItems.Any(i => i.LineItemName == "SYTAREX competitiekaart")));
+            await Until(() => _host.Invoke(() => basket.SytarexResults.Select(r => r.CardNumber).Order().SequenceEqual(new uint[] { 1, 2 }) && basket.SytarexResults.All(r => r.SytarexCardRowGuid == card.RowGuid)));
+            await Until(() => _host.Invoke(() => basket.ReceiptItems.SingleOrDefault(i => i.LineItemName == "SYTAREX competitiekaart")?.Quantity) == 2);
         }
         finally
         {

@@ -46,4 +46,8 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
   private async void SytarexCardsTapGesture_TappedAsync(object sender, EventArgs e) {
     await this.ShowSytarexCards();
   } // void
+
+  private async void TargetsHandoutCtrl_ShowSytarexCardsEvent(Controls.TargetsHandoutControl source, EventArgs args) {
+    await this.ShowSytarexCards();
+  } // void
 } // class
