@@ -24,9 +24,9 @@ public sealed partial class CanteenTests
 {
     /// <summary>
     /// The till after the login: an unknown member number is refused, the customer's is taken, and
-    /// Cola and Bier are typed on the sales panel's keyboard into the basket.
+    /// the menu's "Kantine verkoop" opens the sales panel.
     /// </summary>
-    private async Task<(CanteenPage page, CanteenPageViewModel viewModel, ShooterDataModel customer)> OpenTill(double walletBalance)
+    private async Task<(CanteenPage page, CanteenPageViewModel viewModel, ShooterDataModel customer)> OpenSales(double walletBalance)
     {
         var manager = new ShooterDataModel { Lid_NR = 4720, Name = "Kok", RowGuid = Guid.NewGuid(), CanteenManager = true };
         await App.Engine.Database.SaveMember(manager, false);
@@ -50,6 +50,15 @@ public sealed partial class CanteenTests
 
         _host.Invoke(() => { page.FindByName<MenuControl>("MenuCtrl").FindByName<Button>("ButtonCanteenSales").SendClicked(); return true; });
         await Until(() => _host.Invoke(() => viewModel.CanteenSalesCtrlIsVisible && viewModel.GridManualEntryIsVisible));
+        return (page, viewModel, customer);
+    }
+
+    /// <summary>
+    /// The sales panel with Cola and Bier typed on its keyboard into the basket, then the checkout.
+    /// </summary>
+    private async Task<(CanteenPage page, CanteenPageViewModel viewModel, ShooterDataModel customer)> OpenTill(double walletBalance)
+    {
+        var (page, viewModel, customer) = await OpenSales(walletBalance);
         var search = page.FindByName<CanteenSalesControl>("CanteenSalesCtrl").FindByName<Entry>("EntrySearchProduct");
         var keyboard = page.FindByName<QwertyKeyboardControl>("QwertyKeyboardCtrl");
         foreach (string product in new[] { "Cola", "Bier" })
@@ -118,6 +127,51 @@ public sealed partial class CanteenTests
         finally
         {
             await StopMailPump(mail, pump);
+            App.Engine.RemoveLoggedOnUser(App.Engine.LoggedOnUser);
+            PutBackStationRoles(roles);
+        }
+    }
+
+    /// <summary>
+    /// A manual item (free text and a price) on the sales panel: without the catalogue's
+    /// "Handmatige invoer" product nothing is added and the typed text stays; with it, a price typed
+    /// in the price entry and one tapped on the "..." keypad each go into the basket as that
+    /// product, and paid in cash both are booked at their prices.
+    /// </summary>
+    [Fact]
+    public async Task ManualEntry_AddsTypedItem_OnlyWithCatalogueProduct()
+    {
+        bool[] roles = StationRoles();
+        try
+        {
+            var (page, viewModel, customer) = await OpenSales(walletBalance: 0);
+            var manual = page.FindByName<CanteenManualEntryControl>("CanteenManualEntryCtrl");
+            var (description, price) = (manual.FindByName<Entry>("BrivevioEntryDescription"), manual.FindByName<Entry>("BrivevioEntryPrice"));
+            void Tap(Element parent, string button) => _host.Invoke(() => { parent.FindByName<Button>(button).SendClicked(); return true; });
+            _host.Invoke(() => { description.Text = "Tosti"; price.Text = "3,50"; return true; });
+            Tap(manual, "ButtonAddManualEntry");
+            await Task.Delay(500);
+            Assert.Empty(_host.Invoke(() => viewModel.CanteenShoppingBasket.ReceiptItems));
+            Assert.Equal("Tosti", _host.Invoke(() => description.Text));
+
+            await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Handmatige invoer", PricePerItem = 1, Amount = 100 }, false);
+            Tap(manual, "ButtonAddManualEntry");
+            await Until(() => _host.Invoke(() => viewModel.CanteenShoppingBasket.ReceiptItems.Count == 1 && description.Text == string.Empty));
+            _host.Invoke(() => { description.Text = "Soep"; manual.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "...").SendClicked(); return true; });
+            foreach (string key in new[] { "ButtonTwo", "ButtonFive", "ButtonZero" })
+                Tap(manual.FindByName<NumericControl>("NumericCtrl"), key);
+            Tap(manual, "ButtonAddManualEntry");
+            await Until(() => _host.Invoke(() => viewModel.CanteenShoppingBasket.ReceiptItems.Count) == 2);
+
+            _host.Invoke(() => { page.FindByName<MenuControl>("MenuCtrl").FindByName<Button>("ButtonSubmit").SendClicked(); return true; });
+            await Until(() => _host.Invoke(() => viewModel.CheckoutCtrlIsVisible));
+            Pay(page, "ButtonPaymentCash");
+            await Until(() => Sales(customer.RowGuid).Result.Count == 2);
+            Assert.Equal([("Soep", 2.5), ("Tosti", 3.5)], (await Sales(customer.RowGuid)).Select(s => (s.LineItemName, s.TotalPrice)).Order());
+            await Until(() => Directory.GetFiles(Engine.GetPdfPath, "Kassabon_*.pdf").Length == 1);
+        }
+        finally
+        {
             App.Engine.RemoveLoggedOnUser(App.Engine.LoggedOnUser);
             PutBackStationRoles(roles);
         }

@@ -91,36 +91,6 @@ public sealed partial class CanteenTests : StartedProgramTest
     }
 
     /// <summary>
-    /// A manual item (free text and amount) goes into the basket as the catalogue's "Handmatige
-    /// invoer" product at the typed price; without that product nothing is added and the typed
-    /// text stays for another try.
-    /// </summary>
-    [Fact]
-    public async Task ManualEntry_AddsTypedItem_OnlyWithCatalogueProduct()
-    {
-        ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4712, Name = "Bakker", RowGuid = Guid.NewGuid() }, false))!;
-        var basket = _host.Invoke(() => new CanteenShoppingBasketModel { MemberRowGuid = member.RowGuid });
-        var control = _host.Invoke(() =>
-        {
-            var c = new CanteenManualEntryControl { CanteenShoppingBasket = basket };
-            c.SetValue(CanteenManualEntryControl.CashValueProperty, 3.5);
-            c.FindByName<Entry>("BrivevioEntryDescription").Text = "Tosti";
-            return c;
-        });
-
-        _host.Invoke(() => { control.FindByName<Button>("ButtonAddManualEntry").SendClicked(); return true; });
-        await Task.Delay(500);
-        Assert.Empty(basket.ReceiptItems);
-        Assert.Equal("Tosti", _host.Invoke(() => control.FindByName<Entry>("BrivevioEntryDescription").Text));
-
-        await App.Engine.Database.SaveCanteenItem(new CanteenItems { LineItemName = "Handmatige invoer", PricePerItem = 1 }, false);
-        _host.Invoke(() => { control.FindByName<Button>("ButtonAddManualEntry").SendClicked(); return true; });
-        await Until(() => basket.ReceiptItems.Count == 1);
-        Assert.Equal(("Tosti", 3.5), (basket.ReceiptItems[0].LineItemName, basket.TotalPrice));
-        await Until(() => _host.Invoke(() => control.FindByName<Entry>("BrivevioEntryDescription").Text) == string.Empty);
-    }
-
-    /// <summary>
     /// A top-up typed at the canteen lands in the basket as one top-up line before the control
     /// moves on to the checkout; a zero amount moves on without a line.
     /// </summary>

@@ -63,7 +63,7 @@ public partial class CanteenManualEntryControl : ContentView, INotifyPropertyCha
     public double CashValue
     {
         get => (double)GetValue(CashValueProperty);
-        private set => SetValue(CashValueProperty, value);
+        set => SetValue(CashValueProperty, value);
     }
 
     #endregion
@@ -85,6 +85,8 @@ public partial class CanteenManualEntryControl : ContentView, INotifyPropertyCha
         EventArgs e)
     {
         this.NumericCtrl.IsVisible = !this.NumericCtrl.IsVisible;
+        // The keypad types into the entry that had the focus last: the price.
+        App.Engine.HadFocus = this.BrivevioEntryPrice;
     }
     
     private async void AddManualEntry_OnClicked(
