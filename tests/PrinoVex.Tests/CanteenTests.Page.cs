@@ -120,6 +120,38 @@ public sealed partial class CanteenTests
     }
 
     /// <summary>
+    /// The menu's "Toon verkoop" pushes one sales overview, also once the canteen page has appeared
+    /// again (back from the overview it pushed), and the overview's "Sluiten" leads back to the
+    /// canteen page.
+    /// </summary>
+    [Fact]
+    public async Task Menu_SalesOverview_OnePagePerTap_AlsoWhenShownAgain()
+    {
+        bool[] roles = StationRoles();
+        try
+        {
+            await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4717, Name = "Kok", RowGuid = Guid.NewGuid(), CanteenManager = true }, false);
+            PutBackStationRoles([false, true, true, true, true, false, true]);
+            var page = Assert.IsType<CanteenPage>(await LoginThrough("ImageButtonCanteen", 4717));
+            Page Top() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+            foreach (int shown in new[] { 1, 2 })
+            {
+                _host.Invoke(() => { page.FindByName<MenuControl>("MenuCtrl").FindByName<Button>("ButtonSalesOverview").SendClicked(); return true; });
+                await Until(() => Top() is SalesOverviewPage);
+                await Task.Delay(300);
+                Assert.Single(_host.Invoke(() => App.Page.Navigation.NavigationStack.OfType<SalesOverviewPage>().ToList()));
+                var close = Top().FindByName<Button>("ButtonClosePage");
+                _host.Invoke(() => { close.SendClicked(); return true; });
+                await Until(() => Top() == page);
+            }
+        }
+        finally
+        {
+            PutBackStationRoles(roles);
+        }
+    }
+
+    /// <summary>
     /// Petty cash from the canteen's menu: the cash page opens, a member number shows the
     /// register, and cash skimmed off is booked as a negative cash line of the system member,
     /// after which the page reads the register's totals again.

@@ -65,12 +65,15 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
             _PageViewModel.SetPageMode();
             MenuCtrl.MenuItemHighlight = EnumCanteenMenuItems.login_mode;
 
-            // These subscriptions are made on each appearance and removed only in Dispose, so a
-            // page shown more than once before disposal attaches the same handlers again and each
-            // event then runs them once per subscription.
+            // These subscriptions are made on each appearance (each first removed, so a page shown
+            // again runs each handler once) and removed in Dispose.
+            App.Engine.MessageQueue.AttendanceDataChanged -= MessageQueue_AttendanceDataChanged;
             App.Engine.MessageQueue.AttendanceDataChanged += MessageQueue_AttendanceDataChanged;
+            MenuCtrl.OnMenuClicked -= MenuCtrl_OnMenuClickded;
             MenuCtrl.OnMenuClicked += MenuCtrl_OnMenuClickded;
+            _TriggerOnDelayCompleted.DelayCompleted -= TriggerOnDelayCompleted_OnDelayCompleted;
             _TriggerOnDelayCompleted.DelayCompleted += TriggerOnDelayCompleted_OnDelayCompleted;
+            _TriggerPopupHide.DelayCompleted -= TriggerPopupHide_OnDelayCompleted;
             _TriggerPopupHide.DelayCompleted += TriggerPopupHide_OnDelayCompleted;
 
             _Log.LogTrace(AppLogging.TraceCall());
