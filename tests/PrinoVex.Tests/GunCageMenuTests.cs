@@ -1,9 +1,13 @@
 using System.Reflection;
+using Microsoft.Extensions.Logging;
 using Microsoft.Maui.Controls.Internals;
+using netDumbster.smtp;
+using Newtonsoft.Json;
 using PrinoVex.Database.Models;
 using PrinoVex.GunCage.Controls;
 using PrinoVex.GunCage.PageViewModels;
 using PrinoVex.Models;
+using PrinoVex.Services;
 using PrinoVex.TrainingRegister.Controls;
 
 namespace PrinoVex.Tests;
@@ -243,36 +247,50 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
     /// <summary>
     /// Point 10: the day's start routine opens the cash count once; a count of 50 against the
     /// register's 15 answered Nee books nothing; answered Ja, the difference of 35 is booked as the
-    /// day's start correction and, being above 25, mailed; back on the start page the routine does
-    /// not open again.
+    /// day's start correction and, being above 25, mailed to the treasurer through the mail queue
+    /// (read at the mail server); back on the start page the routine does not open again.
     /// </summary>
     [Fact]
     public async Task StartOfDayCashCount_DifferenceBookedAndMailed_RoutineOnce()
     {
-        foreach (var (key, value) in new[] { ("StartOfDayRoutine", "True"), ("TreasurerDefaultEmailEnabled", "1"), ("TreasurerDefaultEmail", "penningmeester@voorbeeld.test") })
-            await App.Engine.Database.SaveSetting(new Setting { Key = key, Value = value }, false);
-        foreach (double price in new[] { 5.0, 10.0 })
-            await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "9mm", Quantity = 1, PricePerItem = price, TotalPrice = price, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.ammunition, MemberRowGuid = Guid.NewGuid() }, false);
-        var (page, _) = await OpenStartPage();
-        await Answer("Start van de dag routine", true);
-        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is GunCage.StartOfDayPage);
-        var countPage = (GunCage.StartOfDayPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
-        var count = countPage.FindByName<Controls.CashCalculatorControl>("CashCalculatorCtrl");
-        await Until(() => _host.Invoke(() => count.TotalCashInRegister) == 15);
-        _host.Invoke(() => { count.FivtyEuroBills = 1; return true; });
+        using SimpleSmtpServer smtp = SimpleSmtpServer.Start(Configuration.Configure().WithRandomPort().Port);
+        using CancellationTokenSource pump = new();
+        EmailService mail = new(App.Logger.CreateLogger<EmailService>());
+        mail.StartProcessor(pump.Token);
+        try
+        {
+            string server = JsonConvert.SerializeObject(new SMTPEmailSettingsModel { ServerName = "127.0.0.1", SmtpPort = smtp.Configuration.Port.ToString(), FromEmailAddress = "wapenkamer@voorbeeld.test", ConnectionSecurity = "Normal", Username = "", Password = "" });
+            foreach (var (key, value) in new[] { ("StartOfDayRoutine", "True"), ("TreasurerDefaultEmailEnabled", "1"), ("TreasurerDefaultEmail", "penningmeester@voorbeeld.test"), ("SMTPEmailSettings", server) })
+                await App.Engine.Database.SaveSetting(new Setting { Key = key, Value = value }, false);
+            foreach (double price in new[] { 5.0, 10.0 })
+                await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "9mm", Quantity = 1, PricePerItem = price, TotalPrice = price, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.ammunition, MemberRowGuid = Guid.NewGuid() }, false);
+            var (page, _) = await OpenStartPage();
+            await Answer("Start van de dag routine", true);
+            await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is GunCage.StartOfDayPage);
+            var countPage = (GunCage.StartOfDayPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+            var count = countPage.FindByName<Controls.CashCalculatorControl>("CashCalculatorCtrl");
+            await Until(() => _host.Invoke(() => count.TotalCashInRegister) == 15);
+            _host.Invoke(() => { count.FivtyEuroBills = 1; return true; });
 
-        Click(countPage, "ButtonStartOfDayCorrection");
-        await Answer("Corrigeren van de kas...", false);
-        Assert.Empty(await App.Engine.Database.GetSalesDataByMemberGuidAsync(App.Engine.Database.SystemRowGuid));
+            Click(countPage, "ButtonStartOfDayCorrection");
+            await Answer("Corrigeren van de kas...", false);
+            Assert.Empty(await App.Engine.Database.GetSalesDataByMemberGuidAsync(App.Engine.Database.SystemRowGuid));
 
-        Click(countPage, "ButtonStartOfDayCorrection");
-        await Answer("Corrigeren van de kas...", true);
-        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
-        SalesData correction = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(App.Engine.Database.SystemRowGuid)).Single();
-        Assert.Equal(("!!Kas correctie (begin dag)!!", 35.0), (correction.LineItemName, correction.TotalPrice));
-        await Until(async () => (await App.Engine.Database.GetFirstFromQueue(nameof(MailboxQueue))).RowGuid != Guid.Empty);
-        await Task.Delay(500);
-        Assert.Null(Asked("Start van de dag routine"));
+            Click(countPage, "ButtonStartOfDayCorrection");
+            await Answer("Corrigeren van de kas...", true);
+            await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
+            SalesData correction = (await App.Engine.Database.GetSalesDataByMemberGuidAsync(App.Engine.Database.SystemRowGuid)).Single();
+            Assert.Equal(("!!Kas correctie (begin dag)!!", 35.0), (correction.LineItemName, correction.TotalPrice));
+            await Until(() => smtp.ReceivedEmailCount > 0);
+            SmtpMessage received = smtp.ReceivedEmail.Single();
+            Assert.Equal("penningmeester@voorbeeld.test", received.ToAddresses.Single().Address);
+            Assert.Contains(35.0.ToString("C"), received.MessageParts[0].BodyData);
+            Assert.Null(Asked("Start van de dag routine"));
+        }
+        finally
+        {
+            await StopMailPump(mail, pump);
+        }
     }
 
     /// <summary>
