@@ -303,5 +303,15 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
             await Until(() => _host.Invoke(() => control.FindByName<Entry>("EntryName").Text == "" && calibres.SytarexCaliberModelList.Count == 2));
         }
         Assert.Equal([("Geweer", small.RowGuid), ("Pistool", nine.RowGuid)], (await App.Engine.Database.GetSytarexTypes()).Select(t => (t.Name, t.DefaultSytarexCaliber)).Order());
+
+        // A type chosen in the list, changed and saved again, stays one type with its calibre.
+        var list = control.FindByName<SfListView>("listViewSytarexTypes");
+        await Until(() => _host.Invoke(() => list.ItemsSource is IList<SYTAREX.Models.SytarexTypeModel> { Count: 2 }));
+        _host.Invoke(() => list.SelectedItem = ((IList<SYTAREX.Models.SytarexTypeModel>)list.ItemsSource!).Single(t => t.Name == "Pistool"));
+        await Until(() => _host.Invoke(() => control.SytarexCaliberSelectedItem.RowGuid == nine.RowGuid && control.FindByName<Entry>("EntryName").Text == "Pistool"));
+        Type(control, ("EntryName", "Pistool 50m"));
+        Click(control, "ButtonSave");
+        await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Any(t => t.Name == "Pistool 50m"));
+        Assert.Equal([("Geweer", small.RowGuid), ("Pistool 50m", nine.RowGuid)], (await App.Engine.Database.GetSytarexTypes()).Select(t => (t.Name, t.DefaultSytarexCaliber)).Order());
     }
 }

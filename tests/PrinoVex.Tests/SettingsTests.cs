@@ -49,46 +49,6 @@ public sealed class SettingsTests : StartedProgramTest
     }
 
     /// <summary>
-    /// A SYTAREX type filled in on the management control is stored with its default calibre and
-    /// listed; changed and saved again, it stays one type with the new name.
-    /// </summary>
-    [Fact]
-    public async Task SytarexTypesManagement_SavesTypeAndChangesItInPlace()
-    {
-        Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9mm" }, false);
-        var control = _host.Invoke(() => new SytarexTypesManagementControl());
-        var list = _host.Invoke(() => (Syncfusion.Maui.ListView.SfListView)control.FindByName("listViewSytarexTypes"));
-
-        _host.Invoke(() =>
-        {
-            control.FindByName<Entry>("EntryName").Text = "Pistool";
-            control.FindByName<Entry>("EntryDescription").Text = "Pistool 25m";
-            control.FindByName<SytarexAllCalibersControl>("SytarexAllCalibersCtrl").SytarexCaliberSelectedItem = new SytarexCaliberModel { RowGuid = caliber.RowGuid, Name = "9mm" };
-            return true;
-        });
-        Click(control, "ButtonSave");
-        await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Count == 1);
-        await Until(() => _host.Invoke(() => list.ItemsSource is IList<SytarexTypeModel> { Count: 1 }));
-        SytarexTypeModel listed = _host.Invoke(() => ((IList<SytarexTypeModel>)list.ItemsSource!)[0]);
-        Assert.Equal(("Pistool", "Pistool 25m", "9mm"), (listed.Name, listed.Description, listed.CaliberName));
-
-        _host.Invoke(() =>
-        {
-            list.SelectedItem = listed;
-            control.listViewSytarexTypes_SelectionChanged(list, null!);
-            control.FindByName<Entry>("EntryName").Text = "Pistool 50m";
-            control.FindByName<CheckBox>("CheckBoxMultipleCalibersAllowed").IsChecked = true;
-            return true;
-        });
-        // The calibre list of the chosen type loads and marks the type's default calibre.
-        await Until(() => _host.Invoke(() => control.SytarexCaliberSelectedItem.RowGuid) == caliber.RowGuid);
-        Click(control, "ButtonSave");
-        await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Any(t => t.Name == "Pistool 50m"));
-        SytarexTypes stored = Assert.Single(await App.Engine.Database.GetSytarexTypes());
-        Assert.Equal((listed.RowGuid, caliber.RowGuid, true), (stored.RowGuid, stored.DefaultSytarexCaliber, stored.MultipleCalibersAllowed));
-    }
-
-    /// <summary>
     /// Delete on the management control with no type chosen changes nothing; with a type chosen it
     /// marks that type deleted.
     /// </summary>

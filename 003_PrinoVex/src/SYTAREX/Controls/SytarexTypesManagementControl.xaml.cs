@@ -74,7 +74,9 @@ public partial class SytarexTypesManagementControl : ContentView
     {
         EntryDescription.Text = string.Empty;
         EntryName.Text = string.Empty;
-        // The calibre box is emptied and filled again, so the next type can take its calibre.
+        // The calibre box is emptied and filled again with no default chosen, so the next type can
+        // take its calibre.
+        SytarexAllCalibersCtrl.DefaultSytarexCaliberRowGuid = Guid.Empty;
         _ = SytarexAllCalibersCtrl.Load();
         CheckBoxMultipleCalibersAllowed.IsChecked = false;
     }
