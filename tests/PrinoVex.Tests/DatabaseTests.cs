@@ -135,6 +135,14 @@ public sealed class DatabaseTests : IAsyncLifetime
         Assert.Equal("first mail", await ReadMail(first));
         Assert.Equal("second mail", await ReadMail(second));
         Assert.Equal(0, (await _db.GetNextFromQueue(nameof(MailboxQueue), second.ID)).ID);
+
+        // Mails queued at the same moment each keep the salt and IV they were encrypted with (the
+        // reader drops a row it cannot decrypt, unsent).
+        await Task.WhenAll(Enumerable.Range(0, 50).Select(i => Task.Run(() => _db.AddToQueue(new MailboxQueue { Data = JsonConvert.SerializeObject(new QueueEmailMessageModel { Subject = "mail " + i }) }))));
+        var subjects = new List<string>();
+        for (Queue item = await _db.GetNextFromQueue(nameof(MailboxQueue), second.ID); item.ID != 0; item = await _db.GetNextFromQueue(nameof(MailboxQueue), item.ID))
+            subjects.Add(await ReadMail(item));
+        Assert.Equal(Enumerable.Range(0, 50).Select(i => "mail " + i).Order(), subjects.Order());
     }
 
     /// <summary>

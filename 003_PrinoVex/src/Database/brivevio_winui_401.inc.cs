@@ -54,6 +54,7 @@ internal class DbSecurity
             _base64Salt = Convert.ToBase64String(salt);
             byte[] key = Rfc2898DeriveBytes.Pbkdf2(password, salt, myIterations, HashAlgorithmName.SHA512, 32);
             byte[] encrypted;
+            string iv;
 
             using (Aes aes = Aes.Create())
             {
@@ -65,14 +66,15 @@ internal class DbSecurity
                 cryptoStream.FlushFinalBlock();
                 cryptoStream.Close();
                 encrypted = memoryStream.ToArray();
-                _base64k1IV = Convert.ToBase64String(aes.IV);
+                iv = _base64k1IV = Convert.ToBase64String(aes.IV);
             }
 
             return new EncryptionResponse
             {
                 Completed = true,
-                Base64IV = _base64k1IV,
-                Base64Salt = _base64Salt,
+                // This call's own IV and salt: another encryption at the same time sets the shared fields.
+                Base64IV = iv,
+                Base64Salt = Convert.ToBase64String(salt),
                 Data = Convert.ToBase64String(encrypted)
             };
         }
