@@ -247,8 +247,9 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
     /// <summary>
     /// Point 10: the day's start routine opens the cash count once; a count of 50 against the
     /// register's 15 answered Nee books nothing; answered Ja, the difference of 35 is booked as the
-    /// day's start correction and, being above 25, mailed to the treasurer through the mail queue
-    /// (read at the mail server); back on the start page the routine does not open again.
+    /// day's start correction and, being above 25, mailed to the treasurer through the mail queue,
+    /// with the club's blind copy (read at the mail server); back on the start page the routine
+    /// does not open again.
     /// </summary>
     [Fact]
     public async Task StartOfDayCashCount_DifferenceBookedAndMailed_RoutineOnce()
@@ -260,7 +261,7 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
         try
         {
             string server = JsonConvert.SerializeObject(new SMTPEmailSettingsModel { ServerName = "127.0.0.1", SmtpPort = smtp.Configuration.Port.ToString(), FromEmailAddress = "wapenkamer@voorbeeld.test", ConnectionSecurity = "Normal", Username = "", Password = "" });
-            foreach (var (key, value) in new[] { ("StartOfDayRoutine", "True"), ("TreasurerDefaultEmailEnabled", "1"), ("TreasurerDefaultEmail", "penningmeester@voorbeeld.test"), ("SMTPEmailSettings", server) })
+            foreach (var (key, value) in new[] { ("StartOfDayRoutine", "True"), ("TreasurerDefaultEmailEnabled", "1"), ("TreasurerDefaultEmail", "penningmeester@voorbeeld.test"), ("SMTPEmailSettings", server), ("BccMailServicesSettings", JsonConvert.SerializeObject(new BccMailServicesSettings { BccAddress = "kopie@voorbeeld.test" })) })
                 await App.Engine.Database.SaveSetting(new Setting { Key = key, Value = value }, false);
             foreach (double price in new[] { 5.0, 10.0 })
                 await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "9mm", Quantity = 1, PricePerItem = price, TotalPrice = price, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.ammunition, MemberRowGuid = Guid.NewGuid() }, false);
@@ -283,7 +284,7 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
             Assert.Equal(("!!Kas correctie (begin dag)!!", 35.0), (correction.LineItemName, correction.TotalPrice));
             await Until(() => smtp.ReceivedEmailCount > 0);
             SmtpMessage received = smtp.ReceivedEmail.Single();
-            Assert.Equal("penningmeester@voorbeeld.test", received.ToAddresses.Single().Address);
+            Assert.Equal(("penningmeester@voorbeeld.test", "kopie@voorbeeld.test"), (received.ToAddresses.Single().Address, received.BccAddresses.Single().Address));
             Assert.Contains(35.0.ToString("C"), received.MessageParts[0].BodyData);
             Assert.Null(Asked("Start van de dag routine"));
         }

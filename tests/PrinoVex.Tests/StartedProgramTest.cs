@@ -113,7 +113,8 @@ public abstract class StartedProgramTest : IDisposable
 
     /// <summary>
     /// Stops a mail pump a test started: cancelled and woken from its wait, it reads the queue once
-    /// more and ends. This waits for that read, so the pump reads no database closed after the test.
+    /// more and ends. This waits for that read, so the pump reads no database closed after the test;
+    /// a pump cancelled while it was sending ends after that mail without another read.
     /// </summary>
     internal static async Task StopMailPump(Services.EmailService mail, CancellationTokenSource pump)
     {
@@ -121,6 +122,6 @@ public abstract class StartedProgramTest : IDisposable
         mail.MailQueueDepth += (_, _) => read.TrySetResult();
         pump.Cancel();
         mail.ClearAllDelays();
-        await read.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        await Task.WhenAny(read.Task, Task.Delay(TimeSpan.FromSeconds(30)));
     }
 }

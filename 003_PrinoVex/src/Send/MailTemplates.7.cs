@@ -90,7 +90,7 @@ internal partial class MailTemplates
     string body = "Geachte penningmeester,<br><br><p>Tijdens het " + (chashManagementTypes == GlobalDefaults.eChashManagementTypes.SOD ? "begin" : "einde") + " van de dag is er geconstateerd dat er een grote hoeveelheid contanten in de kas zijn gecorrigeerd. Dit is gedaan op de  " + location + ".</p><p>Er is een bedrag van " + cash.ToString("C") + " gecorrigeerd op " + date.ToString("dd-MM-yyyy") + " bij de " + location + ".</p><p>Deze correctie is uitgevoerd door: </p>" + App.Engine.LoggedOnUser.ShortName + "<br />" + App.Engine.LoggedOnUser.Mobiel + "<br />";
     body += "<br>Met vriendelijk groet, <br>Basis administratie systeem 'Voorbeeld'";
     List<string> bcc = new List<string>();
-    List<string> to = bcc;
+    List<string> to = new List<string>();
     string[] aryTreasurerEmailaddresses = await App.Engine.GetTreasurerEmailAddresses();
 
     to.AddRange(aryTreasurerEmailaddresses);
