@@ -9,9 +9,7 @@ namespace PrinoVex;
 public partial class MainWindow : Window, IDisposable
 {
     /// <summary>
-    /// The view model is created here rather than taken from the XAML BindingContext, so the title
-    /// bar bindings read a different instance; the title reaches the window only through the copy
-    /// in RefreshTitle.
+    /// The view model the XAML sets as BindingContext, which the title bar's bindings read.
     /// </summary>
     private readonly ViewModels.MainWindowViewModel _PageViewModel;
 
@@ -19,7 +17,9 @@ public partial class MainWindow : Window, IDisposable
     {
         InitializeComponent();
 
-        _PageViewModel = new ViewModels.MainWindowViewModel();
+        _PageViewModel = (ViewModels.MainWindowViewModel)BindingContext;
+        // The title bar, with its communication status, Menu and Afsluiten, shows on the desktop.
+        _PageViewModel.ShowTitleBar = DeviceInfo.Platform == DevicePlatform.WinUI || DeviceInfo.Platform == DevicePlatform.MacCatalyst;
 
         if (DeviceInfo.Platform == DevicePlatform.Android || DeviceInfo.Platform == DevicePlatform.iOS)
         {

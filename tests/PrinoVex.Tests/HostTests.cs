@@ -11,8 +11,8 @@ namespace PrinoVex.Tests;
 
 /// <summary>
 /// The platform's parts that the host supplies, used through the program's own pages from
-/// LoginPage: the clipboard and the handlers of what the window shows (these run with
-/// StartTests).
+/// LoginPage: the clipboard, the window's title bar and the handlers of what the window shows
+/// (these run with StartTests).
 /// </summary>
 [Collection(nameof(StartTests))]
 public sealed class HostTests : StartedProgramTest
@@ -45,6 +45,44 @@ public sealed class HostTests : StartedProgramTest
         Click(_host, list.FindByName<Button>("ButtonCopyToClipboard"));
 
         await Until(async () => await Clipboard.Default.GetTextAsync() == "lid4901@club.nl;");
+    }
+
+    /// <summary>
+    /// Issue 35: the desktop window's title bar shows; its Menu brings a page of an area back to
+    /// the first page, and its Afsluiten stops the program only once the confirmation is answered Ja.
+    /// </summary>
+    [Fact]
+    public async Task TitleBar_MenuBackToTheFirstPage_AfsluitenStopsOnYes()
+    {
+        await Member(4908, "Secretary");
+        Click(_host, Button(await LoginThrough("ImageButtonMemberPage", 4908), "E-maillijsten"));
+        await Until(() => Top(_host) is Views.EmailListPage);
+        var bar = _host.Invoke(() => (TitleBar)_host.Window!.TitleBar);
+        Assert.True(_host.Invoke(() => bar.IsVisible));
+
+        Click(_host, Button(bar, "Menu"));
+        await Until(() => Top(_host) is Views.LoginPage);
+
+        async Task Afsluiten(bool yes)
+        {
+            Click(_host, Button(bar, "Afsluiten"));
+            Microsoft.Maui.Controls.Internals.AlertArguments? asked = null;
+            await Until(() => (asked = _host.Invoke(() => _host.Alerts.FirstOrDefault(a => a.Title == "Applicatie afsluiten..." && !a.Result.Task.IsCompleted))) is not null);
+            _host.Invoke(() => { asked!.SetResult(yes); return true; });
+        }
+        try
+        {
+            await Afsluiten(false);
+            Assert.False(_host.Invoke(() => App.Engine.IsApplicationShuttingDown()));
+            await Afsluiten(true);
+            await _host.Ended.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.True(App.Engine.IsApplicationShuttingDown());
+        }
+        finally
+        {
+            typeof(Core.Engine).GetField("_ShutdownInitiated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.SetValue(App.Engine, false);
+            typeof(App).GetField("_IsShuttingDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.SetValue(null, false);
+        }
     }
 
     /// <summary>
