@@ -105,6 +105,7 @@ public sealed class MemberPageTests : StartedProgramTest
     /// <summary>
     /// Issue 26, point 1: the gender and member type boxes show the member shown (nothing for a
     /// value not in their list, which a save keeps), and what is chosen in them is stored.
+    /// Issue 34, point 3: they still show it after the menu's deleted members reload the lists.
     /// </summary>
     [Fact]
     public async Task GenderAndTypeBoxes_FollowTheMember_ChoiceIsStored()
@@ -127,6 +128,12 @@ public sealed class MemberPageTests : StartedProgramTest
         ShooterDataModel secretary = await App.Engine.Database.GetMemberDataByMemberID(4900), bakker = await App.Engine.Database.GetMemberDataByMemberID(4902);
         Assert.Equal(("erelid", true), (secretary.S_Lid, secretary.Registered_For_SYTAREX));
         Assert.Equal(("V", "gastlid"), (bakker.Geslacht, bakker.S_Lid));
+
+        Menu(page, "MenuFlyoutItemShowDeletedMembers");
+        await Until(() => _host.Invoke(() => vm.MemberData.Lid_nr) == 4900);
+        await Edit(page, vm, 4900, () => { gender.SelectedIndex = 0; type.SelectedIndex = 0; });
+        Menu(page, "MenuFlyoutItemShowDeletedMembers");
+        await Until(() => Shown() == ("M", "hoofdlid"));
     }
 
     /// <summary>

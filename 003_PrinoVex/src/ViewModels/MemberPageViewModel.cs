@@ -474,6 +474,10 @@ namespace PrinoVex.ViewModels
                 DataLoading(true);
                 var shooterDataModel = await App.Engine.Database.LoadFirstMember(ShowDeletedItems);
                 await MemberDataUpdate(shooterDataModel);
+                // Refilling the lists empties the gender and type boxes; they show the member's values
+                // again, also when the member shown keeps the same gender and type.
+                SearchSelectedIndex_Gender = SearchTypes_Gender.ToList().FindIndex(t => t.Name == MemberData.Geslacht);
+                SearchSelectedIndex_S_Lid = SearchTypes_S_Lid.ToList().FindIndex(t => t.Name == MemberData.S_Lid);
                 await RefreshAvailableMembers();
             }
             catch (Exception ex)
