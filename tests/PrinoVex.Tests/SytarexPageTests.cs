@@ -30,10 +30,10 @@ public sealed class SytarexPageTests : StartedProgramTest
     /// <summary>
     /// A member's card chosen, the keypad types the scores of the targets tapped: each is stored
     /// as the card's result row, the back key takes off a digit, and a score above 150 is stored
-    /// as 0.
+    /// as 0; "<< Terug" closes the page.
     /// </summary>
     [Fact]
-    public async Task Keypad_TypesTheScoresOfTheTappedTargets()
+    public async Task Keypad_TypesTheScoresOfTheTappedTargets_TerugClosesThePage()
     {
         bool[] roles = StationRoles();
         try
@@ -79,6 +79,9 @@ public sealed class SytarexPageTests : StartedProgramTest
             await Key("ButtonFour", 3, 0);
             await Key("ButtonSeven", 3, 7);
             Assert.Equal(92u, (await App.Engine.Database.GetResultsBySytarexCard(card.RowGuid)).Single(r => r.CardNumber == 2).Score);
+
+            _host.Invoke(() => { menu.GetVisualTreeDescendants().OfType<Button>().Single(b => b.Text == "<< Terug").SendClicked(); return true; });
+            await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is Views.LoginPage);
         }
         finally
         {
@@ -89,18 +92,19 @@ public sealed class SytarexPageTests : StartedProgramTest
 
     /// <summary>
     /// The gun cage's "Kaarten uitgifte" at its start page: with no member signed in it shows no
-    /// targets; for a member signed in, its "SYTAREX Kaarten" shows the member's card of this year,
-    /// and score cards 1 and 2 handed out go into the basket (the results to be stored and two
-    /// cards sold).
+    /// targets; for a member signed in, its "SYTAREX Kaarten" shows the member's card of this year:
+    /// score card 1, handed out today, offers only "Print again", card 2 only "Show", card 3
+    /// neither; card 2 handed out goes into the basket (the result to be stored and a card sold).
     /// </summary>
     [Fact]
-    public async Task GunCageSytarexCards_HandOutGoesIntoTheBasket()
+    public async Task GunCageSytarexCards_TilesOfferTheirButtons_HandOutGoesIntoTheBasket()
     {
         bool[] roles = StationRoles();
         try
         {
             var (member, card) = await ManagerAndMemberWithCard();
             await App.Engine.Database.SaveTarget(new Target { RowGuid = Guid.NewGuid(), TargetName = "SYTAREX competitiekaart", Price = 1.5 });
+            await App.Engine.Database.SaveSytarexResults(new SytarexResults { RowGuid = Guid.NewGuid(), SytarexCardRowGuid = card.RowGuid, SytarexTypeRowGuid = card.SytarexTypeRowGuid, MemberRowGuid = member.RowGuid, CardNumber = 1, CardHandOutDate = DateTime.Now }, false);
 
             var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 7010));
             _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonGunCage").SendClicked(); return true; });
@@ -120,19 +124,16 @@ public sealed class SytarexPageTests : StartedProgramTest
             await Until(() => _host.Invoke(() => basket.MemberRowGuid) == member.RowGuid);
             Tap(Shown(menu, "ButtonHandoutTargets")!);
             var cards = page.FindByName<SytarexCardControl>("SytarexCardCtrl");
-            // The card closes once a score card is handed out; the next is handed out from the targets again.
-            foreach (int tile in new[] { 1, 2 })
-            {
-                await Until(() => _host.Invoke(() => targets.IsVisible && !cards.IsVisible) && Shown(targets, "SYTAREX Kaarten") is not null);
-                Tap(Shown(targets, "SYTAREX Kaarten")!);
-                await Until(() => _host.Invoke(() => cards.IsVisible && cards.SytarexCardRowGuid == card.RowGuid));
-                var result = cards.FindByName<SytarexScoreCardResultControl>("SytarexScoreCardResultCtrl" + tile);
-                await Until(() => Shown(result, "ButtonHandOut") is not null);
-                Tap(Shown(result, "ButtonHandOut")!);
-            }
+            await Until(() => _host.Invoke(() => targets.IsVisible) && Shown(targets, "SYTAREX Kaarten") is not null);
+            Tap(Shown(targets, "SYTAREX Kaarten")!);
+            await Until(() => _host.Invoke(() => cards.IsVisible && cards.SytarexCardRowGuid == card.RowGuid));
+            SytarexScoreCardResultControl Tile(int tile) => cards.FindByName<SytarexScoreCardResultControl>("SytarexScoreCardResultCtrl" + tile);
+            (bool, bool) Offers(int tile) => (Shown(Tile(tile), "Show") is not null, Shown(Tile(tile), "Print again") is not null);
+            await Until(() => Offers(1) == (false, true) && Offers(2) == (true, false) && Offers(3) == (false, false));
+            Tap(Shown(Tile(2), "Show")!);
 
-            await Until(() => _host.Invoke(() => basket.SytarexResults.Select(r => r.CardNumber).Order().SequenceEqual(new uint[] { 1, 2 }) && basket.SytarexResults.All(r => r.SytarexCardRowGuid == card.RowGuid)));
-            await Until(() => _host.Invoke(() => basket.ReceiptItems.SingleOrDefault(i => i.LineItemName == "SYTAREX competitiekaart")?.Quantity) == 2);
+            await Until(() => _host.Invoke(() => basket.SytarexResults.SingleOrDefault() is { CardNumber: 2 } r && r.SytarexCardRowGuid == card.RowGuid));
+            await Until(() => _host.Invoke(() => basket.ReceiptItems.SingleOrDefault(i => i.LineItemName == "SYTAREX competitiekaart")?.Quantity) == 1);
         }
         finally
         {

@@ -17,7 +17,12 @@ public partial class SytarexScoresPage
 
     private void MenuCtrl_OnMenuClickded(EnumSytarexMenuItems menuItem) => OnMenuItemReceived(menuItem);
 
-    private void MenuCtrl_OnClose(MenuControl source, EventArgs args) => MenuCtrl_OnClose();
+    // "<< Terug": the page closes itself, as the other pushed pages do, then detaches and tells its opener.
+    private async void MenuCtrl_OnClose(MenuControl source, EventArgs args)
+    {
+        await Navigation.PopAsync();
+        MenuCtrl_OnClose();
+    }
 
     /// <summary>
     /// The keypad types the score of the score card's chosen target; the back key takes off its
