@@ -38,6 +38,19 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
     {
         PutBackStationRoles([false, true, true, true, true, false, true]);
         await Member(4901, "SystemAdministrator");
+        return await LogInToSettings();
+    }
+
+    /// <summary>The settings page's Cancel goes back to the start, where the administrator opens it anew.</summary>
+    private async Task<SettingsPage> Reopen(SettingsPage page)
+    {
+        Click(page, "ButtonCancel");
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is Views.LoginPage);
+        return await LogInToSettings();
+    }
+
+    private async Task<SettingsPage> LogInToSettings()
+    {
         var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 4901));
         _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonSettings").SendClicked(); return true; });
         await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is SettingsPage);
@@ -208,18 +221,21 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
 
     /// <summary>
     /// Ammunition categories: two new ones are stored as typed, a stock that is not a number
-    /// stores nothing, and the stock of the one chosen in the list is changed as typed.
+    /// stores nothing, and the stock of the one chosen in the list is changed as typed, the box
+    /// showing and keeping its own calibre (read back on the reopened page).
     /// </summary>
     [Fact]
     public async Task AmmunitionCategory_NewOnesAndAChangeAreStoredAsTyped()
     {
-        Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9mm" }, false);
-        var control = Panel<AmmunitionCategoryManagementControl>(await OpenSettings(), "AmmunitionCategoryManagementCtrl");
-        await Until(() => _host.Invoke(() => control.CaliberList.Count == 1));
-        foreach (var (name, stock) in new[] { ("Patronen", "100"), ("Hagel", "500"), ("Kogels", "veel") })
+        await App.Engine.Database.SaveCaliber(new Caliber { Name = "9mm" }, false);
+        await App.Engine.Database.SaveCaliber(new Caliber { Name = ".22" }, false);
+        var page = await OpenSettings();
+        var control = Panel<AmmunitionCategoryManagementControl>(page, "AmmunitionCategoryManagementCtrl");
+        await Until(() => _host.Invoke(() => control.CaliberList.Count == 2));
+        foreach (var (name, stock, caliber) in new[] { ("Patronen", "100", "9mm"), ("Hagel", "500", ".22"), ("Kogels", "veel", "9mm") })
         {
             Type(control, ("EntryCategory", name), ("EntryDescription", name + " 9mm"), ("EntryStockLevel", stock));
-            _host.Invoke(() => control.FindByName<SfComboBox>("comboBoxCaliber").SelectedIndex = 0);
+            _host.Invoke(() => control.FindByName<SfComboBox>("comboBoxCaliber").SelectedItem = control.CaliberList.Single(c => c.Name == caliber));
             Click(control, "ButtonSave");
             await Until(() => _host.Invoke(() => control.AmmunitionCategoryList.Any(c => c.Name == name) || stock == "veel"));
         }
@@ -228,12 +244,14 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
 
         Choose(control, "listViewAmmunitionCategory", _host.Invoke(() => control.AmmunitionCategoryList.Single(c => c.Name == "Hagel")));
         Type(control, ("EntryStockLevel", "750"));
-        _host.Invoke(() => control.FindByName<SfComboBox>("comboBoxCaliber").SelectedIndex = 0);
         Click(control, "ButtonSave");
         await Until(async () => (await App.Engine.Database.GetAmmunitionCategories()).Any(c => c.StockLevel == 750));
-        var stored = await App.Engine.Database.GetAmmunitionCategories();
-        Assert.Equal([("Hagel", "Hagel 9mm", 750), ("Patronen", "Patronen 9mm", 100)], stored.Select(c => (c.Name, c.Description, c.StockLevel)).Order());
-        Assert.All(stored, c => Assert.Equal(caliber.RowGuid, c.CaliberRowGuid));
+
+        control = Panel<AmmunitionCategoryManagementControl>(await Reopen(page), "AmmunitionCategoryManagementCtrl");
+        await Until(() => _host.Invoke(() => control.CaliberList.Count == 2));
+        Assert.Equal([("Hagel", "Hagel 9mm", 750), ("Patronen", "Patronen 9mm", 100)], _host.Invoke(() => control.AmmunitionCategoryList.Select(c => (c.Name, c.Description, c.StockLevel)).Order().ToArray()));
+        Choose(control, "listViewAmmunitionCategory", _host.Invoke(() => control.AmmunitionCategoryList.Single(c => c.Name == "Hagel")));
+        Assert.Equal(".22", _host.Invoke(() => ((CaliberModel)control.FindByName<SfComboBox>("comboBoxCaliber").SelectedItem).Name));
     }
 
     /// <summary>
@@ -279,14 +297,16 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
     /// <summary>
     /// SYTAREX card types: the calibre box lists the calibres with none chosen yet; a type saved
     /// without a calibre is refused, and two new types, each with its default calibre chosen in
-    /// the box, are stored.
+    /// the box, are stored; one chosen is changed in place, and a new type after it is stored
+    /// beside it (read back on the reopened page).
     /// </summary>
     [Fact]
     public async Task SytarexTypes_TwoNewTypesTakeTheirCalibreFromTheList()
     {
         Caliber nine = await App.Engine.Database.SaveCaliber(new Caliber { Name = "9mm" }, false);
         Caliber small = await App.Engine.Database.SaveCaliber(new Caliber { Name = ".22" }, false);
-        var control = Panel<SytarexTypesManagementControl>(await OpenSettings(), "SytarexTypesManagementCtrl");
+        var page = await OpenSettings();
+        var control = Panel<SytarexTypesManagementControl>(page, "SytarexTypesManagementCtrl");
         var calibres = control.FindByName<SytarexAllCalibersControl>("SytarexAllCalibersCtrl");
         await Until(() => _host.Invoke(() => calibres.SytarexCaliberModelList.Count == 2));
 
@@ -313,5 +333,15 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
         Click(control, "ButtonSave");
         await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Any(t => t.Name == "Pistool 50m"));
         Assert.Equal([("Geweer", small.RowGuid), ("Pistool 50m", nine.RowGuid)], (await App.Engine.Database.GetSytarexTypes()).Select(t => (t.Name, t.DefaultSytarexCaliber)).Order());
+
+        // That save lets go of the choice: a new type typed into the emptied form is stored beside it.
+        await Until(() => _host.Invoke(() => control.FindByName<Entry>("EntryName").Text == "" && calibres.SytarexCaliberModelList.Count == 2));
+        Type(control, ("EntryName", "Karabijn"), ("EntryDescription", "Karabijn 50m"));
+        _host.Invoke(() => calibres.FindByName<SfComboBox>("comboBoxSytarexCaliber").SelectedItem = calibres.SytarexCaliberModelList.Single(c => c.Name == "9mm"));
+        Click(control, "ButtonSave");
+        await Until(async () => (await App.Engine.Database.GetSytarexTypes()).Any(t => t.Name == "Karabijn"));
+        list = Panel<SytarexTypesManagementControl>(await Reopen(page), "SytarexTypesManagementCtrl").FindByName<SfListView>("listViewSytarexTypes");
+        await Until(() => _host.Invoke(() => list.ItemsSource is IList<SYTAREX.Models.SytarexTypeModel> { Count: 3 }));
+        Assert.Equal([("Geweer", ".22"), ("Karabijn", "9mm"), ("Pistool 50m", "9mm")], _host.Invoke(() => ((IList<SYTAREX.Models.SytarexTypeModel>)list.ItemsSource!).Select(t => (t.Name, t.CaliberName)).Order().ToArray()));
     }
 }

@@ -44,6 +44,8 @@ public partial class AmmunitionCategoryManagementControl: ContentView
 
             foreach (var caliber in calibers)
                 CaliberList.Add(PrinoVex.Models.CaliberModel.ToCaliberModel(caliber));
+            foreach (var category in AmmunitionCategoryList)
+                category.SelectedCaliberIndex = calibers.FindIndex(c => c.RowGuid == category.CaliberRowGuid);
         });
     }
 

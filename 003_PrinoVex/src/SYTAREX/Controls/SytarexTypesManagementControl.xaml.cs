@@ -72,6 +72,7 @@ public partial class SytarexTypesManagementControl : ContentView
 
     private void Clear()
     {
+        SelectedSytarexTypes = GetNewSytarexTypes();
         EntryDescription.Text = string.Empty;
         EntryName.Text = string.Empty;
         // The calibre box is emptied and filled again with no default chosen, so the next type can
@@ -121,7 +122,7 @@ public partial class SytarexTypesManagementControl : ContentView
     }
 
     /// <summary>
-    /// Unlike Clear, this drops the current selection and reloads the list; the caliber control and
+    /// Drops the current selection and reloads the list; unlike Clear, the caliber control and
     /// checkbox are left as they are.
     /// </summary>
     private void Reset()
