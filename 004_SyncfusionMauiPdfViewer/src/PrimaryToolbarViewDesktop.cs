@@ -944,7 +944,6 @@ namespace Syncfusion.Maui.PdfViewer
                 if (name.Equals(printText))
                 {
                     pdfViewer.AnnotationMode = AnnotationMode.None;
-                    pdfViewer.PrintDocument();
                     if (pdfViewer.ViewModeOptionsLayout != null)
                         pdfViewer.ViewModeOptionsLayout.IsVisible = false;
                     if (pdfViewer.SearchDialog != null)
@@ -955,6 +954,7 @@ namespace Syncfusion.Maui.PdfViewer
                     {
                         this.Print.IsEnabled = false;
                     }
+                    pdfViewer.PrintDocument();
                 }
 
                 if (name.Equals("FilePicker"))

@@ -292,6 +292,8 @@ public sealed class MemberPageTests : StartedProgramTest
     /// <summary>
     /// Point 9: the member report lists the members; the save in the file menu of the viewer's
     /// toolbar prints the document through the viewer's print service and returns to the member page.
+    /// Issue 34, point 4: the toolbar's print, tapped twice, makes two jobs (the item is on again
+    /// once the first is done).
     /// </summary>
     [Fact]
     public async Task MemberReport_ViewerSavePrintsAndCloses()
@@ -299,6 +301,14 @@ public sealed class MemberPageTests : StartedProgramTest
         var (page, _) = await OpenAsSecretary();
         var (_, viewer) = await MemberReport(page, "Aalbers", "Bakker");
         int printed = Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count;
+        var printBar = Find<Syncfusion.Maui.Toolbar.SfToolbar>(viewer, t => t.Items.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().Any(i => i.Name == "Print"));
+        View print = _host.Invoke(() => printBar.Items.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().Single(i => i.Name == "Print").View!);
+        for (int tap = 0; tap < 2; tap++)
+        {
+            _host.Invoke(() => { UiTestPlatform.Tap((IView)print.Parent, print.Bounds.Center); return true; });
+            await Until(() => _host.Invoke(() => print.IsEnabled));
+        }
+        Assert.Equal(printed + 2, Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count);
         var toolbar = Find<Syncfusion.Maui.Toolbar.SfToolbar>(viewer, t => t.Items.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().Any(i => i.Name == "FilePicker"));
         View file = _host.Invoke(() => toolbar.Items.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().Single(i => i.Name == "FilePicker").View!);
         // The file item of the toolbar the platform laid out, tapped as a finger does; then its menu's save.
@@ -308,6 +318,6 @@ public sealed class MemberPageTests : StartedProgramTest
         Label save = Find<Label>(viewer, l => l.Text == "Save" && Shown(l));
         _host.Invoke(() => { UiTestPlatform.TapGestures(save); return true; });
         await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
-        Assert.Equal(printed + 1, Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count);
+        Assert.Equal(printed + 3, Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count);
     }
 }
