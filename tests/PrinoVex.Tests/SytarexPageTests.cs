@@ -91,16 +91,22 @@ public sealed class SytarexPageTests : StartedProgramTest
     /// The gun cage's "Kaarten uitgifte" at its start page: with no member signed in it shows no
     /// targets; for a member signed in, its "SYTAREX Kaarten" shows the member's card of this year,
     /// and score cards 1 and 2 handed out go into the basket (the results to be stored and two
-    /// cards sold).
+    /// cards sold); paid from the wallet at "Afrekenen", both results are stored for the member and
+    /// a label with the member's code is printed for each.
     /// </summary>
     [Fact]
-    public async Task GunCageSytarexCards_HandOutGoesIntoTheBasket()
+    public async Task GunCageSytarexCards_HandedOutAndPaid_StoredAndLabelsPrinted()
     {
         bool[] roles = StationRoles();
         try
         {
             var (member, card) = await ManagerAndMemberWithCard();
             await App.Engine.Database.SaveTarget(new Target { RowGuid = Guid.NewGuid(), TargetName = "SYTAREX competitiekaart", Price = 1.5 });
+            await App.Engine.Database.SaveWallet(new Wallet { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, Balance = 10 }, false);
+            // The label template the club installs, and the label printer the engine's start sets up.
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Core.Engine.GetBrivevioPath, "PrinterTemplates", "Brother")).FullName, "Sytarex.lbx"), "template");
+            await App.Engine.InitializeLabelPrinter();
+            int printed = bpac.Printer.Printed.Count;
 
             var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 7010));
             _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonGunCage").SendClicked(); return true; });
@@ -133,6 +139,14 @@ public sealed class SytarexPageTests : StartedProgramTest
 
             await Until(() => _host.Invoke(() => basket.SytarexResults.Select(r => r.CardNumber).Order().SequenceEqual(new uint[] { 1, 2 }) && basket.SytarexResults.All(r => r.SytarexCardRowGuid == card.RowGuid)));
             await Until(() => _host.Invoke(() => basket.ReceiptItems.SingleOrDefault(i => i.LineItemName == "SYTAREX competitiekaart")?.Quantity) == 2);
+
+            var checkout = page.FindByName<GunCage.Controls.CheckoutControl>("CheckoutCtrl");
+            Tap(Shown(menu, "ButtonSubmit")!);
+            await Until(() => Shown(checkout, "Betaal met tegoed") is not null);
+            Tap(Shown(checkout, "Betaal met tegoed")!);
+            await Until(async () => (await App.Engine.Database.GetResultsBySytarexCard(card.RowGuid)).Where(r => r.MemberRowGuid == member.RowGuid).Select(r => r.CardNumber).Order().SequenceEqual(new uint[] { 1, 2 }));
+            await Until(() => bpac.Printer.Printed.Count == printed + 2);
+            Assert.All(bpac.Printer.Printed.Skip(printed), label => Assert.Equal(member.RowGuid.ToString(), label.Objects["code"]));
         }
         finally
         {

@@ -358,8 +358,9 @@ public partial class CheckoutControl : ContentView
 		}
 	}
 	
-    protected void FinishCheckout()
+    protected async void FinishCheckout()
     {
+	    await GunCageShoppingBasket.SaveAndPrintSytarexResults();
 	    // clear any previous shopping baskets that might have been created and destroy the receipt item list
 	    _ = GunCageShoppingBasket.ClearShoppingBasket(false);
 		ReceiptItemList = null;

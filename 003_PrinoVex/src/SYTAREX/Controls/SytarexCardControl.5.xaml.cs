@@ -52,6 +52,7 @@ public partial class SytarexCardControl : ContentView
         // The result starts with score zero and today's time as hand-out date.
         SytarexResults sytarexResults = new SytarexResults()
         {
+            RowGuid = Guid.NewGuid(),
             MemberRowGuid = MemberDataRowGuid,
             SytarexTypeRowGuid = SytarexTypeRowGuid,
             SytarexCardRowGuid = SytarexCardRowGuid,
