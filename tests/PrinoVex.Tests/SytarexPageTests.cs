@@ -94,10 +94,12 @@ public sealed class SytarexPageTests : StartedProgramTest
     /// The gun cage's "Kaarten uitgifte" at its start page: with no member signed in it shows no
     /// targets; for a member signed in, its "SYTAREX Kaarten" shows the member's card of this year:
     /// score card 1, handed out today, offers only "Print again", card 2 only "Show", card 3
-    /// neither; card 2 handed out goes into the basket (the result to be stored and a card sold).
+    /// neither; card 2 handed out goes into the basket (the result to be stored and a card sold);
+    /// paid from the wallet at "Afrekenen", it is stored for the member beside card 1 and a label
+    /// with the member's code is printed.
     /// </summary>
     [Fact]
-    public async Task GunCageSytarexCards_TilesOfferTheirButtons_HandOutGoesIntoTheBasket()
+    public async Task GunCageSytarexCards_TilesOfferTheirButtons_HandedOutAndPaid_StoredAndLabelPrinted()
     {
         bool[] roles = StationRoles();
         try
@@ -105,6 +107,11 @@ public sealed class SytarexPageTests : StartedProgramTest
             var (member, card) = await ManagerAndMemberWithCard();
             await App.Engine.Database.SaveTarget(new Target { RowGuid = Guid.NewGuid(), TargetName = "SYTAREX competitiekaart", Price = 1.5 });
             await App.Engine.Database.SaveSytarexResults(new SytarexResults { RowGuid = Guid.NewGuid(), SytarexCardRowGuid = card.RowGuid, SytarexTypeRowGuid = card.SytarexTypeRowGuid, MemberRowGuid = member.RowGuid, CardNumber = 1, CardHandOutDate = DateTime.Now }, false);
+            await App.Engine.Database.SaveWallet(new Wallet { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, Balance = 10 }, false);
+            // The label template the club installs, and the label printer the engine's start sets up.
+            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Core.Engine.GetBrivevioPath, "PrinterTemplates", "Brother")).FullName, "Sytarex.lbx"), "template");
+            await App.Engine.InitializeLabelPrinter();
+            int printed = bpac.Printer.Printed.Count;
 
             var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 7010));
             _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonGunCage").SendClicked(); return true; });
@@ -134,6 +141,14 @@ public sealed class SytarexPageTests : StartedProgramTest
 
             await Until(() => _host.Invoke(() => basket.SytarexResults.SingleOrDefault() is { CardNumber: 2 } r && r.SytarexCardRowGuid == card.RowGuid));
             await Until(() => _host.Invoke(() => basket.ReceiptItems.SingleOrDefault(i => i.LineItemName == "SYTAREX competitiekaart")?.Quantity) == 1);
+
+            var checkout = page.FindByName<GunCage.Controls.CheckoutControl>("CheckoutCtrl");
+            Tap(Shown(menu, "ButtonSubmit")!);
+            await Until(() => Shown(checkout, "Betaal met tegoed") is not null);
+            Tap(Shown(checkout, "Betaal met tegoed")!);
+            await Until(async () => (await App.Engine.Database.GetResultsBySytarexCard(card.RowGuid)).Where(r => r.MemberRowGuid == member.RowGuid).Select(r => r.CardNumber).Order().SequenceEqual(new uint[] { 1, 2 }));
+            await Until(() => bpac.Printer.Printed.Count == printed + 1);
+            Assert.Equal(member.RowGuid.ToString(), bpac.Printer.Printed.Last().Objects["code"]);
         }
         finally
         {

@@ -63,7 +63,8 @@ public partial class GunCageShoppingBasketModel
 
     /// <summary>
     /// Books every line as a sale with one transaction id. Ammunition leaves the stock; a
-    /// top-up adds to the wallet, and a payment on credit takes the other lines from it.
+    /// top-up adds to the wallet, and a payment on credit takes the other lines from it. The
+    /// handed-out score cards are then stored and their labels printed.
     /// </summary>
     public async Task UpdateDatabaseAsync()
     {
@@ -97,5 +98,7 @@ public partial class GunCageShoppingBasketModel
             wallet.Balance += walletChange;
             await App.Engine.Database.SaveWallet(wallet, false);
         }
+
+        await SaveAndPrintSytarexResults();
     }
 }

@@ -358,8 +358,11 @@ public partial class CheckoutControl : ContentView
 		}
 	}
 	
-    protected void FinishCheckout()
+    protected async void FinishCheckout()
     {
+	    // A paid basket stored its score cards when it was booked; a free one stores them at its close.
+	    if (GunCageShoppingBasket.TotalPrice <= 0)
+	        await GunCageShoppingBasket.SaveAndPrintSytarexResults();
 	    // clear any previous shopping baskets that might have been created and destroy the receipt item list
 	    _ = GunCageShoppingBasket.ClearShoppingBasket(false);
 		ReceiptItemList = null;
