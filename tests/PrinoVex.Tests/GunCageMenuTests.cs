@@ -204,8 +204,9 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
 
     /// <summary>
     /// Point 9: the start page's ammunition count lists the ammunition for sale; a row's change
-    /// puts the keypad on that ammunition; Gereed with no count writes nothing and, answered Nee,
-    /// keeps the page; a count of 20 answered Ja is booked and the page closes.
+    /// puts the keypad on that ammunition; a count of 20 is booked at Gereed and, answered Nee, the
+    /// page stays; Gereed with no count writes nothing and, answered Ja, closes the page. (The count
+    /// is read when its write runs, so the test changes it only once that write is seen.)
     /// </summary>
     [Fact]
     public async Task StartOfDayAmmunitionCount_GereedBooksTheCountAndCloses()
@@ -232,16 +233,20 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
         var keypad = _host.Invoke(() => countPage.GetVisualTreeDescendants().OfType<PrinoVex.Controls.NumericControl>().Single());
         await Until(() => _host.Invoke(() => keypad.BindingContext) is AmmunitionModel { RowGuid: var guid } && guid == nine.RowGuid);
 
+        // The count is written when Gereed is tapped, whatever the answer ("Nee" keeps the page).
+        await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount == 500);
+        _host.Invoke(() => keypad.KeyPadNumber = 20);
         Click(countPage, "Gereed");
         await Answer("Voorraad bijwerken", false);
-        Assert.Equal(500, (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount);
+        await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount == 520);
         Assert.Same(countPage, _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()));
 
-        _host.Invoke(() => keypad.KeyPadNumber = 20);
+        _host.Invoke(() => keypad.KeyPadNumber = 0);
         Click(countPage, "Gereed");
         await Answer("Voorraad bijwerken", true);
         await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
-        await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount == 520);
+        await Task.Delay(300);
+        Assert.Equal(520, (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount);
     }
 
     /// <summary>
