@@ -149,6 +149,8 @@ public sealed class SytarexPageTests : StartedProgramTest
             await Until(async () => (await App.Engine.Database.GetResultsBySytarexCard(card.RowGuid)).Where(r => r.MemberRowGuid == member.RowGuid).Select(r => r.CardNumber).Order().SequenceEqual(new uint[] { 1, 2 }));
             await Until(() => bpac.Printer.Printed.Count == printed + 1);
             Assert.Equal(member.RowGuid.ToString(), bpac.Printer.Printed.Last().Objects["code"]);
+            // The checkout closes and the page waits for the next member before the test ends.
+            await Until(() => _host.Invoke(() => ((GunCage.PageViewModels.StartPageViewModel)page.BindingContext) is { RegisterMemberCtrlIsVisible: true, CheckoutCtrlIsVisible: false } && basket.MemberRowGuid == Guid.Empty));
         }
         finally
         {
