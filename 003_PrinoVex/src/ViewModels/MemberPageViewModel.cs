@@ -476,8 +476,8 @@ namespace PrinoVex.ViewModels
                 await MemberDataUpdate(shooterDataModel);
                 // Refilling the lists empties the gender and type boxes; they show the member's values
                 // again, also when the member shown keeps the same gender and type.
-                SearchSelectedIndex_Gender = SearchTypes_Gender.ToList().FindIndex(t => t.Name == MemberData.Geslacht);
-                SearchSelectedIndex_S_Lid = SearchTypes_S_Lid.ToList().FindIndex(t => t.Name == MemberData.S_Lid);
+                SearchSelectedIndex_Gender = IndexOfName(SearchTypes_Gender, MemberData.Geslacht);
+                SearchSelectedIndex_S_Lid = IndexOfName(SearchTypes_S_Lid, MemberData.S_Lid);
                 await RefreshAvailableMembers();
             }
             catch (Exception ex)
@@ -489,6 +489,9 @@ namespace PrinoVex.ViewModels
                 throw new ApplicationException(_errorMessage);
             }
         }
+
+        /// <summary>The position of the entry of that name in the list; -1 (none) when no entry has it.</summary>
+        internal static int IndexOfName(IList<SearchType> types, string name) => types.IndexOf(types.FirstOrDefault(t => t.Name == name));
 
         private async Task MemberDataUpdate(ShooterDataModel shooterDataModel)
         {

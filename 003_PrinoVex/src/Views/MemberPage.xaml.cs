@@ -119,18 +119,15 @@ public partial class MemberPage : ContentPage
                 UpdateLid_Cat(_PageViewModel.MemberData.Lid_Cat);
                 break;
             case "Geslacht":
-                _PageViewModel.SearchSelectedIndex_Gender = IndexOfName(_PageViewModel.SearchTypes_Gender, _PageViewModel.MemberData.Geslacht);
+                _PageViewModel.SearchSelectedIndex_Gender = MemberPageViewModel.IndexOfName(_PageViewModel.SearchTypes_Gender, _PageViewModel.MemberData.Geslacht);
                 break;
             case "S_Lid":
-                _PageViewModel.SearchSelectedIndex_S_Lid = IndexOfName(_PageViewModel.SearchTypes_S_Lid, _PageViewModel.MemberData.S_Lid);
+                _PageViewModel.SearchSelectedIndex_S_Lid = MemberPageViewModel.IndexOfName(_PageViewModel.SearchTypes_S_Lid, _PageViewModel.MemberData.S_Lid);
                 break;
             default:
                 break;
         }
     }
-
-    /// <summary>The position of the entry of that name in the list; -1 (none) when no entry has it.</summary>
-    private static int IndexOfName(IList<SearchType> types, string name) => types.IndexOf(types.FirstOrDefault(t => t.Name == name));
 
     /// <summary>
     /// Event handler for ComboBoxSearchType_GenderSelectionChanged
