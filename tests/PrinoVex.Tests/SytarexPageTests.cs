@@ -105,39 +105,21 @@ public sealed class SytarexPageTests : StartedProgramTest
         try
         {
             var (member, card) = await ManagerAndMemberWithCard();
-            await App.Engine.Database.SaveTarget(new Target { RowGuid = Guid.NewGuid(), TargetName = "SYTAREX competitiekaart", Price = 1.5 });
             await App.Engine.Database.SaveSytarexResults(new SytarexResults { RowGuid = Guid.NewGuid(), SytarexCardRowGuid = card.RowGuid, SytarexTypeRowGuid = card.SytarexTypeRowGuid, MemberRowGuid = member.RowGuid, CardNumber = 1, CardHandOutDate = DateTime.Now }, false);
             await App.Engine.Database.SaveWallet(new Wallet { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, Balance = 10 }, false);
-            // The label template the club installs, and the label printer the engine's start sets up.
-            File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Core.Engine.GetBrivevioPath, "PrinterTemplates", "Brother")).FullName, "Sytarex.lbx"), "template");
-            await App.Engine.InitializeLabelPrinter();
+            var page = await GunCageStartPage(1.5);
             int printed = bpac.Printer.Printed.Count;
-
-            var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 7010));
-            _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonGunCage").SendClicked(); return true; });
-            await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is GunCage.StartPage);
-            var page = (GunCage.StartPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
-            var basket = _host.Invoke(() => ((GunCage.PageViewModels.StartPageViewModel)page.BindingContext).GunCageShoppingBasket);
+            var basket = Basket(page);
             var targets = page.FindByName<GunCage.Controls.TargetsHandoutControl>("TargetsHandoutCtrl");
-            Button? Shown(Element parent, string name) => _host.Invoke(() => parent.GetVisualTreeDescendants().OfType<Button>().FirstOrDefault(b => (b.StyleId == name || b.Text == name) && b.IsVisible));
-            void Tap(Button button) => _host.Invoke(() => { button.SendClicked(); return true; });
             var menu = page.FindByName<TrainingRegister.Controls.MenuControl>("MenuCtrl");
             Tap(Shown(menu, "ButtonHandoutTargets")!);
             await Task.Delay(300);
             Assert.False(_host.Invoke(() => targets.IsVisible));
 
-            var number = page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").FindByName<Entry>("MemberNumber");
-            _host.Invoke(() => { number.Text = "7011"; number.SendCompleted(); return true; });
-            await Until(() => _host.Invoke(() => basket.MemberRowGuid) == member.RowGuid);
-            Tap(Shown(menu, "ButtonHandoutTargets")!);
-            var cards = page.FindByName<SytarexCardControl>("SytarexCardCtrl");
-            await Until(() => _host.Invoke(() => targets.IsVisible) && Shown(targets, "SYTAREX Kaarten") is not null);
-            Tap(Shown(targets, "SYTAREX Kaarten")!);
-            await Until(() => _host.Invoke(() => cards.IsVisible && cards.SytarexCardRowGuid == card.RowGuid));
-            SytarexScoreCardResultControl Tile(int tile) => cards.FindByName<SytarexScoreCardResultControl>("SytarexScoreCardResultCtrl" + tile);
-            (bool, bool) Offers(int tile) => (Shown(Tile(tile), "Show") is not null, Shown(Tile(tile), "Print again") is not null);
+            var cards = await SytarexCardsOf(page, member, card);
+            (bool, bool) Offers(int tile) => (Shown(Tile(cards, tile), "Show") is not null, Shown(Tile(cards, tile), "Print again") is not null);
             await Until(() => Offers(1) == (false, true) && Offers(2) == (true, false) && Offers(3) == (false, false));
-            Tap(Shown(Tile(2), "Show")!);
+            Tap(Shown(Tile(cards, 2), "Show")!);
 
             await Until(() => _host.Invoke(() => basket.SytarexResults.SingleOrDefault() is { CardNumber: 2 } r && r.SytarexCardRowGuid == card.RowGuid));
             await Until(() => _host.Invoke(() => basket.ReceiptItems.SingleOrDefault(i => i.LineItemName == "SYTAREX competitiekaart")?.Quantity) == 1);
@@ -157,5 +139,98 @@ public sealed class SytarexPageTests : StartedProgramTest
             App.Engine.RemoveLoggedOnUser(App.Engine.LoggedOnUser);
             PutBackStationRoles(roles);
         }
+    }
+
+    /// <summary>
+    /// A free card ("SYTAREX competitiekaart" at 0) handed out, twice: "Aanmelden" closes the
+    /// basket and the next member's number is typed as soon as the login panel shows; each card is
+    /// stored beside the one before with a label carrying the member's code before the next member
+    /// signs in, with an empty basket. "Aanmelden" with that empty basket closes nothing.
+    /// </summary>
+    [Fact]
+    public async Task GunCageSytarexCards_FreeCardClosedByAanmelden_StoredAndLabelPrintedBeforeTheNextLogin()
+    {
+        bool[] roles = StationRoles();
+        try
+        {
+            var (member, card) = await ManagerAndMemberWithCard();
+            ShooterDataModel next = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 7012, Name = "Bos", RowGuid = Guid.NewGuid() }, false))!;
+            var page = await GunCageStartPage(0);
+            int printed = bpac.Printer.Printed.Count;
+            var basket = Basket(page);
+            var menu = page.FindByName<TrainingRegister.Controls.MenuControl>("MenuCtrl");
+            var login = page.FindByName<RegisterMemberControl>("RegisterMemberCtrl");
+            for (int tile = 1; tile <= 2; tile++)
+            {
+                var cards = await SytarexCardsOf(page, member, card);
+                await Until(() => Shown(Tile(cards, tile), "Show") is not null);
+                Tap(Shown(Tile(cards, tile), "Show")!);
+                await Until(() => _host.Invoke(() => basket.SytarexResults.SingleOrDefault()?.CardNumber == tile && basket.ReceiptItems.Count == 1));
+                Tap(Shown(menu, "Aanmelden")!);
+                await Until(() => _host.Invoke(() => login.IsVisible));
+                TypeMember(page, next.Lid_NR);
+                await Until(() => _host.Invoke(() => basket.MemberRowGuid == next.RowGuid && page.FindByName<Controls.MemberOverviewControl>("MemberOverviewCtrl").IsVisible));
+                Assert.True(_host.Invoke(() => basket.ReceiptItems.Count == 0 && basket.SytarexResults.Count == 0));
+                Tap(Shown(menu, "Aanmelden")!);
+                await Until(() => _host.Invoke(() => login.IsVisible));
+                Assert.Equal(next.RowGuid, _host.Invoke(() => basket.MemberRowGuid));
+            }
+            Assert.Equal(new uint[] { 1, 2 }, (await App.Engine.Database.GetResultsBySytarexCard(card.RowGuid)).Where(r => r.MemberRowGuid == member.RowGuid).Select(r => r.CardNumber).Order());
+            Assert.Equal([member.RowGuid.ToString(), member.RowGuid.ToString()], bpac.Printer.Printed.Skip(printed).Select(p => p.Objects["code"]));
+        }
+        finally
+        {
+            App.Engine.RemoveLoggedOnUser(App.Engine.LoggedOnUser);
+            PutBackStationRoles(roles);
+        }
+    }
+
+    /// <summary>
+    /// The gun cage's start page as the weapons manager (7010) opens it from LoginPage, its
+    /// "SYTAREX competitiekaart" at the price given; the label template the club installs, and the
+    /// label printer the engine's start sets up.
+    /// </summary>
+    private async Task<GunCage.StartPage> GunCageStartPage(double cardPrice)
+    {
+        await App.Engine.Database.SaveTarget(new Target { RowGuid = Guid.NewGuid(), TargetName = "SYTAREX competitiekaart", Price = cardPrice });
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Core.Engine.GetBrivevioPath, "PrinterTemplates", "Brother")).FullName, "Sytarex.lbx"), "template");
+        await App.Engine.InitializeLabelPrinter();
+        var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 7010));
+        _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonGunCage").SendClicked(); return true; });
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is GunCage.StartPage);
+        return (GunCage.StartPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+    }
+
+    private Models.GunCageShoppingBasketModel Basket(GunCage.StartPage page)
+        => _host.Invoke(() => ((GunCage.PageViewModels.StartPageViewModel)page.BindingContext).GunCageShoppingBasket);
+
+    private Button? Shown(Element parent, string name) => _host.Invoke(() => parent.GetVisualTreeDescendants().OfType<Button>().FirstOrDefault(b => (b.StyleId == name || b.Text == name) && b.IsVisible));
+
+    private void Tap(Button button) => _host.Invoke(() => { button.SendClicked(); return true; });
+
+    private void TypeMember(GunCage.StartPage page, int number)
+    {
+        var entry = page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").FindByName<Entry>("MemberNumber");
+        _host.Invoke(() => { entry.Text = number.ToString(); entry.SendCompleted(); return true; });
+    }
+
+    private static SytarexScoreCardResultControl Tile(SytarexCardControl cards, int tile) => cards.FindByName<SytarexScoreCardResultControl>("SytarexScoreCardResultCtrl" + tile);
+
+    /// <summary>
+    /// The member signs in with their number, then "Kaarten uitgifte" and "SYTAREX Kaarten": the
+    /// card control shows the member's card.
+    /// </summary>
+    private async Task<SytarexCardControl> SytarexCardsOf(GunCage.StartPage page, ShooterDataModel member, SytarexCards card)
+    {
+        var basket = Basket(page);
+        TypeMember(page, member.Lid_NR);
+        await Until(() => _host.Invoke(() => basket.MemberRowGuid) == member.RowGuid);
+        Tap(Shown(page.FindByName<TrainingRegister.Controls.MenuControl>("MenuCtrl"), "ButtonHandoutTargets")!);
+        var targets = page.FindByName<GunCage.Controls.TargetsHandoutControl>("TargetsHandoutCtrl");
+        await Until(() => _host.Invoke(() => targets.IsVisible) && Shown(targets, "SYTAREX Kaarten") is not null);
+        Tap(Shown(targets, "SYTAREX Kaarten")!);
+        var cards = page.FindByName<SytarexCardControl>("SytarexCardCtrl");
+        await Until(() => _host.Invoke(() => cards.IsVisible && cards.SytarexCardRowGuid == card.RowGuid));
+        return cards;
     }
 }

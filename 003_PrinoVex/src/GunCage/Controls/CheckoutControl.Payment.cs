@@ -37,11 +37,10 @@ public partial class CheckoutControl
     /// <summary>
     /// A basket with nothing to pay is closed at once, so the next member starts empty.
     /// </summary>
-    public Task QuickCheckout()
+    public async Task QuickCheckout()
     {
         if (GunCageShoppingBasket != null && GunCageShoppingBasket.ReceiptItems.Count > 0 && GunCageShoppingBasket.TotalPrice <= 0)
-            FinishCheckout();
-        return Task.CompletedTask;
+            await FinishCheckout();
     }
 
     public Task Clear()
@@ -92,7 +91,7 @@ public partial class CheckoutControl
                 GunCageShoppingBasket.PaymentType = EnumPaymentType.ideal;
                 await GunCageShoppingBasket.UpdateDatabaseAsync();
                 ShowPaymentProcessedTick(GunCageShoppingBasket.TotalPrice, EnumToStringConverter.GetPaymentTypeForLable(EnumPaymentType.ideal));
-                FinishCheckout();
+                await FinishCheckout();
             }
             else if (e.Status is EnumPaymentStatus.failed or EnumPaymentStatus.canceled or EnumPaymentStatus.expired)
             {

@@ -358,7 +358,7 @@ public partial class CheckoutControl : ContentView
 		}
 	}
 	
-    protected async void FinishCheckout()
+    protected async Task FinishCheckout()
     {
 	    // A paid basket stored its score cards when it was booked; a free one stores them at its close.
 	    if (GunCageShoppingBasket.TotalPrice <= 0)
@@ -414,7 +414,7 @@ public partial class CheckoutControl : ContentView
             ButtonFinalizeIsEnabled = true;
             // A successful wallet payment closes checkout straight away. iDEAL and cash only
             // enable Finalize and wait for the operator.
-            FinishCheckout();
+            await FinishCheckout();
         }
         else
         {
@@ -456,15 +456,15 @@ public partial class CheckoutControl : ContentView
         ButtonFinalizeIsEnabled = true;
     }
 
-    protected void ButtonFinalize_Clicked(object sender, EventArgs e)
+    protected async void ButtonFinalize_Clicked(object sender, EventArgs e)
     {
-        FinishCheckout();
+        await FinishCheckout();
     }
 
-    private void PaymentStatusCtrl_OnCancelled(PaymentStatusControl source, EventArgs e)
+    private async void PaymentStatusCtrl_OnCancelled(PaymentStatusControl source, EventArgs e)
     {
         // Cancelling from the status overlay closes checkout through the same path as Finalize.
-        FinishCheckout();
+        await FinishCheckout();
     }
 
 	private void recreateSortedItems()
