@@ -40,7 +40,10 @@ namespace Syncfusion.Maui.PdfViewer
 			ToolbarGridView.RowDefinitions.Add(new Microsoft.Maui.Controls.RowDefinition { Height = new Microsoft.Maui.GridLength(1, Microsoft.Maui.GridUnitType.Star) });
 
 			// 6. Initialize toolbars (platform-specific)
-			InitializeDesktopToolbarLayout();
+			if (DeviceInfo.Current.Platform == DevicePlatform.Android || DeviceInfo.Current.Platform == DevicePlatform.iOS)
+				InitializeMobileToolbarLayout();
+			else
+				InitializeDesktopToolbarLayout();
 			InitializeAnnotationToolbarViewDesktop();
 
 			// 7. Initialize loading indicator and commands
@@ -125,7 +128,30 @@ namespace Syncfusion.Maui.PdfViewer
 			PrimaryToolbarGridViewDesktop.Children.Add(TopToolbarDesktop.ScrollableToolbar);
 			PrimaryToolbarGridViewDesktop.Children.Add(borderLine1);
 			ToolbarGridView?.Children.Add(PrimaryToolbarGridViewDesktop);
+			InitializePageArea();
+			CreateFileOperationListView();
+		}
 
+		/// <summary>
+		/// Initializes the mobile layout: the top toolbar in row 0 and the page area below it.
+		/// </summary>
+		private void InitializeMobileToolbarLayout()
+		{
+			InitializeTooltip();
+			TopToolbarMobile = new TopToolbarView(this);
+			Toolbars?.Add(TopToolbarMobile);
+			TopToolbarGridViewMobile = new Microsoft.Maui.Controls.Grid();
+			Grid.SetRow(TopToolbarGridViewMobile, 0);
+			TopToolbarGridViewMobile.Children.Add(TopToolbarMobile.ScrollableToolbar);
+			ToolbarGridView?.Children.Add(TopToolbarGridViewMobile);
+			InitializePageArea();
+		}
+
+		/// <summary>
+		/// Puts the page area in row 2 of the toolbar grid and the grid in the viewer.
+		/// </summary>
+		private void InitializePageArea()
+		{
 			ScrollViewGridDesktop = new ScrollableViewContainer();
 			// Row 2 is the star-sized row, so the page area takes whatever height the toolbar rows
 			// leave.
@@ -135,7 +161,6 @@ namespace Syncfusion.Maui.PdfViewer
 			// The toolbar grid is added to the viewer only after both rows are filled, so the
 			// viewer's one child already holds the full layout.
 			if (ToolbarGridView != null) Children.Add(ToolbarGridView);
-			CreateFileOperationListView();
 		}
 
 		/// <summary>

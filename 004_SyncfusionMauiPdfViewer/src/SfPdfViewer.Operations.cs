@@ -120,7 +120,7 @@ namespace Syncfusion.Maui.PdfViewer
             MemoryStream stream = new();
             annotationsLoader.SaveDocumentForPrinting(stream);
             stream.Position = 0;
-            new PrintService().Print(stream, Handler, PageCount, PrintSettings.PrintQuality, () => TopToolbarDesktop?.EnablePrintButton());
+            new PrintService().Print(stream, Handler, PageCount, PrintSettings.PrintQuality, () => { TopToolbarDesktop?.EnablePrintButton(); DispatcherUtils.Dispatch(this, () => MoreOptionToolbarViewMobile?.EnableOrDisablePrintButton(true)); });
         }
 
         #endregion

@@ -1020,6 +1020,7 @@ namespace Syncfusion.Maui.PdfViewer
             UnloadPasswordEventArgs();
             if (TopToolbarDesktop is not null)
                 TopToolbarDesktop.EnablePrimaryToolbarIcons();
+            TopToolbarMobile?.EnableTopToolbarIcons();
             // Undo and redo are hidden because a freshly loaded document has no edit history.
             if (TopToolbarDesktop?.UndoView?.View != null)
                 TopToolbarDesktop.UndoView.View.IsVisible = false;

@@ -213,12 +213,13 @@ namespace Syncfusion.Maui.PdfViewer
             WidthRequest = width;
         }
 
-        /// <summary>A list row: the icon and its label, at a given width.</summary>
+        /// <summary>A list row: the icon and its label, at a given width and 40 high (the mobile pop-up panels add up their rows' heights).</summary>
         internal ToolbarButtonIcon(string icon, string label, bool isLabelVisible, double width, double labelWidth) : this(icon, label)
         {
             IconNameLabel.IsVisible = isLabelVisible;
             IconNameLabel.WidthRequest = labelWidth;
             WidthRequest = width;
+            HeightRequest = 40;
         }
 
         internal Label IconLabel { get; }

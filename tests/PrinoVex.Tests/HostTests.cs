@@ -159,7 +159,10 @@ public sealed class PhoneHostTests() : StartedProgramTest(DevicePlatform.Android
         Assert.Contains("Subject: BRIVEVIO - ", draft);
     }
 
-    /// <summary>Issue 18 point 4: the phone page's "Afdrukken" prints the member report.</summary>
+    /// <summary>
+    /// Issue 18 point 4: the phone page's "Afdrukken" prints the member report. Issue 39 point 2:
+    /// the viewer's more-options Print, tapped twice, makes two jobs (the item is on again after each).
+    /// </summary>
     [Fact]
     public async Task PhoneMemberPage_PrintsMemberReport()
     {
@@ -172,6 +175,23 @@ public sealed class PhoneHostTests() : StartedProgramTest(DevicePlatform.Android
         string text = string.Join(" ", report.GetPages().Select(p => p.Text));
         Assert.Contains("Aalbers", text);
         Assert.Contains("Visser", text);
+
+        var viewer = HostTests.Top(_host).FindByName<Syncfusion.Maui.PdfViewer.SfPdfViewer>("PdfViewer");
+        void LaidOut() => _host.Invoke(() => { TreeLayout.AttachTree(viewer); UiTestPlatform.Layout(viewer, 400, 800); return true; });
+        LaidOut();
+        await Until(() => _host.Invoke(() => viewer.PageCount) > 0);
+        int printed = Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count;
+        static bool Shown(Element? element) => element is not VisualElement view || (view.IsVisible && Shown(view.Parent));
+        View Item(string name) => _host.Invoke(() => viewer.GetVisualTreeDescendants().OfType<Syncfusion.Maui.Toolbar.SfToolbar>().SelectMany(t => t.Items.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>()).First(i => i.Name == name && i.View is not null && Shown(i.View)).View!);
+        void Tap(View item) => _host.Invoke(() => { UiTestPlatform.Tap((IView)item.Parent, item.Bounds.Center); return true; });
+        for (int tap = 1; tap <= 2; tap++)
+        {
+            Tap(Item("MoreItem"));
+            LaidOut();
+            View print = Item("Print");
+            Tap(print);
+            await Until(() => _host.Invoke(() => print.IsEnabled) && Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count == printed + tap);
+        }
     }
 
     /// <summary>Issue 22 point 13: the phone page's settings reset every wallet's balance.</summary>
