@@ -112,22 +112,22 @@ public sealed class SytarexPageTests : StartedProgramTest
             var basket = Basket(page);
             var targets = page.FindByName<GunCage.Controls.TargetsHandoutControl>("TargetsHandoutCtrl");
             var menu = page.FindByName<TrainingRegister.Controls.MenuControl>("MenuCtrl");
-            Tap(Shown(menu, "ButtonHandoutTargets")!);
+            HostTests.Click(_host, Shown(menu, "ButtonHandoutTargets")!);
             await Task.Delay(300);
             Assert.False(_host.Invoke(() => targets.IsVisible));
 
             var cards = await SytarexCardsOf(page, member, card);
             (bool, bool) Offers(int tile) => (Shown(Tile(cards, tile), "Show") is not null, Shown(Tile(cards, tile), "Print again") is not null);
             await Until(() => Offers(1) == (false, true) && Offers(2) == (true, false) && Offers(3) == (false, false));
-            Tap(Shown(Tile(cards, 2), "Show")!);
+            HostTests.Click(_host, Shown(Tile(cards, 2), "Show")!);
 
             await Until(() => _host.Invoke(() => basket.SytarexResults.SingleOrDefault() is { CardNumber: 2 } r && r.SytarexCardRowGuid == card.RowGuid));
             await Until(() => _host.Invoke(() => basket.ReceiptItems.SingleOrDefault(i => i.LineItemName == "SYTAREX competitiekaart")?.Quantity) == 1);
 
             var checkout = page.FindByName<GunCage.Controls.CheckoutControl>("CheckoutCtrl");
-            Tap(Shown(menu, "ButtonSubmit")!);
+            HostTests.Click(_host, Shown(menu, "ButtonSubmit")!);
             await Until(() => Shown(checkout, "Betaal met tegoed") is not null);
-            Tap(Shown(checkout, "Betaal met tegoed")!);
+            HostTests.Click(_host, Shown(checkout, "Betaal met tegoed")!);
             await Until(async () => (await App.Engine.Database.GetResultsBySytarexCard(card.RowGuid)).Where(r => r.MemberRowGuid == member.RowGuid).Select(r => r.CardNumber).Order().SequenceEqual(new uint[] { 1, 2 }));
             await Until(() => bpac.Printer.Printed.Count == printed + 1);
             Assert.Equal(member.RowGuid.ToString(), bpac.Printer.Printed.Last().Objects["code"]);
@@ -164,14 +164,14 @@ public sealed class SytarexPageTests : StartedProgramTest
             {
                 var cards = await SytarexCardsOf(page, member, card);
                 await Until(() => Shown(Tile(cards, tile), "Show") is not null);
-                Tap(Shown(Tile(cards, tile), "Show")!);
+                HostTests.Click(_host, Shown(Tile(cards, tile), "Show")!);
                 await Until(() => _host.Invoke(() => basket.SytarexResults.SingleOrDefault()?.CardNumber == tile && basket.ReceiptItems.Count == 1));
-                Tap(Shown(menu, "Aanmelden")!);
+                HostTests.Click(_host, Shown(menu, "Aanmelden")!);
                 await Until(() => _host.Invoke(() => login.IsVisible));
                 TypeMember(page, next.Lid_NR);
                 await Until(() => _host.Invoke(() => basket.MemberRowGuid == next.RowGuid && page.FindByName<Controls.MemberOverviewControl>("MemberOverviewCtrl").IsVisible));
                 Assert.True(_host.Invoke(() => basket.ReceiptItems.Count == 0 && basket.SytarexResults.Count == 0));
-                Tap(Shown(menu, "Aanmelden")!);
+                HostTests.Click(_host, Shown(menu, "Aanmelden")!);
                 await Until(() => _host.Invoke(() => login.IsVisible));
                 Assert.Equal(next.RowGuid, _host.Invoke(() => basket.MemberRowGuid));
             }
@@ -197,16 +197,14 @@ public sealed class SytarexPageTests : StartedProgramTest
         await App.Engine.InitializeLabelPrinter();
         var landing = Assert.IsType<Views.LandingPage>(await LoginThrough("ImageButtonGunCage", 7010));
         _host.Invoke(() => { landing.FindByName<ImageButton>("ImageButtonGunCage").SendClicked(); return true; });
-        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is GunCage.StartPage);
-        return (GunCage.StartPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        await Until(() => HostTests.Top(_host) is GunCage.StartPage);
+        return (GunCage.StartPage)HostTests.Top(_host);
     }
 
     private Models.GunCageShoppingBasketModel Basket(GunCage.StartPage page)
         => _host.Invoke(() => ((GunCage.PageViewModels.StartPageViewModel)page.BindingContext).GunCageShoppingBasket);
 
     private Button? Shown(Element parent, string name) => _host.Invoke(() => parent.GetVisualTreeDescendants().OfType<Button>().FirstOrDefault(b => (b.StyleId == name || b.Text == name) && b.IsVisible));
-
-    private void Tap(Button button) => _host.Invoke(() => { button.SendClicked(); return true; });
 
     private void TypeMember(GunCage.StartPage page, int number)
     {
@@ -225,10 +223,10 @@ public sealed class SytarexPageTests : StartedProgramTest
         var basket = Basket(page);
         TypeMember(page, member.Lid_NR);
         await Until(() => _host.Invoke(() => basket.MemberRowGuid) == member.RowGuid);
-        Tap(Shown(page.FindByName<TrainingRegister.Controls.MenuControl>("MenuCtrl"), "ButtonHandoutTargets")!);
+        HostTests.Click(_host, Shown(page.FindByName<TrainingRegister.Controls.MenuControl>("MenuCtrl"), "ButtonHandoutTargets")!);
         var targets = page.FindByName<GunCage.Controls.TargetsHandoutControl>("TargetsHandoutCtrl");
         await Until(() => _host.Invoke(() => targets.IsVisible) && Shown(targets, "SYTAREX Kaarten") is not null);
-        Tap(Shown(targets, "SYTAREX Kaarten")!);
+        HostTests.Click(_host, Shown(targets, "SYTAREX Kaarten")!);
         var cards = page.FindByName<SytarexCardControl>("SytarexCardCtrl");
         await Until(() => _host.Invoke(() => cards.IsVisible && cards.SytarexCardRowGuid == card.RowGuid));
         return cards;
