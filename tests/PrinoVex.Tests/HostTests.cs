@@ -28,6 +28,14 @@ public sealed class HostTests : StartedProgramTest
 
     internal static void Click(HostPlatform host, Button button) => host.Invoke(() => { button.SendClicked(); return true; });
 
+    /// <summary>
+    /// The report the program wrote under the prefix: its name carries the day it was written, which
+    /// may already be past the test's midnight.
+    /// </summary>
+    internal static string Report(string prefix, string extension) =>
+        Directory.GetFiles(Core.Engine.GetPdfPath, prefix + "*" + extension).OrderBy(File.GetLastWriteTimeUtc).LastOrDefault()
+        ?? Path.Combine(Core.Engine.GetPdfPath, prefix + DateTime.Now.ToString("yyyyMMdd") + extension);
+
     internal static Button Button(Element parent, string text) => parent.GetVisualTreeDescendants().OfType<Button>().First(b => b.Text == text);
 
     /// <summary>The member page's mail lists page copies the list of all members to the clipboard.</summary>
@@ -171,7 +179,7 @@ public sealed class PhoneHostTests() : StartedProgramTest(DevicePlatform.Android
         await TapRadialMenu(page, "RadialMenuPrint");
 
         await Until(() => HostTests.Top(_host) is Views.PdfViewerPage);
-        using PdfDocument report = PdfDocument.Open(Path.Combine(Core.Engine.GetPdfPath, "FeesFinancialReport_" + DateTime.Now.ToString("yyyyMMdd") + ".pdf"));
+        using PdfDocument report = PdfDocument.Open(HostTests.Report("FeesFinancialReport_", ".pdf"));
         string text = string.Join(" ", report.GetPages().Select(p => p.Text));
         Assert.Contains("Aalbers", text);
         Assert.Contains("Visser", text);

@@ -55,10 +55,9 @@ public sealed class MemberPageTests : StartedProgramTest
     private static async Task<XLWorkbook> Workbook(string prefix)
     {
         // Each member the report reads waits up to five seconds for its wallet.
-        string path = Path.Combine(Core.Engine.GetPdfPath, prefix + DateTime.Now.ToString("yyyyMMdd") + ".xlsx");
         for (int i = 0; ; i++)
         {
-            try { return new XLWorkbook(path); }
+            try { return new XLWorkbook(HostTests.Report(prefix, ".xlsx")); }
             catch (IOException) when (i < 400) { await Task.Delay(100); }
         }
     }
@@ -268,7 +267,7 @@ public sealed class MemberPageTests : StartedProgramTest
         for (int i = 0; i < 400 && _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is not Views.PdfViewerPage; i++)
             await Task.Delay(100);
         var viewerPage = Assert.IsType<Views.PdfViewerPage>(_host.Invoke(() => App.Page.Navigation.NavigationStack.Last()));
-        using (PdfDocument report = PdfDocument.Open(Path.Combine(Core.Engine.GetPdfPath, "FeesFinancialReport_" + DateTime.Now.ToString("yyyyMMdd") + ".pdf")))
+        using (PdfDocument report = PdfDocument.Open(HostTests.Report("FeesFinancialReport_", ".pdf")))
         {
             string text = string.Join(" ", report.GetPages().Select(p => p.Text));
             Assert.All(names, name => Assert.Contains(name, text));
