@@ -58,26 +58,38 @@ public sealed partial class CanteenTests
     }
 
     /// <summary>
-    /// A cash sale with a top-up typed on the top-up panel: both lines are booked as cash, the
-    /// top-up opens the member's wallet with its amount, and the products do not touch the wallet.
+    /// A cash sale with a top-up, from LoginPage's canteen button: the menu's "Tegoed ophogen" and
+    /// the panel's "Naar afrekenen..." go on to the checkout, with no top-up line for an empty
+    /// amount and with one beside the products for "20,00"; "Contant" books all lines as cash and
+    /// the wallet rises by the top-up alone.
     /// </summary>
     [Fact]
     public async Task Sale_Cash_BooksLinesAndTopsUpTheWallet()
     {
-        var (page, member, _) = await OpenSale(0);
-        _host.Invoke(() =>
+        bool[] roles = StationRoles();
+        try
         {
-            var topUp = page.FindByName<TopUpBalanceControl>("TopUpBalanceCtrl");
-            topUp.CashValue = 20;
-            topUp.FindByName<Button>("ButtonToCheckout").SendClicked();
-            return true;
-        });
+            var (page, viewModel, customer) = await OpenTill(walletBalance: 12);
+            var (topUp, checkout) = (page.FindByName<TopUpBalanceControl>("TopUpBalanceCtrl"), page.FindByName<CheckoutControl>("CheckoutCtrl"));
+            foreach (var (amount, lines) in new[] { ("", 2), ("20,00", 3) })
+            {
+                _host.Invoke(() => { page.FindByName<MenuControl>("MenuCtrl").FindByName<Button>("ButtonTopUpBalance").SendClicked(); return true; });
+                await Until(() => _host.Invoke(() => viewModel.TopUpBalanceCtrlIsVisible && !viewModel.CheckoutCtrlIsVisible));
+                _host.Invoke(() => { topUp.FindByName<Entry>("BrivevioEntryTopUpAmount").Text = amount; topUp.FindByName<Button>("ButtonToCheckout").SendClicked(); return true; });
+                await Until(() => _host.Invoke(() => viewModel.CheckoutCtrlIsVisible && !viewModel.TopUpBalanceCtrlIsVisible && checkout.ReceiptItemList?.Count == lines));
+            }
 
-        _host.Invoke(() => { page.FindByName<CheckoutControl>("CheckoutCtrl").FindByName<Button>("ButtonPaymentCash").SendClicked(); return true; });
-        await Until(() => Sales(member.RowGuid).Result.Count == 2);
-        Assert.All(await Sales(member.RowGuid), s => Assert.Equal(EnumPaymentType.cash, s.PaymentType));
-        Assert.Equal(25, (await Sales(member.RowGuid)).Sum(s => s.TotalPrice));
-        await Until(() => App.Engine.Database.GetMemberWalletByGuidAsync(member.RowGuid).Result.Balance == 20);
+            Pay(page, "ButtonPaymentCash");
+            await Until(() => Sales(customer.RowGuid).Result.Count == 3);
+            Assert.All(await Sales(customer.RowGuid), s => Assert.Equal(EnumPaymentType.cash, s.PaymentType));
+            Assert.Equal(25.5, (await Sales(customer.RowGuid)).Sum(s => s.TotalPrice));
+            await Until(() => App.Engine.Database.GetMemberWalletByGuidAsync(customer.RowGuid).Result.Balance == 32);
+        }
+        finally
+        {
+            App.Engine.RemoveLoggedOnUser(App.Engine.LoggedOnUser);
+            PutBackStationRoles(roles);
+        }
     }
 
     /// <summary>

@@ -169,7 +169,11 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
     #endregion MemberOverviewControl
     #region TopUpBalanceControl
 
-    private void TopUpBalanceCtrl_SumShoppingBasket(object sender, EventArgs e) => UpdateShoppingBaskets();
+    private void TopUpBalanceCtrl_SumShoppingBasket(object sender, EventArgs e)
+    {
+        UpdateShoppingBaskets();
+        ApplyMenuItem(EnumCanteenMenuItems.submit);
+    }
     #endregion
 
     #region SignedInMembersNameCtrl
