@@ -86,8 +86,8 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
         await Until(() => _host.Invoke(() => Box("Kantine").IsChecked && Box("Telkamer").IsChecked && Box("Bestuurs werkstation").IsChecked && !Box("Payment Processor").IsChecked));
 
         _host.Invoke(() => Box("Payment Processor").IsChecked = true);
-        await Until(async () => (await App.Engine.Database.LoadSetting("IsPaymentProcessor")).Value == "1");
-        Assert.True(App.Engine.IsPaymentProcessor);
+        // The engine takes the role just after the setting is stored.
+        await Until(async () => (await App.Engine.Database.LoadSetting("IsPaymentProcessor")).Value == "1" && App.Engine.IsPaymentProcessor);
         Assert.Equal(("1", "1"), ((await App.Engine.Database.LoadSetting("IsCanteen")).Value, (await App.Engine.Database.LoadSetting("IsGunCage")).Value));
         Assert.Equal(Guid.Empty, (await App.Engine.Database.LoadSetting("IsAttendanceKiosk")).RowGuid);
     }
