@@ -675,7 +675,7 @@ namespace Syncfusion.Maui.RadialMenu
                         }
                         else if (!isNotTemplateMode || View != null)
                         {
-                            child.Measure(bounds.Height, bounds.Width);
+                            child.Measure(bounds.Width, bounds.Height);
                         }
                     }
                 }
