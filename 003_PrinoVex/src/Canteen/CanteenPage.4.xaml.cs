@@ -32,10 +32,27 @@ namespace PrinoVex.Canteen
             await Task.Delay(500);
             _PageViewModel.BusyIndicatorIsBusy = false;
         }
+        private async Task RunBusyIndicator(string title, Func<Task> action)
+        {
+            _PageViewModel.BusyIndicatorIsBusy = true;
+            _PageViewModel.BusyIndicatorTitle = title;
+            try
+            {
+                await action();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
+            }
+            finally
+            {
+                _PageViewModel.BusyIndicatorIsBusy = false;
+            }
+        }
         private async void BarcodeScannedEventHandler(object? sender, Models.EventArgs.BarcodeScannedEventArgs e)
         {
             // Nothing happens when the barcode matches no shooter.
-            await RunBusyIndicator("Gegevens ophalen Yggdrasil", new Action(async () =>
+            await RunBusyIndicator("Gegevens ophalen Yggdrasil", new Func<Task>(async () =>
             {
                 ShooterDataModel? shooterDataModel = await App.Engine.Database.GetShooterModelAsync(e.Barcode);
                 if (shooterDataModel != null)
