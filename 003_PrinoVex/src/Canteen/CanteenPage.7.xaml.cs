@@ -232,9 +232,8 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
         {
             MainThread.BeginInvokeOnMainThread(async () =>
             {
-                await this._PageViewModel.FooterMenuModel.Button_MemberID.ButtonPressed(e.stringValue).ContinueWith(async (task) => {
-                    await this._PageViewModel.FooterMenuModel.Button_PIN.ButtonPressed("7777");
-                });
+                await this._PageViewModel.FooterMenuModel.Button_MemberID.ButtonPressed(e.stringValue);
+                await this._PageViewModel.FooterMenuModel.Button_PIN.ButtonPressed("7777");
             });
         }
     }
