@@ -208,7 +208,7 @@ public partial class CanteenSalesControl : ContentView
                 new RowDefinition(GridLength.Auto),
                 new RowDefinition(GridLength.Auto),
                 new RowDefinition(GridLength.Auto),
-                new RowDefinition(GridLength.Auto),
+                new RowDefinition(new GridLength(0)),
                 new RowDefinition(GridLength.Star)
             },
             ColumnDefinitions = { new ColumnDefinition(GridLength.Star) }
@@ -404,18 +404,25 @@ public partial class CanteenSalesControl : ContentView
         SalesDateText = DateTime.Now.ToString("yyyy-MM-dd");
     }
 
-    public string Address { get; set; } = "";
-    public string ZipCity { get; set; } = "";
-    public string SalesDateText { get; set; } = "";
+    private string _address = "";
+    private string _zipCity = "";
+    private string _salesDateText = "";
+    public string Address { get => _address; set { _address = value; OnPropertyChanged(); } }
+    public string ZipCity { get => _zipCity; set { _zipCity = value; OnPropertyChanged(); } }
+    public string SalesDateText { get => _salesDateText; set { _salesDateText = value; OnPropertyChanged(); } }
 
     public ObservableCollection<ReceiptItem> ReceiptItemList { get; set; } = [];
 
 
     private void EntrySearchProduct_TextChanged(object? sender, TextChangedEventArgs e)
     {
-        // Clearing the search box returns early and leaves the previous filtered list in place.
+        // Clearing the search box restores the full receipt list.
         if (string.IsNullOrEmpty(e.NewTextValue))
+        {
+            ListReceiptItems.ItemsSource = ReceiptItemList;
+            ListReceiptItems.Refresh();
             return;
+        }
 
         ObservableCollection<ReceiptItem> newReceiptItems = [];
         foreach (ReceiptItem item in ReceiptItemList)
