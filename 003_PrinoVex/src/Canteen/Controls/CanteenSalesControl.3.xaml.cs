@@ -76,7 +76,7 @@ namespace PrinoVex.Canteen.Controls
 
             // Falls back to empty metadata when the JSON yields null, so the item lookup always
             // receives a Guid.
-            CanteenMetaData meta = JsonConvert.DeserializeObject<CanteenMetaData>(receiptItem.MetaData) ?? new CanteenMetaData();
+            CanteenMetaData meta = (receiptItem.MetaData is null ? null : JsonConvert.DeserializeObject<CanteenMetaData>(receiptItem.MetaData)) ?? new CanteenMetaData();
 
             CanteenItems canteenItems = await App.Engine.Database.GetCanteenItemByGuid(meta.ItemGuid);
 
