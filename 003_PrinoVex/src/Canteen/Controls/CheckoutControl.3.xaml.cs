@@ -57,6 +57,7 @@ namespace PrinoVex.Canteen.Controls
             contentGrid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
             contentGrid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
             contentGrid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
+            contentGrid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
             contentGrid.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
 
             // Header with the total amount caption
