@@ -165,6 +165,11 @@ public partial class CheckoutControl : ContentView
     /// </summary>
     public async void Mollie_PaymentIDeal_ResultReceivedWinRT(object sender, MollieIDealEventArgs? e)
     {
+        if (!MainThread.IsMainThread)
+        {
+            MainThread.BeginInvokeOnMainThread(() => this.Mollie_PaymentIDeal_ResultReceivedWinRT(sender, e));
+            return;
+        }
         //Mollie Result is Recieved.
         MainThread.BeginInvokeOnMainThread(() =>
         {
