@@ -128,7 +128,7 @@ namespace PrinoVex.Canteen.Controls
             if (CanteenShoppingBasketModel == null)
                 return;
 
-            ReceiptItem current = ReceiptItemList.FirstOrDefault();
+            ReceiptItem current = ReceiptItemList.FirstOrDefault() ?? new ReceiptItem();
             ShooterDataModel selectedMemberData =
                 await App.Engine.Database.GetMemberDataByMemberGuid(current.MemberRowGuid);
 
@@ -179,9 +179,9 @@ namespace PrinoVex.Canteen.Controls
                     return;
                 }
 
-                // The standing-order branch is chosen while ButtonCreateStandingOrder is still
-                // enabled. ButtonCreateStandingOrder_Clicked disables it.
-                if (ButtonCreateStandingOrder.IsEnabled)
+                // The standing-order branch is chosen once ButtonCreateStandingOrder has been
+                // disabled. ButtonCreateStandingOrder_Clicked disables it.
+                if (!ButtonCreateStandingOrder.IsEnabled)
                     await MakeStandingOrder();
                 else
                 {
@@ -221,6 +221,8 @@ namespace PrinoVex.Canteen.Controls
             catch (Exception exception)
             {
                 exception.TrackError();
+
+                BusyIndicatorRunning = false;
 
                 await AlertMessageCtrl.WaitForResponse("Betaling niet verwerkt !", Colors.Red);
             }
@@ -348,9 +350,14 @@ namespace PrinoVex.Canteen.Controls
 
             bool result = await MemberPaymentHandling.ProcessPayment(totalPrice, EnumPaymentType.management_financial_restaurant, memberData, paymentKey.GeneratePaymentKey());
 
-            // A failed booking is only logged. The basket is still cleared below.
+            // A failed booking is logged and reported, and the basket is kept.
             if (!result)
+            {
                 App.WriteLineDebug($"Error!", true);
+                await AlertMessageCtrl.WaitForResponse("Betaling niet verwerkt !", Colors.Red);
+                await SetSelectedPaymentButtons(true, EnumPaymentType.restaurant_staff);
+                return;
+            }
 
             await CanteenDataCapture.EnableDisable(false);
             
