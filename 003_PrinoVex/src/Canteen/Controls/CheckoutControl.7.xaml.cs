@@ -39,7 +39,7 @@ public partial class CheckoutControl : ContentView
         ButtonCashPaymentIsVisible = false;
         BusyIndicatorTitle = "Bezig met afrekenen...";
 
-        await FinishPayment(false, false, false);
+        await FinishPayment(false, true, false);
 
         BusyIndicatorTitle = "Betaling verwerkt.";
 
@@ -63,7 +63,7 @@ public partial class CheckoutControl : ContentView
             string ucr = await ReferenceHelper.GenerateClearingHouseUCR(totalCosts);
             string paymentReference = await ReferenceHelper.GeneratePaymentReference(totalCosts);
 
-            if(ShoppingBasketHasTopUp())
+            if(!ShoppingBasketHasTopUp())
             {
                 foreach (ReceiptItem oReceiptItem in Items)
                 {
@@ -77,6 +77,9 @@ public partial class CheckoutControl : ContentView
                         MID = oReceiptItem.MID,
                         TimeStamp = dateTime,
                         CustomID = string.Empty,
+                        TransactionState = treatItemsAsOfflineTransaction ? (int)SalesData.eTransactionState.NONE : totalCosts == 0 ? (int)SalesData.eTransactionState.FREE : (int)SalesData.eTransactionState.CREATED,
+                        PaymentReference = treatItemsAsOfflineTransaction ? string.Empty : paymentReference,
+                        ClearingHouseUCR = treatItemsAsOfflineTransaction ? string.Empty : ucr,
                     };
 
                     switch (oReceiptItem.ItemType)
@@ -87,6 +90,7 @@ public partial class CheckoutControl : ContentView
                         case ReceiptItem.eItemType.Range:
                             Target? oTarget = await App.Engine.Database.GetTarget(oReceiptItem.RowGuid);
 
+                            if (oTarget != null)
                             MailTemplates.SendPaidTargetMail(
                                 oTarget.CompanyName,
                                 oTarget.FirstName,
@@ -139,7 +143,7 @@ public partial class CheckoutControl : ContentView
                 };
 
                 // On top up we need to change the bid to the selected member. If it is management and member is set then take management number, otherwise take member number.
-                if (SearchResults?.Count > 0){
+                if (SearchResults?.Count > 0 && !string.IsNullOrEmpty(SelectedTarget.MembershipNumber)){
                     salesData.MID = SearchResults[0].MembershipNumber ?? 0;
                 } else if (Management.Value && !string.IsNullOrEmpty(SelectedTarget.MembershipNumber))
                 {
@@ -149,7 +153,7 @@ public partial class CheckoutControl : ContentView
                 {
                     salesData.MID = Convert.ToInt32(SelectedTarget.MembershipNumber);
                 }
-                else if (SearchResults.Count > 0 && SearchResults[0].RowGuid != salesData.BIDRowGuid)
+                else if (SearchResults?.Count > 0 && SearchResults[0].RowGuid != salesData.BIDRowGuid)
                 {
                     // WE HAVE A CASE THAT IS OPERATOR BUT NO MEMBER WAS SET HERE.
                     salesData.MID = (int)SearchResults[0].MembershipNumber;
