@@ -67,8 +67,8 @@ public partial class CheckoutControl : ContentView
 	}
 
 	/// <summary>
-	/// Errors are caught and shown here and never rethrown. CheckPayEvent therefore goes on to save
-	/// wallet history even when a checkout step fails partway.
+	/// Errors are caught and shown here, then rethrown. CheckPayEvent therefore does not save
+	/// wallet history when a checkout step fails partway.
 	/// </summary>
 	private async Task CheckoutAsync()
 	{
@@ -111,13 +111,13 @@ public partial class CheckoutControl : ContentView
 				}
 
 				await App.Engine.Database.UpsertTarget(target);
-				// Moves the running saldo away from zero by each line total. For example, a saldo
-				// of 10 with a 3.00 item becomes 13, and a saldo of -5 becomes -8. A saldo of
-				// exactly zero takes the subtracting branch.
+				// Reduces the running saldo by each line total. For example, a saldo of 10 with a
+				// 3.00 item becomes 7, and a saldo of -5 becomes -8. A saldo of exactly zero takes
+				// the subtracting branch.
 				switch (checkoutSaldo)
 				{
 					case > 0:
-						checkoutSaldo += receiptItem.TotalPrice;
+						checkoutSaldo -= receiptItem.TotalPrice;
 						break;
 					case <= 0:
 						checkoutSaldo -= receiptItem.TotalPrice;
@@ -200,6 +200,7 @@ public partial class CheckoutControl : ContentView
 		{
 			Log.LogError(ex, "Exception occurred within CheckoutAsync");
 			await App.Engine.UI.Dialog.Display(App.Engine.UI.LOCALIZER.Translate("Exception Occurred"), ex.ToString(), App.Engine.UI.LOCALIZER.Translate("OK"), HandleException: false);
+			throw;
 		}
 	}
 
