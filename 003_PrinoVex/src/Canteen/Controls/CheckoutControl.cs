@@ -99,7 +99,7 @@ public partial class CheckoutControl : ContentView
     {
         bool ValidatedMemberGuid = await ValidateMemberGuid();
 
-        bool ValidatedCreditRights =  await ValidateMemberCreditRights( double.Parse( lbAmount_CanteenItems.Text ) );
+        bool ValidatedCreditRights = Receipt.SelectedPaymentType != EnumPaymentType.balance || await ValidateMemberCreditRights( double.Parse( lbAmount_CanteenItems.Text ) );
 
         if (ValidateSelectedItems() && ValidatedMemberGuid && ValidatedCreditRights)
         {
@@ -118,7 +118,7 @@ public partial class CheckoutControl : ContentView
 
                     //Looking strange, however createes a new "Waity" Task
                     //because this method here will be closed
-                    await Task.Run( async () =>
+                    bool Printed = await Task.Run( async () =>
                     {
 
                         bool PrintResult = PrintHelper.PrintReceipt( this.ReceiptItemList, App.Engine.Session.SelectedPrinter );
@@ -131,7 +131,7 @@ public partial class CheckoutControl : ContentView
                             double TransactionAmount = 0;
                             int eItemType = ( int )ReceiptItem.eItemType.unknown;
 
-                            TransactionAmount = await App.Engine.Database.GetWalletTransactionAmount( dSalesData.MemberRowGuid );
+                            TransactionAmount = await App.Engine.Database.GetWalletTransactionAmount( this.MemberGuid );
 
                             List<WalletTransactionHistory> walletTransactionHistories = new List<WalletTransactionHistory>();
                             var TransactionRowGuid = await App.Engine.Database.GenerateTransactionID();
@@ -246,7 +246,15 @@ public partial class CheckoutControl : ContentView
                                 }
                             }
                         }
+                        return PrintResult;
                     });
+
+                    if ( !Printed )
+                    {
+                        _Log.LogWarning( $"Receipt printing failed on {App.Engine.Session.SelectedPrinter}" );
+                        await App.Current.MainPage.DisplayAlert( "Printer", "Receipt could not be printed. Nothing was charged.", "OK" );
+                        return;
+                    }
                 break;
 
                 case EnumPaymentType.pin:
