@@ -269,7 +269,7 @@ public partial class CheckoutControl : ContentView
             if (ReceiptItemList.Count == 0)
                 ButtonPaymentProcessedIsVisible = false;
             else
-                ButtonPaymentProcessedIsVisible = false;
+                ButtonPaymentProcessedIsVisible = true;
 
             // Without a basket there is no payment status to show. Only the processed-button
             // visibility above is updated.
