@@ -221,22 +221,26 @@ namespace PrinoVex.Communication
 
         void RemoveMobileAnnounceClient(IPAddress address)
         {
-            // This loop reads the list before the lock is taken. The break right after Remove is
+            bool removed = false;
+            // This loop reads the list while the lock is held. The break right after Remove is
             // what keeps the loop from continuing over a list that has just changed.
+            _MobileAnnounceClientConnectionsLock.WaitOne();
             foreach (MobileAnnounceClient client in _MobileAnnounceClientConnections)
             {
                 if (client != null && client.RemoteIP.Equals(address))
                 {
-                    // The count is sent before the client is removed, so the value shown still
-                    // includes the client being removed.
-                    App.Engine.ConnectedMobileAnnounceClientCount(MobileAnnounceClientConnectionsCount());
-                    _MobileAnnounceClientConnectionsLock.WaitOne();
                     _MobileAnnounceClientConnections.Remove(client);
-                    _MobileAnnounceClientConnectionsLock.Release();
+                    removed = true;
 
                     break;
                 }
             }
+            _MobileAnnounceClientConnectionsLock.Release();
+
+            // The count is sent after the lock is released, so the value shown no longer
+            // includes the removed client.
+            if (removed)
+                App.Engine.ConnectedMobileAnnounceClientCount(MobileAnnounceClientConnectionsCount());
         }
 
         void DisconnectAllMobileAnnounceClients()
