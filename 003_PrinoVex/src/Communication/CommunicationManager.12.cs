@@ -18,12 +18,14 @@ namespace PrinoVex.Communication
         }
 
         /// <summary>
-        /// Adds without taking the delta lock, unlike DisconnectDeltaSyncClient and the monitoring
+        /// Adds under the delta lock, like DisconnectDeltaSyncClient and the monitoring
         /// loop, which both take it.
         /// </summary>
         public void AddDeltaSyncClientConnections(DeltaSyncClient client)
         {
+            _DeltaSyncClientConnectionsLock.WaitOne();
             _DeltaSyncClientConnections.Add(client);
+            _DeltaSyncClientConnectionsLock.Release(1);
         }
 
         /// <summary>
@@ -77,37 +79,50 @@ namespace PrinoVex.Communication
                     // The first pass shuts the matching connection down and the second pass
                     // removes it. Both stop at the first match, because removing an item while a
                     // foreach is still running over the list would throw.
-                    foreach (var item in _LiveSyncClientConnections)
+                    _LiveSyncClientConnectionsLock.WaitOne();
+                    try
                     {
-                        if (item.RemoteIP == connection.RemoteIP)
+                        foreach (var item in _LiveSyncClientConnections)
                         {
-                            item.Shutdown();
-                            break;
+                            if (item.RemoteIP == connection.RemoteIP)
+                            {
+                                item.Shutdown();
+                                break;
+                            }
+                        }
+                        foreach (var item in _LiveSyncClientConnections)
+                        {
+                            if (item.RemoteIP == connection.RemoteIP)
+                            {
+                                _Log.LogInformation($"Live sync disconnected: IP: {{ip}}", item.RemoteIP);
+                                // Both the search and the removal are done under the live lock.
+                                _LiveSyncClientConnections.Remove(item);
+                                break;
+                            }
                         }
                     }
-                    foreach (var item in _LiveSyncClientConnections)
+                    finally
                     {
-                        if (item.RemoteIP == connection.RemoteIP)
-                        {
-                            _Log.LogInformation($"Live sync disconnected: IP: {{ip}}", item.RemoteIP);
-                            // Only the removal itself is done under the live lock. The search
-                            // above runs without it.
-                            _LiveSyncClientConnectionsLock.WaitOne();
-                            _LiveSyncClientConnections.Remove(item);
-                            _LiveSyncClientConnectionsLock.Release(1);
-                            break;
-                        }
+                        _LiveSyncClientConnectionsLock.Release(1);
                     }
                     break;
                 case SyncClient.eClientType.DeltaSync:
-                    foreach (var item in _DeltaSyncClientConnections)
+                    _DeltaSyncClientConnectionsLock.WaitOne();
+                    try
                     {
-                        if (item.RemoteIP == connection.RemoteIP)
+                        foreach (var item in _DeltaSyncClientConnections)
                         {
-                            _Log.LogInformation($"Delta sync disconnected: IP: {{ip}}", item.RemoteIP);
-                            _DeltaSyncClientConnections.Remove(item);
-                            break;
+                            if (item.RemoteIP == connection.RemoteIP)
+                            {
+                                _Log.LogInformation($"Delta sync disconnected: IP: {{ip}}", item.RemoteIP);
+                                _DeltaSyncClientConnections.Remove(item);
+                                break;
+                            }
                         }
+                    }
+                    finally
+                    {
+                        _DeltaSyncClientConnectionsLock.Release(1);
                     }
                     break;
                 case SyncClient.eClientType.PaymentProcessor:
@@ -161,66 +176,72 @@ namespace PrinoVex.Communication
         public void IsMonitoringDeltaSyncClients()
         {
             _DeltaSyncClientConnectionsLock.WaitOne();
-            foreach (var client in _DeltaSyncClientConnections)
+            try
             {
-                if (client.IsAuthenticated && !client.IsTerminated && !client.IsShutdownStarted)
+                foreach (var client in _DeltaSyncClientConnections)
                 {
-                    // The protocol log is only monitored back to ProtocolLevelLogMinutes before
-                    // now. For example, 15 gives a cutoff of UtcNow minus 15 minutes.
-                    if (App.Engine.IsProtocolLevelLogEnabled)
-                        client.MonitorProtocolLog(DateTime.UtcNow.AddMinutes(-App.Engine.ProtocolLevelLogMinutes));
-                    // The client is only told that this replica is quitting when no member changes
-                    // are pending. With pending members it just logs, so the link stays up until
-                    // they are settled.
-                    var lastSyncTime = App.Engine.Database.GetPendingMembers();
-                    if (lastSyncTime.Count > 0)
+                    if (client.IsAuthenticated && !client.IsTerminated && !client.IsShutdownStarted)
                     {
-                        if (_Log.IsEnabled(LogLevel.Information))
-                            _Log.LogInformation($"{lastSyncTime.Count} member changes do not all belong to this replica and so should not yet have been updated");
-                    }
-                    else
-                        client.SendReplicaQuitting(App.Engine.ApplicationGuid);
-                    var lastSyncTime1 = App.Engine.Database.GetPendingMemberCategories();
-                    if (lastSyncTime1.Count > 0)
-                    {
-                        if (_Log.IsEnabled(LogLevel.Information))
-                            _Log.LogInformation($"{lastSyncTime1.Count} member category changes do not all belong to this replica and so should not yet have been updated");
-                        // Pending member categories are taken over by this replica. Each one gets
-                        // this application's GUID as owner and is written back through the engine,
-                        // so it no longer shows up as pending on the next pass.
-                        foreach (var item in lastSyncTime1)
+                        // The protocol log is only monitored back to ProtocolLevelLogMinutes before
+                        // now. For example, 15 gives a cutoff of UtcNow minus 15 minutes.
+                        if (App.Engine.IsProtocolLevelLogEnabled)
+                            client.MonitorProtocolLog(DateTime.UtcNow.AddMinutes(-App.Engine.ProtocolLevelLogMinutes));
+                        // The client is only told that this replica is quitting when no member changes
+                        // are pending. With pending members it just logs, so the link stays up until
+                        // they are settled.
+                        var lastSyncTime = App.Engine.Database.GetPendingMembers();
+                        if (lastSyncTime.Count > 0)
                         {
-                            item.OwnershipGuid = App.Engine.ApplicationGuid;
-                            App.Engine.UpdateMemberCategory(item);
                             if (_Log.IsEnabled(LogLevel.Information))
-                                _Log.LogInformation($"Member category update: Name: {{name}}", item.Name);
+                                _Log.LogInformation($"{lastSyncTime.Count} member changes do not all belong to this replica and so should not yet have been updated");
                         }
-                    }
-                    // Pending weapon categories, SYTAREX cards and SYTAREX results are only counted and
-                    // logged. Nothing here changes them.
-                    var lastSyncTime2 = App.Engine.Database.GetPendingWeaponCategories();
-                    if (lastSyncTime2.Count > 0)
-                    {
-                        if (_Log.IsEnabled(LogLevel.Information))
-                            _Log.LogInformation($"{lastSyncTime2.Count} weapon category changes do not all belong to this replica and so should not yet have been updated");
-                    }
-                    var lastSyncTime3 = App.Engine.Database.GetPendingSytarexCards();
-                    if (lastSyncTime3.Count > 0)
-                    {
-                        if (_Log.IsEnabled(LogLevel.Information))
-                            _Log.LogInformation($"{lastSyncTime3.Count} SYTAREX card changes do not all belong to this replica and so should not yet have been updated");
-                    }
-                    var lastSyncTime4 = App.Engine.Database.GetPendingSytarexResults();
-                    if (lastSyncTime4.Count > 0)
-                    {
-                        if (_Log.IsEnabled(LogLevel.Information))
-                            _Log.LogInformation($"{lastSyncTime4.Count} SYTAREX result changes do not all belong to this replica and so should not yet have been updated");
+                        else
+                            client.SendReplicaQuitting(App.Engine.ApplicationGuid);
+                        var lastSyncTime1 = App.Engine.Database.GetPendingMemberCategories();
+                        if (lastSyncTime1.Count > 0)
+                        {
+                            if (_Log.IsEnabled(LogLevel.Information))
+                                _Log.LogInformation($"{lastSyncTime1.Count} member category changes do not all belong to this replica and so should not yet have been updated");
+                            // Pending member categories are taken over by this replica. Each one gets
+                            // this application's GUID as owner and is written back through the engine,
+                            // so it no longer shows up as pending on the next pass.
+                            foreach (var item in lastSyncTime1)
+                            {
+                                item.OwnershipGuid = App.Engine.ApplicationGuid;
+                                App.Engine.UpdateMemberCategory(item);
+                                if (_Log.IsEnabled(LogLevel.Information))
+                                    _Log.LogInformation($"Member category update: Name: {{name}}", item.Name);
+                            }
+                        }
+                        // Pending weapon categories, SYTAREX cards and SYTAREX results are only counted and
+                        // logged. Nothing here changes them.
+                        var lastSyncTime2 = App.Engine.Database.GetPendingWeaponCategories();
+                        if (lastSyncTime2.Count > 0)
+                        {
+                            if (_Log.IsEnabled(LogLevel.Information))
+                                _Log.LogInformation($"{lastSyncTime2.Count} weapon category changes do not all belong to this replica and so should not yet have been updated");
+                        }
+                        var lastSyncTime3 = App.Engine.Database.GetPendingSytarexCards();
+                        if (lastSyncTime3.Count > 0)
+                        {
+                            if (_Log.IsEnabled(LogLevel.Information))
+                                _Log.LogInformation($"{lastSyncTime3.Count} SYTAREX card changes do not all belong to this replica and so should not yet have been updated");
+                        }
+                        var lastSyncTime4 = App.Engine.Database.GetPendingSytarexResults();
+                        if (lastSyncTime4.Count > 0)
+                        {
+                            if (_Log.IsEnabled(LogLevel.Information))
+                                _Log.LogInformation($"{lastSyncTime4.Count} SYTAREX result changes do not all belong to this replica and so should not yet have been updated");
+                        }
                     }
                 }
             }
-            // The lock is held for the whole loop, including the database calls. An exception
-            // thrown inside the loop would leave it held, because there is no try/finally here.
-            _DeltaSyncClientConnectionsLock.Release(1);
+            finally
+            {
+                // The lock is held for the whole loop, including the database calls, and is
+                // released even when an exception is thrown inside the loop.
+                _DeltaSyncClientConnectionsLock.Release(1);
+            }
         }
 
         /// <summary>
@@ -589,9 +610,9 @@ namespace PrinoVex.Communication
                     });
                     if (result.Success)
                     {
-                        // When member scan items are selected, subjectRowGuid must not be null,
-                        // because .Value is read on it.
-                        if (App.Engine.HasSelectedMemberScanItems)
+                        // The sticky clean-up runs only when member scan items are selected and
+                        // the card has a subject.
+                        if (App.Engine.HasSelectedMemberScanItems && subjectRowGuid != null)
                         {
                             SytarexCards[]? sytarexCards = await App.Engine.Database.GetSytarexCardsBySubjectRowGuid(subjectRowGuid!.Value);
                             if (sytarexCards != null)
@@ -645,7 +666,7 @@ namespace PrinoVex.Communication
                     // Not awaited. The sticky clean-up below can read cards before this update has
                     // been stored.
                     App.Engine.UpdateSytarexCardAsync(sytarexCard, true);
-                    if (App.Engine.HasSelectedMemberScanItems)
+                    if (App.Engine.HasSelectedMemberScanItems && subjectRowGuid != null)
                     {
                         SytarexCards[]? sytarexCards = await App.Engine.Database.GetSytarexCardsBySubjectRowGuid(subjectRowGuid!.Value);
                         if (sytarexCards != null)
