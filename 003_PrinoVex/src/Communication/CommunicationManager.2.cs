@@ -21,11 +21,11 @@ namespace PrinoVex.Communication
         #region Client Connection Lists
 
         private readonly List<BrivevioDnsServerResponse> _HostAddresses = new List<BrivevioDnsServerResponse>();
-        private readonly Semaphore _SyncServerConnectionsLock = new Semaphore(0, 1);
+        private readonly Semaphore _SyncServerConnectionsLock = new Semaphore(1, 1);
         private readonly List<ServerClientStatusModel> _SyncServerConnections = new List<ServerClientStatusModel>();
-        private readonly Semaphore _DeltaSyncClientConnectionsLock = new Semaphore(0, 1);
+        private readonly Semaphore _DeltaSyncClientConnectionsLock = new Semaphore(1, 1);
         private readonly List<DeltaSyncClient> _DeltaSyncClientConnections = new List<DeltaSyncClient>();
-        private readonly Semaphore _LiveSyncClientConnectionsLock = new Semaphore(0, 1);
+        private readonly Semaphore _LiveSyncClientConnectionsLock = new Semaphore(1, 1);
         private readonly List<LiveSyncClient> _LiveSyncClientConnections = new List<LiveSyncClient>();
 
         #endregion
@@ -324,9 +324,9 @@ namespace PrinoVex.Communication
                 var connections = GetLiveSyncClients(ip);
 
                 _LiveSyncClientConnectionsLock.WaitOne();
-                // Iterates over a snapshot taken with ToList, so the loop does not fail if the
-                // list is changed during enumeration.
-                foreach (var client in _LiveSyncClientConnections.ToList())
+                // Iterates over the filtered snapshot taken with ToList, so the loop does not fail
+                // if the list is changed during enumeration.
+                foreach (var client in connections)
                 {
                     client.SendHandlerRequest(method, args);
                 }
