@@ -65,7 +65,11 @@ namespace PrinoVex.Communication
             salesDataHistorySyncMessage.Content = JsonConvert.DeserializeObject<SalesDataHistory>(jsonString);
             salesDataHistorySyncMessage.CorrelationId = Guid.NewGuid();
 
-            foreach (var paymentProcessorClient in _PaymentProcessorClientConnections)
+            _LiveSyncClientConnectionsLock.WaitOne(); // Only allow one to access at a time
+            var paymentProcessorClients = _PaymentProcessorClientConnections.ToList();
+            _LiveSyncClientConnectionsLock.Release();
+
+            foreach (var paymentProcessorClient in paymentProcessorClients)
             {
               try
               {
@@ -82,7 +86,17 @@ namespace PrinoVex.Communication
         // Send changes to live sync clients, none of these messages need (should) be returning responses to us.
         if (_LiveSyncClientConnections.Count > 0)
         {
-          foreach (var liveSyncConnection in _LiveSyncClientConnections)
+          _LiveSyncClientConnectionsLock.WaitOne(); // Only allow one to access at a time
+          var liveSyncConnections = _LiveSyncClientConnections.ToList();
+          _LiveSyncClientConnectionsLock.Release();
+
+          // Queued updates are popped once and sent to every live sync client.
+          string attendanceStatusTypeJson = null;
+          string userSettingsJson = null;
+          bool hasAttendanceStatusType = liveSyncConnections.Count > 0 && SyncItemPool.SyncItemPools[(int)PrinoVex.Shared.SyncItems.AttendanceStatusType].TryPop(out attendanceStatusTypeJson);
+          bool hasUserSettings = liveSyncConnections.Count > 0 && SyncItemPool.SyncItemPools[(int)PrinoVex.Shared.SyncItems.UserSettings].TryPop(out userSettingsJson);
+
+          foreach (var liveSyncConnection in liveSyncConnections)
           {
             if (App.Engine.HasAlert(out string alert))
             {
@@ -97,10 +111,10 @@ namespace PrinoVex.Communication
             }
 
             // AttendanceStatusType Updates
-            if (SyncItemPool.SyncItemPools[(int)PrinoVex.Shared.SyncItems.AttendanceStatusType].TryPop(out jsonString))
+            if (hasAttendanceStatusType)
             {
               // Deserialize to prevent deep clone reference issues
-              liveSyncConnection.AttendanceStatusTypeUpdated(JsonConvert.DeserializeObject<AttendanceStatusType>(jsonString));
+              liveSyncConnection.AttendanceStatusTypeUpdated(JsonConvert.DeserializeObject<AttendanceStatusType>(attendanceStatusTypeJson));
             }
 
             // SalesDataHistory Updates - Only if Payment Processing is managed by MAUI and not Payment Processor
@@ -113,10 +127,10 @@ namespace PrinoVex.Communication
             }
 
             // UserSettings Updates
-            if (SyncItemPool.SyncItemPools[(int)PrinoVex.Shared.SyncItems.UserSettings].TryPop(out jsonString))
+            if (hasUserSettings)
             {
               // Deserialize to prevent deep clone reference issues
-              liveSyncConnection.UserSettingsUpdated(JsonConvert.DeserializeObject<UserSettings>(jsonString));
+              liveSyncConnection.UserSettingsUpdated(JsonConvert.DeserializeObject<UserSettings>(userSettingsJson));
             }
           }
         }
@@ -299,30 +313,37 @@ namespace PrinoVex.Communication
         return;
       }
 
+      bool hostAddressesLocked = false;
       try
       {
         _HostAddressesLock.WaitOne(); // Only allow one to access at a time
+        hostAddressesLocked = true;
 
         // Update the hosts that already exist.
+        bool hostKnown = false;
         foreach (var serverResponse in _HostAddresses)
         {
-          if (serverResponse.ClientIP.Equals(e.ClientIP))
+          if (serverResponse.ClientIP.Equals(e.ClientIP) && serverResponse.MessageType == e.MessageType)
           {
             serverResponse.MessageType = e.MessageType;
             serverResponse.LastUpdated = DateTimeOffset.UtcNow;
+            hostKnown = true;
           }
         }
 
-        // The incoming response is always appended, even when an entry for the same IP was
-        // refreshed above, so one host can appear several times and DiscoveredClientCount then
-        // counts each copy; the 60 second age filter in the query methods does not apply to that
-        // count.
-        _HostAddresses.Add(e);
+        // The incoming response is appended only when no entry for the same IP and service was
+        // refreshed above; the 60 second age filter in the query methods does not apply to
+        // DiscoveredClientCount.
+        if (!hostKnown)
+        {
+          _HostAddresses.Add(e);
+        }
 
         // The lock must be released before UpdateCounters, because DiscoveredClientCount takes the
         // same semaphore and a Semaphore is not re-entrant, so holding it here would block this
         // handler forever.
         _HostAddressesLock.Release();
+        hostAddressesLocked = false;
 
         UpdateCounters();
 
@@ -352,9 +373,11 @@ namespace PrinoVex.Communication
       {
         _Log.LogError(ex.Message);
 
-        // The lock is released here only for failures raised after it was taken; if the switch
-        // below throws after the release on the normal path, this releases a second time.
-        _HostAddressesLock.Release();
+        // The lock is released here only when the failure was raised while it was still held.
+        if (hostAddressesLocked)
+        {
+          _HostAddressesLock.Release();
+        }
       }
     }
 
@@ -682,10 +705,12 @@ namespace PrinoVex.Communication
     /// <param name="paymentProcessorClient">A newly created payment processor client</param>
     public void AddPaymentProcessorClientConnections(PaymentProcessorClient paymentProcessorClient)
     {
-      // Adding a payment processor takes no lock, unlike the check in
-      // FindAndConnectPaymentProcessorClients, so it can run while that method is iterating the
+      // Adding a payment processor takes the same lock as the check in
+      // FindAndConnectPaymentProcessorClients, so it cannot run while that method is iterating the
       // list.
+      _LiveSyncClientConnectionsLock.WaitOne(); // Only allow one to access at a time
       _PaymentProcessorClientConnections.Add(paymentProcessorClient);
+      _LiveSyncClientConnectionsLock.Release();
     }
 
     /// <summary>
