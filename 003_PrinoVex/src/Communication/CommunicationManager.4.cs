@@ -78,11 +78,11 @@ namespace PrinoVex.Communication
                             continue;
                         default:
                             // RemoveAt shifts later entries down one place. When the removed entry
-                            // was the last one, the method returns without adding a new entry.
+                            // was the last one, the loop ends and the new entry is added below.
                             _SyncServerConnections.RemoveAt(i);
                             if (i >= _SyncServerConnections.Count)
                             {
-                                return true;
+                                break;
                             }
                             else
                             {
@@ -765,11 +765,11 @@ namespace PrinoVex.Communication
         {
             List<PaymentProcessorClient> returnList = [];
 
-            _PaymentProcessorClientConnectionsLock.WaitOne();
+            _LiveSyncClientConnectionsLock.WaitOne();
 
             returnList = [.. _PaymentProcessorClientConnections.Where(x => x.RemoteClientIP.Equals(ip))];
 
-            _PaymentProcessorClientConnectionsLock.Release();
+            _LiveSyncClientConnectionsLock.Release();
 
             return returnList;
         }
@@ -809,10 +809,19 @@ namespace PrinoVex.Communication
         {
             // An index outside the list throws ArgumentOutOfRangeException. The removed client is
             // returned to the caller.
-            MobileAnnounceClient response = _MobileAnnounceClientConnections.ElementAt(index);
-            _MobileAnnounceClientConnections.RemoveAt(index);
+            _MobileAnnounceClientConnectionsLock.WaitOne();
+            MobileAnnounceClient response;
+            try
+            {
+                response = _MobileAnnounceClientConnections.ElementAt(index);
+                _MobileAnnounceClientConnections.RemoveAt(index);
+            }
+            finally
+            {
+                _MobileAnnounceClientConnectionsLock.Release();
+            }
 
-            if (_Log.IsEnabled(LogLevel.Information)) Debugger.Break();
+            if (_Log.IsEnabled(LogLevel.Information)) _Log.LogInformation("Mobile announcer removed at index {index}", index);
 
             return response;
         }
