@@ -322,11 +322,14 @@ internal partial class CommunicationManager
     /// </summary>
     internal void SaveWeaponMemberDutyCheckInHistory(List<WeaponMemberDutyCheckInHistory> history)
     {
-        // If a client call throws, Release is skipped and the lock stays taken.
+        // The lock is released in finally, so it is freed even if a client call throws.
         _LiveSyncClientConnectionsLock.WaitOne();
-        foreach (LiveSyncClient client in _LiveSyncClientConnections)
-        client.WeaponMemberDutyCheckInHistoryUpdated(history);
-        _LiveSyncClientConnectionsLock.Release();
+        try
+        {
+            foreach (LiveSyncClient client in _LiveSyncClientConnections)
+            client.WeaponMemberDutyCheckInHistoryUpdated(history);
+        }
+        finally { _LiveSyncClientConnectionsLock.Release(); }
     }
 
     /// <summary>
@@ -335,9 +338,12 @@ internal partial class CommunicationManager
     internal void DataAvailable(bool sendData)
     {
         _LiveSyncClientConnectionsLock.WaitOne();
-        foreach (LiveSyncClient client in _LiveSyncClientConnections)
-            client.DataAvailable(sendData);
-        _LiveSyncClientConnectionsLock.Release();
+        try
+        {
+            foreach (LiveSyncClient client in _LiveSyncClientConnections)
+                client.DataAvailable(sendData);
+        }
+        finally { _LiveSyncClientConnectionsLock.Release(); }
     }
     #endregion
     #endregion
@@ -363,9 +369,12 @@ internal partial class CommunicationManager
     internal void SaveWalletTransactionHistory(List<WalletTransactionHistory> dataList)
     {
         _LiveSyncClientConnectionsLock.WaitOne();
-        foreach (LiveSyncClient client in _LiveSyncClientConnections)
-            client.WalletTransactionHistoryUpdated(dataList);
-        _LiveSyncClientConnectionsLock.Release();
+        try
+        {
+            foreach (LiveSyncClient client in _LiveSyncClientConnections)
+                client.WalletTransactionHistoryUpdated(dataList);
+        }
+        finally { _LiveSyncClientConnectionsLock.Release(); }
     }
     #endregion
 
