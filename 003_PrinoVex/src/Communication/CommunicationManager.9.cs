@@ -53,7 +53,7 @@ namespace PrinoVex.Communication
       _DeltaSyncClientConnectionsLock.WaitOne();
       // A client matches only when both address and port agree, so several clients on one host
       // stay distinct; null when none matches.
-      var result = _DeltaSyncClientConnections.FirstOrDefault(x => x.ClientIP.Equals(connection.ClientIP) && x.Port == connection.Port);
+      var result = _DeltaSyncClientConnections.FirstOrDefault(x => Equals(x.ClientIP, connection.ClientIP) && x.Port == connection.Port);
       _DeltaSyncClientConnectionsLock.Release();
       return result;
     }
@@ -64,7 +64,7 @@ namespace PrinoVex.Communication
     {
       _LiveSyncClientConnectionsLock.WaitOne();
       // Matches on address and port together, as for delta sync clients.
-      var result = _LiveSyncClientConnections.FirstOrDefault(x => x.ClientIP.Equals(connection.ClientIP) && x.Port == connection.Port);
+      var result = _LiveSyncClientConnections.FirstOrDefault(x => Equals(x.ClientIP, connection.ClientIP) && x.Port == connection.Port);
       _LiveSyncClientConnectionsLock.Release();
       return result;
     }
