@@ -127,6 +127,8 @@ namespace PrinoVex.Communication
 
                 case DnsResponderAnnounce.eMessageType.Client when App.Engine.IsStandAlone == false:
 
+                    _DnsReader ??= new BrivevioDnsReader();
+
                     // The handlers are attached before the reader starts, so no early announcement
                     // is missed. Stop detaches both handlers.
                     _DnsReader.HostDetected += DnsReader_HostDetected;
@@ -393,6 +395,8 @@ namespace PrinoVex.Communication
                     // only _HostAddressesLock is held here.
                     ServerClientStatusModel? serverClientStatusModel = _SyncServerConnections.FirstOrDefault(x => x.ClientIP.Equals(tld.ClientIP));
 
+                    p.First().SubscribeToNotifications = tld.SubscribeToNotifications;
+
                     if (p.First().HostIdentity != tld.HostIdentity)
                     {
                         p.First().HostIdentity = tld.HostIdentity;
@@ -521,8 +525,8 @@ namespace PrinoVex.Communication
 
             // The snapshot is taken before the locks, because GetDiscoveredClients takes
             // _HostAddressesLock itself. Calling it while holding that lock would deadlock the
-            // Semaphore. The snapshot holds entries whose IP differs from ip.
-            List<BrivevioDnsServerResponse> ret = GetDiscoveredClients(ip, messageType);
+            // Semaphore. The snapshot holds entries whose IP equals ip.
+            List<BrivevioDnsServerResponse> ret = GetDiscoveredClients(messageType).Where(x => x.ClientIP.Equals(ip)).ToList();
             try
             {
                 _HostAddressesLock.WaitOne();
@@ -814,8 +818,16 @@ namespace PrinoVex.Communication
                 _DeltaSyncClientConnectionsLock.WaitOne();
                 _DeltaSyncClientConnections.Add(((DeltaSyncClient)c));
                 _DeltaSyncClientConnectionsLock.Release();
-                // UpdateCounters runs after the release, without _HostAddressesLock held.
-                UpdateCounters();
+                // UpdateCounters runs after the release, with _HostAddressesLock held.
+                _HostAddressesLock.WaitOne();
+                try
+                {
+                    UpdateCounters();
+                }
+                finally
+                {
+                    _HostAddressesLock.Release();
+                }
                 return true;
         }
 
@@ -951,7 +963,15 @@ namespace PrinoVex.Communication
             _LiveSyncClientConnections.Add(c);
             _LiveSyncClientConnectionsLock.Release();
 
-            UpdateCounters();
+            _HostAddressesLock.WaitOne();
+            try
+            {
+                UpdateCounters();
+            }
+            finally
+            {
+                _HostAddressesLock.Release();
+            }
             return true;
         }
 
@@ -1106,7 +1126,15 @@ namespace PrinoVex.Communication
                 _PaymentProcessorClientConnectionsLock.WaitOne();
                 _PaymentProcessorClientConnections.Add((PaymentProcessorClient)c);
                 _PaymentProcessorClientConnectionsLock.Release();
-                UpdateCounters();
+                _HostAddressesLock.WaitOne();
+                try
+                {
+                    UpdateCounters();
+                }
+                finally
+                {
+                    _HostAddressesLock.Release();
+                }
                 return true;
         }
 
@@ -1227,7 +1255,15 @@ namespace PrinoVex.Communication
                 _MobileAnnounceClientConnectionsLock.WaitOne();
                 _MobileAnnounceClientConnections.Add(((MobileAnnounceClient)c));
                 _MobileAnnounceClientConnectionsLock.Release();
-                UpdateCounters();
+                _HostAddressesLock.WaitOne();
+                try
+                {
+                    UpdateCounters();
+                }
+                finally
+                {
+                    _HostAddressesLock.Release();
+                }
                 return true;
         }
 
