@@ -656,7 +656,13 @@ internal class DeltaSyncClient : SyncClient, IClient
 			communicationFailCount = 0;
 
 		// Trying to deserialize it as response message, if this fails it results as null 
-			var msg = JsonConvert.DeserializeObject<ResponseMessage>(ack);
+			ResponseMessage? msg = null;
+			try
+			{ msg = JsonConvert.DeserializeObject<ResponseMessage>(ack);
+			}
+			catch (JsonSerializationException)
+			{ msg = null;
+			}
             // A bare JSON array does not deserialize into ResponseMessage, so a missing
             // MessageType is taken to mean the body is a plain array.
             bool isMessage = msg?.MessageType != null;
