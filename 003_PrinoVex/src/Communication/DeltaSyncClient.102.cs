@@ -52,12 +52,12 @@ internal partial class DeltaSyncClient : SyncClient, IClient
             // If member does not exist on server
             MemberChangedDateResponse memberChangedDateResponse = updatedMemberDatesFromServer.Where(x => x.Guid == guid).FirstOrDefault();
 
-            // Or modified date from server is newer than the one on the client side, flag record to be saved to the server            
-            if (memberChangedDateResponse is null || memberChangedDateResponse.ModifiedDate > _databaseService.GetMemberById(guid).ModifiedDate)
+            // Or modified date from server is older than the one on the client side, flag record to be saved to the server            
+            if (memberChangedDateResponse is null || memberChangedDateResponse.ModifiedDate < _databaseService.GetMemberById(guid).ModifiedDate)
                 shouldSave = true;
 
             // A member is sent when the server has no entry for its guid, or when the server's
-            // date is later than the local one. Equal dates do not trigger a send. A flagged
+            // date is earlier than the local one. Equal dates do not trigger a send. A flagged
             // member costs a validation update, a second local read and one server round trip.
             // When no member is flagged, nothing is sent in this phase.
             if (shouldSave)
