@@ -131,9 +131,10 @@ namespace PrinoVex.Communication
 
                 var lBmd = new List<BasicMemberDetails>();
 
-                // sd is dereferenced here without the null check used elsewhere in this method.
+                // sd is checked here as it is elsewhere in this method.
                 // This line runs only on the delta path, after a login has been recorded.
-                lBmd = await GetBasicMemberDetails(sd.MemberId, Json_BMD);
+                if (sd != null)
+                    lBmd = await GetBasicMemberDetails(sd.MemberId, Json_BMD);
 
                 //Hieronder controle zijn de members alleen weergegeven voor de ondersteuning
                 var arrAD = lBmd.Where(bmd => bmd.DeletedDate == DateTime.MinValue);
