@@ -55,10 +55,11 @@ namespace PrinoVex.Communication
                             _useBackupServer = false;
                         }
                     }
-                    catch (TaskCanceledException ex)
+                    catch (Exception ex) when (ex is TaskCanceledException || ex is HttpRequestException)
                     {
                         Debug.WriteLine("Use backup server");
                         _useBackupServer = true;
+                        url = AddQueryString($"{BackupServerAddress}/Sync/ConfirmCollectAmmunition", query);
                         // The same request is sent again, so the server may receive it twice if
                         // the first attempt was processed before the timeout.
                         response = await _httpClientBackup.GetAsync(url);
