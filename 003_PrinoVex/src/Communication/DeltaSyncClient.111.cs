@@ -43,7 +43,8 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                         dateTime.Day);
                 
                     // The reminder keeps the birthday month, but its day is replaced by the
-                    // member's register number.
+                    // member's register number when that number is a valid day of that month.
+                    if (target.RegisterNo >= 1 && target.RegisterNo <= DateTime.DaysInMonth(DateTime.Now.Year, reminderDate.Month))
                     reminderDate = new DateTime(
                         DateTime.Now.Year, 
                         reminderDate.Month, 
