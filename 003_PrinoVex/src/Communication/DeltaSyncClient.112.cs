@@ -233,9 +233,9 @@ internal class DeltaSyncClient : SyncClient, IClient
             onProgress?.Invoke($"{salesDataHistorys.Count}", 0, 0);
             foreach (var salesDataHistory in salesDataHistorys)
             {
-                // The branch depends on the description, not on whether the row exists locally: a
-                // non-empty description always goes to Add and an empty one always goes to Update.
-                if (salesDataHistory.Description != "")
+                // The branch depends on whether the row already exists locally.
+                var salesDataHistory1 = await Database.Models.SalesDataHistory.GetByIdAsync(salesDataHistory.Id);
+                if (salesDataHistory1 == null)
                     await Database.Models.SalesDataHistory.AddSalesDataHistorySync(salesDataHistory.Id, salesDataHistory.MemberId, salesDataHistory.InvoiceNumber, salesDataHistory.Date,
                         salesDataHistory.Description, salesDataHistory.Quantity, salesDataHistory.Price.Value, salesDataHistory.Changed, salesDataHistory.ChangedBy, salesDataHistory.ChangedAt);
                 else
