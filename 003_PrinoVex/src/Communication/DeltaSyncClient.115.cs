@@ -620,8 +620,8 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                     };
                 }
 
-                // Each assignment below replaces the whole request. Once AttendanceHistory is
-                // mapped, the attendance ids gathered above are no longer sent.
+                // Each assignment below replaces the whole request. The attendance ids gathered
+                // above are carried over, except when local history rows exist.
                 if (connection.TableMappings.Any(e => e.MappedType == typeof(AttendanceHistory)))
                 {
                     var idListHistory = await GetIdList(AttendanceHistory.TableConstant);
@@ -636,8 +636,8 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                     {
                         data = new AttendanceSyncRequest()
                         {
-                            Ids = [],
-                            ModifiedIds = [],
+                            Ids = data.Ids,
+                            ModifiedIds = data.ModifiedIds,
 
                             IdsHistory = idListHistory,
                             ModifiedIdsHistory = idListAfterModifiedHistory,
@@ -687,8 +687,8 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                 {
                     data = new AttendanceSyncRequest()
                     {
-                        Ids = [],
-                        ModifiedIds = [],
+                        Ids = data.Ids,
+                        ModifiedIds = data.ModifiedIds,
 
                         IdsHistory = [],
                         ModifiedIdsHistory = [],
@@ -706,9 +706,8 @@ internal partial class DeltaSyncClient : SyncClient, IClient
 
                     observableLogMessages.Add($"GetAttendance: Store {list.Count} attendances");
 
-                    // An empty changedMembers list makes every existing row count as changed, so
-                    // each one is overwritten with the server copy.
-                    var result = await StoreData(Database.Database.Attendance, list, []);
+                    // Rows are matched against changedMembers, so local modifications are kept.
+                    var result = await StoreData(Database.Database.Attendance, list, changedMembers);
 
                     if (result == false)
                     {
@@ -812,8 +811,11 @@ internal partial class DeltaSyncClient : SyncClient, IClient
 
                     await connection.RunInTransactionAsync(tConn =>
                     {
-                        int recordsInserted = tConn.InsertAllWithConstraintConflict(list);
-                        int recordsDeleted = tConn.DeleteAll<AttendanceHistory>();
+                        int recordsDeleted = 0;
+                        foreach (var deleteId in pagedData.DeleteIdsHistory)
+                        {
+                            recordsDeleted += tConn.Delete<AttendanceHistory>(deleteId);
+                        }
                     });
                 }
 
@@ -823,7 +825,7 @@ internal partial class DeltaSyncClient : SyncClient, IClient
             else
             {
                 // Non-paged
-                var stream = (Stream?)await client.GetFromJsonAsync(requestUri, typeof(Stream));
+                var stream = await client.GetStreamAsync(requestUri);
 
                 // On the non-paged path, the caller receives the raw stream to process itself.
                 return (stream, "");
@@ -868,9 +870,9 @@ internal partial class DeltaSyncClient : SyncClient, IClient
 
                             var achievement = await connection.Table<Achievement>().Where(e => e.AttendanceId == attendance.Id).FirstOrDefaultAsync();
 
-                            // This walks the whole incoming list, not just the current row, adding
-                            // each row's canteen count back to stock.
-                            foreach (var att in attendanceList.Where(e => e.CanteenId != null))
+                            // Only the current row is used, adding its canteen count back to
+                            // stock.
+                            foreach (var att in new[] { attendance }.Where(e => e.CanteenId != null))
                             {
                                 Canteen? canteenItem = await connection.Table<Canteen>().Where(e => e.Id == attendance.CanteenId).FirstOrDefaultAsync();
 
@@ -887,8 +889,8 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                             }
 
                             // Achievements are only created when this attendance has none yet. One
-                            // is then added for every incoming row with a positive result type.
-                            var achievementList = attendanceList.Where(e => e.ActivityResultTypeId > 0).ToList();
+                            // is then added if this row has a positive result type.
+                            var achievementList = new[] { attendance }.Where(e => e.ActivityResultTypeId > 0).ToList();
 
                             if (achievement == null && achievementList.Count > 0)
                             {
