@@ -187,6 +187,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 
             // The sync time moves to the newest server change, even when some items in the batch
             // were not saved locally.
+            if (!getSyncItems.Any()) { return true; }
             newLastUploadTime = getSyncItems.Max(m => m.Modified);
             foreach (var newCaliber in calibers)
             {
@@ -397,10 +398,10 @@ internal class DeltaSyncClient : SyncClient, IClient
                 {
                     Id = attHist?.Id ?? 0,
                     AttendanceStatusType = targetAttandanceStatusType,
-                    AttendanceStatusTypeId = targetAttandanceStatusType.Id,
+                    AttendanceStatusTypeId = targetAttandanceStatusType?.Id ?? a.AttendanceStatusTypeId,
                     Member = member,
                     Date = a.Date,
-                    MemberId = member.Id, 
+                    MemberId = member?.Id ?? a.MemberId, 
                     Synced = true,
                     SyncTime = DateTime.Now,
                     TableHistory = tableSave.FirstOrDefault(t => t.AttendanceId == a.Id),
@@ -408,7 +409,7 @@ internal class DeltaSyncClient : SyncClient, IClient
             }).ToList();
 
             // The schedule is saved under the date of the last attendance in the downloaded list.
-            await _attendanceService.AttendanceHistoryScheduleSave(getAttendanceList.LastOrDefault().Date, getAttendanceList);
+            await _attendanceService.AttendanceHistoryScheduleSave(getAttendanceList.LastOrDefault()?.Date ?? DateTime.Now.Date, getAttendanceList);
 
             if (updateTime) { syncDBRepos.UpdateSyncUploadTime(record.Index, newLastUploadTime); }
 
@@ -484,7 +485,7 @@ internal class DeltaSyncClient : SyncClient, IClient
             // including those that were already known.
             getAttendanceList.ForEach(a => a.Synced = true);
 
-            await _attendanceService.AttendanceHistoryScheduleSave(getAttendanceList.LastOrDefault().Date, getAttendanceList);
+            await _attendanceService.AttendanceHistoryScheduleSave(getAttendanceList.LastOrDefault()?.Date ?? DateTime.Now.Date, getAttendanceList);
 
             if (updateTime) { syncDBRepos.UpdateSyncUploadTime(record.Index, newLastUploadTime); }
 
@@ -885,14 +886,14 @@ internal class DeltaSyncClient : SyncClient, IClient
                     // The weapon type, its category and both calibers with their types are looked
                     // up from the lists downloaded above and linked before the weapon is built.
                     var wt = weaponTypes.FirstOrDefault(p => p.Id == getSyncItem.WeaponTypeId);
-                    var wc = weaponCategories.FirstOrDefault(p => p.Id == wt.WeaponCategoryId);
-                    wt.WeaponType = wc;
+                    var wc = weaponCategories.FirstOrDefault(p => p.Id == wt?.WeaponCategoryId);
+                    if (wt != null) { wt.WeaponType = wc; }
                     var c1 = calibers.FirstOrDefault(p => p.Id == getSyncItem.Caliber1MatrixId);
-                    var c1ct = caliberTypes.FirstOrDefault(p => p.Id == c1.CaliberTypeId);
-                    c1.CaliberType = c1ct;
+                    var c1ct = caliberTypes.FirstOrDefault(p => p.Id == c1?.CaliberTypeId);
+                    if (c1 != null) { c1.CaliberType = c1ct; }
                     var c2 = calibers.FirstOrDefault(p => p.Id == getSyncItem.Caliber2MatrixId);
-                    var c2ct = caliberTypes.FirstOrDefault(p => p.Id == c2.CaliberTypeId);
-                    c2.CaliberType = c2ct;
+                    var c2ct = caliberTypes.FirstOrDefault(p => p.Id == c2?.CaliberTypeId);
+                    if (c2 != null) { c2.CaliberType = c2ct; }
 
                     return MakeWeapon(getSyncItem, wt, c1, c2);
 
@@ -977,7 +978,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 
             // The newest Modified among the weapons to save is computed here, but this method
             // never stores it as a sync time.
-            newLastUploadTime = weaponsApi.Max(m => m.Modified);
+            if (weaponsApi.Any()) { newLastUploadTime = weaponsApi.Max(m => m.Modified); }
             foreach (var newWeapons in weaponsApi)
             {
                 _weaponService.WeaponSaveComplicatedSyncItem(newWeapons);
