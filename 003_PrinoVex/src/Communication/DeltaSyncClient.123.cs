@@ -16,6 +16,9 @@ namespace PrinoVex.Communication
 {
     internal class DeltaSyncClient : SyncClient, IClient
     {
+        // Member ids used to filter the sales data history pages
+        private List<uint> salesMemberIds = new();
+
         private async Task SyncAttendance(ISqliteDatabase? database, List<MemberChangedDateResponse> changedAtDates)
         {
             int pageSize = 5000, page = 0;
@@ -339,6 +342,7 @@ namespace PrinoVex.Communication
 
             page = 0;
 
+            salesMemberIds = memberIds;
             List<SalesDataHistory> salesRecords = await database.FetchUpdatedSalesDataHistoryAsyncPaged(page, pageSize, memberIds);
             await SyncSalesDataHistory(database, salesRecords, page, pageSize);
 
@@ -368,7 +372,7 @@ namespace PrinoVex.Communication
                 }
 
                 page++;
-                records = await database.FetchUpdatedSalesDataHistoryAsyncPaged(page, pageSize);
+                records = await database.FetchUpdatedSalesDataHistoryAsyncPaged(page, pageSize, salesMemberIds);
             }
         }
 
