@@ -29,9 +29,11 @@ internal class DeltaSyncClient : SyncClient, IClient
         // Errors in the member push are logged and swallowed, so the other record types below are
         // still pushed. None of the later steps has its own try, so an exception from any of them
         // ends the method without a return value.
+        int membersModifiedCount = 0;
         try
         {
             var membersModified = await App.Engine.Database.GetListAfterLocalTime<Member>();
+            membersModifiedCount = membersModified.Count;
             if (membersModified.Count > 0)
             {
                 var response = await App.Engine.SyncClient.GetModifiedMembers(membersModified);
@@ -401,7 +403,7 @@ internal class DeltaSyncClient : SyncClient, IClient
             }
 
             // These log lines only report results. They change no state.
-            Debug.WriteLine(membersModified.Count > 0 ? $"[SyncClient.SaveRemoteToLocal] membersModified: success" : "[SyncClient.SyncLocalToRemote] Member's times are ok!");
+            Debug.WriteLine(membersModifiedCount > 0 ? $"[SyncClient.SaveRemoteToLocal] membersModified: success" : "[SyncClient.SyncLocalToRemote] Member's times are ok!");
             Debug.WriteLine(attendances.Count > 0 ? $"[SyncClient.SaveRemoteToLocal] UpdateAttendances: {attendanceResult}" : attendanceResult);
             Debug.WriteLine(calibers.Count > 0 ? $"[SyncClient.SaveRemoteToLocal] UpdateCalibers: {caliberResult}" : caliberResult);
             Debug.WriteLine(caliberTypes.Count > 0 ? $"[SyncClient.SaveRemoteToLocal] UpdateCalibersTypes: {caliberTypeResult}" : caliberTypeResult);
