@@ -36,7 +36,8 @@ class DeltaSyncClient : SyncClient, IClient
 
             // When the delta tables fail to sync, no member data is downloaded and
             // ApplyDeltaChanges is never reached.
-            if (await _SyncRepository.SyncDeltaTablesAsync(options))
+            result = await _SyncRepository.SyncDeltaTablesAsync(options);
+            if (result)
             {
                 foreach (MemberChangedDateResponse latestChange in latestChanges)
                 {
@@ -242,6 +243,7 @@ class DeltaSyncClient : SyncClient, IClient
             // ApplyDeltaChanges is not called, and only the message text is written to the debug
             // output.
             Debug.WriteLine(ex.Message);
+            result = false;
         }
         finally
         {
