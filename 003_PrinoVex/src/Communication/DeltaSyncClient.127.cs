@@ -102,12 +102,12 @@ internal class DeltaSyncClient : SyncClient, IClient
             lock (App.Engine.Locker.Lock(MainTable.Member))
                 postMigration = App.Engine.Database.GetMember(id);
 
-            // The stored row is written only when it differs from the changed copy. Note that it
-            // is the re-read row, not the changed copy, that gets saved, with ModDbSince filled
-            // with the current time if it was empty.
+            // The stored row is written only when it differs from the changed copy. The changed
+            // copy is what gets saved, with ModDbSince filled with the current time if it was
+            // empty.
             if (preMigration != null && postMigration != null && !preMigration.Equals(postMigration))
             {
-                preMigration = postMigration;
+                postMigration = preMigration;
                 preMigration.ModDbSince ??= DateTime.Now;
                 lock (App.Engine.Locker.Lock(MainTable.Member))
                     App.Engine.Database.SaveItem(preMigration, false);
@@ -313,7 +313,7 @@ internal class DeltaSyncClient : SyncClient, IClient
             // A category containing "E", with or without one following digit, is collapsed to
             // plain "E". For example, "E3" and "AE" both become "E".
             Regex rxGraded = new(@"E[\d]?");
-            var category = rxGraded.Match(member.Category).Success ? "E" : member.Category;
+            var category = member.Category != null && rxGraded.Match(member.Category).Success ? "E" : member.Category;
 
             // All members are saved at the same time. Shared state is protected only by the
             // per-table locks and the ConcurrentBag.
@@ -838,9 +838,9 @@ internal class DeltaSyncClient : SyncClient, IClient
                 while (ReadBuffer(out IntPtr buffer, out uint responseType, out string identifiers, out string caliberTypeId))
                 {
                     // The identifier string is split on single spaces, so an empty string gives
-                    // one empty identifier. The caliberTypeId read from the buffer is not passed
-                    // on here, so the lost-weapons branch never fires from this loop.
-                    await ReadResponse(buffer, responseType, requestClient, identifiers.Split(" ").ToConcurrentBag());
+                    // one empty identifier. The caliberTypeId read from the buffer is passed on,
+                    // so the lost-weapons branch can fire from this loop.
+                    await ReadResponse(buffer, responseType, requestClient, identifiers.Split(" ").ToConcurrentBag(), caliberTypeId);
                     // Each native buffer is freed only after its response has been fully handled.
                     // An exception skips this call and ends the loop.
                     FreeMemory(new UIntPtr((ulong)buffer));
