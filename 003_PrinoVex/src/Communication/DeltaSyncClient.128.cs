@@ -488,22 +488,22 @@ namespace PrinoVex.Communication
                         {
 
                             Member? mball = null;
-                            // Every change clones from mem, the row loaded before this loop, not
-                            // from the previous mball. Each UpdateMember writes mem plus that
-                            // single change.
+                            // The first change clones from mem, the row loaded before this loop,
+                            // and later ones from the previous mball. Each UpdateMember writes mem
+                            // plus all changes so far.
                             foreach (var temp in find_member)
                             {
                                 // buy_chips adds its price to the chip balance regardless of the
                                 // price's sign.
                                 if (temp.feature == "buy_chips")
                                 {
-                                    mball = mem.Clone();
+                                    mball = (mball ?? mem).Clone();
                                     mball.balance += temp.price;
                                     await data.UpdateMember(mball);
                                 }
                                 else if (temp.price < 0)
                                 {
-                                    mball = mem.Clone();
+                                    mball = (mball ?? mem).Clone();
                                     // Features starting with pay_to_ leave the chip balance
                                     // untouched.
                                     if (!temp.feature.StartsWith("pay_to_"))
