@@ -14,6 +14,8 @@ internal partial class DeltaSyncClient : SyncClient, IClient
 {
     #region downloadVariabelenFromServer
 
+    private bool _serverSyncDataFailed;
+
     /// <summary>
     /// Any exception, including a network failure or unreadable JSON, is logged and turned into an
     /// error response, so callers get a response object instead of an exception. A null result is
@@ -21,6 +23,8 @@ internal partial class DeltaSyncClient : SyncClient, IClient
     /// </summary>
     public async Task<ServerDownloadSyncResponse?> GetServerSyncData(ServerDownloadSyncRequest request)
     {
+        _serverSyncDataFailed = false;
+
         try
         {
             _loggingService.LogDebug($"{typeof(SyncClient)}.{nameof(GetServerSyncData)}",
@@ -36,8 +40,9 @@ internal partial class DeltaSyncClient : SyncClient, IClient
 
             if (!response.IsSuccessStatusCode)
             {
-                // A non-success status still yields a response object, so DownloadServerData
-                // carries on with the lists in that object.
+                // A non-success status still yields a response object; DownloadServerData
+                // stops when the request has failed.
+                _serverSyncDataFailed = true;
                 return BuildErrorResponse(GetErrorDetails(result, response.StatusCode));
             }
 
@@ -47,6 +52,7 @@ internal partial class DeltaSyncClient : SyncClient, IClient
         {
             _loggingService.LogError($"{typeof(SyncClient)}.{nameof(GetServerSyncData)}", exception);
 
+            _serverSyncDataFailed = true;
             return BuildErrorResponse(exception.Message);
         }
     }
@@ -60,7 +66,7 @@ internal partial class DeltaSyncClient : SyncClient, IClient
         _secondaryTransactionsUpdated = false;
 
         var response = await GetServerSyncData(request);
-        if (response is null)
+        if (response is null || _serverSyncDataFailed)
         {
             return;
         }
