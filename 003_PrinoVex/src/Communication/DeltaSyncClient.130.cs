@@ -165,12 +165,13 @@ class DeltaSyncClient : SyncClient, IClient
                     // Setting the id to zero lets SaveWeapon insert the weapon as a new row; it
                     // runs only when no local weapon has this id, and existing weapons are never
                     // updated here.
+                    var serverWeaponId = item.Id;
                     item.Id = 0;
                     var resultId = await ClassRepository.SaveWeapon(item, false);
                     // A new local weapon id replaces the server id on the handout rows that point
                     // at it, so this loop has to run before the handout history is saved further
                     // down.
-                    result.WeaponHandoutHistory?.Where(a => a.WeaponId == resultId.WeaponId).ForEach(a => a.WeaponId = resultId.MemberId);
+                    result.WeaponHandoutHistory?.Where(a => a.WeaponId == serverWeaponId).ForEach(a => a.WeaponId = resultId.WeaponId);
                 }
                     
             }
