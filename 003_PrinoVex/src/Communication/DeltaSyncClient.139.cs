@@ -109,7 +109,7 @@ namespace PrinoVex.Communication
                 // The time is captured before any table is read. A row modified while this sync
                 // runs gets a later stamp and is sent again next time, instead of falling between
                 // two syncs.
-                DateTime saveTime = DateTime.Now;
+                DateTime saveTime = DateTime.UtcNow;
 
                 List<MemberChangedDateResponse> memberChangedDate = new();
                 List<MemberChangedDateResponse> allMemberChangedDate = new();
