@@ -334,12 +334,11 @@ namespace PrinoVex.Communication
                                     req.RequestObject = weapon.Id;
 
                                     http = Post(req, serviceBaseUrl!);
-                                    // bool.Parse accepts only "True" or "False" (any case,
-                                    // surrounding whitespace ignored). Any other body throws a
-                                    // FormatException, which the catch below logs and rethrows.
-                                    // That ends the whole run, so the rest of the weapons and
-                                    // every later category are not fetched in that pass.
-                                    bool required = bool.Parse(http.Data);
+                                    // bool.TryParse accepts only "True" or "False" (any case,
+                                    // surrounding whitespace ignored). A failed request or any
+                                    // other body counts as no pending handover, so the rest of
+                                    // the weapons and every later category are still fetched.
+                                    bool required = http.Success && bool.TryParse(http.Data, out bool parsedRequired) && parsedRequired;
 
                                     if (required)
                                     {
