@@ -40,6 +40,7 @@ namespace PrinoVex.Communication
                 lstMembers = (from x in memberResult select new MemberChangedDateResponse { RelationNumber = x.RelationNumber }).ToList();
             }
 
+            if (memberResult != null)
             foreach (var item in memberResult)
             {              
               // A record is downloaded only when its server ChangedDate is newer than the local
