@@ -31,8 +31,8 @@ internal class DeltaSyncClient : SyncClient, IClient
         IReadOnlyList<SyncAssetState>? states = null;
 
         // Every candidate URI is queried in turn, and states keeps whatever the last URI returned.
-        // An exception from GetAsync or ReadAsStringAsync is not caught, so one unreachable
-        // address ends the whole sync.
+        // A network failure from GetAsync or ReadAsStringAsync skips that address and moves on
+        // to the next one.
         foreach (Uri item in stateUris)
         {
             HttpClient client = new HttpClient()
@@ -49,10 +49,17 @@ internal class DeltaSyncClient : SyncClient, IClient
                     }
             };
 
-            HttpResponseMessage response = await client.GetAsync(item);
-            string json = await response!.Content.ReadAsStringAsync(cancellationToken);
+            try
+            {
+                HttpResponseMessage response = await client.GetAsync(item);
+                string json = await response!.Content.ReadAsStringAsync(cancellationToken);
 
-            states = JsonConvert.DeserializeObject<IReadOnlyList<SyncAssetState>>(json)!;
+                states = JsonConvert.DeserializeObject<IReadOnlyList<SyncAssetState>>(json)!;
+            }
+            catch (Exception ex) when (ex is HttpRequestException || (ex is TaskCanceledException && !cancellationToken.IsCancellationRequested))
+            {
+                continue;
+            }
         }
 
         // This is reached only when GetServerUris yields no URIs or the last response body
