@@ -77,9 +77,10 @@ namespace PrinoVex.Communication
                 if (syncAttendees[0].Items.Count > 0) await _databaseService.InsertItemsAsync(syncAttendees);
 
                 var caliberTypes = await _databaseService.GetItemsAsync<CaliberTypes>();
-                // This request is built from an empty list and its result is inserted with no
-                // count check, unlike the other steps.
-                var syncCalibers = await deltaSyncCalibers(new List<GenericSyncRequest>());
+                // This request's result is inserted with no count check, unlike the other steps.
+                var syncCalibers = await deltaSyncCalibers(new List<GenericSyncRequest>() {
+                    new GenericSyncRequest("Caliber", caliberTypes)
+                });
                 await _databaseService.InsertItemsAsync(syncCalibers);
 
                 // Local calibers are read after the caliber sync has been stored, so this request
