@@ -20,7 +20,7 @@ namespace PrinoVex.Communication
             // The "O" format gives a round-trip ISO 8601 timestamp that keeps the DateTime's Kind.
             // A UTC value ends in Z and a local value carries its offset, so the server can
             // compare instants.
-            return await base.SendGetAsync<List<SyncRecord>>($"sync?fromDate={fromDate:O}");
+            return await base.SendGetAsync<List<SyncRecord>>($"sync?fromDate={Uri.EscapeDataString(fromDate.ToString("O"))}");
         }
 
         public async Task<ClientResult<Dictionary<string, DateTime>?>> GetPollSyncRecordsAsync(DateTime fromDate)
