@@ -96,6 +96,10 @@ internal class DeltaSyncClient : SyncClient, IClient
                                 // Verwachtsrecord is de record die kan (maar niet hoeft) worden vervangen.
                                 attendanceHistory = all![0];
                             }
+                            else
+                            {
+                                break;
+                            }
 
                             try
                             {
@@ -567,9 +571,10 @@ internal class DeltaSyncClient : SyncClient, IClient
                         {
                             // Haal ook de laatste overdracht op
                             FieldParameter? existingWeaponsHandout = await exists.Read(gym, WeaponsHandoutHistoryHandler.tableName, "Id", all![0].Id.ToString());
-                            // This assumes the handout row exists. A null Value here fails before
-                            // the try, so the error leaves this method instead of becoming an
-                            // ApiResult.
+                            // A handout Id that is not present locally is skipped, like an unknown
+                            // Id in the other cases.
+                            if (existingWeaponsHandout!.Value == null!)
+                                break;
                             WeaponsHandoutHistory? existWeaponXx = JsonConvert.DeserializeObject<WeaponsHandoutHistory>(existingWeaponsHandout!.Value!.ToString()!);
                             // Kijk of het wapen later moet worden opgeslagen
                             if (all![0].DateOut < all![0].DateReturned && all![0].DateReturned >= existWeaponXx!.DateReturned || all![0].DateOut >= existWeaponXx!.DateOut)
