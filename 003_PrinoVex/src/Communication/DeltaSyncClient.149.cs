@@ -119,9 +119,9 @@ internal class DeltaSyncClient : SyncClient, IClient
 
                         DateTime? ModificationDate_CategoryNewVersion_GroupId = App.Engine.Database.GetLastChangedDateOfASpecificCategory(4, member.member_group_id);
                         // Comparisons on nullable DateTime are false when either side is null, so
-                        // a missing group date or a missing current address date never triggers
+                        // a missing new or prior group date never triggers
                         // the address and document refresh below.
-                        if ((ModificationDate_CategoryNewVersion_GroupId > ModificationDate_CurrentAddress) && (dataOnClient.ModificationDate_GroupId == ModificationDate_GroupId))
+                        if ((ModificationDate_CategoryNewVersion_GroupId > ModificationDate_GroupId) && (dataOnClient.ModificationDate_GroupId == ModificationDate_GroupId))
                         {
                             // Each address and document below is rebuilt from a setting of the
                             // same name and stamped with the member's ids, Version and the new
@@ -342,8 +342,8 @@ internal class DeltaSyncClient : SyncClient, IClient
                 }
             }
 
-            // weapons is null-checked above but not here.
-            if (result.weapons.Count > 0)
+            // weapons is null-checked here as above.
+            if (result.weapons != null && result.weapons.Count > 0)
             {
                 foreach (Weapons u in result.weapons)
                 {
