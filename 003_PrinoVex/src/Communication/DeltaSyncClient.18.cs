@@ -82,11 +82,15 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                                 if ((_remoteWeaponTypes is not null) && (_remoteWeaponTypes.Count > 0))
                                 {
                                     //sync Caliber
-                                    var remoteCaliber = _remoteWeaponTypes.FirstOrDefault();
-                                    var localCaliber = new List<Caliber>
+                                    var localCaliber = new List<Caliber>();
+                                    foreach (var remoteCaliber in _remoteWeaponTypes)
                                     {
-                                        await App.Database.GetCaliberByCaliberType(remoteCaliber?.CaliberType ?? string.Empty)
-                                    };
+                                        var foundCaliber = await App.Database.GetCaliberByCaliberType(remoteCaliber?.CaliberType ?? string.Empty);
+                                        if (foundCaliber != null)
+                                            localCaliber.Add(foundCaliber);
+                                        else if (remoteCaliber != null)
+                                            remoteWeaponTypes.Add(remoteCaliber);
+                                    }
                                     foreach (var weaponCategory in localCaliber)
                                     {
                                         if (_remoteWeaponTypes.Count((p => p.CaliberType == weaponCategory.CaliberType)) == 0)
@@ -188,10 +192,10 @@ internal partial class DeltaSyncClient : SyncClient, IClient
         foreach (var remoteCaliber in _remoteWeaponTypes.ToList())
         {
 
-            var localCaliber = new List<Caliber>
-            {
-                await App.Database.GetCaliberByCaliberType(remoteCaliber.CaliberType)
-            };
+            var localCaliber = new List<Caliber>();
+            var foundCaliber = await App.Database.GetCaliberByCaliberType(remoteCaliber.CaliberType);
+            if (foundCaliber != null)
+                localCaliber.Add(foundCaliber);
 
             if (localCaliber.Count == 0)
             {
