@@ -10,6 +10,6 @@ namespace PrinoVex.Communication;
 /// <summary>
 /// Declares no members of its own, so all behaviour comes from SyncClient.
 /// </summary>
-internal class DeltaSyncClient : SyncClient, IClient
+internal partial class DeltaSyncClient : SyncClient, IClient
 {
 }
