@@ -17,7 +17,7 @@ using Microsoft.Extensions.Logging;
 namespace PrinoVex.Communication
 {
 	// Delta -> Database to server
-	internal class DeltaSyncClient : SyncClient, IClient
+	internal partial class DeltaSyncClient : SyncClient, IClient
 	{
 		public async Task Connect(IPAddress ip, int port, CancellationToken token)
 		{
