@@ -870,12 +870,12 @@ namespace PrinoVex.Communication
                 #endregion
 
                 #region First add globalIds then fetch all members and push and then: all entries based on member globalId (they are pinned to a user)
+                memberOLMDIds ??= new List<MobileLinkResponse>();
                 // reassign member globalIds - two arrays must be the same length (This is not a guaranty we actually have ALL members that's why we need this strange code)
                 if (memberOLMDIds.Count != (await _memberService.Count()))
                 {
                     // GlobalIds are reassigned only when the number of server ids differs from the
-                    // local member count. In the branch that gets here, memberOLMDIds can be null,
-                    // and the .Count call would then throw into the catch below.
+                    // local member count. A null id list is treated as an empty one above.
                     if (!(await addSyncGlobalIdsForMembers(memberOLMDIds)))
                     {
                         Debug.WriteLine($"Problem with member global id setting, please contact Sam!");
