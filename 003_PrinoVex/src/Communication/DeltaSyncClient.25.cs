@@ -100,7 +100,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 
                     // The whole remote row is written, including the flag settled by the branches
                     // above.
-                    _context.Attendance.Update(remoteDownload);
+                    _context.Entry(existing).CurrentValues.SetValues(remoteDownload);
                 }
                 else
                 {
@@ -133,7 +133,7 @@ internal class DeltaSyncClient : SyncClient, IClient
                 var existing = await _context.Caliber.FindAsync(remoteDownload.Id);
                 // Last-write-wins on the whole row. The remote copy replaces the local one
                 // completely, with no field merge.
-                if (existing != null) _context.Caliber.Update(remoteDownload);
+                if (existing != null) _context.Entry(existing).CurrentValues.SetValues(remoteDownload);
                 else _context.Caliber.Add(remoteDownload);
 
                 await _context.SaveChangesAsync();
@@ -158,7 +158,7 @@ internal class DeltaSyncClient : SyncClient, IClient
                 if (!isNewer) continue;
 
                 var existing = await _context.CaliberType.FindAsync(remoteDownload.Id);
-                if (existing != null) _context.CaliberType.Update(remoteDownload);
+                if (existing != null) _context.Entry(existing).CurrentValues.SetValues(remoteDownload);
                 else _context.CaliberType.Add(remoteDownload);
 
                 await _context.SaveChangesAsync();
@@ -219,7 +219,7 @@ internal class DeltaSyncClient : SyncClient, IClient
                     // favour of the local count before the row is saved.
                     remoteDownload.Stock = localStock;
 
-                    _context.Ammunition.Update(remoteDownload);
+                    _context.Entry(existing).CurrentValues.SetValues(remoteDownload);
                 }
                 else
                 {
@@ -305,7 +305,7 @@ internal class DeltaSyncClient : SyncClient, IClient
                 if (!isNewer) continue;
 
                 var existing = await _context.AttendanceHistory.FindAsync(remoteDownload.Id);
-                if (existing != null) _context.AttendanceHistory.Update(remoteDownload);
+                if (existing != null) _context.Entry(existing).CurrentValues.SetValues(remoteDownload);
                 else _context.AttendanceHistory.Add(remoteDownload);
 
                 await _context.SaveChangesAsync();
@@ -541,7 +541,7 @@ internal class DeltaSyncClient : SyncClient, IClient
                 if (!isNewer) continue;
 
                 var existing = await _context.Weapon.FindAsync(remoteDownload.Id);
-                if (existing != null) _context.Weapon.Update(remoteDownload);
+                if (existing != null) _context.Entry(existing).CurrentValues.SetValues(remoteDownload);
                 else _context.Weapon.Add(remoteDownload);
 
                 await _context.SaveChangesAsync();
@@ -710,7 +710,7 @@ internal class DeltaSyncClient : SyncClient, IClient
                 if (!isNewer) continue;
 
                 var existing = await _context.Setting.FindAsync(remoteDownload.Id);
-                if (existing != null) _context.Setting.Update(remoteDownload);
+                if (existing != null) _context.Entry(existing).CurrentValues.SetValues(remoteDownload);
                 else _context.Setting.Add(remoteDownload);
 
                 await _context.SaveChangesAsync();
@@ -746,10 +746,10 @@ internal class DeltaSyncClient : SyncClient, IClient
         }
         catch (Exception ex)
         {
-            // The message is put straight into a command string. Single quotes are escaped as \'
-            // so that the quote closing the first argument stays in place; any other character is
-            // passed through as it is.
-            await Commander.CommandExpression("AddSyncLog '" + ex.Message.Replace("'", "\\'") + "', null, 0, 'SHARED'");
+            // The message is put straight into a command string. Backslashes are doubled and single
+            // quotes are escaped as \' so that the quote closing the first argument stays in place;
+            // any other character is passed through as it is.
+            await Commander.CommandExpression("AddSyncLog '" + ex.Message.Replace("\\", "\\\\").Replace("'", "\\'") + "', null, 0, 'SHARED'");
             // Any exception ends the whole run, and the caller gets only false. The reason is kept
             // only in the sync log written above.
             return new SyncResult(false);
