@@ -129,18 +129,20 @@ namespace PrinoVex.Communication
                         {
                             try
                             {
+                                var indexTasks = new List<Task>();
                                 tb = App.Engine.Database.CanteenIndex("Members", "MemberId,CreatedDate");
+                                indexTasks.Add(tb);
                                 foreach (var member in getmembers)
                                 {
                                     if (member.MemberId != null)
                                     {
                                         tb = App.Engine.Database.CanteenIndex("Members", member.MemberId);
+                                        indexTasks.Add(tb);
                                     }
                                 }
 
-                                // Only the last task assigned to tb is awaited here. The earlier
-                                // CanteenIndex calls in the loop are started but never awaited.
-                                await tb;
+                                // All CanteenIndex tasks started above are awaited here.
+                                await Task.WhenAll(indexTasks);
 
                                 var task2 = App.Engine.Database.OptimizeAll();
                                 await task2;
