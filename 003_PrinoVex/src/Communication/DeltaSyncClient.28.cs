@@ -623,7 +623,7 @@ namespace PrinoVex.Communication
                                 foreach (var item in x5)
                                 {
                                     var result = await DatabaseHandler.IsNewerRecord
-                                    (DatabaseModels.MemberCategories, item.Id.ToString()!, item.GetJson(), _RemoteIP);
+                                    (DatabaseModels.Targets, item.Id.ToString()!, item.GetJson(), _RemoteIP);
 
                                     // Check if the record is newer than our current record
                                     if (result.IsNewer)
