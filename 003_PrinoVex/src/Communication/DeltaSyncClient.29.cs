@@ -117,10 +117,9 @@ namespace PrinoVex.Communication
                     {
                         MemberChangedDateResponse memberDate = memberDates.FirstOrDefault(f => f.TableName == DatabaseTables.WalletTransactionHistory) is not null ? memberDates.FirstOrDefault(f => f.TableName == DatabaseTables.WalletTransactionHistory)! : new MemberChangedDateResponse(-1, null, DatabaseTables.WalletTransactionHistory);
                         List<WalletTransactionHistory> walletTransactionHistories = [];
-                        // LastDate!.Value throws when the server gave no date for this table,
-                        // including when the fallback entry was used. The exception ends the whole
-                        // pass here.
-                        await connection.SendAsync(JObject.FromObject(new INewerHistoryRequest { LastUpdate = memberDate.LastDate!.Value }).ToString(), "CINWTRSCTNHSTRY");
+                        // When the server gave no date for this table, including when the fallback
+                        // entry was used, the earliest possible date is sent instead.
+                        await connection.SendAsync(JObject.FromObject(new INewerHistoryRequest { LastUpdate = memberDate.LastDate ?? DateTime.MinValue }).ToString(), "CINWTRSCTNHSTRY");
                         bool receivedCompleteMessage = false;
                         while (!receivedCompleteMessage)
                         {
@@ -146,21 +145,15 @@ namespace PrinoVex.Communication
                                             response["body"]!.Value<bool>("IsEdited")!
                                         ));
                                         break;
-                                    // The loop ends only on the finished marker or on a successful
+                                    // The loop ends on the finished marker or on any
                                     // confirmTransaction. If neither arrives, ReceiveTextAsync
                                     // keeps waiting and the method does not return.
                                     case "Response_WTRSCTNHSTRY_Finished":
                                         receivedCompleteMessage = true;
                                         break;
                                     case "confirmTransaction":
-                                        // The status is compared to the enum member's name as
-                                        // text, so the server must send exactly
-                                        // "ServerRespondedSuccessfully". Any other status,
-                                        // including a failure, keeps the loop waiting.
-                                        if (string.Equals(new JObject(response)["header"]!.Value<string>("status")!, Status.ServerRespondedSuccessfully.ToString()))
-                                        {
-                                            receivedCompleteMessage = true;
-                                        }
+                                        // Any status, success or failure, ends the loop.
+                                        receivedCompleteMessage = true;
                                         break;
                                 }
                             }
@@ -188,9 +181,9 @@ namespace PrinoVex.Communication
                         // commands as the wallet block above. It builds its list from the same
                         // wallet fields, typed as SalesDataHistory.
                         List<SalesDataHistory> walletTransactionHistories = [];
-                        // The same LastDate!.Value rule applies here: a missing server date for
-                        // SalesDataHistory throws and ends the pass.
-                        await connection.SendAsync(JObject.FromObject(new INewerHistoryRequest { LastUpdate = memberDate.LastDate!.Value }).ToString(), "CINWTRSCTNHSTRY");
+                        // The same rule applies here: a missing server date for
+                        // SalesDataHistory sends the earliest possible date.
+                        await connection.SendAsync(JObject.FromObject(new INewerHistoryRequest { LastUpdate = memberDate.LastDate ?? DateTime.MinValue }).ToString(), "CINWTRSCTNHSTRY");
                         bool receivedCompleteMessage = false;
                         while (!receivedCompleteMessage)
                         {
@@ -218,10 +211,7 @@ namespace PrinoVex.Communication
                                         receivedCompleteMessage = true;
                                         break;
                                     case "confirmTransaction":
-                                        if (string.Equals(new JObject(response)["header"]!.Value<string>("status")!, Status.ServerRespondedSuccessfully.ToString()))
-                                        {
-                                            receivedCompleteMessage = true;
-                                        }
+                                        receivedCompleteMessage = true;
                                         break;
                                 }
                             }
