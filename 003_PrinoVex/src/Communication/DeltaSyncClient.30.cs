@@ -33,9 +33,8 @@ internal class DeltaSyncClient : SyncClient, IClient
 	{
 		try
 		{
-			// This flag is cleared only when the final sync-time call returns a value or an
-			// exception is caught. An early "return 0" from an Error result, or a null sync-time
-			// response, leaves it set to true.
+			// This flag is cleared when the method ends, however it ends, including an early
+			// "return 0" from an Error result or a null sync-time response.
 			_IsSendingToServer = true;
 			// The count is never computed, so the log line below always reports int.MaxValue
 			// rather than a real number of records.
@@ -557,6 +556,10 @@ internal class DeltaSyncClient : SyncClient, IClient
 			await Tools.LogException(_Log, ex);
 			_IsSendingToServer = false;
 		}
+		finally
+		{
+			_IsSendingToServer = false;
+		}
 
 		return 0;
 	}
@@ -569,8 +572,8 @@ internal class DeltaSyncClient : SyncClient, IClient
 	{
 		try
 		{
-			// This flag is cleared on the same terms as _IsSendingToServer. An early return or a
-			// null sync-time response leaves it set to true.
+			// This flag is cleared on the same terms as _IsSendingToServer, so an early return or
+			// a null sync-time response also clears it.
 			_IsReceivingFromServer = true;
 			int recordsToReceive = int.MaxValue;
 			if (_Log.IsEnabled(Microsoft.Extensions.Logging.LogLevel.Information)) _Log.LogInformation("{S} records left to receive", recordsToReceive);
@@ -1167,6 +1170,10 @@ internal class DeltaSyncClient : SyncClient, IClient
 		catch (Exception ex)
 		{
 			await Tools.LogException(_Log, ex);
+			_IsReceivingFromServer = false;
+		}
+		finally
+		{
 			_IsReceivingFromServer = false;
 		}
 
