@@ -23,6 +23,8 @@ namespace PrinoVex.Communication
             {
                 while (socket.Available == 0)
                 {
+                    if (socket.Poll(0, System.Net.Sockets.SelectMode.SelectRead) && socket.Available == 0)
+                        return;
                     await Task.Delay(25); //wachten tot we een data hebben
                 }
 
