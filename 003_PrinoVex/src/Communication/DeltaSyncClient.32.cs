@@ -214,9 +214,12 @@ namespace PrinoVex.Communication
                     // Id is used. Every other field comes from the local row.
                     var json_Response_MemberDelete = JsonToClassHelper.TryParse<MemberCore>(receivedText);
                     int iDUserDelete = json_Response_MemberDelete.Id;
-                    // The Id is not checked, so a member that does not exist locally causes an
-                    // exception on the next line.
+                    // A member that does not exist locally is skipped without saving anything.
                     MemberCore dbMemberDelete = await DbHelper.Instance.GetItemAsync<MemberCore>(iDUserDelete);
+                    if (dbMemberDelete == null)
+                    {
+                        break;
+                    }
                     // Members are marked as deleted and saved rather than removed from the table.
                     // Pre-delete and delete do exactly the same thing here.
                     dbMemberDelete.MarkMemberAsDeleted();
