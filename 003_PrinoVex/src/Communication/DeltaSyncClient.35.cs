@@ -239,9 +239,10 @@ namespace PrinoVex.Communication
             }
 
             // This flag is set only after the enable check, so a disabled sync never raises it. It
-            // is cleared only at the very end of the method, so it stays set if any batch
-            // rethrows.
+            // is cleared in the finally block at the end of the method, on every exit path.
             Communication.Communication.doingSync = true;
+            try
+            {
 
             // LastSynced drives the choice between a delta sync and the base class's sync.
             Models.SyncModel syncData = await GetLastSyncDataForDeltaSync();
@@ -612,11 +613,9 @@ namespace PrinoVex.Communication
                         {
                             foreach (var item in attendanceStatusType)
                             {
-                                // Status types are matched on every visible field as well as
-                                // ExternalId. If the server changes the color, name, sanction flag
-                                // or visibility, no row matches, and the item is saved with a null
-                                // Id as a new row.
-                                var existingModel = await Database.Database.GetFirstOrDefault<AttendanceStatusType>(x => x.ExternalId == item.ExternalId && x.Color == item.Color && x.Name == item.Name && x.Sanctioned == item.Sanctioned && x.Visible == item.Visible);
+                                // Status types are matched on ExternalId, so a changed color,
+                                // name, sanction flag or visibility updates the existing row.
+                                var existingModel = await Database.Database.GetFirstOrDefault<AttendanceStatusType>(x => x.ExternalId == item.ExternalId);
                                 var record = await Database.Database.IsNewerRecord<AttendanceStatusType>(item);
 
                                 if (record.IsNew == false && record.IsNewer == false)
@@ -652,10 +651,9 @@ namespace PrinoVex.Communication
                         {
                             foreach (var item in caliberTypes)
                             {
-                                // Caliber types are matched the same way, on ExternalId, Name and
-                                // Visible together, so a renamed or hidden type is stored as a new
-                                // row.
-                                var existingModel = await Database.Database.GetFirstOrDefault<CaliberTypes>(x => x.ExternalId == item.ExternalId && x.Name == item.Name && x.Visible == item.Visible);
+                                // Caliber types are matched the same way, on ExternalId, so a
+                                // renamed or hidden type updates the existing row.
+                                var existingModel = await Database.Database.GetFirstOrDefault<CaliberTypes>(x => x.ExternalId == item.ExternalId);
                                 var record = await Database.Database.IsNewerRecord<CaliberTypes>(item);
 
                                 if (record.IsNew == false && record.IsNewer == false)
@@ -1340,9 +1338,12 @@ namespace PrinoVex.Communication
                 await Database.Database.ExecuteAsync("PRAGMA busy_timeout = 0;");
             }
 
-            // This line is reached only when every batch has committed. A thrown exception leaves
-            // the flag set.
-            Communication.Communication.doingSync = false;
+            }
+            finally
+            {
+                // This runs on success, on an early return and when an exception is thrown.
+                Communication.Communication.doingSync = false;
+            }
         }
     }
 }
