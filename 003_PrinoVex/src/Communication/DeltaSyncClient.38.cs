@@ -55,11 +55,14 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                 {
                     // Looks the member up by uuid so that an entry the local database no longer
                     // holds is ignored instead of failing.
-                    var m = await MainDatabase._memberService.GetMemberByUuidAsync(_changedMembers.First(x => x.IsRemoved == 1).Uuid);
-
-                    if (m != null)
+                    foreach (var removed in _changedMembers.Where(x => x.IsRemoved == 1))
                     {
-                        await MainDatabase.DeleteAsync(m);
+                        var m = await MainDatabase._memberService.GetMemberByUuidAsync(removed.Uuid);
+
+                        if (m != null)
+                        {
+                            await MainDatabase.DeleteAsync(m);
+                        }
                     }
                 }
             }
