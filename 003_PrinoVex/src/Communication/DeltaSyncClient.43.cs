@@ -41,6 +41,8 @@ internal class DeltaSyncClient : SyncClient, IClient
             return false;
         }
 
+        try
+        {
         // Step 1: Get and insert changes from the cloud
         // ************************************
         await DownloadChangesFromServiceUsingHtmlPost();
@@ -48,9 +50,13 @@ internal class DeltaSyncClient : SyncClient, IClient
         // STEP 2: Store changes in the cloud
         // ************************************
         await TransferLocalChangesToCloud();
+        }
+        finally
+        {
+            SyncInProgress = false;
+        }
         
-        // SyncInProgress is cleared only on the paths shown here; an exception from either step
-        // leaves it true.
+        // SyncInProgress is also cleared when either step throws.
         SyncInProgress = false;
         
         return true;
@@ -69,8 +75,8 @@ internal class DeltaSyncClient : SyncClient, IClient
 		
         // Process
         string[] lines = responseContent.Split(["\r", "\n", "\r\n"], StringSplitOptions.RemoveEmptyEntries);
-        // Once this is set, no later record line in this run is parsed or saved, because only the
-        // Save calls inside that guarded block can reset it.
+        // Once an object line sets this, no later record line in this run is parsed or saved; a
+        // Save result is cleared again after its own record.
         var currentRecordSkipped = false;
         bool isNewerRecord;
         var relevantServerContent = new List<MemberChangedDateResponse>();
@@ -86,12 +92,12 @@ internal class DeltaSyncClient : SyncClient, IClient
             // table case.
             if (line.Length >= 4)
             {
-                // A non-numeric prefix stops the whole loop, not just this line. Records handled
-                // before it stay saved, and the partial list is still stored at the end.
+                // A non-numeric prefix is read as a value type or element name, taken from the
+                // first word of the line.
                 if (!int.TryParse(line[..4], out var fileIdAsInt))
                 {
-                    // We did not receive a valid number: retry (the while loop will retry the whole export file)
-                    break;
+                    // No numeric prefix: the first word names the value type or element
+                    fileId = line.Trim().Split(' ', 2)[0];
                 }
                 else
                 {
@@ -894,6 +900,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 										default:
 											break;
 									}
+									currentRecordSkipped = false;
 									break;
 								}
 								break;
