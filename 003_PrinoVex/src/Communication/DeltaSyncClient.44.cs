@@ -44,8 +44,8 @@ namespace PrinoVex.Communication
             try
             {
                 members = await GetMembersToChange(latestSyncDate);
-                // Weapons are merged before attendances. This order decides which single entry per
-                // member reaches CheckChangedAttendances.
+                // Weapons are merged before attendances. Each member keeps an entry for every
+                // changed area, so CheckMembersByChangedDate can combine them.
                 members = CheckChangedWeapons(members);
                 members = CheckChangedAttendances(members);
 
@@ -331,9 +331,9 @@ namespace PrinoVex.Communication
         }
 
         /// <summary>
-        /// Same rule as CheckChangedWeapons. A first entry of type Attendance is replaced by the
-        /// member's WalletRelated entry if one exists. Otherwise the first entry is kept, and later
-        /// entries for the member are dropped.
+        /// Same rule as CheckChangedWeapons. An entry of type Attendance is replaced by the
+        /// member's WalletRelated entry if one exists. Other entries are kept, and an entry
+        /// already added is not added again.
         /// </summary>
         private List<MemberChangedDateResponse> CheckChangedAttendances(List<MemberChangedDateResponse> members)
         {
@@ -341,7 +341,7 @@ namespace PrinoVex.Communication
 
             foreach (MemberChangedDateResponse m in members)
             {
-                if (response.Any(r => r.MemberId == m.MemberId))
+                if (response.Contains(m))
                     continue;
 
                 MemberChangedDateResponse? m2 = members.FirstOrDefault(m1 => m.MemberId == m1.MemberId && m1.ChangedType == SyncCheckType.WalletRelated);
@@ -359,9 +359,9 @@ namespace PrinoVex.Communication
         }
 
         /// <summary>
-        /// Keeps one entry per member, and the first entry seen wins. If that entry is of type
-        /// Weapon and the member also has a RanqRelated or WeaponRelated entry, the first such
-        /// entry replaces it. The member's other entries are dropped.
+        /// Keeps the entries of each member. If an entry is of type Weapon and the member also
+        /// has a RanqRelated or WeaponRelated entry, the first such entry replaces it. An entry
+        /// already added is not added again.
         /// </summary>
         private List<MemberChangedDateResponse> CheckChangedWeapons(List<MemberChangedDateResponse> members)
         {
@@ -369,7 +369,7 @@ namespace PrinoVex.Communication
 
             foreach (MemberChangedDateResponse m in members)
             {
-                if (response.Any(r => r.MemberId == m.MemberId))
+                if (response.Contains(m))
                     continue;
 
                 MemberChangedDateResponse? m2 = members.FirstOrDefault(m1 => m.MemberId == m1.MemberId
