@@ -126,7 +126,6 @@ internal partial class DeltaSyncClient : SyncClient, IClient
             requestContent.Add(new StringContent(CurrentUser.CardNumber), "cardNumber");
             requestContent.Add(new StringContent(CurrentUser.AthleteCardNumber), "athleteCardNumber");
 
-            await PerformLogin();
             // Nieuwe leden
             await PostNewMembers();
             await DownloadMembersAsync();
