@@ -119,7 +119,7 @@ namespace PrinoVex.Communication
                 // Members linked to a user account are never sent through this path.
                 members = members.Where(w => w.LinkedUserId.HasValue == false).ToList();
 
-                foreach (var receivedMember in receivedMemberResponse)
+                foreach (var receivedMember in receivedMemberResponse ?? new List<MemberChangedDateResponse>())
                 {
                     try
                     {
@@ -223,7 +223,7 @@ namespace PrinoVex.Communication
                     // Attendance checking is capped at MaxProcessAttendanceCount entries per run.
                     // For example, with a cap of 100, only the first 100 received entries are
                     // looked at.
-                    foreach (var member in serverMember)
+                    foreach (var member in serverMember ?? new List<MemberChangedDateResponse>())
                     {
                         try
                         {
