@@ -561,8 +561,7 @@ namespace PrinoVex.Communication
             var local_mcds = mGlobalData.OfflineDb.GetAll<MemberChangedDate>();
             var mcds = mGlobalData.DbConnection.GetAll<MemberChangedDate>();
             // These counters accumulate on mGlobalData across several sync methods and are never
-            // reset here. DeltaSyncTransactions compares the running totals, so the order of calls
-            // matters.
+            // reset here. DeltaSyncTransactions compares its own table counts instead.
             mGlobalData.LocalSyncCount += local_mcds.Count;
             mGlobalData.ServerSyncCount += mcds.Count;
 
@@ -1183,9 +1182,8 @@ namespace PrinoVex.Communication
             return true;
         }
         /// <summary>
-        /// Reconciles transactions by comparing running totals, not just this table. For example,
-        /// if earlier calls left the totals at local 10 and server 12, and this table adds local 5
-        /// and server 3, both become 15 and neither branch runs.
+        /// Reconciles transactions by comparing the row counts of this table only, so totals left
+        /// by earlier calls do not affect which branch runs.
         /// </summary>
         public async Task<bool> DeltaSyncTransactions(ProgressBar progBar, Label titleLbl)
         {
@@ -1203,9 +1201,9 @@ namespace PrinoVex.Communication
                 mGlobalData.LocalSyncCount += local_trans.Count;
                 mGlobalData.ServerSyncCount += trans.Count;
 
-                // This branch runs when the server-side total is larger. It posts local-only
+                // This branch runs when the server-side count is larger. It posts local-only
                 // transactions, then server-only ones, both to SaveTransaction.
-                if (mGlobalData.LocalSyncCount < mGlobalData.ServerSyncCount)
+                if (local_trans.Count < trans.Count)
                 {
                     // These are transactions present in OfflineDb but absent from DbConnection.
                     // The list is posted even when it is empty.
@@ -1229,7 +1227,7 @@ namespace PrinoVex.Communication
                     // leave it unchanged.
                     stateApplicationManager.UpdateSyncProgress(84);
                 }
-                else if (mGlobalData.LocalSyncCount > mGlobalData.ServerSyncCount)
+                else if (local_trans.Count > trans.Count)
                 {
                     var fremc = local_trans.Where(x => !trans.Any(p => p.Id == x.Id)).ToList();
                     if (fremc.Count > 0)
