@@ -175,9 +175,9 @@ namespace PrinoVex.Communication
                         Thread.Sleep(100);
                         if (LsConnectionState.LastOrDefault() == ConnectionState.Active)
                         {
-                            // Each save is started through Task.Run, and the lambda is async, so
-                            // ForEach does not wait for the saves to finish.
-                            LsMemberCategories.ForEach(async myItem => await Task.Run(() => DataAccess.GetInstance().SaveRecordAsync(tran, myItem)));
+                            // Each save runs on the transaction, and ForEach waits for every save
+                            // to finish.
+                            LsMemberCategories.ForEach(myItem => DataAccess.SaveRecord(tran, myItem));
                         }
 
                         //Get the target types
@@ -187,7 +187,7 @@ namespace PrinoVex.Communication
                         Thread.Sleep(100);
                         if (LsConnectionState.LastOrDefault() == ConnectionState.Active)
                         {
-                            LsTargets.ForEach(async myItem => await Task.Run(() => DataAccess.GetInstance().SaveRecordAsync(tran, myItem)));
+                            LsTargets.ForEach(myItem => DataAccess.SaveRecord(tran, myItem));
                         }
 
                         //Get the user roles
@@ -197,7 +197,7 @@ namespace PrinoVex.Communication
                         Thread.Sleep(100);
                         if (LsConnectionState.LastOrDefault() == ConnectionState.Active)
                         {
-                            LsUserRoles.ForEach(async myItem => await Task.Run(() => DataAccess.GetInstance().SaveRecordAsync(tran, myItem)));
+                            LsUserRoles.ForEach(myItem => DataAccess.SaveRecord(tran, myItem));
                         }
 
                         //Get the user tag types
@@ -207,7 +207,7 @@ namespace PrinoVex.Communication
                         Thread.Sleep(100);
                         if (LsConnectionState.LastOrDefault() == ConnectionState.Active)
                         {
-                            LsUserTagTypes.ForEach(async myItem => await Task.Run(() => DataAccess.GetInstance().SaveRecordAsync(tran, myItem)));
+                            LsUserTagTypes.ForEach(myItem => DataAccess.SaveRecord(tran, myItem));
                         }
 
                         SetActivityText = mySyncTitles[2];
