@@ -112,17 +112,17 @@ class DeltaSyncClient : SyncClient, IClient
     /// </summary>
     (int gelukt, int faalt) Response_GetMemberDataBlock1()
     {
-        // A null or empty payload becomes an empty list, so the loops below make no changes.
+        // A null or empty payload becomes an empty list rather than an exception.
         var members = JsonConvert.DeserializeObject<List<Database.Models.Member>>(response.Data) ?? [];
 
         var count = 0;
         
-        foreach (var item in Statics.Statics.MembersList)
+        foreach (var item in Statics.Statics.MembersList.ToList())
         {
             var member = members.FirstOrDefault(m => m.Id == item.Id);
             if (member is not null) continue;
             
-            Statics.Statics.MembersList.Remove(member!);
+            Statics.Statics.MembersList.Remove(item);
             count++;
         }
         
@@ -154,12 +154,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in Statics.Statics.AttendanceList)
+        foreach (var item in Statics.Statics.AttendanceList.ToList())
         {
             var member = members.FirstOrDefault(m => m.Id == item.Id);
             if (member is not null) continue;
             
-            Statics.Statics.AttendanceList.Remove(member!);
+            Statics.Statics.AttendanceList.Remove(item);
             count++;
         }
         
@@ -187,12 +187,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in Statics.Statics.CalibersList)
+        foreach (var item in Statics.Statics.CalibersList.ToList())
         {
             var member = members.FirstOrDefault(m => m.Id == item.Id);
             if (member is not null) continue;
             
-            Statics.Statics.CalibersList.Remove(member!);
+            Statics.Statics.CalibersList.Remove(item);
             count++;
         }
         
@@ -218,12 +218,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in Statics.Statics.CalibersTypesList)
+        foreach (var item in Statics.Statics.CalibersTypesList.ToList())
         {
             var member = members.FirstOrDefault(m => m.Id == item.Id);
             if (member is not null) continue;
             
-            Statics.Statics.CalibersTypesList.Remove(member!);
+            Statics.Statics.CalibersTypesList.Remove(item);
             count++;
         }
         
@@ -436,12 +436,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in MemberCategoriesStatics.List)
+        foreach (var item in MemberCategoriesStatics.List.ToList())
         {
             var item1 = items.FirstOrDefault(m => m.Id == item.Id);
-            if (item1 is null) continue;
+            if (item1 is not null) continue;
             
-            MemberCategoriesStatics.List.Remove(item1);
+            MemberCategoriesStatics.List.Remove(item);
             count++;
         }
         
@@ -466,12 +466,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in Statics.Statics.TargetList)
+        foreach (var item in Statics.Statics.TargetList.ToList())
         {
             var item1 = items.FirstOrDefault(m => m.Id == item.Id);
-            if (item1 is null) continue;
+            if (item1 is not null) continue;
             
-            Statics.Statics.TargetList.Remove(item1);
+            Statics.Statics.TargetList.Remove(item);
             count++;
         }
         
@@ -496,12 +496,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in CurrentUserStatics.RolesList)
+        foreach (var item in CurrentUserStatics.RolesList.ToList())
         {
             var user1 = items.FirstOrDefault(m => m.Id == item.Id);
-            if (user1 is null) continue;
+            if (user1 is not null) continue;
             
-            CurrentUserStatics.RolesList.Remove(user1);
+            CurrentUserStatics.RolesList.Remove(item);
             count++;
         }
         
@@ -527,12 +527,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in Statics.Statics.WeaponCategoryList)
+        foreach (var item in Statics.Statics.WeaponCategoryList.ToList())
         {
             var item1 = items.FirstOrDefault(m => m.Id == item.Id);
-            if (item1 is null) continue;
+            if (item1 is not null) continue;
             
-            Statics.Statics.WeaponCategoryList.Remove(item1);
+            Statics.Statics.WeaponCategoryList.Remove(item);
             count++;
         }
         
@@ -651,12 +651,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in WeaponsStatics.List)
+        foreach (var item in WeaponsStatics.List.ToList())
         {
             var item1 = items.FirstOrDefault(m => m.Id == item.Id);
-            if (item1 is null) continue;
+            if (item1 is not null) continue;
             
-            WeaponsStatics.List.Remove(item1);
+            WeaponsStatics.List.Remove(item);
             count++;
         }
         
@@ -881,12 +881,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in SettingsStatics.SettingsList)
+        foreach (var item in SettingsStatics.SettingsList.ToList())
         {
             var item1 = items.FirstOrDefault(m => m.Id == item.Id);
-            if (item1 is null) continue;
+            if (item1 is not null) continue;
             
-            SettingsStatics.SettingsList.Remove(item1);
+            SettingsStatics.SettingsList.Remove(item);
             count++;
         }
         
@@ -913,12 +913,12 @@ class DeltaSyncClient : SyncClient, IClient
 
         var count = 0;
         
-        foreach (var item in UserSettingsStatics.UserSettingsList)
+        foreach (var item in UserSettingsStatics.UserSettingsList.ToList())
         {
             var item1 = items.FirstOrDefault(m => m.Id == item.Id);
-            if (item1 is null) continue;
+            if (item1 is not null) continue;
             
-            UserSettingsStatics.UserSettingsList.Remove(item1);
+            UserSettingsStatics.UserSettingsList.Remove(item);
             count++;
         }
         
