@@ -402,10 +402,11 @@ class DeltaSyncClient : SyncClient, IClient
                 // instead go through the removal request below.
                 if (localUserTag is null || !localUserTag.deleted)
                 {
-                    var log = "Stuur bijgewerkte user-tags " + localUserTag.id + " - " + isLocalNewer.info;
+                    var log = "Stuur bijgewerkte user-tags " + record.syncrecid + " - " + isLocalNewer.info;
                     brivevio.openLog(log);
                     brivevio.sendToLog(log);
-                    tempUserTagList.Add(userTag);
+                    if (userTag != null)
+                        tempUserTagList.Add(userTag);
                     continue;
                 }
 
