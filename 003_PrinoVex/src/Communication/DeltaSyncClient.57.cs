@@ -86,7 +86,7 @@ namespace PrinoVex.Communication
                 {
                     // TryAdd keeps the first date for a member Guid and ignores later ones. A null
                     // MemberGuid throws, so the whole method returns null.
-                    dict.TryAdd(user.MemberGuid.Value, user.LastChanged);
+                    dict.TryAdd(user.MemberGuid.Value, user.LastChanged?.ToString());
                 }
                 return dict;
             }
