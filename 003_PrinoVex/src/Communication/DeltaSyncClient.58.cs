@@ -163,12 +163,17 @@ namespace PrinoVex.Communication
                         }
                     }
                 }
+                else
+                {
+                    return false;
+                }
 
                 // Fetch the attendances
                 Setting? attendanceLastUpdate = await App.Engine.Database.GetSetting(new("FullSyncLastRanAttendances"));
                 // With no stored attendance cursor the fetch starts at the current time, so
                 // attendances changed before the first run are not requested here.
-                DateTime attendanceLastUpdateValue = attendanceLastUpdate != null ? DateTime.Parse(attendanceLastUpdate.Value) : DateTime.UtcNow;
+                DateTime attendanceLastUpdateValue = attendanceLastUpdate != null ? DateTime.Parse(attendanceLastUpdate.Value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal) : DateTime.UtcNow;
+                DateTime attendanceFetchStartedAt = DateTime.UtcNow;
 
                 HttpRequestMessage fetchAttendances = new(HttpMethod.Get, Constants.FETCHATTENDANCESSINCE + "?changedAt=" + attendanceLastUpdateValue.ToString("o", System.Globalization.CultureInfo.InvariantCulture));
                 HttpResponseMessage fetchAttendancesResponse = await HttpClient.SendAsync(fetchAttendances);
@@ -218,10 +223,10 @@ namespace PrinoVex.Communication
                         await App.Engine.MemberCore.ReloadCache();
                     }
 
-                    // The attendance cursor is written back with the same value it was read with,
-                    // so each run asks for attendances from that same starting point again.
-                    attendanceLastUpdate ??= await App.Engine.Database.SaveSetting(new Database.Models.Setting { Key = "FullSyncLastRanAttendances", Value = attendanceLastUpdateValue.ToString("o", System.Globalization.CultureInfo.InvariantCulture) });
-                    attendanceLastUpdate.Value = attendanceLastUpdateValue.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+                    // The attendance cursor is advanced to the time this fetch started,
+                    // so the next run asks for attendances from that point on.
+                    attendanceLastUpdate ??= await App.Engine.Database.SaveSetting(new Database.Models.Setting { Key = "FullSyncLastRanAttendances", Value = attendanceFetchStartedAt.ToString("o", System.Globalization.CultureInfo.InvariantCulture) });
+                    attendanceLastUpdate.Value = attendanceFetchStartedAt.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
                     await App.Engine.Database.SaveSetting(attendanceLastUpdate);
                 }
 
