@@ -6,6 +6,7 @@ using PrinoVex.Database.Models;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using SQLite;
+using System.Globalization;
 using System.Net.Http.Headers;
 using NewAttendanceRecord = PrinoVex.Communication.Models.NewAttendanceRecord;
 using NewWeaponHandoutRecord = PrinoVex.Communication.Models.NewWeaponHandoutRecord;
@@ -51,7 +52,7 @@ namespace PrinoVex.Communication
                 // returns without touching the database.
                 var cancellationTokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(60));
                 HttpClient httpClient = AppConstants.GetHttpClient(AppConstants.GetBaseAddress());
-                var request = new HttpRequestMessage(HttpMethod.Get, $"GetMemberChangedDate?date={(DateTime)oldestDate}");
+                var request = new HttpRequestMessage(HttpMethod.Get, $"GetMemberChangedDate?date={Uri.EscapeDataString(((DateTime)oldestDate).ToString("o", CultureInfo.InvariantCulture))}");
                 var response = await httpClient.SendAsync(request, cancellationTokenSource.Token);
 
                 // The server signals "nothing changed" with 204 and no body. Return before
@@ -76,11 +77,11 @@ namespace PrinoVex.Communication
                     return;
                 }
 
-                // Records are applied newest first. Each record writes every field, so the order
-                // matters only if the same Id appears more than once; then the oldest entry is
+                // Records are applied oldest first. Each record writes every field, so the order
+                // matters only if the same Id appears more than once; then the newest entry is
                 // written last.
                 addedChangedRecords = addedChangedRecords
-                    .OrderByDescending(m => m.ChangedDate)
+                    .OrderBy(m => m.ChangedDate)
                     .ToList();
 
                 // This status mail is sent once per delta run and reports the size of the batch,
