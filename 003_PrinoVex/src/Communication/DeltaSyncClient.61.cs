@@ -115,15 +115,17 @@ namespace PrinoVex.Communication
                 if (syncCancellationToken.IsCancellationRequested) return;
 
                 List<Weapons> weapon_register = await realTimeDatabase?.GetWeaponsAsync();
-                // Last() throws on an empty weapon list, so at least one weapon must be returned
-                // here.
-                SaveWeaponResponse save_weapon = new(weapon_register.Last(), false);
-                // An empty WrId marks the wrapped weapon as not yet in the register, so it is
-                // appended with the response Id copied in.
-                if (string.IsNullOrEmpty(save_weapon.Result.WrId))
+                // The last weapon is only read when the weapon list holds at least one entry.
+                if (weapon_register.Count > 0)
                 {
-                    save_weapon.Result.Id = save_weapon.Id;
-                    weapon_register.Add(save_weapon.Result);
+                    SaveWeaponResponse save_weapon = new(weapon_register.Last(), false);
+                    // An empty WrId marks the wrapped weapon as not yet in the register, so it is
+                    // appended with the response Id copied in.
+                    if (string.IsNullOrEmpty(save_weapon.Result.WrId))
+                    {
+                        save_weapon.Result.Id = save_weapon.Id;
+                        weapon_register.Add(save_weapon.Result);
+                    }
                 }
                 if (syncCancellationToken.IsCancellationRequested) return;
 
@@ -131,14 +133,17 @@ namespace PrinoVex.Communication
                 if (syncCancellationToken.IsCancellationRequested) return;
 
                 List<WeaponsHandoutHistory> weapons_handout_history = await realTimeDatabase?.GetWeaponsHandOutHistoryAsync();
-                // Last() throws on an empty hand-out history as well, so that list must also hold
-                // at least one entry.
-                SaveWeaponHandoutHistoryResponse weapon_handout_save = new(weapons_handout_history.Last(), false);
-                // An empty Wrhoh1 marks the entry as not yet registered, so it is appended. Unlike
-                // the weapon case, no Id is copied.
-                if (string.IsNullOrEmpty(weapon_handout_save.Result.Wrhoh1))
+                // The last hand-out entry is likewise only read when that list holds at least one
+                // entry.
+                if (weapons_handout_history.Count > 0)
                 {
-                    weapons_handout_history.Add(weapon_handout_save.Result);
+                    SaveWeaponHandoutHistoryResponse weapon_handout_save = new(weapons_handout_history.Last(), false);
+                    // An empty Wrhoh1 marks the entry as not yet registered, so it is appended. Unlike
+                    // the weapon case, no Id is copied.
+                    if (string.IsNullOrEmpty(weapon_handout_save.Result.Wrhoh1))
+                    {
+                        weapons_handout_history.Add(weapon_handout_save.Result);
+                    }
                 }
                 if (syncCancellationToken.IsCancellationRequested) return;
 
@@ -168,9 +173,9 @@ namespace PrinoVex.Communication
                 List<UserSettings> user_settings = await realTimeDatabase?.GetUserSettingsAsync();
 
                 if (syncCancellationToken.IsCancellationRequested) return;
-                // The last user setting without an Id but with a PUID starts DataSyncing. Last()
-                // throws if no user settings come back.
-                if (user_settings.Last().Id is null)
+                // The last user setting without an Id but with a PUID starts DataSyncing. Nothing
+                // is started if no user settings come back.
+                if (user_settings.Count > 0 && user_settings.Last().Id is null)
                 {
                     if (!string.IsNullOrEmpty(user_settings.Last().PUID)) {
                         // Started without being awaited, so progress below is set while
