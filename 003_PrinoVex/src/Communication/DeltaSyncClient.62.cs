@@ -158,7 +158,7 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                 var response = await IsNewerSaveCanteenItem(canteenItem);
                 canteenItem.PrimaryKey = response.PrimaryKey;
                 var updatedCanteenItem = await Database.SaveCanteenItem(canteenItem, false);
-                return true;
+                return response.IsNewer == true;
             }
             else if (item is WeaponsHandoutHistory weaponHistory)
             {
