@@ -166,6 +166,7 @@ namespace PrinoVex.Communication
                 if (result is null || result.Records?.Count == 0)
                 {
                     IsSaving = false;
+                    SynchronizationState = SynchronizationState.Done;
                     return;
                 }
                 this.Status = $"Reading member {result.Records.Count} records";
