@@ -859,18 +859,26 @@ internal partial class DeltaSyncClient : SyncClient, IClient
 
             foreach (Weapons weapon in weapons)
             {
-                // This fetch only serves as an existence check. A non-success status throws, which
-                // ends the push loop but not the pull. A null body skips this weapon.
-                Weapons HSHTTPM = await _client.GetFromJsonAsync<Weapons>($"weapons/{weapon.Id}", token);
+                // This fetch only serves as an existence check. A not-found status means the weapon
+                // is new and it is posted. Any other non-success status throws, which ends the push
+                // loop but not the pull. A null body skips this weapon.
+                HttpResponseMessage existing = await _client.GetAsync($"weapons/{weapon.Id}", token);
 
-                if (HSHTTPM is null)
+                if (existing.StatusCode != System.Net.HttpStatusCode.NotFound)
                 {
-                    continue;
+                    existing.EnsureSuccessStatusCode();
+                    Weapons? HSHTTPM = await existing.Content.ReadFromJsonAsync<Weapons>(token);
+
+                    if (HSHTTPM is null)
+                    {
+                        continue;
+                    }
                 }
 
 
 
-                // Every weapon the server returned is posted with no timestamp comparison.
+                // Every weapon the server returned, or does not have yet, is posted with no
+                // timestamp comparison.
                 HttpResponseMessage json = await _client.PostAsJsonAsync($"weapons", weapon, token);
 
                 json.EnsureSuccessStatusCode();
