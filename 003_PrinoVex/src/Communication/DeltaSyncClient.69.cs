@@ -92,14 +92,14 @@ namespace PrinoVex.Communication
                     long id = tr.Id;
                     int syncState = tr.SyncState;
 
-                    // The return value is not checked, so a row is flagged on the server whether
-                    // or not the local save succeeded.
-                    await databaseManager.CreateWalletTransactionHistory(tr, false);
+                    // The return value is checked, so a row is only flagged on the server when
+                    // the local save succeeded.
+                    bool saved = await databaseManager.CreateWalletTransactionHistory(tr, false);
 
                     // Only rows the server marks as Created or HasChanged are flagged back. Rows
                     // in any other sync state are saved locally but not reported, so the server
                     // may send them again.
-                    if (syncState == (int)SyncStates.Created || syncState == (int)SyncStates.HasChanged)
+                    if (saved && (syncState == (int)SyncStates.Created || syncState == (int)SyncStates.HasChanged))
                     {
                         // The server is flagged after the local save is awaited, so a row is only
                         // marked once it has been written here.
@@ -123,11 +123,11 @@ namespace PrinoVex.Communication
                     long id = tr.Id;
                     int syncState = tr.SyncState;
 
-                    // The save result is ignored here as well, so flagging on the server does not
-                    // depend on the local write.
-                    await databaseManager.AddSalesDataHistory(tr, false);
+                    // The save result is checked here as well, so flagging on the server depends
+                    // on the local write.
+                    bool saved = await databaseManager.AddSalesDataHistory(tr, false);
 
-                    if (syncState == (int)SyncStates.Created || syncState == (int)SyncStates.HasChanged)
+                    if (saved && (syncState == (int)SyncStates.Created || syncState == (int)SyncStates.HasChanged))
                     {
                         await client.MarkAsDeleted(id, typeof(SalesDataHistory));
                     }
@@ -145,22 +145,9 @@ namespace PrinoVex.Communication
             {
                 foreach (AttendanceHistory tr in attendanceHistory)
                 {
-                    // Lookup is by AttendanceId, not by the history row's own Id, so the check is
-                    // whether any history already exists for that attendance.
-                    AttendanceHistory retVal = await databaseManager.GetAttendanceHistory(tr.AttendanceId);
-                    bool success;
-
-                    // With no local history for this attendance, the row is skipped and counted as
-                    // a success, so nothing is saved and no audit entry is written.
-                    if (retVal == null)
-                    {
-                        success = true;
-                    }
-                    else
-                    {
-                        // Only attendances that already have local history get this row written.
-                        success = await databaseManager.AddOrUpdateAsync(tr, false);
-                    }
+                    // Every downloaded history row is written, whether or not its attendance
+                    // already has local history; AddOrUpdateAsync updates a row already stored.
+                    bool success = await databaseManager.AddOrUpdateAsync(tr, false);
 
                     // A failed save does not stop the loop. The full record is kept in the audit
                     // log so the download can be traced later.
