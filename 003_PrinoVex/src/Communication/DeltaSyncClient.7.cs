@@ -216,20 +216,21 @@ namespace PrinoVex.Communication
                 else
                     _deltaSyncRequest.Changes.Calibers = await _databaseService.GetCalibersAsync();
 
-                // Only the last caliber is given a Guid. This one skips the server's own Guid
-                // check, so any non-null server copy gets a fresh Guid.
+                // Only the first caliber without a Guid is given one. This one skips the server's
+                // own Guid check, so any non-null server copy gets a fresh Guid.
                 if (_deltaSyncRequest.Changes.Calibers.Any(x => x.RowGuid == Guid.Empty))
                 {
+                    var missing = _deltaSyncRequest.Changes.Calibers.First(x => x.RowGuid == Guid.Empty);
                     // A null result, from a JSON null body, leaves the list unchanged. A 404 or
                     // other failure status throws and goes to the catch.
-                    var caliber = await _httpClient.GetFromJsonAsync<Caliber>($"DoNotDelete/Guid/Caliber/{_deltaSyncRequest.Changes.Calibers.Last().Id}");
+                    var caliber = await _httpClient.GetFromJsonAsync<Caliber>($"DoNotDelete/Guid/Caliber/{missing.Id}");
                     if (caliber != null)
                     {
                         caliber.RowGuid = Guid.NewGuid();
                         await _databaseService.SaveCaliberAsync(caliber);
-                        // List<T>.Remove drops the first entry equal to the last one. For
+                        // List<T>.Remove drops the first entry equal to the selected one. For
                         // reference types that is the same instance unless it appears twice.
-                        _deltaSyncRequest.Changes.Calibers.Remove(_deltaSyncRequest.Changes.Calibers.Last());
+                        _deltaSyncRequest.Changes.Calibers.Remove(missing);
                         _deltaSyncRequest.Changes.Calibers.Add(caliber);
                     }
                 }
@@ -270,17 +271,17 @@ namespace PrinoVex.Communication
                 else // Fallback sync
                     _deltaSyncRequest.Changes.CaliberTypes = await _databaseService.GetCaliberTypesAsync();
 
-                // Only the last caliber type is processed for a missing Guid. Any others are sent
+                // Only the first caliber type without a Guid is processed. Any others are sent
                 // with Guid.Empty until a later sync reaches them.
                 if (_deltaSyncRequest.Changes.CaliberTypes.Any(x => x.RowGuid == Guid.Empty))
                 {
-
-                    var caliber = await _httpClient.GetFromJsonAsync<CaliberTypes>($"DoNotDelete/Guid/CaliberType/{_deltaSyncRequest.Changes.CaliberTypes.Last().Id}");
+                    var missing = _deltaSyncRequest.Changes.CaliberTypes.First(x => x.RowGuid == Guid.Empty);
+                    var caliber = await _httpClient.GetFromJsonAsync<CaliberTypes>($"DoNotDelete/Guid/CaliberType/{missing.Id}");
                     if (caliber != null)
                     {
                         caliber.RowGuid = Guid.NewGuid();
                         await _databaseService.SaveCaliberTypeAsync(caliber);
-                        _deltaSyncRequest.Changes.CaliberTypes.Remove(_deltaSyncRequest.Changes.CaliberTypes.Last());
+                        _deltaSyncRequest.Changes.CaliberTypes.Remove(missing);
                         _deltaSyncRequest.Changes.CaliberTypes.Add(caliber);
                     }
                 }
@@ -371,16 +372,17 @@ namespace PrinoVex.Communication
                 else // Fallback sync
                     _deltaSyncRequest.Changes.Ammunitions = await _databaseService.GetAmmunitionsAsync();
 
-                // One ammunition record at most is given a Guid per call: the last one in the
-                // list.
+                // One ammunition record at most is given a Guid per call: the first one in the
+                // list that lacks a Guid.
                 if (_deltaSyncRequest.Changes.Ammunitions.Any(x => x.RowGuid == Guid.Empty))
                 {
-                    var ammunition = await _httpClient.GetFromJsonAsync<Ammunition>($"DoNotDelete/Guid/Ammunition/{_deltaSyncRequest.Changes.Ammunitions.Last().Id}");
+                    var missing = _deltaSyncRequest.Changes.Ammunitions.First(x => x.RowGuid == Guid.Empty);
+                    var ammunition = await _httpClient.GetFromJsonAsync<Ammunition>($"DoNotDelete/Guid/Ammunition/{missing.Id}");
                     if (ammunition != null)
                     {
                         ammunition.RowGuid = Guid.NewGuid();
                         await _databaseService.SaveAmmunitionAsync(ammunition);
-                        _deltaSyncRequest.Changes.Ammunitions.Remove(_deltaSyncRequest.Changes.Ammunitions.Last());
+                        _deltaSyncRequest.Changes.Ammunitions.Remove(missing);
                         _deltaSyncRequest.Changes.Ammunitions.Add(ammunition);
                     }
                 }
@@ -603,15 +605,16 @@ namespace PrinoVex.Communication
                 else // Fallback sync
                     _deltaSyncRequest.Changes.Targets = await _databaseService.GetTargetsAsync();
 
-                // Only the last target is given a Guid and swapped into the request.
+                // Only the first target without a Guid is given one and swapped into the request.
                 if (_deltaSyncRequest.Changes.Targets.Any(x => x.RowGuid == Guid.Empty))
                 {
-                    var target = await _httpClient.GetFromJsonAsync<Target>($"DoNotDelete/Guid/Target/{_deltaSyncRequest.Changes.Targets.Last().Id}");
+                    var missing = _deltaSyncRequest.Changes.Targets.First(x => x.RowGuid == Guid.Empty);
+                    var target = await _httpClient.GetFromJsonAsync<Target>($"DoNotDelete/Guid/Target/{missing.Id}");
                     if (target != null)
                     {
                         target.RowGuid = Guid.NewGuid();
                         await _databaseService.SaveTargetAsync(target);
-                        _deltaSyncRequest.Changes.Targets.Remove(_deltaSyncRequest.Changes.Targets.Last());
+                        _deltaSyncRequest.Changes.Targets.Remove(missing);
                         _deltaSyncRequest.Changes.Targets.Add(target);
                     }
                 }
