@@ -341,10 +341,10 @@ namespace PrinoVex.Communication
 
                 if (serverResult is null || serverResult.Count == 0)
                 {
-                    // The weapon category block moves on to SendDeltaSyncSetting when its list is
+                    // The weapon category block moves on to SendDeltaSyncWeaponTypes when its list is
                     // empty. The order of states is fixed by these arguments, not by the order of
                     // the blocks in this method.
-                    await TransitionToIdleState(SyncState.SendDeltaSyncSetting);
+                    await TransitionToIdleState(SyncState.SendDeltaSyncWeaponTypes);
                 }
             }
             if (await CheckWeaponTypesSyncStatus())
