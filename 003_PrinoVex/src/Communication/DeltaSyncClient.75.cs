@@ -148,10 +148,16 @@ namespace PrinoVex.Communication
                     // logs, and nothing is merged.
                     base.Socket.GetStream().ReadTimeout = 1800;
 
-                    // A single Read returns at most ReceiveBufferSize bytes. Only what this one
-                    // call returns is parsed as the response.
-                    int bytes = base.Socket.GetStream().Read(buffer, 0, base.Socket.Client.ReceiveBufferSize);
-                    builder.Append(Encoding.UTF8.GetString(buffer, 0, bytes));
+                    // A single Read returns at most ReceiveBufferSize bytes, so reading goes on
+                    // while more data is available and all bytes are decoded together.
+                    using var received = new MemoryStream();
+                    int bytes;
+                    do
+                    {
+                        bytes = base.Socket.GetStream().Read(buffer, 0, base.Socket.Client.ReceiveBufferSize);
+                        received.Write(buffer, 0, bytes);
+                    } while (bytes > 0 && base.Socket.GetStream().DataAvailable);
+                    builder.Append(Encoding.UTF8.GetString(received.ToArray()));
 
                     // Trim removes the whitespace around the JSON before it is deserialized.
                     var response = JsonConvert.DeserializeObject<ResponsePackage>(builder.ToString().Trim());
@@ -211,6 +217,7 @@ namespace PrinoVex.Communication
                                     // false, so the lambda always returns true to make sure every
                                     // error in the list is marked as not uploaded.
                                     modelErrors.All(e => { e.UploadedToServer = false; return true; });
+                                    requestModel.SaveModelErrors(modelErrors);
                                 }
                             }
                         }
@@ -219,7 +226,7 @@ namespace PrinoVex.Communication
                         var anySettingChanged = false;
                         foreach (var setting in respData.Settings)
                         {
-                            foreach (var s in requestModel.DbContext.Settings.Where(s => s.Localizationkey.Equals(setting.LocalizationKey)).GetAll())
+                            foreach (var s in requestModel.DbContext.Settings.Where(s => s.LocalizationKey.Equals(setting.LocalizationKey)).GetAll())
                             {
                                 // The setting is flagged Changed only when this client also sent
                                 // the same key in its request and the server value is non-empty.
@@ -317,9 +324,8 @@ namespace PrinoVex.Communication
                             // The attendance is found through the history record it owns, matched
                             // on the history Id.
                             var attendance = await requestModel.DbContext.Attendance.Where(a => a.AttendanceHistories.Any(ah => ah.Id == attHist.Id)).FirstOrDefaultAsync();
-                            if (attendance != null)
+                            if (attendance != null && attHist.Updated > attendance.Updated)
                             {
-                                attendance.Id = attHist.Id;
                                 attendance.AttendanceDate = attHist.AttendanceDate;
                                 attendance.Type = requestModel.GetAttendanceTypes().Where(aty => aty.LocalizationKey.Equals(attHist.TypeLocalizationKey)).FirstOrDefault();
                                 attendance.TypeAddition = requestModel.GetAttendanceTypeAdditions().FirstOrDefault(ata => ata.LocalizationKey.Equals(attHist.TypeAdditionLocalizationKey));
@@ -382,9 +388,9 @@ namespace PrinoVex.Communication
 
                         foreach (var uset in respData.UserSettings)
                         {
-                            var userSetting = requestModel.DbContext.UserSettings.Where(u => u.Name.Equals(uset.Name)).FirstOrDefault();
-                            // User settings are matched by Name, not by Id, and the first match
-                            // wins. The local time stamp is converted to UTC before it is compared
+                            var userSetting = requestModel.DbContext.UserSettings.Where(u => u.Name.Equals(uset.Name) && u.UserId == uset.UserId).FirstOrDefault();
+                            // User settings are matched by Name and UserId, not by Id. The local
+                            // time stamp is converted to UTC before it is compared
                             // with the server value.
                             if (userSetting != null && userSetting.Updated.ToUniversalTime() < uset.Updated)
                             {
@@ -656,14 +662,13 @@ namespace PrinoVex.Communication
                             var ccItem = await requestModel.GetCanteenItemAsync(limatt.Id, true);
                             if (ccItem != null && ccItem.Updated < limatt.Updated)
                             {
-                                // All is used here only for its side effect, and the lambda
-                                // returns true so every caliber link is visited. The links are
+                                // Every caliber link is deleted in turn. The links are
                                 // deleted and the collection is emptied before the server's links
                                 // are attached below.
-                                ccItem.Weapons_Calibers.All(w => { requestModel.DbContext.DeleteAsync(w); return true; });
+                                foreach (var w in ccItem.Weapons_Calibers.ToList()) await requestModel.DbContext.DeleteAsync(w);
                                 ccItem.Weapons_Calibers.Clear();
 
-                                ccItem.Weapons_WeaponCategories.All(w => { requestModel.DbContext.DeleteAsync(w); return true; });
+                                foreach (var w in ccItem.Weapons_WeaponCategories.ToList()) await requestModel.DbContext.DeleteAsync(w);
                                 ccItem.Weapons_WeaponCategories.Clear();
 
                                 // The server's link rows are re-pointed at the local canteen item,
@@ -762,14 +767,13 @@ namespace PrinoVex.Communication
                             }
                         }
 
-                        // This second pass matches attendances directly by the history Id and
-                        // saves only when the server copy is newer.
+                        // This second pass finds attendances through the history record they own
+                        // and saves only when the server copy is newer.
                         foreach (var attHist in respData.AttendanceHistory)
                         {
-                            var attendance = await requestModel.GetAttendanceAsync(attHist.Id);
+                            var attendance = await requestModel.DbContext.Attendance.Where(a => a.AttendanceHistories.Any(ah => ah.Id == attHist.Id)).FirstOrDefaultAsync();
                             if (attendance != null && attHist.Updated > attendance.Updated)
                             {
-                                attendance.Id = attHist.Id;
                                 attendance.AttendanceDate = attHist.AttendanceDate;
                                 attendance.Type = requestModel.GetAttendanceTypes().Where(aty => aty.LocalizationKey.Equals(attHist.TypeLocalizationKey)).FirstOrDefault();
                                 attendance.TypeAddition = requestModel.GetAttendanceTypeAdditions().FirstOrDefault(ata => ata.LocalizationKey.Equals(attHist.TypeAdditionLocalizationKey));
