@@ -59,6 +59,7 @@ namespace PrinoVex.Communication
          response.Settings = new List<Database.Models.Setting>();
          response.UserSettings = new List<UserSettings>();
          response.UserRoles = new List<UserRoles>();
+         bool transactionOpen = false;
          // Everything from serialization to the ownership check runs in this try. An exception
          // from any apply call ends the loops at that point, and the method falls through to the
          // final log and return.
@@ -118,9 +119,11 @@ namespace PrinoVex.Communication
             {
                return response;
             }
+            JsonConvert.PopulateObject((object)retval is string replyJson ? replyJson : JsonConvert.SerializeObject((object)retval), response, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
             // Every apply below shares this one transaction, which is committed only after the
             // last list. A throw in any loop skips the commit.
             await this._database.StartTransaction();
+            transactionOpen = true;
             for (int i = 0; i < response.Changes.Count; i++)
             {
                if (response.Changes[i] != null)
@@ -388,6 +391,7 @@ namespace PrinoVex.Communication
             }
             // Commit happens only when every loop has finished without throwing.
             await this._database.FinishTransaction(commit: true);
+            transactionOpen = false;
             // This runs after the commit, so a non-zero Error throws into the catch below while
             // the writes stay in place. The exception is only logged.
             if (response.Error != 0L)
@@ -439,6 +443,10 @@ namespace PrinoVex.Communication
             {
                logger100.LogError((Exception)exn2);
             }
+            if (transactionOpen)
+            {
+               await this.RollbackOpenTransaction();
+            }
          }
          catch (Exception ex)
          {
@@ -447,6 +455,10 @@ namespace PrinoVex.Communication
             if (logger101 != null)
             {
                logger101.LogError(primaryException2);
+            }
+            if (transactionOpen)
+            {
+               await this.RollbackOpenTransaction();
             }
          }
          // The whole response is serialized into the log on every path except the two early
@@ -465,6 +477,18 @@ namespace PrinoVex.Communication
             }
          }
          return response;
+      }
+
+      private async Task RollbackOpenTransaction()
+      {
+         try
+         {
+            await this._database.FinishTransaction(commit: false);
+         }
+         catch (Exception rollbackEx)
+         {
+            this._logger?.LogError(rollbackEx);
+         }
       }
    }
 }
