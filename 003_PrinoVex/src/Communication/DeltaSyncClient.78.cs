@@ -78,7 +78,7 @@ internal class DeltaSyncClient : SyncClient, IClient
                 var response = await GetHistoryAttendanceById(history.Id);
 
                 if (response is not null)
-                    break;
+                    continue;
 
                 var request = await History(history);
                 // A failed attendance history save leaves the whole method, so weapons, canteen,
