@@ -62,6 +62,8 @@ class DeltaSyncClient : SyncClient, IClient
             var result = await _httpClient.GetAsync(new Uri(_dataSourceUri, $"api/Sync/DeltaSync?reply_token={replyToken}"),
                 cancellationToken);
 
+            result.EnsureSuccessStatusCode();
+
             var replyJson = await result.Content.ReadAsStringAsync(cancellationToken);
 
             Debug.WriteLine(replyJson);
@@ -284,13 +286,13 @@ class DeltaSyncClient : SyncClient, IClient
                     ApiService.SynchronizeUserSettingsAsync, syncDateTime, exceptions, cancellationToken);
             }
 
-            var taskAwaiters = new TaskAwaiter[semaphoreSlim.CurrentCount];
+            var taskAwaiters = new TaskAwaiter[int.MaxValue - semaphoreSlim.CurrentCount];
 
             Array.Fill(taskAwaiters, semaphoreSlim.WaitAsync(cancellationToken).GetAwaiter());
 
-            // This write waits while the channel holds five unread items, and it stops when the
-            // token is cancelled.
-            await channel.Writer.WriteAsync(13, cancellationToken);
+            // This write is skipped when the channel already holds five unread items, so it never
+            // waits.
+            channel.Writer.TryWrite(13);
 
             await Task.WhenAll(taskAwaiters.Where(x => !x.IsCompleted).Select(taskAwaiter =>
                 Task.Run(() => taskAwaiter.GetResult(), cancellationToken)));
