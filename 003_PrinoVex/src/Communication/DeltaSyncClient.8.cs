@@ -52,11 +52,10 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
-					// This branch is taken when the server copy is equal or newer, and also when
-					// the response is not initialized. Both count as success without anything
-					// being sent.
+					// This branch is taken when the server copy is equal or newer, which counts
+					// as success without anything being sent.
 					return new DbResult(true);
 				}
 			}
@@ -106,7 +105,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -152,7 +151,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -200,7 +199,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -246,7 +245,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -292,7 +291,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -338,7 +337,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -384,7 +383,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -430,7 +429,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -476,7 +475,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -522,7 +521,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -568,7 +567,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -614,7 +613,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -660,7 +659,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -709,7 +708,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -755,7 +754,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -836,7 +835,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -882,7 +881,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -932,7 +931,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 							return new DbResult(true);
 						}
 					}
-					else
+					else if (changedDateResponse.isInitialized())
 					{
 						return new DbResult(true);
 					}
@@ -987,7 +986,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 							return new DbResult(true);
 						}
 					}
-					else
+					else if (changedDateResponse.isInitialized())
 					{
 						return new DbResult(true);
 					}
@@ -1039,7 +1038,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
@@ -1086,7 +1085,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 						return new DbResult(true);
 					}
 				}
-				else
+				else if (changedDateResponse.isInitialized())
 				{
 					return new DbResult(true);
 				}
