@@ -210,6 +210,7 @@ namespace PrinoVex.Communication
                                 switch (contentType)
                                 {
                                     case RecordTypes.WalletTransactionHistory:
+                                    case RecordTypes.ListOfWalletTransactionHistory:
                                         break;
                                     case RecordTypes.Empty:
                                         onError($"Ongeldige reactie bij de Stand history in functie {Net.GetMethodName(() => ProcessGatewayNotification(this, changedMember.RecordType, changedMember.QueryType))}");
@@ -292,12 +293,14 @@ namespace PrinoVex.Communication
                                 data = response.data;
                                 contentType = response.contentType;
 
-                                // Deserializes only when the content type marks a list of user
-                                // roles. Any other content leaves it null.
-                                List<UserRoles>? rolesResponse = contentType == RecordTypes.ListOfUserRoles ? Newtonsoft.Json.JsonConvert.DeserializeObject<List<PrinoVex.Database.Models.UserRoles>>(data) : null;
+                                // Deserializes when the content type marks a list of user roles or
+                                // a single role. Any other content leaves it null.
+                                List<UserRoles>? rolesResponse = contentType == RecordTypes.ListOfUserRoles ? Newtonsoft.Json.JsonConvert.DeserializeObject<List<PrinoVex.Database.Models.UserRoles>>(data)
+                                    : contentType == RecordTypes.UserRoles ? new List<UserRoles> { Newtonsoft.Json.JsonConvert.DeserializeObject<PrinoVex.Database.Models.UserRoles>(data) } : null;
                                 switch (contentType)
                                 {
                                     case RecordTypes.UserRoles:
+                                    case RecordTypes.ListOfUserRoles:
                                         break;
                                     case RecordTypes.Empty:
                                         onError(data);
