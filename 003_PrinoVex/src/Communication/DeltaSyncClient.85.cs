@@ -4,7 +4,7 @@ using System.Text.Json;
 
 namespace PrinoVex.Communication
 {
-    internal class DeltaSyncClient : SyncClient, IClient
+    internal partial class DeltaSyncClient : SyncClient, IClient
     {
         /// <summary>
         /// Runs one delta pass: only when MultiDevice is set, each member whose check reports a
