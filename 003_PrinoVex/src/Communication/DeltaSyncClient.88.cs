@@ -36,13 +36,14 @@ namespace PrinoVex.Communication
             if (response == null)
                 return false;
 
+            bool newentRow = App.Database.IsNewentRow;
+
             foreach (MemberChangedDateResponse row in response)
             {
                 // This gate is the reverse of most methods here: the flag must be true.
-                // IsNewerRecord is awaited first and the flag is read only after it returns. On a
-                // non-client the first row that passes clears the flag, so every later row in this
-                // loop fails the gate.
-                if (await row.IsNewerRecord() && App.Database.IsNewentRow)
+                // The flag value is the one read before the loop. On a non-client the first row
+                // that passes clears the flag, which later methods in the same run see.
+                if (await row.IsNewerRecord() && newentRow)
                 {
                     // Only a non-client clears the flag. It is cleared before the save, so any
                     // check of IsNewentRow made during or after the save sees false.
