@@ -39,8 +39,8 @@ namespace PrinoVex.Communication
             // through to the wrong-password branch.
             if (App.Engine.CommunicationsPassword.CompareTo(response.AuthenticationToken) == 0)
             {
-                // This response type saves nothing. It only walks the members it carries and
-                // deletes those matching the two fixed name pairs below. Each branch returns, so
+                // This response type saves the members it carries, except that those matching the
+                // two fixed name pairs below are deleted instead. Each branch returns, so
                 // the first type pattern that matches wins. A type derived from one tested earlier
                 // would be handled by that earlier branch.
                 if (response is Models.MemberChangedDateResponse mcdr)
@@ -89,6 +89,8 @@ namespace PrinoVex.Communication
                             await db.Members.DeleteAsync(member);
                             continue;
                         }
+
+                        await db.Members.SaveAsync(member);
                     }
                     // True is returned whether or not any member was deleted.
                     return true;
