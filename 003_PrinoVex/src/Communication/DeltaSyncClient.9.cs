@@ -40,13 +40,13 @@ namespace PrinoVex.Communication
                 {
                     // The same cut-off date is read again at the start of every table block.
                     // Nothing in this method changes it, so all tables in one run ask for changes
-                    // since the same moment. The format string uses "hh", which is the 12-hour
-                    // hour without an AM/PM marker. For example, 14:07:09.123 is sent as
-                    // 02:07:09.123. The space and colons go into the URL path as they are, because
+                    // since the same moment. The format string uses "HH", which is the 24-hour
+                    // hour. For example, 14:07:09.123 is sent as
+                    // 14:07:09.123. The space and colons go into the URL path as they are, because
                     // this code does no escaping.
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe calibers";
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Calibers/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Calibers/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     // Only Error and Failure stop the run. Any other status falls through to
                     // deserialising response.Data.
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
@@ -110,7 +110,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe CaliberTypes";
                     // CaliberTypes follows the same pattern as Calibers: fetch, stop on Error or
                     // Failure, then merge each record that IsNewerRecord marks for Apply.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/CaliberTypes/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/CaliberTypes/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -164,7 +164,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe AmmunitionCategories";
                     // The path segment must match the server's name for this table exactly. It is
                     // spelled the same way as the model type here.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/AmmunitionCategories/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/AmmunitionCategories/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -208,7 +208,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe Ammunition";
                     // Ammunition comes after Calibers, CaliberTypes and AmmunitionCategories in
                     // the run. A failure in any of those means this table is not fetched.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Ammunition/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Ammunition/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -260,7 +260,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe WalletTransactionHistory";
                     // This history table is downloaded with the same cut-off date as the other
                     // tables.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/WalletTransactionHistory/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/WalletTransactionHistory/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -288,7 +288,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe SalesDataHistory";
                     // Same handling as WalletTransactionHistory: fetch with the shared cut-off
                     // date.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/SalesDataHistory/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/SalesDataHistory/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -313,7 +313,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe AttendanceHistory";
                     // AttendanceHistory uses its own merge rule below, instead of the
                     // Insert/Overwrite flags.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/AttendanceHistory/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/AttendanceHistory/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -356,10 +356,9 @@ namespace PrinoVex.Communication
                                 // timestamps leave the local row unchanged.
                                 if (item.LastModified > isNewerRecordResponse.Item.LastModified)
                                 {
-                                    // Both UpdateItem and InsertItem are called for the same
-                                    // record, in this order.
+                                    // The existing local row is updated with the incoming
+                                    // record.
                                     await _repository.UpdateItem(item);
-                                    await _repository.InsertItem(item);
                                 }
                             }
                             else
@@ -374,7 +373,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe AttendanceStatusType";
                     // The same standard merge pattern is used for this lookup table.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/AttendanceStatusType/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/AttendanceStatusType/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -422,7 +421,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe MemberCategories";
                     // The MemberCategories endpoint is fetched with the shared cut-off date.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/MemberCategories/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/MemberCategories/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -473,7 +472,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe Target";
                     // The Target endpoint follows the standard pattern.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Target/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Target/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -521,7 +520,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe UserRoles";
                     // UserRoles are replaced as a whole instead of merged record by record.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/UserRoles/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/UserRoles/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -552,7 +551,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe WeaponCategories";
                     // The path segment is the singular "WeaponCategory", while the message and
                     // error text use the plural. The path has to match the server's name.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/WeaponCategory/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/WeaponCategory/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -600,7 +599,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe WeaponTypes";
                     // WeaponTypes is fetched before Weapons in the run order.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/WeaponTypes/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/WeaponTypes/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -650,7 +649,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe UserTagTypes";
                     // UserTagTypes is fetched before UserTags in the run order.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/UserTagTypes/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/UserTagTypes/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -691,7 +690,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe UserTags";
                     // UserTags follows the standard merge pattern.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/UserTags/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/UserTags/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -742,7 +741,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe Weapons";
                     // Weapons are stored through SaveWeapon instead of the generic insert/update,
                     // and that call can report its own failure.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Weapons/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Weapons/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -805,7 +804,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe CanteenItems";
                     // CanteenItems follows the standard merge pattern.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/CanteenItems/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/CanteenItems/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -854,7 +853,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe WeaponsHandoutHistory";
                     // Handout history is stored through its own save call, which can fail
                     // independently of the date check.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/WeaponsHandoutHistory/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/WeaponsHandoutHistory/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -914,7 +913,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe IntroduceeRegister";
                     // IntroduceeRegister follows the standard merge pattern.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/IntroduceeRegister/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/IntroduceeRegister/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -962,7 +961,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe SytarexTypes";
                     // SytarexTypes is fetched before SytarexCards and SytarexResults in the run order.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/SytarexTypes/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/SytarexTypes/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -1010,7 +1009,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe SytarexCards";
                     // SytarexCards comes after SytarexTypes and before SytarexResults.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/SytarexCards/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/SytarexCards/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -1058,7 +1057,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe SytarexResults";
                     // SytarexResults is the last of the Sytarex tables in the run order.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/SytarexResults/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/SytarexResults/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -1106,7 +1105,7 @@ namespace PrinoVex.Communication
                     DateTime lastSyncDate = _requestDateService.GetLastSuccessRequestDate();
                     InfoMessage.Content = "Downloaden nieuwe Settings";
                     // Settings follows the standard merge pattern.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Settings/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/Settings/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
@@ -1148,7 +1147,7 @@ namespace PrinoVex.Communication
                     InfoMessage.Content = "Downloaden nieuwe UserSettings";
                     // UserSettings is the last table fetched, so it is only reached when every
                     // table before it succeeded.
-                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/UserSettings/{lastSyncDate.ToString("yyyy-MM-dd hh:mm:ss.fff")}", _settings.ApiKey));
+                    DeltaSyncResponse response = await ExecuteAsync(() => HttpClientHelper.GetAsync<DeltaSyncResponse>(_settings.Url, $"DeltaSyncController/GetData/UserSettings/{lastSyncDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}", _settings.ApiKey));
                     if (response.Status == ResponseStatus.Error || response.Status == ResponseStatus.Failure)
                     {
                         Error = new CommunicationError
