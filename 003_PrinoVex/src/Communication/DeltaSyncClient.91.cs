@@ -216,7 +216,7 @@ namespace PrinoVex.Communication
 							audit.Id = placeholder != null ? placeholder.Id : null;
 						}
 
-						dbContext.WalletTransactionHistory.Upsert(audit);
+						await dbContext.WalletTransactionHistory.Upsert(audit);
 					}
 				}
 
@@ -242,7 +242,7 @@ namespace PrinoVex.Communication
 							audit.Id = placeholder != null ? placeholder.Id : null;
 						}
 
-						dbContext.SalesDataHistory.Upsert(audit);
+						await dbContext.SalesDataHistory.Upsert(audit);
 					}
 				}
 
@@ -591,7 +591,7 @@ namespace PrinoVex.Communication
 										item.Id = placeholderWeapon != null ? placeholderWeapon.Id : null;
 									}
 
-									dbContext.Weapons.Upsert(item);
+									await dbContext.Weapons.Upsert(item);
 								}
 							}
 						}
