@@ -53,10 +53,9 @@ internal partial class DeltaSyncClient : SyncClient, IClient
             }
             else if (result == "NoResult")
             {
-                // A "NoResult" reply makes the scan jump ahead by 10 ids rather than 1. For
-                // example, a miss at id 40 makes id 50 the next id asked for, so ids 41 to 49 are
-                // never requested in this pass.
-                previousMemberId = previousMemberId + 10;
+                // A "NoResult" reply moves the scan on to the next id, so no id in the range is
+                // passed over.
+                previousMemberId++;
             }
             else
             {
@@ -76,8 +75,8 @@ internal partial class DeltaSyncClient : SyncClient, IClient
             }
         }
 
-        // Stores where the scan stopped. The value is one past the last id handled, or 10 past a
-        // miss, and if the loop broke on a null reply it is the id that was never answered.
+        // Stores where the scan stopped. The value is one past the last id handled or missed,
+        // and if the loop broke on a null reply it is the id that was never answered.
         await App.Engine.SharedPreferences.Set("SyncDeltaIdForMemberData", previousMemberId);
     }
 
@@ -281,15 +280,18 @@ internal partial class DeltaSyncClient : SyncClient, IClient
             }
 
             // Any local member whose id was not in the server list is deleted. If the server reply
-            // was null the list is empty, and every local member is passed to this check.
+            // was null no local member is deleted.
             var missingMembers = await App.Engine.Database.GetMissingMembers(listOfAllMemberIdsStillFound);
 
             Logger.Write($"Got {missingMembers.Count} deleted members");
 
-            foreach (var member in missingMembers)
+            if (c1.Response != null)
             {
-                Logger.Write($"Marking member {member.BaseAccessionNumber} for deletion");
-                await App.Engine.Database.DeleteMember(member.Id);
+                foreach (var member in missingMembers)
+                {
+                    Logger.Write($"Marking member {member.BaseAccessionNumber} for deletion");
+                    await App.Engine.Database.DeleteMember(member.Id);
+                }
             }
 
             var members = await App.Engine.Database.GetAllMembersWithIdAndDate();
@@ -505,7 +507,7 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                     var statusType = await App.Engine.Database.GetAttendanceStatusTypeByGlobalId(attendance.RecordMetadata.GlobalId);
 
                     if (statusType != null)
-                        dateLocal = attendance.ArrivalDate[..9] == DateTime.Now.Date.ToString()[..9] ? (attendance.ArrivalTime).Date : attendance.ArrivalDateParsed;
+                        dateLocal = attendance.ArrivalDate.StartsWith(DateTime.Now.Date.ToShortDateString(), StringComparison.Ordinal) ? (attendance.ArrivalTime).Date : attendance.ArrivalDateParsed;
                 }
 
                 var req = new BulkAttendanceRequest
