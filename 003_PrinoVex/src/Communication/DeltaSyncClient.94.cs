@@ -28,6 +28,7 @@ namespace PrinoVex.Communication
                 
                 if (responseMissingMembers.Count > 0)
                 {
+                    bool walletHistorySaved = false;
                     foreach (int memberId in responseMissingMembers)
                     {
                         // When the caller supplies SyncMembers, the member is taken only from that
@@ -39,11 +40,12 @@ namespace PrinoVex.Communication
                             progress.SyncMembersReceived.Add(member);
                             await App.Engine.Database.SaveMember(member, true);
 
-                            if (progress.WalletTransactionHistory is not null)
+                            if (progress.WalletTransactionHistory is not null && !walletHistorySaved)
                             {
-                                // This runs once for every member saved, with the same history
-                                // object and forceInsert set each time.
+                                // This runs once, after the first member is saved, with
+                                // forceInsert set.
                                 await App.Engine.Database.SaveWalletTransactionHistory(progress.WalletTransactionHistory, true, forceInsert: true);
+                                walletHistorySaved = true;
                             }
                         }
                         else
