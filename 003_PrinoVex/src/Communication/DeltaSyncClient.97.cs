@@ -363,9 +363,8 @@ internal class DeltaSyncClient : SyncClient, IClient
                 await UpdateSytarexCardTransactionsFKs(sytarexCards);
             }
 
-            // Member category links are relinked under the Calibers access check, not under
-            // MemberCategories.
-            if (await CheckHasAccess("Calibers"))
+            // Member category links are relinked under the MemberCategories access check.
+            if (await CheckHasAccess("MemberCategories"))
             {
                 await SetProgress(43, 48);
                 List<MemberCategories> memberCategories = await DbContext.GetMemberCategories();
