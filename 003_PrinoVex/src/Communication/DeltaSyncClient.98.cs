@@ -84,8 +84,7 @@ namespace PrinoVex.Communication
             foreach (MemberChangedDateResponse responseData in ApiResponseData)
             {
                 // Only records for which IsNewerRecord returns a non-null Changed_Server are kept.
-                // If none qualify, the tables are still cleared below, but the loop that reloads
-                // them never runs.
+                // If none qualify, the sync returns below without clearing the tables.
                 MemberChangedDateResponse recordToAdd = await App.Engine.Database.IsNewerRecord(Tools.CheckDictionary(responseData), true);
                 if (recordToAdd.Changed_Server != null)
                 {
@@ -93,14 +92,31 @@ namespace PrinoVex.Communication
                 }
             }
 
+            if (RecordsToAdd.Count == 0)
+                return;
+
+            // Fetch all catalog data in one request
+            string url = $"{App.ApiBaseURL}/DataSync/GetAllCatalogData";
+            // The catalog request carries only the local user ID and nothing from recordToAdd.
+            var request = new Request { Userid = App.Engine.LocalSettings.UserID };
+            string catalogResponseString = await App.Engine.Communication.RequestPostRSA(url, request);
+
+            if (string.IsNullOrWhiteSpace(catalogResponseString))
+                throw new CustomException("SyncCatalogData: Empty Response.");
+
+            CatalogDataResponse? catalogResponse = JsonConvert.DeserializeObject<CatalogDataResponse>(catalogResponseString);
+            // Catalog failures here happen before ClearAllTables, like the checks on the
+            // changed-list response above.
+            if (catalogResponse == null)
+                throw new CustomException("SyncCatalogData: catalogResponse is null.");
+
             // Every local table is emptied before any catalog data is saved, so an exception after
-            // this point (empty or unparsable catalog response, failed save) leaves the local
+            // this point (failed save) leaves the local
             // database partly filled or empty until the next successful catalog sync.
             await App.Engine.Database.ClearAllTables();
 
-            // The whole catalog is fetched and saved once per collected record, not once overall.
-            // With three changed members the same GetAllCatalogData request is posted three times,
-            // and each copy of the data is written again.
+            // The whole catalog is saved once per collected record, not once overall.
+            // With three changed members each copy of the data is written three times.
             foreach (MemberChangedDateResponse recordToAdd in RecordsToAdd)
             {
                 // These locals are immediately replaced by the response lists below, so the new
@@ -130,22 +146,6 @@ namespace PrinoVex.Communication
                 List<SytarexResults>? sytarexResults = new List<SytarexResults>();
                 List<Setting>? settings = new List<Setting>();
                 List<UserSettings>? userSettings = new List<UserSettings>();
-
-                // Fetch all catalog data in one request
-                string url = $"{App.ApiBaseURL}/DataSync/GetAllCatalogData";
-                // The catalog request carries only the local user ID and nothing from recordToAdd,
-                // so every iteration asks for the same data.
-                var request = new Request { Userid = App.Engine.LocalSettings.UserID };
-                string catalogResponseString = await App.Engine.Communication.RequestPostRSA(url, request);
-
-                if (string.IsNullOrWhiteSpace(catalogResponseString))
-                    throw new CustomException("SyncCatalogData: Empty Response.");
-
-                CatalogDataResponse? catalogResponse = JsonConvert.DeserializeObject<CatalogDataResponse>(catalogResponseString);
-                // Catalog failures here happen after ClearAllTables, unlike the checks on the
-                // changed-list response above.
-                if (catalogResponse == null)
-                    throw new CustomException("SyncCatalogData: catalogResponse is null.");
 
                 // Map response to existing lists
                 attendances = catalogResponse.Attendances;
