@@ -470,9 +470,12 @@ internal class DeltaSyncClient : SyncClient, IClient
         // removed before parsing, so the JSON parser sees only the payload.
         if (_Message.Contains(App.Engine.CommunicationsPassword))
         {
-            _Message = _Message.Replace(App.Engine.CommunicationsPassword, "");
+            if (!string.IsNullOrEmpty(App.Engine.CommunicationsPassword))
+                _Message = _Message.Replace(App.Engine.CommunicationsPassword, "");
 
 			IsHandlingNewMessage = true;
+			try
+			{
 			// An empty message after the password is removed is not parsed.
 			if (_Message.Length > 0)
 			{
@@ -501,15 +504,17 @@ internal class DeltaSyncClient : SyncClient, IClient
 						if (mcd.LastChanged != null && mcd.LastChanged != DateTime.Parse("0001-01-01T00:00:00") && mcd.LastChanged != DateTime.MinValue)
 						{
 							MemberChangedDateRequest mcr = new MemberChangedDateRequest() { LastChangedDate = mcd.LastChanged, TableName = mcd.TableName, Id = mcd.Id };
-							// The date row is stored before the member comparison below, so the
-							// lookup reads back this row.
+							// The stored date row is read before the new one replaces it, so the
+							// comparison below uses the earlier local date.
+							List<MemberChangedDateRequest> localCMemberList = await App.Sqlite.DatabaseConnection.QueryAsync<MemberChangedDateRequest>("SELECT * FROM MemberChangedDateRequest WHERE TableName=?", mcd.TableName);
 							int i = await App.Sqlite.DatabaseConnection.InsertOrReplaceAsync(mcr);
 
 							if (mcr.TableName.Equals("Members"))
 							{
 								List<MemberChangedDateRequest> memberList = await App.Sqlite.DatabaseConnection.QueryAsync<MemberChangedDateRequest>("SELECT * FROM MemberChangedDateRequest WHERE TableName=?", mcd.TableName);
 
-								List<MemberChangedDateRequest> localCMemberList = await App.Sqlite.DatabaseConnection.QueryAsync<MemberChangedDateRequest>("SELECT * FROM MemberChangedDateRequest WHERE TableName=?", mcd.TableName);
+								if (localCMemberList.Count == 0)
+									localCMemberList.Add(new MemberChangedDateRequest() { TableName = mcd.TableName, LastChangedDate = DateTime.MinValue });
 								
 								var onlineLastChanged = mcd.LastChanged != null ? mcd.LastChanged : DateTime.MinValue;
 								// A local date earlier than InitialLastDate counts as never
@@ -567,9 +572,8 @@ internal class DeltaSyncClient : SyncClient, IClient
 				} else if(Connection.Request == "GetMembersWhere")
 				{
 					List<Members> MemberList = JsonConvert.DeserializeObject<List<Members>>(JsonValueFinder.GetResult(result));
-					// The local member table is emptied before the received list is written.
-					// Afterwards the stored members are exactly the ones in this response.
-					await App.Sqlite.DatabaseConnection.Table<Members>().DeleteAsync(x => x.Id != null);
+					// Received members are inserted or replaced by key. Local members missing
+					// from the response are kept.
 					foreach (Members m in MemberList)
 					{
 						await App.Sqlite.DatabaseConnection.InsertOrReplaceAsync(m);
@@ -825,6 +829,11 @@ internal class DeltaSyncClient : SyncClient, IClient
 					}
 				}
 
+				IsHandlingNewMessage = false;
+			}
+			}
+			finally
+			{
 				IsHandlingNewMessage = false;
 			}
 		}
