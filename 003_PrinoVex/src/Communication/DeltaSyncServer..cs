@@ -88,7 +88,7 @@ internal partial class DeltaSyncServer
 			}
 			catch (Exception ex)
 			{
-				await Server_Send(Newtonsoft.Json.JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword) { RequestID = msg.RequestID, Data = Newtonsoft.Json.JsonConvert.SerializeObject(new List<object>(){ result.Item1}) }), $"Response_{msg.Request}");
+				await Server_Send(Newtonsoft.Json.JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword) { RequestID = msg?.RequestID, Data = Newtonsoft.Json.JsonConvert.SerializeObject(new List<object>(){ result.Item1}) }), $"Response_{msg?.Request}");
 
 				
 				return;
@@ -98,7 +98,7 @@ internal partial class DeltaSyncServer
 		try
 		{
 
-			switch (result.Item1)
+			switch (msg.Request)
 			{
 				case "GetUserRoles":
 				case "GetCategories":
