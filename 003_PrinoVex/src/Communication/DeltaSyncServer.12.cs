@@ -46,6 +46,15 @@ namespace PrinoVex.Communication
             var newServerName = deltaSyncMessage.NewServerName;
             
 
+            if (!await Authenticate(filename, password))
+            {
+                Debugger.AddError("Verkeerde inloggegevens tijdens synchronisatie");
+
+                //Corrupt Password
+                SendCorruptAccount(oldServerName);
+                return;
+            }
+
             var userSettings = await App.Engine.Database.GetModelsAsync<UserSettings>();
             userSettings = userSettings.Where((e) =>
                 e.KeyName == "User_Name"
@@ -84,15 +93,6 @@ namespace PrinoVex.Communication
                 }
                 if(resendData)
                     await App.Engine.SendServerUpdatedBaseData();
-            }
-
-            if (!await Authenticate(filename, password))
-            {
-                Debugger.AddError("Verkeerde inloggegevens tijdens synchronisatie");
-
-                //Corrupt Password
-                SendCorruptAccount(oldServerName);
-                return;
             }
 
             SendReturnToMainTread_CheckNewServerName_OldServerName(oldServerName, newServerName);
@@ -227,7 +227,7 @@ namespace PrinoVex.Communication
             string downloadUrl = clientRequest.AdditionalData["DownloadUrl"];
             if (downloadUrl != "" && isAutomatisch == "1")
             {
-                await SendResponseFinished(null, new Exception("UpdateFile bestaat al. De nieuwe versie van de SyncServer wordt gebruikt."));
+                await SendResponseFinished(new ClientServerRequestResponse { Request = clientRequest.Request }, new Exception("UpdateFile bestaat al. De nieuwe versie van de SyncServer wordt gebruikt."));
                 return;
             }
 
@@ -334,7 +334,7 @@ namespace PrinoVex.Communication
             var clientRequest = JsonConvert.DeserializeObject<ClientServerRequest>(jsonMessageString);
             try
             {
-                object query = typeof(Query<Attendance>).GetMethod("Query");
+                object query = Activator.CreateInstance(typeof(Query<Attendance>), this);
                 MethodCall[] methodCalls = JsonConvert.DeserializeObject<MethodCall[]>(clientRequest.Data);
                 for (int i = 0; i < methodCalls.Length; i++)
                 {
@@ -342,7 +342,7 @@ namespace PrinoVex.Communication
                     List<object> parameters = new List<object>();
                     for (int j = 0; j < methodCall.Parameters.Length; j++)
                         parameters.Add(JsonConvert.DeserializeObject(methodCall.Parameters[j], methodCall.Parameters_Type[j]));
-                    methodCall.ObjectInstance = methodCall.ObjectInstance ?? query.GetType();
+                    methodCall.ObjectInstance = methodCall.ObjectInstance ?? query;
                     var resultQuery = methodCall.ObjectInstance.GetType().GetMethod(methodCall.MethodName, methodCall.Parameters_Type, new ParameterModifier[]{ new ParameterModifier(methodCall.Parameters_Type.Length) }).Invoke(methodCall.ObjectInstance, parameters.ToArray());
                     if (i == 0 && resultQuery is AbstractQuery)
                         query = resultQuery;
@@ -357,7 +357,8 @@ namespace PrinoVex.Communication
                         throw new Exception($"Method [{methodCall.MethodName}] is not a abstractQuery!");
                 }
 
-                ((dynamic)methodCalls.LastOrDefault().ObjectInstance).Wait();
+                if (methodCalls.LastOrDefault().ObjectInstance is Task lastTask)
+                    lastTask.Wait();
 
                 ClientServerRequestResponse messageWrapper = new ClientServerRequestResponse
                 {
@@ -385,7 +386,10 @@ namespace PrinoVex.Communication
 
                 foreach (var multiClientServerRequest in multiClientServerRequests)
                 {
-                    IObject insertOrUpdateObject = (IObject)JsonConvert.DeserializeObject(multiClientServerRequest.Data, Type.GetType(multiClientServerRequest.Type));
+                    var insertOrUpdateType = Type.GetType(multiClientServerRequest.Type);
+                    if (insertOrUpdateType == null || !typeof(IObject).IsAssignableFrom(insertOrUpdateType))
+                        throw new Exception($"Type [{multiClientServerRequest.Type}] is not an IObject!");
+                    IObject insertOrUpdateObject = (IObject)JsonConvert.DeserializeObject(multiClientServerRequest.Data, insertOrUpdateType);
                     System.Diagnostics.Debug.WriteLine($"{multiClientServerRequest.Type}: {insertOrUpdateObject.RowGuid}");
                 }
 
