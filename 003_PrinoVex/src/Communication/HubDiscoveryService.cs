@@ -162,7 +162,9 @@ internal partial class CommunicationManager
             liveUpdate.Start((BrivevioDnsServerResponse)item, cancelTokenSource.Token);
             liveUpdate.OnDisconnected += (s, e) =>
             {
+              _listSemaphore.WaitOne();
               _liveProcesses.Remove(liveUpdate);
+              _listSemaphore.Release();
               s.Stop();
               // A forced purge removes every host entry, not only this one. Each peer must then be
               // announced or detected again before it is reconnected.
@@ -195,7 +197,9 @@ internal partial class CommunicationManager
             deltaSyncClient.Start((BrivevioDnsServerResponse)item, cancelTokenSource.Token);
             deltaSyncClient.OnDisconnected += (s, e) =>
             {
+              _listSemaphore.WaitOne();
               _syncProcesses.Remove(deltaSyncClient);
+              _listSemaphore.Release();
               s.Stop();
               App.Engine.ConnectedDeltaSyncClientCount(_syncProcesses.Count);
             };
@@ -243,7 +247,9 @@ internal partial class CommunicationManager
             paymentProcessorClient.Start((BrivevioDnsServerResponse)item, cancelTokenSource.Token);
             paymentProcessorClient.OnDisconnected += (s, e) =>
             {
+              _listSemaphore.WaitOne();
               _PaymentProcessorProcesses.Remove(paymentProcessorClient);
+              _listSemaphore.Release();
               s.Stop();
               App.Engine.ConnectedPaymentProcessorClientCount(_PaymentProcessorProcesses.Count);
             };
