@@ -1055,11 +1055,14 @@ internal partial class CommunicationManager
       return;
     }
 
-    // ToList takes a snapshot, so changes to the list during the loop do not break enumeration.
-    foreach (var item in _hostAddresses
+    // The snapshot is taken under the semaphore, so a host added meanwhile does not break it.
+    _listSemaphore.WaitOne();
+    var items = _hostAddresses
                .Where(x => x.ClientIP!.Equals(ip) &&
                                    x.MessageType.Equals(messageType))
-               .ToList())
+               .ToList();
+    _listSemaphore.Release();
+    foreach (var item in items)
     {
       _listSemaphore.WaitOne();
       item.LastSeen = DateTime.Now;
