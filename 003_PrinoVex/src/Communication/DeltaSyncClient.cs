@@ -67,10 +67,10 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                     await SaveShooterData(message.Data);
                     break;
                 case "Response_GetWalletTransactionHistory":
-                    App.Engine.PP_UpdateWalletTransactionHistory(Rows<WalletTransactionHistory>(message), true);
+                    await App.Engine.PP_UpdateWalletTransactionHistory(Rows<WalletTransactionHistory>(message), true);
                     break;
                 case "Response_GetSalesDataHistory":
-                    foreach (var item in Rows<SalesDataHistory>(message)) App.Engine.PP_UpdateSalesDataHistory(item, true);
+                    foreach (var item in Rows<SalesDataHistory>(message)) await App.Engine.PP_UpdateSalesDataHistory(item, true);
                     break;
                 case "Response_GetAttendanceHistory": foreach (var item in Rows<AttendanceHistory>(message)) await db.SaveAttendanceHistory(item, true); break;
                 case "Response_GetCallibers": foreach (var item in Rows<Caliber>(message)) await db.SaveCaliber(item, true); break;

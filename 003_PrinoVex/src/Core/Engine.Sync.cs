@@ -155,7 +155,7 @@ namespace PrinoVex.Core
         /// <summary>
         /// On the payment processor: stores wallet transactions, which also refreshes the wallets.
         /// </summary>
-        public async void PP_UpdateWalletTransactionHistory(List<WalletTransactionHistory> histories, bool fromNetMQ)
+        public async Task PP_UpdateWalletTransactionHistory(List<WalletTransactionHistory> histories, bool fromNetMQ)
         {
             foreach (WalletTransactionHistory history in histories)
                 await this._Database.InsertWalletTransactionHistory(history, fromNetMQ);
@@ -165,7 +165,7 @@ namespace PrinoVex.Core
         /// <summary>
         /// On the payment processor: stores a sale's history line.
         /// </summary>
-        public async void PP_UpdateSalesDataHistory(SalesDataHistory salesDataHistory, bool fromNetMQ)
+        public async Task PP_UpdateSalesDataHistory(SalesDataHistory salesDataHistory, bool fromNetMQ)
         {
             await this._Database.UpdateSalesDataHistory(salesDataHistory, fromNetMQ);
             this.On_PP_SalesDataHistoryChanged?.Invoke(this, new SalesDataHistoryEventArgs(salesDataHistory, fromNetMQ));
