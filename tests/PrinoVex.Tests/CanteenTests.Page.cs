@@ -60,7 +60,8 @@ public sealed partial class CanteenTests
     /// <summary>
     /// A cash sale with a top-up, from LoginPage's canteen button: the menu's "Tegoed ophogen" and
     /// the panel's "Naar afrekenen..." go on to the checkout, with no top-up line for an empty
-    /// amount and with one beside the products for "20,00"; "Contant" books all lines as cash and
+    /// amount and with one beside the products for "20,00", and "Betaling verwerkt" shown beside
+    /// the lines; "Contant" books all lines as cash and
     /// the wallet rises by the top-up alone.
     /// </summary>
     [Fact]
@@ -76,7 +77,8 @@ public sealed partial class CanteenTests
                 _host.Invoke(() => { page.FindByName<MenuControl>("MenuCtrl").FindByName<Button>("ButtonTopUpBalance").SendClicked(); return true; });
                 await Until(() => _host.Invoke(() => viewModel.TopUpBalanceCtrlIsVisible && !viewModel.CheckoutCtrlIsVisible));
                 _host.Invoke(() => { topUp.FindByName<Entry>("BrivevioEntryTopUpAmount").Text = amount; topUp.FindByName<Button>("ButtonToCheckout").SendClicked(); return true; });
-                await Until(() => _host.Invoke(() => viewModel.CheckoutCtrlIsVisible && !viewModel.TopUpBalanceCtrlIsVisible && checkout.ReceiptItemList?.Count == lines));
+                await Until(() => _host.Invoke(() => viewModel.CheckoutCtrlIsVisible && !viewModel.TopUpBalanceCtrlIsVisible && checkout.ReceiptItemList?.Count == lines
+                    && checkout.FindByName<Button>("ButtonPaymentProcessed").IsVisible));
             }
 
             Pay(page, "ButtonPaymentCash");
@@ -84,6 +86,7 @@ public sealed partial class CanteenTests
             Assert.All(await Sales(customer.RowGuid), s => Assert.Equal(EnumPaymentType.cash, s.PaymentType));
             Assert.Equal(25.5, (await Sales(customer.RowGuid)).Sum(s => s.TotalPrice));
             await Until(() => App.Engine.Database.GetMemberWalletByGuidAsync(customer.RowGuid).Result.Balance == 32);
+            await Until(() => Directory.GetFiles(Core.Engine.GetPdfPath, "Kassabon_*.pdf").Length == 1);
         }
         finally
         {
