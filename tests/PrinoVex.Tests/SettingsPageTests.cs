@@ -155,7 +155,9 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
         {
             Type(control, ("EntryCategory", name), ("EntryCategoryNumber", level), ("EntryDescription", name + " klein kaliber"));
             Click(control, "ButtonSave");
-            await Until(async () => (await App.Engine.Database.getWeaponCategoryList()).Any(c => c.Name == name));
+            // The control empties its entries once the save is done; typing before that is lost.
+            await Until(async () => (await App.Engine.Database.getWeaponCategoryList()).Any(c => c.Name == name)
+                && _host.Invoke(() => control.FindByName<Entry>("EntryCategory").Text) == string.Empty);
         }
         await Until(() => _host.Invoke(() => list.ItemsSource is IList<WeaponCategoryModel> { Count: 2 }));
 
