@@ -602,6 +602,8 @@ partial class DeltaSyncServer
                         if (createinitdata.RequestData != null)
                         {
                             TcpListenerPage.ServerCanSynchronize = false;
+                            try
+                            {
 
                             List<MemberChangedDateResponse> data = new();
 
@@ -720,6 +722,11 @@ partial class DeltaSyncServer
 
 
                                 HelperFunctions.Logging.Log($"Written {result.Trim().Length}");
+                                TcpListenerPage.ServerCanSynchronize = true;
+                            }
+                            }
+                            finally
+                            {
                                 TcpListenerPage.ServerCanSynchronize = true;
                             }
                         }
