@@ -287,9 +287,8 @@ internal partial class DeltaSyncServer
                     ms.Position = 0;
                     ms.CopyTo(httpResponse.OutputStream);
                     httpResponse.OutputStream.Flush();
-                    // Close sends the response and frees the connection. It is only reached on
-                    // success, so after an exception the context is left for the listener to clean
-                    // up.
+                    // Close sends the response and frees the connection. After an exception the
+                    // catch below closes the response instead.
                     httpResponse.Close();
                 }
             }
@@ -298,6 +297,14 @@ internal partial class DeltaSyncServer
                 // Errors are only logged; the terminal sees a dropped or empty response and no
                 // error status.
                 Debug.WriteException(e);
+                try
+                {
+                    httpResponse.Close();
+                }
+                catch (Exception closeException)
+                {
+                    Debug.WriteException(closeException);
+                }
             }
         });
     }
