@@ -505,7 +505,7 @@ namespace PrinoVex.Communication
                     }
                     {
                         // Same pattern for "SyncAttendanceHistory". This mark is taken from
-                        // req.DateTime, unlike the Attendance block just below.
+                        // req.DateTime, like the Attendance block just below.
                         var req = new TablesConnectRequest<AttendanceHistory>();
                         req.SytarexCard = sytarexCard;
                         req.PassportID = passportID;
@@ -531,13 +531,11 @@ namespace PrinoVex.Communication
                        var addThese = await _DBcontext.GetAttendanceAsync();
                         if (await req.SendHttpRequest(addThese, _DBcontext.SimulatedDataStream, _Log))
                         {
-                            // Unlike every other table, the Attendance mark is the device's
-                            // current local time formatted by ToDatabaseString, not req.DateTime.
-                            // The next run therefore asks for attendance changed since this
-                            // moment.
+                            // Like every other table, the Attendance mark is taken from
+                            // req.DateTime after the request returned.
                             var attendanceSyncAt = new Setting()
                             {
-                                Description = DateTime.Now.ToDatabaseString(),
+                                Description = req.DateTime,
                                 Value = "true",
                                 ClientGUID = "SyncAttendance"
                             };
