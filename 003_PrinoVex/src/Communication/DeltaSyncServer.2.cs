@@ -68,7 +68,7 @@ internal class DeltaSyncServer
                     foreach (UserSettings Setting in (await SettingsController.GetAllUserSettingsTasks().ConfigureAwait(continueOnCapturedContext: false)).ToList())
                     {
                         // Dictionary.Add throws on a duplicate key. Two settings rows for one
-                        // user, or two shooters sharing an ID number, end in the generic
+                        // user end in the generic
                         // internal_server_error reply.
                         items.Add($"UserSetting{Setting.UserUid}", Setting.UserSettingJson);
                     }
@@ -77,8 +77,8 @@ internal class DeltaSyncServer
                         // Each shooter adds two keys, photo and example signature, both suffixed
                         // with the ID number. Shooter 12 gives "ShooterPhoto12" and
                         // "ShooterExampleSignaturePhoto12".
-                        items.Add($"ShooterPhoto{Shooter.ShooterIDNr}", Shooter.PhotoPath);
-                        items.Add($"ShooterExampleSignaturePhoto{Shooter.ShooterIDNr}", Shooter.ExampleSignaturePhoto);
+                        items[$"ShooterPhoto{Shooter.ShooterIDNr}"] = Shooter.PhotoPath;
+                        items[$"ShooterExampleSignaturePhoto{Shooter.ShooterIDNr}"] = Shooter.ExampleSignaturePhoto;
                     }
                     // This fixed early date sits before any stored change, so every "DataFrom"
                     // query returns all rows. The "delta" reply is therefore always a full
