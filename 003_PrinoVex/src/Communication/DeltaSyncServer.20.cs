@@ -34,7 +34,7 @@ namespace PrinoVex.Communication
 
                 var Uitvraag = "";
 
-                if (aangevraagdeSoort == RequestData.RequestTypeDeltaSyncClientConnect)
+                if (aangevraagdeSoort == "gemuteerde leden")
                 {
                     Uitvraag = "gemuteerde leden";
                     var resultAggregatedMemebers = await FileDataStore.GetMemberSyncDateAndDeletes(aangevraagdeDatum);
