@@ -52,9 +52,10 @@ namespace PrinoVex.Communication
                         List<IntroduceeRegister> Introducees = new List<IntroduceeRegister>();
                         int tagNumbers = 0;
                         List<UserTags?> UserTag = await databaseAccess.UserTagsGetByShooterGuidAsync(memberGuid);
-                        if (UserTag != null && UserTag.Count > 0 && UserTag[0] != null && UserTag[0].UserTagType == 4) // UserTag 4 is BV004
+                        UserTags? bv004Tag = UserTag?.FirstOrDefault(t => t != null && t.UserTagType == 4);
+                        if (bv004Tag != null) // UserTag 4 is BV004
                         {
-                            tagNumbers = UserTag[0].TagNumbers;
+                            tagNumbers = bv004Tag.TagNumbers;
                         }
                         if (tagNumbers > 0)
                         {
