@@ -694,7 +694,7 @@ namespace PrinoVex.Communication
 
 
 
-                        using (var ResponseSocket = App.Engine._ResponseSocket)
+                        var ResponseSocket = App.Engine._ResponseSocket;
                         {
 
                             if (message.LastRequestID == "Response_Error" || !message.DeltaSyncItems.Any())
