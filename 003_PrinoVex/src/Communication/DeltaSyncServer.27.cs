@@ -102,20 +102,27 @@ partial class DeltaSyncServer
             // This turns the history rows into a list of club id and last change pairs, one per
             // history row. A member with several history rows since the cut-off gets one entry per
             // row, not one per member.
-            foreach (ShooterDataModel member in member_history)
+            foreach (ShooterDataModel member in member_history ?? new List<ShooterDataModel>())
             {
                 // Only members that are still found in the shooter table get a date entry. A
                 // history row for a member no longer present is sent in delta_member_history but
                 // left out of delta_member_dates. For example, with 5 history rows where 2 belong
                 // to removed members, the dates list holds 3 entries.
-                if ((await _database.GetShooterAsync(member.ClubId)) != null)
+                try
                 {
-                    MemberChangedDateResponse changedmemberdate = new()
+                    if ((await _database.GetShooterAsync(member.ClubId)) != null)
                     {
-                        ClubId = member.ClubId,
-                        ChangeDate = member.LastChange,
-                    };
-                    member_change_dates.Add(changedmemberdate);
+                        MemberChangedDateResponse changedmemberdate = new()
+                        {
+                            ClubId = member.ClubId,
+                            ChangeDate = member.LastChange,
+                        };
+                        member_change_dates.Add(changedmemberdate);
+                    }
+                }
+                catch
+                {
+
                 }
             }
 
