@@ -221,8 +221,8 @@ namespace PrinoVex.Communication
 
                 try
                 {
-                    // An exception anywhere in the member phase is caught here and ends it
-                    // quietly. Members not yet reached are not sent, and the tables already sent
+                    // An exception anywhere in the member phase ends it and is passed on to the
+                    // caller. Members not yet reached are not sent, and the tables already sent
                     // stay sent.
                     List<ShooterDataModel> AllMembers = await App.Engine.Database.GetMembers(this);
 
@@ -253,6 +253,7 @@ namespace PrinoVex.Communication
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             });
         }
