@@ -42,24 +42,23 @@ namespace PrinoVex.Communication
                     if (curShooter == null)
                     {
                         // Without a Guid match, the member is matched by administration number
-                        // instead. Both this value and every stored number must parse as integers;
-                        // one non-numeric value throws and stops the whole batch without a
-                        // confirmation. Comparing parsed values treats "007" and "7" as the same
+                        // instead. Numeric values are compared as integers and other values as
+                        // plain text. Comparing parsed values treats "007" and "7" as the same
                         // number.
-                        int shooterNumber = int.Parse(receiveShooter.AdministrationNumber);
-                        curShooter = shooterDataList.FirstOrDefault(x => int.Parse(x.AdministrationNumber) == shooterNumber);
+                        curShooter = int.TryParse(receiveShooter.AdministrationNumber, out int shooterNumber)
+                            ? shooterDataList.FirstOrDefault(x => int.TryParse(x.AdministrationNumber, out int storedNumber) && storedNumber == shooterNumber)
+                            : shooterDataList.FirstOrDefault(x => x.AdministrationNumber == receiveShooter.AdministrationNumber);
 
                         if (curShooter != null)
                         {
                             // The stored member with the same number but a different Guid is first
-                            // saved under the received number with "zzz" appended, then passed to
-                            // the add call with its own number restored.
+                            // saved under the received number with "zzz" appended, so the received
+                            // member is then added as a new one.
                             string? identityNumber = curShooter.AdministrationNumber;
                             curShooter.AdministrationNumber = receiveShooter.AdministrationNumber + "zzz";
                             _ = await Database.Database.UpdateShooterDataModelAsync(curShooter);
 
-                            curShooter.AdministrationNumber = identityNumber;
-                            _ = await Database.Database.AddShooterDataModelAsync(curShooter);
+                            curShooter = null;
                         }
                     }
 
@@ -220,20 +219,26 @@ namespace PrinoVex.Communication
                             });
                         }
                     }
-
-                    // Runs for every record, whether or not the update above was done.
-                    res = await Database.Database.AddShooterDataModelAsync(newShooterDataModel);
+                    else
+                    {
+                        // Runs only for records without a stored match.
+                        res = await Database.Database.AddShooterDataModelAsync(newShooterDataModel);
+                    }
                 }
                 Logger.WriteToLogSyncing("DeltaSyncServer.AddShootersInDatabase", "", "End foreach", 3, null, null);
 
-                // Stores one less than the final counter. In the example above, 122 gives "121".
-                // With an empty batch the counter stays -1, so "-2" is stored.
+                // Stores the final counter. In the example above, 122 gives "122".
+                // With an empty batch nothing is stored.
                 _ = MainThread.InvokeOnMainThreadAsync(async () =>
                 {
+                    if (shooterCounterTotal == 0)
+                    {
+                        return;
+                    }
                     // The setting is expected to exist already, because its value is set without a
                     // null check.
                     Database.Models.Setting? setting = await Database.Database.GetSettingByPropertyNameAsync("LatestPublicNumber");
-                    setting.Value = (cPublicNumber - 1).ToString();
+                    setting.Value = cPublicNumber.ToString();
                     _ = await Database.Database.UpdateSettingAsync(setting);
                 });
 
