@@ -9,7 +9,7 @@ using PrinoVex.Database.Models;
 
 namespace PrinoVex.Communication
 {
-    internal class DeltaSyncServer
+    internal partial class DeltaSyncServer
     {
 /// <summary>
 /// Builds one response holding every stored table for the requesting client and sends it back over
