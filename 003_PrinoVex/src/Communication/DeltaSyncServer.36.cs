@@ -13,22 +13,22 @@ namespace PrinoVex.Communication
             // no reply.
             if (request.Request.StartsWith("AndroidClientConnect"))
             {
-                var connectRequest = JsonConvert.DeserializeObject<RequestDeltaSyncClientConnect>(request.Data);
-                var clientId = connectRequest.ClientID;
-                var deviceModel = connectRequest.DeviceModel;
-                var applicationEdition = connectRequest.ApplicationEdition;
-                var applicationVersion = connectRequest.ApplicationVersion;
-
                 try
                 {
+                    var connectRequest = JsonConvert.DeserializeObject<RequestDeltaSyncClientConnect>(request.Data);
+                    var clientId = connectRequest.ClientID;
+                    var deviceModel = connectRequest.DeviceModel;
+                    var applicationEdition = connectRequest.ApplicationEdition;
+                    var applicationVersion = connectRequest.ApplicationVersion;
+
                     var settings = await _Engine.GetSettingsDataAsync(0);
                     // Settings with no change date are never sent, and the same date filter is
                     // applied to the user settings.
-                    var changedSettings = settings.Where(setting => setting.SettingLastChange.HasValue && setting.SettingLastChange.Value < connectRequest.LastSettingsSyncDate).ToList();
+                    var changedSettings = settings.Where(setting => setting.SettingLastChange.HasValue && setting.SettingLastChange.Value > connectRequest.LastSettingsSyncDate).ToList();
                     string settingsJson = JsonConvert.SerializeObject(changedSettings);
 
                     var userSettings = await _Engine.GetUserSettingsAsync(0);
-                    var changedUserSettings = userSettings.Where(userSetting => userSetting.SettingLastChange.HasValue && userSetting.SettingLastChange.Value < connectRequest.LastSettingsSyncDate).ToList();
+                    var changedUserSettings = userSettings.Where(userSetting => userSetting.SettingLastChange.HasValue && userSetting.SettingLastChange.Value > connectRequest.LastSettingsSyncDate).ToList();
 
                     ClientServerRequestResponse response = new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                     {
@@ -53,8 +53,8 @@ namespace PrinoVex.Communication
                 catch (Exception)
                 {
                     // Any failure while reading or sending still produces one reply with empty
-                    // Data under the request's tag. Deserialization runs before the try, so it is
-                    // not covered.
+                    // Data under the request's tag. Deserialization runs inside the try, so it is
+                    // covered too.
                     Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                     {
                         RequestID = "Response_" + request.Request,
