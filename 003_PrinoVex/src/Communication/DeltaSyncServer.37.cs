@@ -23,6 +23,7 @@ internal partial class DeltaSyncServer
             var allShooters = await DatabaseManager.Shooters.GetAllShooters();
             var changedUsers = new List<MemberChangedDateResponse>();
             Clients client = null;
+            var clients = new List<Clients>();
 
             foreach (var user in allShooters)
             {
@@ -43,6 +44,7 @@ internal partial class DeltaSyncServer
                     DatabaseManager.Clients.Add(newClient);
                     client = newClient;
                 }
+                clients.Add(client);
                 var value = DatabaseManager.Shooters.HasChangedModifyDat(client.LastLoginDate ?? DateTime.Now.AddDays(-50), user.Uuid);
                 if (value)
                 {
@@ -50,6 +52,8 @@ internal partial class DeltaSyncServer
                     changedUsers.Add(new MemberChangedDateResponse(user, createdbyusr));
                 }
             }
+
+            var lastLoginDate = client?.LastLoginDate ?? DateTime.Now.AddDays(-50);
 
             var deletedEntries = DatabaseManager.Shooters.GetDeletetEntries(uuid);
             {
@@ -73,7 +77,7 @@ internal partial class DeltaSyncServer
                 foreach (var attendance in attendances)
                 {
                     if (attendancesHistory.Where(x => x.AttendanceUuid == attendance.Uuid)
-                        .Max(x => x.Date) >= client.LastLoginDate)
+                        .Max(x => x.Date) >= lastLoginDate)
                         updatedAttendances.Add(attendance);
                 }
                 attendances = updatedAttendances;
@@ -94,8 +98,8 @@ internal partial class DeltaSyncServer
             var weaponsHandoutHistory = await DatabaseManager.Shooters.GetWeaponsHandoutHistoryAsync();
             var memberSytarexTypes = await DatabaseManager.DatabaseLookups.GetMemberSytarexTypesAsync();
             var sytarexCards = await DatabaseManager.DatabaseLookups.GetSytarexCardsAsync();
-            var settings = await DatabaseManager.Settings.GetAllByLastModified(client.LastLoginDate);
-            var userSettings = await DatabaseManager.Settings.GetUserSettingsByLastModified(client.LastLoginDate);
+            var settings = await DatabaseManager.Settings.GetAllByLastModified(lastLoginDate);
+            var userSettings = await DatabaseManager.Settings.GetUserSettingsByLastModified(lastLoginDate);
 
             var changeResponse = new MemberChangedResponse
             {
@@ -127,10 +131,13 @@ internal partial class DeltaSyncServer
                 UserSettings = userSettings,
             };
 
-            client.LastLoginDate = DateTime.Now;
+            foreach (var c in clients)
+            {
+                c.LastLoginDate = DateTime.Now;
 
 
-            DatabaseManager.Clients.Update(client);
+                DatabaseManager.Clients.Update(c);
+            }
 
             await SendJson(context, changeResponse, connectionId, token);
         }
