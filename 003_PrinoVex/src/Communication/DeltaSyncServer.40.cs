@@ -140,7 +140,7 @@ namespace PrinoVex.Communication
                             List<Setting> list = await Task.Run(async () => await GetAllSettings(DateTime.Now.Date));
                             List<Setting> list2 = list.Where((Setting v) => !requestDeltaSyncClientConnect.Settings.Contains(v.Key)).ToList();
                             string text = AESMemberships.Decrypt(requestDeltaSyncClientConnect.Login, requestDeltaSyncClientConnect.Password, requestDeltaSyncClientConnect.SF, requestDeltaSyncClientConnect.PP);
-                            UserSettings userSettings = (await Task.Run(async () => await GetUserSettings(request.Data, DateTime.Now.Date))).FirstOrDefault();
+                            UserSettings userSettings = (await Task.Run(async () => await GetUserSettings(text, DateTime.Now.Date))).FirstOrDefault();
                             if (!(text == userSettings.UserName))
                             {
                                 string macAddress = CommunicationServices.GetMacAddress();
@@ -229,14 +229,12 @@ namespace PrinoVex.Communication
             WeaponsHandoutHistoryRepository rep4;
             try
             {
-                using (DataBaseContext context2 = new DataBaseContext(Directory.GetCurrentDirectory() + "/PrinoVex.db"))
-                {
-                    rep3 = new AmmunitionRepository(context2);
-                    rep4 = new WeaponsHandoutHistoryRepository(context2);
-                    list = await rep3.GetAllShootersByChangedAndSalesDate(memberId, DateTime.Now.Date, null, includeAll);
-                }
+                using DataBaseContext context2 = new DataBaseContext(Directory.GetCurrentDirectory() + "/PrinoVex.db");
+                rep3 = new AmmunitionRepository(context2);
+                rep4 = new WeaponsHandoutHistoryRepository(context2);
+                list = await rep3.GetAllShootersByChangedAndSalesDate(memberId, DateTime.Now.Date, null, includeAll);
 
-                List<Task<MemberChangedDateResponse>> list2 = list.Select(async (ShooterDataModel x) => new MemberChangedDateResponse
+                IEnumerable<Task<MemberChangedDateResponse>> list2 = list.Select(async (ShooterDataModel x) => new MemberChangedDateResponse
                 {
                     MemberId = x.ACTIEF_LID_ID,
                     MemberChangedDate = x.ChangedDate.Date,
@@ -256,10 +254,15 @@ namespace PrinoVex.Communication
                     ChangedDate = x.ChangedDate.Date,
                     SalesChangedDateBool = x.SalesChangedDate.Date > DateTime.Now.AddDays(-1.0).Date && x.SalesChangedDate.Date <= DateTime.Now.Date,
                     WalletSaldoChangedDateBool = x.WalletSaldoChangedDate > DateTime.Now.AddMinutes(-1.0) && x.WalletSaldoChangedDate < DateTime.Now
-                }).ToList();
+                });
                 if (list2 != null)
                 {
-                    return (await Task.WhenAll(list2)).ToList();
+                    List<MemberChangedDateResponse> result = new List<MemberChangedDateResponse>();
+                    foreach (Task<MemberChangedDateResponse> item in list2)
+                    {
+                        result.Add(await item);
+                    }
+                    return result;
                 }
             }
             catch (Exception ex)
