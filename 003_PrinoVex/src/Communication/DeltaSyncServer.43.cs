@@ -19,7 +19,7 @@ namespace PrinoVex.Communication
         /// Builds one delta-sync reply from a serialized RequestDeltaSyncClientConnect. For each
         /// table, a null or empty client list means the client sends everything; otherwise it gets
         /// only records it already lists with an older ChangedDate. Records the client does not
-        /// list are left out, unless that table's list is empty.
+        /// list are left out, unless that table's list is empty; members it does not list are sent.
         /// </summary>
         private async Task<ResponseDeltaSyncClient> ChangedMemberData(ClientServerRequest clientRequest)
         {
@@ -37,10 +37,10 @@ namespace PrinoVex.Communication
                 }
                 else
                 {
-                    // For members, a Guid the client does not list falls back to the member's own
-                    // ChangedDate. The strict comparison below then fails, so a member the client
-                    // has never seen is not sent while the client list holds any entries.
-                    var memberChangedDate = requestClientData.MemberChangedDate.Where(i => i.ShooterData.Guid == Member.Guid).FirstOrDefault()?.ChangedDate ?? Member.ChangedDate;
+                    // For members, a Guid the client does not list falls back to the earliest
+                    // date. The comparison below then succeeds, so a member the client has never
+                    // seen is sent.
+                    var memberChangedDate = requestClientData.MemberChangedDate.Where(i => i.ShooterData.Guid == Member.Guid).FirstOrDefault()?.ChangedDate ?? DateTime.MinValue;
 
                     // Strictly greater, so a record whose date equals the client's copy is not
                     // resent. Example: client 10:00, server 10:00 gives nothing; server 10:01
