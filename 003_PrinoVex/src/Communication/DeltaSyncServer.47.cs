@@ -120,11 +120,20 @@ namespace PrinoVex.Communication
                             CancellationTokenSource cancelSocket = new ();
                             MauiProgram.BackgroundProcessingInstance.SendClient (
                                 clientsConnected.LocalEndPoint, Sockets.ConnectionType.Online, cancelSocket.Token);
-                            while (clientsConnected.ClientWebsocketConnected is false)
+                            cancelSocket.CancelAfter(TimeSpan.FromSeconds(30));
+                            while (clientsConnected.ClientWebsocketConnected is false &&
+                                   cancelSocket.IsCancellationRequested is false)
                             {
                                 await Task.Delay(100);
                             }
+                            bool websocketConnected = clientsConnected.ClientWebsocketConnected;
                             cancelSocket.Dispose();
+                            if (websocketConnected is false)
+                            {
+                                Debug.WriteLine ("DeltaSyncServer HTTP websocket RequestDeltaSyncClientImportDB client websocket not connected");
+                                ClientHandler.SendAuthenticatedResponse ("FAILED");
+                                return;
+                            }
                         }
                     }
 
