@@ -161,7 +161,7 @@ namespace PrinoVex.Communication
 
                     PresentStatusType = item.PresentStatusType,
 
-                    DeviceId = App.Engine.DatabaseEncryptionKey
+                    DeviceId = default
                 });
             }
             string jsonData = JsonConvert.SerializeObject(AttendanceHistory);
