@@ -38,7 +38,12 @@ namespace PrinoVex.Communication
                     case "GetShooterMemberByMemberId":
                         if (!string.IsNullOrEmpty(requestBody))
                         {
-                            var uint32Id = ASCIIEncoding.ASCII.GetBytes(requestBody);
+                            var uint32Id = request.ContentEncoding.GetBytes(requestBody);
+                            if (uint32Id.Length < 4)
+                            {
+                                responseString = JsonSerializer.Serialize(string.Empty);
+                                break;
+                            }
                             UInt32 value = BitConverter.ToUInt32(uint32Id, 0);
 
                             var shooterData = await _DBManager.GetShooterData(value);
