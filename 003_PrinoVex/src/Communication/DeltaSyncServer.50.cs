@@ -131,6 +131,9 @@ namespace PrinoVex.Communication
                         return;
                     }
 
+                    TcpMessage connectAccepted = new(new ResponseDeltaSyncClientConnect(true, _AttendancePublicKey, Configuration._ApiVersion, tokenNonceSignKey, false));
+                    await TcpMessage.WriteAsync(stream, connectAccepted);
+
                     //
                     //  SETUP
                     //
