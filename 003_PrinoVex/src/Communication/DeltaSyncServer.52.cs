@@ -23,6 +23,8 @@ namespace PrinoVex.Communication
             {
                 DateTime vDate = DateTime.Now;
                 string vRequest = pClientServerRequest.Request;
+                try
+                {
                 switch (vRequest)
                 {
                     
@@ -263,6 +265,11 @@ namespace PrinoVex.Communication
                         break;
                     default:
                         break;
+                }
+                }
+                catch (Exception ex)
+                {
+                    DebugLogService.Log($"RequestDataAsync {vRequest}: {ex.Message}");
                 }
             }
             else
