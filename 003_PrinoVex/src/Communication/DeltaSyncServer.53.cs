@@ -61,6 +61,8 @@ namespace PrinoVex.Communication
 
             var _UserSettings = await App.Engine.Database.GetUserSettingsUnFiltered(this,clientConnect.GetShooterGUID);
 
+            if (_UserSettings.Count > 0)
+            {
             ClientServerResponse response_Calibers = new()
             {
                 Response = clientConnect.Response,
@@ -310,6 +312,7 @@ namespace PrinoVex.Communication
                 Response_from_server_CRC32_on_incoming_data = JsonSerializer.Serialize(_Settings).ToJsonNSAM2()
             };
             cs_response.Data.AddLast(response_Settings);
+            }
 
 
 
