@@ -37,10 +37,9 @@ namespace PrinoVex.Communication
                         continue;
                     }
 
-                    IpNames.Add(host.HostName);
-
                     if (unicastIPAddressInformation.Address.AddressFamily == AddressFamily.InterNetwork)
                     {
+                        IpNames.Add(host.HostName);
                         hosts.Add(unicastIPAddressInformation.Address.ToString());
                     }
                 }
@@ -90,6 +89,8 @@ namespace PrinoVex.Communication
             context.Response.StatusCode = (int)HttpStatusCode.Accepted;
             context.Response.Close();
 
+            try
+            {
             WriteLine("Creating database backup...");
             File.Copy(DbPath.dbPath, DbPath.dbPath + ".bak", true);
 
@@ -120,20 +121,22 @@ namespace PrinoVex.Communication
                 WriteLine("Highest UserTags id: " + highestIdUserTags);
 
                 cmd.CommandText = "SELECT Id FROM Members WHERE ChangedDate IS NULL";
-                var reader = await cmd.ExecuteReaderAsync();
+                using (var reader = await cmd.ExecuteReaderAsync())
+                using (var updateCmd = db.CreateCommand())
                 while (reader.Read())
                 {
-                    cmd.CommandText = "UPDATE Members SET ChangedDate = date('2022-01-01 00:00:00') WHERE Id = " + reader.GetInt32(0) + "";
-                    _ = cmd.ExecuteNonQuery();
+                    updateCmd.CommandText = "UPDATE Members SET ChangedDate = date('2022-01-01 00:00:00') WHERE Id = " + reader.GetInt32(0) + "";
+                    _ = updateCmd.ExecuteNonQuery();
                     WriteLine("Updated null changed date for member:" + reader.GetInt32(0));
                 }
 
                 cmd.CommandText = "SELECT Id FROM UserTags WHERE ChangedDate IS NULL";
-                var readerUserTags = await cmd.ExecuteReaderAsync();
+                using (var readerUserTags = await cmd.ExecuteReaderAsync())
+                using (var updateCmdUserTags = db.CreateCommand())
                 while (readerUserTags.Read())
                 {
-                    cmd.CommandText = "UPDATE UserTags SET ChangedDate = date('2022-01-01 00:00:00') WHERE Id = " + readerUserTags.GetInt32(0) + "";
-                    _ = cmd.ExecuteNonQuery();
+                    updateCmdUserTags.CommandText = "UPDATE UserTags SET ChangedDate = date('2022-01-01 00:00:00') WHERE Id = " + readerUserTags.GetInt32(0) + "";
+                    _ = updateCmdUserTags.ExecuteNonQuery();
                     WriteLine("Updated null changed date for usertag" + readerUserTags.GetInt32(0));
                 }
 
@@ -199,6 +202,8 @@ namespace PrinoVex.Communication
                 {
                     try
                     {
+                        httpClientBackup = new HttpClient();
+                        httpClientBackup.DefaultRequestHeaders.Add("Command", "databasebackup");
                         httpClientBackup.BaseAddress = new Uri(IpFuncs.ConstructUrl(SettingsState.deltaSyncClientBoundPort, IpFuncs.ConstructUrlType.Normal));
 
                         WriteLine("Sending ftp info normally due to exception: " + ex.Message + "...");
@@ -210,6 +215,8 @@ namespace PrinoVex.Communication
                         WriteLine("Failed to send ftp info, error: " + exx.Message);
 
                         // Send error message if there is a user logged in and is connected to this server.
+
+                        SettingsState.currentlyRunningAsClient = false;
 
                         try
                         {
@@ -224,6 +231,12 @@ namespace PrinoVex.Communication
 
                 }
 
+            }
+            }
+            catch
+            {
+                SettingsState.currentlyRunningAsClient = false;
+                throw;
             }
 
         }
@@ -355,6 +368,7 @@ namespace PrinoVex.Communication
                     }
 
                     response = response.Split((char)value)[1].Split("<")[0];
+                    response = Path.GetFileName(response);
 
                     // The hdd address the database is saved to.
                     filePath = "/brivevio_db_sync/" + response;
@@ -412,16 +426,15 @@ namespace PrinoVex.Communication
                             await Send(jsonResponse, sendCommand);
                             
 
-                            context.Response.Close();
                         }
                         else
                         {
                             context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
-                            context.Response.Close();
                         }
 
                     }
 
+                    context.Response.Close();
 
                     return;
                 }
@@ -461,7 +474,11 @@ namespace PrinoVex.Communication
                 }
             }
 
-            context.Response.OutputStream.Close();
+            try
+            {
+                context.Response.OutputStream.Close();
+            }
+            catch (ObjectDisposedException) { }
             context.Response.Close();
         }
 
