@@ -30,7 +30,7 @@ internal partial class DeltaSyncServer
                 var outObj = new ClientServerRequestResponse();
                 var salesDataHistory = await DbService.GetSalesDataHistoryAll();
                 r.Data = Newtonsoft.Json.JsonConvert.SerializeObject(salesDataHistory);
-                Send(Newtonsoft.Json.JsonConvert.SerializeObject(outObj), $"Response_{o.Request}");
+                Send(Newtonsoft.Json.JsonConvert.SerializeObject(r), $"Response_{o.Request}");
                 r = null;
                 outObj = null;
 
