@@ -667,6 +667,8 @@ namespace PrinoVex.Communication
                                 PlainText = text,
                                 Response = "NullReferenceException"
                             });
+
+                            remoteClient.SlowClientShootMessage(output, $"Response_{request.Request}");
                         }
                         catch (Exception serializeError)
                         {
@@ -820,6 +822,8 @@ namespace PrinoVex.Communication
                                 PlainText = text,
                                 Response = "NullReferenceException"
                             });
+
+                            remoteClient.SlowClientShootMessage(errorOutput, $"Response_{request.Request}");
                         }
                         catch (Exception serializeError)
                         {
