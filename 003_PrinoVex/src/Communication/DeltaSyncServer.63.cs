@@ -41,6 +41,7 @@ namespace PrinoVex.Communication
                     for (int index = 0; index < requestDeltaSyncClientConnect.ShooterDatas.Count; index++)
                     {
                         ShooterDataModel memberExtended = await App.Engine.Database.GetMemberByIDAsync(this, requestDeltaSyncClientConnect.ShooterDatas[index].ID);
+                        memberExtended.MemberChanged = requestDeltaSyncClientConnect.ShooterDatas[index].MemberChanged;
                         requestDeltaSyncClientConnect.ShooterDatas[index] = memberExtended;
                     }
 
@@ -56,6 +57,7 @@ namespace PrinoVex.Communication
                     for (int index = 0; index < requestDeltaSyncClientConnect.ShooterDatasUnfiltered.Count; index++)
                     {
                         ShooterDataModel memberExtended = await App.Engine.Database.GetMemberByIDAsync(this, requestDeltaSyncClientConnect.ShooterDatasUnfiltered[index].ID);
+                        memberExtended.MemberChanged = requestDeltaSyncClientConnect.ShooterDatasUnfiltered[index].MemberChanged;
                         requestDeltaSyncClientConnect.ShooterDatasUnfiltered[index] = memberExtended;
                     }
 
@@ -366,7 +368,6 @@ namespace PrinoVex.Communication
 
             if (receivedMessage == null) return;
 
-            await App.Engine.Database.ClearInternal_DB_SytarexHiddenTargets(this);
             List<Sytarex_HiddenTargets> hiddenTargets = await App.Engine.Database.GetInternal_DB_SytarexHiddenTargetsAsync(this);
 
             foreach (Sytarex_HiddenTargets sytarexTarget in hiddenTargets)
@@ -374,7 +375,6 @@ namespace PrinoVex.Communication
                 App.Engine.Sytarex.AddBlackListTarget(this, sytarexTarget);
             }
 
-            await App.Engine.Database.ClearInternal_DB_WeaponMappings(this);
             Dictionary<string, string> deviceWeaponMappings = await App.Engine.Database.GetInternal_DB_WeaponMappingAsync(this);
 
             foreach (var KVPair in deviceWeaponMappings)
