@@ -566,7 +566,7 @@ namespace PrinoVex.Communication
 
 
             }
-            return (string.Empty, false);
+            return (string.Empty, true);
         }
 
         public void Send(string message, string responseType)
