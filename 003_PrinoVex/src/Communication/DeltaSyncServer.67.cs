@@ -219,13 +219,13 @@ namespace PrinoVex.Communication
                             switch (Decoded.FullLoadCounter)
                             {
                                 // Step 0 sends members in blocks of 200. The block count comes
-                                // from the requested IDs, but the records fetched are the
-                                // registered members.
+                                // from the registered members, which are also the records
+                                // fetched.
                                 case 0:
                                     {
-                                        // When no requested ID matches, RecCount is 0, the loop
-                                        // never runs, and step 0 sends no message.
-                                        int RecCount = await App.Engine.Database.connection.Table<ShooterDataModel>().Where(c => Decoded.ClubShooterIDs.Contains(c.ClubShooterID)).CountAsync();
+                                        // When there is no registered member, RecCount is 0, the
+                                        // loop never runs, and step 0 sends no message.
+                                        int RecCount = await App.Engine.Database.connection.Table<ShooterDataModel>().Where(c => c.Registered == 1).CountAsync();
 
                                         // Make chunks of 200
                                         int MaxCount = Math.Min(RecCount, 200);
