@@ -10,7 +10,7 @@ namespace PrinoVex.Communication
     /// <summary>
     /// Het is de server.
     /// </summary>
-    internal class DeltaSyncServer
+    internal partial class DeltaSyncServer
     {
         /// <summary>
         /// Methode om alle gevraagde data op te halen
