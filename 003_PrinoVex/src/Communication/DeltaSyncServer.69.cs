@@ -10,7 +10,7 @@ namespace PrinoVex.Communication
     {
         public async Task RequestAttendanceHistoryDelete(ClientServerRequest rq, AttendanceHistory rqo)
         {
-            int bcc = await App.Database!.QueryValueInt($"DELETE FROM 0_AttendanceHistory WHERE AttendanceDate LIKE '{rqo.AttendanceDate?.Replace("'", "''")}' AND 0_Attendance_ID = {rqo.AttendanceID}");
+            int bcc = await App.Database!.QueryValueInt($"DELETE FROM 0_AttendanceHistory WHERE AttendanceDate = '{rqo.AttendanceDate?.Replace("\\", "\\\\").Replace("'", "''")}' AND 0_Attendance_ID = {rqo.AttendanceID}");
             Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword!)
             {
                 RequestID = "Response_" + rq.Request,
