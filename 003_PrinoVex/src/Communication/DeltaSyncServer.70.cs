@@ -316,7 +316,7 @@ namespace PrinoVex.Communication
             }
             catch (Exception e)
             {
-
+                Console.Error.WriteLine($"DeltaSyncServer.RequestSynchronizate failed: {e}");
             }
         }
     }
