@@ -101,6 +101,7 @@ internal partial class DeltaSyncServer
                         shooter.Email = "";
                         shooter.Credentials.Username = "";
                         shooter.Credentials.HashedPassword = "";
+                        shooter.Extra.MerelSharp = "";
                     }
                 }
 
