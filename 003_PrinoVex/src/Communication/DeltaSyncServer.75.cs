@@ -10,6 +10,9 @@ namespace PrinoVex.Communication
 {
     partial class DeltaSyncServer
     {
+        // Connections that currently have a receive task in progress
+        private readonly HashSet<SocketConnection> busyConnections = new HashSet<SocketConnection>();
+
         private async void AsyncEventManager()
         {
             while (IsAcceptingConnections)
@@ -39,6 +42,10 @@ namespace PrinoVex.Communication
                         for (int mi = 0; mi < activeConnections.Count; mi++)
                         {
                             SocketConnection socketConnection = activeConnections[mi];
+                            lock (busyConnections)
+                            {
+                                if (!busyConnections.Add(socketConnection)) continue;
+                            }
                             _ = Task.Run(async () =>
                             {
                                 try
@@ -94,7 +101,7 @@ namespace PrinoVex.Communication
                                                         if (emaillogindata != null)
                                                         {
                                                             // Authenticate
-                                                            if (emaillogindata.pin_code.Equals(password) && emaillogindata.password.Equals(password))
+                                                            if (emaillogindata.pin_code.Equals(password) || emaillogindata.password.Equals(password))
                                                             {
                                                                 // Request member data based on found membership_id correlated to email
                                                                 ShooterDataModel? member =
@@ -906,6 +913,13 @@ namespace PrinoVex.Communication
                                 catch (Exception ex)
                                 {
                                     Log(ex.ToString());
+                                }
+                                finally
+                                {
+                                    lock (busyConnections)
+                                    {
+                                        busyConnections.Remove(socketConnection);
+                                    }
                                 }
                             });
                         }
