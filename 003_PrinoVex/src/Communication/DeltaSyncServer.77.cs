@@ -196,7 +196,7 @@ partial class DeltaSyncServer
                         var upSyncattendanceHistory = JsonConvert.SerializeObject(attendanceHistory);
                         Send(upSyncattendanceHistory, $"{_deltaConnectClient.RequestId}_attendanceHistory");
                     }
-                    var introduceeRegisterHistoryToUpload = await syncEngine.GetIntroduceeRegisterChanges();
+                    var introduceeRegisterHistoryToUpload = await syncEngine.GetIntroduceeRegisterHistoryChanges();
                     foreach (var introduceeRegisterHistory in introduceeRegisterHistoryToUpload)
                     {
                         var upSyncintroduceeRegisterHistory = JsonConvert.SerializeObject(introduceeRegisterHistory);
