@@ -104,13 +104,13 @@ namespace PrinoVex.Communication
 					settings.Add(new Setting
 					{
 						SettingsName = SettingsManager.DatabaseSettingKeys.LastShootMasterEdit,
-						SettingsValue = lastShooterDataModel.LastEdited.ToString()
+						SettingsValue = lastShooterDataModel?.LastEdited.ToString()
 					});
 
 					settings.Add(new Setting
 					{
 						SettingsName = SettingsManager.DatabaseSettingKeys.LastShootMasterMemberCategoryEdit,
-						SettingsValue = lastShooterDataModel.LastEditedCategory.ToString()
+						SettingsValue = lastShooterDataModel?.LastEditedCategory.ToString()
 					});
 
 					foreach (var mcr in memberChangedDateResponse)
@@ -187,6 +187,7 @@ namespace PrinoVex.Communication
 						UserSettingsResponse = (await _databaseLocalService.GetUserSettings()).ToList(),
                         MemberChangedDateResponse = memberChangedDateResponse
                     });
+					Send(Newtonsoft.Json.JsonConvert.SerializeObject(data), $"Response_{request.Request}");
 
 					break;
 				// --------------------------------------
@@ -342,7 +343,7 @@ namespace PrinoVex.Communication
 							var existingItemDateTimeString = string.Concat(RemoveWhiteSpaceAndSpecialChars(existingSetting.SettingsValue.ToString()).Where(c => char.IsDigit(c) || c == '-' || c == ':' || c == '/' || c == '_'));
 							var updatedItemDateTimeString = string.Concat(RemoveWhiteSpaceAndSpecialChars(setting.SettingsValue.ToString()).Where(c => char.IsDigit(c) || c == '-' || c == ':' || c == '/' || c == '_'));
 
-							if ((DateTime.Parse(existingItemDateTimeString)) <= (DateTime.Parse(updatedItemDateTimeString)))
+							if (!DateTime.TryParse(existingItemDateTimeString, out var existingItemDate) || !DateTime.TryParse(updatedItemDateTimeString, out var updatedItemDate) || existingItemDate <= updatedItemDate)
 							{
 								await _databaseLocalService.InsertOrUpdate(setting);
 							}
@@ -759,7 +760,7 @@ namespace PrinoVex.Communication
 								continue;
 							}
 
-							var existingItemDateTimeString = string.Concat(RemoveWhiteSpaceAndSpecialChars(existingModel.CreationDate.ToString()).Where(c => char.IsDigit(c) || c == '-' || c == ':' || c == '/' || c == '_'));
+							var existingItemDateTimeString = string.Concat(RemoveWhiteSpaceAndSpecialChars(existingModel.ModifyDate.ToString()).Where(c => char.IsDigit(c) || c == '-' || c == ':' || c == '/' || c == '_'));
 							var updatedItemDateTimeString = string.Concat(RemoveWhiteSpaceAndSpecialChars(target.ModifyDate.ToString()).Where(c => char.IsDigit(c) || c == '-' || c == ':' || c == '/' || c == '_'));
 
 							if (DateTime.Parse(existingItemDateTimeString) < DateTime.Parse(updatedItemDateTimeString))
