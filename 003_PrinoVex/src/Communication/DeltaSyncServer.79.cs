@@ -19,7 +19,7 @@ namespace PrinoVex.Communication
                 LaunchId = syncInfo.LaunchId
             };
 
-            if (syncInfo.Request.EndsWith("ServerDeltaSyncData"))
+            if (syncInfo.Request.StartsWith("ServerDeltaSyncData"))
             {
                 switch (syncInfo.Request)
                 {
