@@ -29,7 +29,16 @@ namespace PrinoVex.Communication
             {
                 if (_Log.IsEnabled(LogLevel.Debug))
                     _Log.LogDebug("Wait until ready processing request...");
-                (string strClient, bool bHasMoreFrames) = await _ResponseSocket.ReceiveFrameStringAsync(token);
+                string strClient;
+                bool bHasMoreFrames;
+                try
+                {
+                    (strClient, bHasMoreFrames) = await _ResponseSocket.ReceiveFrameStringAsync(token);
+                }
+                catch (System.OperationCanceledException) when (token.IsCancellationRequested)
+                {
+                    break;
+                }
 
                 // Requests are handled one at a time; the next receive waits until this one
                 // finishes.
