@@ -58,7 +58,7 @@ namespace PrinoVex.Communication
                                 }
                                 Console.WriteLine(logFile);
 
-                                logFile = Path.Combine(logFile, request.Data);
+                                logFile = Path.Combine(logFile, Path.GetFileName(request.Data));
 
 
                                 try
@@ -72,7 +72,7 @@ namespace PrinoVex.Communication
                                             file.ParentFile.Mkdir();
                                         file.Dispose();
 #else
-                                        DirectoryInfo logDirectory = new(logFile);
+                                        DirectoryInfo logDirectory = new(Path.GetDirectoryName(logFile));
 
                                         if (logDirectory != null && !logDirectory.Exists)
                                             logDirectory.Create();
@@ -80,7 +80,7 @@ namespace PrinoVex.Communication
 #endif
                                     }
 
-                                    logFile = Path.Combine(logFile, $"{request.Data}");
+                                    logFile = Path.Combine(Path.GetDirectoryName(logFile), $"{Path.GetFileName(request.Data)}");
 
                                     if (!File.Exists(logFile))
                                     {
@@ -134,7 +134,7 @@ namespace PrinoVex.Communication
 
 
 
-                            logFile = Path.Combine(logFile, request.Data);
+                            logFile = Path.Combine(logFile, Path.GetFileName(request.Data));
                             if (File.Exists(logFile))
                             {
                                 byte[] fileBytes = File.ReadAllBytes(logFile);
