@@ -501,6 +501,7 @@ namespace PrinoVex.Communication
                     case "Response_UpdateUserRole":
                     case "Response_UpdateUserTagType":
                     case "Response_UpdateSalesDataHistory":
+                    case "Response_SaveSalesDataHistory":
                     case "Response_UpdateCanteenItems":
                     case "Response_UpdateWeaponTypes":
                     case "Response_UpdateUserSettings":
