@@ -36,7 +36,7 @@ namespace PrinoVex.Communication
             {
                 using SslStream Stream = new(Client.GetStream(), false, Client_Validation);
                 Stream.AuthenticateAsClient("*");
-                byte[] buffer = Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(FinalData));
+                byte[] buffer = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(FinalData));
 
                 Stream.Write(buffer);
                 Stream.Close();
@@ -87,6 +87,16 @@ namespace PrinoVex.Communication
                         await App.Engine.SyncExecute.MemberCategory.ExecuteDeleteAsync(m => m.ShooterUID == App.Engine.SyncExecute.Shooter.DbDynamicShooterDataModel.Shooter.ShooterUID);
                         await App.Engine.SyncExecute.WeaponPermissions.ExecuteDeleteAsync(m => m.ShooterUID == App.Engine.SyncExecute.Shooter.DbDynamicShooterDataModel.Shooter.ShooterUID);
                         await App.Engine.SyncExecute.WeaponStorageBlockages.ExecuteDeleteAsync(m => m.ShooterUID == App.Engine.SyncExecute.Shooter.DbDynamicShooterDataModel.Shooter.ShooterUID);
+
+                        if (App.Engine.SyncExecute.Shooter.DbDynamicShooterDataModel.WeaponPermissions != null)
+                        {
+                            await App.Engine.SyncExecute.WeaponPermissions.AddRangeAsync(App.Engine.SyncExecute.Shooter.DbDynamicShooterDataModel.WeaponPermissions);
+                        }
+
+                        if (App.Engine.SyncExecute.Shooter.DbDynamicShooterDataModel.WeaponStorageBlockages != null)
+                        {
+                            await App.Engine.SyncExecute.WeaponStorageBlockages.AddRangeAsync(App.Engine.SyncExecute.Shooter.DbDynamicShooterDataModel.WeaponStorageBlockages);
+                        }
 
                         if (App.Engine.SyncExecute.Shooter.DbDynamicShooterDataModel.ActiveMemberships != null)
                         {
@@ -565,7 +575,7 @@ namespace PrinoVex.Communication
                     case "UpdateTrainingSubmissionDataModel":
                         await App.Engine.SyncExecute.TrainingSubmissions.AddOrUpdate(App.Engine.SyncExecute.TrainingSubmissions.DbReceivedTrainingSubmissions);
 
-                        ReportToClient = "UpdateTrainingSubmissionDataModel Succeeded";
+                        ReportToClient = "Succeeded";
                         break;
                     case "UpdateSubmittedRaceNumbers":
                         SubmittedRaceNumbers SubmittedRaceNumberUpdate = await App.Engine.SyncExecute.SubmittedRaceNumbers.SingleOrDefaultAsync(m =>
