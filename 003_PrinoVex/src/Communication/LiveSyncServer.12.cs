@@ -782,7 +782,7 @@ internal partial class LiveSyncServer
                             }
 
                             var result = await BrivevioApiHelper.SearchMember(email, request.Data!);
-                            bool success = result != null;
+                            bool success = result;
 
                             var response = new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                             {
