@@ -225,7 +225,8 @@ namespace PrinoVex.Communication
                             }
                             catch (Exception ex)
                             {
-
+                                TraceHandler.Trace("Error processing generic transaction update: " + ex.Message);
+                                throw;
                             }
 
                             break;
