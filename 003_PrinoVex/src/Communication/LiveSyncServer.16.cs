@@ -43,6 +43,9 @@ namespace PrinoVex.Communication
 
     private string[] _prefixes = new string[] { "http://localhost:5016/DSVsync/",  "https://localhost:5016/DSVsync/" };
 
+    private WebSocket? _webSocket;
+    private readonly SemaphoreSlim _sendLock = new(1, 1);
+
     #endregion
 
     #region Internal functions
@@ -640,6 +643,7 @@ namespace PrinoVex.Communication
         // Upgrade the connection to WebSocket
         var websocketContext = await listenerContext.AcceptWebSocketAsync(null);
         var webSocket = websocketContext.WebSocket;
+        _webSocket = webSocket;
         using var ctr = listenerContext.Response;
 
         _Log.LogInformation("connection upgraded, starting message loop");
@@ -662,7 +666,7 @@ namespace PrinoVex.Communication
           }
         };
 
-        await ctr.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(lstLiveSyncData)));
+        await SendToSocketAsync(webSocket, JsonConvert.SerializeObject(lstLiveSyncData));
 
         while (webSocket.State == WebSocketState.Open)
         {
@@ -696,6 +700,25 @@ namespace PrinoVex.Communication
     #endregion
 
     #endregion
+
+    private async Task SendToSocketAsync(WebSocket? socket, string payload)
+    {
+      if (socket is null || socket.State != WebSocketState.Open)
+        return;
+      await _sendLock.WaitAsync();
+      try
+      {
+        await socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(payload)), WebSocketMessageType.Text, true, CancellationToken.None);
+      }
+      catch (Exception ex)
+      {
+        _Log.LogError("Error sending to websocket: " + ex.Message);
+      }
+      finally
+      {
+        _sendLock.Release();
+      }
+    }
 
     #region Public interface
 
@@ -756,7 +779,7 @@ namespace PrinoVex.Communication
       var result = JsonConvert.SerializeObject(new ClientServerRequestResponse(Statics.Engine.CommunicationsPassword)
       { Data = table, RequestID = name });
       MessageConstantHelpers.Save_Call("LiveSyncServer.Send.List<T>", name, result, IPAddress.Parse("127.0.0.1"));
-      await NotifyLocalhost(result);
+      await SendToSocketAsync(_webSocket, result);
     }
 
     public async Task Send(string message, string? name)
@@ -764,7 +787,7 @@ namespace PrinoVex.Communication
       var result =
         JsonConvert.SerializeObject(new LiveSyncServerResponse { Data = message, RequestID = name });
       MessageConstantHelpers.Save_Call("LiveSyncServer.Send.string", name, result, IPAddress.Parse("127.0.0.1"));
-      await NotifyLocalhost(result);
+      await SendToSocketAsync(_webSocket, result);
     }
     #endregion
   }
