@@ -39,7 +39,7 @@ internal partial class LiveSyncServer
                 shooter.walletCreditState = item.walletCreditState;
                 shooter.walletDebitState = item.walletDebitState;
                 shooter.walletTransactionGuid = item.walletTransactionGuid;
-                shooter.walletCreditDateIso = item.walletDebitDateIso;
+                shooter.walletCreditDateIso = item.walletCreditDateIso;
                 shooter.walletDebitDateIso = item.walletDebitDateIso;
                 shooter.walletDebitMutation = item.walletDebitMutation;
                 shooter.walletDebitSaldo = item.walletDebitSaldo;
