@@ -22,11 +22,12 @@ namespace PrinoVex.Communication
         {
             if (!IsDisposing && !IsDisposed && Config != null && CommunicationManager != null)
             {
+                ClientServerRequest? ClientRequest = null;
                 try
                 {
                     var ClientIPAddress = e.EventData;
                     var dataString = Encoding.UTF8.GetString(e.Data, 0, e.Data.Length);
-                    ClientServerRequest? ClientRequest = JsonConvert.DeserializeObject<ClientServerRequest>(dataString);
+                    ClientRequest = JsonConvert.DeserializeObject<ClientServerRequest>(dataString);
 
                     if (ClientRequest == null)
                         return;
@@ -521,6 +522,16 @@ namespace PrinoVex.Communication
                 }
                 catch (Exception exception)
                 {
+                    if (exception.InnerException is not SocketException)
+                    {
+                        System.Diagnostics.Trace.TraceError(exception.ToString());
+                        if (ClientRequest != null)
+                            SendToClient(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
+                            {
+                                RequestID = $"Response_{ClientRequest.Request}", Data = "Failed"
+                            }), $"Response_{ClientRequest.Request}");
+                    }
+
                     switch (Environment.OSVersion.Platform)
                     {
                         case PlatformID.Win32Windows:
