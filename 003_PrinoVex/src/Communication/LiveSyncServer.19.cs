@@ -40,7 +40,7 @@ internal class LiveSyncServer
 
         if(!data.AmmunitionHandoutHistory.NullOrEmpty())
         {
-            foreach(AmmunitionHandoutHistory ammunitionHandout in data.AmmunitionHandoutHistory) if((ammunitionHandout.AdministratedByUUID.IsNullOrEmpty() && ammunitionHandout.AdministratedByWalletID.IsNullOrEmpty()) || (ammunitionHandout.HandedOutUUID == null && ammunitionHandout.HandedOutWalletID == null)) return false;
+            foreach(AmmunitionHandoutHistory ammunitionHandout in data.AmmunitionHandoutHistory) if((ammunitionHandout.AdministratedByUUID.IsNullOrEmpty() && ammunitionHandout.AdministratedByWalletID.IsNullOrEmpty()) || (ammunitionHandout.HandedOutUUID.IsNullOrEmpty() && ammunitionHandout.HandedOutWalletID.IsNullOrEmpty())) return false;
         }
 
         if(!data.CanteenHandoutHistory.NullOrEmpty())
