@@ -116,7 +116,7 @@ internal partial class LiveSyncServer
                                 Id = id
                             };
 
-                            var count = await App.Engine.SqlExecutor.GetShooterDataAsync();
+                            var count = await App.Engine.SqlExecutor.GetShooterDataAsync(query);
 
                             // When the lookup returns null, only the history row is written and
                             // its result is returned; otherwise both the attendance and the
