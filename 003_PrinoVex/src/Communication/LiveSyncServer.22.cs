@@ -129,10 +129,11 @@ internal partial class LiveSyncServer
 
                     if (!dpp.Equals(0))
                     {
-                        // This only changes the in-memory copies; neither ws2 nor sd is written
-                        // back after this point.
+                        // The member is written back here; the wallet is written back after the
+                        // clear-out loop below so that loop still records its clear-out.
                         ws2[sd.ShooterIndex].Credit = 0;
                         sd.MemberCredit = 0;
+                        await App.Database.Database.UpdateAsync(sd);
                     }
 
                     var presetHistories = await App.Database.Database.Table<Database.Models.CanteenPresetTransactionHistory>().ToListAsync();
@@ -184,10 +185,9 @@ internal partial class LiveSyncServer
                             };
 
                             // Falls back to the clearing transaction built above; if neither
-                            // exists, ceod stays null and the next line throws, rolling back the
-                            // end-of-day.
+                            // exists, an empty initiator is used.
                             ceod ??= ch;
-                            cph.ExportedInitiatedBy = ceod.ExportedInitiatedBy;
+                            cph.ExportedInitiatedBy = ceod?.ExportedInitiatedBy ?? new();
                             wallet.Credit = 0;
 
                             await App.Database.Database.InsertAsync(cph);
@@ -195,15 +195,20 @@ internal partial class LiveSyncServer
                             await Database.DataBaseTask.UpdateMemberID(wallet.ShooterIndex);
                         }
                     }
+
+                    if (!dpp.Equals(0))
+                    {
+                        await App.Database.Database.UpdateAsync(ws2[sd.ShooterIndex]);
+                    }
                 }
 
                 // Commit happens before syncing so clients only ever receive a transaction that is
                 // already stored; the sync is outside the rollback scope.
                 await transaction.CommitAsync();
 
-                // The request type is read from the in-memory sd, which is not reset at this point
-                // for an end-of-day request, so this still matches.
-                if (sd.MemberRequestingReportType == (int)Controls.Pages.Canteen.GetCanteenReportRequestType.ViaEndOfDayProcess && ch is not null)
+                // The request type was reset above; the clearing transaction is only created in the
+                // end-of-day branch, so its presence decides the sync.
+                if (ch is not null)
                 {
                     await App.Database.Database.SyncAsync<Database.Models.CanteenPresetTransactionHistory>(CommunicationSyncMode.EditingClient, $"{request}", [ch]);
                 }
