@@ -280,7 +280,7 @@ partial class LiveSyncServer
                                     responseObj = await UIHelper.PrintTargetDocument(App.Engine, App.PdfConfig);
                                 }
                             }
-                            else if (File.Exists(filePath))
+                            else if (string.Equals(Path.GetExtension(filePath), ".pdf", StringComparison.OrdinalIgnoreCase) && File.Exists(filePath))
                             {
                                 var fileName = Path.GetFileName(filePath);
                                 var bytes = await File.ReadAllBytesAsync(filePath);
