@@ -21,32 +21,45 @@ namespace PrinoVex.Communication
             try
             {
                 byte[] buffer = new byte[1024 * 1024 * 50]; // 50MB per bericht max.....
+                var decoder = Encoding.UTF8.GetDecoder();
+                var pending = new Queue<char>();
+                var clientConnected = false;
                 while (true)
                 {
                     var sb = new StringBuilder();
                     var dataStarted = false;
                     var dataEnded = false;
+                    var depth = 0;
+                    var inString = false;
+                    var escaped = false;
                     while (dataEnded == false)
                     {
-                        int bytesRec = await sender.ReceiveAsync(buffer, SocketFlags.Partial);
-                        if (bytesRec != 0)
+                        int bytesRec = pending.Count > 0 ? 0 : await sender.ReceiveAsync(buffer, SocketFlags.Partial);
+                        if (bytesRec != 0 || pending.Count > 0)
                         {
-                            foreach (var b in buffer)
+                            char[] chars = new char[decoder.GetCharCount(buffer, 0, bytesRec)];
+                            decoder.GetChars(buffer, 0, bytesRec, chars, 0);
+                            foreach (var c in chars)
+                                pending.Enqueue(c);
+                            while (pending.Count > 0)
                             {
-                                if (b == 0)
-                                    break;
-                                char convert = (char)b;
-                                if (convert == '{')
+                                char convert = pending.Dequeue();
+                                if (convert == '\0')
+                                    continue;
+                                if (convert == '{' && dataStarted == false)
                                 {
                                     // if we get a {, it means our message has been started....
                                     sb.Append(convert);
                                     dataStarted = true;
+                                    depth = 1;
+                                    inString = false;
+                                    escaped = false;
                                 }
                                 else if (dataStarted == false)
                                     continue;
-                                else if (convert == '}')
+                                else if (convert == '}' && !inString && --depth == 0)
                                 {
-                                    // if we get a } then we know it has ended
+                                    // if we get the matching } then we know it has ended
                                     sb.Append(convert);
                                     dataStarted = false;
                                     dataEnded = true;
@@ -55,6 +68,14 @@ namespace PrinoVex.Communication
                                 else
                                 {
                                     sb.Append(convert);
+                                    if (escaped)
+                                        escaped = false;
+                                    else if (inString && convert == '\\')
+                                        escaped = true;
+                                    else if (convert == '"')
+                                        inString = !inString;
+                                    else if (!inString && convert == '{')
+                                        depth++;
                                 }
                             }
                         }
@@ -67,11 +88,17 @@ namespace PrinoVex.Communication
 
                     var jsonString = sb.ToString();
                     ClientServerRequest requestObject = JsonConvert.DeserializeObject<ClientServerRequest>(jsonString);
+                    if (requestObject.Request != "connect" && !clientConnected)
+                    {
+                        Send("failed", "Response_" + requestObject.Request);
+                        continue;
+                    }
                     switch (requestObject.Request)
                     {
                         case "connect":
                             var connectData = JsonConvert.DeserializeObject<RequestLiveSyncClientConnect>(requestObject.Data);
-                            if (OnClientConnection(connectData))
+                            clientConnected = OnClientConnection(connectData);
+                            if (clientConnected)
                                 Send("connected", "Response_connect", Convert.ToBase64String(Cryptography.Encrypt(App.Engine.CommunicationsPassword, connectData.Password)));                            
                             else
                             {
@@ -1065,7 +1092,7 @@ namespace PrinoVex.Communication
                             try
                             {
                                 // this will execute a function on the server- provided it has been registered via registerLocalLivesync Method
-                                if(string.IsNullOrWhiteSpace(requestObject.Data))
+                                if(LiveSyncServer.LocalServer.LiveSyncExecuters.ContainsKey(requestObject.Request))
                                 {                                
                                     var dataObject = await LiveSyncServer.LocalServer.LiveSyncExecuters[requestObject.Request](null, LiveSyncServer.LocalServer.LocalSync);
                                     if (dataObject == null)
