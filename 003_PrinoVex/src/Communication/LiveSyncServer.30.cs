@@ -90,7 +90,6 @@ namespace PrinoVex.Communication
 
                 this._Log.LogInformation("--- (LoopEnd: " + (LoopEndCounter) + " " + DateTime.Now.Second + ") ---------------");
                 var socket = _socket.Accept();
-                _socket.Dispose();
 
                 this._Log.LogInformation($"Client has connected: {((IPEndPoint)socket.RemoteEndPoint).Address}");
                 NetworkStream networkStream = null;
@@ -124,7 +123,7 @@ namespace PrinoVex.Communication
 
                             // exit when the client sends "exit"
 
-                            if (data.Contains("exit"))
+                            if (data == "exit")
                                 break;
 
                             if (IsJsonString(data))
@@ -174,9 +173,10 @@ namespace PrinoVex.Communication
                                                                 Connected = true
                                                             });
 
+                                                        var clients = _RegisteredClients.ToList();
                                                         new Thread(() =>
                                                         {
-                                                            foreach (var socket1 in _RegisteredClients)
+                                                            foreach (var socket1 in clients)
                                                             {
                                                                 SendTo(tmp, "RequestLiveSyncClientConnect", socket1);
 
@@ -894,7 +894,13 @@ namespace PrinoVex.Communication
                         }
                     }
 
-                    socket.Disconnect(false);
+                    try
+                    {
+                        socket.Disconnect(false);
+                    }
+                    catch (SocketException)
+                    {
+                    }
 
                     // close all the streams
                     writer.Close();
@@ -907,7 +913,6 @@ namespace PrinoVex.Communication
                 }
 
                 socket.Dispose();
-                _socket.Dispose();
 
                 networkStream?.Dispose();
                 reader?.Dispose();
