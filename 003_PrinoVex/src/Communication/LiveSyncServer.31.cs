@@ -46,7 +46,7 @@ internal partial class LiveSyncServer
 				return await Task.FromResult(LiveSyncServerState.NoInternet);
 			}
 
-			return await Task.FromResult(LiveSyncServerState.NoInternet);
+			return await Task.FromResult(LiveSyncServerState.Ok);
 		}
 
 		if (route.Contains(LiveSyncServerState.Route))
