@@ -40,7 +40,7 @@ namespace PrinoVex.Communication
                             message = $"Shooter ID {data.EditEvent.Shooter.ShooterDataModelID} only syncing shooter (+ hand outs) because has been switched to wrong user or admin.";
 
                             var map = new Dictionary<Guid, string>();
-                            var result = await _UsersRepository.SynchronizeShooter(data.EditEvent.Shooter, _ServerSocket.Options.Identity.ToString(), map);
+                            var result = await _UsersRepository.SynchronizeShooter(data.EditEvent.Shooter, Convert.ToBase64String(_ServerSocket.Options.Identity), map);
                             Console.WriteLine(message);
                             foreach (var el in map)
                             {
@@ -59,7 +59,7 @@ namespace PrinoVex.Communication
                             StatusText.SetTextColor(Colors.Orange);
                             message = $"{attendance.EditEvent.Shooter.FullName} (ID {attendance.EditEvent.Shooter.ShooterDataModelID}) only syncing shooter (+ hand outs) because has been switched to wrong user or admin.";
 
-                            if (!await _UsersRepository.SynchronizeAttendance(attendance.EditEvent.Shooter.Attendance, _ServerSocket.Options.Identity.ToString()))
+                            if (!await _UsersRepository.SynchronizeAttendance(attendance.EditEvent.Shooter.Attendance, Convert.ToBase64String(_ServerSocket.Options.Identity)))
                             {
                                 if(_ResponseSocket != null)
                                     _ResponseSocket.SendFrame(JsonConvert.SerializeObject(new ClientServerRequestResponse(clientServerRequest.AuthenticationToken)
@@ -86,7 +86,7 @@ namespace PrinoVex.Communication
                             StatusText.SetTextColor(Colors.Orange);
                             message = $"{atth.EditEvent.Shooter.FullName} (ID {atth.EditEvent.Shooter.ShooterDataModelID}) is updating his attendance history.";
 
-                            if (!await _SalesRepository.SynchronizeAttendanceHistoryEvent(atth.EditEvent.AttendanceHistory, true, _ServerSocket.Options.Identity.ToString()))
+                            if (!await _SalesRepository.SynchronizeAttendanceHistoryEvent(atth.EditEvent.AttendanceHistory, true, Convert.ToBase64String(_ServerSocket.Options.Identity)))
                             {
                                 if(_ResponseSocket != null)
                                     _ResponseSocket.SendFrame(JsonConvert.SerializeObject(new ClientServerRequestResponse(clientServerRequest.AuthenticationToken)
@@ -491,7 +491,7 @@ namespace PrinoVex.Communication
 
                             if (existingSale.Success == null || existingSale.Success.Id == null)
                             {
-                                if (!await _SalesRepository.SynchronizeSaleDataHistoryEvent(sales.EditEvent.SaleDataHistory, false, _ServerSocket.Options.Identity.ToString()))
+                                if (!await _SalesRepository.SynchronizeSaleDataHistoryEvent(sales.EditEvent.SaleDataHistory, false, Convert.ToBase64String(_ServerSocket.Options.Identity)))
                                 {
                                     if(_ResponseSocket != null)
                                         _ResponseSocket.SendFrame(JsonConvert.SerializeObject(new ClientServerRequestResponse(clientServerRequest.AuthenticationToken)
@@ -506,7 +506,7 @@ namespace PrinoVex.Communication
                             }
                             else
                             {
-                                if (!await _SalesRepository.SynchronizeSaleDataHistoryEvent(sales.EditEvent.SaleDataHistory, true, _ServerSocket.Options.Identity.ToString()))
+                                if (!await _SalesRepository.SynchronizeSaleDataHistoryEvent(sales.EditEvent.SaleDataHistory, true, Convert.ToBase64String(_ServerSocket.Options.Identity)))
                                 {
                                     if(_ResponseSocket != null)
                                         _ResponseSocket.SendFrame(JsonConvert.SerializeObject(new ClientServerRequestResponse(clientServerRequest.AuthenticationToken)
