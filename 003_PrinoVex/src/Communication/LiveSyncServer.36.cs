@@ -250,7 +250,7 @@ namespace PrinoVex.Communication
 
 					try
 					{
-							settings = new Setting()
+							settings = settings ?? new Setting()
 							{
 								TotalMinutesCost = 3
 							};
@@ -327,8 +327,6 @@ namespace PrinoVex.Communication
 								}
 
 								await Database.Database.RestoreAttendanceHistoryWithDateAsync(item.Value, item.Key);
-
-								break; 
 							}
 
 							break;
