@@ -125,6 +125,7 @@ namespace PrinoVex.Communication
                 case "Response_WalletUpdate":
                     {
                         int count = 0;
+                        bool failed = false;
 
                         List<WalletTransactionHistory> Histories = JsonConvert.DeserializeObject<List<WalletTransactionHistory>>(ServerRequest.Data);
                         foreach (var Entry in Histories)
@@ -138,7 +139,7 @@ namespace PrinoVex.Communication
                             }
                             catch (Exception Ex)
                             {
-
+                                failed = true;
                             }
                         }
                         if (count > 0)
@@ -147,6 +148,7 @@ namespace PrinoVex.Communication
                             App.Engine.WalletAdministrationView?.StateHasChanged();
                             App.Engine.WalletSortingView?.StateHasChanged();
                         }
+                        if (!failed)
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + ServerRequest.Request,
@@ -370,6 +372,8 @@ namespace PrinoVex.Communication
                             var adapter = new PrintDocument(tempPath);
 
                             Android.Net.Uri bodyUri = Android.Net.Uri.Parse(PrintHelper.PRINT_LAYOUT_ORIENTATION_PORTRAIT);
+
+                            AndroidPrint(adapter);
 #endif
 
                             // Send a confirmation back to the server
