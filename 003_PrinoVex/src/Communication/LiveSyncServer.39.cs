@@ -26,6 +26,7 @@ namespace PrinoVex.Communication
     {
         internal async Task StartListening()
         {
+            bool Restart = false;
             try
             {
                 // create response socket
@@ -46,7 +47,7 @@ namespace PrinoVex.Communication
                                 RequestID = "Failed - unknown request structure: " + requestText,
                                 Data = string.Empty
                             }));
-                            return;
+                            continue;
                         }
                         switch (Request.Request)
                         {
@@ -56,8 +57,8 @@ namespace PrinoVex.Communication
                                     RequestID = "ResponseReset",
                                     Data = "Resetting"
                                 }), false);
-                                Task.Run(StartListening);
-                                _KillThread = true;
+                                Restart = true;
+                                CanRun = false;
                                 break;
                             case "PrintPDFBytes":
                                 ClientServerRequest_PrintPDFBytes? PDFBytesRequest = Newtonsoft.Json.JsonConvert.DeserializeObject<ClientServerRequest_PrintPDFBytes>(Request.Data);
@@ -449,6 +450,11 @@ namespace PrinoVex.Communication
                                 }), false);
                                 break;
                             case "DeleteFood":
+                                _ResponseSocket.SendFrame(Newtonsoft.Json.JsonConvert.SerializeObject(new ClientServerRequestResponse(string.Empty)
+                                {
+                                    RequestID = "Response_" + Request.Request,
+                                    Data = "OK"
+                                }), false);
                                 break;
                             case "DeleteFoodForShooter":
                                 AttendanceHistory? ash4 = Newtonsoft.Json.JsonConvert.DeserializeObject<AttendanceHistory>(Request.Data);
@@ -460,6 +466,11 @@ namespace PrinoVex.Communication
                                 }), false);
                                 break;
                             case "DeleteDrinks":
+                                _ResponseSocket.SendFrame(Newtonsoft.Json.JsonConvert.SerializeObject(new ClientServerRequestResponse(string.Empty)
+                                {
+                                    RequestID = "Response_" + Request.Request,
+                                    Data = "OK"
+                                }), false);
                                 break;
                             case "DeleteDrinksForShooter":
                                 AttendanceHistory? ash3 = Newtonsoft.Json.JsonConvert.DeserializeObject<AttendanceHistory>(Request.Data);
@@ -589,7 +600,14 @@ namespace PrinoVex.Communication
                                 break;
                             default:
                                 if (Request.Request == "Set-Current-Shift")
+                                {
                                     Set_Current_ShiftClub();
+                                    _ResponseSocket.SendFrame(Newtonsoft.Json.JsonConvert.SerializeObject(new ClientServerRequestResponse(string.Empty)
+                                    {
+                                        RequestID = "Response_" + Request.Request,
+                                        Data = "OK"
+                                    }), false);
+                                }
                                 else
                                 {
                                     _ResponseSocket.SendFrame(Newtonsoft.Json.JsonConvert.SerializeObject(new ClientServerRequestResponse(string.Empty)
@@ -597,7 +615,7 @@ namespace PrinoVex.Communication
                                         RequestID = "Failed - unknown request structure: " + Request.Request,
                                         Data = "Failed"
                                     }), false);
-                                    return;
+                                    continue;
                                 }
 
                                 break;
@@ -619,8 +637,14 @@ namespace PrinoVex.Communication
                 Console.WriteLine(ex.StackTrace);
 
             }
+            finally
+            {
+                _ResponseSocket?.Dispose();
+            }
 
             NetMQConfig.Cleanup();
+            if (Restart)
+                _ = Task.Run(StartListening);
         }
     }
 }
