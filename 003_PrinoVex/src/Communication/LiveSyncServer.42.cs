@@ -86,7 +86,7 @@ namespace PrinoVex.Communication
             string pdfUrl = "";
             try
             {
-                if (requestData.ToLower().StartsWith("request"))
+                if (requestData.ToLower().StartsWith("{\"request"))
                 {
                     var clientServerRequest = Newtonsoft.Json.JsonConvert.DeserializeObject<ClientServerRequest>(requestData);
                     source.ResponseRequestId = clientServerRequest.RequestID;
@@ -427,7 +427,7 @@ namespace PrinoVex.Communication
             {
                 if (App.Engine.IsHubPrimaryServerOnlineSearch != false || isHubPrimaryServerOnlineSearch == true)
                 {
-                    returnValue = !_connectedDevices.Any();
+                    returnValue = _connectedDevices.Any();
                 }
 
                 if (returnValue)
