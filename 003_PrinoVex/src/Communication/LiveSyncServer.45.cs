@@ -84,7 +84,7 @@ namespace PrinoVex.Communication {
 							resdata.Insert(0, (byte)clientchar);
 						}
 						data = Encoding.ASCII.GetString(resdata.ToArray());
-						var sock = client.Connected ? stream : server.AcceptTcpClient().GetStream();
+						var sock = stream;
 						await sock.WriteAsync(resdata.ToArray(), 0, resdata.ToArray().Length);
 						finished.Add(id);
 						return true;
@@ -659,6 +659,7 @@ namespace PrinoVex.Communication {
 						case "GenerateReceipt":
 							{
 								var db = JsonConvert.DeserializeObject<long>(request.Data);
+								string baseGreetings = null;
 								try {
 									var rec = await App.Engine.Database.GetWalletReceipt(db);
 									var regno = Configuration.GetRegistrationNumber();
@@ -698,22 +699,25 @@ namespace PrinoVex.Communication {
 												break;
 											}
 										}
-										break;
+										if(!string.IsNullOrWhiteSpace(ipAddress)) break;
 									}
 									if(string.IsNullOrWhiteSpace(ipAddress)) ipAddress = "127.0.0.1";
 									int.TryParse(Configuration.GetInstance("ManagementApp", "UsageServerServicePort", "8910").ToString(), out port);
-									ipAddress = ipAddress + ":" + port;
+									var hostAddress = ipAddress + ":" + port;
 
-									var baconUrl = "http://" + ipAddress + "/GenerateFineMatchBarcode/" + rec.TagNumber + "/" + rec.ShooterNumber;
+									var baconUrl = "http://" + hostAddress + "/GenerateFineMatchBarcode/" + rec.TagNumber + "/" + rec.ShooterNumber;
 									var response = await Engine.Common.WebClient.HttpClientRequestServer("GET", "http://qrservice.example/QRGenerator.aspx?url=" + WebUtility.UrlEncode(baconUrl));
 									var qrcode = response == null ? "" : await response.Content.ReadAsStringAsync();
 
 									rec.Address = clubname + ".\r\nRegistreringsnummer: " + regno + ".\r\nQR-kode\r\n" + qrcode + ".\r\nI BRIVEVIO NV-Borsen Appen kan man se kvitterings 'kortet'.";
 
 									var ds = App.PrintDocumentSetting;
-									ds.GreetingsMessage = App.PrintDocumentSetting.GreetingsMessage + ".\r\nQR-kode: " + qrcode + ".\r\nI BRIVEVIO NV-Borsen Appen kan man se kvitterings 'kortet'.";
+									baseGreetings = ds.GreetingsMessage;
+									ds.GreetingsMessage = baseGreetings + ".\r\nQR-kode: " + qrcode + ".\r\nI BRIVEVIO NV-Borsen Appen kan man se kvitterings 'kortet'.";
 
 									var printout = await App.Engine.Database.sharedPDFMethods.GenerateFineReceipt(rec, ds);
+									ds.GreetingsMessage = baseGreetings;
+									baseGreetings = null;
 
 									if(printout.Success) {
 										var pdfres = new PdfResult() { FileInBytes = printout.FileInBytes };
@@ -762,6 +766,7 @@ namespace PrinoVex.Communication {
 										);
 									}
 								} catch(Exception ex) {
+									if(baseGreetings != null) App.PrintDocumentSetting.GreetingsMessage = baseGreetings;
 									GVLogger.LogError("ProcessRequest", ex, $"Failed generating PDF for request from client {info.DeviceName}");
 									var errorSent = App.Engine.MessageQueue.SendMessage(
 										CashCollectPrintMessageName,
