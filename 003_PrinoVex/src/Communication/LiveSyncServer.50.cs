@@ -126,6 +126,7 @@ namespace PrinoVex.Communication
 											break;
 										}
 										Request.SessionID = ShooterNameID.GetPossibleShooterID();
+										WcpRequest.Data = JsonConvert.SerializeObject(Request);
 									}
 
 									Server.Send(Data: JsonConvert.SerializeObject(WcpRequest),
@@ -277,6 +278,7 @@ namespace PrinoVex.Communication
 					{
 						break;
 					}
+					break;
 				}
 				catch (Exception ex)
 				{
@@ -290,6 +292,7 @@ namespace PrinoVex.Communication
 					Memory.Debug.GUI_WriteLine("Error: " + ex.Message, Log.Types.Error);
 					Memory.Debug.GUI_WriteLine("StackTrace: " + ex.StackTrace, Log.Types.Error);
 					Memory.Debug.GUI_WriteLine("Inner: " + ex.InnerException, Log.Types.Error);
+					break;
 				}
 			}
 		}
