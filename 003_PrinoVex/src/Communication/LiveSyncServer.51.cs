@@ -325,7 +325,7 @@ namespace PrinoVex.Communication
                             {
                                 try
                                 {
-                                    string fileName = $"{Guid.NewGuid()}_{f.FileName}";
+                                    string fileName = $"{Guid.NewGuid()}_{Path.GetFileName(f.FileName)}";
                                     string filePath = Path.Combine(filesFolder,fileName);
                                     await System.IO.File.WriteAllBytesAsync(filePath, f.Data);
 
