@@ -269,7 +269,7 @@ namespace PrinoVex.Communication
                     Guid LinkedID = shooter is null ? Guid.Empty : shooter.LinkedId;
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault();
+                    LiveSyncDeviceCommunication comm = App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault();
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -299,7 +299,7 @@ namespace PrinoVex.Communication
                     Guid UserTagTypeId = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -329,7 +329,7 @@ namespace PrinoVex.Communication
                     Guid WeaponCategoryId = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -359,7 +359,7 @@ namespace PrinoVex.Communication
                     Guid WeaponCaliberId = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -389,7 +389,7 @@ namespace PrinoVex.Communication
                     Guid AmmunitionCategoryId = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -419,7 +419,7 @@ namespace PrinoVex.Communication
                     Guid AmmunitionId = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -449,7 +449,7 @@ namespace PrinoVex.Communication
                     Guid TargetId = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -477,7 +477,7 @@ namespace PrinoVex.Communication
                 else if (reqid.StartsWith("GetWeaponHandoutHistoryDeep"))
                 {
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -508,7 +508,7 @@ namespace PrinoVex.Communication
                     string data = req_resp.Data;
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -536,7 +536,7 @@ namespace PrinoVex.Communication
                 else if (reqid.StartsWith("GetSalesDataHistoryDeep"))
                 {
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -567,7 +567,7 @@ namespace PrinoVex.Communication
                     string dateText = DateTime.Now.ToString();
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -598,7 +598,7 @@ namespace PrinoVex.Communication
                     ShooterDataModel shooterr = JsonConvert.DeserializeObject<ShooterDataModel>(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -628,7 +628,7 @@ namespace PrinoVex.Communication
                     Guid CaliberTypesUser = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -658,7 +658,7 @@ namespace PrinoVex.Communication
                     Guid WeaponTypesUser = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -688,7 +688,7 @@ namespace PrinoVex.Communication
                     Guid AttendanceStatusTypeUser = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -718,7 +718,7 @@ namespace PrinoVex.Communication
                     Guid MemberCategoriesUser = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -748,7 +748,7 @@ namespace PrinoVex.Communication
                     Guid UserRolesUser = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -778,7 +778,7 @@ namespace PrinoVex.Communication
                     Guid CanteenItemsUser = Guid.Parse(req_resp.Data);
 
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -819,7 +819,7 @@ namespace PrinoVex.Communication
                 else if (reqid.StartsWith("UpdatedIntroduceeRegister"))
                 {
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -847,7 +847,7 @@ namespace PrinoVex.Communication
                 else if (reqid.StartsWith("SaveWeaponHandoutHistory"))
                 {
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -875,7 +875,7 @@ namespace PrinoVex.Communication
                 else if (reqid.StartsWith("GetSytarexCategory"))
                 {
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -903,7 +903,7 @@ namespace PrinoVex.Communication
                 else if (reqid.StartsWith("GetSytarexResults"))
                 {
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -931,7 +931,7 @@ namespace PrinoVex.Communication
                 else if (reqid.StartsWith("GetSytarexCards"))
                 {
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -971,7 +971,7 @@ namespace PrinoVex.Communication
                 else if (reqid.StartsWith("ExportFile"))
                 {
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
@@ -1002,7 +1002,7 @@ namespace PrinoVex.Communication
                 else if (reqid.StartsWith("DeleteFile"))
                 {
                     Debug.WriteLine(te.Message);
-                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter.UserId).WhereNotTimeout().FirstOrDefault());
+                    LiveSyncDeviceCommunication comm = (App.Engine.Communication.LiveSyncDevice.Where(comm => comm.ShooterUserId == shooter?.UserId).WhereNotTimeout().FirstOrDefault());
                     if (comm is not null)
                     {
                         _ResponseSocket.SendFrame(new LiveSyncRequest()
