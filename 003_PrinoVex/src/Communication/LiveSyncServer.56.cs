@@ -342,7 +342,7 @@ namespace PrinoVex.Communication
 
                     if (sales != null)
                     {
-                        App.Engine.PP_UpdateSalesDataHistory(sales, true);
+                        await App.Engine.PP_UpdateSalesDataHistory(sales, true);
                         response = "Succesfully updated / added: " + sales.RowGuid + " ( change date: " + sales.LastChangeDate.ToString("yyyyMMdd") + ")";
                     }
                     else
@@ -350,10 +350,6 @@ namespace PrinoVex.Communication
                         response = string.Empty;
                     }
 
-                    if (App.Engine.IsHubProcessor)
-                    {
-                        await App.Engine.PP_UpdateSalesDataHistory(sales, true);
-                    }
 
                     this.Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword) { RequestID = $"Response_{client_request.Request}", Data = response }), $"Response_{client_request.Request}");
                     return;
@@ -692,6 +688,8 @@ namespace PrinoVex.Communication
                     }
                     catch (Exception)
                     {
+                        hubSuccessfull = false;
+                        hubMessage = "Unknown error during PDF generation on Hub device";
                     }
 
                     HubPdfRequestResult hubPdfResult = new HubPdfRequestResult(hubSuccessfull, hubMessage, hubId);
