@@ -582,7 +582,7 @@ internal class LiveSyncServer(string deviceId, TcpClient client) : BaseServerCli
                 {
                     var cachePath = Path.Combine(FileSystem.Current.CacheDirectory, "RequestData.json");
                     await File.WriteAllTextAsync(cachePath, wcr.JsonMessage);
-                    (Shell.Current ?? AppShell.Current).GoToAsync("CreateUserPdfPreview", new Dictionary<string, object> { { "File", cachePath } }).Wait();
+                    await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(() => (Shell.Current ?? AppShell.Current).GoToAsync("CreateUserPdfPreview", new Dictionary<string, object> { { "File", cachePath } }));
                     Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                     {
                         RequestID = $"Response_{wcr.Request}",
