@@ -167,7 +167,7 @@ namespace PrinoVex.Communication
                     }
                     else
                     {
-                        string reqEncrypted = path[(k + mStrLen)..];
+                        string reqEncrypted = path[(k + match.Length)..];
                         byte[] reqDecrypted = EncryptAndDecrypt.Decrypt(reqEncrypted);
                         var str = Encoding.UTF8.GetString(reqDecrypted);
 
