@@ -35,7 +35,7 @@ namespace PrinoVex.Communication
                 if (!string.IsNullOrWhiteSpace(clientServerRequest.Data))
                 {
                     string data = string.Empty;
-                    switch (clientServerRequest.Data)
+                    switch (clientServerRequest.Request)
                     {
                         #region Users/Members
                         case "Member":
