@@ -50,6 +50,7 @@ internal partial class LiveSyncServer
                 catch (Exception ex)
                 {
                     Debug.WriteLine(ex.Message);
+                    throw;
                 }
 
 
@@ -198,7 +199,11 @@ internal partial class LiveSyncServer
                                 App.Engine.Logging("LiveSync", "Received form for", item.MemberID);
                             }
                         }
-                        catch { }
+                        catch
+                        {
+                            IfSuccessfullTransfered("Failed");
+                            return;
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -291,7 +296,10 @@ internal partial class LiveSyncServer
 
                             dateFrom = App.Engine.CheckMinimumDateTime(dateFrom.AddMonths(1));
                         }
-                        catch { }
+                        catch
+                        {
+                            dateFrom = App.Engine.CheckMinimumDateTime(dateFrom.AddMonths(1));
+                        }
                     }
 
                     // In case new attendance comes online.
@@ -314,7 +322,10 @@ internal partial class LiveSyncServer
 
                                 dateFrom = App.Engine.CheckMinimumDateTime(dateFrom.AddMonths(1));
                             }
-                            catch { }
+                            catch
+                            {
+                                dateFrom = App.Engine.CheckMinimumDateTime(dateFrom.AddMonths(1));
+                            }
                         }
                     }
                 }
