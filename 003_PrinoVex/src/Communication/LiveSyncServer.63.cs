@@ -21,6 +21,8 @@ namespace PrinoVex.Communication
 {
     internal partial class LiveSyncServer
     {
+        private string _receivePending = "";
+
         private async void Receive()
         {
             try
@@ -37,13 +39,14 @@ namespace PrinoVex.Communication
                         while (_client.Available > 0 && !_stop)
                         {
                             bytes = _stream.Read(buf, 0, buf.Length);
-                            string d_str = Encoding.UTF8.GetString(buf, 0, bytes);
+                            string d_str = _receivePending + Encoding.UTF8.GetString(buf, 0, bytes);
                             if (d_str.Contains("<EOM>"))
                             {
                                 d_str = d_str.TrimStart('\0');
                                 d_str = d_str.TrimEnd('\0');
                                 var requests = d_str.Split("<EOM>");
-                                foreach (var top in requests)
+                                _receivePending = requests[^1];
+                                foreach (var top in requests[..^1])
                                 {
                                     if (string.IsNullOrEmpty(top))
                                         continue;
@@ -124,8 +127,6 @@ namespace PrinoVex.Communication
                                                 break;
                                             case "NotMe":
                                                 bool result1 = await xb.ConfirmAction("Live sync", wcr.Data!, "Not me", "OK");
-                                                if (result1 == false)
-                                                    return;
 
                                                 string message1 = JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword) { RequestID = wcr.Request, Data = result1 });
                                                 this.Send(message1, wcr.Request);
@@ -474,7 +475,7 @@ namespace PrinoVex.Communication
                             }
                             else
                             {
-                                Send("Missing <EOM>");
+                                _receivePending = d_str;
                             }
                             break;
                         }
@@ -656,7 +657,7 @@ namespace PrinoVex.Communication
                 }
 
                 var salesdata = await App.SalesLogic.AsRange();
-                var check = salesdata.FindAll(x => !x.DateDeleted!.HasValue);
+                var check = salesdata.FindAll(x => sales != null && x.Id == sales.Id && !x.DateDeleted!.HasValue);
                 string message9 = JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword) { RequestID = "DeleteSales_Response", Data = check.Count != 0 ? "Failed" : "Complete" });
                 this.Send(message9, "DeleteSales_Response");
             }
