@@ -176,8 +176,8 @@ namespace PrinoVex.Communication
                                         if (result.Status == "updated" || result.Status == "inserted")
                                         {
                                             SendChangeDataToOtherNodes(AtomicOperations.UpdateOrInsert,
-                                            AppDataType.Ammunition,
-                                            (AmmunitionTypes)OwnerRights.AccessControlV1_HubProcessor,
+                                            AppDataType.Attendance,
+                                            OwnerRights.AccessControlV1_HubProcessor,
                                             item.updatedByUserGuid,
                                             item.item.RowGuid,
                                             item.item.LastChangeDate,
@@ -665,7 +665,7 @@ namespace PrinoVex.Communication
                                         if (result.Status == "updated" || result.Status == "inserted")
                                         {
                                             SendChangeDataToOtherNodes(AtomicOperations.UpdateOrInsert,
-                                                AppDataType.Wallet,
+                                                AppDataType.IntroduceeRegister,
                                                 OwnerRights.AccessControlV1_HubProcessor,
                                                 item.updatedByUserGuid,
                                                 item.item.RowGuid,
@@ -1208,9 +1208,9 @@ namespace PrinoVex.Communication
                                     areAnyRecordChanged = true;
 
                                     SendChangeDataToOtherNodes(AtomicOperations.UpdateOrInsert,
-                                        AppDataType.Setting,
+                                        AppDataType.SytarexCards,
                                         UserRoleAccessSytarex.OperationalManager,
-                                        result.Object.RowGuid.ToString(),
+                                        item2.UpdateByUserGuid.ToString(),
                                         result.Object.RowGuid,
                                         result.Object.LastChangeDate,
                                         result.Object.GetSerializedObject());
@@ -1642,6 +1642,16 @@ namespace PrinoVex.Communication
                             App.Engine.DeviceId);
 
                         response = result;
+                    }
+
+                    if (response != null && request.Request != "UpdatedAttendanceData" && request.Request != "EmailAdd" && request.Request != "EmailSendHistory")
+                    {
+                        ClientConnectedSendData(
+                            new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
+                            {
+                                RequestID = "Response_" + request.Request,
+                                Data = response
+                            }, "Response_" + request.Request);
                     }
                 }
             }
