@@ -106,7 +106,11 @@ namespace PrinoVex.Communication
                 var reqId = WeaponHandoutChunkHelper.TryGetRequestIdFromJson(raw);
                 var requestComplete = raw.Contains(Communication.LiveSyncClient.MessagePackTerminator, StringComparison.Ordinal);
                 if (string.IsNullOrEmpty(reqId))
-                    return (raw, null);
+                {
+                    if (requestComplete)
+                        return (raw, null);
+                    continue;
+                }
 
                 if (WeaponHandoutChunkHelper.IsChunk(raw))
                 {
