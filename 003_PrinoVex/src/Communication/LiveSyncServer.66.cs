@@ -75,7 +75,7 @@ namespace PrinoVex.Communication
                               select IPs.Address.ToString()).FirstOrDefault();
 
                         PIP = Info.CurrentPingIP?.Remove(Info!.CurrentPingIP.LastIndexOf('.') + 1);
-                        if (PIP == null || !IP.StartsWith(PIP))
+                        if (PIP != null && (IP == null || !IP.StartsWith(PIP)))
                         {
                           IP = (from IPs in Info.IPs
                                 where IPs.Address.ToString().StartsWith(PIP!)
@@ -177,7 +177,7 @@ namespace PrinoVex.Communication
                   Ex = null;
                   try
                   {
-                    await App.Engine.Database.SaveWeaponHandoutRegister(WH);
+                    await App.Engine.Database.SaveWeaponHandoutRegister(NWH);
                   }
                   catch (Exception E)
                   {
@@ -192,7 +192,7 @@ namespace PrinoVex.Communication
                     Ex = null;
                     try
                     {
-                      await App.Engine.Database.SaveWeaponHandoutRegister(WH);
+                      await App.Engine.Database.SaveWeaponHandoutRegister(NWH);
                     }
                     catch (Exception E)
                     {
