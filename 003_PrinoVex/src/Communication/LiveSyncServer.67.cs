@@ -586,26 +586,20 @@ internal partial class LiveSyncServer
 
                                         if (biggestHistoryId > biggestOldHistoryId && data.Type == SalesType.SellShootingCard)
                                         {
-                                            Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
-                                            {
-                                                RequestID = "Response_" + request.Request,
-                                                Data = Guid.Empty.ToString()
-                                            }), "Response_" + request.Request);
-
-                                            Task.Run(() =>
+                                            await Task.Run(() =>
                                             {
                                                 var response = DbContext.GetWeaponCategories(request.ProgramCode, App.SelectedStorage, true);
-                                            }).Forget();
+                                            });
 
-                                            Task.Run(() =>
+                                            await Task.Run(() =>
                                             {
                                                 var response = DbContext.GetCalibers(request.ProgramCode, App.SelectedStorage, true);
-                                            }).Forget();
+                                            });
 
-                                            Task.Run(() =>
+                                            await Task.Run(() =>
                                             {
                                                 var response = DbContext.GetWeaponHandouts(request.ProgramCode, App.SelectedStorage, false, true);
-                                            }).Forget();
+                                            });
 
                                             Task.Run(async () =>
                                             {
