@@ -49,11 +49,11 @@ internal partial class LiveSyncServer
 
                 var responseMessage = "";
 
-                if (messageType.StartsWith("getHistoryShooterData#"))
+                if (this.LastReceivedData.StartsWith("getHistoryShooterData#"))
                 {
                     App.Logger.Log(LogType.INFO, "ConvertJsonMessage: " + messageType);
 
-                    var messageParts = messageType.Split("#");
+                    var messageParts = this.LastReceivedData.Split("#");
                     if (messageParts.Length == 3) // id, archive, archiveId
                     {
                         var idPart = messageParts[1];
@@ -91,8 +91,8 @@ internal partial class LiveSyncServer
                  * De LiveSync-client moet live blijven en niet vastlopen,
                  * maar de LiveSync client toegang tot de BRIVEVIO-app moet weigeren.
                  */
-                if (ObservableLiveSyncViewModel.Instance.LiveSyncClientsAllowed.Any(e => e.Platform == connectMessage?.TicketClientIpAddress.ClientPlatform &&
-                                                                                                 e.HostName == connectMessage?.TicketClientIpAddress.ClientHostName))
+                if (ObservableLiveSyncViewModel.Instance.LiveSyncClientsAllowed.Any(e => e.Platform == connectMessage?.TicketClientIpAddress?.ClientPlatform &&
+                                                                                                 e.HostName == connectMessage?.TicketClientIpAddress?.ClientHostName))
                 {
                     switch (messageType)
                     {
@@ -123,7 +123,7 @@ internal partial class LiveSyncServer
                         case { } getFileData when getFileData.StartsWith("getFileData"): // Formaat getFileData#activationId
                         {
                             responseMessage = LiveSync.SendFile(Core.BasicSettings.LiveSyncSendfileTypeAllFiles,
-                                                                null, String.Empty, getFileData, String.Empty).Result;
+                                                                null, String.Empty, this.LastReceivedData, String.Empty).Result;
                             break;
                         }
 
@@ -170,7 +170,7 @@ internal partial class LiveSyncServer
                                 LastReceivedData = newData;
 
                                 // Omzetten Date-object naar DateTimeLocal.
-                                attendance = await DbConvert.ConvertJsonToObject<Attendance>("LiveSyncTypeStopMessage", splittedData[1]);
+                                attendance = await DbConvert.ConvertJsonToObject<Attendance>("LiveSyncTypeStopMessage", string.Join("#", splittedData, 1, splittedData.Length - 1));
                                 attendance.Date = attendance.Date?.ToLocalTime();
                             }
 
@@ -290,7 +290,7 @@ internal partial class LiveSyncServer
 
                                 await Task.Delay(500);
 
-                                _ = DataAccess.InsertOrReplaceWeapons(weapons);
+                                await DataAccess.InsertOrReplaceWeapons(weapons);
 
                                 // Roep shooterDataCache aan om de cache te maken,
                                 // tijdens LiveSync is het antwoord (weapons message) beslissend en moet er snel geantwoord worden
@@ -365,7 +365,7 @@ internal partial class LiveSyncServer
                                     ammunitions.Items.Add(ammunition);
                                 }
 
-                                _ = DataAccess.InsertOrReplaceAmmunition(ammunitions);
+                                await DataAccess.InsertOrReplaceAmmunition(ammunitions);
 
                                 var responseData = await DbConvert.GetAllDataToBytes("LiveSyncTypeAmmunition");
                                 if (responseData != null)
@@ -404,9 +404,9 @@ internal partial class LiveSyncServer
                         {
                             if (splittedData[1] != "{}")
                             {
-                                var cache = DataAccess.SelectShooterDataFile(splittedData[1]).Result;
-
                                 await DeleteWeapon(splittedData[1]);
+
+                                var cache = DataAccess.SelectShooterDataFile(splittedData[1]).Result;
                                 ShooterDataCache.UpdateShooterDataCache(cache);
                             }
                             responseMessage = Core.BasicSettings.LiveSyncResponseWeaponsDelete;
@@ -865,7 +865,7 @@ internal partial class LiveSyncServer
                                     }
                                 }
 
-                                if (string.IsNullOrEmpty(pdfResult?.Exception))
+                                if (pdfResult != null && string.IsNullOrEmpty(pdfResult.Exception))
                                 {
                                     responseMessage = Core.BasicSettings.LiveSyncPrintReport;
                                     await BrivevioMessageDispatcher.Instance.SendLiveSyncPrintReport(responseMessage);
