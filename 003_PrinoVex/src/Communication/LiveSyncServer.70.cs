@@ -41,7 +41,19 @@ internal partial class LiveSyncServer
             // written.
             if (!string.IsNullOrEmpty(requestId))
                 App.Engine.MessageQueue.ServerComplexLog("LiveSync Server",
-                    $"Message with RequestId {requestId} could not be sent to {_client.Client.RemoteEndPoint?.ToString()}");
+                    $"Message with RequestId {requestId} could not be sent to {RemoteEndPointText()}");
+        }
+    }
+
+    private string? RemoteEndPointText()
+    {
+        try
+        {
+            return _client.Client?.RemoteEndPoint?.ToString();
+        }
+        catch (Exception)
+        {
+            return null;
         }
     }
 }
