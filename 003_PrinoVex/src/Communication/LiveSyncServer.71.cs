@@ -543,7 +543,11 @@ namespace PrinoVex.Communication
                                 var data = JsonConvert.DeserializeObject<ExportDataModel>(request.Data);
                                 ArgumentNullException.ThrowIfNull(data, "ExportDataModel not serialized as json");
                                 Debug.Assert(data != null);
-                                data.TargetPath = System.IO.Path.Combine(App.Engine.ArchiveRootPath, data.TargetPath);
+                                var archiveRoot = System.IO.Path.GetFullPath(App.Engine.ArchiveRootPath);
+                                data.TargetPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(archiveRoot, data.TargetPath));
+                                var relativeTarget = System.IO.Path.GetRelativePath(archiveRoot, data.TargetPath);
+                                if (System.IO.Path.IsPathRooted(relativeTarget) || relativeTarget == ".." || relativeTarget.StartsWith(".." + System.IO.Path.DirectorySeparatorChar) || relativeTarget.StartsWith(".." + System.IO.Path.AltDirectorySeparatorChar))
+                                    throw new UnauthorizedAccessException($"Data for {request.Request}: target path must be inside the archive folder");
                                 await App.Engine.Export.FullSyncAsync(false, data, true);
                                 Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword) { RequestID = "Response_ExportMasterData", Data = true }), "Response_ExportMasterData");
                                 break;
@@ -731,7 +735,14 @@ namespace PrinoVex.Communication
 
                 var bytes = e.ReceivedBytes;
                 string json = System.Text.Encoding.UTF8.GetString(bytes, 0, bytes.Length);
-                var request = JsonConvert.DeserializeObject<ClientServerRequest>(json);
+                ClientServerRequest? request = null;
+                try
+                {
+                    request = JsonConvert.DeserializeObject<ClientServerRequest>(json);
+                }
+                catch (JsonException)
+                {
+                }
                 if (request is not null)
                 {
                     Send(JsonConvert.SerializeObject(new ClientServerRequestErrorResponse(App.Engine.CommunicationsPassword) { RequestID = "Response_" + request.Request, Data = $"ERROR - {ex.Message} - detailed: {ex}- source: {ex.Source} - ClientIP: {clientIP}/{clientPort}", ErrorText = $"{ex.Message} ::: {ex.StackTrace}" }), "Response_Error");
