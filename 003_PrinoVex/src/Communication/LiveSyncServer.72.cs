@@ -52,8 +52,16 @@ namespace PrinoVex.Communication
             }
             catch (Exception ex)
             {
-                // On failure no response is sent from here.
+                // On failure a response stating the failure is sent, so the client is not left waiting.
                 _Log.LogError($" {ex.Stacktrace()}");
+
+                Send(Newtonsoft.Json.JsonConvert.SerializeObject(
+                new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
+                {
+                    RequestID = "Response_" + request.Request,
+                    Data = "Failed to update / add: " + handout.RowGuid,
+
+                }), "Response_" + request.Request);
 
             }
 
