@@ -182,7 +182,7 @@ internal partial class LiveSyncServer
                 item.Request = "AddWeaponCallback";
 
 
-                var item2 = JsonConvert.DeserializeObject<WeaponResponse>(item.Request);
+                var item2 = JsonConvert.DeserializeObject<WeaponResponse>(item.Data);
 
 
                 item.Request = item2.Action;
@@ -276,7 +276,7 @@ internal partial class LiveSyncServer
             }
             else if (item.Data == "GetWeaponTypes")
             {
-                var result = await App.Engine.Database.GetWeaponManufacturers();
+                var result = await App.Engine.Database.GetWeaponTypes();
 
                 string data = JsonConvert.SerializeObject(result);
 
@@ -676,7 +676,7 @@ internal partial class LiveSyncServer
 
                 if (item2.Table == typeof(Database.Models.SytarexIssue).ToString())
                 {
-                    var sytarexCard = (result.Result as Database.Models.SytarexIssue).NewCard;
+                    var sytarexCard = (result.Result as Database.Models.SytarexIssue)?.NewCard;
 
                     if (result.ErrorMessage == null && result.Result != null)
                     {
@@ -715,7 +715,7 @@ internal partial class LiveSyncServer
                             var write = await App.Engine.Database.UpdateSytarexCard(sytarexBasicInfo.RecID, "lsicc:" + sytarexBasicInfo.BadgeCode);
                         }
                     }
-                    else if (sytarexCard.SytarexId != null)
+                    else if (sytarexCard?.SytarexId != null)
                     {
                         App.Engine.Database.UpdateSytarexCard(sytarexCard.RecID, null);
                     }
