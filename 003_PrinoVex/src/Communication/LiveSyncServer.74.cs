@@ -1198,7 +1198,7 @@ namespace PrinoVex.Communication
                     if (newPdfStructure.Content.StartsWith("<?xml"))
                     {
                         // XML File
-                        var xmlFileContent = Encoding.UTF8.GetString(Convert.FromBase64String(newPdfStructure.Content));
+                        var xmlFileContent = newPdfStructure.Content;
                         Models.Pdf result = new()
                         {
                             FileName = System.IO.Path.Combine(AppContext.BaseDirectory, $"{Guid.NewGuid()}.pdf"),
