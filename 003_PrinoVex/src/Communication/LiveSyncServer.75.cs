@@ -63,12 +63,18 @@ namespace PrinoVex.Communication
         {
             try
             {
+                using (client)
                 {
-                NetworkStream stream = client.GetStream();
+                using NetworkStream stream = client.GetStream();
                 byte[] buffer = new byte[2048];
-                int bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length);
+                using MemoryStream received = new MemoryStream();
+                int bytesRead;
+                while ((bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                {
+                    received.Write(buffer, 0, bytesRead);
+                }
 
-                string dataFromClient = Encoding.ASCII.GetString(buffer, 0, bytesRead);
+                string dataFromClient = Encoding.UTF8.GetString(received.ToArray());
 
                 if (!string.IsNullOrEmpty(dataFromClient))
                 {
@@ -1204,7 +1210,7 @@ namespace PrinoVex.Communication
                     await client.ConnectAsync(adress.IPAdress, destination_port);
 
                     NetworkStream stream = client.GetStream();
-                    byte[] buffer = Encoding.ASCII.GetBytes(payload);
+                    byte[] buffer = Encoding.UTF8.GetBytes(payload);
                     await stream.WriteAsync(buffer, 0, buffer.Length);
                     
                     client.LingerState.Enabled = false;
