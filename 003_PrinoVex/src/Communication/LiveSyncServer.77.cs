@@ -22,8 +22,18 @@ namespace PrinoVex.Communication
                 return;
             }
 
-            System.IO.StreamReader sr = new System.IO.StreamReader(context.Request.InputStream);
-            string content = sr.ReadToEnd();
+            string content;
+            try
+            {
+                System.IO.StreamReader sr = new System.IO.StreamReader(context.Request.InputStream);
+                content = sr.ReadToEnd();
+            }
+            catch (System.Exception ex)
+            {
+                _Log.LogInformation(ex, "Reading request body in LiveUpdateServer failed.");
+                context.Response.Abort();
+                return;
+            }
             log.LogInformation($"LiveUpdateServer got {context.Request.HttpMethod} request {context.Request.Url.AbsolutePath} with: {content}.");
             if (string.IsNullOrEmpty(content) ||
                 (content.Length < 50 && (content.IndexOf("true", StringComparison.InvariantCultureIgnoreCase) > 0 || content.IndexOf("false", StringComparison.InvariantCultureIgnoreCase) > 0)))
