@@ -40,7 +40,7 @@ namespace PrinoVex.Communication
                         {
                             bool SaveToDatabaseResult = false;
                             Attendance? Attendance = JsonConvert.DeserializeObject<Attendance>(ClientServerRequest.Data);
-                            bool ProcessAllDates = bool.Parse(ClientServerRequest.Data);
+                            bool ProcessAllDates = bool.TryParse(ClientServerRequest.Data, out bool ParsedProcessAllDates) && ParsedProcessAllDates;
 
                             if (Attendance != null)
                             {
@@ -249,7 +249,7 @@ namespace PrinoVex.Communication
                             {
                                 Target CheckCacheServerDB = await _databaseHandling.GetDataByKeyCacheDBServer<Target>(Target.Id.ToString());
 
-                                if (CheckCacheServerDB != null)
+                                if (CheckCacheServerDB == null || JsonConvert.SerializeObject(CheckCacheServerDB) != JsonConvert.SerializeObject(Target))
                                 {
                                     Target SaveToDatabaseResult = await _databaseHandling.SaveToDatabaseWithResult(Target);
 
@@ -330,7 +330,7 @@ namespace PrinoVex.Communication
 
                                         if (attendanceDataModel != null)
                                         {
-                                            if (AttendanceCacheDBDataModel.Any(x => attendanceDataModel.Service == x.Service && x.StatusId == _settingsClass.AttendanceStatusTypes[0].Id) == true)
+                                            if (AttendanceCacheDBDataModel.Any(x => x != attendanceDataModel && attendanceDataModel.Service == x.Service && x.StatusId == _settingsClass.AttendanceStatusTypes[0].Id) == true)
                                             {
                                                 attendanceDataModel.StatusId = _settingsClass.AttendanceStatusTypes[2].Id;
                                                 attendanceDataModel.CancellationReason = Resources.Localization.AlreadyCheckedIn;
@@ -343,7 +343,7 @@ namespace PrinoVex.Communication
 
                                         if (attendanceDataModel != null)
                                         {
-                                            if (AttendanceCacheDBDataModel.Any(x => attendanceDataModel.Service == x.Service && x.StatusId == _settingsClass.AttendanceStatusTypes[1].Id) == true)
+                                            if (AttendanceCacheDBDataModel.Any(x => x != attendanceDataModel && attendanceDataModel.Service == x.Service && x.StatusId == _settingsClass.AttendanceStatusTypes[1].Id) == true)
                                             {
                                                 attendanceDataModel.StatusId = _settingsClass.AttendanceStatusTypes[2].Id;
                                                 attendanceDataModel.CancellationReason = Resources.Localization.AlreadyCheckedIn;
