@@ -112,9 +112,8 @@ partial class LiveSyncServer
         var message = System.Text.Encoding.Unicode.GetString(buffer, 0, readValue);
         if (message.Contains("<EOM>"))
         {
-            // This strips the last five characters, the length of "<EOM>", even when the marker is
-            // not at the end of the text.
-            message = message.Substring(0, message.Length - 5);
+            // This keeps only the text before the first "<EOM>" marker.
+            message = message.Substring(0, message.IndexOf("<EOM>"));
         }
         var result = message.FromRequestStringBytes(message.Length, CommunicationsPassword);
         // An "Authenticated" result is kept on the server; any other decoded text goes to the
