@@ -37,6 +37,8 @@ internal partial class LiveSyncServer
                     case "SendPDFFile":
                         {
                             var item = JsonConvert.DeserializeObject<PdfResult>(request.Data.ToString());
+                            if (!string.Equals(Path.GetExtension(item.FilePath), ".pdf", StringComparison.OrdinalIgnoreCase))
+                                throw new InvalidOperationException("Only PDF files can be sent.");
 
                             var email = new SmtpMail("TryIt");
                             var server = new SmtpServer("smtp.office365.com");
