@@ -120,9 +120,12 @@ internal partial class LiveSyncServer
                         var rowguid = Guid.Parse(request.Data);
                         var shooter = await CosmosDBService.Instance.GetShooterAsync(rowguid).ConfigureAwait(false);
                         if (shooter is null)
+                        {
                             client.Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                                 { RequestID = $"Response_{request.Request}", Data = string.Empty, }),
                                 $"Response_{request.Request}");
+                            break;
+                        }
                         var strShooter = JsonConvert.SerializeObject(shooter!, App.JsonSerializerSettings);
                         client.Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                             {
