@@ -150,10 +150,10 @@ namespace PrinoVex.Communication
                         Send(Newtonsoft.Json.JsonConvert.SerializeObject(response), "Response_" + csRequest.Request);
                         break;
                     case "SaveWalletTransactionHistory":
-                        Newtonsoft.Json.JsonConvert.DeserializeObject<List<WalletTransactionHistory>>(csRequest.Data).ForEach(async (i) =>
+                        foreach (var i in Newtonsoft.Json.JsonConvert.DeserializeObject<List<WalletTransactionHistory>>(csRequest.Data))
                         {
                             await App.Engine.Database.SaveWalletTransactionHistory(i);
-                        });
+                        }
                         text = "OK";
                         data = Newtonsoft.Json.JsonConvert.SerializeObject(new { result = text });
                         if (data == "[]") { break; }
