@@ -132,7 +132,7 @@ internal partial class LiveSyncServer
                 }
                 catch
                 {
-            
+                    return 1;
                 }
                 break;
             }
@@ -524,7 +524,7 @@ internal partial class LiveSyncServer
                 }
                 catch
                 {
-            
+                    return 1;
                 }
             
                 break;
@@ -732,7 +732,7 @@ internal partial class LiveSyncServer
                 }
                 catch
                 {
-            
+                    return 1;
                 }
                 break;
             }
@@ -763,7 +763,7 @@ internal partial class LiveSyncServer
                 }
                 catch
                 {
-            
+                    return 1;
                 }
                 break;
             }
