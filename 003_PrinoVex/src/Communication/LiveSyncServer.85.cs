@@ -106,7 +106,7 @@ namespace PrinoVex.Communication
 
                         //When these equal, and the ID's are NOT the same, check that the ID that's newer gets in instead.
                         //This will prevent retrieveal-loops.
-                        var ibLocalWinsSinc = !((DateTime)ilLastLocalUpdate).Subtract(LastUpdate).Seconds.Equals(0) && !oItem.ConnectionID.Equals(App.Engine.DeviceData.Id);
+                        var ibLocalWinsSinc = ((DateTime)ilLastLocalUpdate).Subtract(LastUpdate).TotalSeconds.Equals(0) && !oItem.ConnectionID.Equals(App.Engine.DeviceData.Id);
                         blAddOrUpdate = blAddOrUpdate && !ibLocalWinsSinc;
                     }
 
