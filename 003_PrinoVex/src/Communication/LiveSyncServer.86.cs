@@ -552,11 +552,12 @@ namespace PrinoVex.Communication
                                     tcm.Shooter = finishedShooter.DbData;
                                     tcm.DocumentData = api;
                                     var upload = await App.Engine.DataBridge.UploadTAFCertificate(tcm);
-                                    // The reply for a found shooter is sent only on this path.
-                                    // Data reflects tcm.Received: "OK" when set, "Failed"
-                                    // otherwise.
+                                    // On the upload path, Data reflects tcm.Received: "OK" when
+                                    // set, "Failed" otherwise. Without upload the reply is "OK".
                                     await this.Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword) { RequestID = "Response_" + request.Request, Data = tcm.Received ? "OK" : "Failed" }), "Response_" + request.Request);
                                 }
+                                else
+                                    await this.Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword) { RequestID = "Response_" + request.Request, Data = "OK" }), "Response_" + request.Request);
                                 // Printing happens after the upload reply, so the caller gets its
                                 // answer without waiting on the printer.
                                 if (tcm.Print)
