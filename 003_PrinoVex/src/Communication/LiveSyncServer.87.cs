@@ -597,11 +597,16 @@ namespace PrinoVex.Communication
 						streamPos = (int)LiveTcpSyncClientProcessor.Instance.ClientMessageQueueFileStream[usingStreamPointer].Length;
 						LiveTcpSyncClientProcessor.Instance.ClientMessageQueueFileStream[usingStreamPointer].Lock(0, streamPos);
 					}
-					var locks = MessageHandler.GetFirstAndLastNonZeroBytePositions(LiveTcpSyncClientProcessor.Instance.ClientMessageQueueFileStream[usingStreamPointer]);
-					ClientServerRequest req = new() { Command = "CONFIRMED", TransmitId = request.TransmitId, SequenceId = 0, TotalParts = 1, Request = request.Request };
-					connection.Send(JsonConvert.SerializeObject(req), $"Response_{request.TransmitId}");
-					if (locks.last >= 0)
+					try
+					{
+						var locks = MessageHandler.GetFirstAndLastNonZeroBytePositions(LiveTcpSyncClientProcessor.Instance.ClientMessageQueueFileStream[usingStreamPointer]);
+						ClientServerRequest req = new() { Command = "CONFIRMED", TransmitId = request.TransmitId, SequenceId = 0, TotalParts = 1, Request = request.Request };
+						connection.Send(JsonConvert.SerializeObject(req), $"Response_{request.TransmitId}");
+					}
+					finally
+					{
 						LiveTcpSyncClientProcessor.Instance.ClientMessageQueueFileStream[usingStreamPointer].Unlock(0, streamPos);
+					}
 				}
 				else if (request.Request == "ShootersAddOrUpdated")
 				{
