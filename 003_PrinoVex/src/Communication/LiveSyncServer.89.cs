@@ -347,13 +347,13 @@ namespace PrinoVex.Communication
             {
                 if(!client.IsAuth) { message = "Not Authenticated!"; return; }
 
-                var mdl = JsonConvert.DeserializeObject<AmmunitionCategories>(request.Data);
+                var mdl = JsonConvert.DeserializeObject<Ammunition>(request.Data);
                 if(mdl == null) {
                     message = "Request is empty!";
                     return;
                 }
 
-                var res = await App.Engine.Database.SaveAmmunitionCategory(mdl, true);
+                var res = await App.Engine.Database.SaveAmmunition(mdl, true);
 
                 SendJson(client.Peer, ServerCommands.Server_Create_Ammunition, new { success = true, saved = res, data = mdl });
             }
