@@ -258,7 +258,7 @@ namespace PrinoVex.Communication
                                 HostedRefreshIfRequired(shooterDataModel, item);
                                 new Task(() =>
                                 {
-                                    if (App.Engine.CurrentEnvironment == Database.Enums.EnvironmentMode.Development)
+                                    if (App.Engine.CurrentEnvironment != Database.Enums.EnvironmentMode.Development)
                                     {
                                         foreach (var liveSyncServer in App.LiveSyncServers)
                                         {
