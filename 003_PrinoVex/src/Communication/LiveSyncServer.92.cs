@@ -21,7 +21,7 @@ namespace PrinoVex.Communication
 			{
 				var wcr = JsonConvert.DeserializeObject<ClientServerRequest>(req);
 				if (wcr is 
-				    { Table: not "ShooterDataModel", Request: not (nameof(IEncryptable.PrepareEncryption) or nameof(IEncryptable.FinalizeEncryption)) })
+				    { Request: not (nameof(IEncryptable.PrepareEncryption) or nameof(IEncryptable.FinalizeEncryption)) })
 				{
 					if (wcr.SessionKey == null)
 					{
@@ -83,7 +83,10 @@ namespace PrinoVex.Communication
 											return true;
 										}
 
-										bool flag = this.MessageApp(communication, wcr.Request, i.Name, ++wcr.Id, i.Type, context);
+										int messageId;
+										lock (list)
+											messageId = ++wcr.Id;
+										bool flag = this.MessageApp(communication, wcr.Request, i.Name, messageId, i.Type, context);
 										return flag;
 									})
 								).ToList());
