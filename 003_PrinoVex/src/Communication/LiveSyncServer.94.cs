@@ -30,8 +30,10 @@ internal partial class LiveSyncServer
 
                 await ProcessRequest((message, moreToSend));
             }
+
+            token.ThrowIfCancellationRequested();
         }
-        catch (TaskCanceledException tce)
+        catch (OperationCanceledException tce)
         {
             _Log.LogInformation("Received a cancellation request. Processing stopped.");
             App.Engine.LiveSyncReceiveCompleted();
@@ -41,7 +43,10 @@ internal partial class LiveSyncServer
         catch (Exception ex)
         {
             _Log.LogError(ex, "Error receiving data.");
-            Debugger.Break();
+            App.Engine.LiveSyncReceiveCompleted();
+            App.Engine.LiveSyncSendCompleted();
+            _Cts.Cancel();
+            if (Debugger.IsAttached) Debugger.Break();
         }
     }
 }
