@@ -51,7 +51,7 @@ internal partial class MobileAnnounceClient : SyncClient, IClient
 		{
 			RequestClientToConnect("Request_MAC_Connect");
 
-			Debugger.Break();
+			if (Debugger.IsAttached) Debugger.Break();
 
 			await base.ClientAsync(ip, port, token);
 		}
