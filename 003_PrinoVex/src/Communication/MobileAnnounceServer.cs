@@ -334,6 +334,17 @@ namespace PrinoVex.Communication
             catch (Exception ex)
             {
                 _Log.LogError(ex, "");
+
+                // A response socket must answer each request once; reply here if nothing was sent.
+                if (_ResponseSocket != null && _ResponseSocket.HasOut)
+                {
+                    _ResponseSocket.SendFrame(JsonConvert.SerializeObject(
+                        new ClientServerRequestResponse(string.Empty)
+                        {
+                            RequestID = "Response_Error",
+                            Data = "Failed - " + ex.Message
+                        }), false);
+                }
                 System.Diagnostics.Debugger.Break();
             }
 
