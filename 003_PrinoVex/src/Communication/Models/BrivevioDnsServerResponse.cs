@@ -178,14 +178,14 @@ namespace PrinoVex.Communication.Models
                     return otherIp[index] - ip[index];
                 }
             }
-            // Equal addresses return 1, not 0. Equals depends on this value.
-            return 1;
+            // Equal addresses return 0. Equals depends on this value.
+            return 0;
         }
 
         public bool Equals(BrivevioDnsServerResponse other)
         {
             // Two responses with the same address are equal even if port or fingerprint differ.
-            return 1 == CompareTo(other);
+            return 0 == CompareTo(other);
         }
 
         /// <summary>
