@@ -155,10 +155,10 @@ namespace PrinoVex.Communication.Models
         /// </summary>
         private static void BranchOnCondition32(ref int next, ref int status, ref int context, Boolean condition, DnsResponderAnnounce announce) { int branch = condition ? 0 : 1; next = branch * 1 + 32; }
         /// <summary>
-        /// Unlike every other getter here, this one sets status to 1 instead of 0, so a caller that
-        /// tests status will treat a name read differently from the other reads.
+        /// Like every other getter here, this one sets status to 0, so a caller that tests status
+        /// will treat a name read the same as the other reads.
         /// </summary>
-        private static String GetName(ref int next, ref int status, ref int context, DnsResponderAnnounce announce) { String value = announce._name; status = 1; return value; }
+        private static String GetName(ref int next, ref int status, ref int context, DnsResponderAnnounce announce) { String value = announce._name; status = 0; return value; }
         /// <summary>
         /// The ushort port number is widened to Int32 with no loss; the value comes from
         /// CommunicationPorts and not from this announcement, so it is the same for every client
