@@ -383,12 +383,14 @@ internal abstract class SyncClient
                 catch (Exception ex)
                 {
                     _Log.LogError(ex, "Error in receiving client data.");
+                    _ReadyForNextcommand = true;
                 }
             }
         }
         catch (Exception ex)
         {
             _Log.LogError(ex, "");
+            _ReadyForNextcommand = true;
             OnDisconnected?.Invoke(this, null);
         }
         finally
