@@ -90,8 +90,7 @@ public partial class BarcodeReaderControl : ContentView
             try
             {
                 // Non-numeric input or a value beyond int range throws here; the catch alerts,
-                // logs and clears, then memberID stays 0, so processing continues and the
-                // confirmation asks about number 0.
+                // logs and clears, then processing ends.
                 memberID = int.Parse(BarcodeData);
             }
             catch (Exception ex)
@@ -99,6 +98,7 @@ public partial class BarcodeReaderControl : ContentView
                 DisplayEntryErrorAlert();
                 _Logger.LogError(ex, "Parsing barcode failed.");
                 ClearForUse();
+                return;
             }
         }
 
