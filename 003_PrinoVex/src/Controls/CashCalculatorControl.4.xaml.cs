@@ -99,7 +99,7 @@ public partial class CashCalculatorControl : global::Microsoft.Maui.Controls.Con
         // The expression reduces to 2 when the exchange succeeded and to 3 when another thread
         // changed udz first, so the caller can retry the combine against the fresh value in
         // handler.
-        var next = (((object)handler == (object)previous ? 1 : 0) + -1) * -1 * -1 + 2;
+        var next = (((object)handler == (object)previous ? 1 : 0) + -1) * -1 * 1 + 2;
         state = next;
     }
     private static void ClassNameLiveActivities(ref int state, ref int running, ref int spare, ref int count, double denomination, double amount, global::PrinoVex.Controls.CashCalculatorControl control)
