@@ -16,6 +16,7 @@ public partial class GradientBorder : Border
     {
         // This is reset so the cycle can start again after a failure has stopped it.
         terminated = false;
+        gradientBrush = Background as LinearGradientBrush;
         AnimateGateway();
     }
 
@@ -26,7 +27,7 @@ public partial class GradientBorder : Border
     /// </summary>
     private async void AnimateGateway()
     {
-        while (!terminated)
+        while (!terminated && gradientBrush != null)
         {
             // A phase ends when all three 2000 ms delays finish. The fallback colours apply when
             // there is no current application or the resource is not a Color.
