@@ -182,9 +182,8 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
     {
         var control = (MemberOverviewControl)bindable;
 
-        // Status and colour depend on both MemberData and Attendance, but only a MemberData change
-        // refreshes them here. Setting Attendance on its own leaves the shown status and colour
-        // unchanged until MemberData is set again.
+        // Status and colour depend on both MemberData and Attendance, so a change to either
+        // refreshes them.
         control.UpdateGuests();
         control.UpdateStatus();
         control.UpdateColors();
@@ -193,6 +192,15 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
 
     private static void AttendancePropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
+        var control = (MemberOverviewControl)bindable;
+
+        if (control.MemberData is null)
+        {
+            return;
+        }
+
+        control.UpdateStatus();
+        control.UpdateColors();
     }
 
     private static void WalletPropertyChanged(BindableObject bindable, object oldValue, object newValue)
@@ -280,12 +288,12 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
 
             text1 += item.FirstName + " " + item.SurName;
 
-            // The label goes at the current row count, and the photo goes one row further once the
-            // next definition has been added.
+            // The label goes in the last defined row, the photo in the row added after it, and a
+            // further row is then added for the next guest.
             GridGuests.Add(
                 new Label() { Text = text1 }, 
                 0, 
-                GridGuests.RowDefinitions.Count);
+                GridGuests.RowDefinitions.Count - 1);
 
             GridGuests.AddRowDefinition(
                 new RowDefinition() { 
@@ -303,7 +311,11 @@ public partial class MemberOverviewControl : ContentView, SignedInMembersInterfa
                     MaximumHeightRequest = 150
                 },
                 0,
-                GridGuests.RowDefinitions.Count);
+                GridGuests.RowDefinitions.Count - 1);
+
+            GridGuests.AddRowDefinition(
+                new RowDefinition() { 
+                    Height = GridLength.Auto });
         }
     }
     #endregion
