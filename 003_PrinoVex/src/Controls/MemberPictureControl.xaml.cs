@@ -216,7 +216,7 @@ public partial class MemberPictureControl : ContentView, SignedInMembersInterfac
             text += guest.FirstName + " " + guest.SurName;
 
             // Add the label
-            GridGuests.Add(new Label() { Text = text }, 0, GridGuests.RowDefinitions.Count);
+            GridGuests.Add(new Label() { Text = text }, 0, GridGuests.RowDefinitions.Count - 1);
 
             // Add a new row to allow for the Image
             GridGuests.AddRowDefinition(new RowDefinition { Height = GridLength.Auto });
@@ -232,7 +232,10 @@ public partial class MemberPictureControl : ContentView, SignedInMembersInterfac
                     MaximumHeightRequest = 150,
                 },
                 0,
-                GridGuests.RowDefinitions.Count);
+                GridGuests.RowDefinitions.Count - 1);
+
+            // Add a new row for the next guest's label
+            GridGuests.AddRowDefinition(new RowDefinition { Height = GridLength.Auto });
         }
     }
 }
