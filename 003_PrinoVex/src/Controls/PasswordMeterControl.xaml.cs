@@ -56,7 +56,8 @@ public partial class PasswordMeterControl : ProgressBar
 	    _ = (bool)newValue;
 	    var uc = (PasswordMeterControl)bindable;
 	    // A change to IsMatch replays the animation to the current strength over 500 ms.
-	    uc.ProgressTo(uc.StrengthData.Strength, 500, Easing.SinIn);
+	    if (uc.StrengthData != null)
+		    uc.ProgressTo(uc.StrengthData.Strength, 500, Easing.SinIn);
     }
 
     static void OnStrengthDataChanged(BindableObject bindable, object oldValue, object newValue)
