@@ -53,7 +53,7 @@ namespace PrinoVex.Controls
             {
                 // Backspace on empty text leaves it unchanged instead of taking a negative-length
                 // substring.
-                if (entry.Text.Length > 0)
+                if (!string.IsNullOrEmpty(entry.Text))
                     entry.Text = entry.Text.Substring(0, entry.Text.Length - 1);
             }
             else if (button.Text.Contains("Enter"))
@@ -200,7 +200,7 @@ namespace PrinoVex.Controls
             if (control == null)
                 return;
 
-            control.ShiftCaps = true;
+            control.ShiftCaps = (bool)newValue;
             control.BuildKeyboard();
         }
 
