@@ -15,7 +15,7 @@ internal class SignedInMembersBorder : Border, SignedInMembersInterface
         if (Content is not SignedInMembersInterface memberDataBorder)
         {
             // The IsEnabled check skips building the log entry when Information is filtered out.
-            if (_Log.IsEnabled(LogLevel.Information))
+            if (_Log?.IsEnabled(LogLevel.Information) == true)
             {
                 _Log.LogInformation("SignedInMembersBorder content is not a control using SignedInMembersInterface.");
             }
