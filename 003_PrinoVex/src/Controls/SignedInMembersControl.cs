@@ -47,7 +47,6 @@ public partial class SignedInMembersControl : ContentView
 
     // Nieuw member aangemeld, dus toevoegen.
 
-    if (_Log.IsEnabled(LogLevel.Information))
     {
       // This walks a copy of the children, so changes to the layout during the loop do not affect
       // it.
