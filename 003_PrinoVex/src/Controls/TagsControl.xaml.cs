@@ -5,7 +5,7 @@ namespace PrinoVex.Controls;
 
 public partial class UserTagsControl : ContentView
 {
-    public static readonly BindableProperty UserTagTypeListProperty = BindableProperty.Create(nameof(UserTagData), typeof(UserTagModel), typeof(UserTagsControl), new UserTagModel(), BindingMode.TwoWay);
+    public static readonly BindableProperty UserTagTypeListProperty = BindableProperty.Create(nameof(UserTagData), typeof(UserTagModel), typeof(UserTagsControl), null, BindingMode.TwoWay, defaultValueCreator: bindable => new UserTagModel());
 
     public static readonly BindableProperty MemberDataProperty = BindableProperty.Create(
         nameof(MemberData),
