@@ -60,7 +60,7 @@ public partial class EmailTypeControl : ContentView
     {
         if (bindable is EmailTypeControl control)
         {
-            ImageSource icon = newValue as string ?? string.Empty;
+            ImageSource icon = newValue as ImageSource;
             control.FeedBackIcon = icon;
         }
     }
@@ -94,10 +94,9 @@ public partial class EmailTypeControl : ContentView
 
     private async void EditorsEmailType_SelectionChanged(object sender, Syncfusion.Maui.Inputs.SelectionChangedEventArgs e)
     {
-        if (e.AddedItems != null)
+        if (e.AddedItems != null && e.AddedItems.Any())
         {
-            // Only the first added item is read; ElementAt(0) throws if AddedItems is non-null but
-            // empty.
+            // Only the first added item is read; an empty AddedItems is skipped.
             EmailType = e.AddedItems.ElementAt(0) as string ?? string.Empty;
             // The choice is saved before OnEmailTypeChanged fires, so handlers that reload the
             // setting see the new value.
