@@ -177,7 +177,18 @@ public partial class Office365EWSSettingsControl : ContentView
         labelSendResults.Text = string.Empty;
     }
 
-    private void ButtonSendTestEmail_Clicked(object? sender, EventArgs e) => Task.Run(() => SendTestEmail());
+    private async void ButtonSendTestEmail_Clicked(object? sender, EventArgs e)
+    {
+        try
+        {
+            await Task.Run(() => SendTestEmail());
+        }
+        catch (Exception exception)
+        {
+            IsBusyIndicator = false;
+            await App.Page.DisplayAlertAsync(title: "Error", message: "Something went wrong. E-mail not send. Message: " + exception.Message, cancel: "Okay");
+        }
+    }
 
     private void EntryDescription_TextChanged(object? sender, TextChangedEventArgs e)
     {
