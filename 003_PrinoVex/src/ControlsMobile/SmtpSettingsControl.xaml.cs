@@ -20,10 +20,20 @@ public partial class SmtpSettingsControl : ContentView
     public SmtpSettingsControl()
     {
         InitializeComponent();
-        // Loading runs on a thread-pool thread, so the property setters it triggers write to the
-        // entries off the UI thread. The constructor does not wait for it, so the fields can be
+        // Loading is started on the UI thread, so the property setters it triggers write to the
+        // entries on the UI thread. The constructor does not wait for it, so the fields can be
         // edited or a test sent before the stored values arrive.
-        Task.Run(() => GetSettings());
+        MainThread.BeginInvokeOnMainThread(async () =>
+        {
+            try
+            {
+                await GetSettings();
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine("Loading SMTP settings failed: " + ex);
+            }
+        });
     }
 
     #region Bindabale properties
