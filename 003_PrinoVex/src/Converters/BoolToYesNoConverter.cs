@@ -15,7 +15,7 @@ namespace PrinoVex.Converters
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
-      // Only a string equal to "yes", ignoring case, maps back to true. Anything else is false.
+      // Only a string equal to "Ja" or "yes", ignoring case, maps back to true. Anything else is false.
       if (value == null || value.GetType() != typeof(string))
         return false;
 
@@ -24,7 +24,7 @@ namespace PrinoVex.Converters
       if (string.IsNullOrWhiteSpace(str))
         return false;
 
-      return str.Equals("yes", StringComparison.OrdinalIgnoreCase) ? true : false;
+      return str.Equals("Ja", StringComparison.OrdinalIgnoreCase) || str.Equals("yes", StringComparison.OrdinalIgnoreCase) ? true : false;
     }
   }
 }
