@@ -66,8 +66,17 @@ internal partial class Engine
 		{
 			LoggerExtensions.LogInformation(logger, "ShutdownClient requested through the message bus...");
 		}
-		// Stores DateTime.MinValue ticks as the last startup date before any display type is
-		// handled.
+		if (this.IsPaymentProcessor)
+		{
+			ILogger<Engine> logger3 = this._Log;
+			if (logger3 != null)
+			{
+				LoggerExtensions.LogInformation(logger3, "Remote shutdown requested, payment processors are never to be shutdown from remote.");
+			}
+			return;
+		}
+		// Stores DateTime.MinValue ticks as the last startup date before the other display types
+		// are handled.
 		await App.Engine.Database.SaveSetting(new Setting
 		{
 			Key = "LastStartupDate",
@@ -82,7 +91,7 @@ internal partial class Engine
 			}
 			await this.ShutdownApp(false, false, false);
 		}
-		if (this.IsGunCageDisplay || this.IsAttendanceKiosk)
+		else if (this.IsGunCageDisplay || this.IsAttendanceKiosk)
 		{
 			ILogger<Engine> logger2 = this._Log;
 			if (logger2 != null)
@@ -94,18 +103,6 @@ internal partial class Engine
 			}
 			await this.ShutdownApp(false, false, false);
 		}
-		// The checks are not exclusive: a station flagged as canteen and payment processor still
-		// has ShutdownApp called first.
-		if (this.IsPaymentProcessor)
-		{
-			ILogger<Engine> logger3 = this._Log;
-			if (logger3 != null)
-			{
-				LoggerExtensions.LogInformation(logger3, "Remote shutdown requested, payment processors are never to be shutdown from remote.");
-			}
-			return;
-		}
-
 		if (this.LoggedOnUser.CanteenManager)
 		{
 			ILogger<Engine> logger3 = this._Log;
