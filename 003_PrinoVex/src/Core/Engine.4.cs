@@ -684,7 +684,7 @@ namespace PrinoVex.Core
             // Name plus the date as yyyyMMdd, e.g. name "Report" gives Report_ followed by eight
             // digits and .pdf; merging twice for the same name and day targets the same file.
             outputPath = Path.Combine(GetPdfPath, name + "_" + date.ToString("yyyyMMdd") + ".pdf");
-            outputStream = File.Open(outputPath, FileMode.OpenOrCreate);
+            outputStream = File.Open(outputPath, FileMode.Create);
             // Saving and closing happen in state 412.
             nextState = 412;
             return default(string);
