@@ -14,7 +14,7 @@ namespace PrinoVex.Core
             {
                 // Without a printer the method returns before the try block, so the busy indicator
                 // is never stopped.
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
                 this._Log?.LogError("Print failed; LabelPrinter is not initialized.");
                 return;
             }
