@@ -40,7 +40,11 @@ public partial class DatabaseEngine : IDisposable
         // Disciplines are matched to stored rows by Name, not by RowGuid.
         foreach (var item in sytarexTypes)
         {
-        await _database.Table<SytarexTypes>().Where(i => i.Name == item.Name).FirstOrDefaultAsync();
+        var existing = await _database.Table<SytarexTypes>().Where(i => i.Name == item.Name).FirstOrDefaultAsync();
+        if (existing == null)
+        {
+            await _database.InsertAsync(item);
+        }
         }
     }
 }
