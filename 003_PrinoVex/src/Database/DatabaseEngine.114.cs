@@ -34,8 +34,8 @@ public partial class DatabaseEngine : IDisposable
 
                     var count = await _database.UpdateAsync(result);
 
-                    // Starts as a new unsaved card and is replaced when a card matches caliber,
-                    // type and member; a new card is never inserted here.
+                    // Starts as a new card and is replaced when a card matches caliber,
+                    // type and member; a new card is inserted below.
                     var sytarexCard = new SytarexCards();
 
                     var sytarexCard1 = await _database.Table<SytarexCards>()
@@ -62,6 +62,18 @@ public partial class DatabaseEngine : IDisposable
                     else if (sytarexType.Name.Contains("GKG", StringComparison.OrdinalIgnoreCase))
                     {
                         sytarexCard.PalmSidePlayerSid = result.Faults;
+                    }
+
+                    if (sytarexCard1 != null)
+                    {
+                        await _database.UpdateAsync(sytarexCard);
+                    }
+                    else
+                    {
+                        sytarexCard.CaliberRowGuid = caliberRowGuid;
+                        sytarexCard.SytarexTypeRowGuid = sytarexType.RowGuid;
+                        sytarexCard.MemberRowGuid = member.MemberRowGuid;
+                        await _database.InsertAsync(sytarexCard);
                     }
 
                     // Each result is rewritten on every pass over types, so after the loops it
@@ -129,10 +141,9 @@ public partial class DatabaseEngine : IDisposable
             sytarexResults = results.Where(x => x.SytarexMainResult.SytarexType.RowGuid == sytarexConstants.SytarexType_VetG).ToList();
         }
 
-        // Keeps each member's single complete result; Single throws if a member has none or more
-        // than one.
+        // Keeps each member's first complete result; a member with none is left out.
         pts = sytarexResults.GroupBy(g => g.MemberRowGuid)
-            .SelectMany(x => x.Where((c, i) => x.Single(cnt => cnt.IsComplete) == c))
+            .SelectMany(x => x.Where((c, i) => x.FirstOrDefault(cnt => cnt.IsComplete) == c))
             .GroupBy(g => g.MemberRowGuid)
             .Select(c => c.ToList()).ToList();
 
