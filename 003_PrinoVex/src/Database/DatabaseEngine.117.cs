@@ -39,7 +39,6 @@ public partial class DatabaseEngine : IDisposable
                     caliberRowGuid = (caliber.FirstOrDefault() ?? new Caliber()).RowGuid;
                 }
 
-                System.Diagnostics.Debugger.Break();
                 sytarexType.DefaultSytarexCaliber = caliberRowGuid;
                 // The type is saved once per result, so its stored default calibre is whichever
                 // result the loop visits last.
