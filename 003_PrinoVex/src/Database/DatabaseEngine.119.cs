@@ -493,19 +493,21 @@ $@"<html xmlns:w=""urn:schemas-microsoft-com:office:word"">
                     }
 
                     var FFooterPage = FFileTypeTemplate.FooterPage;
+                    string? FFooterBase = null;
                     if (string.IsNullOrWhiteSpace(FFooterPage) == false)
                     {
                         int FIndex = FFooterPage.IndexOf(_footerToken);
                         string FFooter = $"{VersieLetter} {VerklaringenHelper.Vandaag:dd-MM-yyyy}";
+                        FFooterBase = FFooterPage.Substring(0, FIndex) + $"{VersieLetter} ";
                         // Everything from the footer token onward is dropped and replaced by the
-                        // version letter and today's date. Because of this, a template saved on
-                        // another day does not match the duplicate check below and is added again.
+                        // version letter and today's date. The duplicate check below ignores the
+                        // date, so a template saved on another day still matches.
                         FFooterPage = FFooterPage.Substring(0, FIndex) + FFooter;
                     }
 
-                    // A template is added only when no stored row has exactly the same header and
-                    // footer text.
-                    if (FFileTypesTemplates.FirstOrDefault(x => x.HeaderPage == FHeaderPage && x.FooterPage == FFooterPage) == null)
+                    // A template is added only when no stored row has the same header and the
+                    // same footer text apart from the date.
+                    if (FFileTypesTemplates.FirstOrDefault(x => x.HeaderPage == FHeaderPage && (x.FooterPage == FFooterPage || (FFooterBase is not null && x.FooterPage is not null && x.FooterPage.StartsWith(FFooterBase)))) == null)
                     {
                         var FFileTypeTemplateRecord = new DocumentTemplate
                         {
@@ -683,9 +685,10 @@ $@"<html xmlns:w=""urn:schemas-microsoft-com:office:word"">
             if (_options.MigratePersonLand)
                 FPersonenList.MigratePersonLand(_options);
 
-            // All members are removed after the merge. The count reported next is the size of the
-            // in-memory list.
+            // All members are removed after the merge and the merged list is saved in their place.
+            // The count reported next is the size of the in-memory list.
             await this.RemoveAllMembers();
+            await this.SaveMembers(FPersonenList);
 
             ReportStatusChanged($"{FPersonenList.Count} {NETranslation.VerkoopNaamLid}");
 
