@@ -16,10 +16,10 @@ public partial class DatabaseEngine : IDisposable
     public async Task InitializeAsync()
     {
         await _database.DeleteAllAsync<WeaponTypes>();
-        _revolver = await SaveWeaponType(new WeaponTypes() { Name = EnumWeaponTypes.Geweer.ToString(), Description = "Definitie van een geweer??? hij is lang?", RowGuid = Guid.NewGuid()}, true);
-        _rifle = await SaveWeaponType(new WeaponTypes() { Name = EnumWeaponTypes.Pistool.ToString(), Description = "Vuistvuurwapen." , RowGuid = Guid.NewGuid() }, true);
+        _rifle = await SaveWeaponType(new WeaponTypes() { Name = EnumWeaponTypes.Geweer.ToString(), Description = "Definitie van een geweer??? hij is lang?", RowGuid = Guid.NewGuid()}, true);
+        _pistol = await SaveWeaponType(new WeaponTypes() { Name = EnumWeaponTypes.Pistool.ToString(), Description = "Vuistvuurwapen." , RowGuid = Guid.NewGuid() }, true);
         
-        _pistol = await SaveWeaponType(new WeaponTypes() { Name = EnumWeaponTypes.Revolver.ToString(), Description = "Vuistvuurwapen." , RowGuid = Guid.NewGuid() }, true);
+        _revolver = await SaveWeaponType(new WeaponTypes() { Name = EnumWeaponTypes.Revolver.ToString(), Description = "Vuistvuurwapen." , RowGuid = Guid.NewGuid() }, true);
     }
 
     /// <summary>
