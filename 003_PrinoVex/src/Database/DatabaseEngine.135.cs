@@ -108,9 +108,9 @@ public partial class DatabaseEngine : IDisposable
     {
         EnsureConnectionOpen();
 
-        // Two-step tag swap: rows parked at idTag + 100000 take the real tag id here.
+        // Two-step tag swap: this member's row takes the real tag id here.
         // FlitsmeisterTagID must stay unique, so the old holder is moved out of the way first. For
-        // idTag 42, rows holding 100042 become 42.
+        // idTag 42, this member's row becomes 42.
         var statement = await _database.ExecuteScalarAsync<int>(
             @"UPDATE Member SET 
                 FlitsmeisterTagID = ?,
@@ -118,13 +118,13 @@ public partial class DatabaseEngine : IDisposable
                 FlitsmeisterComment = ?,
                 User_RowGuid = ?
             WHERE
-                FlitsmeisterTagID = ?", new object?[]
+                RowGuid = ?", new object?[]
             {
                 tag.idTag,
                 tag.displayName,
                 tag.comment,
                 App.UserMutex?.UserGuid,
-                tag.idTag + 100000,
+                member.RowGuid,
             });
 
         // Any other member that holds the parked value (idTag + 100000) keeps it, so it can't
@@ -429,7 +429,7 @@ public partial class DatabaseEngine : IDisposable
     {
         EnsureConnectionOpen();
 
-        var masterEvent = new Event() { RowGuid = Guid.NewGuid() };
+        Event? masterEvent = null;
         var dateTime = DateTime.TryParse(events.XmlDescriptions.FirstOrDefault()?.EventStartDate, out var val);
 
         // Reusing an existing placeholder event is tried only for dates strictly before today. A
@@ -456,10 +456,10 @@ public partial class DatabaseEngine : IDisposable
             }
         }
 
-        // masterEvent starts with a fresh non-empty GUID, and FirstOrDefaultAsync can return null
-        // when the count races to zero. So this check fires only if the found event carries
+        // masterEvent stays null when no placeholder was found, and FirstOrDefaultAsync can return
+        // null when the count races to zero. The check also covers a found event that carries
         // Guid.Empty.
-        if (masterEvent.RowGuid == Guid.Empty)
+        if (masterEvent is null || masterEvent.RowGuid == Guid.Empty)
             return await ManuallyCreateEvent(events);
 
         return masterEvent;
@@ -792,11 +792,10 @@ public partial class DatabaseEngine : IDisposable
             static int DoubleDigit(int digit)
                 => (digit * 2) % 10 + digit / 9;
 
-            // Gives |sum % 10 − 10|. For sum 43 that is |3 − 10| = 7, and for sum 40 it is 10. So
-            // the value returned is appended by creditCardNumber * 10 + 10, which carries into the
-            // last digit instead of adding a single check digit.
+            // Gives (10 − sum % 10) % 10. For sum 43 that is 7, and for sum 40 it is 0, so a
+            // single check digit is appended.
             static int? LastDigit(int someNum)
-                => Math.Abs(someNum % 10 - 10);
+                => (10 - someNum % 10) % 10;
         }
         return 0;
     }
@@ -1065,7 +1064,7 @@ public partial class DatabaseEngine : IDisposable
     {
         EnsureConnectionOpen();
 
-        return cachedFiles != null ? _database.Table<PictureArchive>().Where(i => i.ImageLocation.Equals(cachedFiles[0]) == false).ToListAsync().GetAwaiter().GetResult() : null;
+        return cachedFiles != null ? _database.Table<PictureArchive>().Where(i => !cachedFiles.Contains(i.ImageLocation)).ToListAsync().GetAwaiter().GetResult() : null;
     }
     #endregion
 
