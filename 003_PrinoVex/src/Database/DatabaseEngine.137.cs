@@ -43,7 +43,7 @@ public partial class DatabaseEngine : IDisposable
                 {
                     // A failed delete of one file is swallowed so the remaining files are still
                     // tried.
-                    if (File.Exists(file))
+                    if (date < DateTime.Today.AddDays(-31) && File.Exists(file))
                     {
                         File.Delete(file);
                     }
