@@ -16,11 +16,11 @@ namespace PrinoVex.Database
             var afgemeld = (await GetAttendanceStatusTypeByName(constAfgemeld)).RowGuid;
             var afgemeldDtos = await _database.Table<Attendance>().Where(i => i.StatusTypeRowGuid == afgemeld).ToListAsync();
 
-            // This loads every attendance record, whatever its status, so each one is copied into
-            // the history.
+            // This loads every attendance record, whatever its status; only the cancelled ones are
+            // copied into the history.
             var RoosterDtos = await _database.Table<Attendance>().ToListAsync();
 
-            foreach (Attendance r in RoosterDtos)
+            foreach (Attendance r in afgemeldDtos)
             {
                 // The level check skips serializing each record to JSON when information logging
                 // is off.
