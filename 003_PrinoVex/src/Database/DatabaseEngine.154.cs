@@ -9,7 +9,7 @@ namespace PrinoVex.Database;
 public partial class DatabaseEngine
 {
     /// <summary>
-    /// Saves one ammunition stock record. Local saves are stamped, inserted and announced to other
+    /// Saves one ammunition stock record. Local saves are stamped, inserted or updated and announced to other
     /// clients; records from the queue are written only when newer. Returns the record, or a blank
     /// Ammunition if saving threw.
     /// </summary>
@@ -33,9 +33,17 @@ public partial class DatabaseEngine
         {
             await _databaseLock.WaitAsync();
             
-            // Every local save takes this branch and inserts a new row with a fresh RowGuid, even
-            // when ID is already set.
-            if(ammunitionStock.ID == 0 || !FromNetMQ)
+            // A local save of a record that already has an ID updates that row in place.
+            if(!FromNetMQ && ammunitionStock.ID != 0)
+            {
+                int localUpdateAck = await _database.UpdateAsync(ammunitionStock);
+                if(1 != localUpdateAck)
+                {
+                    _Log.LogError("Unable to UPDATE SaveAmmunition to the database.");
+                }
+            }
+            // New records take this branch and insert a new row with a fresh RowGuid.
+            else if(ammunitionStock.ID == 0 || !FromNetMQ)
             {
                 ammunitionStock.RowGuid = Guid.NewGuid();
 
