@@ -43,6 +43,7 @@ public partial class DatabaseEngine : IDisposable
             {
                 _ = await WakeUpTimer(attendance.EmployeeId);
                 attendance.IsDeleted = true;
+                _ = await _database.UpdateAsync(attendance);
                 App.Engine.MessageQueue.AttendanceDataUpdated(attendance);
             }
             else if (attendance.Id == 0)
