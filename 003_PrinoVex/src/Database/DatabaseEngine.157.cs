@@ -120,7 +120,7 @@ public partial class DatabaseEngine
                     {
                         // Removes the superseded linked record only when that entry is still live
                         // and its data differs.
-                        await DeleteAttendance(attendance, false);
+                        await DeleteAttendance(entry, false);
 
                         await ScrubAttendance();
 
