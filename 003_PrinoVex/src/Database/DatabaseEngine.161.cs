@@ -11,7 +11,8 @@ public partial class DatabaseEngine : IDisposable
 	/// </summary>
 	public async Task<AttendanceStatusType> SaveAttendanceStatusType(AttendanceStatusType attendanceStatusType, bool FromNetMQ)
 	{
-		attendanceStatusType.LastChangeDate = DateTime.Now;
+		if (!FromNetMQ)
+			attendanceStatusType.LastChangeDate = DateTime.Now;
 
 		var newer = await IsNewerRecord(attendanceStatusType, FromNetMQ);
         // Received records that are not newer are returned unchanged and are not stored.
@@ -28,9 +29,11 @@ public partial class DatabaseEngine : IDisposable
             if (FromNetMQ)
             {
                 _Log.LogInformation("SaveAttendanceStatusType(). Reset the ID to 0 for MemberID: {attendance_status}", attendanceStatusType.RowGuid);
-                // A received record is always inserted as a new local row; its RowGuid is kept as
-                // received.
-                attendanceStatusType.ID = 0;
+                // A received record updates the local row with the same RowGuid, or is inserted as a
+                // new local row; its RowGuid is kept as received.
+                var rowGuid = attendanceStatusType.RowGuid;
+                var existing = await _database.Table<AttendanceStatusType>().Where(x => x.RowGuid == rowGuid).FirstOrDefaultAsync();
+                attendanceStatusType.ID = existing?.ID ?? 0;
             }
 
 		    if (0 == attendanceStatusType.ID)
@@ -71,6 +74,7 @@ public partial class DatabaseEngine : IDisposable
         catch (Exception ex)
         {
             _Log.LogError(ex, "");
+            UnlockDb("SaveAttendanceStatusType");
             return new();
         }
 	}
