@@ -62,7 +62,8 @@ public partial class DatabaseEngine
                             _Log.LogInformation("Weapon Category saved to database.");
                         // The notification is not awaited, so the save returns without waiting for
                         // other devices.
-                        _ = App.Engine.MessageQueue.CaliberUpdated(caliber);
+                        if (!FromNetMQ)
+                            _ = App.Engine.MessageQueue.CaliberUpdated(caliber);
                         return caliber;
 
                     default:
@@ -87,7 +88,8 @@ public partial class DatabaseEngine
                     case 1:
                         if (_Log.IsEnabled(LogLevel.Information))
                             _Log.LogInformation("Weapon Category saved to database.");
-                        _ = App.Engine.MessageQueue.CaliberUpdated(caliber);
+                        if (!FromNetMQ)
+                            _ = App.Engine.MessageQueue.CaliberUpdated(caliber);
                         return caliber;
 
                     default:
