@@ -40,9 +40,10 @@ public partial class DatabaseEngine  : IDisposable
                         _Log.LogInformation("SaveCaliberType(). Received a caliber type with a DB ID whereas expected 0!");
                     }
 
-                    // Every insert gets a fresh RowGuid, so a peer record inserted here no longer
-                    // carries the peer's RowGuid.
-                    caliberTypes.RowGuid = Guid.NewGuid();
+                    // Local inserts get a fresh RowGuid; a peer record keeps the peer's RowGuid so
+                    // its later updates match this row.
+                    if (!FromNetMQ || caliberTypes.RowGuid == Guid.Empty)
+                        caliberTypes.RowGuid = Guid.NewGuid();
                     RC = await _database.InsertAsync(caliberTypes);
                 }
                 else
@@ -105,7 +106,8 @@ public partial class DatabaseEngine  : IDisposable
                         _Log.LogInformation("SaveWeaponCategory(). Received a weapon category with a DB ID whereas expected 0!");
                     }
 
-                    caliber.RowGuid = Guid.NewGuid();
+                    if (!FromNetMQ || caliber.RowGuid == Guid.Empty)
+                        caliber.RowGuid = Guid.NewGuid();
                     RC = await _database.InsertAsync(caliber);
                 }
                 else
