@@ -22,7 +22,10 @@ namespace PrinoVex.Database
                 // update.
                 if (0 == caliberTypes.ID)
                 {
-                    caliberTypes.LastChangeDate = DateTime.Now;
+                    if (!FromNetMQ)
+                    {
+                        caliberTypes.LastChangeDate = DateTime.Now;
+                    }
                     IsNewerRecordResponse isNewerRecordResponse = await this.IsNewerRecord(caliberTypes, FromNetMQ);
                     // Local saves always insert; records arriving over NetMQ insert only when
                     // IsNewerRecord reports them newer, otherwise they fall through to the empty
