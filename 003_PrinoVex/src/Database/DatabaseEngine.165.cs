@@ -35,9 +35,15 @@ namespace PrinoVex.Database
 			int result = 0;
 			if (caliberTypes.ID != 0)
 			{
-				result = await _database.UpdateAsync(caliberTypes);
-				// Unlocks before notifying so event handlers run outside the lock.
-				UnlockDb("SaveCaliberType");
+				try
+				{
+					result = await _database.UpdateAsync(caliberTypes);
+				}
+				finally
+				{
+					// Unlocks before notifying so event handlers run outside the lock.
+					UnlockDb("SaveCaliberType");
+				}
 				if (result == 1)
 				{
 					// Still notify network on update in case other devices need to know
@@ -49,10 +55,15 @@ namespace PrinoVex.Database
 				return caliberTypes;
 			}
 
-            // Reached when ID is 0. It calls UpdateAsync as the branch above does, so no new row
-            // is inserted.
-            result = await _database.UpdateAsync(caliberTypes);
-            UnlockDb("SaveCaliberType");
+            // Reached when ID is 0. It inserts the record as a new row.
+            try
+            {
+                result = await _database.InsertAsync(caliberTypes);
+            }
+            finally
+            {
+                UnlockDb("SaveCaliberType");
+            }
             if (result == 1)
             {
                 App.Engine.MessageQueue.CaliberTypesUpdated(caliberTypes);
@@ -84,30 +95,30 @@ namespace PrinoVex.Database
 				// without holding the database lock.
 				await LockDb("CanteenItems");
 
-				if (canteenItems.ID != 0)
+				if (canteenItems.ID != 0 && FromNetMQ == true && _Log.IsEnabled(LogLevel.Information))
 				{
-					if (FromNetMQ == true && _Log.IsEnabled(LogLevel.Information))
-					{
-						_Log.LogInformation("SaveCanteenItem(). Received a item with a DB ID whereas expected 0!");
-					}
-
-					// UpdateAsync returns the number of rows changed; only a result of 1 counts as
-					// saved and triggers the network notice and the UI event.
-					int result = await _database.UpdateAsync(canteenItems);
-					UnlockDb("CanteenItems");
-					if (result == 1)
-					{
-						App.Engine.MessageQueue.CanteenItemsUpdated(canteenItems);
-						CanteenItemsChanged?.Invoke(this, EventArgs.Empty);
-					}
-
-					return canteenItems;
+					_Log.LogInformation("SaveCanteenItem(). Received a item with a DB ID whereas expected 0!");
 				}
 
-				UnlockDb("CanteenItems");
-				// An item with ID 0 is never inserted here: the lock is released and an empty
-				// CanteenItems is returned.
-				return new CanteenItems();
+				// An item with ID 0 is inserted as a new row, any other is updated. The write returns the
+				// number of rows changed; only a result of 1 counts as saved and triggers the network notice
+				// and the UI event.
+				int result;
+				try
+				{
+					result = canteenItems.ID == 0 ? await _database.InsertAsync(canteenItems) : await _database.UpdateAsync(canteenItems);
+				}
+				finally
+				{
+					UnlockDb("CanteenItems");
+				}
+				if (result == 1)
+				{
+					App.Engine.MessageQueue.CanteenItemsUpdated(canteenItems);
+					CanteenItemsChanged?.Invoke(this, EventArgs.Empty);
+				}
+
+				return canteenItems;
 			}
 			catch (Exception ex)
 			{
@@ -116,7 +127,7 @@ namespace PrinoVex.Database
 					_Log.LogError(ex, "");
 				}
 				// Any exception, including one from UpdateAsync, is logged and returns an empty
-				// item. If it occurs after LockDb, no UnlockDb runs on this path.
+				// item. The database lock has already been released by then.
 				return new CanteenItems();
 			}
         }
