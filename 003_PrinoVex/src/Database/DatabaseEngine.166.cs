@@ -17,9 +17,12 @@ namespace PrinoVex.Database
         public async Task<CanteenItems> SaveMemSaveCanteenItemsber(CanteenItems canteenItems, bool FromNetMQ = false)
         {
 
-            // The timestamp is set before the comparison, so the record being saved is judged with
-            // the current time rather than any time it carried in.
-            canteenItems.LastChangeDate = DateTime.Now;   
+            // A local save is stamped with the current time before the comparison; a record from
+            // the network keeps the time it carried in.
+            if (!FromNetMQ)
+            {
+                canteenItems.LastChangeDate = DateTime.Now;
+            }
             IsNewerRecordResponse response = await this.IsNewerRecord(canteenItems, FromNetMQ);
            
             // Check if canteenItems is the latest update
@@ -65,10 +68,16 @@ namespace PrinoVex.Database
                     }
 
                     // Insert the canteenItems into the database
-                    int result = await _database.InsertAsync(canteenItems); // Insert canteenItems into the database
-
-                    // Unlock table records after insert
-                    this.UnlockDb("CanteenItems");
+                    int result;
+                    try
+                    {
+                        result = await _database.InsertAsync(canteenItems); // Insert canteenItems into the database
+                    }
+                    finally
+                    {
+                        // Unlock table records after insert
+                        this.UnlockDb("CanteenItems");
+                    }
 
                     if (1 == result)
                     {
@@ -89,13 +98,24 @@ namespace PrinoVex.Database
                 else
                 {
                     // Update the canteenItems in the database
-                    int result = await _database.UpdateAsync(canteenItems);
-
-                    // Unlock table records after update
-                    this.UnlockDb("CanteenItems");
+                    int result;
+                    try
+                    {
+                        result = await _database.UpdateAsync(canteenItems);
+                    }
+                    finally
+                    {
+                        // Unlock table records after update
+                        this.UnlockDb("CanteenItems");
+                    }
 
                     if (1 == result)
                     {
+                        if (!FromNetMQ)
+                        {
+                            App.Engine.MessageQueue.CanteenItemsUpdated(canteenItems);
+                        }
+
                         this.OnCanteenItemsChanged?.Invoke(this, EventArgs.Empty);
 
                         return canteenItems; // Return the updated canteenItems
