@@ -16,12 +16,13 @@ public partial class DatabaseEngine : IDisposable
     /// <returns>The SytarexCard that was saved, or null if the operation failed.</returns>
     public async Task<SytarexCards> SaveSytarexCards(SytarexCards sytarexCard, bool FromNetMQ)
     {
-        // The stamp is set before the newer check, so the comparison always uses this device's
-        // current time, even for records received from the network.
+        // Only local changes are stamped before the newer check; records received from the
+        // network keep their own stamp for the comparison.
+        bool dbLocked = false;
         try
         {
             // Update the last change date and time.
-            sytarexCard.LastChangeDate = DateTime.Now;
+            if (!FromNetMQ) sytarexCard.LastChangeDate = DateTime.Now;
 
             // Check if the new record has a more recent last change date and time than the existing record, if any.
             // If not, don't save, since this means an earlier change is received, after the more recent change.
@@ -35,6 +36,7 @@ public partial class DatabaseEngine : IDisposable
                 // The lock is taken only after the newer check and released before other devices
                 // are told, so the notification runs outside it.
                 await LockDb("SaveSytarexCards");
+                dbLocked = true;
 
                 // A missing magazine number or a canteen id of zero or less is only logged; the
                 // save still goes ahead.
@@ -63,6 +65,7 @@ public partial class DatabaseEngine : IDisposable
                 // The lock is released before the result is checked, so it is freed on both the
                 // success and the failure path.
                 UnlockDb("SaveSytarexCards");
+                dbLocked = false;
 
                 // 1 result returned by Insert or Update
                 if (1 == result)
@@ -81,6 +84,7 @@ public partial class DatabaseEngine : IDisposable
         catch (Exception ex)
         {
             // Any exception ends in null, the same as a failed save.
+            if (dbLocked) UnlockDb("SaveSytarexCards");
             _Log.LogError(ex, string.Empty);
         }
 
@@ -97,6 +101,7 @@ public partial class DatabaseEngine : IDisposable
     public async Task<CanteenItems> SaveCanteenItem(CanteenItems canteenItems, bool FromNetMQ)
     {
         int result;
+        bool dbLocked = false;
 
         try
         {
@@ -105,7 +110,7 @@ public partial class DatabaseEngine : IDisposable
             // Note: this might not be the V1 id of the record, it's the id if of the record at this device.
 
             // Update the last change date and time.
-            canteenItems.LastChangeDate = DateTime.Now;
+            if (!FromNetMQ) canteenItems.LastChangeDate = DateTime.Now;
 
             // Check if the new record has a more recent last change date and time than the existing record, if any.
             // If not, don't save, since this means an earlier change is received, after the more recent change.
@@ -120,6 +125,7 @@ public partial class DatabaseEngine : IDisposable
                 if (0 >= canteenItems.PricePerItem) canteenItems.PricePerItem = 0.10;
 
                 await LockDb("SaveCanteenItem");
+                dbLocked = true;
 
                 // Id is that of the stored copy; zero or less means no stored copy, so the item is
                 // inserted.
@@ -135,6 +141,7 @@ public partial class DatabaseEngine : IDisposable
                 }
 
                 UnlockDb("SaveCanteenItem");
+                dbLocked = false;
 
                 // 1 result returned by Insert or Update
                 if (1 == result)
@@ -152,6 +159,7 @@ public partial class DatabaseEngine : IDisposable
         }
         catch (Exception ex)
         {
+            if (dbLocked) UnlockDb("SaveCanteenItem");
             _Log.LogError(ex, string.Empty);
         }
 
