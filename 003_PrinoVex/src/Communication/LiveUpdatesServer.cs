@@ -173,11 +173,12 @@ internal partial class LiveSyncServer : IDisposable
     {
         if (_ResponseSocket == null)
             return;
+        ClientServerRequest? request = null;
         try
         {
             // Decryption uses the shared password, so a client holding a different password
             // produces text that does not parse into a request.
-            var request = Receive(result.Item1);
+            request = Receive(result.Item1);
             if (request == null)
             {
                 _Log.LogInformation($"LiveSync_Server: Request is NULL?");
@@ -874,6 +875,9 @@ internal partial class LiveSyncServer : IDisposable
         catch (Exception ex)
         {
             _Log.LogInformation(ex.Message);
+            // A request that failed before its reply still gets one, so the socket can receive again.
+            if (_ResponseSocket.HasOut)
+                Acknowledge(request?.Request ?? string.Empty, "Failed");
         }
         finally
         {
