@@ -514,7 +514,7 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        App.Engine.PP_UpdateWalletTransactionHistory(walet, true);
+                        await App.Engine.PP_UpdateWalletTransactionHistory(walet, true);
 
                         response = $"Succesfully updated / added: {walet.Count} wallet transactions";
                         // The incoming object is forwarded as is, because no saved copy is
@@ -542,7 +542,7 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        App.Engine.PP_UpdateSalesDataHistory(sales, true);
+                        await App.Engine.PP_UpdateSalesDataHistory(sales, true);
 
                         response = $"Succesfully updated / added: {sales.RowGuid} ( change date: {sales.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
@@ -773,7 +773,7 @@ internal partial class LiveSyncServer : IDisposable
                         break;
                     }
                 case "SaveSalesDataHistory":
-                    App.Engine.PP_UpdateSalesDataHistory(JsonConvert.DeserializeObject<SalesDataHistory>(request.Data) ?? new(), true);
+                    await App.Engine.PP_UpdateSalesDataHistory(JsonConvert.DeserializeObject<SalesDataHistory>(request.Data) ?? new(), true);
                     Acknowledge(request.Request, string.Empty);
                     break;
                 case "SalesDataUpdated":
@@ -845,7 +845,7 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        App.Engine.PP_UpdateWallet(wallet);
+                        await App.Engine.PP_UpdateWallet(wallet);
 
                         response = $"Succesfully updated / added: {wallet.RowGuid} ( change date: {wallet.LastChangeDate:yyyyMMdd})";
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
