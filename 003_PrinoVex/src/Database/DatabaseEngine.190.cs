@@ -20,8 +20,8 @@ public partial class DatabaseEngine : IDisposable
 		}
 		try
 		{
-			// Stamped before the comparison, so a local save always passes.
-			wallet.LastChangeDate = DateTime.Now;
+			// Only a local save is stamped; a received wallet keeps its own time for the comparison.
+			if (!FromNetMQ) wallet.LastChangeDate = DateTime.Now;
 			var IsNewer = await IsNewerRecord(wallet, FromNetMQ);
 			if (!FromNetMQ || IsNewer.IsNewerRecord)
 			{

@@ -22,7 +22,7 @@ namespace PrinoVex.Database
 
             // Local changes are always saved; changes received from the message queue
             // only when they are newer than the stored record
-            weapon.LastChangeDate = DateTime.Now; 
+            if (!FromNetMQ) weapon.LastChangeDate = DateTime.Now;
             // IsNewerRecord reads the stored record, so it runs after the timestamp is set and
             // before any write.
             var newerRecord = await IsNewerRecord(weapon, FromNetMQ);
