@@ -41,9 +41,9 @@ namespace PrinoVex.Database
                         int Inserted = await this._database.InsertAsync(caliberTypes);
                         if (1 == Inserted)
                         {
-                            // Other devices are notified only after exactly one row changed, so a
-                            // failed write is never broadcast.
-                            App.Engine.MessageQueue.CaliberTypesUpdated(caliberTypes);
+                            // Other devices are notified only of a local change after exactly one
+                            // row changed, so a failed or received write is never broadcast.
+                            if (!FromNetMQ) App.Engine.MessageQueue.CaliberTypesUpdated(caliberTypes);
                             return caliberTypes;
                         }
                         UnlockDb(nameof(SaveCaliberType));
@@ -57,7 +57,7 @@ namespace PrinoVex.Database
                     int Saved = await this._database.UpdateAsync(caliberTypes);
                     if (1 == Saved)
                     {
-                        App.Engine.MessageQueue.CaliberTypesUpdated(caliberTypes);
+                        if (!FromNetMQ) App.Engine.MessageQueue.CaliberTypesUpdated(caliberTypes);
                         return caliberTypes;
                     }
                     UnlockDb(nameof(SaveCaliberType));
