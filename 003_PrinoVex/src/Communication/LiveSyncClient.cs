@@ -502,6 +502,7 @@ namespace PrinoVex.Communication
                     case "Response_UpdateUserTagType":
                     case "Response_UpdateSalesDataHistory":
                     case "Response_SaveSalesDataHistory":
+                    case "Response_SalesDataUpdated":
                     case "Response_UpdateCanteenItems":
                     case "Response_UpdateWeaponTypes":
                     case "Response_UpdateUserSettings":
