@@ -161,8 +161,8 @@ internal class PaymentProcessorServer
                             var wr = new ClientServerRequestResponse(App.Engine.CommunicationsPassword);
                             wr.RequestID = "Response_" + request.Request;
                             var response = wr;
-                            // Guid.Parse throws on a malformed member id; the outer catch only
-                            // logs it, so no reply is sent for that request.
+                            // Guid.Parse throws on a malformed member id; the outer catch then
+                            // sends the error reply.
                             var wallet = await App.Engine.Database.GetWalletByMemberRowGuid(Guid.Parse(request.Data));
                             response.Data = JsonConvert.SerializeObject(wallet);
                             this.Send(JsonConvert.SerializeObject(response), "Response_" + request.Request);
@@ -359,9 +359,10 @@ internal class PaymentProcessorServer
         }
         catch (Exception ex)
         {
-            // Any failure here is only logged; no reply is sent, so the client's pending request
-            // gets no answer.
             _Log.LogError(ex, "");
+            // A response socket must answer each request once; reply here if nothing was sent.
+            if (_ResponseSocket?.HasOut == true)
+                this.Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword) { RequestID = "Response_Error", Data = "Failed - " + ex.Message }), "Response_Error");
         }
     }
 
