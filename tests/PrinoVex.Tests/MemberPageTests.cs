@@ -58,7 +58,7 @@ public sealed class MemberPageTests : StartedProgramTest
         for (int i = 0; ; i++)
         {
             try { return new XLWorkbook(HostTests.Report(prefix, ".xlsx")); }
-            catch (IOException) when (i < 400) { await Task.Delay(100); }
+            catch (Exception e) when (e is IOException or FileFormatException && i < 400) { await Task.Delay(100); }
         }
     }
 
