@@ -42,9 +42,9 @@ public partial class QwertyKeyboardControl : ContentView
 
     private void Keyboard_OnShiftToggled(object? sender, EventArgs e)
     {
-        // All four rows bind ShiftCaps to ShiftToggled, so one toggle flips the case on every row
-        // at once.
-        ShiftToggled = !ShiftToggled;
+        // All four rows bind ShiftCaps to ShiftToggled, so the case the row just took goes to every
+        // row at once.
+        ShiftToggled = ((QwertyKeyboardRowControl)sender!).ShiftCaps;
     }
 
     private async void Keyboard_OnEnter(object? sender, EventArgs e)
