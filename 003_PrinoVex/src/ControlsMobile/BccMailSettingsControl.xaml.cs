@@ -12,7 +12,7 @@ public partial class BccMailSettingsControl : ContentView
     {
         InitializeComponent();
         // The stored address is loaded without waiting, as the SMTP settings control does.
-        Task.Run(() => LoadSettings());
+        MainThread.BeginInvokeOnMainThread(() => LoadSettings());
     }
 
     public string BccAddress { get { return (string)GetValue(BccAddressProperty); } set { SetValue(BccAddressProperty, value); } }

@@ -42,7 +42,7 @@ public partial class EmailTypeControl : ContentView
     {
         this.InitializeComponent();
         // The stored mail type is loaded without waiting, as the SMTP settings control does.
-        Task.Run(() => getUsage());
+        MainThread.BeginInvokeOnMainThread(() => getUsage());
     }
 
     private static void EmailTypePropertyChanged(BindableObject bindable, object oldValue, object newValue)

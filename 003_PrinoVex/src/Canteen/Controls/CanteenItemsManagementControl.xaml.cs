@@ -48,9 +48,9 @@ namespace PrinoVex.Canteen.Controls
 
         private void Load()
         {
-            // Fire-and-forget: the load runs on a thread-pool thread, so exceptions from it are
-            // not observed here and the list is filled off the UI thread.
-            Task.Run(() => LoadAsync());
+            // Fire-and-forget: exceptions from the load are not observed here; the list is filled on
+            // the UI thread.
+            MainThread.BeginInvokeOnMainThread(() => LoadAsync());
         }
 
         /// <summary>

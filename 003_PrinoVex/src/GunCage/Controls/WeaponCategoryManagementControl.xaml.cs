@@ -22,9 +22,8 @@ namespace PrinoVex.GunCage.Controls
         {
             InitializeComponent();
             _Log = App.Logger.CreateLogger<WeaponCategoryManagementControl>();
-            // Loading starts on a thread pool thread, so the first fill of the bound collection
-            // happens off the UI thread.
-            Task.Run(() => Load());
+            // Loading starts on the UI thread, so the bound collection is filled there.
+            MainThread.BeginInvokeOnMainThread(() => Load());
         }
 
         private async Task Load()
