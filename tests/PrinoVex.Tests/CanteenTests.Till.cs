@@ -65,13 +65,16 @@ public sealed partial class CanteenTests
         {
             _host.Invoke(() => { search.Text = product[..1]; return true; });
             await Until(() => _host.Invoke(() => viewModel.QwertyKeyboardCtrl_IsVisible));
-            _host.Invoke(() =>
-            {
-                keyboard.Text = product;
-                ((IView)keyboard.FindByName<CustomControls.BrivevioEntry>("EntryInput")).IsFocused = true;
-                keyboard.FindByName<QwertyKeyboardRowControl>("Row2").GetVisualTreeDescendants().OfType<Button>().First(b => b.Text.Contains("Enter")).SendClicked();
-                return true;
-            });
+            _host.Invoke(() => keyboard.Text = "");
+            // The name typed on the keys: Shift gives one capital, Enter hands it to the search.
+            foreach (string key in product.Select(c => c.ToString()).Prepend("Shift").Append("Enter"))
+                _host.Invoke(() =>
+                {
+                    ((IView)keyboard.FindByName<CustomControls.BrivevioEntry>("EntryInput")).IsFocused = true;
+                    keyboard.GetVisualTreeDescendants().OfType<Button>().First(b => b.Text.Equals(key, StringComparison.OrdinalIgnoreCase)).SendClicked();
+                    return true;
+                });
+            Assert.Equal(product, _host.Invoke(() => keyboard.Text));
             await Until(() => _host.Invoke(() => viewModel.CanteenShoppingBasket.ReceiptItems.Any(i => i.LineItemName == product) && !viewModel.QwertyKeyboardCtrl_IsVisible));
         }
 

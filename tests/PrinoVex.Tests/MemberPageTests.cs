@@ -142,15 +142,18 @@ public sealed class MemberPageTests : StartedProgramTest
     [Fact]
     public async Task Attendance_ShowsMemberAndTodaysAttendance()
     {
-        var (page, vm) = await OpenAsSecretary();
+        var (page, vm) = await OpenAsSecretary(bakker: m => m.S_Lid = "hoofdlid");
         ShooterDataModel bakker = await App.Engine.Database.GetMemberDataByMemberID(4902);
-        Attendance attendance = (await App.Engine.Database.SaveAttendance(new Attendance { MemberRowGuid = bakker.RowGuid, EntryDate = DateTime.Now, RowGuid = Guid.NewGuid() }))!;
+        Attendance attendance = (await App.Engine.Database.SaveAttendance(new Attendance { MemberRowGuid = bakker.RowGuid, EntryDate = DateTime.Now, RowGuid = Guid.NewGuid(), Discipline = "Pistool" }))!;
         await Show(vm, 4902);
         Click(page, "Aanwezigheid");
         var popup = page.FindByName<Syncfusion.Maui.Popup.SfPopup>("PopupAttendance");
         await Until(() => _host.Invoke(() => popup.IsOpen && vm.PopupMemberData.Naam == "Bakker"));
         Assert.Equal((650d, 250d), _host.Invoke(() => (popup.WidthRequest, popup.HeightRequest)));
-        Assert.Equal(attendance.RowGuid, _host.Invoke(() => ((Layout)popup.Content).OfType<Controls.MemberOverviewControl>().Single().Attendance!.RowGuid));
+        var overview = _host.Invoke(() => ((Layout)popup.Content).OfType<Controls.MemberOverviewControl>().Single());
+        Assert.Equal(attendance.RowGuid, _host.Invoke(() => overview.Attendance!.RowGuid));
+        // The status shows today's discipline with the membership type.
+        Assert.Equal("Pistool(hoofdlid)", _host.Invoke(() => overview.Status));
 
         Click(page, "Nieuw lid");
         await Until(() => _host.Invoke(() => vm.MemberData.Naam) != "Bakker");
