@@ -30,7 +30,16 @@ public partial class DatabaseEngine : IDisposable
         if (!FromNetMQ)
             sytarexResult.LastChangeDate = DateTime.Now;
 
-        IsNewerRecordResponse response = await IsNewerRecord(sytarexResult, FromNetMQ);
+        IsNewerRecordResponse response;
+        try
+        {
+            response = await IsNewerRecord(sytarexResult, FromNetMQ);
+        }
+        catch
+        {
+            UnlockDb("SaveSytarexResults");
+            throw;
+        }
         // Only synced copies are dropped when not newer; local saves always continue.
         if (FromNetMQ && !response.IsNewerRecord)
         {
@@ -59,6 +68,7 @@ public partial class DatabaseEngine : IDisposable
                     SytarexResultsChangedEvent?.Invoke(this, sytarexResult);
                     return sytarexResult;
                 }
+                return sytarexResult;
             }
             else
             {
@@ -71,6 +81,7 @@ public partial class DatabaseEngine : IDisposable
                         _Log.LogInformation("Unable to SaveSytarexTypes to the database.");
                     if (_Log.IsEnabled(LogLevel.Information))
                         _Log.LogInformation("{json}", JsonConvert.SerializeObject(sytarexResult));
+                    return sytarexResult;
                 }
             }
         }
