@@ -34,52 +34,52 @@ public partial class DatabaseEngine : IDisposable
         bool modified = false;
 
         // Creating the AmmunitionStock_SOD table
-        modified = await CreateDatabase<AmmunitionStock_SOD>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<AmmunitionStock_SOD>(dbToRebuild, expectedResult) | modified;
 
         // Creating the Attendance table
-        modified = await CreateDatabase<Attendance>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<Attendance>(dbToRebuild, expectedResult) | modified;
 
         // Creating the AttendanceHistory table
-        modified = await CreateDatabase<AttendanceHistory>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<AttendanceHistory>(dbToRebuild, expectedResult) | modified;
 
         // Creating the SytarexResults table
-        modified = await CreateDatabase<SytarexResults>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<SytarexResults>(dbToRebuild, expectedResult) | modified;
 
         // Creating the SytarexTypes table
-        modified = await CreateDatabase<SytarexTypes>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<SytarexTypes>(dbToRebuild, expectedResult) | modified;
 
         // Creating the IntroduceeRegister table
-        modified = await CreateDatabase<IntroduceeRegister>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<IntroduceeRegister>(dbToRebuild, expectedResult) | modified;
 
         // Creating the MailboxQueue table
-        modified = await CreateDatabase<MailboxQueue>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<MailboxQueue>(dbToRebuild, expectedResult) | modified;
 
         // Creating the SalesDataHistory table
-        modified = await CreateDatabase<SalesDataHistory>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<SalesDataHistory>(dbToRebuild, expectedResult) | modified;
 
         // Creating the Setting table
-        modified = await CreateDatabase<Setting>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<Setting>(dbToRebuild, expectedResult) | modified;
 
         // Creating the ShooterDataModel table
-        modified = await CreateDatabase<ShooterDataModel>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<ShooterDataModel>(dbToRebuild, expectedResult) | modified;
 
         // Creating the TransactionIdData table
-        modified = await CreateDatabase<TransactionIdData>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<TransactionIdData>(dbToRebuild, expectedResult) | modified;
 
         // Creating the UserSettings table
-        modified = await CreateDatabase<UserSettings>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<UserSettings>(dbToRebuild, expectedResult) | modified;
 
         // Creating the UserTags table
-        modified = await CreateDatabase<UserTags>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<UserTags>(dbToRebuild, expectedResult) | modified;
 
         // Creating the UserTagTypes table
-        modified = await CreateDatabase<UserTagTypes>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<UserTagTypes>(dbToRebuild, expectedResult) | modified;
 
         // Creating the WeaponCategory table
-        modified = await CreateDatabase<WeaponCategory>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<WeaponCategory>(dbToRebuild, expectedResult) | modified;
 
         // Creating the WeaponTypes table
-        modified = await CreateDatabase<WeaponTypes>(dbToRebuild, expectedResult) & modified;
+        modified = await CreateDatabase<WeaponTypes>(dbToRebuild, expectedResult) | modified;
 
         return modified;
     }
