@@ -14,15 +14,24 @@ namespace PrinoVex.Database
         /// </summary>
         public async Task<IntroduceeRegister> RegisterNewIntroducee(IntroduceeRegister introduceeRegister, bool FromNetMQ = false)
         {
+            bool locked = false;
             try
             {
                 await LockDb("IntroduceeRegister");
+                locked = true;
                 IsNewerRecordResponse response = await IsNewerRecord(introduceeRegister, FromNetMQ);
+                if (response == null)
+                {
+                    UnlockDb("IntroduceeRegister");
+                    locked = false;
+                    return new IntroduceeRegister();
+                }
                 // A received record that is not newer than the local copy is ignored, so older
                 // remote data never overwrites local data.
                 if (FromNetMQ && !response.IsNewerRecord)
                 {
                     UnlockDb("IntroduceeRegister");
+                    locked = false;
                     return introduceeRegister;
                 }
                 int result;
@@ -30,6 +39,7 @@ namespace PrinoVex.Database
                 {
                     result = await _Database.UpdateAsync(introduceeRegister);
                     UnlockDb("IntroduceeRegister");
+                    locked = false;
                     if (result != 1 && _Log.IsEnabled(LogLevel.Information))
                         _Log.LogInformation("Unable to SaveMember to the database.");
                 }
@@ -41,6 +51,7 @@ namespace PrinoVex.Database
                         introduceeRegister.RowGuid = Guid.NewGuid();
                     result = await _Database.InsertAsync(introduceeRegister);
                     UnlockDb("IntroduceeRegister");
+                    locked = false;
                     if (result != 1)
                         return new IntroduceeRegister();
                 }
@@ -55,6 +66,8 @@ namespace PrinoVex.Database
             }
             catch (Exception ex)
             {
+                if (locked)
+                    UnlockDb("IntroduceeRegister");
                 if (_Log.IsEnabled(LogLevel.Error))
                     _Log.LogError(ex, "");
                 return new IntroduceeRegister();
