@@ -62,8 +62,8 @@ namespace PrinoVex.Database
 
                 try
                 {
-                    // Only the insert path takes the lock; the update path below skips LockDb but
-                    // still calls UnlockDb in its finally.
+                    // Both the insert path and the update path below take the lock and release it
+                    // in their finally.
                     await LockDb("SaveMemberCategories");
                     int n = await _database.InsertAsync(memberCategory);
                 }
@@ -86,6 +86,7 @@ namespace PrinoVex.Database
             {
                 try
                 {
+                    await LockDb("SaveMemberCategories");
                     int result = await _database.UpdateAsync(memberCategory);
                     // UpdateAsync returns the affected row count. Anything other than exactly one
                     // row means the key didn't match, so the unique key is rewritten.
