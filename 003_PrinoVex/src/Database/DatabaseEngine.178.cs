@@ -22,8 +22,14 @@ public partial class DatabaseEngine
             if (setting.ID != 0)
             {
                 await LockDb("SaveSetting");
-                await _database.UpdateAsync(setting);
-                UnlockDb("SaveSetting");
+                try
+                {
+                    await _database.UpdateAsync(setting);
+                }
+                finally
+                {
+                    UnlockDb("SaveSetting");
+                }
                 // The stored row holds the encrypted JSON; callers and listeners get the plain
                 // value.
                 setting.Value = source.Value;
@@ -38,13 +44,21 @@ public partial class DatabaseEngine
             // row.
             await DeleteSetting(setting.Key);
             await LockDb("SaveSetting");
-            await _database.InsertAsync(setting);
-            UnlockDb("SaveSetting");
+            try
+            {
+                await _database.InsertAsync(setting);
+            }
+            finally
+            {
+                UnlockDb("SaveSetting");
+            }
         }
         catch (Exception ex)
         {
             _Log.LogError(ex, "");
         }
+        if (setting == null)
+            return null;
         // Also reached after a caught exception, so listeners are notified even when the write
         // failed.
         setting.Value = source.Value;
