@@ -25,6 +25,7 @@ namespace PrinoVex.Database
         /// </summary>
         public async Task<Setting> SaveSetting(Setting source, bool FromNetMQ = false)
         {
+            bool dbLocked = false;
            
             try
             {
@@ -41,6 +42,7 @@ namespace PrinoVex.Database
                 source.LastChangeDate = DateTime.Now;
 
                 await LockDb("SaveSetting");
+                dbLocked = true;
 
                 // Delete any Setting with the same Key as the replacee.
                 var deleted = await _database.DeleteAllAsync<Setting>(s => s.Key == source.Key);
@@ -48,14 +50,17 @@ namespace PrinoVex.Database
                 _Log.LogInformation("Deleted settings records with key: {key} count: {count}", source.Key, deleted);
 
                 UnlockDb("SaveSetting");
+                dbLocked = false;
 
                 // Delete and insert each take the lock separately, so another caller can run
                 // between them and briefly see no row for this key.
                 await LockDb("SaveSetting");
+                dbLocked = true;
 
                 var ret = await _database.InsertAsync(source);
 
                 UnlockDb("SaveSetting");
+                dbLocked = false;
 
                 OnSettingsChanged?.Invoke(this, source);
 
@@ -64,6 +69,8 @@ namespace PrinoVex.Database
             catch (Exception ex)
             {
                 _Log.LogError(ex, "");
+                if (dbLocked)
+                    UnlockDb("SaveSetting");
             }
             return null;
         }
@@ -76,6 +83,7 @@ namespace PrinoVex.Database
 
         public async Task<Target> SaveTarget(Target target, bool FromNetMQ = false)
         {
+            bool dbLocked = false;
             try
             {
                 // The result is not used; a call from NetMQ returns the target unchanged without
@@ -90,15 +98,14 @@ namespace PrinoVex.Database
 
 
 
-                target.ID = 0;
-
-                // Clearing ID before UpdateAsync means the update targets row 0, so ret depends on
-                // whether such a row exists; any other count yields an empty Target.
+                // UpdateAsync is keyed on the target's ID; any count other than 1 yields an empty Target.
                 await LockDb("SaveTarget");
+                dbLocked = true;
                 
                 int ret = await _database.UpdateAsync(target);
 
                 UnlockDb("SaveTarget");
+                dbLocked = false;
 
                 if (ret == 1)
                 {
@@ -121,6 +128,8 @@ namespace PrinoVex.Database
                 // Any failure, including from locking, returns a new empty Target instead of
                 // throwing.
                 _Log.LogError(ex, "");
+                if (dbLocked)
+                    UnlockDb("SaveTarget");
                 target = new Target();
             }
             return target;
