@@ -33,7 +33,7 @@ namespace PrinoVex.Database
             }
 
             var currentDbVersion = await GetSingleFromQuery<DatabaseVersion>($"SELECT MAX(Version) FROM DatabaseVersion LIMIT 1", true);
-            if (IsOldDbVersion(currentDbVersion) && AppVersion == currentDbVersion.Version)
+            if (IsOldDbVersion(currentDbVersion) && AppVersion > currentDbVersion.Version)
             {
                _logger.LogWarning($"Upgrading database from Version {currentDbVersion.Version} to New Version {AppVersion}");
                IsInUpgrade = true;
