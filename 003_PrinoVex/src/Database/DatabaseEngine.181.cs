@@ -141,7 +141,7 @@ namespace PrinoVex.Database
 
                           // A fresh RowGuid is assigned only on insert, so an existing row keeps
                           // its identifier on update.
-                          userRole.RowGuid = Guid.NewGuid();
+                          if (!FromNetMQ || userRole.RowGuid == Guid.Empty) userRole.RowGuid = Guid.NewGuid();
                           int i = await _database.InsertAsync(userRole);
                           // InsertAsync and UpdateAsync return the number of affected rows.
                           // Anything other than 1 gives a warning, but the method carries on.
