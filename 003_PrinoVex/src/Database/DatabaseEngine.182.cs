@@ -45,7 +45,7 @@ public partial class DatabaseEngine : IDisposable
 
 		try
 		{
-			userRole.LastChangeDate = DateTime.Now;
+			if (!FromNetMQ) userRole.LastChangeDate = DateTime.Now;
 			IsNewerRecordResponse isnewerrecordresponse = await IsNewerRecord(userRole, FromNetMQ);
 			// A record from another workstation that is not newer is returned unchanged and never
 			// written.
@@ -79,8 +79,8 @@ public partial class DatabaseEngine : IDisposable
 			if (0 == nrRecords) UnlockDb("SaveUserRole");
 		}
 
-		// Only records that came from NetMQ are handed on to the message queue.
-		if (FromNetMQ) App.Engine.MessageQueue.UserRoleUpdate(userRole);
+		// Only records saved locally are handed on to the message queue.
+		if (!FromNetMQ) App.Engine.MessageQueue.UserRoleUpdate(userRole);
 		return userRole;
 	}
 
