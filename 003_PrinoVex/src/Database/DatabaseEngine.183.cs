@@ -22,13 +22,19 @@ public partial class DatabaseEngine
             userRole.ID = 0;
         }
 
-        // LockDb and UnlockDb are not in a try/finally here, so if InsertAsync throws, UnlockDb is
-        // skipped.
+        // LockDb and UnlockDb are paired in a try/finally, so UnlockDb runs even if InsertAsync
+        // throws.
         await LockDb("SaveUserRole");
 
-        var rowsChanged = await _database.InsertAsync(userRole);
-
-        UnlockDb("SaveUserRole");
+        int rowsChanged;
+        try
+        {
+            rowsChanged = await _database.InsertAsync(userRole);
+        }
+        finally
+        {
+            UnlockDb("SaveUserRole");
+        }
 
         // The queue is only notified when exactly one row was written. A failed insert returns the
         // role unchanged with its ID still 0.
@@ -62,20 +68,26 @@ public partial class DatabaseEngine
             var response = await IsNewerRecord(attendanceStatusType, FromNetMQ);
 
             // Local saves with an ID always update. NetMQ records update only when IsNewerRecord
-            // reports them newer; otherwise they fall through to an insert.
+            // reports them newer; older ones with an ID are skipped and the rest are inserted.
             if (attendanceStatusType.ID != 0 && (FromNetMQ == false || response.IsNewerRecord))
             {
                 await LockDb("SaveAttendanceStatusType");
 
-                await _database.UpdateAsync(attendanceStatusType);
-
-                UnlockDb("SaveAttendanceStatusType");
+                try
+                {
+                    await _database.UpdateAsync(attendanceStatusType);
+                }
+                finally
+                {
+                    UnlockDb("SaveAttendanceStatusType");
+                }
             }
             else
             {
                 if (attendanceStatusType.ID != 0 && FromNetMQ)
                 {
                     _Log.LogInformation("SaveUserRole(). Received a user role with a DB ID whereas expected 0!");
+                    return attendanceStatusType;
                 }
 
                 // Clearing the ID makes the insert create a new row rather than reuse the sender's
@@ -83,9 +95,14 @@ public partial class DatabaseEngine
                 attendanceStatusType.ID = 0;
 
                 await LockDb("SaveAttendanceStatusType");
-                await _database.InsertAsync(attendanceStatusType);
-
-                UnlockDb("SaveAttendanceStatusType");
+                try
+                {
+                    await _database.InsertAsync(attendanceStatusType);
+                }
+                finally
+                {
+                    UnlockDb("SaveAttendanceStatusType");
+                }
             }
         }
         catch (Exception ex)
@@ -94,6 +111,7 @@ public partial class DatabaseEngine
             {
                 _Log.LogError(ex, "SaveAttendanceStatusType() failed.");
             }
+            throw;
         }
 
         return attendanceStatusType;
