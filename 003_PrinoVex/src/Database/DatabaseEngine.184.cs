@@ -19,9 +19,11 @@ namespace PrinoVex.Database
         /// </summary>
         public async Task<AttendanceStatusType?> SaveUserRole(AttendanceStatusType attendanceStatusType, bool FromNetMQ = false)
         {
+            bool dbLocked = false;
             try
             {
                 await LockDb(nameof(SaveUserRole));
+                dbLocked = true;
 
                 // Only local edits get a fresh stamp, so a received record keeps the sender's date
                 // for the newer-record check.
@@ -52,6 +54,7 @@ namespace PrinoVex.Database
 
                     // The lock is released before publishing, so the queue call runs outside it.
                     UnlockDb(nameof(SaveUserRole));
+                    dbLocked = false;
 
                     // SQLite-net returns the number of rows affected, so 1 means this record was
                     // written.
@@ -76,8 +79,8 @@ namespace PrinoVex.Database
 
                     attendanceStatusType.ID = 0;
 
-                    if (!FromNetMQ)
-                        UnlockDb(nameof(SaveUserRole));
+                    UnlockDb(nameof(SaveUserRole));
+                    dbLocked = false;
 
                     return attendanceStatusType;
                 }
@@ -88,6 +91,8 @@ namespace PrinoVex.Database
             catch (Exception ex)
             {
                 _Log.LogError(ex, "");
+                if (dbLocked)
+                    UnlockDb(nameof(SaveUserRole));
                 return new AttendanceStatusType();
             }
         }
