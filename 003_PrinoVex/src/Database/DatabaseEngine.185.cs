@@ -13,29 +13,31 @@ public partial class DatabaseEngine : IDisposable
     public async Task<UserSettings> SaveUserSettings(UserSettings userSettings, bool FromNetMQ)
     {
         await LockDb("SaveUserSettingss");
+        var dbLocked = true;
 
         // Only local edits are stamped, so copies from other instances keep their sender's time
         // for the newer-record comparison.
         if (!FromNetMQ)
             userSettings.LastChangeDate = DateTime.Now;
 
-        var isNewer = await IsNewerRecord(userSettings, FromNetMQ);
-
-        // A remote copy that is not newer is dropped and handed back unchanged.
-        if (FromNetMQ && !isNewer.IsNewer)
-        {
-            _Log.LogInformation("Saving UserSettings disabled since update come from NetMQ.");
-            UnlockDb("SaveUserSettingss");
-            return userSettings;
-        }
-
         try
         {
+            var isNewer = await IsNewerRecord(userSettings, FromNetMQ);
+
+            // A remote copy that is not newer is dropped and handed back unchanged.
+            if (FromNetMQ && !isNewer.IsNewer)
+            {
+                _Log.LogInformation("Saving UserSettings disabled since update come from NetMQ.");
+                UnlockDb("SaveUserSettingss");
+                return userSettings;
+            }
+
             // Update needs both a set RowGuid and an existing row; anything else is inserted.
             if (userSettings.RowGuid != Guid.Empty && isNewer.RecordExists)
             {
                 int recordsUpdated = await _database.UpdateAsync(userSettings);
                 UnlockDb("SaveUserSettingss");
+                dbLocked = false;
 
                 if (recordsUpdated == 1)
                 {
@@ -52,6 +54,7 @@ public partial class DatabaseEngine : IDisposable
 
                 int recordsAdded = await _database.InsertAsync(userSettings);
                 UnlockDb("SaveUserSettingss");
+                dbLocked = false;
 
                 if (recordsAdded == 1)
                     return userSettings;
@@ -62,6 +65,8 @@ public partial class DatabaseEngine : IDisposable
         }
         catch (Exception e)
         {
+            if (dbLocked)
+                UnlockDb("SaveUserSettingss");
             if (_Log.IsEnabled(LogLevel.Error))
                 _Log.LogError(e, e.Message);
         }
