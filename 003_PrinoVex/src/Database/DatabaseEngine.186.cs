@@ -9,9 +9,11 @@ namespace PrinoVex.Database
 
         public async Task<UserSettings> SaveUserSettingssAsync(UserSettings userSettings, bool FromNetMQ = false)
         {
+            bool locked = false;
             try
             {
                 await LockDb("SaveUserSettingss");
+                locked = true;
 
                 IsNewerRecordResponse isNewer = await IsNewerRecord(userSettings, FromNetMQ);
 
@@ -25,6 +27,7 @@ namespace PrinoVex.Database
 
                 int result = await _database.UpdateAsync(userSettings);
                 // The lock is released before the result is checked and the change announced.
+                locked = false;
                 UnlockDb("SaveUserSettingss");
 
                 if (result != 1)
@@ -44,6 +47,8 @@ namespace PrinoVex.Database
             catch (Exception ex)
             {
                 _Log.LogError(ex, "");
+                if (locked)
+                    UnlockDb("SaveUserSettingss");
                 // On an exception the caller gets a new default instance, not the object passed
                 // in.
                 return new UserSettings();
@@ -54,31 +59,35 @@ namespace PrinoVex.Database
         {
             await LockDb("SaveUserTags");
 
-            // Only local edits are stamped; a change from the network keeps the sender's date so
-            // the newer-record check compares the stations' own times.
-            if (!FromNetMQ)
-                userTag.LastChangeDate = DateTime.Now;
+            int result;
+            try
+            {
+                // Only local edits are stamped; a change from the network keeps the sender's date so
+                // the newer-record check compares the stations' own times.
+                if (!FromNetMQ)
+                    userTag.LastChangeDate = DateTime.Now;
 
-            IsNewerRecordResponse isNewer = await IsNewerRecord(userTag, FromNetMQ);
+                IsNewerRecordResponse isNewer = await IsNewerRecord(userTag, FromNetMQ);
 
-            if (FromNetMQ && !isNewer.IsNewerRecord)
+                if (FromNetMQ && !isNewer.IsNewerRecord)
+                {
+                    return userTag;
+                }
+
+                if (isNewer.IsNewerRecord)
+                {
+                    await RewriteUniqueKey(userTag);
+                    result = await _database.UpdateAsync(userTag);
+                }
+                else
+                {
+                    result = await _database.InsertAsync(userTag);
+                }
+            }
+            finally
             {
                 UnlockDb("SaveUserTags");
-                return userTag;
             }
-
-            int result;
-            if (isNewer.IsNewerRecord)
-            {
-                await RewriteUniqueKey(userTag);
-                result = await _database.UpdateAsync(userTag);
-            }
-            else
-            {
-                result = await _database.InsertAsync(userTag);
-            }
-
-            UnlockDb("SaveUserTags");
 
             if (result != 1)
             {
