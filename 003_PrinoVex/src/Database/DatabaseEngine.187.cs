@@ -33,7 +33,8 @@ namespace PrinoVex.Database
                     int _x = 0;
                     if (!response.RecordExists || userTag.Action == UserTags.actionADDED)
                     {
-                        userTag.RowGuid = Guid.NewGuid();
+                        if (!FromNetMQ)
+                            userTag.RowGuid = Guid.NewGuid();
                         _x = await _database.InsertAsync(userTag);
                     }
                     else
@@ -92,14 +93,14 @@ namespace PrinoVex.Database
                         if (New == userTagType.Action)
                         {
 #if IOS
-                                await LockDb();
                                 var _result = await _database.ExecuteAsync("TRUNCATE TABLE `" + nameof(UserTagTypes) + "`;");
                                 if (1 == _result)
                                 {
+                                    UnlockDb("SaveUserTagTypes");
                                     var _response = await SaveUserTagTypes(userTagType, true);
+                                    await LockDb();
                                     _Log.LogInformation("SaveUserTagTypes from NetMQ " + Newtonsoft.Json.JsonConvert.SerializeObject(_response));
                                 }
-                                UnlockDb("SaveUserTagTypes");
                                 await UpdateTagTypes();
 #else
                             await PullAllUserTags();
