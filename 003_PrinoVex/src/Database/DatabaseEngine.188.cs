@@ -50,16 +50,23 @@ namespace PrinoVex.Database
                 {
                     try
                     {
-                        int result = await _database.UpdateAsync(userTagType);
-                        // The lock is released straight after the write, before the listeners run.
-                        UnlockDb("SaveUserTagTypes");
+                        int result;
+                        try
+                        {
+                            result = await _database.UpdateAsync(userTagType);
+                        }
+                        finally
+                        {
+                            // The lock is released straight after the write, before the listeners run.
+                            UnlockDb("SaveUserTagTypes");
+                        }
                         // The record is returned only when exactly one row was written; otherwise
                         // an empty UserTagTypes is returned.
                         if (1 == result)
                         {
                             // Listeners are told only about records saved from another computer.
                             if (FromNetMQ)
-                                UserTagTypeChanged?.Invoke(this, userTagType.RowGuid);
+                                UserTagTypeChanged?.Invoke(this, userTagType.RowGuid.ToString());
                             return userTagType;
                         }
                     }
@@ -75,12 +82,19 @@ namespace PrinoVex.Database
                     // theirs so every computer refers to the same row.
                     if (!FromNetMQ)
                         userTagType.RowGuid = Guid.NewGuid();
-                    int result = await _database.InsertAsync(userTagType);
-                    UnlockDb("SaveUserTagTypes");
+                    int result;
+                    try
+                    {
+                        result = await _database.InsertAsync(userTagType);
+                    }
+                    finally
+                    {
+                        UnlockDb("SaveUserTagTypes");
+                    }
                     if (1 == result)
                     {
                         if (FromNetMQ)
-                            UserTagTypeChanged?.Invoke(this, userTagType.RowGuid);
+                            UserTagTypeChanged?.Invoke(this, userTagType.RowGuid.ToString());
                         return userTagType;
                     }
 
