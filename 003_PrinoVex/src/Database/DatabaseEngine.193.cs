@@ -9,7 +9,7 @@ public partial class DatabaseEngine
 {
     public async Task<WeaponCategory> SaveWeaponCategory(WeaponCategory weaponCategory, bool FromNetMQ)
     {
-        weaponCategory.LastChangeDate = DateTime.Now;
+        if (!FromNetMQ) { weaponCategory.LastChangeDate = DateTime.Now; }
         var IsNewerRecordResult = await IsNewerRecord(weaponCategory, FromNetMQ);
         // Local edits are always saved. Network changes are saved only when IsNewerRecord reports
         // them as newer.
@@ -18,6 +18,8 @@ public partial class DatabaseEngine
             _Log.LogInformation("{json}", JsonConvert.SerializeObject(weaponCategory));
             await LockDb("SaveWeaponCategory");
             int Result = 0;
+            try
+            {
 
             if (weaponCategory.ID != 0 && FromNetMQ)
             {
@@ -34,7 +36,11 @@ public partial class DatabaseEngine
             {
                 Result = await _database.UpdateAsync(weaponCategory);
             }
-            UnlockDb("SaveWeaponCategory");
+            }
+            finally
+            {
+                UnlockDb("SaveWeaponCategory");
+            }
 
             // Other devices are told only when exactly one row was written.
             if (1 == Result)
