@@ -69,6 +69,7 @@ namespace PrinoVex.Database
                 // Callers detect a failed save by receiving a freshly constructed category instead
                 // of their input.
                 WeaponCategory emptyWeaponCategory = new();
+                UnlockDb("SaveWeaponCategory");
                 return emptyWeaponCategory;
             }
         }
