@@ -21,8 +21,9 @@ namespace PrinoVex.Database
                 if (newerrecord.Status == IsNewerRecordResponse.eIsNewerRecordStatus.last_updateprop)
                 {
                     await LockDb("SaveWeaponType");
-                    var result = await _database.UpdateAsync(weaponTypes);
-                    UnlockDb("SaveWeaponType");
+                    int result;
+                    try { result = await _database.UpdateAsync(weaponTypes); }
+                    finally { UnlockDb("SaveWeaponType"); }
                     // Other devices are told only when exactly one row changed, but the record is
                     // returned even if none did.
                     if (result == 1)
@@ -64,8 +65,9 @@ namespace PrinoVex.Database
                             await RewriteUniqueKey(weaponsHandoutHistory);
 
                         await LockDb("WeaponsHandoutHistory");
-                        var result = await _database.UpdateAsync(weaponsHandoutHistory);
-                        UnlockDb("WeaponsHandoutHistory");
+                        int result;
+                        try { result = await _database.UpdateAsync(weaponsHandoutHistory); }
+                        finally { UnlockDb("WeaponsHandoutHistory"); }
                         if (result == 1)
                             return new SaveWeaponHandoutHistoryResponse() { WeaponHandout = weaponsHandoutHistory, Status = SaveWeaponHandoutHistoryResponse.eSaveStatus.updated };
 
@@ -84,8 +86,9 @@ namespace PrinoVex.Database
                         weaponsHandoutHistory.RowGuid = Guid.NewGuid();
 
                     await LockDb("WeaponsHandoutHistory");
-                    var result = await _database.InsertAsync(weaponsHandoutHistory);
-                    UnlockDb("WeaponsHandoutHistory");
+                    int result;
+                    try { result = await _database.InsertAsync(weaponsHandoutHistory); }
+                    finally { UnlockDb("WeaponsHandoutHistory"); }
                     if (result == 1)
                         return new SaveWeaponHandoutHistoryResponse() { WeaponHandout = weaponsHandoutHistory, Status = SaveWeaponHandoutHistoryResponse.eSaveStatus.inserted };
 
