@@ -21,8 +21,8 @@ namespace PrinoVex.Database
                 WeaponHandout = new()
                 {
                     InventoryNumber = weapon.InventoryNumber,
-                    ArrivalDate = checkedOut ? DateTime.Now : null,
-                    CheckOutDate = checkedOut ? null : DateTime.Now,
+                    ArrivalDate = checkedOut ? null : DateTime.Now,
+                    CheckOutDate = checkedOut ? DateTime.Now : null,
                     MemberGuid = memberRowGuid,
                 },
             });
