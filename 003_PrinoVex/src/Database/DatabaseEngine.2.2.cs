@@ -25,8 +25,11 @@ public partial class DatabaseEngine
     {
         var attendanceStatusType = await GetAttendanceStatusTypeByName(constAfgemeld);
 
+        var today = DateTime.Now.Date;
+        var tomorrow = today.AddDays(1);
+
         var list = await _database.Table<Attendance>()
-            .Where(a => a.EntryDate.Date.Equals(DateTime.Now.Date) &&
+            .Where(a => a.EntryDate >= today && a.EntryDate < tomorrow &&
                    a.StatusTypeRowGuid.Equals(attendanceStatusType.RowGuid))
             .ToListAsync();
 
@@ -209,7 +212,7 @@ public partial class DatabaseEngine
     {
         attendance.EditDate = DateTime.Now;
 
-        if (!await _database.UpdateAsync(attendance))
+        if (await _database.UpdateAsync(attendance) == 0)
         {
             await _database.InsertAsync(attendance);
         }
