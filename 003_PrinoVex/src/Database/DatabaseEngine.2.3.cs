@@ -10,10 +10,12 @@ public partial class DatabaseEngine
     public async Task SaveCashBeginBalance(DateTime reportingDate)
     {
         // Get the ALL begin balance.
-        var beginBalance = await CashCorrectionEOD(reportingDate.Date);
         var salesData = await _database.Table<SalesData>().ToListAsync();
+        var beginBalance = salesData
+            .Where(x => x.PaymentType == EnumPaymentType.cash && x.TransactionId == "999999999" && x.LineItemName != "!!Kas correctie (einde dag)!!")
+            .Sum(x => x.TotalPrice);
         var totalSales = salesData
-            .Where(x => x.PaymentType == EnumPaymentType.cash)
+            .Where(x => x.PaymentType == EnumPaymentType.cash && x.TransactionId != "999999999")
             .Sum(x => x.TotalPrice);
         var correction = await App.Engine.Database.CashCorrectionEOD(reportingDate.Date);
 
