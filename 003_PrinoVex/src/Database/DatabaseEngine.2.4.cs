@@ -19,7 +19,8 @@ namespace PrinoVex.Database
         {
             // Strictly later than midnight of the given day, so a record stamped exactly at
             // midnight is excluded; the time part of date is ignored.
-            return await _database.Table<WeaponsHandoutHistory>().Where(i => i.HandoutDate > date.Date).ToListAsync() ?? new List<WeaponsHandoutHistory>();
+            var nextDay = date.Date.AddDays(1);
+            return await _database.Table<WeaponsHandoutHistory>().Where(i => i.HandoutDate > date.Date && i.HandoutDate < nextDay).ToListAsync() ?? new List<WeaponsHandoutHistory>();
         }
     }
 }
