@@ -26,7 +26,7 @@ public partial class DatabaseEngine : IDisposable
 		await _database.DeleteAllAsync<CanteenItems>();
 		await PopulateCanteenItems();
 
-		await _database.DeleteAllAsync<CanteenItems>();
+		await _database.DeleteAllAsync<Canteen>();
 		await PopulateCanteen();
 
 		await _database.DeleteAllAsync<Target>();
