@@ -31,7 +31,10 @@ public partial class DatabaseEngine : IDisposable
 
             foreach (Ammunition amo in ammunition)
                 if (amo.CaliberRowGuid == Calibers[i].RowGuid)
+                {
+                    guid = amo.RowGuid;
                     stock += amo.AmmunitionStockLastId == 0 ? 0 : (uint)((await GetLastAmmunitionStock(amo))!).Amount;
+                }
 
             await _database.InsertAsync(new AmmunitionStock_SOD { AmmunitionRowGuid = guid, Quantity = stock });
         }
