@@ -41,6 +41,7 @@ namespace PrinoVex.Database
             catch (Exception ex)
             {
                 _Log.LogError(ex, "");
+                UnlockDb("UpdateWalletTransactionHistory");
                 // An empty record, not an exception, tells the caller the update failed, including
                 // when the record was not newer.
                 return new WalletTransactionHistory();
