@@ -33,7 +33,7 @@ public partial class DatabaseEngine : IDisposable
 
         var patchVersionInsert = new DatabaseVersion
         {
-            Version = installedVersion,
+            Version = version.Version,
             UpgradeDate = DateTime.Now,
             HotfixVersion = 28
         };
