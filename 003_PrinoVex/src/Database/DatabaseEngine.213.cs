@@ -73,25 +73,24 @@ public partial class DatabaseEngine : IDisposable
                     // <!HOTFIX>
                     tmpVersion.HotfixVersion = 3;
                     tmpVersion.UpgradeDate = DateTime.Now;
-                    await _database.InsertAsync(version);
+                    await _database.InsertAsync(tmpVersion);
                     // </HOTFIX>
                     break;
                 case "0.0.0.12":
                     // <!HOTFIX>
                     tmpVersion.HotfixVersion = 25;
                     tmpVersion.UpgradeDate = DateTime.Now;
-                    await _database.InsertAsync(version);
+                    await _database.InsertAsync(tmpVersion);
                     break;
                 // <HOTFIX>
                 case "0.0.0.13":
-                    await UpgradeDatabase(tmpVersion);
-                    break;
+                    goto default;
                 // </HOTFIX>
                 default:
                     // <!HOTFIX>
                     tmpVersion.HotfixVersion = 11;
                     tmpVersion.UpgradeDate = DateTime.Now;
-                    await _database.InsertAsync(version);
+                    await _database.InsertAsync(tmpVersion);
                     // </HOTFIX>
                     break;
             }
