@@ -25,6 +25,12 @@ public partial class DatabaseEngine : IDisposable
             await _database.InsertAsync(version);
     }
 
+    private async Task<bool> ColumnExistsAsync(string table, string column)
+    {
+        var count = await _database.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM pragma_table_info(?) WHERE name = ?;", table, column);
+        return count > 0;
+    }
+
     private async Task UpgradeFrom0_0_0_1()
     {
         if (await IsDatabaseOnVersion("0.0.0.1"))
@@ -226,8 +232,10 @@ public partial class DatabaseEngine : IDisposable
                 UpgradeDate = DateTime.Now
             };
             await UpgradeDatabase(version);
-            await _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN PlugInDirectory TEXT;");
-            await _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN EnableSyslog BOOLEAN;");
+            if (!await ColumnExistsAsync("_Settings", "PlugInDirectory"))
+                await _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN PlugInDirectory TEXT;");
+            if (!await ColumnExistsAsync("_Settings", "EnableSyslog"))
+                await _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN EnableSyslog BOOLEAN;");
             return true;
         }
 
@@ -1182,7 +1190,9 @@ public partial class DatabaseEngine : IDisposable
             };
             await UpgradeDatabase(version);
 
-            Task task = _database.ExecuteAsync("ALTER TABLE _Product ADD COLUMN MaximumInventory integer;");
+            Task task = Task.CompletedTask;
+            if (!await ColumnExistsAsync("_Product", "MaximumInventory"))
+                task = _database.ExecuteAsync("ALTER TABLE _Product ADD COLUMN MaximumInventory integer;");
             await task;
             task = _database.ExecuteAsync("UPDATE _Product SET MaximumInventory = 0;");
             await task;
@@ -1451,7 +1461,7 @@ public partial class DatabaseEngine : IDisposable
                                 "Code varchar(50), " +
                                 "Description varchar(100), " +
                                 "Type integer, " +
-                                "Group varchar(25), " +
+                                "\"Group\" varchar(25), " +
                                 "TriggerOrder bit, " +
                                 "TriggerOrderLine bit, " +
                                 "TriggerPicking bit, " +
@@ -1707,12 +1717,21 @@ public partial class DatabaseEngine : IDisposable
             await task;
             task = _database.ExecuteAsync("UPDATE _LocalizeMessages SET Language = 'nl-NL';");
             await task;
-            task = _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN MenuLanguage VarChar(5) DEFAULT 'nl-NL';");
-            await task;
-            task = _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN MenuSetupLanguage VarChar(5) DEFAULT 'nl-NL';");
-            await task;
-            task = _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN MenuCalibrateLanguage VarChar(5) DEFAULT 'nl-NL';");
-            await task;
+            if (!await ColumnExistsAsync("_Settings", "MenuLanguage"))
+            {
+                task = _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN MenuLanguage VarChar(5) DEFAULT 'nl-NL';");
+                await task;
+            }
+            if (!await ColumnExistsAsync("_Settings", "MenuSetupLanguage"))
+            {
+                task = _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN MenuSetupLanguage VarChar(5) DEFAULT 'nl-NL';");
+                await task;
+            }
+            if (!await ColumnExistsAsync("_Settings", "MenuCalibrateLanguage"))
+            {
+                task = _database.ExecuteAsync("ALTER TABLE _Settings ADD COLUMN MenuCalibrateLanguage VarChar(5) DEFAULT 'nl-NL';");
+                await task;
+            }
             task = _database.ExecuteAsync("UPDATE _Settings SET MenuLanguage = 'nl-NL';");
             await task;
             task = _database.ExecuteAsync("UPDATE _Settings SET MenuSetupLanguage = 'nl-NL';");
@@ -1995,6 +2014,8 @@ public partial class DatabaseEngine : IDisposable
             sql = "UPDATE _InventoryAdjustmentCode SET TriggerTransferNok = TriggerWithdrawalNok;";
             result = await _database.ExecuteAsync(sql);
 
+            await UpgradeDatabase(version);
+
 
             return true;
         }
@@ -2123,7 +2144,7 @@ public partial class DatabaseEngine : IDisposable
             };
 
             await UpgradeDatabase(version);
-            Task<int> task = _database.ExecuteAsync("CREATE TABLE _DocumentTypes ( " +
+            Task<int> task = _database.ExecuteAsync("CREATE TABLE IF NOT EXISTS _DocumentTypes ( " +
                                 "Id integer primary key autoincrement not null, " +
                                 "Description Text, " +
                                 "Document Text, " +
@@ -2150,7 +2171,7 @@ public partial class DatabaseEngine : IDisposable
             // ends with '5'.
             await _database.ExecuteAsync("UPDATE _Printer SET DocumentName = '5' WHERE DocumentName = 'Zebra_Format_Etiket_sticker_start.txt';");
             await _database.ExecuteAsync("UPDATE _Printer SET DocumentName = '6' WHERE DocumentName = 'Zebra_Format_Etiket_sticker.txt';");
-            await _database.ExecuteAsync("UPDATE _Printer SET DocumentName = '8' WHERE DocumentName = 'Zebra_Format_Etiket_sticker_FDB.txt';");
+            await _database.ExecuteAsync("UPDATE _Printer SET DocumentName = '7' WHERE DocumentName = 'Zebra_Format_Etiket_sticker_FDB.txt';");
 
             return true;
         }
