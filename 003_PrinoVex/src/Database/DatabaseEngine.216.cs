@@ -22,8 +22,8 @@ public partial class DatabaseEngine : IDisposable
                     currentVersion = await this.GetCurrentVersion();
                     currentVersion.HotfixVersion = 8;
                     currentVersion.UpgradeDate = DateTime.Now;
-                    // Inserts the version passed in, not the restamped currentVersion.
-                    await this._database.InsertAsync(version);
+                    // Inserts the restamped currentVersion.
+                    await this._database.InsertAsync(currentVersion);
                     await this.UpgradeDatabase(currentVersion);
                 }
                 break;
@@ -35,7 +35,7 @@ public partial class DatabaseEngine : IDisposable
                 currentVersion = await this.GetCurrentVersion();
                 currentVersion.HotfixVersion = 2;
                 currentVersion.UpgradeDate = DateTime.Now;
-                await this._database.InsertAsync(version);
+                await this._database.InsertAsync(currentVersion);
                 await this.UpgradeDatabase(currentVersion);
                 break;
             case "0.0.0.23":
