@@ -241,10 +241,16 @@ public partial class DatabaseEngine : IDisposable
 			TableMapping x = database.GetMapping(typeof(Drukkerij));
 			try
 			{
-				// The drop and the add share one try block. If the drop fails, the Logo column is
-				// not added to Drukkerij either. Any data in Logo_lokaal_kopie is lost once the
+				// The drop and the add have separate try blocks. If the drop fails, the Logo column
+				// is still added to Drukkerij. Any data in Logo_lokaal_kopie is lost once the
 				// drop succeeds.
 				database.Execute("alter table 'Drukkerij' drop column 'Logo_lokaal_kopie'");
+			}
+			catch (SQLiteException)
+			{
+			}
+			try
+			{
 				database.Execute("alter table 'Drukkerij' add 'Logo' blob");
 			}
 			catch (SQLiteException)
