@@ -28,7 +28,7 @@ namespace PrinoVex.Database
                     {
                         newVersion.HotfixVersion = 7;
                         newVersion.UpgradeDate = DateTime.Now;
-                        await _database.InsertAsync(version);
+                        await _database.InsertAsync(newVersion);
                         // Recursion carries on from the entry built in this round.
                         await UpgradeDatabase(newVersion);
                     }
@@ -39,7 +39,7 @@ namespace PrinoVex.Database
                     {
                         newVersion.HotfixVersion = 23;
                         newVersion.UpgradeDate = DateTime.Now;
-                        await _database.InsertAsync(version);
+                        await _database.InsertAsync(newVersion);
                         await UpgradeDatabase(newVersion);
                     }
                     break;
@@ -48,7 +48,7 @@ namespace PrinoVex.Database
                     if (await UpgradeFrom0_0_0_31())
                     {
                         newVersion.UpgradeDate = DateTime.Now;
-                        await _database.InsertAsync(version);
+                        await _database.InsertAsync(newVersion);
                         await UpgradeDatabase(newVersion);
                     }
                     break;
