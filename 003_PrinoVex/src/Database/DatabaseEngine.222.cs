@@ -9,8 +9,6 @@ public partial class DatabaseEngine:  IDisposable
         var sqlResul = await _database.CreateTableAsync<WalletTransactionHistory>();
         // False when the table already existed and was only migrated.
         var created = sqlResul == CreateTableResult.Created;
-        // Sales history is emptied on every call, even when the table already existed.
-        await _database.DeleteAllAsync<SalesDataHistory>();
 
         return created;
     }
