@@ -323,7 +323,7 @@ namespace PrinoVex.Database
             {
                 // Every missing id gets a copy of the dossier with key 1; if that dossier is
                 // absent, nothing is inserted.
-                var itemToDuplicate = _database.GetAsync<Dossier>(1).Result;
+                var itemToDuplicate = await _database.FindAsync<Dossier>(1);
                 if (itemToDuplicate == null)
                     continue;
 
