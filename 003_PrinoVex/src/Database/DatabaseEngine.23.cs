@@ -32,7 +32,7 @@ namespace PrinoVex.Database
                 if (shooterBefore != null)
                 {
                     _Log.LogWarning("Shooter with Lid_NR: {lidNr} has a different UniqueID after database compression. Before: {beforeId}, After: {afterId}", shooterAfter.Lid_NR, shooterAfter.ID, shooterBefore.ID);
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                 }
             }
         }
