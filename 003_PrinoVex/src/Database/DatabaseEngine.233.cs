@@ -11,7 +11,7 @@ namespace PrinoVex.Database
     /// <summary>
     /// Main Database class using SQLite-net-pcl - https://www.sqlite.org/doc_encryption.html
     /// </summary>
-    public class DatabaseEngine : IDisposable
+    public partial class DatabaseEngine : IDisposable
     {
         private const string DbFilename = "PrinoVex_DATABASE_";
 
