@@ -21,7 +21,7 @@ public partial class DatabaseEngine : IDisposable
     /// </summary>
     /// <remarks>
     /// Existing shooters are saved again after their table has been created or migrated.
-    /// When the ammunition table is newly created, every ammunition entry gets a display order.
+    /// When the ammunition table gets its display order column, every ammunition entry gets a display order.
     /// </remarks>
     /// <returns>
     /// Returns <see langword="true"/> if the database is successfully ready for use; 
@@ -43,11 +43,12 @@ public partial class DatabaseEngine : IDisposable
             }
         }
 
+        bool hadDisplayOrder = (await _database.GetTableInfoAsync(nameof(Ammunition))).Exists(c => c.Name == nameof(Ammunition.DisplayOrder));
         CreateTableResult ammo = await _database.CreateTableAsync<Ammunition>();
 
-        // Only a newly created table is numbered, so a migrated table keeps the display orders
-        // already stored.
-        if (ammo == CreateTableResult.Created)
+        // Entries are numbered only when the display order column is new, so stored display
+        // orders are kept on later starts.
+        if (!hadDisplayOrder)
         {
             List<Ammunition> allAmmo = await GetAllAmmunition();
             // Two independent sequences, both starting at 1: one for entries without a category,
