@@ -30,6 +30,9 @@ namespace PrinoVex.Database
             {
                 AmmunitionCategories category = await GetAmmunitionCategoryByGuid(ammo.AmmunitionCategoryRowGuid);
 
+                if (category is null)
+                    continue;
+
                 if (category.IsForSale)
                 {
                     ammo.AmmunitionCategoryId = category.Id;
