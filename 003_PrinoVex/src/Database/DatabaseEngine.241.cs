@@ -99,6 +99,12 @@ public async Task<bool> InitAsync(CancellationToken cancellationToken = default(
                 }
             }
 
+            if (!same)
+            {
+                current.LatestVersion = today.ToSetting().LatestVersion;
+                await _database.InsertOrReplaceAsync(current);
+            }
+
             // D10 pads to ten digits, so version 25 is logged as 0000000025.
             _Log.LogInformation("Database upgraded out of the box! Found latest version {VV}", today.SchemaVersion.Value.ToString("D10"));
 
@@ -148,6 +154,7 @@ public async Task<bool> InitAsync(CancellationToken cancellationToken = default(
         });
 
         pub?.Invoke(this, "Populating AmmunitionCategories...");
+        await _database.CreateTableAsync<AmmunitionCategories>();
         // With no Settings row yet, this falls back to false, so existing categories are left as
         // they are.
         bool alwaysReplaceCategory = (await _database.Table<Settings>().FirstOrDefaultAsync())?.AlwaysReplaceCategory ?? false;
