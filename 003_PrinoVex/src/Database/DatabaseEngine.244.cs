@@ -18,9 +18,9 @@ public partial class DatabaseEngine : IDisposable
     {
         var key = typeof(T).Name;
 
-        // The pending entry is removed here, so only the first waiter for a type gets the real
-        // task; later callers get false right away.
-        return _tableCreation.TryRemove(key, out var tcs) 
+        // The pending entry is left in place, so every waiter for a type gets the real task
+        // until creation completes.
+        return _tableCreation.TryGetValue(key, out var tcs) 
             ? tcs.Task 
             : Task.FromResult(false);
     }
@@ -29,7 +29,7 @@ public partial class DatabaseEngine : IDisposable
     {
         var key = typeof(T).Name;
 
-        // Completion also removes the entry, so it only fires when nobody has waited on it yet.
+        // Completion removes the entry and signals every waiter on it.
         if (_tableCreation.TryRemove(key, out var tcs))
             tcs.SetResult(true);
     }
