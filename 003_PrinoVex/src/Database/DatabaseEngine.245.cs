@@ -655,7 +655,7 @@ namespace PrinoVex.Database
             // Implementation for removing settings storage tables
             await _db.DeleteAllAsync<Setting>();
             await _db.DeleteAllAsync<SytarexCards>();
-            await _db.DeleteAllAsync<CardCredential>();
+            await _db.DeleteAllAsync<SytarexCredentials>();
             await _db.DeleteAllAsync<SytarexResults>();
 
             return true;
