@@ -36,6 +36,7 @@ namespace PrinoVex.Database
                     target.IsReadOnly = false;
                     target.IsVisible = true;
                 }
+                await _database.UpdateAllAsync(targets);
 
                 #endregion  exams
 
@@ -43,6 +44,7 @@ namespace PrinoVex.Database
                 // Version(5, 2) formats as "5.2", which is written as the DatabaseVersion value;
                 // the unique index on Setting.Name is created in the same statement.
                 Task<(string retVal, string rtNum)> curConfiguration = ExecNonQuery( string.Format("CREATE UNIQUE INDEX [Setting_Name_Index] ON [Setting]([Name]); UPDATE [Setting] SET [Value] = '{0}' WHERE [Name] = 'DatabaseVersion'", (new Version(5, 2)).ToString()));
+                await curConfiguration;
                 #endregion database version
                 // Set before ReadAllSettings so the settings are reloaded after the upgrade steps.
                 _isInitialized = true;
