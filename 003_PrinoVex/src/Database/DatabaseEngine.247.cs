@@ -25,8 +25,8 @@ namespace PrinoVex.Database
 
             _targets = await _database.Table<Target>().ToListAsync();
 
-            // One flag for all rows: if any target is approved, every mapped hour is marked
-            // approved, not only that row's own hour.
+            // Records whether any target is approved; each mapped hour uses its own row's
+            // approval.
             bool approved = false;
 
             foreach (Target tg in _targets)
@@ -44,7 +44,7 @@ namespace PrinoVex.Database
                     throw new InvalidOperationException($"'{hourAsString}' is not a valid TimeSpan hour. Failed to load lesson data.");
                 }
 
-                timeToMarkMappings.Add((hour: ts, approved: approved));
+                timeToMarkMappings.Add((hour: ts, approved: tg.Approved));
             }
             // Settings load only after targets parse; a throw above leaves settings and SchoolName
             // unset.
