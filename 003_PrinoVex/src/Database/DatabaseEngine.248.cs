@@ -75,6 +75,7 @@ public partial class DatabaseEngine : IDisposable
                 List<Target> targets = await _database.Table<Target>().ToListAsync();
                 while (sytarexCardResult.TracesCollected < sytarexCard.Repair.Info.Traces)
                 {
+                    var tracesBeforePass = sytarexCardResult.TracesCollected;
                     foreach (Target target in targets)
                     {
                         // On abort or non-approval the partial count goes to the manager, but it
@@ -98,7 +99,7 @@ public partial class DatabaseEngine : IDisposable
                         // gives 2, so a duration of 3 at speed 4 gives 24 traces.
                         progressCalculation = progressCalculation * (int)Math.Floor((double)ApplicationData.Manager.MachineData.CycleTime/60);
 
-                        progressCalculation = sytarexCardResult.TracesCollected / progressCalculation;
+                        progressCalculation = progressCalculation == 0 ? 0 : sytarexCardResult.TracesCollected / progressCalculation;
                         progress = progressCalculation / 100.0;
 
                         ApplicationData.Manager.StatImg(sytarexCard.Slot - 1, 2, progress);
@@ -108,6 +109,11 @@ public partial class DatabaseEngine : IDisposable
                         {
                             break;
                         }
+                    }
+
+                    if (sytarexCardResult.TracesCollected == tracesBeforePass)
+                    {
+                        return false;
                     }
                 }
 
