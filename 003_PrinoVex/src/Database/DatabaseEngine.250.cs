@@ -48,10 +48,11 @@ namespace PrinoVex.Database
                 await Conn.InsertAllAsync(Db_Functions.GetDefaultSytarexResults(), typeof(SytarexResults));
 
             // CreateTableAsync runs before the column rename, which only happens when Target
-            // already holds at least one row.
+            // already holds at least one row and has no SYTAREX_Id column yet.
             CreateTableResult result = await Conn.CreateTableAsync<Target>();           
             List<Target> targetsList = [.. await Conn.Table<Target>().Take(1).ToListAsync()];
-            if (targetsList.Count == 1)
+            List<SQLiteConnection.ColumnInfo> targetColumns = await Conn.GetTableInfoAsync(nameof(Target));
+            if (targetsList.Count == 1 && !targetColumns.Any(c => string.Equals(c.Name, "SYTAREX_Id", StringComparison.OrdinalIgnoreCase)))
                 foreach (Target target in targetsList)
                 {
 
