@@ -34,6 +34,7 @@ namespace PrinoVex.Database
             {
                 await SaveSytarexTypes(new SytarexTypes { Name = "Dier" }, true);
                 await SaveSytarexTypes(new SytarexTypes { Name = "Object" }, true);
+                currentTypes = await LoadSytarexTypes(0);
             }
 
             // SytarexCards default data voor SytarexTypes Dier en Object
@@ -45,8 +46,8 @@ namespace PrinoVex.Database
             {
                 int dier = 0;
                 int object_ = 0;
-                // currentTypes was read before the default types were saved, so on a run that
-                // seeds the types this count is still 0 and cards are left for a later run. Any
+                // currentTypes is read again after the default types are saved, so a run that
+                // seeds the types also seeds the cards. Any
                 // count other than exactly two also skips card seeding.
                 if (currentTypes.Count == 2)
                 {
