@@ -42,14 +42,15 @@ public partial class DatabaseEngine : IDisposable
             // the first two results. Types must therefore exist before results, and results before
             // cards.
             await CreateDefaultSytarexTypesAsync();
-            await CreateDefaultSytarexCardsAsync();
             await CreateDefaultSytarexResultsAsync();
+            await CreateDefaultSytarexCardsAsync();
 
-            // Runs on every start until initialization succeeds and overwrites each stored
-            // hand-out date with its last change date. This includes the results inserted just
-            // above.
+            // Runs on every start and fills each missing hand-out date with its last change date.
+            // Stored hand-out dates are kept.
             foreach (var item in await GetSytarexResultsAsync())
             {
+                if (item.CardHandOutDate != default)
+                    continue;
                 item.CardHandOutDate = item.LastChangeDate;
                 await SaveSytarexResult(item, false);
             }
