@@ -26,9 +26,8 @@ public partial class DatabaseEngine : IDisposable
 			{
 				if (string.IsNullOrWhiteSpace(weapon.currency))
 				{
-					// PadLeft pads with leading spaces to a total width of 1001, so a 24-character
-					// code gets 977 spaces in front.
-					weapon.currency = (currencyPrefix + weapon.id).PadLeft(currencyMaxIndex+2);
+					// The code is the prefix followed by the weapon id, with no padding.
+					weapon.currency = currencyPrefix + weapon.id;
 				}
 				// Every weapon is saved, including ones whose code was already set.
 				await _database.UpdateAsync(weapon);
