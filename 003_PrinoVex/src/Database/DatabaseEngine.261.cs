@@ -69,8 +69,7 @@ public partial class DatabaseEngine : IDisposable
         await _database.CreateTableAsync<CaliberTypes>();
         await _database.CreateTableAsync<CanteenItems>();
         // Creating ShooterDataModel and UserRoles here gets them made before a populate method
-        // runs. Those methods then see an existing table and skip seeding, since they only seed on
-        // Created.
+        // runs. Those methods then see an existing table and seed it only when it is still empty.
         await _database.CreateTableAsync<ShooterDataModel>();
 
         bool userRolesCreated = await _database.CreateTableAsync<UserRoles>() == CreateTableResult.Created;
@@ -82,8 +81,8 @@ public partial class DatabaseEngine : IDisposable
     }
 
     /// <summary>
-    /// Returns true only when the handout history table was created or migrated and the Weapons
-    /// table was migrated.
+    /// Returns true only when the handout history table and the Weapons table were each created or
+    /// migrated.
     /// </summary>
     private async Task<bool> CreateWeaponTables()
     {
@@ -91,17 +90,16 @@ public partial class DatabaseEngine : IDisposable
         bool isSuccess = result == CreateTableResult.Migrated || result == CreateTableResult.Created;
 
         result = await _database.CreateTableAsync<Weapons>();
-        // This uses a non-short-circuit &, and Created does not count. If Weapons was just
-        // created, or already matched its schema, the result is false even when the history table
-        // succeeded.
-        isSuccess = result == CreateTableResult.Migrated & isSuccess;
+        // This uses a non-short-circuit &. If Weapons already matched its schema, the result is
+        // false even when the history table succeeded.
+        isSuccess = (result == CreateTableResult.Migrated || result == CreateTableResult.Created) & isSuccess;
 
         return isSuccess;
     }
 
     /// <summary>
     /// Seeds UserRoles first, then the member categories, each only when its table is created by
-    /// the call here. The return value reflects only the member category seeding; seeding roles
+    /// the call here or is still empty. The return value reflects only the member category seeding; seeding roles
     /// alone returns false.
     /// </summary>
     private async Task<bool> PopulateStaticTables()
@@ -113,7 +111,7 @@ public partial class DatabaseEngine : IDisposable
         {
             if (_RequiresDataPopulation)
             {
-                if (await _database.CreateTableAsync<UserRoles>() == CreateTableResult.Created)
+                if (await _database.CreateTableAsync<UserRoles>() == CreateTableResult.Created || await _database.Table<UserRoles>().CountAsync() == 0)
                 {
                     string CurrentMethodName = ReflectionHelpers.GetCurrentMethodName();
 
@@ -132,7 +130,7 @@ public partial class DatabaseEngine : IDisposable
                     _logger.LogInformation("[{methodName}.{CurrentMethodName}] UserRole table     built-in roles added", methodName, CurrentMethodName);
                 }
 
-                if (await _database.CreateTableAsync<ShooterDataModel>() == CreateTableResult.Created)
+                if (await _database.CreateTableAsync<ShooterDataModel>() == CreateTableResult.Created || await _database.Table<ShooterDataModel>().CountAsync() == 0)
                 {
                     // Member categories are inserted in a fixed order, with the second argument
                     // numbered 1 to 4. This is the same seed as PopulateStaticAttendanceTables, so
