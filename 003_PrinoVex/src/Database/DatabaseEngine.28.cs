@@ -22,7 +22,7 @@ namespace PrinoVex.Database
             else
             {
                 //Attempt to delete a protected target, nothing to do
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 this._Log.LogError($"Attempt to delete a protected target. Target RowGuid: {{row_guid}}", rowGuid);
                 return false;
             }
