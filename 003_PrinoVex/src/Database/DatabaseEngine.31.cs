@@ -26,8 +26,14 @@ public partial class DatabaseEngine : IDisposable
         // The insert runs under the database lock. Each call adds one row, and that row's ID
         // becomes the transaction number.
         await LockDb("GetTransactionID");
-        await _database.InsertAsync(data);
-        UnlockDb("GetTransactionID");
+        try
+        {
+            await _database.InsertAsync(data);
+        }
+        finally
+        {
+            UnlockDb("GetTransactionID");
+        }
 
         int id = data.ID; //set when inserting
         return id.ToString();
