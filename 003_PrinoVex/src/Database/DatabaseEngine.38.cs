@@ -31,6 +31,7 @@ public partial class DatabaseEngine : IDisposable
         {
             _Log.LogError(ex, "");
             Debugger.Break();
+            return 0;
         }
 
         // Each price group adds price times its count, so this equals the sum of all prices:
