@@ -15,7 +15,7 @@ public partial class DatabaseEngine : IDisposable
 
     public async Task<SalesData> GetSalesDataByMonthAndPaymentType(DateTime date, EnumPaymentType type)
     {
-        var salesData = (await GetSalesData(date)).Where(MatchesSalesData).ToList();
+        var salesData = (await GetSalesData(date)).Where(MatchesSalesData).Where(s => s.PaymentType == type).ToList();
         _ = salesData.Count;
         // When nothing matches, an empty SalesData is returned instead of null.
         return salesData.FirstOrDefault() ?? new SalesData();
