@@ -5,9 +5,9 @@ public partial class DatabaseEngine : IDisposable
 {
     public async System.Threading.Tasks.Task<SytarexResults> GetLastResult()
     {
-        // Takes the first non-deleted row in the order the table returns, with no sorting applied;
+        // Takes the most recently inserted non-deleted row (the highest ID);
         // an empty table yields a new SytarexResults rather than null.
-        List<SytarexResults>? results = await _database.Table<SytarexResults>().Where((SytarexResults i) => !i.IsDeleted).ToListAsync();
+        List<SytarexResults>? results = await _database.Table<SytarexResults>().Where((SytarexResults i) => !i.IsDeleted).OrderByDescending(i => i.ID).Take(1).ToListAsync();
         return results.FirstOrDefault() ?? new SytarexResults();
     }
 
