@@ -15,7 +15,8 @@ namespace PrinoVex.Database
     {
         private async Task<T> GetItemLidNrAsync<T>(int Lid_NR) where T : new()
         {
-            List<T> results = await _database.Table<T>().Where(p => (int)p.GetType().GetProperty("Lid_NR").GetValue(p) == Lid_NR).ToListAsync();
+            TableMapping map = await _database.GetMappingAsync<T>();
+            List<T> results = await _database.QueryAsync<T>($"SELECT * FROM \"{map.TableName}\" WHERE \"{map.FindColumnWithPropertyName("Lid_NR").Name}\" = ?", Lid_NR);
 
             return results.FirstOrDefault();
         }
