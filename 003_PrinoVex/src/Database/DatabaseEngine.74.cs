@@ -34,14 +34,14 @@ namespace PrinoVex.Database
 
                     return false;
                 }).ToList();
-                if (list2.Count > 0 && list.Any((Func<Caliber, bool>)((Caliber x) => x.RowGuid == caliberByRowGuid.RowGuid)))
+                if (list.Any((Func<Caliber, bool>)((Caliber x) => x.RowGuid == caliberByRowGuid.RowGuid)))
                 {
                     // The Any check above guarantees a match here.
                     Caliber caliber = list.Where<Caliber>((Func<Caliber, bool>)((Caliber x) => x.RowGuid == caliberByRowGuid.RowGuid)).FirstOrDefault() ?? new Caliber();
-                    // This adds one per further ammunition, not its sale count. For example, an
+                    // This adds the further ammunition's sale count. For example, an
                     // ammunition with 3 sales gives 3, and a second ammunition of the same calibre
-                    // with 2 sales raises it to 4.
-                    caliber.NoOfRecords++;
+                    // with 2 sales raises it to 5.
+                    caliber.NoOfRecords += list2.Count;
                 }
                 else
                 {
