@@ -48,8 +48,8 @@ public partial class DatabaseEngine : IDisposable
             // The sales data for the date is reloaded on every pass, so a caliber is added once
             // per matching ammunition and can appear more than once.
             var sales_data_result = await GetSalesData(reportingDate.Date, true);
-            // The ! means a sales record without ammunition throws here instead of being skipped.
-            var sales_item = (from sales in sales_data_result where sales.Ammunition!.RowGuid == ammunition.RowGuid && sales.Type == EnumPaymentType.Overgedragen select sales).ToList();
+            // A sales record without ammunition is skipped.
+            var sales_item = (from sales in sales_data_result where sales.Ammunition != null && sales.Ammunition.RowGuid == ammunition.RowGuid && sales.Type == EnumPaymentType.Overgedragen select sales).ToList();
             if (sales_item.Count > 0) 
             {
                 var item = await GetCaliberByRowGuid(ammunition.Caliber!.RowGuid);
