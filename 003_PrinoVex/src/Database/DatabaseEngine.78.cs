@@ -13,7 +13,9 @@ public partial class DatabaseEngine : IDisposable
 {
     private async Task<TimedEvents?> GetTodaysActiveTimedEventAsync()
     {
-        return await _database.Table<TimedEvents>().Where(e => DateTime.Now == e.Date && e.Active == true).FirstOrDefaultAsync();
+        var today = DateTime.Now.Date;
+        var tomorrow = today.AddDays(1);
+        return await _database.Table<TimedEvents>().Where(e => e.Date >= today && e.Date < tomorrow && e.Active == true).FirstOrDefaultAsync();
     }
 
     private async Task<List<TimedEvents>?> GetAllTimedEventsAsync()
