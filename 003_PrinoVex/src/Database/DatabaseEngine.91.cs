@@ -17,6 +17,21 @@ namespace PrinoVex.Database
             {
                 var query = _database.Table<Weapons>()
                     .Where(i => !i.IsDeleted && !i.IsCheckedOut && !i.MaintenanceEnabled);
+                if (caliberTypeRowGuid.HasValue)
+                {
+                    var caliber = caliberTypeRowGuid.Value;
+                    query = query.Where(i => i.CaliberTypesRowGuid == caliber);
+                }
+                if (weaponTypeRowGuid.HasValue)
+                {
+                    var weaponType = weaponTypeRowGuid.Value;
+                    query = query.Where(i => i.WeaponTypesRowGuid == weaponType);
+                }
+                if (available.HasValue)
+                {
+                    var isAvailable = available.Value;
+                    query = query.Where(i => i.Available == isAvailable);
+                }
 
                 var weapons = await query.ToListAsync();
                 // The sort runs in memory after the rows are loaded.
@@ -44,6 +59,7 @@ namespace PrinoVex.Database
                         && i.WeaponTypesRowGuid == weaponTypeRowGuid
                         && i.Available == available
                         && !i.MaintenanceEnabled
+                        && !i.IsDeleted
                         && !i.IsCheckedOut);
 
                 return await query.ToListAsync();
