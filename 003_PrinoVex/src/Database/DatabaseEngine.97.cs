@@ -16,8 +16,15 @@ public partial class DatabaseEngine
     {
         await LockDb(nameof(InsertSalesDataHistory));
         salesDataHistory.LastChangeDate = DateTime.Now;
-        var result = await _database.InsertAsync(salesDataHistory);
-        UnlockDb(nameof(InsertSalesDataHistory));
+        int result;
+        try
+        {
+            result = await _database.InsertAsync(salesDataHistory);
+        }
+        finally
+        {
+            UnlockDb(nameof(InsertSalesDataHistory));
+        }
         // InsertAsync returns the affected row count, so anything other than 1 counts as failure.
         if (1 == result)
         {
