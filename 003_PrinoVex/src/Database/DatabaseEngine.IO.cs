@@ -11,6 +11,7 @@ namespace PrinoVex.Database
         private async Task<SalesDataHistory> InsertSalesDataHistory(SalesDataHistory salesDataHistory)
         {
             await LockDb(nameof(InsertSalesDataHistory));
+            bool locked = true;
             try
             {
                 salesDataHistory.LastChangeDate = DateTime.Now;
@@ -18,6 +19,7 @@ namespace PrinoVex.Database
                 // The lock is released before clients are notified, so the message queue call
                 // never runs while the database is held.
                 UnlockDb(nameof(InsertSalesDataHistory));
+                locked = false;
 
                 // InsertAsync returns the number of rows added, so anything other than 1 means the
                 // record was not stored.
@@ -39,6 +41,10 @@ namespace PrinoVex.Database
             }
             catch (Exception ex)
             {
+                if (locked)
+                {
+                    UnlockDb(nameof(InsertSalesDataHistory));
+                }
                 _Log.LogError(ex, "");
                 // On an exception the caller gets a new empty record instead of the one passed in.
                 return new();
