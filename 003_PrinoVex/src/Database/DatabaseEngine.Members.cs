@@ -113,6 +113,8 @@ public partial class DatabaseEngine
 
         // Only the non-digit prefix is kept, for example "LC2024" becomes "LC".
         var searchCode = Regex.Match(code, @"[^\d]+").Value;
+        if (searchCode.Length == 0)
+            return null;
 
         var toDo = FindFirstDateFee(searchCode);
 
