@@ -13,9 +13,11 @@ namespace PrinoVex.Database
         /// </summary>
         public async Task<SytarexCards> SaveSytarexCards(SytarexCards sytarexCard, bool FromNetMQ)
         {
+            bool locked = false;
             try
             {
                 await LockDb("SaveSytarexCards");
+                locked = true;
                 Common.Log(sytarexCard.CardNumber.ToString(), FunctionalArea.Databases, LogKind.Normal);
 
                 IsNewerRecordResponse isNewerRecordResponse = await IsNewerRecordAsync(sytarexCard);
@@ -48,6 +50,7 @@ namespace PrinoVex.Database
             catch (Exception ex)
             {
                 _Log.LogError(ex, "");
+                if (locked) UnlockDb("SaveSytarexCards");
                 return new SytarexCards();
             }
         }
