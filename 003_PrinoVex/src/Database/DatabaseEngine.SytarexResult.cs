@@ -13,9 +13,11 @@ namespace PrinoVex.Database
         /// </summary>
         public async Task<SytarexResults> SaveSytarexResults(SytarexResults sytarexResult, bool FromNetMQ)
         {
+            bool dbLocked = false;
             try
             {
                 await LockDb("SaveSytarexResults");
+                dbLocked = true;
 
                 if (0 < sytarexResult.CardNumber)
                 {
@@ -42,6 +44,7 @@ namespace PrinoVex.Database
                         returnedCount = await _database.InsertAsync((object)sytarexResult);
                     }
 
+                    dbLocked = false;
                     UnlockDb("SaveSytarexResults");
 
                     // An empty result is returned whenever the write did not affect exactly one
@@ -50,6 +53,7 @@ namespace PrinoVex.Database
                 }
                 else
                 {
+                    dbLocked = false;
                     UnlockDb("SaveSytarexResults");
 
                     return null;
@@ -57,6 +61,10 @@ namespace PrinoVex.Database
             }
             catch (Exception ex)
             {
+                if (dbLocked)
+                {
+                    UnlockDb("SaveSytarexResults");
+                }
                 _Log.LogError(ex, "");
                 return new SytarexResults();
             }
