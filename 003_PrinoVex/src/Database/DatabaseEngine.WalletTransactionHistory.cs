@@ -14,14 +14,17 @@ public partial class DatabaseEngine
     /// </summary>
     public async Task<WalletTransactionHistory> InsertWalletTransactionHistory(WalletTransactionHistory walletTransactionHistory, bool fromNetMQ = false)
     {
+        bool locked = false;
         try
         {
             if (_Log.IsEnabled(LogLevel.Information))
                 _Log.LogInformation("{json}", JsonConvert.SerializeObject(walletTransactionHistory));
             await LockDb(nameof(InsertWalletTransactionHistory));
+            locked = true;
             walletTransactionHistory.LastChangeDate = DateTime.Now;
             var result = await _database.InsertAsync(walletTransactionHistory);
             UnlockDb(nameof(InsertWalletTransactionHistory));
+            locked = false;
             if (1 == result)
             {
                 // The wallet is refreshed before broadcasting, so other devices hear of the
@@ -38,6 +41,8 @@ public partial class DatabaseEngine
         }
         catch (Exception ex)
         {
+            if (locked)
+                UnlockDb(nameof(InsertWalletTransactionHistory));
             if (_Log.IsEnabled(LogLevel.Error))
                 _Log.LogError(ex, "");
             // Callers can tell this empty object apart from the null returned on a failed insert.
