@@ -29,8 +29,15 @@ public partial class DatabaseEngine
             await LockDb("SaveWeaponCategory");
             // A new category gets its RowGuid here, by which it is found, changed and deleted.
             if (weaponCategory.RowGuid == Guid.Empty) weaponCategory.RowGuid = Guid.NewGuid();
-            var affected = await _database.InsertAsync(weaponCategory);
-            UnlockDb("SaveWeapon");
+            int affected;
+            try
+            {
+                affected = await _database.InsertAsync(weaponCategory);
+            }
+            finally
+            {
+                UnlockDb("SaveWeaponCategory");
+            }
             if (1 == affected)
             {
                 App.Engine.MessageQueue.WeaponCategoryUpdated(weaponCategory);
