@@ -27,9 +27,9 @@ namespace PrinoVex.Database
 				Models.IsNewerRecordResponse NewRecord = await IsNewerRecord(weaponsHandoutHistory);
 				if (NewRecord.RecordExists == false)
 				{
-					// A received record with a nonzero ID that IsNewerRecord did not match is
+					// A local record with a nonzero ID that IsNewerRecord did not match is
 					// written over the local row with that ID instead of inserted.
-					if (weaponsHandoutHistory.ID != 0 && FromNetMQ)
+					if (weaponsHandoutHistory.ID != 0 && !FromNetMQ)
 					{
 						await _database.UpdateAsync(weaponsHandoutHistory);
 
