@@ -99,9 +99,9 @@ public partial class DatabaseEngine : IDisposable
             return System.Text.RegularExpressions.Regex.IsMatch(sArg1, sArg0) ? 1 : 0;
           } catch
           {
-            // Any failure inside the match, such as a malformed pattern, yields -1 instead of
-            // throwing into the SQLite call.
-            return -1;
+            // Any failure inside the match, such as a malformed pattern, yields 0 (no match) instead
+            // of throwing into the SQLite call.
+            return 0;
           }
         });
 
