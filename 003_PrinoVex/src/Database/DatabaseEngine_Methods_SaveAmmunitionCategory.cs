@@ -51,8 +51,14 @@ namespace PrinoVex.Database
                 {
                     // The write is done under the database lock, with the method name as owner.
                     await LockDb(nameof(SaveAmmunitionCategory));
-                    RowsAffected = await _database.UpdateAsync(ammunitionCategory);
-                    UnlockDb(nameof(SaveAmmunitionCategory));
+                    try
+                    {
+                        RowsAffected = await _database.UpdateAsync(ammunitionCategory);
+                    }
+                    finally
+                    {
+                        UnlockDb(nameof(SaveAmmunitionCategory));
+                    }
                 }
                 else
                 {
