@@ -145,10 +145,10 @@ namespace PrinoVex.Database
 			// Blocks on the key task before the connection is built. Calling .Result on a thread
 			// with a synchronization context can deadlock if GetDatabaseKey resumes on that
 			// context. A failure surfaces as an AggregateException here.
-			_ = BrivevioCrypto.GetDatabaseKey().Result;
+			var databaseKey = BrivevioCrypto.GetDatabaseKey().Result;
 			// The fixed ISO-like format with milliseconds keeps stored DateTime text sortable and
 			// comparable as strings. Changing it makes existing rows read or compare differently.
-			SQLiteConnectionString sqliteConnectionString = new SQLiteConnectionString(g, SQLiteOpenFlags.Create | SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.SharedCache, true, null, null, null, null, "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff", true);
+			SQLiteConnectionString sqliteConnectionString = new SQLiteConnectionString(g, SQLiteOpenFlags.Create | SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.SharedCache, true, databaseKey, null, null, null, "yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff", true);
 			// The backup is taken before the async connection is opened, so it copies the file as
 			// it was before this session writes to it.
 			i.BackupDb();
