@@ -15,16 +15,35 @@ namespace PrinoVex.GunCage
 {
     public partial class CashManagementPage : ContentPage
     {
+        private System.ComponentModel.PropertyChangedEventHandler _pageViewModelHandler;
+        private System.ComponentModel.PropertyChangedEventHandler _memberDataHandler;
+
         protected override async void OnAppearing()
         {
-            // Each appearance adds these handlers again without removing earlier ones, so after
-            // returning to the page a single property change runs the handler once per visit.
-            _PageViewModel.PropertyChanged += async (sender, e) => await Task.Run(() => _PageViewModel_PropertyChanged(sender, e));
-            _PageViewModel.MemberData.PropertyChanged += async (sender, e) => await Task.Run(() => MemberData_PropertyChanged(sender, e));
+            // The handlers are created once, added on each appearance and removed again when the page disappears.
+            _pageViewModelHandler ??= async (sender, e) => await Task.Run(() => _PageViewModel_PropertyChanged(sender, e));
+            _memberDataHandler ??= async (sender, e) => await Task.Run(() => MemberData_PropertyChanged(sender, e));
+            _PageViewModel.PropertyChanged -= _pageViewModelHandler;
+            _PageViewModel.MemberData.PropertyChanged -= _memberDataHandler;
+            _PageViewModel.PropertyChanged += _pageViewModelHandler;
+            _PageViewModel.MemberData.PropertyChanged += _memberDataHandler;
             this.searchBar.Focus();
 
             this._PageViewModel.StatusMessage = "U kunt in onderstaand zoekvak een PIAN-nummer, naam of postcode intoetsen; na het invoeren van 3 of meer karakters worden resultaten weergegeven";
             this._PageViewModel.StatusMessageColor = Color.FromArgb("#000");
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            if (_pageViewModelHandler != null)
+            {
+                _PageViewModel.PropertyChanged -= _pageViewModelHandler;
+            }
+            if (_memberDataHandler != null)
+            {
+                _PageViewModel.MemberData.PropertyChanged -= _memberDataHandler;
+            }
         }
 
         private async void MemberData_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -87,6 +106,7 @@ namespace PrinoVex.GunCage
                 }
                 else
                 {
+                    this._PageViewModel.StatusMessage = await App.Engine.Database.GetAttendanceStatus(savedAttendance);
                     this._PageViewModel.GridStatusMessageIsVisible = !string.IsNullOrWhiteSpace(this._PageViewModel.StatusMessage);
                     this._PageViewModel.StatusMessageColor = Colors.Green;
                     this._TriggerOnDelayCompleted.SetDelay(2000);
