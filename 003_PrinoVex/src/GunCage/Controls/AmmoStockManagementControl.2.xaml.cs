@@ -67,10 +67,12 @@ public partial class AmmoStockManagementControlV2 : ContentView
             for (int i = 0; i < top; i++)
                 GridAmmoMovement.AddRowDefinition(new RowDefinition { Height = GridLength.Auto });
 
-            // Adds only one column per category although each view sits at column i*2, so with 3
-            // categories there are 3 defined columns while views use columns 0, 2 and 4.
+            // Adds the gap column before each view after the first, then the view's own column, so
+            // with 3 categories there are 5 defined columns and views use columns 0, 2 and 4.
             for (int i = 0; i < ammunitionCategories.Count(); i++)
             {
+                if (i > 0)
+                    GridAmmoMovement.AddColumnDefinition(new ColumnDefinition { Width = GridLength.Star });
                 if (i < columns)
                     GridAmmoMovement.AddColumnDefinition(new ColumnDefinition { Width = GridLength.Star });
 
