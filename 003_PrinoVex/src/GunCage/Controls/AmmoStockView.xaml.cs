@@ -47,10 +47,18 @@ public partial class AmmoStockView : ContentView
 		InitializeComponent();
 
         RegisterEventHandlers();
+        Loaded += (s, e) => RegisterEventHandlers();
+        Unloaded += (s, e) =>
+        {
+            App.Engine.Database.OnAmmunitionChanged -= Database_OnAmmunitionChanged;
+            App.Engine.Database.OnDatabaseShutdown -= Engine_OnDatabaseShutdown;
+        };
     }
 
 	private void RegisterEventHandlers()
 	{
+        App.Engine.Database.OnAmmunitionChanged -= Database_OnAmmunitionChanged;
+        App.Engine.Database.OnDatabaseShutdown -= Engine_OnDatabaseShutdown;
         App.Engine.Database.OnAmmunitionChanged += Database_OnAmmunitionChanged;
         App.Engine.Database.OnDatabaseShutdown += Engine_OnDatabaseShutdown;
     }
@@ -73,8 +81,8 @@ public partial class AmmoStockView : ContentView
     #endregion
 
     /// <summary>
-    /// Detaches from the engine that raised the shutdown, so each instance subscribes once per
-    /// construction.
+    /// Detaches from the engine that raised the shutdown; the instance subscribes again when it
+    /// is next loaded.
     /// </summary>
     private void UnregisterEventHandlers(DatabaseEngine sender)
 	{
