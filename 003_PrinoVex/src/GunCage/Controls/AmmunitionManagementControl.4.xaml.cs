@@ -327,6 +327,7 @@ public partial class AmmunitionManagementControl : INotifyPropertyChanged
 
             // The list is reloaded even after a failed save, so the screen always shows what is in
             // the database.
+            ammunitionStock = await App.Engine.Database.GetAmmunitionStock();
             await LoadAmmunitionStock();
         }
 
