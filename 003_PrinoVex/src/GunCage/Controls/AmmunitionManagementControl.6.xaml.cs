@@ -31,7 +31,11 @@ public partial class AmmunitionManagementControl : ContentView
             return;
         }
 
-        var price = double.Parse(EntryPrice.Text);
+        if (!double.TryParse(EntryPrice.Text, out var price))
+        {
+            await App.Page.DisplayAlertAsync("Selecteer alle velden...", "Prijs is niet geldig.", "Okay");
+            return;
+        }
 
         var category = ViewModel.AmmunitionCategories[(int)categoryId];
         var caliber = ViewModel.Calibers[(int)amount];
