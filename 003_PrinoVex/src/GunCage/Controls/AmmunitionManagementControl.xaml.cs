@@ -92,10 +92,13 @@ public partial class AmmunitionManagementControl : ContentView
                 pickerElement.ItemDisplayBinding = new Binding("Name");
 
             pickerElement.ItemsSource = Items;
-            pickerElement.SelectedIndex =
-                GetSelectedIndex(Items, AmmunitionStock.CaliberRowGuid.ToString());
+            var SelectedRowGuid = child.StyleId == "CaliberPicker"
+                ? AmmunitionStock.CaliberRowGuid.ToString()
+                : AmmunitionStock.AmmunitionCategoryRowGuid.ToString();
+            var SelectedIndex = GetSelectedIndex(Items, SelectedRowGuid);
+            pickerElement.SelectedIndex = SelectedIndex;
             pickerElement.SelectedItem =
-                AmmunitionList.FirstOrDefault(x => x.RowGuid == AmmunitionStock.CaliberRowGuid);
+                SelectedIndex >= 0 ? Items[SelectedIndex] : null;
         }
         catch (Exception Ex)
         {
