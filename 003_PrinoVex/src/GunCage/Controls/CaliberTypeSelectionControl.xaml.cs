@@ -21,8 +21,8 @@ public partial class CaliberTypeSelectionControl : ContentView
         // a null check.
         _SelectedButton = new BrivevioButton();
 
-        // The constructor waits for the types to load before returning.
-        Task.Run(this.GetCaliberTypesAsync).GetAwaiter().GetResult();
+        // The types load after the constructor returns; the grid is built on the main thread.
+        MainThread.BeginInvokeOnMainThread(async () => await this.GetCaliberTypesAsync());
     }
 
     public void ClearSelection() {
