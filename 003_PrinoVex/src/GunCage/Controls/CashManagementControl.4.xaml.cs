@@ -127,7 +127,7 @@ public partial class CashManagementControl : ContentView, INotifyPropertyChanged
         {
             const double suspiciousDifference = 2.00;
 
-            SalesData missionImpossible = null;
+            SalesData missionImpossible = this.CurrentSalesData;
 
             var newCashBalance = missionImpossible.FirstCashBalance;
             newCashBalance = Double.Parse(CashCorrectionAfterCountEOD);
