@@ -109,10 +109,10 @@ public partial class CheckoutControl : ContentView
     {
         try
         {
-            // ConfigureAwait(false) means the rest of this method may resume off the UI thread,
-            // yet it goes on to set ItemsSource and visibility on controls.
+            // ConfigureAwait(true) keeps the rest of this method on the UI thread, since it goes
+            // on to set ItemsSource and visibility on controls.
             Configuration = await Configuration.LoadAsync()
-                                               .ConfigureAwait(false);
+                                               .ConfigureAwait(true);
         }
         #pragma warning disable CA1031 // Do not catch general exception types
         catch (Exception e)
