@@ -98,6 +98,7 @@ public partial class CheckoutControl : ContentView
                 ButtonCashPaymentIsVisible = false;
                 BusyIndicatorRunning = false;
             });
+            _SemaphoreSlim_FinishPayment.Release();
             return;
         }
         long paymentsRegistered = 0;
@@ -183,6 +184,8 @@ public partial class CheckoutControl : ContentView
             // The basket stamps its own items first, so the copies added back to ReceiptItemList
             // carry the new date.
             this.GunCageShoppingBasket.SetReceiptItemListDateTime(crystalCode);
+            if (ReferenceEquals(this.ReceiptItemList, this.GunCageShoppingBasket.ReceiptItems))
+                return;
             if (this.ReceiptItemList != null && this.ReceiptItemList.Count > 0)
                 this.ReceiptItemList.Clear();
             foreach (var receiptItem in this.GunCageShoppingBasket.ReceiptItems)
