@@ -34,7 +34,14 @@ public partial class CheckoutControl : ContentView
         BusyIndicatorTitle = $"Bezig met afrekenen...";
 
         //Do it
-        await FinishPayment(false, false);
+        try
+        {
+            await FinishPayment(false, false);
+        }
+        catch (Exception ex)
+        {
+            App.ShowExceptionMessage(ex);
+        }
 
         //Restore buttons
         BusyIndicatorTitle = "Betaling verwerkt.";
