@@ -191,29 +191,29 @@ public partial class CheckoutControl : ContentView
     /// </summary>
     private async Task<bool> SendPaymentMail()
     {
-        Database.Models.SalesData? item = GunCageShoppingBasket.SalesData.FirstOrDefault();
         Dictionary<string, MultiAssinMailModel> emailAdressCollection = new();
         string result = string.Empty;
-        if (emailAdressCollection.ContainsKey(item.Assin))
+        foreach (Database.Models.SalesData item in GunCageShoppingBasket.SalesData)
         {
-            MultiAssinMailModel _model = emailAdressCollection[item.Assin];
-            _model.Sales.Add(item);
-            emailAdressCollection[item.Assin] = _model;
-        }
-        else
-        {
-            MultiAssinMailModel _assinModel = new MultiAssinMailModel();
-            _assinModel.Sales.Add(item);
-            result = string.Empty;
-            // The address is read once here and reused for every key in the loop below.
-            result = await App.Engine.Database.GetEmailOfMail(item.Assin, DateTime.Now);
-            emailAdressCollection[item.Assin] = _assinModel;
+            if (emailAdressCollection.ContainsKey(item.Assin))
+            {
+                MultiAssinMailModel _model = emailAdressCollection[item.Assin];
+                _model.Sales.Add(item);
+                emailAdressCollection[item.Assin] = _model;
+            }
+            else
+            {
+                MultiAssinMailModel _assinModel = new MultiAssinMailModel();
+                _assinModel.Sales.Add(item);
+                emailAdressCollection[item.Assin] = _assinModel;
+            }
         }
 
         foreach (string key in emailAdressCollection.Keys)
         {
             MultiAssinMailModel model = emailAdressCollection[key];
             MailTemplates mail = new MailTemplates(new Smtp(), "Schietcentrum Voorbeeld");
+            result = await App.Engine.Database.GetEmailOfMail(key, DateTime.Now);
             model.Model.EmailAdress = result;
             mail.Model = model.Model;
             mail.CounterIncremental = 1;
