@@ -379,8 +379,7 @@ public partial class CheckoutControl : ContentView
     /// <summary>
     /// The QR payment defers the receipt mail and the sales history to the popup's close handler.
     /// Stock counters and sales records are therefore written only when the popup is hidden, and
-    /// they are written whether IsDeleted is true or false. Only the mail depends on the payment
-    /// not being deleted.
+    /// only when IsDeleted is false. The mail also depends on the payment not being deleted.
     /// </summary>
     private async Task IdealPayment(Guid terminalRowGuid)
     {
@@ -498,6 +497,9 @@ public partial class CheckoutControl : ContentView
 
                         #endregion Send email to member
                     }
+
+                    if (popUpQrCodeMobile.IsDeleted)
+                        return;
 
                     #region Save Sales history
 
@@ -660,11 +662,8 @@ public partial class CheckoutControl : ContentView
 
         try
         {
-            // The debit warning fires when StartCredit is non-zero and TotalToPay is above zero;
-            // because of the "|| TotalToPay > 0" term, the comparison against StartCredit alone
-            // never decides the outcome. With StartCredit 0 the warning is never sent, even if the
-            // basket is larger than the credit.
-            if (GunCageShoppingBasket.StartCredit != 0 && (GunCageShoppingBasket.TotalToPay > (GunCageShoppingBasket.StartCredit) || GunCageShoppingBasket.TotalToPay > 0))
+            // The debit warning fires when TotalToPay is larger than StartCredit.
+            if (GunCageShoppingBasket.TotalToPay > GunCageShoppingBasket.StartCredit)
             {
                 #region In debit
 
@@ -877,10 +876,9 @@ public partial class CheckoutControl : ContentView
 
                         Target target = await App.Engine.Database.GetTargetsByRowGuid(receiptItem.TargetRowGuid);
 
-                        // This branch checks RowGuid instead of null. If GetTargetsByRowGuid
-                        // returns null, reading RowGuid throws, and the outer catch then skips the
-                        // rest of the sales history and the basket clear.
-                        if (target.RowGuid != Guid.Empty)
+                        // A missing or empty target is skipped, so the rest of the sales history
+                        // and the basket clear still run.
+                        if (target != null && target.RowGuid != Guid.Empty)
                         {
                             if (target.TargetAciveStock > 0)
                                 target.TargetAciveStock--;
