@@ -139,8 +139,9 @@ public partial class CheckoutControl : ContentView
                                 var priceVatAmount = transactions.Sum(item => item.PriceVatAmount);
 
                                 // The iDeal line offsets the item lines. Its amounts are the sums
-                                // of the negative item amounts, cast to int, so any fraction is
-                                // cut toward zero. Its unit price is net plus VAT together.
+                                // of the item amounts, cents kept; its quantity of 1 against their
+                                // -1 makes the offset. Its unit price is that sum, which already
+                                // includes VAT.
                                 transactions.Add(new WalletTransactionHistory()
                                 {
                                     Administration = wb.Administration,
@@ -152,10 +153,10 @@ public partial class CheckoutControl : ContentView
                                     ListIndex = 0,
                                     ListRowGuid = Guid.NewGuid().ToString(),
                                     ListType = (int)EnumPaymentType.ideal,
-                                    PriceAmount = (int)priceAmount,
-                                    PriceVatAmount = (int)priceVatAmount,
+                                    PriceAmount = priceAmount,
+                                    PriceVatAmount = priceVatAmount,
                                     Quantity = 1,
-                                    UnitPriceAmount = (int)(priceAmount + priceVatAmount),
+                                    UnitPriceAmount = Convert.ToInt32(priceAmount),
                                     VatPercentage = 100,
                                     MemberRowGuid = GunCageShoppingBasket.MemberRowGuid!
                                 });
@@ -207,9 +208,12 @@ public partial class CheckoutControl : ContentView
                         }
                     }
                     else if(paymentType is not EnumPaymentType.ideal)
+                    {
                         MainThread.BeginInvokeOnMainThread(async () =>
                             await PresentationHelpers.DisplayAlert("Systeemfout", $"Tikken niet goed in de verkoopcommand, probeer opnieuw af te rekenen", "Oké")
                         );
+                        return;
+                    }
 
                     // This runs only when the booking above did not return early.
                     await GunCageShoppingBasket.CommitSytarexResults();
