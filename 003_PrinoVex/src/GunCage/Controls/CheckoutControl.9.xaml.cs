@@ -111,8 +111,8 @@ public partial class CheckoutControl : ContentView
                 // the balance at that point.
                 MemberData memberData = await App.Engine.Database.GetMemberData_ByRowGuid(item.MemberRowGuid, true);
 
-                // Only top-up lines set this; with no top-up line it stays 0 and the mail receives
-                // 0 as the final credit. With several top-ups, the last one read wins.
+                // Each top-up line sets this for its own history entry; the mail's final credit is
+                // read again once all lines are saved.
                 finalCredit = memberData.Credit;                
 
                 transactionHistory.Add(new WalletTransactionHistory
@@ -126,6 +126,9 @@ public partial class CheckoutControl : ContentView
                 });                
             }
         }
+
+        MemberData finalMemberData = await App.Engine.Database.GetMemberData_ByRowGuid(GunCageShoppingBasket.MemberRowGuid, true);
+        finalCredit = finalMemberData.Credit;
 
         MailTemplates sendMail = new MailTemplates();
 
