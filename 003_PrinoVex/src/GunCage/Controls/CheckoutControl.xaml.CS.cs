@@ -46,9 +46,9 @@ public partial class CheckoutControl : ContentView
         // items.
         ListReceiptItems.ItemsSource = null;
 
-        // Each load starts a fresh basket with no payment type chosen; the passed-in basket only
-        // supplies the items shown.
-        this.GunCageShoppingBasket = new GunCageShoppingBasketModel();
+        // Each load uses the passed-in basket, with no payment type chosen; it supplies the items
+        // shown.
+        this.GunCageShoppingBasket = GunCageShoppingBasket ?? new GunCageShoppingBasketModel();
         this.GunCageShoppingBasket.GunCageReservationProfileID = GunCageReservationProfileID;
         this.GunCageShoppingBasket.PaymentType = EnumPaymentType.None;
         try
