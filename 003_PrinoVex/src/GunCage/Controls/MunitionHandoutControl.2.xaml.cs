@@ -103,8 +103,11 @@ public partial class MunitionHandoutControl : ContentView
         get { return (GunCageShoppingBasketModel)GetValue(GunCageShoppingBasketProperty); }
         set
         {
+			if (GunCageShoppingBasket != null)
+				GunCageShoppingBasket.PropertyChanged -= GunCageShoppingBasket_PropertyChanged;
 			SetValue(GunCageShoppingBasketProperty, value);
-			GunCageShoppingBasket!.PropertyChanged += GunCageShoppingBasket_PropertyChanged;
+			if (value != null)
+				value.PropertyChanged += GunCageShoppingBasket_PropertyChanged;
         }
     }
 	public delegate void OnChangedHandler();
@@ -130,6 +133,8 @@ public partial class MunitionHandoutControl : ContentView
 
                 int r = 0;
 				int p = 0;
+				GridAmmunition.Clear();
+				GridAmmunition.RowDefinitions.Clear();
 				while (r <= 50)
 				{
 					GridAmmunition.AddRowDefinition(new RowDefinition() { Height = GridLength.Auto });
