@@ -16,7 +16,7 @@ public partial class MunitionHandoutControl : ContentView
     {
         try
         {
-            _LoadLock.WaitOne();
+            await Task.Run(() => _LoadLock.WaitOne());
 
             AvailableAmmunition.Clear();
 
@@ -33,6 +33,9 @@ public partial class MunitionHandoutControl : ContentView
 
     private void BuildAmmunitionButtonGrid()
     {
+        GridAmmunition.Children.Clear();
+        GridAmmunition.ColumnDefinitions.Clear();
+
         for (var index = 0; index < AvailableAmmunition.Count; index++)
         {
             if (index < 3)
@@ -46,6 +49,7 @@ public partial class MunitionHandoutControl : ContentView
             {
                 Text = ammunition.ReceiptDetails,
                 RowGuid = ammunition.RowGuid,
+                Tag = ammunition,
                 FontSize = 20d
             };
             button.Clicked += buttonAmmoType_Clicked;
@@ -138,7 +142,7 @@ public partial class MunitionHandoutControl : ContentView
 
     private async void buttonAmmoQuantities_Clicked(object sender, EventArgs e)
     {
-        if (sender is not BrivevioButton { Tag: AmmunitionTypeProperty tag })
+        if (sender is not BrivevioButton { Tag: AmmunitionTypeProperty tag } || SelectedAmmunition is null)
             return;
 
         if (_selectedButtonAmmunitionAmount != null)
@@ -231,6 +235,8 @@ public partial class MunitionHandoutControl : ContentView
                     comparisonType: StringComparison.Ordinal) + 1);
 
             uint.TryParse(systemCountString, out var systemCount);
+
+            _SelectedQuantity = systemCount;
 
             _StampCardToAmmunition(ammunitionQuantity: systemCount);
 
