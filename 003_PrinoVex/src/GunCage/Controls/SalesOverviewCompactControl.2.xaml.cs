@@ -76,13 +76,13 @@ public partial class SalesOverviewCompactControl : ContentView
                 break;
             var item = await dialysis.Convert(data);
             ReceiptItemList.Add(item);
-            // Shown while rows are added, yet always hidden again once the loop ends, whether rows
-            // were added or not.
+            // Shown while rows are added; once the loop ends it stays visible only if rows
+            // were added.
             ListReceiptItems.IsVisible = true;
         }
 
         // Member data is reset after every load, including an empty or cancelled one.
         MemberData = new MemberData();
-        ListReceiptItems.IsVisible = false;
+        ListReceiptItems.IsVisible = ReceiptItemList.Count > 0;
     }
 }
