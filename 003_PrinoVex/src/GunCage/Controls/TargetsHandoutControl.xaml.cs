@@ -71,7 +71,7 @@ public partial class TargetsHandoutControl : ContentView
 
     public TargetsHandoutControl()
     {
-        _LoadLock = new Semaphore(10, 10);
+        _LoadLock = new Semaphore(1, 1);
         _Log = App.Logger.CreateLogger<TargetsHandoutControl>();        
 
         InitializeComponent();
@@ -243,7 +243,7 @@ public partial class TargetsHandoutControl : ContentView
                 this.AddButton(itemIndex, target, 3, false);
             }
 
-            this.AddButton(itemCount, new TargetModel() { TargetName = "SYTAREX Kaarten", RowGuid = Guid.Empty }, 3, true);
+            this.AddButton(itemCount - 1, new TargetModel() { TargetName = "SYTAREX Kaarten", RowGuid = Guid.Empty }, 3, true);
         });
     }
 
@@ -408,15 +408,18 @@ public partial class TargetsHandoutControl : ContentView
         if (string.IsNullOrWhiteSpace(entry.Text))
             return;
 
-        // uint.Parse throws on text that is not a non-negative whole number that fits in a uint.
-        this.TargetQuantity = uint.Parse(entry.Text);
+        // Text that is not a non-negative whole number that fits in a uint is ignored.
+        if (!uint.TryParse(entry.Text, out uint quantity))
+            return;
+
+        this.TargetQuantity = quantity;
         this.GunCageShoppingBasket.AddTarget(this.SelectedTarget, this.TargetQuantity);
         this.Update();
     }
 
     /// <summary>
     /// Polls the semaphore with a 10 ms wait and a 10 ms delay instead of blocking, so the UI
-    /// thread stays free. Up to 10 holders may be inside at the same time.
+    /// thread stays free. Only one holder may be inside at a time.
     /// </summary>
     public async Task LoadLock(string name)
     {
@@ -428,7 +431,7 @@ public partial class TargetsHandoutControl : ContentView
 
     /// <summary>
     /// Every LoadLock must be matched by exactly one call here. Releasing more often than that
-    /// throws once the count goes above 10.
+    /// throws once the count goes above 1.
     /// </summary>
     public void LoadUnLock(string name)
     {
@@ -457,7 +460,7 @@ public partial class TargetsHandoutControl : ContentView
             case "AmmunitionRowGuid":
             case "Ammunition":
                 await this.LoadLock("AmmunitionRowGuid");
-                // If Load throws, the lock is not released and one of the 10 slots stays taken.
+                // If Load throws, the lock is not released and stays taken.
                 await this.Load();
                 this.LoadUnLock("AmmunitionRowGuid");
                 break;
