@@ -92,14 +92,12 @@ public partial class WeaponHandInControl : ContentView
                 pdfResult = await loanWeaponHandIn.GetBreakWeaponHandIn();
                 if (pdfResult != null)
                 {
-                    using (var stream = new MemoryStream(pdfResult.Data))
-                    {
-                        // The stream is rewound to the start so the loader reads the PDF from its
-                        // first byte.
-                        stream.Position = 0;
-                        var pdfDocument = new PdfLoadedDocument(stream);
-                        Weapon.Document = pdfDocument;
-                    }
+                    var stream = new MemoryStream(pdfResult.Data);
+                    // The stream is rewound to the start so the loader reads the PDF from its
+                    // first byte.
+                    stream.Position = 0;
+                    var pdfDocument = new PdfLoadedDocument(stream);
+                    Weapon.Document = pdfDocument;
                 }
                 // Returning here stops the break-action form from also building the standard form.
                 return;
@@ -141,12 +139,10 @@ public partial class WeaponHandInControl : ContentView
             pdfResult = await loanWeaponHandIn.GetWeaponHandIn();
             if (pdfResult != null)
             {
-                using (var stream = new MemoryStream(pdfResult.Data))
-                {
-                    stream.Position = 0;
-                    var pdfDocument = new PdfLoadedDocument(stream);
-                    Weapon.Document = pdfDocument;
-                }
+                var stream = new MemoryStream(pdfResult.Data);
+                stream.Position = 0;
+                var pdfDocument = new PdfLoadedDocument(stream);
+                Weapon.Document = pdfDocument;
             }
         }
         catch (Exception ex)
