@@ -12,11 +12,13 @@ namespace PrinoVex.GunCage.Controls;
 public partial class WeaponHandInControl : ContentView
 {
     /// <summary>
-    /// async void, so an exception thrown here is not returned to a caller to await; it reaches the
-    /// synchronization context instead.
+    /// async void, so an exception thrown here is not returned to a caller to await; the catch below
+    /// shows it instead of letting it reach the synchronization context.
     /// </summary>
     private async void LoadPdfReport()
     {
+        try
+        {
         // Case-insensitive match on the status text; the loan warning is shown and awaited before
         // the form is built.
         if (string.Compare(weapon.Status, "Uitgeleend", StringComparison.OrdinalIgnoreCase) == 0)
@@ -36,5 +38,10 @@ public partial class WeaponHandInControl : ContentView
         // the form is printed.
         await MailTemplates.SendWeaponHandInFromMatch(weapon.RowGuid, GunCageShoppingBasket.MemberRowGuid);
         await Navigation.PushAsync(page);
+        }
+        catch (Exception ex)
+        {
+            await App.Page.DisplayAlertAsync("Fout", ex.Message, "Okay");
+        }
     }
 }
