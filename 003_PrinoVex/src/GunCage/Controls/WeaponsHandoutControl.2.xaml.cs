@@ -107,7 +107,12 @@ public partial class WeaponsHandoutControl : ContentView
             var weapons = await App.Engine.Database.GetAvailableWeaponsForClubHandout();
 
             // A null result leaves the list empty after the fields were cleared above.
-            if (weapons == null) return;
+            if (weapons == null)
+            {
+                MenuCtrl.Submit();
+                page.Dispose();
+                return;
+            }
 
             foreach (var weapon in weapons.OrderBy(w => w.WeaponClubNumber).ToList())
             {
@@ -122,7 +127,10 @@ public partial class WeaponsHandoutControl : ContentView
                 App.Engine.Database.UpdateConstant(AppConstants.SettingLastWeapon, WeaponClubNumber);
             }
 
-            SytarexCardIsRequired();
+            await SytarexCardIsRequired();
+
+            MenuCtrl.Submit();
+            page.Dispose();
         };
     }
 
