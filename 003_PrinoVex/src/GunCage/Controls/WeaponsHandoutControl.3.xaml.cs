@@ -70,6 +70,17 @@ namespace PrinoVex.GunCage.Controls
 
                     var issueOtherMemberWeaponResult = await issueOtherMemberWeapons.SendIllegalWeaponIssue(Database.Models.eRunFrom.WeaponHandout);
 
+                    try
+                    {
+                        await App.Page.Navigation.PopModalAsync();
+                    }
+                    catch (Exception ex)
+                    {
+#if DEBUG
+                        Debug.WriteLine(ex.Message);
+#endif
+                    }
+
                     if ((issueOtherMemberWeaponResult is null) ||
                         (issueOtherMemberWeaponResult.RowGuid == Guid.Empty))
                     {
@@ -130,7 +141,7 @@ namespace PrinoVex.GunCage.Controls
                             currentWeaponRentalHandout.Margin = new Thickness(0);
 
                             this.WpCurrentWeaponRentalHandout.Children.Add(currentWeaponRentalHandout);
-                            ammoIssued = true;
+                            ammoIssued = ammoIssued || (handoutLogEntry.SignOutTimestampHasValue == false);
                         }
 
                         if(ammoIssued == true)
@@ -420,7 +431,8 @@ namespace PrinoVex.GunCage.Controls
                         {
                         }
 
-                        if (issueWeaponResult.RowGuid == Guid.Empty)
+                        if ((issueWeaponResult is null) ||
+                            (issueWeaponResult.RowGuid == Guid.Empty))
                         {
                             return;
                         }
@@ -711,6 +723,7 @@ namespace PrinoVex.GunCage.Controls
     #if DEBUG
                     this.GunCageShoppingBasket.RegisteredOwnerMemberRowGuid = Guid.Parse("1C6BE8F2-42AA-4FDD-949D-80FFAB494733");
     #endif
+                    weaponPreSaved.MemberRowGuid = this.GunCageShoppingBasket.RegisteredOwnerMemberRowGuid;
                 }
                 else
                 {
@@ -749,7 +762,9 @@ namespace PrinoVex.GunCage.Controls
             handoutWeapon.HandoutWeapon.IssueWeapons = this.SelectedWeapon;
             handoutWeapon.HandoutWeapon.IssueAmmos.Clear();
 
-            var timeSpan = this.SelectedWeapon.ShootingRecordSortByStartTime.EndDate.Subtract(this.SelectedWeapon.ShootingRecordSortByStartTime.StartDate);
+            var timeSpan = this.SelectedWeapon.ShootingRecordSortByStartTime is null
+                ? TimeSpan.Zero
+                : this.SelectedWeapon.ShootingRecordSortByStartTime.EndDate.Subtract(this.SelectedWeapon.ShootingRecordSortByStartTime.StartDate);
             handoutWeapon.HandoutWeapon.ShootingDurationMin = (int)timeSpan.TotalMinutes;
             #endregion Retrace Handout Weapons
 
@@ -799,6 +814,13 @@ namespace PrinoVex.GunCage.Controls
             }
             finally
             {
+            }
+
+            if ((weaponAdmittanceLogSaved is null) ||
+                (weaponAdmittanceLogSaved.Count == 0))
+            {
+                await App.Page.DisplayAlertAsync("Error!", "Neem contact op met uw systeembeheerder.", "Okay");
+                return;
             }
 
             weaponAdmittanceLogSaved.Sort((x, y) => -1 * x.HandedOutTimestampLocal.CompareTo(y.HandedOutTimestampLocal));
@@ -868,6 +890,7 @@ namespace PrinoVex.GunCage.Controls
 #if DEBUG
                 Debug.WriteLine(ex.Message);
 #endif
+                await App.Page.DisplayAlertAsync("Error!", "Neem contact op met uw systeembeheerder.", "Okay");
                 return;
             }
             #endregion Write content layout items to file on sql.-
@@ -942,7 +965,7 @@ namespace PrinoVex.GunCage.Controls
                                                                                cancellationTokenSourceResetInternetProvider.Token);
             #endregion Remaining time default string.-
 
-            if (this.SelectedWeapon.ShootingRecordSortByStartTime.ShootingDisciplineCategory == eShootingCategory.RifleWeb)
+            if (this.SelectedWeapon.ShootingRecordSortByStartTime?.ShootingDisciplineCategory == eShootingCategory.RifleWeb)
             {
                 #region Kant-en-klaar wapen toegelaten.-
                 this.SelectedWeapon.ValidFromLocal = DateTime.Now;
