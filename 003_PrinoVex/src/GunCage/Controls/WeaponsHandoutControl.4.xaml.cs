@@ -49,7 +49,14 @@ public partial class WeaponsHandoutControl : ContentView
             // same data.
             page.OnDocumentPrinted += async (list) =>
             {
-                await PrinoVex.Send.MailTemplates.SendWeaponHandoutForMatch(saveResponse, SelectedWeapon.RowGuid, GunCageShoppingBasket.MemberRowGuid);
+                try
+                {
+                    await PrinoVex.Send.MailTemplates.SendWeaponHandoutForMatch(saveResponse, SelectedWeapon.RowGuid, GunCageShoppingBasket.MemberRowGuid);
+                }
+                catch (Exception printedExc)
+                {
+                    await App.Page.MessageBox(MethodName, printedExc.Message);
+                }
             };
 
             await PrinoVex.Send.MailTemplates.SendWeaponHandoutForMatch(saveResponse, SelectedWeapon.RowGuid, GunCageShoppingBasket.MemberRowGuid);
