@@ -95,6 +95,8 @@ public partial class WeaponsHandoutControl : ContentView
             // The handout goes on only after staff confirm that the KNSA pass was taken in.
             // Cancelling _cts_alert_messages ends this wait through the OperationCanceledException
             // handler, which returns false.
+            if (_cts_alert_messages.IsCancellationRequested)
+                _cts_alert_messages = new CancellationTokenSource();
             if (await AlertMessageCtrl.WaitForResponse("Heeft u de KNSA-pas ingenomen?", Microsoft.Maui.Graphics.Colors.Green, _cts_alert_messages.Token, true) == false)
                 return false;
 
@@ -107,6 +109,14 @@ public partial class WeaponsHandoutControl : ContentView
                 sytarexCardUID = GunCageShoppingBasket.CardInOrderGuid,
                 CaliberRowGuid = GunCageShoppingBasket.CaliberRowGuid,
             });
+
+            if (responseHandoutHistory.SaveStatus != SaveWeaponHandoutHistoryResponse.eSaveStatus.SAVE_SUCCESS)
+            {
+                Debug.WriteLine(responseHandoutHistory.SaveStatus);
+
+                await Generic.DisplayAlert("Firearm distribution", "Send data failed. Try again later.");
+                return false;
+            }
 
             responseHandoutHistory = await App.Engine.Database.SaveWeaponHandoutHistory(new WeaponHandoutHistoryModel
             {
