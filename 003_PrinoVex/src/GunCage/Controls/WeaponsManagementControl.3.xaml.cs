@@ -103,9 +103,9 @@ namespace PrinoVex.GunCage.Controls
             // Assumes the type source is a List; if it holds another collection type the cast
             // yields null and this line throws. No match gives -1, which clears the selection.
             cbxWeaponType.SelectedIndex = ((cbxWeaponType.ItemsSource as List<WeaponTypes>).FindIndex(x => x.WeaponTypesID == weapon.weaponTypeID));
-            // The null-coalescing guards only the name fields; a null owner still throws here.
-            txtFirstName.Text = weapon.owner.voornaam ?? String.Empty;
-            txtLastName.Text = weapon.owner.achternaam ?? String.Empty;
+            // A null owner or a null name field leaves the field empty.
+            txtFirstName.Text = weapon.owner?.voornaam ?? String.Empty;
+            txtLastName.Text = weapon.owner?.achternaam ?? String.Empty;
             var tempgunUsers = await usersRepository.GetAllAsync();
             var gunUsers = new ObservableCollection<GunUsersModel>(
                 tempgunUsers.Select(u => new GunUsersModel
@@ -134,12 +134,12 @@ namespace PrinoVex.GunCage.Controls
                 dgvResponsiblePeople.ItemsSource = gunUsers;
             }
 
-            txtInitials.Text = weapon.owner.initialen ?? String.Empty;
-            txtZipCode.Text = weapon.owner.postcode ?? String.Empty;
-            txtCity.Text = weapon.owner.woonplaats ?? String.Empty;
-            txtStreet.Text = weapon.owner.straat ?? String.Empty;
-            ResponsibleTxtHouseNumber.Text = weapon.owner.nummer ?? String.Empty;
-            ResponsiblePostBus.Text = weapon.owner.busnummer ?? String.Empty;
+            txtInitials.Text = weapon.owner?.initialen ?? String.Empty;
+            txtZipCode.Text = weapon.owner?.postcode ?? String.Empty;
+            txtCity.Text = weapon.owner?.woonplaats ?? String.Empty;
+            txtStreet.Text = weapon.owner?.straat ?? String.Empty;
+            ResponsibleTxtHouseNumber.Text = weapon.owner?.nummer ?? String.Empty;
+            ResponsiblePostBus.Text = weapon.owner?.busnummer ?? String.Empty;
             txtWeaponBrand.Text = weapon.weapon.merk;
             txtWeaponType.Text = weapon.weaponType.weaponTypesID.ToString();
             txtWeaponModel.Text = weapon.weapon.model;
