@@ -47,6 +47,18 @@ public partial class WeaponsManagementControl : ContentView
             return;
         }
 
+        if (EntryGrouping.SelectedItem == null)
+        {
+            await App.Page.DisplayAlertAsync("Wat moet ik doen..", "Je bent vergeten een groepering te selecteren voor het geselecteerde wapen.", "Duhh");
+            return;
+        }
+
+        if (EntryStatus.SelectedItem == null)
+        {
+            await App.Page.DisplayAlertAsync("Wat moet ik doen..", "Je bent vergeten een status te selecteren voor het geselecteerde wapen.", "Duhh");
+            return;
+        }
+
         int number = 0;
 
         try
@@ -77,8 +89,8 @@ public partial class WeaponsManagementControl : ContentView
         weapon.WeaponTypeID = weaponType.ID;
         weapon.WeaponType = weaponType.Description;
         weapon.Year = EntryYear.Text;
-        // These direct casts throw if nothing is selected in the grouping or status picker, and
-        // that happens after the other checks have passed.
+        // The grouping and status pickers were checked above, so these direct casts have a
+        // selection to work with.
         weapon.Grouping = (Groeperingen)EntryGrouping.SelectedItem;
         weapon.Photo = Base64Image;
         weapon.MaintenanceEnabled = CheckBoxMaintenance.IsChecked;
