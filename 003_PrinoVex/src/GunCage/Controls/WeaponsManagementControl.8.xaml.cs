@@ -199,9 +199,9 @@ public partial class WeaponsManagementControl : ContentView
             return;
 
         var ext = photo.FileName.EndsWith("png", StringComparison.OrdinalIgnoreCase) ? ".png" : "";
-        // Every capture goes to the same "tst" name in the temp directory. File.Create truncates
-        // it, so each capture replaces the previous one on disk.
-        var newFile = AppSettings.TempDirectory + $"\\tst{ext}";
+        // Each capture gets a fresh GUID name in the temp directory, so earlier captures stay on
+        // disk.
+        var newFile = Path.Combine(AppSettings.TempDirectory, $"{Guid.NewGuid()}{ext}");
 
         using (var stream = photo.OpenReadAsync().Result)
         using (var newStream = File.Create(newFile))
@@ -328,10 +328,10 @@ public partial class WeaponsManagementControl : ContentView
                 = width;
 
             controlGrid.SetRow(grid_take_photo, 0);
-            controlGrid.SetRow(grid_pick_gallery_photo, 0);
-            // Non-partners stack take and gallery in row 0 and camera in row 1. Partners put
+            controlGrid.SetRow(grid_pick_gallery_photo, Model.member is not MusketeerPartnerModel ? 1 : 0);
+            // Non-partners stack take in row 0, gallery in row 1 and camera in row 2. Partners put
             // camera in row 2.
-            controlGrid.SetRow(grid_pick_camera_photo, Model.member is not MusketeerPartnerModel ? 1 : 2);
+            controlGrid.SetRow(grid_pick_camera_photo, 2);
 
             if (Model.member is MusketeerPartnerModel)
             {
