@@ -26,6 +26,10 @@ namespace PrinoVex.GunCage.Controls
             {
                 await App.Page.DisplayAlertAsync("Media not supported", "Unable to pick images from either the camera or the gallery.", "Okay");
             }
+            else
+            {
+                FileName = LandScapePhoto;
+            }
         }
 
         /// <summary>
