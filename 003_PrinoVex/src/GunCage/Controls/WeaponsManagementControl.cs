@@ -26,6 +26,8 @@ public partial class WeaponsManagementControl : global::Microsoft.Maui.Controls.
         // Each weapon conversion is awaited in turn, so weapons appear in repository order.
         foreach (Weapons weapon in weapons)
             WeaponsList.Add(await WeaponsModel.Convert(weapon));
+        foreach (Caliber caliber in calibers)
+            CaliberList.Add(CaliberModel.ToCaliberModel(caliber));
         foreach (WeaponCategory category in categories)
             WeaponCategoryList.Add(WeaponCategoryModel.Convert(category));
         foreach (WeaponTypes type in types)
