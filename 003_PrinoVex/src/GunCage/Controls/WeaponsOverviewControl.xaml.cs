@@ -33,12 +33,13 @@ public partial class WeaponsOverviewControl : ContentView
     }
 
     /// <summary>
-    /// The default collection instance is shared by every control that never sets WeaponsList.
+    /// Each control that never sets WeaponsList gets its own default collection instance.
     /// </summary>
     public static readonly BindableProperty WeaponsModelProperty =
         BindableProperty.Create("WeaponsList", typeof(ObservableCollection<WeaponsModel>),
             typeof(WeaponsOverviewControl),
-            new ObservableCollection<WeaponsModel>(), BindingMode.TwoWay);
+            null, BindingMode.TwoWay,
+            defaultValueCreator: _ => new ObservableCollection<WeaponsModel>());
 
     public static readonly BindableProperty SelectedWeaponProperty =
         BindableProperty.Create("SelectedWeapon", typeof(WeaponsModel), typeof(WeaponsOverviewControl),
