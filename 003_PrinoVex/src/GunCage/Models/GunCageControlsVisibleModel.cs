@@ -146,7 +146,7 @@ namespace PrinoVex.GunCage.Models
         private static bool GetRegisterMemberCtrlIsVisible(ref int first, ref int state, ref int third, GunCageControlsVisibleModel model)
         {
             bool value = model.registerMemberCtrlIsVisible;
-            state = 2;
+            state = 0;
             return value;
         }
         private static void SetTargetsHandoutCtrlIsVisible(ref int first, ref int state, ref int third, GunCageControlsVisibleModel model, bool value)
