@@ -30,17 +30,15 @@ public partial class StartOfDayAmmunitionPage : ContentPage
         // page only closes.
         if (changedAmmo) //start of day change?
         {
-            MainThread.BeginInvokeOnMainThread(() => _PageViewModel.AmmunitionList.Clear());
+            // The report is built from the edited list before the list is reloaded.
+            await SaveChangedAmmunition();
 
-            Task saveAmmunition = Task.Run(async () =>
+            Task saveAmmunition = MainThread.InvokeOnMainThreadAsync(async () =>
             {
+                _PageViewModel.AmmunitionList.Clear();
                 foreach (var item in ammunitionStock)
                     _PageViewModel.AmmunitionList.Add(await Models.AmmunitionModel.Convert(item));
             });
-
-            // The report is built while the reload task runs and is awaited before the page
-            // closes.
-            await SaveChangedAmmunition();
 
             //start of day loopt af
             await saveAmmunition;
