@@ -33,8 +33,6 @@ public partial class StartOfDayAmmunitionPage : ContentPage
     {
         try
         {
-            await MainThread.InvokeOnMainThreadAsync(() => _PageViewModel.GunCageShoppingBasket.Clear(false));
-
             var emailMessage = string.Empty;
             var changeState = string.Empty;
 
@@ -95,8 +93,6 @@ public partial class StartOfDayAmmunitionPage : ContentPage
     {
         try
         {
-            await MainThread.InvokeOnMainThreadAsync(() => _PageViewModel.GunCageShoppingBasket.Clear(false));
-
             var emailMessage = string.Empty;
             var changeState = string.Empty;
 
