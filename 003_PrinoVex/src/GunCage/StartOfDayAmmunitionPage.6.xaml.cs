@@ -14,19 +14,26 @@ public partial class StartOfDayAmmunitionPage : ContentPage
     {
         get
         {
-            async void UpdateList()
+            async Task UpdateList()
             {
-                var li = await App.Engine.Database.GetAmmunitionForSale(includeZeroQuantity: false);
-                await MainThread.InvokeOnMainThreadAsync(() =>
+                try
                 {
-                    foreach (var item in li)
+                    var li = await App.Engine.Database.GetAmmunitionForSale(includeZeroQuantity: false);
+                    await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        if (!_PageViewModel.AmmunitionList.Contains(item))
-                            _PageViewModel.AmmunitionList.Add(item);
-                        if (li.Count(a => a.Name == item.Name) == 1)
-                            _PageViewModel.SelectedItem = _PageViewModel.AmmunitionList.FirstOrDefault(a => a.Name == item.Name);
-                    }
-                });
+                        foreach (var item in li)
+                        {
+                            if (!_PageViewModel.AmmunitionList.Contains(item))
+                                _PageViewModel.AmmunitionList.Add(item);
+                            if (li.Count(a => a.Name == item.Name) == 1)
+                                _PageViewModel.SelectedItem = _PageViewModel.AmmunitionList.FirstOrDefault(a => a.Name == item.Name);
+                        }
+                    });
+                }
+                catch (Exception ex)
+                {
+                    new InfoReport.Populate().BackendMethod(ex);
+                }
             }
 
             if (_PageViewModel != null)
@@ -58,7 +65,7 @@ public partial class StartOfDayAmmunitionPage : ContentPage
             PageViewModel.Previous += async (sender, item) =>
             {
                 if (_PageViewModel.AmmunitionList.Count == 0)
-                    UpdateList();
+                    await UpdateList();
 
                 if (!_PageViewModel.AmmunitionList.Contains(item))
                     _PageViewModel.AmmunitionList.Add(item);
