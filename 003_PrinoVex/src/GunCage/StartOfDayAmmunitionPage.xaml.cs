@@ -110,6 +110,7 @@ public partial class StartOfDayAmmunitionPage : ContentPage
         }
         catch (Exception ex)
         {
+            _Log.LogError(ex, $"{nameof(OnAppearingAsync)} : Loading the ammunition list failed");
             
         }
             
@@ -138,9 +139,12 @@ public partial class StartOfDayAmmunitionPage : ContentPage
         
         // The list is rebuilt sorted by Description, so the displayed order never depends on the
         // order of DataStore or the database result.
-        _PageViewModel.AmmunitionList = new ObservableCollection<AmmunitionModel>(AllItems.OrderBy(p => p.Description));
-        
-        listViewAmmunitionCheck.ItemsSource = _PageViewModel.AmmunitionList;
+        await MainThread.InvokeOnMainThreadAsync(() =>
+        {
+            _PageViewModel.AmmunitionList = new ObservableCollection<AmmunitionModel>(AllItems.OrderBy(p => p.Description));
+            
+            listViewAmmunitionCheck.ItemsSource = _PageViewModel.AmmunitionList;
+        });
     }
 
     private async Task AddAmmunitionCheckItem(AmmunitionModel AmmunitionM)
@@ -151,15 +155,28 @@ public partial class StartOfDayAmmunitionPage : ContentPage
     }
 
     /// <summary>
-    /// The stock write is started without awaiting, so the confirmation dialog shows at once and
-    /// can close the page before the write has finished.
+    /// The count is confirmed first; the stock write is then awaited and the page closes only
+    /// when the write has succeeded.
     /// </summary>
-    private Task ProcessStockCount(PrinoVex.Controls.NumericControl NumericCtrl)
+    private async Task ProcessStockCount(PrinoVex.Controls.NumericControl NumericCtrl)
     {
-        Task.Run(() => WriteStockMovementAsync(NumericCtrl));
-        ConfirmAndClose();
+        var answer = await DisplayAlert("Voorraad bijwerken", "Heeft zojuist geteld en weten alles zeker?", "Ja", "Nee");
+        if (!answer)
+        {
+            return;
+        }
 
-        return Task.CompletedTask;
+        try
+        {
+            await WriteStockMovementAsync(NumericCtrl);
+        }
+        catch (Exception)
+        {
+            await DisplayAlert("Voorraad bijwerken", "Het bijwerken van de voorraad is mislukt.", "OK");
+            return;
+        }
+
+        ClosePage();
     }
 
     private void ClosePage()
@@ -195,6 +212,8 @@ public partial class StartOfDayAmmunitionPage : ContentPage
         }
         catch (Exception ex)
         {
+            _Log.LogError(ex, $"{nameof(WriteStockMovementAsync)} : Writing the stock movement failed");
+            throw;
             
         }
     }
@@ -203,8 +222,7 @@ public partial class StartOfDayAmmunitionPage : ContentPage
     {
         var answer = await DisplayAlert("Voorraad bijwerken", "Heeft zojuist geteld en weten alles zeker?", "Ja", "Nee");
         
-        // Answering "Nee" leaves the page open; the stock write has already been started either
-        // way.
+        // Answering "Nee" leaves the page open.
         if (answer)
         {
             ClosePage();
