@@ -29,6 +29,8 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
             this.RedeemVoucherControl.IsVisible = false;
             this.CheckoutControl.IsVisible = false;
             this.ShoppingBasketPopup.IsVisible = false;
+            this.MemberOverviewControl.IsVisible = false;
+            this.RegisterMemberControl.IsVisible = false;
 
             // If the binding context is not a StartPageViewModel, sc is null. The switch then
             // throws, and the catch below logs the exception.
