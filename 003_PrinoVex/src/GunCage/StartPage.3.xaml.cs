@@ -65,11 +65,11 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
 
         }
 
-        // The routine runs only when the returned setting's RowGuid is Guid.Empty, and the setting
+        // The routine runs only when the returned setting's RowGuid is not Guid.Empty, and the setting
         // is deleted right after it has run.
         Setting _settingStartOfDayRoutine = await App.Engine.Database.GetSetting("StartOfDayRoutine");
 
-        if (Guid.Empty == _settingStartOfDayRoutine.RowGuid)
+        if (Guid.Empty != _settingStartOfDayRoutine.RowGuid)
         {
             // start of the day routine on first start of the day.
             await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(RunStartOfDayRoutineAsync);
