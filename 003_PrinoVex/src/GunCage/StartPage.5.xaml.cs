@@ -18,6 +18,7 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
     private readonly String _pageName;
     private readonly List<VisualElement> _menuItemLabels;
     private readonly GALSARIAFilterChildEntryPoint _filterHelper;
+    private bool _menuHandlersAttached;
     public static DebugOutScopedHandler? DebugWrt;
 
 
@@ -70,14 +71,17 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
         UpdateLastMarkering();
         ReadSoundFiles();
 
-        // These handlers are added on every appearance and never removed in OnDisappearing, so
-        // they are attached again each time the page reappears.
-        MenuCtrl.LogInCompleted += (_, _) => AttendanceScanEntry.Focus();
-        MenuCtrl.LogOutCompleted += (_, _) =>
+        // These handlers are added on the first appearance only, so they are attached once.
+        if (!_menuHandlersAttached)
         {
-            AttendanceScanEntry.Text = "";
-            AttendanceScanEntry.Focus();
-        };
+            _menuHandlersAttached = true;
+            MenuCtrl.LogInCompleted += (_, _) => AttendanceScanEntry.Focus();
+            MenuCtrl.LogOutCompleted += (_, _) =>
+            {
+                AttendanceScanEntry.Text = "";
+                AttendanceScanEntry.Focus();
+            };
+        }
 
         AttendanceScanEntry.Focus();
     }
@@ -86,6 +90,7 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
     {
         StartPageViewModel.LoadPageDataRequestHandler -= UpdateLastMagazine;
         StartPageViewModel.LoadPageDataRequestHandler -= UpdateLastMarkering;
+        App.Engine.Server.ScanCodeBroadcast -= ServerOnScanCodeBroadcast;
     }
 
     /// <summary>
@@ -160,10 +165,17 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
     {
         // Only the first seven characters are used as the member number. Input shorter than 7
         // throws from Substring, and non-digits throw from Convert.ToInt32.
-        string barcode = attendanceScanCode.Substring(0, 7);
-        int wMemberID = Convert.ToInt32(barcode);
-        _PageViewModel.AttendanceMessage = wMemberID.ToString();
-        await OnAttendanceGunCheck(wMemberID);
+        try
+        {
+            string barcode = attendanceScanCode.Substring(0, 7);
+            int wMemberID = Convert.ToInt32(barcode);
+            _PageViewModel.AttendanceMessage = wMemberID.ToString();
+            await OnAttendanceGunCheck(wMemberID);
+        }
+        catch (Exception ex)
+        {
+            App.Logger.WriteToLogFileCurrentMethodName(msg:"[E] Exception Thrown");
+        }
     }
 
     /// <summary>
@@ -179,7 +191,7 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
         OnMemberExist(wMemberData);
         // A member with an empty name gets no attendance message, so FirstName[0] is only reached
         // for named members.
-        if(wMemberData.Name == "") return;
+        if(wMemberData == null || wMemberData.Name == "") return;
         // The message shows the initial and surname, for example "J. Smith" for first name "John"
         // and name "Smith".
         _PageViewModel.AttendanceMessage = wMemberData.FirstName[0] + ". " + wMemberData.Name;
@@ -203,12 +215,12 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
 
             // An empty name on the member record means there is no real membership, so the shooter
             // table is consulted instead.
-            if(wMemberData.Name == "")
+            if(wMemberData == null || wMemberData.Name == "")
             {
                 var wShooterData = await  App.Engine.Database.GetShooterOnShooterIdAsync(wShooterId);
                 // Both names must be empty for the shooter to count as unknown. The single '&'
                 // evaluates both sides, which gives the same result here for two bools.
-                if (wShooterData.FirstName == "" & wShooterData.Name == "")
+                if (wShooterData == null || (wShooterData.FirstName == "" & wShooterData.Name == ""))
                 {
                     await App.Engine.Database.AddShooterDataModelAsync(new ShooterDataModel()
                     {
@@ -432,7 +444,7 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
 
             // A new attendance is created when there is no earlier one or when the last one ended
             // in a logout or emergency logout.
-            if (wAttendance == null || wAttendance.ScanType.AttendanceStatusTypeId == (int)AttendanceStatusType.AttendanceTypes.Afmelden || wAttendance.ScanType.AttendanceStatusTypeId == (int)AttendanceStatusType.AttendanceTypes.Emergency)
+            if (wAttendance == null || wAttendance.ScanType?.AttendanceStatusTypeId == (int)AttendanceStatusType.AttendanceTypes.Afmelden || wAttendance.ScanType?.AttendanceStatusTypeId == (int)AttendanceStatusType.AttendanceTypes.Emergency)
             {
                 Attendance newAttendance = new()
                 {
@@ -455,7 +467,7 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
                 });
 
             }
-            else if( wAttendance != null && wAttendance.ScanType.AttendanceStatusTypeId != (int)AttendanceStatusType.AttendanceTypes.Aanmelden)
+            else if( wAttendance != null && wAttendance.ScanType?.AttendanceStatusTypeId != (int)AttendanceStatusType.AttendanceTypes.Aanmelden)
             {
                 // Any other non-check-in status is continued as a copy that points back to the
                 // previous attendance through AttendanceOfId, with a fresh date and the current
