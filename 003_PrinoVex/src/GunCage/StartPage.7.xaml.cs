@@ -13,6 +13,8 @@ namespace PrinoVex.GunCage
 {
     public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndicator
     {
+        private Database.Models.Attendance _StatusPickerAttendance;
+        private bool _StatusPickerHandlerAdded;
 
         public async Task SetMaxThreads(int threads)
         {
@@ -117,14 +119,21 @@ namespace PrinoVex.GunCage
             // The picker and view model are UI state, so they are changed on the main thread.
             return await TaskHelpers.RunOnMainThread(async () =>
             {
-                // The handler captures this attendance, so the status picked in the dialog is
-                // saved against it.
-                StatusTypePicker1.OkButtonClicked += async (p, args) =>
-                {
-                    var statusType = await App.Engine.Database.GetAttendanceStatusType(args.SelectedItem);
+                // The handler uses the attendance most recently passed here, so the status picked
+                // in the dialog is saved against it.
+                _StatusPickerAttendance = attendance;
 
-                    await StatusTypePicker_OkButtonClicked(statusType, attendance);
-                };
+                if (!_StatusPickerHandlerAdded)
+                {
+                    _StatusPickerHandlerAdded = true;
+
+                    StatusTypePicker1.OkButtonClicked += async (p, args) =>
+                    {
+                        var statusType = await App.Engine.Database.GetAttendanceStatusType(args.SelectedItem);
+
+                        await StatusTypePicker_OkButtonClicked(statusType, _StatusPickerAttendance);
+                    };
+                }
 
                 bool IsLightTheme = (Application.Current.RequestedTheme == AppTheme.Light) ? true : false;
 
@@ -171,8 +180,8 @@ namespace PrinoVex.GunCage
             {
                 _PageViewModel.TakeAReminder((int)EnumTakeAReminder.go, TimeSpan.FromMinutes(5));
 
-                // The first button is "Nej", so Result is true when "Nej" is pressed.
-                bool Result = await DisplayAlertAsync("FEJL i sæt Attendance status", $"Attendence status FEHLT.\nKan personen til at vente lidt, så en administrator kan åbne skydebanen.\nGenstarte denne skærm, hvis problemet ikke løses.\n\nVil du sætte status nu?", "Nej", "Ja");
+                // The first button is "Ja", so Result is true when "Ja" is pressed.
+                bool Result = await DisplayAlertAsync("FEJL i sæt Attendance status", $"Attendence status FEHLT.\nKan personen til at vente lidt, så en administrator kan åbne skydebanen.\nGenstarte denne skærm, hvis problemet ikke løses.\n\nVil du sætte status nu?", "Ja", "Nej");
 
                 // Stops the reminder as soon as an answer is given, before Result is returned.
                 _PageViewModel.TakeAReminder((int)EnumTakeAReminder.stop);
