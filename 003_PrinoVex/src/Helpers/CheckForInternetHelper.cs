@@ -27,11 +27,11 @@ internal class CheckForInternetHelper : IDisposable
     private void Connectivity_ConnectivityChanged(object sender, Microsoft.Maui.Networking.ConnectivityChangedEventArgs e)
     {
         // Constrained access counts as connected; any state other than Internet or
-        // ConstrainedInternet counts as disconnected, and Internet itself leaves the flag
-        // unchanged.
+        // ConstrainedInternet counts as disconnected, and Internet itself sets the flag
+        // back to connected.
         if (e.NetworkAccess == NetworkAccess.ConstrainedInternet)
         {
-            if (_Log.IsEnabled(LogLevel.Information))
+            if (_Log?.IsEnabled(LogLevel.Information) == true)
             {
                 _Log.LogInformation("Internet access is available but is limited.");
             }
@@ -39,11 +39,15 @@ internal class CheckForInternetHelper : IDisposable
         }
         else if (e.NetworkAccess != NetworkAccess.Internet)
         {
-            if (_Log.IsEnabled(LogLevel.Information))
+            if (_Log?.IsEnabled(LogLevel.Information) == true)
             {
                 _Log.LogInformation("Internet access has been lost.");
             }
             _InternetConnected = false;
+        }
+        else
+        {
+            _InternetConnected = true;
         }
 
         Console.Write("Connections active: ");
@@ -72,7 +76,7 @@ internal class CheckForInternetHelper : IDisposable
             }
         }
 
-        if (_Log.IsEnabled(LogLevel.Information))
+        if (_Log?.IsEnabled(LogLevel.Information) == true)
         {
             _Log.LogInformation("--");
         }
