@@ -19,6 +19,7 @@ internal class HttpHelper
     /// </summary>
     public void DownloadFilesAsync2(Dictionary<string, string> sourceDestinationList, CancellationToken token)
     {
+        DownloadCompleted = false;
         Task.Run(() =>
         {
             var downloadTasks = new List<Task>();
