@@ -49,7 +49,7 @@ public static class ImageProcessing
         }
         else
         {
-            base64Image = await OptimizeBasae64Image(base64Image, FotoHelper.eOrientation.portrait);
+            base64Image = await OptimizeBasae64Image(base64Image, orientation);
             byte[] imageData = Convert.FromBase64String(base64Image);
             MemoryStream stream = new(imageData);
             MemoryStream copystream = new(stream.ToArray());
