@@ -39,9 +39,9 @@ public partial class MainPage : BrivevioContentPage
     {
         if (await SecureStorage.GetAsync("RestoreBackup") == "true")
         {
+            await App.AdminPage.AuthenticationLogic.LogOff();
             await Task.Run(() =>
             {
-                App.AdminPage.AuthenticationLogic.LogOff();
                 File.Delete(Path.Combine(FileSystem.AppDataDirectory, "RestoreBackup"));
             });
         }
