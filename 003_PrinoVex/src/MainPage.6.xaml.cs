@@ -42,6 +42,7 @@ public partial class MainPage
 	/// </summary>
 	private async void PreviousVersion_Click(object? sender, EventArgs e)
 	{
+		var stopped = false;
 		try
 		{
 			// The selected item's ExtraInformation holds the archive path passed to QuickUnzip; no
@@ -59,6 +60,7 @@ public partial class MainPage
 
 			if (FileHelper.QuickUnzip(backupDate.ExtraInformation, path))
 			{
+				stopped = true;
 				await App.Engine.StopDatabase(true);
 				await App.Engine.Stop();
 
@@ -86,6 +88,19 @@ public partial class MainPage
 		}
 		catch (Exception exception)
 		{
+			if (stopped)
+			{
+				try
+				{
+					await App.Engine.RestartDatabase();
+					await App.Engine.Start();
+				}
+				catch (Exception)
+				{
+					// The original error below is still shown.
+				}
+			}
+
 			await this.DisplayAlertAsync("Error", exception.Message, "Okay");
 			return;
 		}
