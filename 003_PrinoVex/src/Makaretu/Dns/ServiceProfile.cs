@@ -46,12 +46,12 @@ namespace Makaretu.Dns
             this.domain = new DomainName(MulticastService.MulticastDomainName);
 
             // Multi-label instance names use only their first label as the host; single-label
-            // names get host "local". For example, "bob.pc" gives host "bob", and "bob" gives
-            // "local". The host must be set here because the SRV and address records below copy
-            // it.
+            // names are joined with the domain. For example, "bob.pc" gives host "bob", and "bob"
+            // gives "bob.local". The host must be set here because the SRV and address records
+            // below copy it.
             HostName = this.instanceName.Labels.Count > 1
                 ? new DomainName(instanceName.Labels[0])
-                : new DomainName("local");
+                : DomainName.Join(InstanceName, Domain);
 
             Resources = new List<ResourceRecord>
             {
