@@ -47,7 +47,7 @@ static class ColorAnimationExtensions_Label
 			animation.Add(0, 1, BlueTextTransform(element, color.Blue));
 			animation.Add(0, 1, AlphaTextTransform(element, color.Alpha));
 
-			animation.Commit(element, "TextColorTo", rate, length, easing, finished: (_, _) => animationCompletionSource.SetResult(true));
+			animation.Commit(element, "TextColorTo", rate, length, easing, finished: (_, isCancelled) => animationCompletionSource.SetResult(!isCancelled));
 
 			return await animationCompletionSource.Task.WaitAsync(token);
 		}
@@ -107,7 +107,7 @@ static class ColorAnimationExtensions_InputView
 			animation.Add(0, 1, BlueTextTransform(element, color.Blue));
 			animation.Add(0, 1, AlphaTextTransform(element, color.Alpha));
 
-			animation.Commit(element, "TextColorTo", rate, length, easing, finished: (_, _) => animationCompletionSource.SetResult(true));
+			animation.Commit(element, "TextColorTo", rate, length, easing, finished: (_, isCancelled) => animationCompletionSource.SetResult(!isCancelled));
 
 			return await animationCompletionSource.Task.WaitAsync(token);
 		}
