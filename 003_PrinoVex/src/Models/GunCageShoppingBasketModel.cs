@@ -294,6 +294,7 @@ public partial class GunCageShoppingBasketModel : ObservableObject
         if (item.RowGuid != Guid.Empty)
         {
             this.ReceiptItems.Remove(item);
+            this.UpdateTotalPrice();
         }
     }
 
@@ -336,6 +337,7 @@ public partial class GunCageShoppingBasketModel : ObservableObject
             // no entry exists, the fresh placeholder matches nothing and Remove leaves the list
             // unchanged.
             salesItemMetaDataList.Remove(salesItemMetaDataList.FirstOrDefault(x => x.Key == "TrainingAmmunition") ?? new SalesItemMetaData());
+            salesItemMetaDataList.RemoveAll(x => x.Key == "SOD_Correction");
 
             if (isTrainingAmmunition == true)
             {
