@@ -9,8 +9,8 @@ namespace PrinoVex.Models
     public partial class IdCardDataModel
     {
         /// <summary>
-        /// Order matters: IdentityDataModel converts this enum by numeric cast, so the first four
-        /// members must keep the same positions as in IdentityDataModel.eValidity.
+        /// IdentityDataModel converts this enum by name, so each member must keep a same-named
+        /// member in IdentityDataModel.eValidity.
         /// </summary>
         public enum eValidity
         {
@@ -23,8 +23,7 @@ namespace PrinoVex.Models
             not_valid,
             /// <summary>
             /// Value 3 here but value 4 in IdentityDataModel.eValidity, where
-            /// image_processing_error sits at 3, so a cast from this type turns softfail into
-            /// image_processing_error.
+            /// image_processing_error sits at 3.
             /// </summary>
             softfail
         }

@@ -165,9 +165,8 @@ namespace PrinoVex.Models
                 IdentityDataModel.Sex=idCardDataModel.Sex;
                 IdentityDataModel.Nationality=idCardDataModel.Nationality;
                 IdentityDataModel.Surname=idCardDataModel.Surname;
-                // Numeric enum cast: not_defined, valid and not_valid keep their meaning, but
-                // softfail (3) becomes image_processing_error.
-                IdentityDataModel.Validity=(eValidity)idCardDataModel.Validity;
+                // Mapped by name, so softfail (3 on the card) becomes softfail (4) here.
+                IdentityDataModel.Validity=(eValidity)Enum.Parse(typeof(eValidity), idCardDataModel.Validity.ToString());
                 status = 0;
         }
 
