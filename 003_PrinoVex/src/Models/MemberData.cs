@@ -20,6 +20,7 @@ public partial class MemberData : ObservableObject, IDisposable
 	string _Base64Image;
 	public string _FileName;
 	bool _RequestingWalletDataInProgress;
+	DateTime _StoredGeb_Dat;
 
 #region Data model properties
 	/// <summary>
@@ -559,6 +560,7 @@ public partial class MemberData : ObservableObject, IDisposable
 		this.Roepnaam = shooterDataModel.Roepnaam;
 		// Dates of birth are kept as "dd-MM-yyyy" text for editing. Save parses them back with the
 		// same pattern, so both places must change together.
+		_StoredGeb_Dat = shooterDataModel.Geb_Dat;
 		this.Geb_Dat = shooterDataModel.Geb_Dat.ToString("dd-MM-yyyy");
 		this.Geb_Plaats = shooterDataModel.Geb_PL;
 		this.Adres = shooterDataModel.Adres;
@@ -696,11 +698,12 @@ public partial class MemberData : ObservableObject, IDisposable
 	}
 
 	/// <summary>
-	/// Rebuilds only FullName when the middle name changes.
+	/// The middle name is part of both derived names, so both are rebuilt.
 	/// </summary>
 	partial void OnTussenvChanged(string? value)
 	{
 		CreateFullName();
+		CreateShortName();
 	}
 
 	/// <summary>
@@ -725,9 +728,9 @@ public partial class MemberData : ObservableObject, IDisposable
 	public async Task<ShooterDataModel> Save()
 	{
 		// If the text does not match "dd-MM-yyyy", or is null, parsing throws. The error is only
-		// logged, and the model is saved with default(DateTime), which is 01-01-0001. For example,
-		// "31-12-1980" parses, but "1980-12-31" falls back to the default.
-		DateTime _Geb_Dat = default;
+		// logged, and the model keeps the birth date last loaded through Update, or default(DateTime)
+		// when none was loaded. For example, "31-12-1980" parses, but "1980-12-31" falls back to that value.
+		DateTime _Geb_Dat = _StoredGeb_Dat;
 		try
 		{
 			_Geb_Dat = DateTime.ParseExact(this.Geb_Dat, "dd-MM-yyyy", null);
