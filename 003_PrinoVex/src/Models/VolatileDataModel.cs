@@ -137,10 +137,6 @@ namespace PrinoVex.Models
 					ResetAskForAndroidReview();
 					break;
 			}
-
-			// Runs after the switch for every popup type, so the privacy timestamp is reset
-			// whichever popup was shown.
-			App.Engine.VolatileData.ResetPopupDataPrivacy();
 		}
 		public async void ResetPopupDataPrivacy()
 		{
