@@ -62,11 +62,11 @@ partial class AmmunitionSalesReport
                 totalAmountPerCaliber = totalAmountPerCaliber + ammoStockAmount.Quantity;
             }
 
-            // The date is taken from the first ammunition of the caliber, so each caliber is
-            // expected to have at least one.
+            // The date is taken from the first ammunition of the caliber, or left at its default
+            // when the caliber has none.
             reportData.Add(new ReportData()
             {
-                Date = amounts.ElementAt(0).LastChangeDate,
+                Date = amounts.Any() ? amounts.ElementAt(0).LastChangeDate : default,
                 MemberRowGuid = App.Engine.Database.SystemRowGuid,
                 SoldQuantity = totalAmountPerCaliber,
                 ColumnNumber = columnNumber++
