@@ -55,10 +55,10 @@ internal partial class AmmunitionSalesReport
                 var stock_SOD = await App.Engine.Database.GetDiscretionaryAclCurrentCount( ammunition.AmmunitionId, 0 );
                 currentCount += stock_SOD.Quantity;
             }
-            // ElementAt(0) throws when a caliber has no ammunition, so every caliber in _Calibers
-            // must have at least one stock entry.
+            // A caliber with no ammunition gets the default date, so calibers in _Calibers
+            // may have no stock entries.
             _ReportData.Add( new Models.AmmunitionSalesReport.ReportData {
-                Date = ammunitionStock.ElementAt( 0 ).LastChangeDate,
+                Date = ammunitionStock.Select( a => a.LastChangeDate ).FirstOrDefault(),
                 MemberRowGuid = App.Engine.Database.SystemRowGuid,
                 SoldQuantity = currentCount,
                 ColumnNumber = i
