@@ -25,33 +25,21 @@ namespace PrinoVex.PdfReports
             page = document.Pages[document.Pages.Count - 1];
             yOffset = 0;
 
-            // This section is drawn on the first page of a new PdfDocument rather than on
-            // document. It starts at offset 0.
-            PdfDocument doc = new PdfDocument();
-            PdfPage page1 = doc.Pages.Add();
-            yOffset = await GetCanteenSalesSalesSummary(page1, yOffset, date);
-            
-            doc = new PdfDocument();
-            page1 = doc.Pages.Add();
-            // The skimmed section continues from the offset left by the summary.
-            yOffset = await GetCashSkimmed(page1, yOffset, date);
+            // This section is drawn on the last page of document. It starts at offset 0.
+            yOffset = await GetCanteenSalesSalesSummary(page, yOffset, date);
 
 
             page = document.Pages[document.Pages.Count - 1];
-            // This is the only section drawn into the passed-in document. It lands on its current
-            // last page at the offset carried over from the sections above.
+            // The skimmed section is drawn into the passed-in document. It lands on its current
+            // last page at the offset left by the summary.
             yOffset = await GetCashSkimmed(page, yOffset, date);
 
 
             //Cash in Closing
             page = document.Pages[document.Pages.Count - 1];
-            // The closing cash section restarts at the top, and its end offset becomes the return
-            // value.
-            yOffset = 0;
-
-            doc = new PdfDocument();
-            page1 = doc.Pages.Add();
-            yOffset = await GetTotalInCashAtEnd(page1, yOffset, date);
+            // The closing cash section continues below the previous section, and its end offset
+            // becomes the return value.
+            yOffset = await GetTotalInCashAtEnd(page, yOffset, date);
             return yOffset;
         }
 
