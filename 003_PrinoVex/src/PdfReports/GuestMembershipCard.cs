@@ -34,18 +34,20 @@ internal class GuestMembershipCard
             g.DrawString("BEWIJS VAN ASPIRANT LIDMAATSCHAP BRIVEVIO", baseFont, PdfBrushes.Black,
                 new Syncfusion.Drawing.PointF(0, 80));
 
-            // These labels are all drawn at the page origin, so they overlap each other and the
-            // text above.
-            g.DrawString("Datum aspirant lid", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            g.DrawString("Naam", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            g.DrawString("Voornaam", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            g.DrawString("Geb. Datum en Geb. plaats", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            g.DrawString("Adres", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            g.DrawString("Postcode en Woonplaats", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            g.DrawString("Lidmaatschap nummer", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            g.DrawString("KNSA Licentie Nr.", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            g.DrawString("Handtekening houder", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            g.DrawString("Handtekening ledenadministratie", baseFont, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
+            // Each label is drawn on its own line below the header, with the member's value
+            // to the right of the widest label.
+            float y = 80 + baseFont.Height;
+            float valueX = baseFont.MeasureString("Handtekening ledenadministratie ").Width;
+            DrawRow(g, baseFont, "Datum aspirant lid", null, valueX, ref y);
+            DrawRow(g, baseFont, "Naam", data.Surname, valueX, ref y);
+            DrawRow(g, baseFont, "Voornaam", data.Firstname, valueX, ref y);
+            DrawRow(g, baseFont, "Geb. Datum en Geb. plaats", data.DobAndPlace, valueX, ref y);
+            DrawRow(g, baseFont, "Adres", data.Adres, valueX, ref y);
+            DrawRow(g, baseFont, "Postcode en Woonplaats", data.Zipcode_City, valueX, ref y);
+            DrawRow(g, baseFont, "Lidmaatschap nummer", data.Membership_number, valueX, ref y);
+            DrawRow(g, baseFont, "KNSA Licentie Nr.", data.KNSA_number, valueX, ref y);
+            DrawRow(g, baseFont, "Handtekening houder", null, valueX, ref y);
+            DrawRow(g, baseFont, "Handtekening ledenadministratie", null, valueX, ref y);
 
             // The card is saved under the surname; FileMode.Create replaces an existing file of
             // the same name.
@@ -166,6 +168,14 @@ internal class GuestMembershipCard
             result.Success = false;
         }
         return result;
+    }
+
+    private static void DrawRow(PdfGraphics g, PdfFont font, string label, string? value, float valueX, ref float y)
+    {
+        g.DrawString(label, font, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, y));
+        if (!string.IsNullOrEmpty(value))
+            g.DrawString(value, font, PdfBrushes.Black, new Syncfusion.Drawing.PointF(valueX, y));
+        y += font.Height;
     }
 
     /// <summary>
