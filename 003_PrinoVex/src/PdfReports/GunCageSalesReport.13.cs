@@ -163,6 +163,8 @@ namespace PrinoVex.PdfReports
                 }
             }
 
+            data.AddRange(reports);
+
             PdfGrid overview = new()
             {
                 DataSource = data,
