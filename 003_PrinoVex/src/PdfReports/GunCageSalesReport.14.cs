@@ -32,7 +32,7 @@ namespace PrinoVex.PdfReports
             {
                     ReportData r = new ReportData();
 
-                    r.Contant   = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(t.RowGuid, date, EnumPaymentType.ideal);
+                    r.Contant   = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(t.RowGuid, date, EnumPaymentType.cash);
                     r.iDeal     = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(t.RowGuid, date, EnumPaymentType.ideal);
                     r.Tegoed    = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(t.RowGuid, date, EnumPaymentType.credit);
 
