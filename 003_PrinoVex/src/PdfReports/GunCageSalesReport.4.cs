@@ -132,9 +132,13 @@ namespace PrinoVex.PdfReports
                 PdfGridRow item = rows[group.Count<object>() - 1];
                 int num4 = rows.IndexOf(item);
                 string str2 = num3.ToString();
-                // Throws FormatException when Eeneenhied, after the replacements, is not a plain
-                // unsigned integer, and null Eeneenhied throws too.
-                string str3 = uint.Parse(caliber.Eeneenhied.Replace("\"", "\'\'").Replace(",", ".").Replace("//", string.Concat(num2, "//"))).ToString();
+                // Eeneenhied is shown as a number when, after the replacements, it is a plain
+                // unsigned integer, and as text otherwise; a null Eeneenhied throws.
+                string str3 = caliber.Eeneenhied.Replace("\"", "\'\'").Replace(",", ".").Replace("//", string.Concat(num2, "//"));
+                if (uint.TryParse(str3, out uint eenheden))
+                {
+                    str3 = eenheden.ToString();
+                }
                 double num5 = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(ammunition1.RowGuid, date, EnumPaymentType.ideal);
                 // The total is computed as price times sold count, independent of the summed
                 // payment takings, so the columns need not agree.
