@@ -51,9 +51,8 @@ partial class GunCageSalesReport
                                 {
                                     continue;
                                 }
-                                // Aantal is stored as text; the iDEAL total is per ammunition row,
-                                // while the credit-card total takes only the date and payment
-                                // type.
+                                // Aantal is stored as text; the iDEAL and credit-card totals are
+                                // per ammunition row.
                                 list.Add(new Models.GunCageSalesReport.ReportData
                                 {
                                     Soort = caliber.Name,
@@ -61,7 +60,7 @@ partial class GunCageSalesReport
                                     Prijs = current2.Price,
                                     Aantal = $"{number2}",
                                     iDeal = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(current2.RowGuid, date, EnumPaymentType.ideal),
-                                    creditCard = await App.Engine.Database.GetCashTopupTotalByMetaDataRowGuid(date, EnumPaymentType.credit)
+                                    creditCard = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(current2.RowGuid, date, EnumPaymentType.credit)
                                 });
                             }
                         }
