@@ -44,7 +44,7 @@ partial class GunCageSalesReport
                         Ammo = ammo,
                         Sold = sold,
                         iDeal = await App.Engine.Database.GetSellTotal(EnumPaymentType.credit, date, ammo.Id),
-                        Contant = await App.Engine.Database.GetCashTopupTotalByMetaDataRowGuid(date, EnumPaymentType.credit)
+                        Contant = await App.Engine.Database.GetSellTotal(EnumPaymentType.cash, date, ammo.Id)
                     });
                 }
             }
