@@ -61,7 +61,7 @@ namespace PrinoVex.PdfReports
 			pistolRange = GetUsedHours(dt, TimeSpan.FromHours(1), 18);
 			totalHours += pistolRange;
 			data.Add(new { TimeSlot = "18.00 - 19.00", Hours = pistolRange.ToString() });
-			pistolRange = GetUsedHours(dt, TimeSpan.FromHours(2), 19);
+			pistolRange = GetUsedHours(dt, TimeSpan.FromHours(3), 19);
 			totalHours += pistolRange;
 			data.Add(new { TimeSlot = "19.00 - 22.00", Hours = pistolRange.ToString() });
 			// The sum of the rows above, formatted with the current culture like them.
