@@ -28,10 +28,11 @@ namespace PrinoVex.PdfReports
         private float _TableRiffleRange_YOffset { get; set; } = 0f;
 
         /// <summary>
-        /// Steps run in a fixed order. GenerateReportElements sets _TablePistolRange_YOffset for
-        /// each shooter line it writes. The rifle and pistol tables read that field, so they must
-        /// run after the header. The offsets they return are overwritten by the next call, and only
-        /// GenerateTablePistolRange's result feeds GenerateTimeTable.
+        /// Steps run in a fixed order. GenerateReportElements sets _TableRiffleRange_YOffset and
+        /// _TablePistolRange_YOffset for each shooter line it writes; the rifle table moves
+        /// _TablePistolRange_YOffset below its grid. The rifle and pistol tables read those fields,
+        /// so they must run after the header. The offsets they return are overwritten by the next
+        /// call, and only GenerateTablePistolRange's result feeds GenerateTimeTable.
         /// </summary>
         public async Task<PdfPage> PdfShootingReportMuntkast(PdfDocument document, DateTime date)
         {
@@ -173,6 +174,11 @@ namespace PrinoVex.PdfReports
                     // Voeg het lidnummer aan de lijst 
                     shooterInformationList.Add(memberData.OldLidNr);
                 }
+                // Zonder lidnummer blijft het nummerveld leeg
+                else
+                {
+                    shooterInformationList.Add("");
+                }
 
                 // haalt rest van de schuttergegevens op
                 List<string> shooterInformationList2 =
@@ -190,7 +196,7 @@ namespace PrinoVex.PdfReports
                 shooterInformationList.AddRange(shooterInformationList2);
 
                 // Maakt een regel met alle opgehaalde informatie 
-                _TablePistolRange_YOffset = _PdfHelper.NormalTextRow
+                _TableRiffleRange_YOffset = _TablePistolRange_YOffset = _PdfHelper.NormalTextRow
                 (
                     page,
                     ref yOffset,
@@ -213,7 +219,7 @@ namespace PrinoVex.PdfReports
                     float yOffsetBrivevio = yOffsetDots + PdfHelper.NormalTextHeight;
 
                     // Pen voor het tekenen van de kruisjes
-                        PdfPen whitePen = new (PdfColor.White);
+                        PdfPen whitePen = new (new PdfColor(0, 0, 0));
 
                     // Voeg een kruisje toe aan de schiet kolom van de democraat
                     page.Graphics.DrawLine(whitePen, PdfHelper.EightRows_Cell_7_2_X, yOffsetDots, PdfHelper.EightRows_Cell_7_2_X + PdfHelper.NormalTextHeight, yOffsetDots + 8);
@@ -242,7 +248,7 @@ namespace PrinoVex.PdfReports
                     float yOffsetBrivevio = yOffsetDots + PdfHelper.NormalTextHeight;
 
                     // Pen voor het tekenen van de kruisjes
-                        PdfPen whitePen = new (PdfColor.White);
+                        PdfPen whitePen = new (new PdfColor(0, 0, 0));
 
                     // Teken kruisje in de controle kolom
                     page.Graphics.DrawLine(whitePen, PdfHelper.EightRows_Cell_8_2_X, yOffsetDots, PdfHelper.EightRows_Cell_8_2_X + PdfHelper.NormalTextHeight, yOffsetDots + 8);
@@ -268,7 +274,7 @@ namespace PrinoVex.PdfReports
             _Log.LogInformation("<-- GenerateReportElements");
 
             // The caller does not use this return value for the tables. They start from
-            // _TablePistolRange_YOffset.
+            // _TableRiffleRange_YOffset and _TablePistolRange_YOffset.
             return yOffset;
         }
 
@@ -393,7 +399,7 @@ namespace PrinoVex.PdfReports
                             for (int c = 0; c < 10; c++)
                             {
                                 // Cell met "Stand #"
-                                row.Cells[0].Value = StandCount++.ToString();
+                                row.Cells[0].Value = StandCount.ToString();
 
                                 // Rest wordt leeg gelaten
                                 row.Cells[1].Value = "";
@@ -407,11 +413,12 @@ namespace PrinoVex.PdfReports
                                 row.Cells[9].Value = "";
                                 row.Cells[10].Value = "";
                             }
+                            StandCount++;
                         }
                     }
 
                     // Tekent de grid met formulier op de bovenste helft van de pagina
-                    grid.Draw(page, new PointF(0, _TablePistolRange_YOffset));
+                    _TablePistolRange_YOffset = grid.Draw(page, new PointF(0, yOffset)).Bounds.Bottom;
 
                     // Pak de helft van de paginabreedte
                     float widthHalf = clientSize.Width / 2;
@@ -566,7 +573,7 @@ namespace PrinoVex.PdfReports
                             for (int c = 0; c < 10; c++)
                             {
                                 // Hou bij hoeveel cellen we aan de regel hebben toegevoegd
-                                row.Cells[0].Value = StandCount++.ToString();
+                                row.Cells[0].Value = StandCount.ToString();
 
                                 // De rest van de cells blijft leeg
                                 row.Cells[1].Value = "";
@@ -580,11 +587,12 @@ namespace PrinoVex.PdfReports
                                 row.Cells[9].Value = "";
                                 row.Cells[10].Value = "";
                             }
+                            StandCount++;
                         }
                     }
 
                     // Tekent de grid met formulier op de bovenste helft van de pagina
-                    grid.Draw(page, new PointF(0, yOffset));
+                    PdfLayoutResult gridResult = grid.Draw(page, new PointF(0, yOffset));
 
                     // Pak de helft van de paginabreedte
                     float widthHalf = clientSize.Width / 2;
@@ -594,6 +602,9 @@ namespace PrinoVex.PdfReports
 
                     // Teken een lijn zodat we weten wanneer het volgende formulier begint 
                     page.Graphics.DrawLine(new PdfPen(System.Drawing.Color.Black, 1), widthHalf, yOffset, widthHalf, clientSize.Height);
+
+                    // Ga verder onder de getekende grid
+                    yOffset = gridResult.Bounds.Bottom;
                 }
             }
             catch (Exception ex)
@@ -604,7 +615,7 @@ namespace PrinoVex.PdfReports
 
             _Log.LogInformation("<--GenerateTablePistolRange");
 
-            // Returns the incoming yOffset plus 25 when the table was drawn. This is also the
+            // Returns the bottom of the drawn grid when the table was drawn. This is also the
             // yOffset that GenerateTimeTable starts from.
             return yOffset;
         }
@@ -713,7 +724,7 @@ namespace PrinoVex.PdfReports
                 PdfLayoutResult firstCellResult = grid.Draw(page, new PointF(0, yOffset), layoutFormat);
 
                 // Voeg wat witruimte toe
-                yOffset += 5f;
+                yOffset = firstCellResult.Bounds.Bottom + 5f;
 
                 #endregion
 
@@ -769,8 +780,7 @@ namespace PrinoVex.PdfReports
 
             _Log.LogInformation("<-- GenerateTimeTable");
 
-            // The returned offset reflects only the manual additions in this method. It does not
-            // include the height of the drawn grid.
+            // The returned offset lies below the drawn grid, plus the additions in this method.
             return yOffset;
         }
 
