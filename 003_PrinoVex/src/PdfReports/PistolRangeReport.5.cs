@@ -165,15 +165,17 @@ internal partial class PistolRangeReport
                 row.Cells[i].Style.Borders.All = PdfPens.White;
             }
 
-            // This table is drawn at a fixed y of 10 and ignores the incoming yOffset. The
-            // position therefore does not depend on the tables drawn above it.
-            float yOffset2 = 10f;
+            // This table is drawn at the incoming yOffset, directly below the tables drawn above
+            // it.
+            float yOffset2 = yOffset;
             
             row = table.Rows.Add();
             var attFormat = new PdfStringFormat { Alignment = PdfTextAlignment.Left, LineAlignment = PdfVerticalAlignment.Middle };
             attendees = [.. Table.Attendees.Where(x => x.MovedToHistory)];
             // Reads the first attendee in the filtered list. If no attendee has MovedToHistory
-            // set, this throws.
+            // set, the row stays empty.
+            if (attendees.Count > 0)
+            {
             row.Cells[0].Value = string.Join(" ", attendees[0].First_name, attendees[0].Last_Name);
             row.Cells[0].StringFormat = attFormat;
             row.Cells[1].Value = string.Join("@", attendees[0].MemberNumber, attendees[0].STN);
@@ -190,6 +192,7 @@ internal partial class PistolRangeReport
             row.Cells[6].StringFormat = attFormat;
             row.Cells[7].Value = $"{attendees[0].MilitaryGroupTypes.NameShort}";
             row.Cells[7].StringFormat = attFormat;
+            }
             for (int i = 0; i < row.Cells.Count; i++)
             {
                 row.Cells[i].Style.Font = _PdfHelper.GetFont(7f);
@@ -201,6 +204,7 @@ internal partial class PistolRangeReport
                 page,
                 new PointF(_PdfHelper.LeftPadding, yOffset2))
             ).Bounds;
+            table.Rows.Clear();
 
             // These rows are added after the first Draw call. They only appear in the second Draw
             // call of the same grid below.
@@ -251,8 +255,8 @@ internal partial class PistolRangeReport
 
             // ADD the SUBGRIDS IN THE CELLS
             int subGridRowIndex = 1;
-            // The row used from here on is the last attendee row of subTable1, not a row of the
-            // main table. If Table.Attendees is empty, the row is still the last main-table row.
+            // The row used from here on is a new row of the main table.
+            row = table.Rows.Add();
             var cell2 = row.Cells[7];
             var style2 = new PdfGridCellStyle
             {
@@ -276,7 +280,7 @@ internal partial class PistolRangeReport
             );
             bounds = gridResult.Bounds;
 
-            return bounds.Height + yOffset;
+            return bounds.Bottom;
         }
 
         // Reached only when the loop never returns. The returned value is a bare height with no
@@ -327,12 +331,10 @@ internal partial class PistolRangeReport
         attendees = _Attendees.Where(x => x.MovedToHistory).ToList();
         for (var i = 0; i < 6; i++)
         {
-            // For column i, sums the type counts of attendees that have more than i types. For
-            // example, attendees with 1 and 3 types give column 0 = 4, column 1 = 3, and column 3
-            // = 0.
+            // For column i, counts the attendees that have more than i types. For example,
+            // attendees with 1 and 3 types give column 0 = 2, column 1 = 1, and column 3 = 0.
             row.Cells[i].Value = attendees
-                .Where(x => x.AttendanceTypes.Count() > i)
-                .Sum(x => x.AttendanceTypes.Count())
+                .Count(x => x.AttendanceTypes.Count() > i)
                 .ToString();
             row.Cells[i].StringFormat = format;
             row.Cells[i].Style.Font = _PdfHelper.GetFontBold(10f);
