@@ -161,9 +161,9 @@ partial class PistolRangeReport
         PdfGridRow row;
         int totalCompetition, total, totalEmpty, totalTraining, totalCalibration;
 
-        // Only entries whose WeapontType equals 4 feed the tables below, so every later total and
-        // caliber row comes from this subset.
-        var machinePistolData = customerData.Where(d => d.WeapontType == 4);
+        // Only entries whose WeapontType is one of the listed range types feed the tables below, so
+        // every later total and caliber row comes from this subset.
+        var machinePistolData = customerData.Where(d => shotTypeIds.Contains((EnumRangeType)d.WeapontType));
 
         var caliberData = new Dictionary<string, int>();
 
@@ -181,12 +181,12 @@ partial class PistolRangeReport
             }
         }
 
-        // Each category total takes the first matching entry only, not a sum. A category with no
-        // entry in the subset yields 0 through the null fallbacks.
-        totalEmpty = machinePistolData.FirstOrDefault(m => m.WeapontType == (int)EnumRangeType.Empty)?.Quantity ?? 0;
-        totalCompetition = machinePistolData.FirstOrDefault(m => m.WeapontType == (int)EnumRangeType.Competition)?.Quantity ?? 0;
-        totalTraining = machinePistolData.FirstOrDefault(m => m.WeapontType == (int)EnumRangeType.Training)?.Quantity ?? 0;
-        totalCalibration = machinePistolData.FirstOrDefault(m => m.WeapontType == (int)EnumRangeType.Calibration)?.Quantity ?? 0;
+        // Each category total sums every matching entry. A category with no entry in the subset
+        // yields 0.
+        totalEmpty = machinePistolData.Where(m => m.WeapontType == (int)EnumRangeType.Empty).Sum(m => m.Quantity);
+        totalCompetition = machinePistolData.Where(m => m.WeapontType == (int)EnumRangeType.Competition).Sum(m => m.Quantity);
+        totalTraining = machinePistolData.Where(m => m.WeapontType == (int)EnumRangeType.Training).Sum(m => m.Quantity);
+        totalCalibration = machinePistolData.Where(m => m.WeapontType == (int)EnumRangeType.Calibration).Sum(m => m.Quantity);
         // For example, 0 empty + 0 competition + 0 training + 120 calibration gives 120.
         total = totalEmpty + totalCompetition + totalTraining + totalCalibration;
 
@@ -225,40 +225,40 @@ partial class PistolRangeReport
         row = grid.Rows.Add();
         // The category rows are written by fixed index, so they depend on exactly how many rows
         // have been added before each one.
-        grid.Rows[1].Cells[0].Value = "Oefenschoten";
-        grid.Rows[1].Cells[1].Value = $"{totalCalibration}";
-        grid.Rows[1].Cells[2].Value = string.Empty;
-        grid.Rows[1].Cells[0].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
-        grid.Rows[1].Cells[1].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
-        grid.Rows[1].Cells[2].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
-        grid.Columns[0].Width = 400;
-
-        row = grid.Rows.Add();
-        grid.Rows[2].Cells[0].Value = "Wedstrijdschoten";
-        grid.Rows[2].Cells[1].Value = $"{totalCompetition}";
+        grid.Rows[2].Cells[0].Value = "Oefenschoten";
+        grid.Rows[2].Cells[1].Value = $"{totalCalibration}";
         grid.Rows[2].Cells[2].Value = string.Empty;
         grid.Rows[2].Cells[0].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
         grid.Rows[2].Cells[1].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
         grid.Rows[2].Cells[2].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
-        grid.Columns[1].Width = 400;
+        grid.Columns[0].Width = 400;
 
         row = grid.Rows.Add();
-        grid.Rows[3].Cells[0].Value = "Trainingschoten";
-        grid.Rows[3].Cells[1].Value = $"{totalTraining}";
+        grid.Rows[3].Cells[0].Value = "Wedstrijdschoten";
+        grid.Rows[3].Cells[1].Value = $"{totalCompetition}";
         grid.Rows[3].Cells[2].Value = string.Empty;
         grid.Rows[3].Cells[0].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
         grid.Rows[3].Cells[1].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
         grid.Rows[3].Cells[2].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
-        grid.Columns[2].Width = 400;
-
+        grid.Columns[1].Width = 400;
 
         row = grid.Rows.Add();
-        grid.Rows[4].Cells[0].Value = "Lege hulzen";
-        grid.Rows[4].Cells[1].Value = $"{totalEmpty}";
+        grid.Rows[4].Cells[0].Value = "Trainingschoten";
+        grid.Rows[4].Cells[1].Value = $"{totalTraining}";
         grid.Rows[4].Cells[2].Value = string.Empty;
         grid.Rows[4].Cells[0].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
         grid.Rows[4].Cells[1].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
         grid.Rows[4].Cells[2].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
+        grid.Columns[2].Width = 400;
+
+
+        row = grid.Rows.Add();
+        grid.Rows[5].Cells[0].Value = "Lege hulzen";
+        grid.Rows[5].Cells[1].Value = $"{totalEmpty}";
+        grid.Rows[5].Cells[2].Value = string.Empty;
+        grid.Rows[5].Cells[0].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
+        grid.Rows[5].Cells[1].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
+        grid.Rows[5].Cells[2].Style.BackgroundBrush = new PdfSolidBrush(new PdfColor(Color.FromArgb(255, 177, 192, 210)));
         grid.Columns[3].Width = 400;
 
         // Grouping by caliber gives one row per distinct caliber. Its value comes from
