@@ -106,7 +106,7 @@ namespace PrinoVex.PdfReports
                 // The x position is Margin (40) and the y position is counted up from the bottom
                 // of the client area, so the table sits 247 points above the bottom whatever its
                 // content.
-                grid.Draw(pdfPage, new PointF(currentY, _Pdf.Pages[0].GetClientSize().Height - 247));
+                PdfGridLayoutResult firstTableResult = grid.Draw(pdfPage, new PointF(currentY, _Pdf.Pages[0].GetClientSize().Height - 247));
 
                 // DATA HEADERS
                 grid = new PdfGrid();
@@ -131,9 +131,9 @@ namespace PrinoVex.PdfReports
                 {
                     header.Cells[a].Value = dataHeaders[a];
                 }
-                // Drawn 12 points below the first table's anchor, so the two grids overlap if the
-                // first is taller than that.
-                grid.Draw(pdfPage, new PointF(currentY, _Pdf.Pages[0].GetClientSize().Height - 235));
+                // Drawn directly below the bottom of the first table, so the two grids do not
+                // overlap.
+                PdfGridLayoutResult headerResult = grid.Draw(firstTableResult.Page, new PointF(currentY, firstTableResult.Bounds.Bottom));
 
 
                 // Create PdfGrid with dynamically determined column count
@@ -172,10 +172,10 @@ namespace PrinoVex.PdfReports
                     {
                         // we have a member
 
-                        if (enumRanges.Count > andPreviousRange)
+                        if (enumRanges.Count > i)
                         {
-                            // An entry is taken from enumRanges only when it holds more than 60
-                            // entries; otherwise the range stays 0 and no access column is marked.
+                            // An entry is taken from enumRanges when it holds one for this row;
+                            // otherwise the range stays 0 and no access column is marked.
                             _currentRange = (int)enumRanges[i];
                             andPreviousRange = i;
                         }
@@ -271,6 +271,8 @@ namespace PrinoVex.PdfReports
                         dataRow.Cells[2].Value = "";
                     }
                 }
+
+                grid.Draw(headerResult.Page, new PointF(currentY, headerResult.Bounds.Bottom));
             }
 
             // -------- E  N  D    O  F   M  E   M  B  E  R   D  A  T  A 
