@@ -48,11 +48,8 @@ internal partial class SytarexReport
                // scope ends.
                using var pdfTemplateDocument = new PdfLoadedDocument(templatePath);
 
-               var pdfPage = pdfDocument.Pages.Add();
+               var pdfPage = pdfDocument.Pages.Count == 0 ? pdfDocument.Pages.Add() : pdfDocument.Pages[pdfDocument.Pages.Count - 1];
                var yOffSet = await GenerateReportForSytarexType(pdfPage, sizeF.Height, sytarexType, caliber, sytarexYear);
-
-               pdfDocument.Close();
-               pdfDocument = null;
 
                pdfDocument = PdfReport.MergePdf(pdfTemplateDocument, pdfDocument);
 
@@ -65,7 +62,8 @@ internal partial class SytarexReport
             {
                // Pauses only when a debugger is attached. The error is then logged and rethrown,
                // so one failing section stops the whole report.
-               Debugger.Break();
+               if (Debugger.IsAttached)
+                  Debugger.Break();
                _Log.LogError(ex, "");
                throw new Exception("Fout bij het genereren van het SYTAREX-rapport.", ex);
             }
