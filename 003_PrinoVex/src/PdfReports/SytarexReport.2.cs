@@ -261,7 +261,7 @@ internal partial class SytarexReport
     {
 
         condition = true;
-        cellsTextFontSize = cellsTextFontSize - 1000;
+        cellsTextFontSize = cellsTextFontSize - 1;
         // condition is set to true just above, so this always yields block 46.
         nextBlock = (condition ? 0:1)*1 + 46;
         return;
