@@ -53,10 +53,13 @@ namespace PrinoVex.PdfReports
 
             // Try Create, Open File
             pdfResult.FileFolderPath = Path.Combine(Engine.GetPdfPath, "Sytarex_" + DateTime.Now.Date.Year + ".pdf");
-            using(FileStream fileStream = File.Open(pdfResult.FileFolderPath, FileMode.OpenOrCreate))
+            using(FileStream fileStream = File.Open(pdfResult.FileFolderPath, FileMode.Create))
             {
                 // Save PDF
-                PdfLoadedDocument loadedDocument = new PdfLoadedDocument(pdfResult.FileFolderPath);
+                using MemoryStream memoryStream = new MemoryStream();
+                pdfDocument.Save(memoryStream);
+                memoryStream.Position = 0;
+                PdfLoadedDocument loadedDocument = new PdfLoadedDocument(memoryStream);
                 PdfCompressionOptions pdfCompressionOptions = new PdfCompressionOptions();
                 pdfCompressionOptions.CompressImages = true;
                 pdfCompressionOptions.ImageQuality = 20;
@@ -69,7 +72,7 @@ namespace PrinoVex.PdfReports
 
         /// <summary>
         /// Types are processed in the order SortSytarexTypesByTableLength returns. yOffSet is passed by
-        /// value, so any advance made inside one call does not carry over to the next call here.
+        /// value; the offset returned by each call is carried over to the next call here.
         /// </summary>
         private async Task GenerateSytarexResults(PdfDocument pdfDocument, float yOffSet, PdfSection pdfSection, PdfPage pdfPage, int sytarexYear)
         {
@@ -82,7 +85,7 @@ namespace PrinoVex.PdfReports
                 List<Database.Models.SytarexCards> sytarexCards = await Database.Queries.Sytarex.GetSytarexCardsForType(sytarexType.sytarexType, sytarexYear);
                 foreach(Database.Models.SytarexCards sytarexCard in sytarexCards)
                 {
-                    await GenerateReportForSytarexType(pdfPage, yOffSet, sytarexType, sytarexCard, sytarexYear);
+                    yOffSet = await GenerateReportForSytarexType(pdfPage, yOffSet, sytarexType, sytarexCard, sytarexYear);
                 }
             }                    
         }
