@@ -28,9 +28,12 @@ namespace PrinoVex.PdfReports
                     var pageHeight = clientSize.Height;
                     // The trial render on a throwaway document measures where the report would end
                     // if drawn at the current offset; if that passes the client height, drawing
-                    // restarts near the top at 25 on the same page.
+                    // restarts near the top at 25 on a new page.
                     if(reportEnd > pageHeight)
+                    {
+                        pdfPage = pdfPage.Section.Pages.Add();
                         yOffSet = 25;
+                    }
                     yOffSet = await GenerateReportForSytarexType(pdfPage, yOffSet, speciality, item, sytarexYear);
                     // Adds a 10-point gap before the next report.
                     _PdfHelper.EmptyRow(pdfPage, ref yOffSet, 10);
