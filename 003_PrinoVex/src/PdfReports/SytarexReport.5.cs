@@ -40,6 +40,7 @@ namespace PrinoVex.PdfReports
                     // Cards of one type are stacked, and each grid starts where the previous one
                     // ended.
                     yOffSet = await GenerateReportForSytarexType(pdfPage, yOffSet, sytarexType, sytarexCard, sytarexYear);
+                    pdfPage = pdfSection.Pages[pdfSection.Pages.Count - 1];
                 }
             }
         }
@@ -50,7 +51,7 @@ namespace PrinoVex.PdfReports
 
             var resultGuids = await App.Engine.Database.GetSytarexResultGuids(sytarexCard.RowGuid);
 
-            foreach (var resultGuid in resultGuids)
+            foreach (var resultGuid in resultGuids.Take(1))
             {
 
                 var results = await App.Engine.Database.GetSytarexResults(sytarexCard.RowGuid);
@@ -64,7 +65,7 @@ namespace PrinoVex.PdfReports
 
                     var c = await App.Engine.Database.GetCalibers(member.CurrentBranceGuid, Common.Enums.CategoryTypeEnum.All, (IconTypeEnum)member.ShooterDiscipline);
                     // The result's caliber has to be among the calibers of the member's current
-                    // branch and discipline. Otherwise sytarexCal is null and reading its Name throws.
+                    // branch and discipline. Otherwise sytarexCal is null and Cal stays empty.
                     var sytarexCal = c.FirstOrDefault(e => e.RowGuid == new Guid(result.CaliberGuid));
 
                     var i = new SytarexRow()
@@ -74,7 +75,7 @@ namespace PrinoVex.PdfReports
                         Name = member.DisplayName,
                         DateOfBirth = member.DateOfBirth.Value,
 
-                        Cal = sytarexCal.Name,
+                        Cal = sytarexCal?.Name,
                         Bull = result.ShotScore5,
                         Mark = (int)result.Score,
                         Number = result.HaltIteration,
@@ -125,7 +126,7 @@ namespace PrinoVex.PdfReports
 
                 // A height of 0 lets the grid take the height it needs. With Paginate and FitPage,
                 // rows that do not fit continue on following pages.
-                var sf = grid.Draw(page, new Syncfusion.Drawing.RectangleF(0, yOffset, 595, 0), pdfLayoutFormat);
+                var sf = grid.Draw(page, new Syncfusion.Drawing.RectangleF(0, yOffset, page.GetClientSize().Width, 0), pdfLayoutFormat);
                 // The returned bottom becomes the start offset for the next card's grid.
                 yOffset = sf.Bounds.Bottom;
             }
