@@ -121,6 +121,21 @@ public sealed class GunCageTests : StartedProgramTest
     }
 
     /// <summary>
+    /// A line set to zero (what the hand-outs store for an emptied quantity) leaves the basket, and
+    /// its price leaves the total.
+    /// </summary>
+    [Fact]
+    public async Task LineSetToZero_LeavesTheTotal()
+    {
+        AmmunitionModel model = await ForSale(new Ammunition { RowGuid = Guid.NewGuid(), Description = "9mm FMJ", Amount = 500, AmountPerUnit = 50, Price = 12.5, IsForSale = true });
+        var basket = _host.Invoke(() => new GunCageShoppingBasketModel());
+        _host.Invoke(() => { basket.AddAmmunition(model, 100, false, false); basket.AddAmmunition(model, 0, false, false); return true; });
+
+        Assert.Empty(_host.Invoke(() => basket.ReceiptItems));
+        Assert.Equal(0.0, _host.Invoke(() => basket.TotalPrice));
+    }
+
+    /// <summary>
     /// The customer display opens through the login page's route and shows what the gun cage
     /// sends through live sync (the message queue's live-sync handlers): the member, the weapon
     /// and the basket.

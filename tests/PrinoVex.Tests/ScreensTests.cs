@@ -61,6 +61,20 @@ public sealed class ScreensTests : StartedProgramTest
     }
 
     /// <summary>
+    /// Member administration (job 11): a birth date typed in another format is not saved over the
+    /// stored one.
+    /// </summary>
+    [Fact]
+    public async Task MemberPage_BirthDateInAnotherFormat_KeepsTheStoredDate()
+    {
+        MemberPageViewModel viewModel = await SavedMember("Dekker");
+        viewModel.MemberData.Geb_Dat = "1980-12-31";
+        Assert.True(await viewModel.SaveToDB());
+
+        Assert.Equal(new DateTime(1980, 12, 31), (await App.Engine.Database.GetMemberDataByMemberID(viewModel.MemberData.Lid_nr)).Geb_Dat);
+    }
+
+    /// <summary>
     /// Browsing and searching (job 9): next and previous walk the member numbers; a name search
     /// shows the first member found and next walks the found members only.
     /// </summary>
