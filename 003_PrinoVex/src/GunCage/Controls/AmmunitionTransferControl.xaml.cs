@@ -99,6 +99,12 @@ public partial class AmmunitionTransferControl : ContentView
 	{
 		InitializeComponent();
 		RegisterEventHandlers();
+		Loaded += (s, e) => RegisterEventHandlers();
+		Unloaded += (s, e) =>
+		{
+			App.Engine.Database.OnAmmunitionChanged -= Database_OnAmmunitionChanged;
+			App.Engine.Database.OnDatabaseShutdown -= Engine_OnDatabaseShutdown;
+		};
 	}
 
 	public Database.Models.Ammunition AmmunitionDestination
@@ -163,8 +169,10 @@ public partial class AmmunitionTransferControl : ContentView
 
 	private void RegisterEventHandlers()
 	{
-		// Handlers stay subscribed until the database signals shutdown, which is the only place
-		// they are removed.
+		// Handlers are removed when the control is unloaded or the database signals shutdown, and
+		// added again when it is next loaded.
+		App.Engine.Database.OnAmmunitionChanged -= Database_OnAmmunitionChanged;
+		App.Engine.Database.OnDatabaseShutdown -= Engine_OnDatabaseShutdown;
 		App.Engine.Database.OnAmmunitionChanged += Database_OnAmmunitionChanged;
 		App.Engine.Database.OnDatabaseShutdown += Engine_OnDatabaseShutdown;
 	}
