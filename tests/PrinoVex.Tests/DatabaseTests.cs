@@ -124,6 +124,21 @@ public sealed class DatabaseTests : IAsyncLifetime
         Assert.Equal(1, await _db.GetWeaponNotCleanedCount(weapon.RowGuid));
     }
 
+    /// <summary>
+    /// A hand-out that sync brings from another station keeps that station's ID: it is added, and
+    /// the local hand-out with the same ID stays as it was.
+    /// </summary>
+    [Fact]
+    public async Task Handout_ReceivedFromAnotherStation_KeepsTheLocalHandout()
+    {
+        WeaponsHandoutHistory local = (await _db.SaveWeaponHandoutHistory(new WeaponsHandoutHistory { WeaponsRowGuid = Guid.NewGuid(), HandoutDate = DateTime.Now })).WeaponHandout;
+        var received = new WeaponsHandoutHistory { ID = local.ID, RowGuid = Guid.NewGuid(), WeaponsRowGuid = Guid.NewGuid(), HandoutDate = DateTime.Now };
+
+        Assert.Equal(SaveWeaponHandoutHistoryResponse.eSaveStatus.new_registration, (await _db.SaveWeaponsHandoutHistory(received, true)).Status);
+        Assert.Equal(local.WeaponsRowGuid, (await _db.GetWeaponsHandoutHistoryByGuid(local.RowGuid)).WeaponsRowGuid);
+        Assert.Equal(received.WeaponsRowGuid, (await _db.GetWeaponsHandoutHistoryByGuid(received.RowGuid)).WeaponsRowGuid);
+    }
+
     [Fact]
     public async Task Mail_IsQueued_AndReadFromTheQueue_InOrder()
     {

@@ -62,6 +62,26 @@ public sealed class GunCageTests : StartedProgramTest
     }
 
     /// <summary>
+    /// The hand-out's weapon choice lists the club weapons of the chosen type and calibre; a weapon
+    /// deleted from the club's weapons is not among them.
+    /// </summary>
+    [Fact]
+    public async Task WeaponChoice_LeavesOutADeletedWeapon()
+    {
+        Guid type = Guid.NewGuid(), caliber = Guid.NewGuid();
+        Weapons Weapon(int number) => new() { Name = "Clubpistool", WeaponClubNumber = number, Available = true, WeaponTypesRowGuid = type, CaliberTypesRowGuid = caliber, RowGuid = Guid.NewGuid() };
+        Weapons deleted = Weapon(8), kept = Weapon(9);
+        await App.Engine.Database.SaveWeapon(deleted, false);
+        Assert.True(await App.Engine.Database.DeleteWeapon(deleted.RowGuid));
+        await App.Engine.Database.SaveWeapon(kept, false);
+
+        var choice = _host.Invoke(() => new WeaponSelectionControl { GunCageShoppingBasket = new GunCageShoppingBasketModel { WeaponTypesRowGuid = type, CaliberTypesRowGuid = caliber }, Refresh = true });
+        List<Guid> Listed() => _host.Invoke(() => choice.FindByName<Grid>("GridWeapons").Children.OfType<CustomControls.BrivevioButton>().Select(b => b.RowGuid).ToList());
+        await Until(() => Task.FromResult(Listed().Contains(kept.RowGuid)));
+        Assert.Equal([kept.RowGuid], Listed());
+    }
+
+    /// <summary>
     /// Ammunition sold at the gun cage and paid in cash at the checkout: the cash button books the
     /// sale (cash, the basket's total) and takes the rounds from the stock; Afronden closes the
     /// basket.
