@@ -35,6 +35,11 @@ public partial class DatabaseEngine : IDisposable
 					}
 					await _database.UpdateAsync(wallet);
 					UnlockDb("SaveWallet");
+					if (!FromNetMQ)
+					{
+						App.Engine.MessageQueue.PP_WalletUpdated(wallet);
+					}
+					App.Engine.UpdateWallet(wallet);
 					return wallet;
 				}
 				else
