@@ -40,7 +40,7 @@ namespace PrinoVex.Database
             if (weapon.ID == 0 || olderRemoteRecord)
             {
                 // create new weapon in the database
-                weapon.RowGuid = Guid.NewGuid();
+                if (!FromNetMQ) weapon.RowGuid = Guid.NewGuid();
                 try
                 {
                     var inserted = await _database.InsertAsync(weapon);
