@@ -96,6 +96,20 @@ public sealed class DatabaseTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Wallet_ChangedHere_IsHandedToTheEngine()
+    {
+        Wallet wallet = await _db.SaveWallet(new Wallet { MemberRowGuid = Guid.NewGuid(), Balance = 10 }, false);
+        var heard = new List<double>();
+        Core.Engine.WalletChanged listener = (_, changed) => { if (changed.RowGuid == wallet.RowGuid) heard.Add(changed.Balance); };
+        App.Engine.OnWalletChanged += listener;
+        wallet.Balance = 4;
+        await _db.SaveWallet(wallet, false);
+        App.Engine.OnWalletChanged -= listener;
+
+        Assert.Equal([4.0], heard);
+    }
+
+    [Fact]
     public async Task Weapon_HandedOut_ThenHandedIn()
     {
         ShooterDataModel member = await SaveMember(4001, "Visser");
