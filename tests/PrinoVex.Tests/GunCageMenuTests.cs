@@ -204,9 +204,8 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
 
     /// <summary>
     /// Point 9: the start page's ammunition count lists the ammunition for sale; a row's change
-    /// puts the keypad on that ammunition; a count of 20 is booked at Gereed and, answered Nee, the
-    /// page stays; Gereed with no count writes nothing and, answered Ja, closes the page. (The count
-    /// is read when its write runs, so the test changes it only once that write is seen.)
+    /// puts the keypad on that ammunition; a count of 20 at Gereed answered Nee books nothing and
+    /// the page stays; answered Ja, the count is booked and the page closes.
     /// </summary>
     [Fact]
     public async Task StartOfDayAmmunitionCount_GereedBooksTheCountAndCloses()
@@ -233,19 +232,18 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
         var keypad = _host.Invoke(() => countPage.GetVisualTreeDescendants().OfType<PrinoVex.Controls.NumericControl>().Single());
         await Until(() => _host.Invoke(() => keypad.BindingContext) is AmmunitionModel { RowGuid: var guid } && guid == nine.RowGuid);
 
-        // The count is written when Gereed is tapped, whatever the answer ("Nee" keeps the page).
+        // The count is written only once Gereed's question is answered Ja.
         await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount == 500);
         _host.Invoke(() => keypad.KeyPadNumber = 20);
         Click(countPage, "Gereed");
         await Answer("Voorraad bijwerken", false);
-        await Until(async () => (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount == 520);
+        await Task.Delay(300);
+        Assert.Equal(500, (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount);
         Assert.Same(countPage, _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()));
 
-        _host.Invoke(() => keypad.KeyPadNumber = 0);
         Click(countPage, "Gereed");
         await Answer("Voorraad bijwerken", true);
         await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
-        await Task.Delay(300);
         Assert.Equal(520, (await App.Engine.Database.GetAmmunitionByGuid(nine.RowGuid)).Amount);
     }
 
