@@ -124,4 +124,15 @@ public abstract class StartedProgramTest : IDisposable
         mail.ClearAllDelays();
         await Task.WhenAny(read.Task, Task.Delay(TimeSpan.FromSeconds(30)));
     }
+
+    /// <summary>
+    /// Stops the mail pump the engine's start started, before the database closes (unless an engine
+    /// stop earlier in the process stopped it for good).
+    /// </summary>
+    internal static async Task StopEngineMailPump()
+    {
+        var pump = (CancellationTokenSource)typeof(Core.Engine).GetField("_CtsEmailService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(App.Engine)!;
+        if (!pump.IsCancellationRequested)
+            await StopMailPump(App.Engine.EmailService, pump);
+    }
 }

@@ -129,11 +129,7 @@ public sealed class SyncStationFixture : IDisposable
     public void Dispose()
     {
         App.Engine.MessageQueue.Suspend(false).GetAwaiter().GetResult();
-        // The mail pump the engine's start started stops before the database closes (unless an
-        // engine stop earlier in the process stopped it for good).
-        var pump = (CancellationTokenSource)typeof(Engine).GetField("_CtsEmailService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(App.Engine)!;
-        if (!pump.IsCancellationRequested)
-            StartedProgramTest.StopMailPump(App.Engine.EmailService, pump).GetAwaiter().GetResult();
+        StartedProgramTest.StopEngineMailPump().GetAwaiter().GetResult();
         // The engine's database is closed (the backup lock's way), so the next start opens its own.
         App.Engine.LockDbForBackup().GetAwaiter().GetResult();
         App.Engine.ReleaseDbForBackup();

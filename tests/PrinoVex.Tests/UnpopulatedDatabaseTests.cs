@@ -47,10 +47,7 @@ public sealed class UnpopulatedDatabaseTests : StartedProgramTest
         finally
         {
             await App.Engine.MessageQueue.Suspend(false);
-            // The mail pump the engine's start started stops before the database closes (as in SyncTests).
-            var pump = (CancellationTokenSource)typeof(Core.Engine).GetField("_CtsEmailService", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(App.Engine)!;
-            if (!pump.IsCancellationRequested)
-                await StopMailPump(App.Engine.EmailService, pump);
+            await StopEngineMailPump();
             PutBackStationRoles(roles);
         }
     }
