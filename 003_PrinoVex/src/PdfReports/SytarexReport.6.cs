@@ -121,8 +121,7 @@ namespace PrinoVex.PdfReports
                 // the layout adapts to its length.
                 yPosition = xlLayoutResultTitle.Bounds.Bottom + 10;
                 titleRowCoordinates = new RectangleF(30, yPosition, xlTitleListPage.GetClientSize().Width, xlTitleListPage.GetClientSize().Height);
-                // The heading grid starts 11 points below the title grid's top, so the two overlap
-                // if the title rows grow taller than that.
+                // The heading grid is placed below the title grid once that grid has been drawn.
                 headingCoordinates = new RectangleF(30, yPosition + 11, xlTitleListPage.GetClientSize().Width, xlTitleListPage.GetClientSize().Height);
                 yPosition += 11;
 
@@ -171,6 +170,7 @@ namespace PrinoVex.PdfReports
                 titleRow2.Cells[2].Style.Font = xlText;
 
                 xlLayoutResult = titleRow.Draw(xlTitleListPage, titleRowCoordinates, xlLayoutFormat);
+                headingCoordinates = new RectangleF(30, xlLayoutResult.Bounds.Bottom + 10, xlTitleListPage.GetClientSize().Width, xlTitleListPage.GetClientSize().Height);
 
                 /// -- Heading -- ///
                 Syncfusion.Pdf.Grid.PdfGrid pdfGrid = new PdfGrid
