@@ -91,7 +91,7 @@ namespace PrinoVex.PdfReports
                 }
             }
             // The document is built even when no card produced a row. The grid layout below is
-            // driven by gridRecords, not by sytarexRows.
+            // driven by gridRecords, which is filled from sytarexRows.
             PdfDocument pdfDocument = new PdfDocument();
             PdfPage pdfPage = pdfDocument.Pages.Add();
             PdfGraphics g = pdfPage.Graphics;
@@ -121,8 +121,9 @@ namespace PrinoVex.PdfReports
                 RectangleF pdfGridBounds = new RectangleF(titleBounds.X, titleBounds.Y + titleBounds.Height + space,
                                                           titleBounds.Width, titleBounds.Height);
 
-                // The grid is passed by ref because CreateDocument creates it, and the two Draw
-                // calls below need that same instance.
+                // The grid is passed by ref because CreateDocument creates it, and the caller
+                // keeps that same instance.
+                gridRecords.AddRange(sytarexRows);
                 layoutResult = CreateDocument(pdfDocument, ref pdfGrid, gridRecords, gridStyle, pdfGridBounds);
 
                 PdfStringFormat format = new PdfStringFormat()
@@ -138,27 +139,25 @@ namespace PrinoVex.PdfReports
                     Layout = PdfLayoutType.Paginate,
                     Break = PdfLayoutBreakType.FitPage
                 };
-                // Each Draw call lays out the grid again on the same page, so every call adds
-                // another copy of the table at its own offset.
-                layoutResult = pdfGrid.Draw(pdfPage, new RectangleF(0, 20, g.ClientSize.Width, g.ClientSize.Height), layoutFormat);
+                // The grid is already drawn by CreateDocument, so it is not drawn again here.
 
                 layoutFormat = new PdfLayoutFormat()
                 {
                     Layout = PdfLayoutType.Paginate,
                     Break = PdfLayoutBreakType.FitPage
                 };
-                layoutResult = pdfGrid.Draw(pdfPage, new RectangleF(0, 40, g.ClientSize.Width, g.ClientSize.Height), layoutFormat);
 
-                // The file name is fixed, so the Shotgun variant also saves to this name and
-                // overwrites a previous report.
-                pdfDocument.Save("SytarexBasis.pdf");
+                // The file name follows the competition type, and a new report overwrites a
+                // previous report of the same type.
+                pdfDocument.Save(sytarexType == SytarexTypes.Shotgun ? "SytarexShotgun.pdf" : "SytarexBasis.pdf");
             }
             catch (Exception ex)
             {
-                ex = null;
+                Debug.WriteLine($"SytarexReport.CreateSytarex() Exception: {ex.Message}");
+                throw;
             }
-            // Both success and failure return 0, so the return value cannot tell the caller
-            // whether a file was written.
+            // Failures are rethrown; success returns 0, so the return value itself does not
+            // tell the caller whether a file was written.
             return 0.0f;
         }
         #region Create Grid and Cells
