@@ -83,6 +83,8 @@ namespace PrinoVex.PdfReports
                         SytarexRow row = new()
                         {
                             PlaceNumber = i,
+                            ShooterId = res.ShooterId,
+                            CardId = card.Id,
                             TempShooterId = shooter.TempShooterId,
                             MemberNumber = member.MemberNumber,
                             Caliber = $"{caliber}",
