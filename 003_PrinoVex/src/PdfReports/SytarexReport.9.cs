@@ -148,6 +148,11 @@ internal partial class SytarexReport
             });
         }
 
+        if (data.Count == 0)
+        {
+            return yOffset;
+        }
+
         // Create the grid
         PdfGrid grid = new PdfGrid();
         // This handler must be attached before the grid is drawn, or it will not run for any cell.
@@ -233,6 +238,6 @@ internal partial class SytarexReport
         RectangleF bounds = grid.Draw(page, new PointF(10, yOffset), paginateOptions).Bounds;
 
         // The caller uses this as the Y position for anything drawn after the grid.
-        return yOffset + bounds.Height;
+        return bounds.Bottom;
     }
 }
