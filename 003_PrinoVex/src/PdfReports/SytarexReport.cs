@@ -68,7 +68,7 @@ internal partial class SytarexReport
                 format = new PdfStringFormat();
                 format.Alignment = PdfTextAlignment.Center;
                 format.LineAlignment = PdfVerticalAlignment.Middle;
-                rectangle = new RectangleF();
+                rectangle = e.Bounds;
             }
 
             // Text colour and font depend on the index: above 4 is white bold 9pt, 4 is black 7pt,
@@ -139,7 +139,7 @@ internal partial class SytarexReport
                 var fmt = new PdfStringFormat();
                 fmt.Alignment = PdfTextAlignment.Center;
                 fmt.LineAlignment = PdfVerticalAlignment.Middle;
-                RectangleF rectangle = new RectangleF();
+                RectangleF rectangle = e.Bounds;
                 // Values below 1000 use bold 8pt and larger values use regular 7pt, so that wider
                 // numbers still fit the cell.
                 if (iValue < 1000)
@@ -333,9 +333,10 @@ internal partial class SytarexReport
             mainTable.AllowHorizontalOverflow = false;
             // The handler is attached before Draw, so it styles every cell of this table.
             mainTable.BeginCellLayout += new PdfGridBeginCellLayoutEventHandler(graph_BeginCellLayout);
-            var bounds = new RectangleF(0, 0, pdfSection.Pages[0].GetClientSize().Width, pdfSection.Pages[0].GetClientSize().Height);
+            var bounds = new RectangleF(0, YOffSet, pdfSection.Pages[0].GetClientSize().Width, pdfSection.Pages[0].GetClientSize().Height - YOffSet);
             var pageresult = mainTable.Draw(pdfSection.Pages[0], bounds);
             await _PdfHelper.CopyRemainingResultChunksToNewSection(pdfDocument, pdfSection, bounds, pageresult);
+            YOffSet = pageresult.Bounds.Bottom;
 
         }
         // Totals are taken over all types, not per group of 11.
