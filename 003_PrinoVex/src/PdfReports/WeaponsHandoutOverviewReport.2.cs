@@ -47,13 +47,12 @@ namespace PrinoVex.PdfReports
 
             // Write header - left column (always occupies lines 1-5)
             float linesUsed = 0;
-            // Each header line advances by 0.75 of top (7.5 points), giving y = 0, 7.5, 15, 22.5
-            // and 30 for the five lines.
-            pdfPage.Graphics.DrawString(Data.Instance.BrivevioGroupData.CompanyName1 + " " + Data.Instance.BrivevioGroupData.CompanyName2, headerBoldFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, top * linesUsed)); linesUsed += 0.75f;
-            pdfPage.Graphics.DrawString(Data.Instance.BrivevioGroupData.AddressLine1, headerNormalFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, top * linesUsed)); linesUsed += 0.75f;
-            pdfPage.Graphics.DrawString(Data.Instance.BrivevioGroupData.AddressLine2 + "  " + Data.Instance.BrivevioGroupData.AddressLine3, headerNormalFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, top * linesUsed)); linesUsed += 0.75f;
-            pdfPage.Graphics.DrawString(Data.Instance.BrivevioGroupData.Pc + " " + Data.Instance.BrivevioGroupData.Town + "  " + Data.Instance.BrivevioGroupData.Country, headerNormalFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, top * linesUsed)); linesUsed += 0.75f;
-            pdfPage.Graphics.DrawString("Telnr: " + Data.Instance.BrivevioGroupData.PhoneNr1, headerNormalFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, top * linesUsed));
+            // Each header line advances by one header line height plus spacing (headerLineAdvance).
+            pdfPage.Graphics.DrawString(Data.Instance.BrivevioGroupData.CompanyName1 + " " + Data.Instance.BrivevioGroupData.CompanyName2, headerBoldFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, linesUsed / 0.75f * headerLineAdvance)); linesUsed += 0.75f;
+            pdfPage.Graphics.DrawString(Data.Instance.BrivevioGroupData.AddressLine1, headerNormalFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, linesUsed / 0.75f * headerLineAdvance)); linesUsed += 0.75f;
+            pdfPage.Graphics.DrawString(Data.Instance.BrivevioGroupData.AddressLine2 + "  " + Data.Instance.BrivevioGroupData.AddressLine3, headerNormalFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, linesUsed / 0.75f * headerLineAdvance)); linesUsed += 0.75f;
+            pdfPage.Graphics.DrawString(Data.Instance.BrivevioGroupData.Pc + " " + Data.Instance.BrivevioGroupData.Town + "  " + Data.Instance.BrivevioGroupData.Country, headerNormalFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, linesUsed / 0.75f * headerLineAdvance)); linesUsed += 0.75f;
+            pdfPage.Graphics.DrawString("Telnr: " + Data.Instance.BrivevioGroupData.PhoneNr1, headerNormalFont, new PdfSolidBrush(PdfColors.Black), new PointF(0, linesUsed / 0.75f * headerLineAdvance));
 
             // Write header - right column (lines 1-2, anchored to the right edge, right-aligned)
             string titleText = "Beheer wapencontract " + App.Engine.Brivevio_ContractId;
@@ -68,8 +67,7 @@ namespace PrinoVex.PdfReports
 
             // Title in middle - background text on page
             string text1 = "Uitgifte en inname wapens ter verzorging en/of revisie";
-            // linesUsed is 3 here, so y = 30, the same height as the phone line, but the text is
-            // centred across the width.
+            // linesUsed is 3 here, so y = 30, and the text is centred across the width.
             pdfPage.Graphics.DrawString(text1, titleFont, new PdfSolidBrush(PdfColors.Black), new RectangleF(0, top * linesUsed, pdfPage.GetClientSize().Width - pdfPage.Margins.Right - 1, titleFont.Height), new PdfStringFormat(PdfTextAlignment.Center));
 
             // New grid every 30 rows
@@ -132,17 +130,17 @@ namespace PrinoVex.PdfReports
                 {
                     PdfGridRow row = pdfGrid.Rows.Add();
 
-                    row.Cells[0].Value = shooter.Lid_NR.ToString();
+                    row.Cells[1].Value = shooter.Lid_NR.ToString();
 
-                    row.Cells[1].Value = member.FullName;
-                    row.Cells[2].Value = weapon.WeaponModel + " " + weapon.WeaponVendor + " " + weapon.WeaponRegistration;
-                    row.Cells[3].Value = weapon.WeaponClubNumber.ToString();
+                    row.Cells[2].Value = member.FullName;
+                    row.Cells[3].Value = weapon.WeaponModel + " " + weapon.WeaponVendor + " " + weapon.WeaponRegistration;
+                    row.Cells[4].Value = weapon.WeaponClubNumber.ToString();
                     // The CRLF inside the format puts the date and the time on two lines within
                     // the cell.
-                    row.Cells[4].Value = data.HandoutDate.ToString("dd-MM-yyyy\r\nHH:mm:ss");
+                    row.Cells[5].Value = data.HandoutDate.ToString("dd-MM-yyyy\r\nHH:mm:ss");
                     // A hand-in date of DateTime.MinValue means the weapon has not been returned
                     // yet, and the cell is left empty.
-                    row.Cells[5].Value = data.HandinDate != DateTime.MinValue ? data.HandinDate.ToString("dd-MM-yyyy\r\nHH:mm:ss") : "";
+                    row.Cells[6].Value = data.HandinDate != DateTime.MinValue ? data.HandinDate.ToString("dd-MM-yyyy\r\nHH:mm:ss") : "";
                 }
             }
 
@@ -150,10 +148,10 @@ namespace PrinoVex.PdfReports
             if (pdfGrid != null)
                 await AddGrid(pdfDoc, pdfPage, forDownload, pdfGrid);
 
-            // linesUsed is 3 after the four increments, so this returns 3 × (header font height +
-            // 4) + 1. The value is derived from the header font height rather than from where the
-            // grids ended.
-            return linesUsed * headerLineAdvance + 1;
+            // linesUsed is 3 after the four increments, so this returns 5 × (header font height +
+            // 4) + 1, just below the five header lines. The value is derived from the header font
+            // height rather than from where the grids ended.
+            return (linesUsed / 0.75f + 1) * headerLineAdvance + 1;
         }
     }
 }
