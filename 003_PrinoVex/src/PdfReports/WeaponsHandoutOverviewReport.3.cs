@@ -79,10 +79,10 @@ internal partial class WeaponsHandoutOverviewReport
 
             gridRow.Cells[3].Value = weapons.WeaponNumber;
 
-            // This reads the weapon's current checked-out flag, not the history record. A weapon
-            // still out shows UITGELEEND in the return column and its checkout time in the last
+            // This reads the history record's return time, not the weapon's current flag. A loan
+            // not yet returned shows UITGELEEND in the return column and its checkout time in the last
             // column. A returned one shows its return time and leaves the last column empty.
-            if (weapons.IsCheckedOut)
+            if (!weaponsHandoutHistory.ReturnDateTime.HasValue)
             {
                 gridRow.Cells[4].Value = "UITGELEEND";
                 gridRow.Cells[4].Style.BackgroundBrush = new PdfSolidBrush(Color.FromArgb(255, 255, 205, 205));
