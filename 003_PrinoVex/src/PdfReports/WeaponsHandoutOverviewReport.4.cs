@@ -134,12 +134,14 @@ namespace PrinoVex.PdfReports
                                     row.Cells[5].Value = "";
                                     row.Cells[5].Style.Borders.All = new PdfPen(Color.Black, 2);
 
-                                    // The grid is drawn at a fixed x of 10. Its bounds height is
-                                    // added to yOffset so the next row starts directly below it.
-                                    RectangleF rect2 = grid.Draw(page, new PointF(10, yOffset)).Bounds;
+                                    // The grid is drawn at a fixed x of 10. The next row starts
+                                    // directly below its bounds, on the page where it ended.
+                                    PdfGridLayoutResult result = grid.Draw(page, new PointF(10, yOffset));
+                                    page = result.Page;
+                                    RectangleF rect2 = result.Bounds;
 
                                     // Beweeg yOffset na de betreffende object omlaag/omhoog
-                                    yOffset = rect2.Height + yOffset;
+                                    yOffset = rect2.Bottom;
                                 }
                             }
                         }
