@@ -87,7 +87,7 @@ partial class WeaponsHandoutOverviewReport
         PdfLayoutResult gridResult = wapenUitgifteTabel.Draw(_PdfHelper.PdfPage, new RectangleF(0, NextY, _PdfHelper.PdfPage.GetClientSize().Width, 0), format);
         // The signature starts where the grid ends.
         NextY = gridResult.Bounds.Bottom;
-        PdfTextWriter _writer = new PdfTextWriter(_PdfHelper.PdfGraphics, _PdfHelper.PdfPage);
+        PdfTextWriter _writer = new PdfTextWriter(gridResult.Page.Graphics, gridResult.Page);
         NextY = _writer.WriteSignature(NextY);
         return NextY;
     }
