@@ -21,7 +21,7 @@ namespace PrinoVex.PdfReports
         #region Methods
 
         /// <summary>
-        /// Returns the page y-coordinate where the table ends (its drawn height plus yOffset), so
+        /// Returns the page y-coordinate where the table ends (the bottom of its bounds on the last page drawn), so
         /// the caller can place the next content below it.
         /// </summary>
         public async Task<float> Draw(PdfPage page, DateTime date, float yOffset)
@@ -46,15 +46,15 @@ namespace PrinoVex.PdfReports
                 Weapons? weapon = await GetWeapon(item.WeaponId);
 
                 PdfGridRow? rowItem = gridResult.Rows.Add();
-                rowItem.Cells[0].Value = shooter.Lid_NR.ToString();
-                rowItem.Cells[1].Value = member.FullName;
+                rowItem.Cells[0].Value = shooter?.Lid_NR.ToString();
+                rowItem.Cells[1].Value = member?.FullName;
                 rowItem.Cells[2].Value = weapon.WeaponModel + " " + weapon.WeaponVendor + " " + weapon.WeaponRegistration;
                 rowItem.Cells[3].Value = weapon.WeaponClubNumber.ToString();
                 rowItem.Cells[4].Value = item.HandoutDate.ToString("dd-MM-yyyy\r\nHH:mm:ss");
                 // An open hand-out shows an empty return cell instead of the MinValue date.
                 rowItem.Cells[5].Value = item.HandinDate == DateTime.MinValue ? "" : item.HandinDate.ToString("dd-MM-yyyy\r\nHH:mm:ss");
 
-                member.Dispose();
+                member?.Dispose();
             }
 
             if (gridResult != null)
@@ -66,10 +66,10 @@ namespace PrinoVex.PdfReports
                 format.Alignment = PdfTextAlignment.Justify;
                 gridResult.Style.DefaultStyle.StringFormat = format;
 
-                // Drawing starts 10 points from the left edge at yOffset; Bounds.Height is the
-                // table's drawn height.
+                // Drawing starts 10 points from the left edge at yOffset; Bounds.Bottom is where
+                // the table ends on the last page it was drawn on.
                 RectangleF result=gridResult.Draw(page, new PointF(10, yOffset)).Bounds;
-                float bounds = result.Height + yOffset;
+                float bounds = result.Bottom;
                 return bounds;
             }
 
