@@ -185,8 +185,8 @@ namespace PrinoVex.PdfReports
                 // e.g. "5 maart 2025"; the time of day is dropped.
                 row.Cells[2].Value = $"{tryParseDateTime.Day} {tryParseDateTime.ToString("MMMM")} {tryParseDateTime.Year}";
                 row.Cells[2].StringFormat = centerRightFormat;
-                // A missing weapon gives an empty cell here, but the MaintenanceEnabled check
-                // below dereferences weaponData without a null check.
+                // A missing weapon gives an empty cell here and "-" in the maintenance column
+                // below.
                 row.Cells[3].Value = $"{weaponData?.DisplayInfoWithType}";
                 row.Cells[3].StringFormat = centerRightFormat;
                 row.Cells[4].Value = $"{weaponData?.SerialNumber}";
@@ -197,7 +197,7 @@ namespace PrinoVex.PdfReports
                 row.Cells[5].StringFormat = centerRightFormat;
                 row.Cells[6].Value = $"{attendance.BringBackTime}";
                 row.Cells[6].StringFormat = centerRightFormat;
-                if (weaponData.MaintenanceEnabled)
+                if (weaponData != null && weaponData.MaintenanceEnabled)
                     row.Cells[7].Value = $"{App.Engine.WeaponManager.CheckIsDueServicing(weaponData)}";
                 else
                     row.Cells[7].Value = $"-";
