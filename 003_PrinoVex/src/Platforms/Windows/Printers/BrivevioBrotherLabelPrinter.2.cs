@@ -206,7 +206,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                 {
                     #region Tables
 
-                    if (doc.SetMediaByName(printer, false) != false)
+                    if (doc.SetPrinter(printer, false) != false)
                     {
                         // Engine.CargoLabels is set before SetObjectByName, which runs next and
                         // receives only the document and template path.
