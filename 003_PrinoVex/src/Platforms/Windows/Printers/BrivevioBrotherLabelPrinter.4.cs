@@ -64,7 +64,27 @@ namespace PrinoVex.Platforms.Windows.Printers
                                     PrintQueue.Clear();
                                 }
 
-                                await PrintCellLabels(labels).ConfigureAwait(false);
+                                bool printed;
+                                _SempaphoreSlim_PrintQueue.Release();
+                                try
+                                {
+                                    printed = await PrintCellLabels(labels).ConfigureAwait(false);
+                                }
+                                finally
+                                {
+                                    await _SempaphoreSlim_PrintQueue.WaitAsync().ConfigureAwait(false);
+                                }
+
+                                if (!printed)
+                                {
+                                    lock (PrintQueueLock)
+                                    {
+                                        foreach (var label in labels.Values)
+                                        {
+                                            PrintQueue.Add(label);
+                                        }
+                                    }
+                                }
                             }
                         }
                         catch (Exception e)
@@ -172,6 +192,8 @@ namespace PrinoVex.Platforms.Windows.Printers
                                                     var printResult = document.StartPrint("", bpac.PrintOptionConstants.bpoAutoCut);
 
                                                     var printOutResult = document.PrintOut(qty, bpac.PrintOptionConstants.bpoAutoCut);
+
+                                                    document.EndPrint();
 
                                                     _logger.LogInformation("Doc PrintOut: Completed. ");
                                                 }
