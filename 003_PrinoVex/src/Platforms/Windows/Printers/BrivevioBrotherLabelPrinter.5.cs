@@ -208,6 +208,9 @@ namespace PrinoVex.Platforms.Windows.Printers
                             await Task.Delay(Settings.PrinterWaitOnLabelAddedTimeout, NewLabelAddedCancellationTokenSource.Token);
                             // Reached only when the delay ran out without a new label arriving.
                             NewLabelAddedCancellationTokenSource.Cancel();
+                            await NotifyNewLabelAddedSemaphore.WaitAsync();
+                            if (NewLabelAddedCancellationTokenSource.IsCancellationRequested) NewLabelAddedCancellationTokenSource = new CancellationTokenSource();
+                            NotifyNewLabelAddedSemaphore.Release();
                         }
                         catch
                         {
@@ -222,10 +225,9 @@ namespace PrinoVex.Platforms.Windows.Printers
                     SortedList<int, PrintLabelData> NewLabels = new SortedList<int, PrintLabelData>();
                     foreach (var Label in QueuedLabels)
                     {
-                        // Keys are hash codes, so two queued entries with equal hash codes make
-                        // SortedList.Add throw ArgumentException, and the batch is ordered by hash
-                        // value rather than by the order labels were queued.
-                        NewLabels.Add(Label.GetHashCode(), Label);
+                        // Keys are snapshot positions, so keys are unique and the batch keeps the
+                        // order labels were queued.
+                        NewLabels.Add(NewLabels.Count, Label);
                     }
 
                     _logger.LogInformation("getting new copy of label queue: " + NewLabels.Count + " Labels queued...", Array.Empty<object>());
@@ -260,7 +262,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                 {
                     try
                     {
-                        // Iterates in key order, that is by hash code.
+                        // Iterates in key order, that is by queue position.
                         foreach (var Label in ((IList<PrintLabelData>)labelSortedList.Values))
                         {
                             _logger.LogInformation("Processing Elements in label... ", Array.Empty<object>());
