@@ -38,7 +38,8 @@ internal partial class BrivevioBrotherLabelPrinter : BrivevioPrinterDriverInterf
             _logger.LogInformation("Starting Brother print job... ");
             printLabelDataQueue.Add(1, firstLabelData);
             while (PrintQueue.Count > 0) {
-                PrintLabelData wrappedPrintLabelData = PrintQueue.Take(token);
+                PrintLabelData wrappedPrintLabelData = PrintQueue[0];
+                PrintQueue.RemoveAt(0);
                 // Keys start at 1 with the current label, so Max()+1 appends each drained label
                 // after it and keeps the queue's take order, for example 1, 2, 3.
                 printLabelDataQueue.Add(printLabelDataQueue.Keys.Max() + 1, wrappedPrintLabelData);
