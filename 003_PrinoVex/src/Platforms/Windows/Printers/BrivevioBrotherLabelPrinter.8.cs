@@ -11,8 +11,8 @@ internal partial class BrivevioBrotherLabelPrinter : BrivevioPrinterDriverInterf
 {
     /// <summary>
     /// Runs once per activation: after a one-second wait, copies the queue keyed by LabelSet, then
-    /// reprints the whole snapshot every second until the one-minute deadline passes, then sets the
-    /// queue to null.
+    /// prints the queued labels every second, removing each once printed, until the one-minute
+    /// deadline passes, then replaces the queue with an empty one.
     /// </summary>
     protected override async Task ListenTask(CancellationToken token)
     {
@@ -47,11 +47,12 @@ internal partial class BrivevioBrotherLabelPrinter : BrivevioPrinterDriverInterf
             }
         }
 
-        // Only the null assignment below ends this loop; cancelling the one-second delay instead
+        // Only the deadline branch below ends this loop; cancelling the one-second delay instead
         // throws out of the method uncaught here.
         while (PrintQueue != null)
         {
             List<PrintLabelData> labelsToPrint = new List<PrintLabelData>();
+            List<int> printedKeys = new List<int>(PrintQueue.Keys);
             foreach (PrintLabelData pad in PrintQueue.Values)
             {
                 labelsToPrint.Add(pad);
@@ -60,13 +61,18 @@ internal partial class BrivevioBrotherLabelPrinter : BrivevioPrinterDriverInterf
             {
                 await BrivevioPrintLabel(pad);
             }
+            foreach (int key in printedKeys)
+            {
+                PrintQueue.Remove(key);
+            }
             if (DateTime.Now < stopTask)
             {
                 await Task.Delay(1000, token);
             }
             else
             {
-                PrintQueue = null;
+                PrintQueue = new SortedList<int, PrintLabelData>();
+                break;
             }
         }
     }
