@@ -127,6 +127,10 @@ namespace PrinoVex.Platforms.Windows.Printers
                         }
 
                         PrintLabelQueue.Clear();
+
+                        _ImageBitmap?.Dispose();
+                        _ImageBitmap = null;
+
                         PrintLabelQueue = null;
                     }
 
@@ -235,11 +239,11 @@ namespace PrinoVex.Platforms.Windows.Printers
         
             try
             {
-                // Integer division runs before the cast, so tenths are dropped. For "42x25", Y=25
-                // forces X=40, giving width (25/10)=2 / 0.3937 ≈ 5.08 → 508 and height (40/10)=4 /
-                // 0.3937 ≈ 10.16 → 1016, the units PaperSize takes.
-                double width = ((double)(dotsPerInchY / 10) / 0.39370078740157);
-                double height = ((double)(dotsPerInchX / 10) / 0.39370078740157);
+                // Millimetres are turned into inches. For "42x25", Y=25 forces X=40, giving width
+                // 2.5 * 0.3937 ≈ 0.98 → 98 and height 4.0 * 0.3937 ≈ 1.57 → 157, the hundredths of
+                // an inch PaperSize takes.
+                double width = ((double)dotsPerInchY / 10) * 0.39370078740157;
+                double height = ((double)dotsPerInchX / 10) * 0.39370078740157;
 
                 printSize = new Size((int)(width * 100), (int)(height * 100));
                 newLabelSize = new PaperSize("BrivevioDymoLabel", printSize.Width, printSize.Height);                
@@ -270,7 +274,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                     {
                         // Drawing happens in millimetres, while printSize comes from the same
                         // numbers as the paper size.
-                        RectangleF RectF = new(new Point(0, 0), printSize);
+                        RectangleF RectF = new(0, 0, printSize.Width * 0.254f, printSize.Height * 0.254f);
                         e.Graphics.PageUnit = GraphicsUnit.Millimeter;
                         e.Graphics.DrawImage(_ImageBitmap, RectF);
                     }
