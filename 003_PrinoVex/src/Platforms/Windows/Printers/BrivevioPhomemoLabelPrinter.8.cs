@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace PrinoVex.Platforms.Windows.Printers
 {
-    internal class BrivevioPhomemoLabelPrinter : BrivevioPrinterDriverInterface, IDisposable
+    internal partial class BrivevioPhomemoLabelPrinter : BrivevioPrinterDriverInterface, IDisposable
     {
         public BrivevioPhomemoLabelPrinter(ILogger logger, DispatcherQueue uiDispatcherQueue, string name, string dotnetAppPrinterName, string printerDriverVersion, string exceptionMessage) : base(logger, uiDispatcherQueue, name, dotnetAppPrinterName, printerDriverVersion, exceptionMessage)
         {
