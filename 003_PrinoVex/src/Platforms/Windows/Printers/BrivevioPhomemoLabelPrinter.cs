@@ -224,6 +224,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                     var athead = Microsoft.Maui.Storage.FileSystem.OpenAppPackageFileAsync("phomeo_ar_15.png").Result;
                     var mems = new MemoryStream();
                     athead.CopyTo(mems);
+                    mems.Position = 0;
                     var headerBitmap = new System.Drawing.Bitmap(mems);
 
                     // 30 * 6.08 = 182.4, rounded to 182, which is also the x offset of the QR code
