@@ -160,6 +160,7 @@ public class LabelPrintQueue
     {
         // Does nothing when no driver has been created yet.
         _BrivevioPrinterDriverInterface?.Dispose();
+        _BrivevioPrinterDriverInterface = null;
     }
 
 }
