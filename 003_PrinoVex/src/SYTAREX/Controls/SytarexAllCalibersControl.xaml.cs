@@ -15,8 +15,9 @@ public partial class SytarexAllCalibersControl : ContentView
         nameof(SytarexCaliberModelList),
         typeof(ObservableCollection<SytarexCaliberModel>),
         typeof(SytarexAllCalibersControl),
-        new ObservableCollection<SytarexCaliberModel>(),
-        BindingMode.TwoWay);
+        null,
+        BindingMode.TwoWay,
+        defaultValueCreator: bindable => new ObservableCollection<SytarexCaliberModel>());
 
     public static readonly BindableProperty SytarexCaliberSelectedItemProperty = BindableProperty.Create(
         nameof(SytarexCaliberSelectedItem),
