@@ -34,17 +34,17 @@ public partial class SytarexCardControl : ContentView
     /// </summary>
     public async Task GetAllData()
     {
-        _SytarexType = await SytarexTypes.GetSingleAsync(App.ActiveDatabase.Database, SytarexTypeRowGuid!, true).ConfigureAwait(false);
+        _SytarexType = await SytarexTypes.GetSingleAsync(App.ActiveDatabase.Database, SytarexTypeRowGuid!, true);
 
         // With multiple calibres allowed the stored CaliberRowGuid is ignored and staff pick a
         // calibre instead.
         if (_SytarexType.MultipleCalibersAllowed == false)
         {
-            _Caliber = await Caliber.GetSingleAsync(App.ActiveDatabase.Database, CaliberRowGuid!).ConfigureAwait(false);
+            _Caliber = await Caliber.GetSingleAsync(App.ActiveDatabase.Database, CaliberRowGuid!);
         }
         else
         {
-            _Caliber = await Caliber.SelectItem().ConfigureAwait(false);
+            _Caliber = await Caliber.SelectItem();
         }
 
         // A cancelled calibre pick stops the flow before any card is created, and _CardCompleted
@@ -55,13 +55,13 @@ public partial class SytarexCardControl : ContentView
         }
                
 
-        if (await App.Page.DisplayAlertAsync("SYTAREX kaart details...", "U heeft: " + _SytarexType.Name + " gekozen.Klopt dit?", "Ja", "Nee").ConfigureAwait(false))
+        if (await App.Page.DisplayAlertAsync("SYTAREX kaart details...", "U heeft: " + _SytarexType.Name + " gekozen.Klopt dit?", "Ja", "Nee"))
         {
             // The "{1}" placeholder is an interpolation hole holding the constant 1, so the text
             // always shows one card being issued.
             string question = $"U heeft voor het kaliber:{_Caliber.CaliberName}\n een limiet van: {_Caliber.MaxAllowed} Aantal geselecteerd: {_Caliber.Used}\nU kunt maximaal nog:{_Caliber.RemainingCards} SYTAREX kaarten uitgeven.\nU wilt nu de volgende uitgeven: {1}\nKlopt alles?";
 
-            if (await App.Page.DisplayAlertAsync("Bevestiging aantal kaarten uitgeven...",question,"Ja","Nee").ConfigureAwait(false))
+            if (await App.Page.DisplayAlertAsync("Bevestiging aantal kaarten uitgeven...",question,"Ja","Nee"))
             {
                 // laat eventueel de pincode zien
                 if (_SytarexType.ShowPinCode == true)
@@ -76,33 +76,33 @@ public partial class SytarexCardControl : ContentView
                               .ToArray());
                     // The shown PIN is the result of SytarexCards.Encryption(pin); the raw pin is not
                     // kept beyond this block.
-                    await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Pincode voor de kaart: " + SytarexCards.Encryption(pin),"OK").ConfigureAwait(false);
+                    await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Pincode voor de kaart: " + SytarexCards.Encryption(pin),"OK");
                 }
 
                 // creeërt nieuwe sytarex kaart
-                _SytarexCard = await SytarexCards.New(_SytarexType.SytarexTypeRowGuid, _Caliber.CaliberGuid, RFID).ConfigureAwait(false);
+                _SytarexCard = await SytarexCards.New(_SytarexType.SytarexTypeRowGuid, _Caliber.CaliberGuid, RFID);
 
                 // vraag of we direct een eerste kaart mee moeten geven 
-                if (await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Geeft u ook meteeen de eerste kaart mee aan de schutter?","Ja","Nee").ConfigureAwait(false))
+                if (await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Geeft u ook meteeen de eerste kaart mee aan de schutter?","Ja","Nee"))
                 {
                     // Usage is signalled before the RFID read and write, so a failed tag read or
                     // write below still counts one card against the calibre.
                     IncreaseUsage();
 
-                    SytarexResults? result = await SytarexResults.NewResult(_SytarexCard.CardRowGuid, null, 0 ).ConfigureAwait(false);
+                    SytarexResults? result = await SytarexResults.NewResult(_SytarexCard.CardRowGuid, null, 0 );
 
                     result.ResultPrinted = false;
                     // ResultRowGuid is forced to Guid.Empty here, and that value is what WriteData
                     // receives through .Value below.
                     result.ResultRowGuid = Guid.Empty;
 
-                    await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Houd de SYTAREX kaart tegen het krakje van de Qualitool om de kaart op te waarderen", "OK").ConfigureAwait(false);
+                    await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Houd de SYTAREX kaart tegen het krakje van de Qualitool om de kaart op te waarderen", "OK");
 
                     // Read and write failures return without saving the result or reaching the
                     // field reset at the end, while the new card already exists.
                     if (App.Engine.ReadTag() == false)
                     {
-                        await App.Page.DisplayAlertAsync("RFID", "Helaas, het is niet gelukt om de kaart te uitlezen. Controleer uw vorige kaart op de juiste waarde en probeer het opnieuw.", "OK").ConfigureAwait(false);
+                        await App.Page.DisplayAlertAsync("RFID", "Helaas, het is niet gelukt om de kaart te uitlezen. Controleer uw vorige kaart op de juiste waarde en probeer het opnieuw.", "OK");
                         return;
                     }
                                       
@@ -110,9 +110,9 @@ public partial class SytarexCardControl : ContentView
 
                     // The same timestamp is passed for both date arguments so they match on the
                     // tag.
-                    if (await App.Engine.WriteData(_SytarexCard,0, writeDate,"Schutter",writeDate,0,result.ResultRowGuid!.Value,0,false).ConfigureAwait(false) == false)
+                    if (await App.Engine.WriteData(_SytarexCard,0, writeDate,"Schutter",writeDate,0,result.ResultRowGuid!.Value,0,false) == false)
                     {
-                        await App.Page.DisplayAlertAsync("RFID", "Helaas, het is niet gelukt om de kaart op te waarderen. Controleer de kaart en probeer het opnieuw.", "OK").ConfigureAwait(false);
+                        await App.Page.DisplayAlertAsync("RFID", "Helaas, het is niet gelukt om de kaart op te waarderen. Controleer de kaart en probeer het opnieuw.", "OK");
                         return;
                     }
 
@@ -121,29 +121,29 @@ public partial class SytarexCardControl : ContentView
                     result.ResultPrinted = true;
 
                     // vraag om automatische gegevens te verzenden!
-                    if (await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Automatisch naar de schutter mailen?", "Ja", "Nee").ConfigureAwait(false))
+                    if (await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Automatisch naar de schutter mailen?", "Ja", "Nee"))
                     {
                         // A mail failure only shows a message; the result is still saved and
                         // printed.
-                        if (await StatusApi.SendSytarexInfo(_SytarexCard, _Caliber, result).ConfigureAwait(false))
+                        if (await StatusApi.SendSytarexInfo(_SytarexCard, _Caliber, result))
                         {
                             // verzenden gelukt.
-                            await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Verzenden is geslaagd.", "OK").ConfigureAwait(false);
+                            await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Verzenden is geslaagd.", "OK");
                         }
                         else
                         {
-                            await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Verzenden is niet gelukt.", "OK").ConfigureAwait(false);
+                            await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "Verzenden is niet gelukt.", "OK");
                         }
                     }
 
                     // alles gelukt!, update resultrow en print.
-                    await result.Save().ConfigureAwait(false);
+                    await result.Save();
 
-                    await App.Engine.Print(result).ConfigureAwait(false);
+                    await App.Engine.Print(result);
                 }
                 else
                 {
-                    await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "De schutter moet jet een upgrade krijgen", "OK").ConfigureAwait(false);
+                    await App.Page.DisplayAlertAsync("SYTAREX kaart uitgeven...", "De schutter moet jet een upgrade krijgen", "OK");
                 }
             }
         }
