@@ -184,7 +184,14 @@ public partial class SytarexCardControl : ContentView
 	    
 	    Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() => { clbSytarexTypes.DataSource = sytarexTypesList; });
 	    
-	    await UpdateSytarexButton();
+	    Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() =>
+	    {
+		    clbSytarexTypes.IsVisible = true;
+		    MainLoading.IsRunning = false;
+		    MainLoading.IsVisible = false;
+	    });
+	    
+	    _SempaphoreSlim_Load.Release();
     }
     
     bool _IsNotStartedExecuted = false;
