@@ -428,6 +428,7 @@ public partial class SytarexScoreCardResultControl : Grid
     private async Task DoDefaultAction()
     {
         await this.DoClick("DoDefaultAction");
+        this.OnCardHandout?.Invoke(this, new SytarexScoreCardResultControlEvent() { CurSytarexCardRowGuid = this.SytarexCardRowGuid, CurTargetNumber = this.TargetNumber, CurSaleMode = this.SaleMode });
     }
 
     private async void ButtonPrintAgainClicked(object sender, EventArgs e)
@@ -438,6 +439,7 @@ public partial class SytarexScoreCardResultControl : Grid
     private async Task DoPrintAgainAction()
     {
         await this.DoClick("DoPrintAgainAction");
+        this.OnPrintAgain?.Invoke(this, new SytarexScoreCardResultControlEvent() { CurSytarexCardRowGuid = this.SytarexCardRowGuid, CurTargetNumber = this.TargetNumber, CurSaleMode = this.SaleMode });
     }
 
     /// <summary>
