@@ -56,7 +56,7 @@ public partial class SytarexScoreCardModel : ObservableObject
     {
         int count = SytarexRegisteredScores.Count;
         int half = count / 2;
-        for (int i = 0; i < count; i++)
+        for (int i = 0; i < count - 1; i++)
         {
             // Interleaves the first half with the second. With 6 scores ordered 1 to 6, the result
             // is 1,4,2,5,3,6.
