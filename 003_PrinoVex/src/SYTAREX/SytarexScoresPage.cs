@@ -104,9 +104,7 @@ public partial class SytarexScoresPage : ContentPage, IDisposable
                 {
                     this._PageViewModel.MemberOverviewCtrlIsVisible = true;
                     this._PageViewModel.ActiveMenuItem = EnumSytarexMenuItems.submit;
-                    // This recursive call hides all panels again, so the overview and active item
-                    // set just above are reset and then handled by the member_login case.
-                    await MoveToMenuPosition(EnumSytarexMenuItems.member_login);
+                    this._PageViewModel.GridSytarexScoreCardCtrlIsVisible = true;
                 }
                 else
                 {
