@@ -75,8 +75,8 @@ namespace PrinoVex.Send
                         return result;
                     }
             }
-            // An unrecognised route sends nothing and still reports success.
-            return true;
+            // An unrecognised route sends nothing and reports failure.
+            return false;
         }
     }
 }
