@@ -20,7 +20,7 @@ internal partial class MailTemplates
 
 		// An empty Tussenvoegsel leaves two spaces between the name parts.
 		string name = memberData.Roepnaam + " " + memberData.Tussenvoegsel + " " + memberData.Naam;
-		string body = $"Geachte {name},<br><br><p>U heeft de volgende producten aangeschaft via {EnumToStringConverter.ConvertPaymentType(paymentType)}.</p>";
+		string body = $"Geachte {name},<br><br><p>U heeft de volgende producten aangeschaft via {EnumToStringConverter.ConvertPaymentType(paymentType)}.</p><div><table>";
 
 		double totaalPrijs = 0;
 
@@ -35,11 +35,13 @@ internal partial class MailTemplates
 		// The result can go negative. For example, a start credit of 10.00 and items totalling
 		// 12.50 leave -2.50.
 		double creditOver = startCredit - totaalPrijs;
-		body += "<p>U heeft een tegoed van " + startCredit.ToString("C") + " <br>Na uw aankoop is het tegoed: <b>" + creditOver.ToString("C") + "</b></p><br>";
-
 		body += "<tr><td></td><td></td><td></td><td>" + totaalPrijs.ToString("C") + "</td></tr>";
 
-		body += "</table></div><br>Met vriendelijk groet, <br>" + await App.Engine.GetTreasurerName() + "<br>Penningmeester Schietvereniging Voorbeeld";
+		body += "</table></div>";
+
+		body += "<p>U heeft een tegoed van " + startCredit.ToString("C") + " <br>Na uw aankoop is het tegoed: <b>" + creditOver.ToString("C") + "</b></p><br>";
+
+		body += "<br>Met vriendelijk groet, <br>" + await App.Engine.GetTreasurerName() + "<br>Penningmeester Schietvereniging Voorbeeld";
 		
 
 		var email = new BrivevioEmailMessage
