@@ -64,9 +64,8 @@ namespace PrinoVex.Send
             var context = App.Engine.GetDbContext();
             {
                 var setting = await context.Setting.FirstOrDefaultAsync(s => s.SettingTitle == "BCCMailServices");
-                // The null-forgiving operator means a missing "BCCMailServices" setting throws
-                // here instead of skipping this block.
-                if (setting!.RowGuid != Guid.Empty)
+                // A missing "BCCMailServices" setting skips this block.
+                if (setting != null && setting.RowGuid != Guid.Empty)
                 {
                     // The collected toEmail addresses stay local to this block and are not passed
                     // to SendEmail, which always uses bccEmail.
@@ -117,8 +116,8 @@ namespace PrinoVex.Send
             {
                 var setting = await context.Setting.FirstOrDefaultAsync(s => s.SettingTitle == "BCCMailServices");
 
-                // Throws if the "BCCMailServices" setting is absent, for the same reason as in the
-                // payment mail.
+                // Throws if the "BCCMailServices" setting is absent, because of the null-forgiving
+                // operator.
                 if (setting!.RowGuid != Guid.Empty)
                 {
                     var bccMailServiceSetting = context.BccMailServicesSettings.FirstOrDefault(f => f.RowGuid == setting.RowGuid);
