@@ -57,12 +57,12 @@ namespace PrinoVex.Send
                 var mailSettings = await GetMailSettingsAsync();
                 var emailMessage = BuildMessage(mailSettings);
 
-                // Only the first entry of each list is used; with three managers, two are never
-                // addressed.
+                // The copy address list holds at most one entry; every collected manager address
+                // is addressed.
                 if (mailingsList.Any())
                     emailMessage.Cc.Add(new MailAddress(mailingsList.First()));
-                if (mailingsAdressList.Any())
-                    emailMessage.To.Add(new MailAddress(mailingsAdressList.First()));
+                foreach (var address in mailingsAdressList)
+                    emailMessage.To.Add(new MailAddress(address));
                 // These two fixed recipients are always added, so the log line below always has a
                 // To address.
                 emailMessage.To.Add(new MailAddress("beheer@vereniging.example"));
