@@ -207,8 +207,8 @@ internal partial class Office365EWS
     {
         // Request token
         string? response = await RefreshToken(user.RefreshToken);
-        // On a null reply the user object is returned as it was, so a failed refresh still yields
-        // the stored, possibly expired, tokens.
+        // On a null reply null is returned, so a failed refresh leads the caller to a new
+        // sign-in instead of the stored, possibly expired, tokens.
         if (response != null)
         {
             // Parse token
@@ -241,7 +241,7 @@ internal partial class Office365EWS
         }
 
         // The same instance that was passed in is returned, updated in place on success.
-        return user;
+        return response != null ? user : null;
     }
 
     /// <summary>
