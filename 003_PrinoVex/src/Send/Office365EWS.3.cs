@@ -70,7 +70,7 @@ namespace PrinoVex.Send
 
 		/// <summary>
 		/// Renews the access token with the stored refresh token and updates the same object in
-		/// place. Returns null when the request or parsing throws; the changes are not saved here.
+		/// place. Returns null when the request fails or parsing throws; the changes are not saved here.
 		/// </summary>
 		public async Task<EWSUserPw> RefreshAccessToken(EWSUserPw ewsUserPw)
 		{
@@ -90,6 +90,11 @@ namespace PrinoVex.Send
 					using System.Net.Http.HttpResponseMessage responseMessage = await httpClient.PostAsync
 						("https://login.microsoftonline.com/common/oauth2/v2.0/token?client_id=" + client_id, stringContent);
 					string response = await responseMessage.Content.ReadAsStringAsync();
+					if (!responseMessage.IsSuccessStatusCode)
+					{
+						_Log.LogError("Refreshing the token failed: {error}", response);
+						return null;
+					}
 
 					//accessToken,expiresInSeconds,refreshToken
 					OAuthResponseParser parser = new OAuthResponseParser();
