@@ -12,7 +12,7 @@ namespace PrinoVex.Send
     {
         /// <summary>
         /// Returns the same object it was given, updated in place, on success; returns null on any
-        /// WebException, with _LastError set only when a protocol error carries a non-empty body.
+        /// network failure or error status, with _LastError set only when an error carries a non-empty body.
         /// </summary>
         async Task<EWSUserPw?> TokenUitVernieuwen(EWSUserPw ewsUserPw)
         {
@@ -24,6 +24,13 @@ namespace PrinoVex.Send
                 using var _httpClient = new HttpClient();
                 HttpResponseMessage response = await _httpClient.PostAsync(tokenUri, content);
                 string responseContent = await response.Content.ReadAsStringAsync();
+                if (!response.IsSuccessStatusCode)
+                {
+                    _Log.LogError("Token service returned status {StatusCode}", (int)response.StatusCode);
+                    if (!string.IsNullOrEmpty(responseContent))
+                        _LastError = new ApplicationException(responseContent);
+                    return null;
+                }
 
                 OAuthResponseParser oauthResp = new OAuthResponseParser();
                 oauthResp.Load(responseContent);
@@ -35,6 +42,10 @@ namespace PrinoVex.Send
                 // working.
                 ewsUserPw.RefreshToken = oauthResp.RefreshToken;
                 return ewsUserPw;
+            }
+            catch (HttpRequestException hex)
+            {
+                _Log.LogError(hex, "");
             }
             catch (WebException wex)
             {
