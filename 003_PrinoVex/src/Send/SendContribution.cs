@@ -58,7 +58,7 @@ namespace PrinoVex.Send
 					}
 
 					#region wait for all mails to send and other tasks to complete
-					System.Threading.Tasks.Task newTask = new(async () =>
+					System.Threading.Tasks.Task<System.Threading.Tasks.Task> newTask = new(async () =>
 					{
 						// The name is built from its parts: "Jan", "van", "Dijk" gives "Jan van
 						// Dijk". With a blank Tussenv it gives "Jan Dijk".
@@ -113,7 +113,7 @@ namespace PrinoVex.Send
 						var json = JsonConvert.SerializeObject(queueMessage);
 						await App.Engine.Database.AddToQueue(new MailboxQueue { Data = json });
 					});
-					mailTasks.Add(newTask);
+					mailTasks.Add(newTask.Unwrap());
 					newTask.Start();
 					#endregion wait for all mails to send and other tasks to complete
 
