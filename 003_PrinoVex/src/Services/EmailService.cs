@@ -105,6 +105,7 @@ public class EmailService
 				}
 				if (invalidAddress)
 				{
+					getFirstFromQueueResponse.Message.To.RemoveAll(string.IsNullOrEmpty);
 					getFirstFromQueueResponse.Message.Subject = "(ZaldaVexAdmnistratie) NIET VERSTUURD!";
 					getFirstFromQueueResponse.Message.Body = "<h1>Error<h1><div><p>E-Mail address onbekend.<br>-----------------------------<br></p></div>" + getFirstFromQueueResponse.Message.Body;
 					getFirstFromQueueResponse.Message.To.AddRange(await App.Engine.GetBoardEmailAddresses());
