@@ -15,6 +15,8 @@ public partial class MollieSettingsControl : ContentView {
 
     public MollieSettingsControl() {
         InitializeComponent();
+        // Loaded as the panel is shown, as the other panels of the settings page load theirs.
+        Loaded += async (_, _) => await Load();
     }
 
     private void ButtonCancel_Clicked(object sender, EventArgs e) {
