@@ -61,7 +61,10 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
             // replaced.
             if ( Guid.Empty == memberData.RowGuid )
             {
-                await this._PageViewModel.PopupMemberData.Clear();
+                if ( this._PageViewModel.PopupMemberData != null )
+                {
+                    await this._PageViewModel.PopupMemberData.Clear();
+                }
             }
             else
             {
