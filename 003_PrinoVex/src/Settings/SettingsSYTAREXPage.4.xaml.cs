@@ -57,7 +57,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
             foreach (SytarexCards card in typeCards)
             {
                 this._Log.LogWarning("Updating SYTAREX card for member {MemberName} ({MemberID}), SYTAREX Type: {SytarexType} -> {NewSytarexType}, Caliber: {Caliber} -> {NewCaliber}",
-                     this._PageViewModel.MemberData.FullName, this._PageViewModel.MemberData.Lid_nr, this._PageViewModel.SytarexType.Name, this._PageViewModel.NewSytarexType.Name, this._PageViewModel.SytarexCaliber.Name, this._PageViewModel.NewSytarexCaliber.Name);
+                     this._PageViewModel.MemberData.FullName, this._PageViewModel.MemberData.Lid_nr, this._PageViewModel.SytarexType?.Name, this._PageViewModel.NewSytarexType.Name, this._PageViewModel.SytarexCaliber?.Name, this._PageViewModel.NewSytarexCaliber.Name);
 
                 await App.Engine.Database.SaveSytarexCard(card, false)
                     ;
