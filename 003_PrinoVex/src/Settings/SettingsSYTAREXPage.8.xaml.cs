@@ -37,7 +37,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 
         // Format server path.
         string fileName = string.Empty;
-        // On Apple platforms the local path uses '/' separators; elsewhere '\\' is assumed. If the
+        // On Apple platforms the local path uses '/' separators; elsewhere '\\' or '/' is accepted. If the
         // separator is absent, LastIndexOf returns -1, so the whole path becomes the file name.
         if (DeviceInfo.Current.Platform == DevicePlatform.MacCatalyst || DeviceInfo.Current.Platform == DevicePlatform.iOS)
         {
@@ -45,7 +45,7 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
         }
         else
         {
-            fileName = fileFolderPath.Substring(fileFolderPath.LastIndexOf('\\') + 1);
+            fileName = fileFolderPath.Substring(fileFolderPath.LastIndexOfAny(new[] { '\\', '/' }) + 1);
         }
         // Plain concatenation, so FtpSytarexLocation must already end with a separator.
         string remotePath = ftpSettings.FtpSytarexLocation + fileName;
