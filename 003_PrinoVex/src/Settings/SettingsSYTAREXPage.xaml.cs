@@ -90,8 +90,8 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 
     /// <summary>
     /// Runs fire-and-forget from TaskTransfer. The 2500 ms wait gives the transfer time to progress
-    /// before the database change time is read. The busy indicator is then hidden here, not in
-    /// TaskTransfer.
+    /// before the database change time is read. The busy indicator is then hidden here; TaskTransfer
+    /// hides it only when it does not call this method.
     /// </summary>
     private async void SetLastWriteTime(string fileName)
     {
@@ -189,6 +189,8 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 
         string password;
 
+        bool writeTimePending = false;
+
         await SytarexSettingsService.GetUserNamePassWord(out userName, out password);
 
         // Opening the share is tried twice, with a 1000 ms pause after each try. Only the second
@@ -255,6 +257,8 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
 
                 DateTime changed = db.GetTimeOfLastChange();
 
+                writeTimePending = true;
+
                 // Not awaited, so the stored write time is updated in the background while the
                 // upload decision below continues.
                 SetLastWriteTime(remoteFilePath);
@@ -283,6 +287,14 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
                     }
                 }
             }
+        }
+
+        if (writeTimePending == false)
+        {
+            Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(() =>
+            {
+                _PageViewModel.BusyIndicatorIsVisible = false;
+            });
         }
 
         // The toast shows whichever message was set last. If the share opened but the upload
