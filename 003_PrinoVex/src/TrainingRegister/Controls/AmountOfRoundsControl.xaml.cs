@@ -105,9 +105,11 @@ public partial class AmountOfRoundsControl : Grid
         {
             button.BorderWidth = 0;
             button.BorderColor = null;
-            // Deselecting brings back the custom amount entry, but ButtonSignOutIsVisible stays
-            // true from the earlier selection, and the amount is still reported.
+            // Deselecting brings back the custom amount entry and hides sign-out; no amount is
+            // reported, since the page takes each report as the chosen count.
             CustomAmmunitionAmountCtrl.IsVisible = true;
+            ButtonSignOutIsVisible = false;
+            return;
         }
         else
         {
