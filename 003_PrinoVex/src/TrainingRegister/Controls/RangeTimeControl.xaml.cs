@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using PrinoVex.Models;
 
 namespace PrinoVex.TrainingRegister.Controls;
@@ -11,6 +12,8 @@ public partial class RangeTimeControl : Grid
             typeof(RangeTimeControl),
             defaultBindingMode: BindingMode.OneWay,
             propertyChanged: RangeBookingPropertyChanged);
+
+    private PropertyChangedEventHandler _rangeBookingChangedHandler;
 
     public RangeTimeControl()
     {
@@ -33,14 +36,16 @@ public partial class RangeTimeControl : Grid
         if (control == null)
             return;
 
-        // A null or non-RangeBooking value is ignored, so clearing the binding leaves any earlier
-        // subscription in place.
+        // The previous booking's subscription is always removed first.
+        if (oldValue is RangeBooking oldBooking && control._rangeBookingChangedHandler != null)
+            oldBooking.PropertyChanged -= control._rangeBookingChangedHandler;
+        control._rangeBookingChangedHandler = null;
+
         if (newValue is not RangeBooking rangeBooking)
             return;
 
-        // Subscribes on every new booking and never unsubscribes from the old one, so a replaced
-        // booking that still raises PropertyChanged keeps driving this control.
-        rangeBooking.PropertyChanged += async (_, e) =>
+        // Subscribes to the new booking only; the handler is kept so it can be removed later.
+        control._rangeBookingChangedHandler = async (_, e) =>
         {
             // Property names are matched as literal strings; renaming a RangeBooking property
             // without updating these cases silently stops its event from being forwarded.
@@ -72,6 +77,7 @@ public partial class RangeTimeControl : Grid
                     break;
             }
         };
+        rangeBooking.PropertyChanged += control._rangeBookingChangedHandler;
     }
 
     public RangeBooking RangeBooking
