@@ -137,10 +137,13 @@ public partial class ThursdayHandgunTimeSlotsControl : Grid
         // slot.
         if (wasHighlighted)
         {
-            // Second tap on the same button removes the highlight
+            // Second tap on the same button removes the highlight; no slot is reported, since
+            // the page takes each report as the chosen slot
 
+            _TimeSlot = string.Empty;
             selectedButton.BorderWidth = 0;
             selectedButton.BorderColor = null;
+            return;
         }
         else
         {
