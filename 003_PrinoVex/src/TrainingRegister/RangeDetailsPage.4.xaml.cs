@@ -22,6 +22,8 @@ public partial class RangeDetailsPage : ContentPage
             System.Diagnostics.Debug.WriteLine($"- Type Discipline 2: {_PageViewModel.RangeBooking.Discipline}");
             RangeCtrl.Range = _PageViewModel.RangeBooking.Range;
             DetermineIfRequiredControlsAreVisible();
+            if (_handlersWired) return;
+            _handlersWired = true;
 
             // Each discipline type shows its own group and hides the others. Rifle and handgun
             // hide the round counter, and shotgun shows it.
@@ -29,6 +31,7 @@ public partial class RangeDetailsPage : ContentPage
             {
                 if (e== DisciplineTypeSelectedEnums.RifleDiscipline)
                 {
+                    _PageViewModel.HandgunCaliberSelectionControlIsVisible = false;
                     _PageViewModel.LargeHandgunDisciplineControleIsVisible = false;
                     _PageViewModel.SmallHandgunDisciplineControleIsVisible = false;
                     _PageViewModel.AmountOfRoundsControlIsVisible = false;
@@ -223,6 +226,8 @@ public partial class RangeDetailsPage : ContentPage
     }
 
     public ValueSubscriber _valueSubscriber;
+
+    private bool _handlersWired;
 
 /// <summary>
 /// The page model decides first, then the page sets its own controls. A weapon counts as displayed
