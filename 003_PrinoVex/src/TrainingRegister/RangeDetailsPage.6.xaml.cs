@@ -52,17 +52,17 @@ public partial class RangeDetailsPage : ContentPage
         this.ButtonHandGunRange.BorderColor = Colors.Green;
         _PageViewModel.RangeBooking.RangeType = Models.EnumRangeType.HandGun;
 
-        await Task.Run(SetRange);
-        async void SetRange()
+        await SetRange();
+        async Task SetRange()
         {
             // Moet er een gun cage of kluis  aan het schietterrein bijgevoegd worden?
             if (_PageViewModel.ucl_GunCageOrPick is not null)
             {
                 _PageViewModel.RangeBooking.ConfiscatedWeaponsCageRowGUID = await this._PageViewModel.ucl_GunCageOrPick.GetSelectedWeaponsCageGuid();
             }
-            _PageViewModel.RangeBooking.RangeType = Models.EnumRangeType.Rifle;
+            _PageViewModel.RangeBooking.RangeType = Models.EnumRangeType.HandGun;
             _ePos = EnumRangeDetailsPagePosition.range_selected;
-            Navigation.PopAsync();
+            await Navigation.PopAsync();
         }
     }
 
