@@ -140,7 +140,7 @@ namespace PrinoVex.TrainingRegister
             var attendance = (await App.Engine.Database.GetAttendanceByMemberRowGuid(shooterDataModel.RowGuid, DateTime.Now.Date
                 , (await App.Engine.Database.GetAttendanceStatusTypeByName("Aangemeld")).RowGuid));
             // Sign-out happens only for today's attendance that still has the signed-in status.
-            // Without one, nothing is saved and no status message is shown.
+            // Without one, nothing is saved and a status message is shown before the page resets.
             if ((attendance != null) && (attendance.ID > 0))
             {
                 // With range reporting on, sign-out is deferred to the range details page, which
@@ -153,6 +153,11 @@ namespace PrinoVex.TrainingRegister
                 {
                     await LogOffMember(attendance);
                 }
+            }
+            else
+            {
+                _PageViewModel.SetStatusMessage("U bent vandaag al afgemeld.", false);
+                _TriggerOnDelayCompleted.SetDelay(_PageViewModel.DelayTime);
             }
         }
 
