@@ -34,17 +34,17 @@ public partial class IDScanPageViewModel : ObservableObject
         // Initials when it runs, not when Surname changed.
         MainThread.BeginInvokeOnMainThread(() =>
         {
-            GuestName = string.Concat(Initials.Trim(), " ", value.Trim());
+            GuestName = string.Concat(Initials?.Trim(), " ", value.Trim());
         });
     }
 
     partial void OnInitialsChanged(string value)
     {
         // Fires once per letter added while FirstName is rebuilt, so several GuestName updates are
-        // queued and the last one wins. Surname must be non-null here or Trim throws.
+        // queued and the last one wins. A null Surname is treated as empty.
         MainThread.BeginInvokeOnMainThread(() =>
         {
-            GuestName = string.Concat(value.Trim(), " ", Surname.Trim());
+            GuestName = string.Concat(value.Trim(), " ", Surname?.Trim());
         });
     }
 
