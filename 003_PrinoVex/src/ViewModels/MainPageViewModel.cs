@@ -277,14 +277,14 @@ internal partial class MainPageViewModel : ObservableObject
                         bool http = false;
                         string? server = null;
                         string path1 = UserInterface.GetConfigFolder;
-                        string file1 = @$"{path1}\network.cfg";
+                        string file1 = Path.Combine(path1, "network.cfg");
                         if (File.Exists(file1))
                         {
                             string[] option = File.ReadAllLines(file1);
-                            string directory = option.Where(f => f.Contains(@$"{platformFolder}=")).FirstOrDefault().Split('=')[1];
+                            string? directory = option.Where(f => f.Contains(@$"{platformFolder}=")).FirstOrDefault()?.Split('=')[1];
 
                             UserInterface.LogMessage(LogLevel.Information, $"{nameof(directory)}: {directory}");
-                            if (directory.StartsWith("http"))
+                            if (directory is not null && directory.StartsWith("http"))
                             {
                                 http = true;
                             }
@@ -317,7 +317,7 @@ internal partial class MainPageViewModel : ObservableObject
                             string path2 = Directory.EnumerateDirectories(path1).FirstOrDefault(r => r.EndsWith(Engine.GetPlatform));
                             if (syncSettings.ContainsKey("Settings") && syncSettings["Settings"].Backup)
                             {
-                                string configDestinationFolder = $"{file}/Configuration";
+                                string configDestinationFolder = "Configuration";
                                 UserInterface.LogMessage(LogLevel.Information, $"Zip-configuration: {configDestinationFolder}");
 
                                 foreach (string path in Directory.EnumerateFiles(path2, "*.cfg"))
@@ -329,7 +329,7 @@ internal partial class MainPageViewModel : ObservableObject
 
                             if (syncSettings.ContainsKey("ProjectLijsten") && syncSettings["ProjectLijsten"].Backup)
                             {
-                                string projectListsDestinationFolder = $"{file}/ProjectLists";
+                                string projectListsDestinationFolder = "ProjectLists";
                                 UserInterface.LogMessage(LogLevel.Information, $"Zip-projectlists: {projectListsDestinationFolder}");
 
                                 string pathProgram = Path.Combine(Engine.GetProgramFolder, "Data");
@@ -397,7 +397,7 @@ internal partial class MainPageViewModel : ObservableObject
                     {
                         File.Delete(file);
                     }
-                    ZipFile.ExtractToDirectory(sel.ExtraInformation, pathTemp);
+                    ZipFile.ExtractToDirectory(sel.ExtraInformation, pathTemp, true);
 
                     if (Directory.Exists(Path.Combine(Engine.GetBrivevioPath, "Files")))
                     {
