@@ -9,6 +9,7 @@ using PrinoVex.Models;
 using PrinoVex.XlsReports;
 using PrinoVex.XlsReports.Models;
 using Microsoft.Extensions.Logging;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
 using Syncfusion.Maui.Popup;
@@ -126,8 +127,7 @@ namespace PrinoVex.ViewModels
             // it does not count as an edit.
             MemberData.ID = 0;
             // This temporary handler marks the page dirty and shows Save for every change raised
-            // during loading, and it is removed again by UnsubscribeFromMemberDataEvents on the
-            // next load.
+            // during loading, and it is removed again once loading has finished.
             PropertyChangedEventHandler handler = EmptyNoteDataChanged;
             MemberData.PropertyChanged += handler;
             if (memberID.HasValue && memberID.Value > 0)
@@ -143,6 +143,8 @@ namespace PrinoVex.ViewModels
             }
             // The regular change tracker is attached only after loading, so the values filled in
             // by the load are not reported to DataChanges.
+            MemberData.PropertyChanged -= handler;
+            DataChanged = false;
             SubscribeToMemberDataEvents();
             BusyIndicatorRunning = false;
         }
@@ -192,12 +194,12 @@ namespace PrinoVex.ViewModels
                     BusyIndicatorTitle = AppConstants.BusyIndicatorTitle;
                 });
                 var waitHandle = InformationPopup.PopupToAppearOnOpening(BusyIndicatorTitle, HeaderView);
-                waitHandle.WaitOne();
+                await Task.Run(() => waitHandle.WaitOne());
             }
 
             #endregion *** LeaveHeaderAlignments RULE is used here and in MemberOverviewPage ***
 
-            await Task.Run(async () =>
+            await MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 await SetHeaderValues();
             });
