@@ -43,6 +43,9 @@ namespace PrinoVex.ViewModels
 
 			// The first member fills the page when none was chosen; an ID of 0 leaves the page as
 			// it is.
+			if (MemberData.Lid_nr != 0)
+				return;
+
 			ShooterDataModel dataItem = await App.Engine.Database.LoadFirstMember(ShowDeletedItems);
 			if (dataItem.ID == 0)
 				return;
