@@ -40,14 +40,17 @@ namespace PrinoVex.ViewModels
                 await GetPreviousFromSearchResults();
             else
             {
-                // Unlike the forward step, the result is shown without checking its ID.
+                // As with the forward step, an ID of 0 means there is no previous member.
                 ShooterDataModel previousMember = await App.Engine.Database.GetPreviousMember(MemberData.Lid_nr, ShowDeletedItems);
 
-                DataLoading(true);
-                await MemberDataUpdate(previousMember);
-                DataLoading(false);
-                ComboMemberIDVisible = false;
-                EntryMemberIDVisible = true;
+                if (previousMember.ID != 0)
+                {
+                    DataLoading(true);
+                    await MemberDataUpdate(previousMember);
+                    DataLoading(false);
+                    ComboMemberIDVisible = false;
+                    EntryMemberIDVisible = true;
+                }
             }
         }
 
