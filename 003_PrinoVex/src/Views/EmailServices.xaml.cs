@@ -68,9 +68,15 @@ public partial class EmailServices : ContentPage
         {
             foreach (ShooterDataModel item in rows)
             {
-                // A malformed or empty address throws here and ends the export; the catch below
-                // only logs it.
-                message.Bcc.Add(new MailAddress(item.E_Mail));
+                // A malformed or empty address is skipped and logged, so the export still completes.
+                if (MailAddress.TryCreate(item.E_Mail, out MailAddress address))
+                {
+                    message.Bcc.Add(address);
+                }
+                else
+                {
+                    _Log.LogWarning("Skipped member with invalid e-mail address: {Address}", item.E_Mail);
+                }
             }
             message.Subject = pageViewModel.Subject;
             message.IsBodyHtml = true;
