@@ -51,10 +51,9 @@ public partial class EnrollMatchShooterPage : ContentPage
 
 		
 
-		// Id is a fresh Guid string, so this first-character test passes only when its first hex
-		// digit is 0-9.
+		// Id is a fresh Guid string and plays no part in choosing this branch.
 		if (newIdResultItem.Bestand == "prt" && newIdResultItem.Naam.Contains(" ") &&
-			int.TryParse(newIdResultItem.Id.Substring(0, 1), out int dummy) && newIdResultItem.Naam.Substring(0, Math.Min(5, newIdResultItem.Naam.Length)).ToLower() == "vazqu")
+			newIdResultItem.Naam.Substring(0, Math.Min(5, newIdResultItem.Naam.Length)).ToLower() == "vazqu")
 		{
 			if (newIdResultItem.Naam.Split(' ').Length > 5)
             {
@@ -63,15 +62,14 @@ public partial class EnrollMatchShooterPage : ContentPage
             else
             {
 				_PageViewModel.CountryCode = newIdResultItem.Bestand;
-				// Surname starts with the last Guid character, and each name word is then appended
-				// after a space.
-				_PageViewModel.Surname = newIdResultItem.Id.Substring(newIdResultItem.Id.Length - 1);
+				// Surname starts empty, and each name word is then appended, separated by a space.
+				_PageViewModel.Surname = "";
 				int wordNo = 0;
 				while (newIdResultItem.Naam.Split(' ').Length > wordNo)
 				{
 					var wordsArray = newIdResultItem.Naam.Split(' ');
 					string word = wordsArray[wordNo];
-					_PageViewModel.Surname = _PageViewModel.Surname + " " + word;
+					_PageViewModel.Surname = (_PageViewModel.Surname + " " + word).TrimStart(' ');
 					wordNo++;
 				}
 			}
@@ -141,10 +139,10 @@ public partial class EnrollMatchShooterPage : ContentPage
 				}
 				else
 				{
-					_PageViewModel.FirstName = newIdResultItem.Naam.Split(' ')[1];
-					_PageViewModel.Initials = newIdResultItem.Naam.Split(' ')[1];
+					_PageViewModel.FirstName = newIdResultItem.Naam.Split(' ')[0];
+					_PageViewModel.Initials = wordsArray[0].Substring(0, Math.Min(1, wordsArray[0].Length)) + ".";
 				}
-				_PageViewModel.Surname = newIdResultItem.Naam.Split(' ')[0];
+				_PageViewModel.Surname = newIdResultItem.Naam.Split(' ')[wordsArray.Length > 2 ? 0 : 1];
 				if (newIdResultItem.Naam.Split(' ').Count() >2)
                     _PageViewModel.Surname = _PageViewModel.Surname + " " + newIdResultItem.Naam.Split(' ')[2];
 
