@@ -104,7 +104,7 @@ public partial class EnrollMatchShooterPage : ContentPage
         {
             // ToUpper throws if SpecifiedCountryAlpha3Code_ISO_3166 is null, whatever the "!"
             // says.
-            var idz = _IdentityDataModel.SpecifiedCountryAlpha3Code_ISO_3166!.ToUpper().ToCountryIsoName();
+            var idz = _IdentityDataModel.SpecifiedCountryAlpha3Code_ISO_3166!.ToUpper().ToCountryIsoName()?.ToAplha3Code();
             var passport_countrycode = CurFileDataApi.CurrentDecryptedFile.ID_Lic_Details.Country_ISO.ToUpper().ToCountryIsoName()?.ToAplha3Code();
             // Passes only when the scanned alpha-3 code maps to the same country as the file's
             // Country_ISO, and also equals that country's alpha-3 code as written.
