@@ -31,7 +31,7 @@ namespace PrinoVex.Views
                 var imageAnalysisClient = new ImageAnalysisClient(new Uri(Global.selectedLicense.ApiEndpoint), new Azure.AzureKeyCredential(Global.selectedLicense.ApiKey));
 
                 // Define visual features to analyze
-                VisualFeatures features = VisualFeatures.Caption | VisualFeatures.DenseCaptions | VisualFeatures.Tags | VisualFeatures.Objects | VisualFeatures.People;
+                VisualFeatures features = VisualFeatures.Caption | VisualFeatures.DenseCaptions | VisualFeatures.Tags | VisualFeatures.Objects | VisualFeatures.People | VisualFeatures.SmartCrops | VisualFeatures.Read;
 
                 if (string.IsNullOrEmpty(_PageViewModel.ID_ImagePath))
                     return;
