@@ -903,7 +903,7 @@ public partial class EnrollMatchShooterPage : ContentPage
 
             byte[] imageData = null;
 
-            var files3 = (((_PageViewModel.ShooterList.Where(o => o.IDType.ToLower().Contains(myCaption))))
+            var files3 = (((_PageViewModel.ShooterList.Where(o => o.IDType.ToLower().Contains(myCaption.ToLower())))))
                              .ToList()
                              .Select(o => o));
 
@@ -1144,6 +1144,7 @@ public partial class EnrollMatchShooterPage : ContentPage
         }
         catch (Exception exception)
         {
+            IsIDShooterPictureTransferBusy = false;
             Trace.WriteLine(exception.Message);
         }
     }
