@@ -29,6 +29,7 @@ public partial class EnrollMatchShooterPage : ContentPage
             if (_result.FileError)
             {
                 await DisplayAlert("Error", _result.ErrorMessage, "OK");
+                return;
             }
 
             if (_result.FullPath.ToLower().Contains("rijbewijs"))
