@@ -38,7 +38,10 @@ public partial class EnrollMatchShooterPage : ContentPage
             VisualFeatures.Caption |
             VisualFeatures.DenseCaptions |
             VisualFeatures.Objects |
-            VisualFeatures.Tags;
+            VisualFeatures.Tags |
+            VisualFeatures.Read |
+            VisualFeatures.People |
+            VisualFeatures.SmartCrops;
 
         
         ImageAnalysisOptions analysisOptions = new ImageAnalysisOptions { GenderNeutralCaption = true };
