@@ -130,9 +130,13 @@ public partial class EnrollMatchShooterPage : ContentPage
 				Trace.WriteLine($"   \"{detectedTag.Name}\", Bounding box {detectedObject.BoundingBox.ToString()}, Confidence {detectedTag.Confidence:F4}");
 			}
 
-			ImageBoundingBox firstBox = boundingBoxes.First();
+			ImageBoundingBox firstBox = boundingBoxes.FirstOrDefault();
 
-			if (firstBox != null)
+			if (firstBox == null)
+			{
+				boundingBoxes.Add(detectedObject.BoundingBox);
+			}
+			else
 			{
 				// A detected box is kept only when it is both wider and taller than the first box
 				// in the list.
@@ -146,7 +150,7 @@ public partial class EnrollMatchShooterPage : ContentPage
 			}
 		}
 
-		ImageBoundingBox returnImageBox = boundingBoxes.First();
+		ImageBoundingBox returnImageBox = boundingBoxes.FirstOrDefault();
 
 		if (returnImageBox != null)
 		{
