@@ -68,7 +68,7 @@ public partial class EnrollMatchShooterPage : ContentPage
 
                             // Only the second and third space-separated tokens are used; a lone
                             // first name leaves first and middle names unchanged.
-                            if (stringHelper[1].Contains(' '))
+                            if (stringHelper[1].Trim().Contains(' '))
                             {
                                 _PageViewModel.PersonFirstName = stringHelper[1].Trim().Split(' ')[0].Trim();
                                 _PageViewModel.PersonMiddleName = stringHelper[1].Trim().Split(' ')[1].Trim();
