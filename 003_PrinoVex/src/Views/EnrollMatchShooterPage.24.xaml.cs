@@ -132,9 +132,8 @@ public partial class EnrollMatchShooterPage : ContentPage
 		try
 		{
 			HideAllControls();
-			// Reads IdBackPageFilePath rather than the path passed in, so that property must
-			// already name the back image.
-			await ProcessIdDocument(_PageViewModel.IdBackPageFilePath);
+			// Processes the back image at the path passed in.
+			await ProcessIdDocument(_filePath);
 			return true;
 		}
 		catch (Exception ex)
