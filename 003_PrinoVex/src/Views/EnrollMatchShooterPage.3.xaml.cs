@@ -219,9 +219,8 @@ namespace PrinoVex.Views
 
                             line1 = sl[1];
                             // The last seven characters of the second part are dropped before
-                            // splitting on '|'. The whole file was already split on '|', so sl[1]
-                            // contains no '|' and sa0 has one element. Indexes 1 to 6 then throw.
-                            string[] sa0 = line1[..(line1.Length - 7)].Split('|');  // Original value
+                            // splitting on ','.
+                            string[] sa0 = line1[..(line1.Length - 7)].Split(',');  // Original value
                             CountryOfBirth = "TWN";
                             Address = int.Parse(sa0[0]);
                             if (Enum.TryParse(sa0[1], out Gender g)) Sex = g;
@@ -326,10 +325,8 @@ namespace PrinoVex.Views
                     {
                         string[] sl = (await File.ReadAllTextAsync(jsonFile1)).Split('|');
                         string[] sl0 = sl[0].Split(',');
-                        // sl[1] came from a split on '|', so this split returns a one-element
-                        // array, and the sl1[2] to sl1[4] reads below throw
-                        // IndexOutOfRangeException.
-                        string[] sl1 = sl[1].Split('|');
+                        // The second part is split into its comma-separated fields.
+                        string[] sl1 = sl[1].Split(',');
 
                         // Position 29 of the second field is expected to hold a sex letter. When
                         // it holds anything else, suffixes are trimmed, and a six-character date
@@ -639,11 +636,11 @@ namespace PrinoVex.Views
 
                 if (shooterDetails.Length > 2 && string.IsNullOrWhiteSpace(knsaId) == false)            // e.g. NL quest scanner
                 {
-                    // Card layout: field 5 is the birth date and field 2 the expiry. The hh
-                    // pattern is 12-hour, so an hour of 13 to 23 fails to parse.
+                    // Card layout: field 5 is the birth date and field 2 the expiry. The HH
+                    // pattern is 24-hour.
                     birthDate = DateTimeOffset.ParseExact(shooterDetails[5], "yyyy-MM-dd", CultureInfo.InvariantCulture);   // Date of Birth
                     optionalData = $"NlShootersCardTypeString={_PageViewModel.NlShootersCardTypeString}";                 // Optional data
-                    expirationDate = DateTimeOffset.ParseExact(shooterDetails[2], "yyyy-MM-ddThh:mm:sszzz", CultureInfo.InvariantCulture);
+                    expirationDate = DateTimeOffset.ParseExact(shooterDetails[2], "yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture);
                     region = Region.Unknown;
                     _PageViewModel.NationalityCode = region.ToString();
                 }
