@@ -54,8 +54,13 @@ public partial class EnrollMatchShooterPage : ContentPage
                         _IdCardDataModel.ValidUntil = _doe;
                         _IdCardDataModel.Nationality = _rowTwo.Substring(15, 3);
                         // The surname and the first names are split by the first "<<". Without
-                        // one, istart is -1 and Substring throws.
+                        // one, istart is -1 and the card is not read.
                         int istart = _mrzTest.IndexOf("<<");
+                        if (istart < 0)
+                        {
+                            _IdCardDataModel.Validity = IdCardDataModel.eValidity.not_valid;
+                            return false;
+                        }
                         List<string> _surname = new List<string>(_mrzTest.Substring(0, istart).Split('<'));
                         _surname.RemoveAll(s => s.CompareTo("") == 0);
                         // This part still begins with "<<", so the split gives leading empty
