@@ -83,6 +83,7 @@ public partial class EnrollMatchShooterPage : ContentPage
             return false;
         }
 
+        _IdCardDataModel.Dob = birthDate;
         _IdCardDataModel.Validity = IdCardDataModel.eValidity.valid;
 
         _PageViewModel.Surname = _IdCardDataModel.Surname;
