@@ -1040,8 +1040,8 @@ public partial class EnrollMatchShooterPage : global::Microsoft.Maui.Controls.Co
         }
 
         /// <summary>
-        /// Counts an attempt, then branches on documentCount as set earlier by
-        /// getDynamicMethodgetParent.
+        /// Counts an attempt, then stores and branches on the count of entries matching the
+        /// cached predicate in fp.dkd.
         /// </summary>
         private static void DynamicTypeInfoPlus(
             ref int nextBlock,
@@ -1075,7 +1075,8 @@ public partial class EnrollMatchShooterPage : global::Microsoft.Maui.Controls.Co
         {
             var nextAttempt = attempt + 1;
             attempt = nextAttempt;
-            global::System.Linq.Enumerable.Count(page._PageViewModel.ID_ImageDetailsList, fp.dkd ?? (fp.dkd = new global::System.Func<string, bool>(fp.djh.dkp)));
+            var count = global::System.Linq.Enumerable.Count(page._PageViewModel.ID_ImageDetailsList, fp.dkd ?? (fp.dkd = new global::System.Func<string, bool>(fp.djh.dkp)));
+            documentCount = count;
             // documentCount == 2 gives ((1 - 1) * -1) + 8 = 8, and any other count gives 9.
             var target = ((2 == documentCount ? 1 : 0) + -1) * -1 * 1 + 8;
             nextBlock = target;
