@@ -49,6 +49,10 @@ public partial class EnrollMatchShooterPage : ContentPage
 
                     // Zoek 2 << Split in namen
                     var foundAt = cleanMRZ.Substring(5).IndexOf("<<");
+                    if (foundAt < 0)
+                    {
+                        return false;
+                    }
                     // foundAt is counted from index 5, so it is the surname's length. Given names
                     // start at foundAt + 5, the '<<' itself.
                     var surnameInMRZ = new List<string>(cleanMRZ.Substring(5, foundAt).Split('<'));//surnameInMRZ
@@ -59,7 +63,7 @@ public partial class EnrollMatchShooterPage : ContentPage
                     givenNamesInMRZ.RemoveAll(x => x == "");
 
                     IDInMRZ++;
-                    _PageViewModel.Surname = surnameInMRZ.ElementAt(0);
+                    _PageViewModel.Surname = surnameInMRZ.FirstOrDefault() ?? string.Empty;
 
                     _PageViewModel.FirstName = string.Empty;
                     foreach (var name in givenNamesInMRZ)
