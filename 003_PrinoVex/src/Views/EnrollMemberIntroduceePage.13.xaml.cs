@@ -198,10 +198,10 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 				this._IdCardDataModel.Dob = idDateTimeFilesList;
 				this._PageViewModel.DateOfBirth = idDateTimeFilesList.ToString("dd-MM-yyyy");
 
-				// The expiry date is taken from a fixed offset from the end of the spaced-stripped
-				// line: the six characters starting 25 from the end, parsed as yyMMdd. A line
-				// whose length differs from that layout yields the wrong six characters or throws.
-				DateTime validuntil = DateTime.ParseExact(mrz2Fields.Substring(mrz2Fields.Length-25,6), "yyMMdd", null);
+				// The expiry date is taken from a fixed offset from the start of the spaced-stripped
+				// line: the six characters starting at position 8, parsed as yyMMdd. A line
+				// that differs from that layout yields the wrong six characters or throws.
+				DateTime validuntil = DateTime.ParseExact(mrz2Fields.Substring(8,6), "yyMMdd", null);
 				this._IdCardDataModel.ValidUntil = validuntil;
 				this._PageViewModel.ValidUntil = validuntil.ToString("dd-MM-yyyy");
 				return (true);
