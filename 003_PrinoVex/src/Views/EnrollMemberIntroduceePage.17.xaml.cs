@@ -57,7 +57,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 			return;
 
 		_eImageProcessingState = eImageProcessingState.processing_card;
-		if (string.IsNullOrWhiteSpace(_PageViewModel.Barcode))
+		if (!string.IsNullOrWhiteSpace(_PageViewModel.Barcode))
 			return;
 
 		_PaintShapes.Clear();
