@@ -66,7 +66,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
         };
 
         output += $"\r\nTekst heb ik ook kunnen lezen in de foto:";
-        foreach (DetectedTextLine line in result.Value.Read.Blocks[0].Lines)
+        foreach (DetectedTextLine line in result.Value.Read.Blocks.Count > 0 ? result.Value.Read.Blocks[0].Lines : Array.Empty<DetectedTextLine>())
         {
             output += $" '{line.Words[0].Text}'";
         };
