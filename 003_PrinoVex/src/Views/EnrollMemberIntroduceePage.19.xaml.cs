@@ -135,7 +135,9 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                                                                                   "A", "Size", "ImageSizeX", _previousimageResult.Stream.Length.ToString());
                         }
 
-                        return DExportImportPictureText.GetTextFromCapturedImageFile(_previousimageResult.Stream, localFilePath, member, out bool SuccessfulParse);
+                        ImageCapture.RunCameraCaptureUI(localFilePath);
+
+                        return DExportImportPictureText.GetTextFromCapturedImageFile(_previousimageResult?.Stream ?? new MemoryStream(File.ReadAllBytes(localFilePath)), localFilePath, member, out bool SuccessfulParse);
                     }
                     else
                     {
@@ -333,7 +335,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 
                         ImageCapture.RunCameraCaptureUI(localFilePath);
 
-                        return DExportImportPictureText.GetTextFromCapturedImageFile(_previousimageResult.Stream, localFilePath, member, out _);
+                        return DExportImportPictureText.GetTextFromCapturedImageFile(_previousimageResult?.Stream ?? new MemoryStream(File.ReadAllBytes(localFilePath)), localFilePath, member, out _);
                     }
                     else
                     {
@@ -544,7 +546,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 
                         ImageCapture.RunCameraCaptureUI(localFilePath);
 
-                        return DExportImportPictureText.GetTextFromCapturedImageFile(_previousimageResult.Stream, localFilePath, members, out _);
+                        return DExportImportPictureText.GetTextFromCapturedImageFile(_previousimageResult?.Stream ?? new MemoryStream(File.ReadAllBytes(localFilePath)), localFilePath, members, out _);
                     }
                     else
                     {
