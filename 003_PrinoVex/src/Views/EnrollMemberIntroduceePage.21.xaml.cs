@@ -66,10 +66,10 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 		Debug.WriteLine("  Dense Captions:");
 		foreach (DenseCaption denseCaption in result.DenseCaptions.Values)
 		{
-			string caps = denseCaption.Caption.ToString().ToLower();
+			string caps = denseCaption.Text.ToString().ToLower();
 			if (caps.Contains("paspoort") || caps.Contains("driver"))
 			{
-                Debug.WriteLine($"   Caption: '{denseCaption.Caption}', Confidence: {denseCaption.Confidence:F4}");
+                Debug.WriteLine($"   Caption: '{denseCaption.Text}', Confidence: {denseCaption.Confidence:F4}");
                 Debug.WriteLine($"     BoundingBox: [{denseCaption.BoundingBox}]");
             }			
         }
