@@ -136,8 +136,8 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                 }
 
                 IdentityCameraView.EvaluateJavaScriptAsync($"SetTestFormValue(" +
-                                                           $"'{_PageViewModel.ID_Value.ToUpper()}', " +
-                                                           $"'{_PageViewModel.ID_Authority.ToUpper()}', " +
+                                                           $"{JsonSerializer.Serialize(_PageViewModel.ID_Value.ToUpper())}, " +
+                                                           $"{JsonSerializer.Serialize(_PageViewModel.ID_Authority.ToUpper())}, " +
                                                            $"'{_PageViewModel.ID_ExpiryDate}', " +
                                                            $"'{_PageViewModel.ID_IssueDate}', " +
                                                            $"'{_PageViewModel.ID_BirthDate}', " +
