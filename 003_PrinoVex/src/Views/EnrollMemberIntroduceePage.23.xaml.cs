@@ -121,10 +121,9 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             if (detectedLine == null) continue;
 
             found = 0;
-            // The first polygon point gives the top-left corner and the last point overwrites the
-            // far corner. For points (10,20),(110,20),(110,50),(10,50) the result is 10,20 to
-            // 10,50, so the width only comes out as the line width if the last point lies to the
-            // right.
+            // The first polygon point gives the top-left corner and the largest X and Y of the
+            // other points give the far corner. For points (10,20),(110,20),(110,50),(10,50) the
+            // result is 10,20 to 110,50, whichever corner comes last.
             foreach (ImagePoint point in detectedLine.BoundingPolygon) {
                 if (found == 0) {
                     locX = point.X;
@@ -133,8 +132,8 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                     continue;
                 }
 
-                locX2 = point.X;
-                locY2 = point.Y;
+                locX2 = Math.Max(locX2, point.X);
+                locY2 = Math.Max(locY2, point.Y);
             }
 
             // Stop at the first label found so that earlier entries in the list take priority over
@@ -185,8 +184,8 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                     continue;
                 }
 
-                locX2 = point.X;
-                locY2 = point.Y;
+                locX2 = Math.Max(locX2, point.X);
+                locY2 = Math.Max(locY2, point.Y);
             }
 
             break;
@@ -258,9 +257,9 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                 foreach (FtpListItem dt in files.ToList()) {
                     if (dt.Name.ToLower().EndsWith(".jpg")) {
                         // We found file left/right
-                        if (right < dt.Modified.Date) {
+                        if (right < dt.Modified) {
                             filename1 = dt.FullName;
-                            right = dt.Modified.Date;
+                            right = dt.Modified;
                         }
                     }
                 }
