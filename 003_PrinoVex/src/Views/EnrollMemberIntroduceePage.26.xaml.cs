@@ -322,8 +322,8 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 
 		async void TakePassportPhoto()
 		{
-			// Parsing runs on a BackgroundWorker so OCR does not block the UI thread;
-			// OnPageUnLoaded disposes the worker.
+			// Parsing is started from a BackgroundWorker, which hands its UI work to the main
+			// thread; OnPageUnLoaded disposes the worker.
 			parseCameraWorker = new BackgroundWorker();
 			parseCameraWorker.DoWork += ParseCameraWorkerWhorker;
 			parseCameraWorker.RunWorkerCompleted += ParseCameraWorkerCompleted;
@@ -358,6 +358,8 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 							{
 								EzoPassportImage = Engine.PasswordPassportPhoto;
 								_PageViewModel.IdImageToProcess = Engine.PasswordPassportPhoto;
+								MainThread.InvokeOnMainThreadAsync(() =>
+								{
 								bool result = ParseOcrImageResult(Engine.PasswordPassportPhoto);
 								_PageViewModel.IdPassportPhotoCheck = false;
 								_gettingPassportPhotographic = false;
@@ -386,6 +388,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                                         });
                                     }
                                 }
+								}).Wait();
 							}
 						}
 						catch (Exception ex)
@@ -464,10 +467,10 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 							
 							passport = IDCheckHelper.GetCheckDigit(passport, out var checkDigitSuccess);
 							// limit is 4 when the check digit passes and 3 when it fails, so
-							// ValidityOk is true only when the check digit fails; the popup shows
-							// only when it passes.
+							// ValidityOk is true only when the check digit passes; the popup shows
+							// only when it fails.
 							var limit = (checkDigitSuccess ? 1 : 0) + 3;
-							OCRChunk.ValidityOk = (limit == 3);
+							OCRChunk.ValidityOk = (limit == 4);
 
 							if (!OCRChunk.ValidityOk)
 							{
@@ -517,10 +520,9 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 									OCRChunk.ParsedInfo.Add("Gender", _PageViewModel.GenderList[genderId]);
 
 									var nationality = trText.Substring(54, 3).TrimStart(nullchars);
-									// IndexOf returns -1 when "RSA" is missing, and Substring(-1)
-									// throws, so the null branch below is never reached; the outer
-									// catch logs the error and returns false.
-									var cc = nationality.Substring(nationality.IndexOf("RSA"));
+									// IndexOf returns -1 when "RSA" is missing; cc is then null and
+									// the nationality read from the zone is used.
+									var cc = nationality.IndexOf("RSA") >= 0 ? nationality.Substring(nationality.IndexOf("RSA")) : null;
 									if (cc != null)
 										_PageViewModel.SelectedCountryPosition = _PageViewModel.CountryCodesList.IndexOf(IDCheckHelper.GetCountryCodeString(cc));
 									else
@@ -593,7 +595,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 							_PageViewModel.SelectedCountryPosition = _PageViewModel.CountryCodesList.IndexOf(SAcountryCode);
 							OCRChunk.ParsedInfo.Add("Nationality", SAcountryCode);
 
-							var idRow2 = OCRChunk.TextLines[1];
+							var idRow2 = OCRChunk.TextLines[0];
 							var DateOfBirth = IDRow1.Substring(0, 6);
 							// ParseExact with "yyMMdd" applies the culture's two-digit-year rule,
 							// so for example "850312" parses as 12 March 1985.
@@ -604,13 +606,13 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 							_PageViewModel.BirthDateSelectionTracking = birthDay;
 							OCRChunk.BirthDate = _PageViewModel.BirthDateSelectionTracking.ToString("dd-MM-yyyy");
 
-							var femalemarker = (char)0x3c46;
-							var malemarker = (char)0x3c4d;
+							var femalemarker = 'F';
+							var malemarker = 'M';
 
 							// The gender character is read just before "RSA" and compared with
 							// single-character markers; the nested check decides between the
-							// female and male entries.
-							var gender = IDRow1.Substring(IDRow1.IndexOf("RSA") -1, 1) == femalemarker.ToString()  ? (IDRow1.Substring(IDRow1.IndexOf("RSA") - 1, 1) == malemarker.ToString() ? _PageViewModel.GenderList[(int)AppConstants.Gender.female] : _PageViewModel.GenderList[(int)AppConstants.Gender.male]) : _PageViewModel.GenderList[(int)AppConstants.Gender.other];
+							// male and other entries.
+							var gender = IDRow1.Substring(IDRow1.IndexOf("RSA") -1, 1) == femalemarker.ToString()  ? _PageViewModel.GenderList[(int)AppConstants.Gender.female] : (IDRow1.Substring(IDRow1.IndexOf("RSA") - 1, 1) == malemarker.ToString() ? _PageViewModel.GenderList[(int)AppConstants.Gender.male] : _PageViewModel.GenderList[(int)AppConstants.Gender.other]);
 							var genderId = _PageViewModel.GenderList.IndexOf(gender);
 							_PageViewModel.SelectedGenderPosition = genderId;
 							OCRChunk.Gender = _PageViewModel.GenderList[genderId];
@@ -922,9 +924,9 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 
 				if (m1)
 				{
-					// Convert.ToInt64 throws on non-numeric text, and this event handler does not
-					// catch it.
-					l = BrivevioTextFieldFilterBehavior.GetNumeric(Convert.ToInt64(e.NewTextValue));
+					// Text that is not a whole number marks the ID invalid.
+					if (!long.TryParse(e.NewTextValue, out l)) { _PageViewModel.IdValidId1 = false; return; }
+					l = BrivevioTextFieldFilterBehavior.GetNumeric(l);
 					r = Convert.ToInt32(l);
                     if (r >= 0) _PageViewModel.IdValidId1 = true;
 				}
@@ -954,15 +956,16 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             if (id != null)
 			{
                 string i = id.Text;
-                string value = BrivevioTextFieldFilterBehavior.GetNumeric(Convert.ToInt64(i)).ToString();
+                if (!long.TryParse(i, out var n)) { _PageViewModel.IdValidId1 = false; return; }
+                string value = BrivevioTextFieldFilterBehavior.GetNumeric(n).ToString();
                 
                 // This value is overwritten at once by IDCheck, so the length test does not affect
                 // the result.
                 _PageViewModel.IdValidId1 = value.Length == 13 ? true : false;
                 _PageViewModel.IdValidId1 = IDCheckHelper.IDCheck(Country, value, _PageViewModel);
 
-				if (_PageViewModel.IdValidId1) { _PageViewModel.SelectedGenderPosition = Convert.ToInt32((value.Substring((value.Length - 2), 1))); ValidId("Enroll Member ID NUmber", true); }
-                else ValidId("Enroll Member ID NUmber", false);
+				if (_PageViewModel.IdValidId1) { _PageViewModel.SelectedGenderPosition = Convert.ToInt32((value.Substring((value.Length - 2), 1))); ValidId("Enroll Member ID Number", true); }
+                else ValidId("Enroll Member ID Number", false, AppConstants.TextID);
             }
         }
 
