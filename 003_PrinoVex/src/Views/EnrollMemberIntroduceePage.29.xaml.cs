@@ -60,8 +60,10 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 				_PageViewModel!.IdPhotoFilePath = filePath;
 				_PageViewModel.IdImageToProcess = filePath;
 			}
-			catch (Exception)
-			{ }
+			catch (Exception ex)
+			{
+				System.Diagnostics.Debug.WriteLine($"GetPhotoFromID failed for '{filePath}': {ex}");
+			}
 			finally
 			{
 				// Runs on success and on failure, so the file handle is always released.
