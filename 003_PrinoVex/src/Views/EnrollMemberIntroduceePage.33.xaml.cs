@@ -124,11 +124,19 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                 var cts = new CancellationTokenSource();
                 cts.CancelAfter(TimeSpan.FromSeconds(30));
 
-                await vision.AnalyzeAsync(
-                    BinaryData.FromStream(memoryStream),
-                    VisualFeatures.Tags | VisualFeatures.Caption | VisualFeatures.Objects | VisualFeatures.Read | VisualFeatures.SmartCrops | VisualFeatures.People,
-                    cancellationToken: cts.Token
-                );
+                try
+                {
+                    await vision.AnalyzeAsync(
+                        BinaryData.FromStream(memoryStream),
+                        VisualFeatures.Tags | VisualFeatures.Caption | VisualFeatures.Objects | VisualFeatures.Read | VisualFeatures.SmartCrops | VisualFeatures.People,
+                        cancellationToken: cts.Token
+                    );
+                }
+                catch (OperationCanceledException)
+                {
+                    ShowBirthPlaceKeyboard();
+                    return;
+                }
 
                 if (IdFrontPage.IsValid)
                 {
