@@ -41,6 +41,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 		catch (Exception ex)
 		{
 			_PageViewModel.StatusMessage = "ERROR, even geduld aub...";
+			_eImageProcessingState = eImageProcessingState.processing_completed;
 		}
 		finally
 		{
