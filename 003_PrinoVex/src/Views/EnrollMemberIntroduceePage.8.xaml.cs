@@ -27,8 +27,11 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 
             if (introducees.Count >= 2)
             {
-                await DisplayAlertAsync("Maximum gemachtigden bereikt", "Je hebt reeds het maximale van 2 te introduceren gasten bereikt.", "Oké");
-                await Shell.Current.GoToAsync(CoreApp.GetRoute(AllPages.EnrollMemberPage));
+                await MainThread.InvokeOnMainThreadAsync(async () =>
+                {
+                    await DisplayAlertAsync("Maximum gemachtigden bereikt", "Je hebt reeds het maximale van 2 te introduceren gasten bereikt.", "Oké");
+                    await Shell.Current.GoToAsync(CoreApp.GetRoute(AllPages.EnrollMemberPage));
+                });
             }
         });
 
