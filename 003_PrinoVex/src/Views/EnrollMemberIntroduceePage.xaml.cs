@@ -145,9 +145,9 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                         await IdCardHelper.UseAIToExtractDateAndNormalizeId(_countryCode, EntryDate.Text, idRow2);
                     if (sppModel != null)
                     {
-                        // The whole row is replaced by normalised date followed by normalised ID.
+                        // The whole row is replaced by normalised ID followed by normalised date.
                         // Later fixed-position reads depend on that order.
-                        idRow2 = sppModel!.DateNormalized + sppModel.IdIdNormalized;
+                        idRow2 = sppModel!.IdIdNormalized + sppModel.DateNormalized;
                     }
                 }
                 catch (Exception ex)
@@ -169,6 +169,11 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 
                 // find a good match
                 foundCard = GetBestCardMatch(_PageViewModel.ResultDataList, idRow2);
+                if (foundCard == null)
+                {
+                    UpdateMemberNameAndOverview();
+                    return;
+                }
 
                 _IdCardDataModel = foundCard.CardResult;
                 _PageViewModel.IdCardDataModel = foundCard.CardResult;
@@ -212,6 +217,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                 {
                     loadedIdRow2 = field.FieldValue.Replace(" ", "");
                     _IdentityDataModel.ID_Number = field.FieldValue;
+                    loadedId = field.FieldValue;
                 }
 
                 // This reads the page's current card model, not item, so it gives the same value
@@ -231,11 +237,11 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                 }
             }
 
-            string extractedNationality = extractedIdRow2.Substring(40, 3);
+            string extractedNationality = RowPart(extractedIdRow2, 40, 3);
 
             // Only templates whose Id field is longer than ten characters once spaces are removed
             // take part. A match on the first nine row characters wins outright; otherwise the
-            // template is kept only when characters 41-43 equal characters 9-12.
+            // template is kept only when characters 41-43 equal characters 9-11.
             if (loadedIdRow2.Length > 10)
             {
                 foundCard = new TemplateDetectionModel
@@ -255,7 +261,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                 }
 
                 // Someone from this country
-                if (extractedIdRow2.Substring(41, 3) == machineReadableType)
+                if (RowPart(extractedIdRow2, 41, 3) == machineReadableType.Substring(0, 3))
                 {
                     break;
                 }
@@ -286,7 +292,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                     }
                 }
 
-                string extractedNationality = extractedIdRow2.Substring(40, 3);
+                string extractedNationality = RowPart(extractedIdRow2, 40, 3);
 
                 // Both branches below break, so this fallback only ever examines the first
                 // template whose Id field is longer than ten characters.
@@ -317,7 +323,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                     _IdentityDataModel.ID_Number = extractedIdRow2.Substring(0, 9);
 
                     // Someone from this country
-                    if (machineModel != null && extractedIdRow2.Substring(41, 3) == machineReadableType)
+                    if (machineModel != null && RowPart(extractedIdRow2, 41, 3) == machineReadableType.Substring(0, 3))
                     {
                         foundCard = new TemplateDetectionModel
                         {
@@ -358,6 +364,11 @@ public partial class EnrollMemberIntroduceePage : ContentPage
         return foundCard;
     }
 
+    private static string RowPart(string row, int start, int length)
+    {
+        return row.Length >= start + length ? row.Substring(start, length) : "";
+    }
+
     /// <summary>
     /// Updates the "GuestName" on the screen
     /// </summary>
@@ -388,7 +399,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             // make new id checksum
             string newIdCheckDigit = IdCardHelper.GetCheckDigit(idRow2.Substring(0, 9).Replace("o", "0"), out bool isGoodSoFar);
             // make new dob checksum
-            string newDOBCheckDigit = IdCardHelper.GetCheckDigit(idRow2.Substring(0, 15).Replace("o", "0"), out isGoodSoFar);
+            string newDOBCheckDigit = IdCardHelper.GetCheckDigit(idRow2.Substring(10, 7).Replace("o", "0"), out isGoodSoFar);
             // make new overall checksum
             string overallFinalCheckDigit =
                 IdCardHelper.GetCheckDigit(
@@ -465,7 +476,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                 MemberOverviewCtrl.IDTitle = rdONE.IdentityCardType;
             }
 
-            if (_PageViewModel.ID_DetailsList.Count > 0)
+            if (_PageViewModel.ID_DetailsList.Count > 1)
             {
                 // Passport row fields by position: number 0-8, type 9-12, three characters at
                 // 15-17. The row must be at least 18 characters long.
@@ -481,7 +492,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
         {
             if (_IdCardDataModel.IdTypeCode == "ID-Type")
             {
-                if (_PageViewModel.ID_DetailsList.Count > 0)
+                if (_PageViewModel.ID_DetailsList.Count > 2)
                 {
                     // GetIdDetailFromEnd(3) needs at least three entries; with fewer, ElementAt
                     // throws.
@@ -519,15 +530,15 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             MemberOverviewCtrl.PassportCountry = rd.Country;
         }
 
-        // The ID number is checked in the last entry, but the repair reads entry 1 and writes the
-        // last one. With exactly two entries these are the same row.
+        // The ID number is checked in the last entry, and the repair reads and writes that same
+        // entry.
         if (_PageViewModel.ID_DetailsList.Count >= 2)
         {
             // validate important fields
             if (!IdCardHelper.IsValidId(_PageViewModel.ID_DetailsList[_PageViewModel.ID_DetailsList.Count - 1].Substring(0, 9)))
             {
                 var fixerservice = new OCRFixers(_Log);
-                _PageViewModel.ID_DetailsList[_PageViewModel.ID_DetailsList.Count - 1] = fixerservice.OCRFixIDRow2(_PageViewModel.ID_DetailsList[1], _countryCode, out bool fixmade1);
+                _PageViewModel.ID_DetailsList[_PageViewModel.ID_DetailsList.Count - 1] = fixerservice.OCRFixIDRow2(_PageViewModel.ID_DetailsList[_PageViewModel.ID_DetailsList.Count - 1], _countryCode, out bool fixmade1);
             }
         }
 
@@ -542,7 +553,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                 string idRow2 = fixerservice.OCRFixIDRow2(_PageViewModel.ID_DetailsList[1], _countryCode, out bool fixmade);
                 if (fixmade)
                 {
-                    _PageViewModel.ID_DetailsList[_PageViewModel.ID_DetailsList.Count - 1] = idRow2;
+                    _PageViewModel.ID_DetailsList[1] = idRow2;
                     MemberOverviewCtrl.DateBirthIsValid = true;
                     DateParseResponse JsonDateResult = await IdCardHelper.UseAIToExtractDate(_countryCode, IdCardHelper.IdFieldFormat(idRow2.Substring(13, 6)));
                     if (JsonDateResult.Data != "error" && JsonDateResult.Data != "{}")
@@ -580,7 +591,7 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             if (_IdCardDataModel.IdTypeCode == "ID-Type")
             {
                 // add TD1 info to the overview and store it in the viewmodel
-                if (_PageViewModel.ID_DetailsList.Count > 0)
+                if (_PageViewModel.ID_DetailsList.Count > 2)
                 {
                     if(_PageViewModel.ID_DetailsList.Count > 1) 
                         EntryIdNumber.Text = GetIdDetailFromEnd(1);
