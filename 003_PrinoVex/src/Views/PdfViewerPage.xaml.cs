@@ -47,9 +47,9 @@ public partial class PdfViewerPage : Microsoft.Maui.Controls.ContentPage
             else
                 PrintPDF();
 
-            fileStream.Flush();
-            fileStream.Close();
-            fileStream.Dispose();
+            fileStream?.Flush();
+            fileStream?.Close();
+            fileStream?.Dispose();
 
             await ClosePdfWindow();
         }
