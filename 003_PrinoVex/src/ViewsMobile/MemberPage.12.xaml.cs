@@ -64,7 +64,7 @@ namespace PrinoVex.ViewsMobile
 
             // Open slides the menu up by its own height (for example 120 units tall gives -120);
             // close returns it to 0, so the target is computed before the open flag flips.
-            double targetBannerY = _isMenuOpen ? -menuItems.Height : 0;
+            double targetBannerY = _isMenuOpen ? 0 : -menuItems.Height;
             double targetMenuOpacity = _isMenuOpen ? 0.0 : 1.0;
 
             // Before layout the menu has no height, so there is nothing to slide; the busy flag is
