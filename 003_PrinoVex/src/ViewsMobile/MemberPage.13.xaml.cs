@@ -86,11 +86,19 @@ public partial class MemberPage : ContentPage
         // The unsaved-changes prompt comes before the record step, so the user decides while the
         // current record is still shown.
         await CheckForSave();
+        if (!_checkForSaveConfirmed)
+        {
+            return;
+        }
         await _PageViewModel.PreviousRecord();
     }
     private async void OnNextRecordClicked(object sender, EventArgs e)
     {
         await CheckForSave();
+        if (!_checkForSaveConfirmed)
+        {
+            return;
+        }
         await _PageViewModel.NextRecord();
     }
     private async Task LastRecord()
@@ -123,8 +131,11 @@ public partial class MemberPage : ContentPage
         await CloseMenu();
     }
 
+    private bool _checkForSaveConfirmed;
+
     private async Task CheckForSave()
     {
+        _checkForSaveConfirmed = false;
         // Controleer of de pagina gewijzigd is voordat je naar een andere pagina gaat
         if (_PageViewModel != null && _PageViewModel.IsDirty == true)
         {
@@ -135,6 +146,8 @@ public partial class MemberPage : ContentPage
                 return;
             }
         }
+
+        _checkForSaveConfirmed = true;
 
         // Absolute route, so the loading page replaces the current Shell stack.
         await Shell.Current.GoToAsync("//LoadingPage");
