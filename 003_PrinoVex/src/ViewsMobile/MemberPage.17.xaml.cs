@@ -22,7 +22,7 @@ public partial class MemberPage : ContentPage
                 FileTypes = new FilePickerFileType(
                     new Dictionary<DevicePlatform, IEnumerable<string>>
                     {
-                { DevicePlatform.iOS, new[] { "public.my.proprietary.type" } },
+                { DevicePlatform.iOS, new[] { "com.adobe.pdf", "public.plain-text", "public.png", "com.compuserve.gif", "public.jpeg" } },
                 { DevicePlatform.Android, new[] { "application/pdf", "text/plain", "image/png", "image/gif", "image/jpeg" } },
                 { DevicePlatform.WinUI, new[] { "png", "pdf", "txt", "jpeg" } },
                 { DevicePlatform.MacCatalyst, new[] { "image/png", "application/pdf" } },
