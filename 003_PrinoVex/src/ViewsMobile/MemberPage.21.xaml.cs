@@ -93,10 +93,10 @@ public partial class MemberPage : ContentPage
         {
             // Hidden first so the button never shows before the binding resolves.
             exportButton.IsVisible = false;
-            e.Toolbar.BindingContext = exportButton;
-            // The toolbar's BindingContext is the button itself, so this path resolves through the
-            // button's own BindingContext. The export button is visible only to admins.
-            exportButton.SetBinding(IsVisibleProperty, "BindingContext.UserContext.SelectedElevationMark.IsAdmin");
+            e.Toolbar.BindingContext = BindingContext;
+            // The toolbar's BindingContext is the page's view model, which the button inherits, so
+            // this path resolves through the view model. The export button is visible only to admins.
+            exportButton.SetBinding(IsVisibleProperty, "UserContext.SelectedElevationMark.IsAdmin");
         }
     }
 
