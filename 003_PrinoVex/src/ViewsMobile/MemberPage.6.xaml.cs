@@ -96,7 +96,7 @@ public partial class MemberPage : ContentPage
             TextBoxName += " " + _memberpage.Postalcode.Text;
 
             await _PageViewModel.SetPersonalData(TextBoxName + "_gegevens.pdf", _memberpage.LastName.Text, _memberpage.FirstName.Text, _memberpage.Gender.SelectedItem.ToString(), _memberpage._Address.Text + " " + _memberpage.Housenumber.Text,
-                                        _memberpage.Postalcode.Text, _memberpage.Postalcode.Text, _memberpage.City.Text, _memberpage.Country.SelectedItem.ToString(), _memberpage.Phone.Text, _memberpage.Mail_Address.Text,
+                                        _memberpage.Postalcode.Text, _memberpage.Postalcode.Text, _memberpage.City.Text, _memberpage.Country.Text, _memberpage.Phone.Text, _memberpage.Mail_Address.Text,
                                         _memberpage.BirthDate.Date.ToString()
             );
 
@@ -588,7 +588,7 @@ public partial class MemberPage : ContentPage
 
     async void ClubList_Clicked(object sender, EventArgs e)
     {
-        if (await DisplayAlertAsync("Warning", "Weet je zeker dat je dit document wilt maken?", "Ok") == false)
+        if (await DisplayAlertAsync("Warning", "Weet je zeker dat je dit document wilt maken?", "Ja", "Nee") == false)
         {
             return;
         }
@@ -604,7 +604,7 @@ public partial class MemberPage : ContentPage
     /// </summary>
     async void MemberCard_Clicked(object sender, EventArgs e)
     {
-        if (await DisplayAlertAsync("Warning", "Weet je zeker dat je dit document wilt maken?", "Ok") == false)
+        if (await DisplayAlertAsync("Warning", "Weet je zeker dat je dit document wilt maken?", "Ja", "Nee") == false)
         {
             return;
         }
