@@ -28,7 +28,7 @@ public partial class WeaponCleaningControl : ContentView
 
     public async Task Load()
     {
-        WeaponsList.Clear();
+        MainThread.BeginInvokeOnMainThread(() => WeaponsList.Clear());
         var weapons = await App.Engine.Database.GetAllWeaponsAsync(true);
         var list = new List<WeaponsModel>();
         foreach (var item in weapons)
