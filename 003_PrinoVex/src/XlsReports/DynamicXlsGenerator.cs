@@ -49,16 +49,16 @@ namespace PrinoVex.XlsReports
                 worksheet.Pictures.AddPicture(1, 1, imageStream, 20, 20);
                 worksheet.IsGridLinesVisible = false;
 
-                char column = 'A';
+                int column = 1;
                 // Headers go in row 1, one column per selected field, starting at A.
                 foreach (ReportParameters header in xlsSelectedAttributes.Where(x => x.IsSelected))
                 {
-                    worksheet.Range[column + "1"].Text = header.FieldName;
+                    worksheet.Range[1, column].Text = header.FieldName;
                     column++;
                 }
 
                 int row = 2;
-                column = 'A';
+                column = 1;
                 List<ShooterDataModel> shooters = await App.Engine.Database.GetAllMembers();
                 foreach (ShooterDataModel shooter in shooters)
                 {
@@ -69,11 +69,11 @@ namespace PrinoVex.XlsReports
                     {
                         object value = field.FieldInfo.GetValue(member);
                         // A null field value gives the cell null text.
-                        worksheet.Range[column + row.ToString()].Text = value?.ToString();
+                        worksheet.Range[row, column].Text = value?.ToString();
                         column++;
                     }
                     row++;
-                    column = 'A';
+                    column = 1;
                     member.Dispose();
                 }
 
