@@ -2691,9 +2691,6 @@ namespace Syncfusion.Maui.PdfViewer
             Point scaledPoint = e.TouchPoint;
             if (e.Action == PointerActions.Pressed)
             {
-                if (currentHoveredRedaction == null)
-                    return;
-
                 // Update visual state if touched on the redaction view.
                 RedactionMarkView? currentHovered = currentHoveredRedaction;
                 if (currentHovered is not null)
