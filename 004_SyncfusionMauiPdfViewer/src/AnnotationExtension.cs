@@ -727,10 +727,8 @@ namespace Syncfusion.Maui.PdfViewer
                                 temp.Appearance.Normal.Graphics.DrawImage(img, new RectangleF(0, 0, annotation.BoundingBox.Width, annotation.BoundingBox.Height));
                             }
                         }
-                        // Because of operator precedence, FlattenOnSave flattens here even when
-                        // the annotation is hidden, while printing does not flatten a hidden
-                        // stamp.
-                        if ((annotation.FlattenOnSave || isPrinting && !annotation.Hidden) && temp != null)
+                        // A hidden stamp is not flattened, whether it is being saved or printed.
+                        if ((annotation.FlattenOnSave || isPrinting) && !annotation.Hidden && temp != null)
                             temp.Flatten = true;
                         if (temp!= null)
                             ClearAllComments(temp?.Comments);
