@@ -308,6 +308,8 @@ namespace Syncfusion.Maui.PdfViewer
         /// </summary>
         private void Close()
         {
+            if (comboBoxField != null)
+                comboBoxField.PropertyChanged -= ComboBoxField_PropertyChanged;
             this.CloseRequested?.Invoke(this, EventArgs.Empty);
         }
         private void ApplyDynamicStyles()
