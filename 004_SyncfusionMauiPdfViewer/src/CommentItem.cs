@@ -643,6 +643,7 @@ namespace Syncfusion.Maui.PdfViewer
                     if (_commentTextLabel != null)
                     {
                         _commentTextLabel.Text = commentEntry.Text;
+                        SemanticProperties.SetDescription(_commentTextLabel, _commentTextLabel.Text);
                     }
                     if (_dateLabelReference != null)
                     {
@@ -650,6 +651,8 @@ namespace Syncfusion.Maui.PdfViewer
                         // constructor falls back to an invariant format, but this line has no
                         // fallback.
                         _dateLabelReference.Text = _commentsPanel?.GetFormattedDateTimeByCulture(this.Comment.ModifiedDate);
+                        _dateLabelReference.SetAccessibility(_dateLabelReference.Text, "", SemanticHeadingLevel.None);
+                        SemanticProperties.SetDescription(_dateLabelReference, $"Last modified on {_dateLabelReference.Text}");
                     }
                 }
 
