@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Maui;
 using Microsoft.Maui.ApplicationModel;
@@ -40,6 +41,7 @@ namespace Syncfusion.Maui.PdfViewer
         internal MaterialIconButton? _activeEditMenuAnchorButton;
         private AbsoluteLayout _rootAbsoluteLayout;
         private List<CommentPageSection> preparedPageSections = new List<CommentPageSection>();
+        private readonly SemaphoreSlim updateAnnotationsLock = new SemaphoreSlim(1, 1);
         private bool hasAnnotations = false;
         internal string? Author;
         internal string dateTimeFormat;
@@ -927,6 +929,9 @@ namespace Syncfusion.Maui.PdfViewer
         /// <returns>A task that represents the asynchronous update operation.</returns>
         internal async Task UpdateAnnotationsAsync(SortedDictionary<int, List<Annotation>> annotations)
         {
+            await updateAnnotationsLock.WaitAsync();
+            try
+            {
             // The dictionary reference is stored as given, so Unload clears the caller's
             // dictionary too.
             pageAnnotations = annotations;
@@ -944,6 +949,11 @@ namespace Syncfusion.Maui.PdfViewer
             
             //Sets the count for the number of annotation items in the comments panel.
             UpdateCommentsPanelCountString();
+            }
+            finally
+            {
+                updateAnnotationsLock.Release();
+            }
         }
 
         /// <summary>
@@ -956,9 +966,9 @@ namespace Syncfusion.Maui.PdfViewer
         /// represents a page number, and each value contains the annotations for that page. Cannot be null.</param>
         private void PrepareAnnotationData(SortedDictionary<int, List<Annotation>> annotations)
         {
-            // The shared prepared list and flag are reset at the start of every call. If two
-            // updates overlap, they can mix their results.
-            preparedPageSections.Clear();
+            // The prepared list and flag are reset at the start of every call. Updates run one
+            // at a time, and each call gets a new list so an earlier result is left intact.
+            preparedPageSections = new List<CommentPageSection>();
             hasAnnotations = false;
 
             if (annotations == null || annotations.Count == 0)
@@ -1069,18 +1079,17 @@ namespace Syncfusion.Maui.PdfViewer
         /// ascending order; values contain the annotations for each page. Cannot be null.</param>
         /// <returns>A task that represents the asynchronous operation. The task result contains a list of updated page sections,
         /// each corresponding to a page with its associated annotations.</returns>
-        internal Task<List<CommentPageSection>> UpdateAnnotations(SortedDictionary<int, List<Annotation>> annotations)
+        internal async Task<List<CommentPageSection>> UpdateAnnotations(SortedDictionary<int, List<Annotation>> annotations)
         {
 
-            // The update is started without waiting for it, so the returned list is the prepared
-            // list as it stands right now. It may still be filling, or it may already have been
-            // cleared by the update that just started.
-            UpdateAnnotationsAsync(annotations);
+            // The update is awaited, so the returned list holds the prepared sections once they
+            // have been applied.
+            await UpdateAnnotationsAsync(annotations);
 
             //Sets the count for the number of annotation items in the comments panel.
             UpdateCommentsPanelCountString();
 
-            return Task.FromResult(preparedPageSections);
+            return preparedPageSections;
         }
 
         /// <summary>
