@@ -178,7 +178,7 @@ namespace Syncfusion.Maui.PdfViewer
             if (ScrollableToolbar?.Items != null)
             {
                 foreach (var item in ScrollableToolbar.Items.OfType<SfToolbarItem>())
-                    item.View?.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
+                    item.View?.SetValue(VisualElement.BackgroundProperty, new SolidColorBrush(Colors.Transparent));
             }
             // Clearing the tracked view keeps the next touch from resetting a stale view.
             iconView = null;
@@ -349,7 +349,7 @@ namespace Syncfusion.Maui.PdfViewer
             FixedToolbarView = null;
             iconView = null;
 
-            for (int i = 0; i < Items?.toolbarItems?.Count; i++)
+            for (int i = (Items?.toolbarItems?.Count ?? 0) - 1; i >= 0; i--)
             {
                 var toolbarItem = Items.toolbarItems[i];
                 var viwe = toolbarItem.View;
