@@ -58,7 +58,7 @@ namespace Syncfusion.Maui.PdfViewer
                 {
                     if (value is bool isChecked && formFieldChange.PropertyName != nameof(FormField.IsHidden))
                         checkboxFormField.IsChecked = isChecked;
-                    else if (Information.IsNumeric(value))
+                    else if (value is not bool && Information.IsNumeric(value))
                         checkboxFormField.CheckedIndex = Convert.ToInt32(value);
                 }
                 else if (formFieldChange.FormField is RadioButtonFormField radioButtonFormField && value is string radioButtonText)
