@@ -1098,12 +1098,11 @@ namespace Syncfusion.Maui.PdfViewer
                 opacity = this.pdfViewer.AnnotationSettings.FreeText.Opacity;
             }
 
-            // The slider is only updated while this palette is visible and the Text tab is
-            // selected; on the Border or Fill tab the computed opacity is dropped and
-            // SelectedOpacity keeps its old value.
+            // The slider is only updated while this palette is visible and one of the Text,
+            // Border or Fill tabs is selected.
             if (this.pdfViewer?.FreeTextColorPalette != null && this.pdfViewer.FreeTextColorPalette.IsVisible)
             {
-                if (this.Font != null && this.Font.IsSelected)
+                if ((this.Font != null && this.Font.IsSelected) || (this.Stroke != null && this.Stroke.IsSelected) || (this.Fill != null && this.Fill.IsSelected))
                 {
                     this.SelectedOpacity = opacity;
                 }
