@@ -57,6 +57,7 @@ namespace Syncfusion.Maui.PdfViewer
 				TextColor = MatchcaseLabelTextColor // Set the text color according to theme selector.
 			};
 
+			double appliedWidth = 0;
 			matchCaseLabel.SizeChanged += (sender, e) =>
 			{  // Calculate the width using the Width and Margin values.
 				// Sums the label and checkbox widths plus their horizontal margins, e.g. 100 + 0 +
@@ -67,10 +68,10 @@ namespace Syncfusion.Maui.PdfViewer
 				if (pdfviewer.MatchCaseToolbarLayoutMobile != null)
 				{
 					var margin = pdfviewer.MatchCaseToolbarLayoutMobile.Margin;
-					// Subtracts the combined width from the current left margin every time the
-					// label resizes, so each size change shifts the layout further left by the
-					// full width.
-					pdfviewer.MatchCaseToolbarLayoutMobile.Margin = new Thickness((margin.Left - width), margin.Top, margin.Right, margin.Bottom);
+					// Replaces the previously subtracted width with the current combined width,
+					// so the left offset always equals the latest width.
+					pdfviewer.MatchCaseToolbarLayoutMobile.Margin = new Thickness((margin.Left + appliedWidth - width), margin.Top, margin.Right, margin.Bottom);
+					appliedWidth = width;
 				}
 			};
 
