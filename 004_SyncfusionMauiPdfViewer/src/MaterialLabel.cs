@@ -332,12 +332,14 @@ namespace Syncfusion.Maui.PdfViewer
                 // Only pointer enter and exit are handled. Presses arrive through the tap
                 // recognizer instead.
                 case PointerActions.Exited:
-                    this.ApplyNormalStyle();
+                    if (this.IsEnabled)
+                        this.ApplyNormalStyle();
                     this.IsMouseOver = false;
                     break;
 
                 case PointerActions.Entered:
-                    this.ApplyMouseOverStyle();
+                    if (this.IsEnabled)
+                        this.ApplyMouseOverStyle();
                     this.IsMouseOver = true;
                     break;
 
