@@ -15,7 +15,13 @@ namespace Syncfusion.Maui.PdfViewer
         /// This property is used to change the background color of the more option toolbar layout.
         /// </remarks>
         private static readonly BindableProperty MoreOptionToolbarLayoutBackgroundColorProperty =
-        BindableProperty.Create(nameof(MoreOptionToolbarLayoutBackgroundColor), typeof(Color), typeof(StampViewDialog), Color.FromArgb("#F7F2FB"), BindingMode.TwoWay);
+        BindableProperty.Create(nameof(MoreOptionToolbarLayoutBackgroundColor), typeof(Color), typeof(StampViewDialog), Color.FromArgb("#F7F2FB"), BindingMode.TwoWay, propertyChanged: OnMoreOptionToolbarLayoutBackgroundColorChanged);
+
+        private static void OnMoreOptionToolbarLayoutBackgroundColorChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            if (bindable is MoreOptionToolbarLayout layout && newValue is Color color)
+                layout.BackgroundColor = color;
+        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="MoreOptionToolbarLayout"/> class.
@@ -67,9 +73,8 @@ namespace Syncfusion.Maui.PdfViewer
         /// <inheritdoc/>
         public void OnControlThemeChanged(string oldTheme, string newTheme)
         {
-            // The dynamic resource keeps the background in step with later theme switches, but
-            // only this property changes; BackgroundColor keeps the value copied in the
-            // constructor.
+            // The dynamic resource keeps the background in step with later theme switches, and
+            // each change of this property is copied to BackgroundColor.
             SetDynamicResource(MoreOptionToolbarLayoutBackgroundColorProperty, "SfPdfViewerMoreOptionToolbarLayoutBackgroundColor");
             SetDynamicResource(MoreOptionToolbarLayoutBackgroundColorProperty, "SfPdfViewerMoreOptionToolbarLayoutBackgroundColor");
         }
