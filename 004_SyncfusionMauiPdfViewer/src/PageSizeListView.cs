@@ -526,8 +526,8 @@ namespace Syncfusion.Maui.PdfViewer
             {
                 List<SfToolbarItem>? itemlist = [.. this.ScrollableToolbar?.Items.OfType<SfToolbarItem>()];
                 // The alignment bands come from the counts of existing Start and Center items. An
-                // index below startCount joins Start, and any index not below centerCount becomes
-                // End.
+                // index below startCount joins Start, and any index not below startCount plus
+                // centerCount becomes End.
                 int startCount = itemlist?.Count(x => x.Alignment == ToolbarItemAlignment.Start) ?? 0;
                 int centerCount = itemlist?.Count(x => x.Alignment == ToolbarItemAlignment.Center) ?? 0;
                 SfToolbarItem item = new SfToolbarItem() { View = toolbarItem.View, Name = toolbarItem.Name };
@@ -538,7 +538,7 @@ namespace Syncfusion.Maui.PdfViewer
                         item.Alignment = ToolbarItemAlignment.Start;
                         itemlist?.Insert(i, item);
                     }
-                    else if (i < centerCount)
+                    else if (i < startCount + centerCount)
                     {
                         item.Alignment = ToolbarItemAlignment.Center;
                         itemlist?.Insert(i, item);
