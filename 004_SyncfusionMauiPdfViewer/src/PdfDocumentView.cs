@@ -628,7 +628,7 @@ namespace Syncfusion.Maui.PdfViewer
                         }
                     }
                     else
-                        renderPage = page - 1;
+                        renderPage = page;
                     DispatcherUtils.Dispatch(this, () =>
                     {
                         var pageView = GetPage(renderPage);
@@ -781,9 +781,9 @@ namespace Syncfusion.Maui.PdfViewer
 
         private void LayoutView(View view, Rect pageBounds)
         {
-            // With a proportional position, an X of 0.5 centres the page horizontally in the host.
+            // With a proportional X, an X of 0.5 centres the page horizontally in the host.
             // The width, height and Y come from the page bounds.
-            AbsoluteLayout.SetLayoutFlags(view, AbsoluteLayoutFlags.PositionProportional);
+            AbsoluteLayout.SetLayoutFlags(view, AbsoluteLayoutFlags.XProportional);
             pageBounds.X = 0.5;
             AbsoluteLayout.SetLayoutBounds(view, pageBounds);
         }
@@ -1083,7 +1083,7 @@ namespace Syncfusion.Maui.PdfViewer
                 {
                     // The search can report progress for pages whose views do not exist yet. Those
                     // pages get their highlights from OnContentRendered when they render.
-                    if (m_renderedPages != null && m_renderedPages.Contains(pageIndex) && textSearchManager.MatchCollection[pageIndex] != null)
+                    if (m_renderedPages != null && m_renderedPages.Contains(pageIndex) && textSearchManager.MatchCollection.TryGetValue(pageIndex, out var pageMatches) && pageMatches != null)
                     {
                         var page = GetPage(pageIndex);
                         if (page != null && page.IsContentRendered)
