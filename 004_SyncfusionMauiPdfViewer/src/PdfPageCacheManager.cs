@@ -163,9 +163,10 @@ namespace Syncfusion.Maui.PdfViewer
             Func<int, bool>? isViewportRenderingRequired = null)
         {
             if (viewportPages == null || viewportPages.Count == 0) return;
-            // The new source replaces the old one without cancelling it. Renders already in flight
-            // keep the old token.
-            _warmupCancellationSource = new CancellationTokenSource();
+            // A new source is created only when the current one was cancelled, so every render in
+            // flight shares the source that Unload cancels.
+            if (_warmupCancellationSource.IsCancellationRequested)
+                _warmupCancellationSource = new CancellationTokenSource();
 
             // Zoom factors above 1 are scaled by the page size multiplier.
             var warmupZoom = zoomFactor;
@@ -341,7 +342,7 @@ namespace Syncfusion.Maui.PdfViewer
                         _enqueued.TryRemove(req.PageIndex, out _);
                         _concurrencyLimiter.Release();
                     }
-                }, ct);
+                });
             }
         }
 
