@@ -139,6 +139,11 @@ namespace Syncfusion.Maui.PdfViewer
             // Retrieves page image based on its index and zooming factor
             var imageStream = await m_pageContentProvider.ConvertAsync(pageIndex, size, (float)(zoomFactor * DeviceDensity), cancellationToken);
             ValidateResult(imageStream, cancellationToken);
+            if (cancellationToken.IsCancellationRequested)
+            {
+                imageStream?.Dispose();
+                return null;
+            }
 
             return imageStream;
         }
@@ -159,6 +164,11 @@ namespace Syncfusion.Maui.PdfViewer
             // Retrieves page image based on its index and zooming factor
             var imageStream = await m_pageContentProvider.ConvertAsync(pageIndex, region, (float)zoomFactor, cancellationToken);
             ValidateResult(imageStream, cancellationToken);
+            if (cancellationToken.IsCancellationRequested)
+            {
+                imageStream?.Dispose();
+                return null;
+            }
 
             return imageStream;
         }
