@@ -50,7 +50,7 @@ namespace Syncfusion.Maui.PdfViewer
                 // Set the content from the copied stream
                 this.Source = Microsoft.Maui.Controls.ImageSource.FromStream(() => {
                     copiedStream.Position = 0;
-                    return copiedStream;
+                    return new System.IO.MemoryStream(copiedStream.ToArray());
                 });
                 
                 // Safely dispose the previous stream if it wasn't already disposed
@@ -63,7 +63,7 @@ namespace Syncfusion.Maui.PdfViewer
 
         private bool IsStreamClosed(System.IO.Stream stream)
         {
-            return !stream.CanRead || !stream.CanWrite;
+            return !stream.CanRead;
         }
 
         /// <summary>
