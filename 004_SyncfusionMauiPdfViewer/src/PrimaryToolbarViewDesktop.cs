@@ -1149,11 +1149,17 @@ namespace Syncfusion.Maui.PdfViewer
                 }
                 else if (pdfViewer != null && name.Equals(annotationsText))
                 {
-                    if (pdfViewer.SecondaryToolbarGridViewDesktop == null && pdfViewer.AnnotationsToolbarViewDesktop == null)
+                    // The viewer makes the annotations toolbar at its start; it is put into the
+                    // second row's grid on the first tap.
+                    if (pdfViewer.AnnotationsToolbarViewDesktop == null || !pdfViewer.AnnotationsToolbarViewDesktop.IsAddedInView)
                     {
-                        pdfViewer.SecondaryToolbarGridViewDesktop = new Grid { ZIndex = 1 };
-                        pdfViewer.AnnotationsToolbarViewDesktop = new AnnotationsToolbarViewDesktop(pdfViewer, "AnnotationsToolbar");
-                        pdfViewer.Toolbars?.Add(pdfViewer.AnnotationsToolbarViewDesktop);
+                        bool isNewGrid = pdfViewer.SecondaryToolbarGridViewDesktop == null;
+                        pdfViewer.SecondaryToolbarGridViewDesktop ??= new Grid { ZIndex = 1 };
+                        if (pdfViewer.AnnotationsToolbarViewDesktop == null)
+                        {
+                            pdfViewer.AnnotationsToolbarViewDesktop = new AnnotationsToolbarViewDesktop(pdfViewer, "AnnotationsToolbar");
+                            pdfViewer.Toolbars?.Add(pdfViewer.AnnotationsToolbarViewDesktop);
+                        }
                         pdfViewer.AnnotationsToolbarViewDesktop.IsAddedInView = true;
                         if (pdfViewer.AnnotationsToolbarViewDesktop.ScrollableToolbar != null)
                             pdfViewer.AnnotationsToolbarViewDesktop.ScrollableToolbar.VerticalOptions = LayoutOptions.End;
@@ -1167,7 +1173,8 @@ namespace Syncfusion.Maui.PdfViewer
                         pdfViewer.SecondaryToolbarGridViewDesktop.Children.Add(pdfViewer.AnnotationsToolbarViewDesktop.ScrollableToolbar);
                         pdfViewer.SecondaryToolbarGridViewDesktop.Children.Add(boxView);
                         Grid.SetRow(pdfViewer.SecondaryToolbarGridViewDesktop, 1);
-                        pdfViewer.ToolbarGridView?.Children.Add(pdfViewer.SecondaryToolbarGridViewDesktop);
+                        if (isNewGrid)
+                            pdfViewer.ToolbarGridView?.Children.Add(pdfViewer.SecondaryToolbarGridViewDesktop);
                         pdfViewer.SecondaryToolbarGridViewDesktop.IsVisible = false;
                         if (pdfViewer.AnnotationsToolbarViewDesktop.ScrollableToolbar != null)
                             pdfViewer.AnnotationsToolbarViewDesktop.ScrollableToolbar.IsVisible = false;
@@ -1184,7 +1191,9 @@ namespace Syncfusion.Maui.PdfViewer
                         }
                         else
                         {
-                            if (pdfViewer.AnnotationsToolbarViewDesktop.IsVisible)
+                            // The toolbar's IsVisible is its bar's own visibility, which the taps
+                            // themselves turn off, so it does not decide whether the bar is shown.
+                            if (pdfViewer.AnnotationsToolbarViewDesktop.ScrollableToolbar != null)
                             {
                                 if (pdfViewer.RedactionToolbarViewDesktop != null && pdfViewer.RedactionToolbarViewDesktop.ScrollableToolbar != null && pdfViewer.RedactionToolbarViewDesktop.ScrollableToolbar.IsVisible)
                                 {
@@ -1211,7 +1220,7 @@ namespace Syncfusion.Maui.PdfViewer
                             }
                         }
                     }
-                    if (pdfViewer.ToolbarGridView?.RowDefinitions[1] != null && pdfViewer.AnnotationsToolbarViewDesktop != null && pdfViewer.AnnotationsToolbarViewDesktop.IsVisible)
+                    if (pdfViewer.ToolbarGridView?.RowDefinitions[1] != null && pdfViewer.AnnotationsToolbarViewDesktop != null)
                     {
                         if (pdfViewer.ToolbarGridView.RowDefinitions[1].Height.Value == 0)
                         {
@@ -1322,7 +1331,7 @@ namespace Syncfusion.Maui.PdfViewer
                     customToolbarItem.Alignment = ToolbarItemAlignment.Leading;
                     listView.Insert(i, customToolbarItem);
                 }
-                else if (i < centerCount)
+                else if (i < count + centerCount)
                 {
                     customToolbarItem.Alignment = ToolbarItemAlignment.Center;
                     listView.Insert(i, customToolbarItem);
