@@ -97,15 +97,32 @@ namespace Syncfusion.Maui.PdfViewer
         {
             if (!isPrintStarted)
             {
-                m_scaleFactor = scaleFactor;
-                m_onPrintTaskcompleted = onPrintTaskCompleted;
-                m_pageContentProvider = new PdfToImageConverter.PdfToImageConverter(inputDocumentStream);
-                activeWindow = WindowNative.GetWindowHandle(window);
-                pageCount = totalPageCount;
-                RegisterForPrint();
-                // Event handlers must be registered before the print dialog opens, because the
-                // dialog raises PrintTaskRequested and then the pagination events.
-                await PrintManagerInterop.ShowPrintUIForWindowAsync(activeWindow);
+                try
+                {
+                    m_scaleFactor = scaleFactor;
+                    m_onPrintTaskcompleted = onPrintTaskCompleted;
+                    m_pageContentProvider = new PdfToImageConverter.PdfToImageConverter(inputDocumentStream);
+                    activeWindow = WindowNative.GetWindowHandle(window);
+                    pageCount = totalPageCount;
+                    RegisterForPrint();
+                    // Event handlers must be registered before the print dialog opens, because the
+                    // dialog raises PrintTaskRequested and then the pagination events.
+                    await PrintManagerInterop.ShowPrintUIForWindowAsync(activeWindow);
+                }
+                catch
+                {
+                    if (printManager != null)
+                    {
+                        printManager.PrintTaskRequested -= PrintTaskRequested;
+                        printManager = null;
+                    }
+                    m_pageContentProvider?.Dispose();
+                    m_pageContentProvider = null;
+                    printDocument = null;
+                    printDocumentSource = null;
+                    isPrintStarted = false;
+                    onPrintTaskCompleted?.Invoke();
+                }
             }
         }
 
