@@ -1796,13 +1796,16 @@ namespace Syncfusion.Maui.PdfViewer
                 if (repeatCheckBox != null)
                     repeatCheckBox.IsChecked = selectedMark != null ? selectedMark.IsRepeat : pdfViewer.RedactionSettings.IsRepeat;
 
-                // The family picker caption is only refreshed here once the family list exists,
-                // which is after the first tap on the picker. Until then it keeps the family shown
-                // at build time.
-                if (fontFamilyListView != null && fontPicker != null)
+                // The family picker caption is always refreshed here. The family list selection
+                // is refreshed only once the list exists, which is after the first tap on the
+                // picker.
+                if (fontPicker != null)
                 {
-                    fontFamilyListView.SelectedFontFamily = selectedMark != null ? selectedMark.FontFamily : pdfViewer.RedactionSettings.FontFamily;
-                    fontFamilyListView.UpdateSelectedItem();
+                    if (fontFamilyListView != null)
+                    {
+                        fontFamilyListView.SelectedFontFamily = selectedMark != null ? selectedMark.FontFamily : pdfViewer.RedactionSettings.FontFamily;
+                        fontFamilyListView.UpdateSelectedItem();
+                    }
                     fontPicker.TextLabel.Text = selectedMark != null ? selectedMark.FontFamily : pdfViewer.RedactionSettings.FontFamily;
                 }
 
