@@ -545,10 +545,10 @@ namespace Syncfusion.Maui.PdfViewer
             // after any nested StateChanged raised by the clearing above.
             if (e.IsChecked.HasValue && sender is SfRadioButton checkedRadio)
             {
-                // The cases compare each radio caption with the English fallback texts used in
-                // BuildBody. Changing a caption needs the matching case changed here. A caption
-                // that matches no case falls to the default and selects the current page.
-                switch (checkedRadio.Text)
+                // Each radio is matched by instance and mapped to the English fallback text used
+                // in BuildBody as its case key, so localized captions still reach their case. A
+                // radio that matches no case falls to the default and selects the current page.
+                switch (checkedRadio == currentPageRadio ? "Current page" : checkedRadio == oddPageRadio ? "Odd pages only" : checkedRadio == evenPageRadio ? "Even pages only" : checkedRadio == specificPagesRadio ? "Specific page" : checkedRadio.Text)
                 {
                     case "Current page":
                         SelectedOption = RedactionOption.CurrentPage;
