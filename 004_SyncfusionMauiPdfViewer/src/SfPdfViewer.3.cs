@@ -656,7 +656,13 @@ namespace Syncfusion.Maui.PdfViewer
 
         internal async void ShowToast(string message, LayoutOptions layoutOptions)
         {
-            VerticalOptions = layoutOptions;
+            if (toastText != null)
+                toastText.Text = message;
+            if (toast != null)
+            {
+                toast.VerticalOptions = layoutOptions;
+                toast.Opacity = 1;
+            }
             await Task.Delay(4000);
             toast?.FadeTo(0, 500, Easing.CubicInOut);
         }
