@@ -348,17 +348,27 @@ namespace Syncfusion.Maui.PdfViewer
         /// <param name="cancellationToken">The cancellation token.</param>
         public async Task RedactAsync(CancellationToken cancellationToken = default)
         {
-            await Task.Run(() =>
+            await Task.Run(async () =>
              {
                  // Does nothing when there are no marks. Annotations inside the redaction bounds
                  // are removed on the UI thread, and the redaction itself is then applied from the
                  // background task.
                  if (RedactionManager != null && RedactionMarks != null && RedactionMarks.Count > 0)
                  {
+                     var removed = new TaskCompletionSource();
                      DispatcherUtils.Dispatch(this, () =>
                      {
-                         RemoveAnnotationsWithinRedactionBounds(cancellationToken);
+                         try
+                         {
+                             RemoveAnnotationsWithinRedactionBounds(cancellationToken);
+                             removed.TrySetResult();
+                         }
+                         catch (Exception ex)
+                         {
+                             removed.TrySetException(ex);
+                         }
                      });
+                     await removed.Task;
                      RedactionManager.ApplyRedactionAsync(cancellationToken);
                  }
              }, cancellationToken);
@@ -455,6 +465,7 @@ namespace Syncfusion.Maui.PdfViewer
                                 ScrollView.IsScrolling = true;
                             if (m_viewportManager != null)
                             {
+                                LastTouchPoint = touchPoint;
                                 int pageNumber = ConversionUtil.GetPageNumberFromClientPoint((PointF)touchPoint, m_viewportManager, PageLayoutMode);
                                 var inkAnnotations = Annotations.Where(x => x is InkAnnotation && x.PageNumber == pageNumber).ToList();
                                 foreach (var inkAnnotation in inkAnnotations)
@@ -578,8 +589,8 @@ namespace Syncfusion.Maui.PdfViewer
                     eraserPressed = false;
                     if (ScrollView != null)
                         ScrollView.IsScrolling = false;
-                    // Uses LastTouchPoint, which the move handler sets only when points were
-                    // erased on a stroke, so the page checked here is the page of the last erase,
+                    // Uses LastTouchPoint, which the press handler sets and the move handler updates
+                    // when points were erased on a stroke, so the page checked here is the page of the last erase,
                     // not necessarily where the pointer was lifted.
                     int pageNumber = ConversionUtil.GetPageNumberFromClientPoint((PointF)LastTouchPoint, m_viewportManager, PageLayoutMode);
                     var inkAnnotations = Annotations.Where(x => x is InkAnnotation && x.PageNumber == pageNumber).ToList();
