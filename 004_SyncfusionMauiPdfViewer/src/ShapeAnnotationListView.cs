@@ -466,7 +466,7 @@ namespace Syncfusion.Maui.PdfViewer
                 {
                     // Insert in Trailing alignment
                     toolbarItemToAdd.Alignment = ToolbarItemAlignment.Trailing;
-                    sfScrollableItems.Insert(i, toolbarItemToAdd);
+                    sfScrollableItems.Insert(Math.Min(i, sfScrollableItems.Count), toolbarItemToAdd);
                 }
             }
             else
