@@ -71,6 +71,7 @@ namespace Syncfusion.Maui.PdfViewer
 
             // Parent and visibility changes drive the initial state of the scroll fades.
             this.OverlayToolbar.PropertyChanged += ScrollableToolbar_PropertyChanged;
+            ScrollableIndicator();
         }
 
         /// <summary>
