@@ -534,7 +534,7 @@ namespace Syncfusion.Maui.PdfViewer
             // Keeps the zero-based indexes of the previous, current and next page. E.g. page 5
             // gives 3, 4, 5, which are pages 4, 5 and 6. Near either end the list is left as it
             // is, because the window does not slide there.
-            if (m_currentPagesInLayout != null && pageNumber > 2 && (pageNumber - 1) < (m_viewportManager?.PageCount))
+            if (m_currentPagesInLayout != null && pageNumber > 2 && pageNumber < (m_viewportManager?.PageCount))
             {
                 m_currentPagesInLayout.Clear();
                 m_currentPagesInLayout.Add(pageNumber - 2);
