@@ -319,7 +319,7 @@ public class StickyNoteAnnotation : Annotation
             Text = text;
 
         // Set the text to the Pdffile.
-        SetPdfText(text);
+        SetPdfText(this.text);
         // Any later edit goes through the notifying Text setter.
         IsConfirmed = true;
     }
