@@ -79,6 +79,7 @@ namespace Syncfusion.Maui.PdfViewer
                 this.ScrollableToolbar.Tapped += StickyNoteIconsToolbar_Tapped;
                 this.ScrollableToolbar.ItemTouchInteraction += StickyNoteIconsToolbar_Touch;
                 this.ScrollableToolbar.PropertyChanged += ScrollableToolbar_PropertyChanged;
+                this.ScrollableIndicator();
             }
         }
 
