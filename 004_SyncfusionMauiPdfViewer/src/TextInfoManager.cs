@@ -51,6 +51,11 @@ namespace Syncfusion.Maui.PdfViewer
         Dictionary<int, TextLineCollection?> pageText = new Dictionary<int, TextLineCollection?>();
 
         /// <summary>
+        /// Guards every access to pageText, which the extraction task also writes.
+        /// </summary>
+        readonly object pageTextLock = new object();
+
+        /// <summary>
         /// Set by every index setter when a value really changes. Callers check it after updating
         /// indices to decide whether bounds and text must be rebuilt. It is only ever set to true,
         /// so once any index has changed it stays true.
@@ -230,7 +235,10 @@ namespace Syncfusion.Maui.PdfViewer
             this.SelectedTextLineBoundsInPixels.Clear();
             this.SelectionBounds.Clear();
             this.TextMarkupRequested = null;
-            this.pageText.Clear();
+            lock (this.pageTextLock)
+            {
+                this.pageText.Clear();
+            }
             if(this.Settings is not null)
             {
                 this.Settings = null;
@@ -297,9 +305,9 @@ namespace Syncfusion.Maui.PdfViewer
         /// <param name="positionInPixels">Defines pixel position.</param>
         internal void SelectWord(int pageNumber, Point positionInPixels)
         {
-            if (this.documentManager != null && this.documentManager.LoadedDocument is not null && this.pageText.ContainsKey(pageNumber))
+            if (this.documentManager != null && this.documentManager.LoadedDocument is not null && this.ContainsPageText(pageNumber))
             {
-                TextLineCollection? textLineCollection = this.pageText[pageNumber];
+                TextLineCollection? textLineCollection = this.GetPageText(pageNumber);
                 if(textLineCollection is null)
                     return;
                 for (int lineIndex = 0; lineIndex < textLineCollection.TextLine.Count; lineIndex++)
@@ -349,7 +357,7 @@ namespace Syncfusion.Maui.PdfViewer
         void UpdateSelectedText()
         {
             this.SelectedText.Clear();
-            TextLineCollection? textLineCollection = this.pageText[this.CurrentSelectionPageNumber];
+            TextLineCollection? textLineCollection = this.GetPageText(this.CurrentSelectionPageNumber);
             if(textLineCollection is null)
                 return;
             for (int lineIndex = this.CurrentStartLineIndex; lineIndex <= this.CurrentEndLineIndex; lineIndex++)
@@ -472,6 +480,22 @@ namespace Syncfusion.Maui.PdfViewer
             isSelectionChanged = selectionChanged;
         }
 
+        private bool ContainsPageText(int pageNumber)
+        {
+            lock (this.pageTextLock)
+            {
+                return this.pageText.ContainsKey(pageNumber);
+            }
+        }
+
+        private TextLineCollection? GetPageText(int pageNumber)
+        {
+            lock (this.pageTextLock)
+            {
+                return this.pageText[pageNumber];
+            }
+        }
+
         /// <summary>
         /// The method that assigns document manager.
         /// </summary>
@@ -488,14 +512,14 @@ namespace Syncfusion.Maui.PdfViewer
         /// </summary>
         internal async void StoreTextAsync(int pageNumber)
         {
-            if ((documentManager is not null && documentManager.annotationsLoader is not null && documentManager.annotationsLoader.IsSearchStarted) || this.pageText.ContainsKey(pageNumber) || this.documentManager?.LoadedDocument is null)
+            if ((documentManager is not null && documentManager.annotationsLoader is not null && documentManager.annotationsLoader.IsSearchStarted) || this.ContainsPageText(pageNumber) || this.documentManager?.LoadedDocument is null)
                 return;
             CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
             var task = Task.Run((() =>
             {
                 if (this.documentManager != null)
                 {
-                    if (!this.pageText.ContainsKey(pageNumber))
+                    if (!this.ContainsPageText(pageNumber))
                     {
                         TextLineCollection? textLineCollection = null;
                         if (cancellationTokenSource.IsCancellationRequested)
@@ -506,7 +530,11 @@ namespace Syncfusion.Maui.PdfViewer
                         PdfLoadedDocument? document = this.documentManager.LoadedDocument;
                         // The page key is added before extraction so concurrent calls see the page
                         // as taken. Until extraction finishes, its value stays null.
-                        this.pageText.Add(pageNumber, textLineCollection);
+                        lock (this.pageTextLock)
+                        {
+                            if (!this.pageText.TryAdd(pageNumber, textLineCollection))
+                                return;
+                        }
                         if (cancellationTokenSource.IsCancellationRequested)
                         {
                             cancellationTokenSource.Dispose();
@@ -520,7 +548,10 @@ namespace Syncfusion.Maui.PdfViewer
                             cancellationTokenSource.Dispose();
                             return;
                         }
-                        this.pageText[pageNumber] = textLineCollection;
+                        lock (this.pageTextLock)
+                        {
+                            this.pageText[pageNumber] = textLineCollection;
+                        }
                 
                     }
                 }
@@ -576,9 +607,9 @@ namespace Syncfusion.Maui.PdfViewer
         internal void SelectText(int pageNumber, Point positionInPixels, SelectionEnd selectionEnd)
         {
             // PAV-14246 : Null check added before accessing loaded document 
-            if (this.documentManager != null && this.documentManager.LoadedDocument is not null && this.pageText.ContainsKey(pageNumber))
+            if (this.documentManager != null && this.documentManager.LoadedDocument is not null && this.ContainsPageText(pageNumber))
             {
-                TextLineCollection? textLineCollection = this.pageText[pageNumber];
+                TextLineCollection? textLineCollection = this.GetPageText(pageNumber);
                 if (textLineCollection is null)
                     return;
                 for (int lineIndex = 0; lineIndex < textLineCollection.TextLine.Count; lineIndex++)
@@ -680,9 +711,9 @@ namespace Syncfusion.Maui.PdfViewer
         internal void AsssignPageColumnsInfo(Point positionInPixels, int pageNumber)
         {
             // PAV-14246 : Null check added before accessing loaded document 
-            if (this.documentManager != null && this.documentManager.LoadedDocument is not null && this.pageText.ContainsKey(pageNumber))
+            if (this.documentManager != null && this.documentManager.LoadedDocument is not null && this.ContainsPageText(pageNumber))
             {
-                TextLineCollection? textLineCollection = this.pageText[pageNumber];
+                TextLineCollection? textLineCollection = this.GetPageText(pageNumber);
                 if (textLineCollection is null)
                     return;
                 this.isMoreThanOneColumns = CheckMoreThanOneColumns(textLineCollection, positionInPixels, pageNumber - 1);
@@ -994,7 +1025,7 @@ namespace Syncfusion.Maui.PdfViewer
         {
             this.SelectedTextLineBoundsInPixels.Clear();
             this.SelectionBounds.Clear();
-            TextLineCollection? textLineCollection = this.pageText[this.CurrentSelectionPageNumber];
+            TextLineCollection? textLineCollection = this.GetPageText(this.CurrentSelectionPageNumber);
             if(textLineCollection is null)
                 return;
 
@@ -1112,19 +1143,22 @@ namespace Syncfusion.Maui.PdfViewer
         /// </summary>
         internal void ClearTextInfo()
         {
-            foreach (TextLineCollection? textLineCollection in pageText.Values)
+            lock (this.pageTextLock)
             {
-                if (textLineCollection == null)
+                foreach (TextLineCollection? textLineCollection in pageText.Values)
                 {
-                    continue;
+                    if (textLineCollection == null)
+                    {
+                        continue;
+                    }
+                    foreach (TextLine textLine in textLineCollection.TextLine)
+                    {
+                        textLine.WordCollection.Clear();
+                    }
+                    textLineCollection.TextLine.Clear();
                 }
-                foreach (TextLine textLine in textLineCollection.TextLine)
-                {
-                    textLine.WordCollection.Clear();
-                }
-                textLineCollection.TextLine.Clear();
+                this.pageText.Clear();
             }
-            this.pageText.Clear();
         }
 
         /// <summary>
@@ -1132,9 +1166,12 @@ namespace Syncfusion.Maui.PdfViewer
         /// </summary>
         internal void ClearTextCache(int pageNumber)
         {
-            if (this.pageText.ContainsKey(pageNumber))
+            lock (this.pageTextLock)
             {
-                this.pageText.Remove(pageNumber);
+                if (this.pageText.ContainsKey(pageNumber))
+                {
+                    this.pageText.Remove(pageNumber);
+                }
             }
         }
         #endregion Internal Methods
