@@ -515,9 +515,9 @@ namespace Syncfusion.Maui.PdfViewer
                     pdfViewer.Toolbars?.Add(pdfViewer.MoreOptionToolbarViewMobile);
                 }
                 // A new layout is built when none exists yet, or when the more-options toolbar is
-                // already showing. Otherwise the existing layout's visibility is toggled, so a
+                // not showing. Otherwise the existing layout's visibility is toggled, so a
                 // second tap closes it.
-                if (pdfViewer?.MoreOptionToolbarLayoutViewMobile == null || (pdfViewer?.MoreOptionToolbarViewMobile?.ScrollableToolbar?.Items != null && pdfViewer.MoreOptionToolbarViewMobile.ScrollableToolbar.IsVisible))
+                if (pdfViewer?.MoreOptionToolbarLayoutViewMobile == null || (pdfViewer?.MoreOptionToolbarViewMobile?.ScrollableToolbar?.Items != null && !pdfViewer.MoreOptionToolbarViewMobile.ScrollableToolbar.IsVisible))
                 {
                     pdfViewer.MoreOptionToolbarLayoutViewMobile = new MoreOptionToolbarLayout();
                     if (e != null && e.NewToolbarItem != null
