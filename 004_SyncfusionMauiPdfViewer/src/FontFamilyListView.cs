@@ -400,7 +400,7 @@ namespace Syncfusion.Maui.PdfViewer
                     newItem.Alignment = ToolbarItemAlignment.Start;
                     items.Insert(i, newItem);
                 }
-                else if (i < centerCount)
+                else if (i < startCount + centerCount)
                 {
                     newItem.Alignment = ToolbarItemAlignment.Center;
                     items.Insert(i, newItem);
