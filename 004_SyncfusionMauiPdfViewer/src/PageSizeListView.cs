@@ -494,7 +494,7 @@ namespace Syncfusion.Maui.PdfViewer
             this.OverlayToolbar = null;
             this.FixedToolbarView = null;
             this.iconView = null;
-            for (int i = 0; i < Items?.toolbarItems?.Count; i++)
+            for (int i = (Items?.toolbarItems?.Count ?? 0) - 1; i >= 0; i--)
             {
                 ToolbarItem toolbarItem = Items.toolbarItems[i];
                 (toolbarItem.View as VisualElement)?.Handler?.DisconnectHandler();
