@@ -368,9 +368,9 @@ namespace Syncfusion.Maui.PdfViewer
 
             // Count items per alignment section
             int leftCount = toolbarItems.Count(x => x.Alignment == ToolbarItemAlignment.Left);
-            // The bounds are compared with the raw counts, not running totals, so an index from
-            // the left count up to below the center count counts as Center, and anything at or
-            // above the center count counts as Right.
+            // The bounds are running totals: an index from the left count up to below the left
+            // and center counts together counts as Center, and anything at or above that counts
+            // as Right.
             int centerCount = toolbarItems.Count(x => x.Alignment == ToolbarItemAlignment.Center);
 
             var newItem = new SfToolbarItem
@@ -393,7 +393,7 @@ namespace Syncfusion.Maui.PdfViewer
                 // An index larger than the list length makes Insert throw.
                 toolbarItems.Insert(i, newItem);
             }
-            else if (i < centerCount)
+            else if (i < leftCount + centerCount)
             {
                 // Insert into Middle section at index i
                 newItem.Alignment = ToolbarItemAlignment.Center;

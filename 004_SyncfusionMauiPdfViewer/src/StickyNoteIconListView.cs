@@ -452,9 +452,9 @@ namespace Syncfusion.Maui.PdfViewer
 
         /// <summary>
         /// Rebuilds ScrollableToolbar.Items with toolbarItem inserted at position i. Below
-        /// startCount the item is aligned to Start; below centerCount, to Center; otherwise, to
-        /// End. A negative i appends the item centered. For example, with seven Start items and no
-        /// Center items, i = 3 gives Start, and i = 7 gives End.
+        /// startCount the item is aligned to Start; below startCount plus centerCount, to Center;
+        /// otherwise, to End. A negative i appends the item centered. For example, with seven
+        /// Start items and no Center items, i = 3 gives Start, and i = 7 gives End.
         /// </summary>
         internal override void AddItemInToolbar(ToolbarItem toolbarItem, int i)
         {
@@ -481,7 +481,7 @@ namespace Syncfusion.Maui.PdfViewer
                     newItem.Alignment = ToolbarItemAlignment.Start;
                     items.Insert(i, newItem);
                 }
-                else if (i < centerCount)
+                else if (i < startCount + centerCount)
                 {
                     newItem.Alignment = ToolbarItemAlignment.Center;
                     items.Insert(i, newItem);

@@ -560,7 +560,7 @@ namespace Syncfusion.Maui.PdfViewer
                     newItem.Alignment = ToolbarItemAlignment.Leading;
                     itemsList.Insert(i, newItem);
                 }
-                else if (i < centerCount)
+                else if (i < leadingCount + centerCount)
                 {
                     newItem.Alignment = ToolbarItemAlignment.Center;
                     itemsList.Insert(i, newItem);

@@ -294,8 +294,8 @@ namespace Syncfusion.Maui.PdfViewer
             var currentItems = ScrollableToolbar.Items.OfType<SfToolbarItem>().ToList();
 
             // The new item's alignment comes from where index i falls: before startCount it is
-            // Start, below centerCount Center, otherwise End; a negative index appends it as
-            // Center.
+            // Start, below startCount plus centerCount Center, otherwise End; a negative index
+            // appends it as Center.
             int startCount = currentItems.Count(x => x.Alignment == ToolbarItemAlignment.Start);
             int centerCount = currentItems.Count(x => x.Alignment == ToolbarItemAlignment.Center);
 
@@ -307,7 +307,7 @@ namespace Syncfusion.Maui.PdfViewer
                     newItem.Alignment = ToolbarItemAlignment.Start;
                     currentItems.Insert(i, newItem);
                 }
-                else if (i < centerCount)
+                else if (i < startCount + centerCount)
                 {
                     newItem.Alignment = ToolbarItemAlignment.Center;
                     currentItems.Insert(i, newItem);
