@@ -437,7 +437,7 @@ namespace Syncfusion.Maui.PdfViewer
             FixedToolbarView = null;
             iconView = null;
 
-            for (int i = 0; i < (Items?.toolbarItems?.Count ?? 0); i++)
+            for (int i = (Items?.toolbarItems?.Count ?? 0) - 1; i >= 0; i--)
             {
                 ToolbarItem ToolbarItem = Items!.toolbarItems[i];
 

@@ -429,9 +429,8 @@ namespace Syncfusion.Maui.PdfViewer
             this.FixedToolbarView = null;
             this.iconView = null;
 
-            // Removing while the index moves forward skips every other item. The Clear that
-            // follows empties the list, but the skipped views keep their handlers.
-            for (int i = 0; i < Items?.toolbarItems?.Count; i++)
+            // Walks backwards because items are removed from the same list during the loop.
+            for (int i = (Items?.toolbarItems?.Count ?? 0) - 1; i >= 0; i--)
             {
                 ToolbarItem item = Items.toolbarItems[i];
                 item.View?.DisconnectHandlers();

@@ -503,7 +503,7 @@ namespace Syncfusion.Maui.PdfViewer
             iconView = null;
 
             // Dispose individual toolbar items
-            for (int i = 0; i < Items?.toolbarItems?.Count; i++)
+            for (int i = (Items?.toolbarItems?.Count ?? 0) - 1; i >= 0; i--)
             {
                 var item = Items.toolbarItems[i];
                 item.View?.DisconnectHandlers();
