@@ -132,6 +132,21 @@ public class PdfViewerTests
         Assert.Empty(read.GetPage(1).GetAnnotations());
     }
 
+    /// <summary>A press on a page away from any redaction mark counts as a tap on the page: it ends the signature mode.</summary>
+    [Fact]
+    public void APressOnAPageEndsTheSignatureMode()
+    {
+        SfPdfViewer viewer = LoadedViewer(MakeDocument());
+        IView? page = null;
+        for (int i = 0; i < 100 && page == null; i++, Thread.Sleep(50))
+            page = viewer.GetVisualTreeDescendants().OfType<IView>().FirstOrDefault(v => v.GetType().Name == "AnnotationContainerExt");
+        viewer.AnnotationMode = AnnotationMode.Signature;
+
+        UiTestPlatform.Tap(page!, new Point(50, 50));
+
+        Assert.Equal(AnnotationMode.None, viewer.AnnotationMode);
+    }
+
     [Fact]
     public async Task ARedactionTakesTheTextAway()
     {
