@@ -329,4 +329,27 @@ public sealed class MemberPageTests : StartedProgramTest
         await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
         Assert.Equal(printed + 3, Syncfusion.Maui.PdfViewer.PrintService.Jobs.Count);
     }
+
+    /// <summary>
+    /// The annotations button of the member report viewer's toolbar shows the annotations toolbar;
+    /// highlight, chosen in its text markup list, shows its hint, and the viewer keeps its own
+    /// layout on the page.
+    /// </summary>
+    [Fact]
+    public async Task MemberReport_ViewerAnnotationsToolbarPicksHighlight()
+    {
+        var (page, _) = await OpenAsSecretary();
+        var (_, viewer) = await MemberReport(page, "Aalbers", "Bakker");
+        LayoutOptions layout = _host.Invoke(() => viewer.VerticalOptions);
+        static bool Shown(Element? element) => element is not VisualElement view || (view.IsVisible && Shown(view.Parent));
+        foreach (string name in new[] { "Annotations", "TextMarkup", "Highlight" })
+        {
+            var toolbar = Find<Syncfusion.Maui.Toolbar.SfToolbar>(viewer, t => t.Items.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().Any(i => i.Name == name && Shown(i.View)));
+            View item = _host.Invoke(() => toolbar.Items.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().Single(i => i.Name == name).View!);
+            _host.Invoke(() => { UiTestPlatform.Tap((IView)item.Parent, item.Bounds.Center); TreeLayout.AttachTree(viewer); UiTestPlatform.Layout(viewer, 800, 1000); return true; });
+        }
+
+        Assert.Equal(Syncfusion.Maui.PdfViewer.AnnotationMode.Highlight, _host.Invoke(() => viewer.AnnotationMode));
+        Assert.Equal(layout, _host.Invoke(() => viewer.VerticalOptions));
+    }
 }
