@@ -116,9 +116,8 @@ namespace PrinoVex.Send
             {
                 var setting = await context.Setting.FirstOrDefaultAsync(s => s.SettingTitle == "BCCMailServices");
 
-                // Throws if the "BCCMailServices" setting is absent, because of the null-forgiving
-                // operator.
-                if (setting!.RowGuid != Guid.Empty)
+                // A missing "BCCMailServices" setting skips this block.
+                if (setting != null && setting.RowGuid != Guid.Empty)
                 {
                     var bccMailServiceSetting = context.BccMailServicesSettings.FirstOrDefault(f => f.RowGuid == setting.RowGuid);
                     if (bccMailServiceSetting != null)
