@@ -42,6 +42,13 @@ public sealed class EngineTests : StartedProgramTest
 
     private static Task Save(string key, string value) => App.Engine.Database.SaveSetting(new Setting { Key = key, Value = value }, false);
 
+    /// <summary>The canteen's mail settings, pointing at the test's mail server.</summary>
+    private static Task SaveSmtp(SimpleSmtpServer smtp) => Save("SMTPEmailSettings", JsonConvert.SerializeObject(new SMTPEmailSettingsModel
+    {
+        ServerName = "127.0.0.1", SmtpPort = smtp.Configuration.Port.ToString(), FromEmailAddress = "kantine@voorbeeld.test",
+        ConnectionSecurity = "Normal", AuthenticationMethod = "Auth login", Username = "", Password = "",
+    }));
+
     /// <summary>The FTP server the settings page points the backup at, on this machine's port 21.</summary>
     private static async Task<(IFtpServerHost server, ServiceProvider services)> StartFtpServer(string root)
     {
@@ -163,11 +170,7 @@ public sealed class EngineTests : StartedProgramTest
         App.Engine.EmailService = mail;
         try
         {
-            await Save("SMTPEmailSettings", JsonConvert.SerializeObject(new SMTPEmailSettingsModel
-            {
-                ServerName = "127.0.0.1", SmtpPort = smtp.Configuration.Port.ToString(), FromEmailAddress = "kantine@voorbeeld.test",
-                ConnectionSecurity = "Normal", AuthenticationMethod = "Auth login", Username = "", Password = "",
-            }));
+            await SaveSmtp(smtp);
             await Save("TreasurerDefaultEmailEnabled", "1");
             await Save("TreasurerDefaultEmail", "penningmeester@voorbeeld.test");
             await Save("BccMailServicesSettings", JsonConvert.SerializeObject(new BccMailServicesSettings { BccAddress = "kopie@voorbeeld.test" }));
@@ -183,6 +186,37 @@ public sealed class EngineTests : StartedProgramTest
         {
             await StopMailPump(mail, pump);
             App.Engine.EmailService = null!;
+        }
+    }
+
+    /// <summary>
+    /// The payment confirmation of a member without a mail address reaches the board instead,
+    /// marked as not sent, through the mail service.
+    /// </summary>
+    [Fact]
+    public async Task PaymentConfirmation_OfAMemberWithoutAddress_ReachesTheBoard()
+    {
+        using SimpleSmtpServer smtp = SimpleSmtpServer.Start(Configuration.Configure().WithRandomPort().Port);
+        using CancellationTokenSource pump = new();
+        EmailService mail = new(App.Logger.CreateLogger<EmailService>());
+        mail.StartProcessor(pump.Token);
+        try
+        {
+            await SaveSmtp(smtp);
+            await Save("BoardDefaultEmailEnabled", "1");
+            await Save("BoardDefaultEmail", "bestuur@voorbeeld.test");
+            ShooterDataModel member = (await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 5121, Name = "Smit", RowGuid = Guid.NewGuid() }, false))!;
+
+            await new MailTemplates().SendPaymentConfirmationEMail(member.RowGuid, [], EnumPaymentType.cash, 2.5);
+
+            await WaitFor(() => smtp.ReceivedEmailCount > 0);
+            SmtpMessage received = smtp.ReceivedEmail.Single();
+            Assert.Equal("bestuur@voorbeeld.test", received.ToAddresses.Single().Address);
+            Assert.Contains("NIET VERSTUURD", received.Headers["Subject"]);
+        }
+        finally
+        {
+            await StopMailPump(mail, pump);
         }
     }
 
