@@ -291,6 +291,20 @@ public sealed class RegisterStartTests : StartedProgramTest
         await Until(() => _host.Invoke(() => page.FindByName<Entry>("EntryIdNumber").Text) == "XN1234567");
     });
 
+    /// <summary>A passport photo of which only the row with the number is read machine-readable still fills the ID number.</summary>
+    [Fact]
+    public Task Introducee_PassportPhotoWithOneRowRead_FillsTheIdNumber() => Run(async () =>
+    {
+        await Member(5402);
+        var page = await OpenFromKioskMenu<EnrollMemberIntroduceePage>(5402, "ButtonIntroduceeRegistration",
+            PassportPicture("PASPOORT", "XN12345670NLD8001014F3001011<<<<<<<<<<<<<<02"));
+        Type(page, "5402");
+        await Until(() => _host.Invoke(() => page.FindByName<IdCardSelectorControl>("IdCardSelectorCtrl").IsVisible));
+        Click(_host.Invoke(() => page.FindByName<Button>("ButtonTakePhoto")));
+
+        await Until(() => _host.Invoke(() => page.FindByName<Entry>("EntryIdNumber").Text) == "XN1234567");
+    });
+
     /// <summary>
     /// Point 5: the training register menu opens the guest match shooter enrolment; a shooter
     /// enrolled there is stored as a guest match shooter.
