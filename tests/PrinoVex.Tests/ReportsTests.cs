@@ -270,6 +270,20 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
     }
 
     [Fact]
+    public async Task MemberExport_WithMoreThan26Columns_GoesOnPastColumnZ()
+    {
+        DynamicXlsGenerator generator = new();
+        ObservableCollection<XlsReports.Models.ReportParameters> columns = new(generator.GetAllAvailableAttributes<MemberData>());
+        foreach (var column in columns)
+            column.IsSelected = true;
+
+        XlsxResult result = await generator.CreateReport(columns);
+
+        using XLWorkbook workbook = new(result.FileFolderPath);
+        Assert.Equal(columns[26].FieldName, workbook.Worksheet(1).Cell("AA1").GetString());
+    }
+
+    [Fact]
     public async Task AttendanceOverview_CountsEachMembersVisitsThisYear_ForTheChosenCategory()
     {
         MemberCategories juniors = (await station.Db.SaveMemberCategories(new MemberCategories { RowGuid = Guid.NewGuid(), Name = "Junioren" }))!;
