@@ -898,7 +898,7 @@ namespace Syncfusion.Maui.PdfViewer
                 newItem.Alignment = ToolbarItemAlignment.Leading;
                 allItems.Insert(i, newItem);
             }
-            else if (i < centerCount)
+            else if (i < leadingCount + centerCount)
             {
                 newItem.Alignment = ToolbarItemAlignment.Center;
                 allItems.Insert(i, newItem);
