@@ -167,8 +167,8 @@ namespace Syncfusion.Maui.PdfViewer
             }
         }
         /// <summary>
-        /// Only the background color of each item's view is reset here. Its Background brush and
-        /// stroke shape are left as they are.
+        /// The Background brush of each item's view is reset here, as the highlight is set through
+        /// it. The stroke shape is left as it is.
         /// </summary>
         internal void DisappearHighlight()
         {
@@ -178,7 +178,7 @@ namespace Syncfusion.Maui.PdfViewer
                 {
                     if (sfToolbarItem.View != null)
                     {
-                        sfToolbarItem.View.BackgroundColor = Colors.Transparent;
+                        sfToolbarItem.View.Background = Colors.Transparent;
                     }
                 }
             }
