@@ -1022,7 +1022,7 @@ namespace Syncfusion.Maui.PdfViewer
                 {
                     //if container contains the parsed page then highlight Matches and emphasize current instance
                     if (m_currentPagesInLayout != null && m_currentPagesInLayout.Contains(pageIndex)
-                        && m_textSearchManager.MatchCollection[pageIndex] != null)
+                        && m_textSearchManager.MatchCollection.TryGetValue(pageIndex, out var pageMatches) && pageMatches != null)
                     {
                         var page = GetPage(pageIndex + 1);
                         if (page != null && page.IsContentRendered)
