@@ -110,6 +110,7 @@ namespace Syncfusion.Maui.PdfViewer
                 ScrollableToolbar.Tapped += RedactionIconsToolbar_Tapped;
                 ScrollableToolbar.ItemTouchInteraction += RedactionIconsToolbar_Touch;
                 ScrollableToolbar.PropertyChanged += ScrollableToolbar_PropertyChanged;
+                ScrollableIndicator();
                 // The viewer's tooltip settings object is shared rather than cloned, so setting
                 // the position to Left here also changes it for any other toolbar holding the same
                 // instance.
