@@ -121,6 +121,7 @@ namespace PrinoVex.TrainingRegister.Controls
             {
                 b.BorderWidth = 0;
                 b.BorderColor = null;
+                return;
             }
             else
             {
@@ -128,7 +129,7 @@ namespace PrinoVex.TrainingRegister.Controls
                 b.BorderColor = Colors.Green;
             }
 
-            // The event fires on both select and deselect, and the text passed is always the
+            // The event fires on select, not on deselect, and the text passed is always the
             // pressed button's slot text, never empty.
             var handler = TimeSelected;
 

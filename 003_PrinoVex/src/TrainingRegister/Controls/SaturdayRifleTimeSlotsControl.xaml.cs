@@ -49,12 +49,13 @@ public partial class SaturdayRifleTimeSlotsControl : Grid {
         if ( isHighlighted ) {
             button.BorderWidth = 0;
             button.BorderColor = null;
+            return;
         } else {
             button.BorderWidth = 4;
             button.BorderColor = Colors.Green;
         }
-        // Fires on select and on deselect alike with the slot text just set, so a second tap on
-        // the same slot reports that slot again rather than an empty string.
+        // Fires on select with the slot text just set; a second tap on the same slot deselects it
+        // and reports nothing.
         TimeSelected?.Invoke( this, _TimeSlot );
     }
 

@@ -105,6 +105,7 @@ public partial class ThursdayRifleTimeSlotsControl : Grid
 		{
 			button.BorderWidth = 0;
 			button.BorderColor = null;
+			return;
 		}
 		else
 		{
@@ -112,8 +113,8 @@ public partial class ThursdayRifleTimeSlotsControl : Grid
 			button.BorderColor = Colors.Green;
 		}
 
-		// Raised on every tap, after the borders are updated. The argument is the tapped slot's
-		// text, whether the tap selected or cleared it.
+		// Raised after the borders are updated when the tap selected the slot, not when it cleared
+		// it. The argument is the tapped slot's text.
 		TimeSelected?.Invoke(this, _TimeSlot);
 	}
 

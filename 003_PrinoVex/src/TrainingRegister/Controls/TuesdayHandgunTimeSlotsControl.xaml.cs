@@ -35,6 +35,7 @@ namespace PrinoVex.TrainingRegister.Controls
             {
                 selected.BorderWidth = 0;
                 selected.BorderColor = null;
+                return;
             }
             else
             {
@@ -42,8 +43,8 @@ namespace PrinoVex.TrainingRegister.Controls
                 selected.BorderColor = Colors.Green;
             }
 
-            // This fires on every tap, both when marking and when unmarking, and passes the text
-            // of the slot last tapped.
+            // This fires when a slot is marked, not when it is unmarked, and passes the text of
+            // the slot tapped.
             TimeSelected?.Invoke(this, _TimeSlot);
         }
 

@@ -72,14 +72,15 @@ namespace PrinoVex.TrainingRegister.Controls;
 		{
 			button.BorderWidth = 0;
 			button.BorderColor = null;
+			return;
 		}
 		else
 		{
 			button.BorderWidth = 4;
 			button.BorderColor = Colors.Green;
 		}
-		// Raised on every tap, framing or unframing, with the tapped button's text such as "18:00
-		// - 18:30".
+		// Raised when a tap frames a slot, not when it unframes one, with the tapped button's text
+		// such as "18:00 - 18:30".
 		TimeSelected?.Invoke(this, _TimeSlot);
 	}
 
