@@ -104,6 +104,18 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
     }
 
     /// <summary>
+    /// The Mollie panel opens with the stored payment settings (so its Ok or Apply keeps them).
+    /// </summary>
+    [Fact]
+    public async Task Mollie_OpensWithTheStoredSettings()
+    {
+        await App.Engine.Database.SaveSetting(new Setting { Key = "MollieApiKeyProduction", Value = "live_123" }, false);
+        await App.Engine.Database.SaveSetting(new Setting { Key = "MollieActivated", Value = "1" }, false);
+        var control = Panel<MollieSettingsControl>(await OpenSettings(), "MollieSettingsCtrl");
+        await Until(() => _host.Invoke(() => control.FindByName<Entry>("entryMollieKeyProduction").Text == "live_123" && control.FindByName<CheckBox>("checkboxMollieActivated").IsChecked));
+    }
+
+    /// <summary>
     /// The member page's mail queue button opens the queue, which lists each queued mail; clearing
     /// empties it.
     /// </summary>
