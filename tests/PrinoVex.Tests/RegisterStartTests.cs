@@ -110,6 +110,24 @@ public sealed class RegisterStartTests : StartedProgramTest
     });
 
     /// <summary>
+    /// A member who signed out today and scans again is told so, and the kiosk goes back to the
+    /// scan.
+    /// </summary>
+    [Fact]
+    public Task Kiosk_ScanAfterSignOut_IsToldAndBackToTheScan() => Run(async () =>
+    {
+        ShooterDataModel member = await Member(5104);
+        var (page, viewModel) = await OpenKiosk(false, 5104);
+        _host.Invoke(() => viewModel.LastMemberRowIDScannedTime = DateTime.Now.AddMinutes(-1));
+        Type(page, "5104");
+        await Until(async () => await SignedOut(member) is not null);
+
+        Type(page, "5104");
+        await Until(() => _host.Invoke(() => viewModel.StatusMessage) == "U bent vandaag al afgemeld.");
+        await Until(() => _host.Invoke(() => viewModel.RegisterMemberCtrlIsVisible));
+    });
+
+    /// <summary>
     /// Point 2: with range-usage reporting on, the member who logged in at the kiosk signs out
     /// and reports the range, a large calibre, time slot, discipline, rounds and lane, stored with
     /// the attendance. A second member's second scan within 20 seconds is refused, and that member
