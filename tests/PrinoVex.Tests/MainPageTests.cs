@@ -97,6 +97,31 @@ public sealed class MainPageTests() : StartedProgramTest(DevicePlatform.MacCatal
     }
 
     /// <summary>
+    /// A version rolled back once rolls back again (the first roll back leaves its configuration
+    /// in the temporary folder).
+    /// </summary>
+    [Fact]
+    public async Task LocalVersion_RolledBackTwice()
+    {
+        string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Engine.GetBrivevioPath, "Files")).FullName, "leden.txt");
+        var viewModel = _host.Invoke(() => (MainPageViewModel)TopPage.BindingContext);
+        File.WriteAllText(file, "versie 1");
+        await ClickAndWaitForTheDatabase(Find<Button>("ButtonBackupDatabase"));
+        await Until(() => _host.Invoke(() => _host.Alerts.Count) == 1 && _host.Invoke(() => viewModel.IsVisibleBackupRestore));
+        Click(Find<Button>("ButtonPreviousVersion"));
+        await Until(() => _host.Invoke(() => viewModel.PreviousVersions.Count) == 2);
+        var versions = Find<SfComboBox>("ComboBoxPreviousVersions");
+        _host.Invoke(() => versions.SelectedIndex = 1);
+        foreach (string changed in new[] { "na de backup", "weer veranderd" })
+        {
+            File.WriteAllText(file, changed);
+            Click(Find<Button>("ButtonRollback"));
+            await Until(() => File.Exists(file) && File.ReadAllText(file) == "versie 1");
+            await Until(() => App.Engine.Database is not null && !App.Engine.LockoutDbForBackup && _host.Invoke(() => viewModel.IsVisibleBackupRestore));
+        }
+    }
+
+    /// <summary>
     /// Back from the backup box to the PIN login, then the member administration's login of a
     /// secretary: the member page.
     /// </summary>
