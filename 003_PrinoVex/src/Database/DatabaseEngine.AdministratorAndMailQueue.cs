@@ -54,8 +54,7 @@ namespace PrinoVex.Database
                 Type = nameof(MailboxQueue),
                 Data = JsonConvert.SerializeObject(c)
             };
-            var result = await AddToQueue(queueObject);
-            return result;
+            return await AddToQueue(queueObject);
         }
 
 

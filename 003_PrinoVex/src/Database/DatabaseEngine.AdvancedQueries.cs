@@ -26,9 +26,7 @@ namespace PrinoVex.Database
 
             // When no sale matches, Sum over the empty sequence returns 0, so callers get 0 rather
             // than an error.
-            var total = salesData.Sum(x => x.TotalPrice);
-
-            return total;
+            return salesData.Sum(x => x.TotalPrice);
         }
 
 

@@ -32,8 +32,7 @@ namespace PrinoVex.Database
         {
             try
             {
-                var result = await _database.Table<AmmunitionCategories>().ToListAsync();
-                return result;
+                return await _database.Table<AmmunitionCategories>().ToListAsync();
             }
             catch (Exception ex)
             {

@@ -25,9 +25,7 @@ namespace PrinoVex.Database
 						_Log.LogInformation("Duplicate GUID's detected in AmmunitionCategories database.");
 				}
 
-				AmmunitionCategories av2 = av.FirstOrDefault() ?? new AmmunitionCategories();
-
-				return av2;
+				return av.FirstOrDefault() ?? new AmmunitionCategories();
 			}
 			catch (Exception e)
 			{

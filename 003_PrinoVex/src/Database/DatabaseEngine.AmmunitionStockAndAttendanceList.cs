@@ -37,8 +37,7 @@ public partial class DatabaseEngine : IDisposable
             DateTime beginningOfTime = new();
             // DateTime.Now.Date is local midnight, so only entries made since the start of today
             // match.
-            var result = await _database.Table<Models.Attendance>().Where(i => i.EntryDate >= DateTime.Now.Date).Where(i => i.ExitDate == beginningOfTime).Where(i => i.StatusTypeRowGuid == status).ToListAsync();
-            return result;
+            return await _database.Table<Models.Attendance>().Where(i => i.EntryDate >= DateTime.Now.Date).Where(i => i.ExitDate == beginningOfTime).Where(i => i.StatusTypeRowGuid == status).ToListAsync();
         }
         catch (Exception)
         {

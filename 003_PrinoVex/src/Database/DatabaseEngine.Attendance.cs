@@ -134,8 +134,7 @@ namespace PrinoVex.Database
         {
             try
             {
-                var results = (await _database!.Table<AttendanceStatusType>().Where(i => i.Description == search).ToListAsync()).FirstOrDefault() ?? new AttendanceStatusType();
-                return results;
+                return (await _database!.Table<AttendanceStatusType>().Where(i => i.Description == search).ToListAsync()).FirstOrDefault() ?? new AttendanceStatusType();
             }
             // ReSharper disable once CatchAllClause
             catch (Exception exception)
@@ -189,14 +188,12 @@ namespace PrinoVex.Database
         }
         public async Task<List<Attendance>> GetAttendance()
         {
-            var results = await _database.Table<Attendance>().ToListAsync();
-            return results;
+            return await _database.Table<Attendance>().ToListAsync();
         }
 
         public async Task<List<AttendanceHistory>> GetAttendanceHistory()
         {
-            var results = await _database.Table<AttendanceHistory>().ToListAsync();
-            return results;
+            return await _database.Table<AttendanceHistory>().ToListAsync();
         }
     }
 }

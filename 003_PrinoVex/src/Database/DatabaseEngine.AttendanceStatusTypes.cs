@@ -31,8 +31,7 @@ List<AttendanceStatusType> results = await _database.Table<AttendanceStatusType>
         /// <returns></returns>
         async public Task<List<AttendanceStatusType>> GetAttendanceStatusTypes()
         {
-var result = await _database.Table<AttendanceStatusType>().ToListAsync();
-            return result;
+            return await _database.Table<AttendanceStatusType>().ToListAsync();
         }
 
         // Resource ::GetCurrentShooterCompetitionNumbers_(date)

@@ -18,14 +18,10 @@ public partial class DatabaseEngine
         {
             if (kioskMode)
             {
-                var kioskItems = await _database.Table<CanteenItems>().Where(i => !i.IsDeleted && i.Favorite == favorite && i.KioskMode == kioskMode).OrderBy(i => i.DisplayOrder).ToListAsync();
-
-                return kioskItems;
+                return await _database.Table<CanteenItems>().Where(i => !i.IsDeleted && i.Favorite == favorite && i.KioskMode == kioskMode).OrderBy(i => i.DisplayOrder).ToListAsync();
             }
 
-            var allItems = await _database.Table<CanteenItems>().Where(i => !i.IsDeleted && i.Favorite == favorite).OrderBy(i => i.DisplayOrder).ToListAsync();
-
-            return allItems;
+            return await _database.Table<CanteenItems>().Where(i => !i.IsDeleted && i.Favorite == favorite).OrderBy(i => i.DisplayOrder).ToListAsync();
         }
         catch(Exception _Ex) 
         {

@@ -33,8 +33,7 @@ namespace PrinoVex.Database
         public async Task<List<ShooterDataModel>> GetCanteenMember()
         {
             // Soft-deleted members are left out, even when they are canteen managers.
-            List<ShooterDataModel> data = await _database.Table<ShooterDataModel>().Where(i => i.CanteenManager && !i.IsDeleted).ToListAsync();
-            return data;
+            return await _database.Table<ShooterDataModel>().Where(i => i.CanteenManager && !i.IsDeleted).ToListAsync();
         }
 
         /// <summary>

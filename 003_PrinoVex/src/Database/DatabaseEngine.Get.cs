@@ -11,8 +11,7 @@ public partial class DatabaseEngine : IDisposable
     {
         var result = await GetShooterModelAsync();
         // Ids keep the newest-first order of GetShooterModelAsync.
-        var ids = result.Select(i => i.RowGuid).ToList();
-        return ids;
+        return result.Select(i => i.RowGuid).ToList();
     }
 
     public async Task<List<ShooterDataModel>?> GetShooterModelAsync()

@@ -20,8 +20,7 @@ namespace PrinoVex.Database
             try
             {
                 // Use Table<T>() to get ALL records (not just one type)
-                var results = await _database.Table<IntroduceeRegister>().ToListAsync();
-                return results;
+                return await _database.Table<IntroduceeRegister>().ToListAsync();
             }
             catch (Exception ex)
             {
@@ -61,8 +60,7 @@ namespace PrinoVex.Database
             try
             {
                 // Use Table<T>() to get ALL records (not just one type)
-                var results = await _database.Table<SytarexCards>().ToListAsync();
-                return results;
+                return await _database.Table<SytarexCards>().ToListAsync();
             }
             catch (Exception ex)
             {

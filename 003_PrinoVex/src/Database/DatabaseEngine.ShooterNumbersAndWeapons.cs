@@ -79,8 +79,7 @@ public partial class DatabaseEngine : IDisposable
             // The error is logged and an empty list is returned instead of throwing.
             _Log.LogError(e, "",
                 []); // if something goes wrong return an empty result, do not crash
-            List<string> result = new List<string>();
-            return result;
+            return new List<string>();
         }
     }
 

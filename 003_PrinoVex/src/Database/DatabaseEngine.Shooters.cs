@@ -11,7 +11,6 @@ public partial class DatabaseEngine
 		var shooters        = await _database.Table<ShooterDataModel>().Where(i => i.Secretary && !i.IsDeleted).ToListAsync();
 		// Blank or whitespace addresses are dropped; the query is deferred and runs on
 		// enumeration.
-		var addresses       = shooters.Select(i => i.EmailAddress).Where(i => string.IsNullOrWhiteSpace(i) == false);
-		return addresses;
+		return shooters.Select(i => i.EmailAddress).Where(i => string.IsNullOrWhiteSpace(i) == false);
 	}
 }

@@ -144,8 +144,7 @@ public partial class DatabaseEngine
     // fields is spliced into the SQL text, so only word characters, whitespace, commas and
     // asterisks pass the check above; a null list also skips the check and yields "SELECT
     // FROM".
-    var table = await _database.QueryAsync<ShooterDataModel>($@"SELECT {fields} FROM ShooterDataModel");
-    return table;
+    return await _database.QueryAsync<ShooterDataModel>($@"SELECT {fields} FROM ShooterDataModel");
   }
 
   /// <summary>

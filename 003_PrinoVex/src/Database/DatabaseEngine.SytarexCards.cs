@@ -41,8 +41,7 @@ namespace PrinoVex.Database
             try
             {
                 // No ordering is applied here; rows come back in the order the query returns them.
-                var calibers = await _database.Table<Caliber>().ToListAsync();
-                return calibers;
+                return await _database.Table<Caliber>().ToListAsync();
             }
             catch (Exception ex)
             {

@@ -19,9 +19,7 @@ namespace PrinoVex.Database
             // Display names are nullable, so null and empty names are dropped. The result is
             // deferred over the loaded list, so it is filtered again each time a caller enumerates
             // it.
-            IEnumerable<string> shooterTreasuerNames = shooter.Select(i => i.DisplayName!).Where(i => !String.IsNullOrEmpty(i));
-
-            return shooterTreasuerNames;
+            return shooter.Select(i => i.DisplayName!).Where(i => !String.IsNullOrEmpty(i));
         }
     }
 }

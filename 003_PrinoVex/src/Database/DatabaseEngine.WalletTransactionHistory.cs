@@ -57,7 +57,6 @@ public partial class DatabaseEngine
     {
         Expression<Func<AttendanceHistory, bool>> expression = item => item.RowGuid == attendance.RowGuid;
         // True when at least one AttendanceHistory row references this attendance's RowGuid.
-        bool hasAttendance = (await _database.Table<AttendanceHistory>().Where(expression).ToListAsync()).Count > 0;
-        return hasAttendance;
+        return (await _database.Table<AttendanceHistory>().Where(expression).ToListAsync()).Count > 0;
     }
 }

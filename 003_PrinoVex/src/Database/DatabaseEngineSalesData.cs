@@ -68,8 +68,7 @@ public partial class DatabaseEngine
     public async Task<List<SalesData>> GetSales()
     {
         // Loads every sale row with no filter, so the result grows with the whole table.
-        var sales = await _database.Table<SalesData>().ToListAsync();
-        return sales;
+        return await _database.Table<SalesData>().ToListAsync();
     }
 
     public async Task<double> GetTotalCardSales(EnumPaymentType type, DateTime date)

@@ -45,8 +45,7 @@ namespace PrinoVex.Database
 
                 // Sorting is ascending, so the smallest stock comes first, e.g. amounts 50, 5, 20
                 // give 5, 20, 50.
-                var sortedResult = result.OrderBy(a => a.Amount).ToList();
-                return sortedResult;
+                return result.OrderBy(a => a.Amount).ToList();
             }
             catch (Exception ex)
             {
@@ -84,8 +83,7 @@ namespace PrinoVex.Database
             }
 
             // Order by brand, then name (the ammunition's description)
-            var sortedResult = result.OrderBy(a => a.Brand).ThenBy(a => a.Description).ToList();
-            return sortedResult;
+            return result.OrderBy(a => a.Brand).ThenBy(a => a.Description).ToList();
         }
     }
 }
