@@ -37,11 +37,11 @@ namespace PrinoVex.Database
                     {
                         // A result built from a score (SYTAREX/Models) carries no key: the local row's is taken.
                         sytarexResult.ID = isNewerRecordResponse.LocalID;
-                        returnedCount = await _database.UpdateAsync((object)sytarexResult);
+                        returnedCount = await _database.UpdateAsync(sytarexResult);
                     }
                     else
                     {
-                        returnedCount = await _database.InsertAsync((object)sytarexResult);
+                        returnedCount = await _database.InsertAsync(sytarexResult);
                     }
 
                     dbLocked = false;

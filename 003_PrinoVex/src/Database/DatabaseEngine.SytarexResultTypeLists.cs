@@ -45,9 +45,8 @@ public partial class DatabaseEngine : IDisposable
 	{
 		try
 		{
-			// The cast assumes IsDeleted is set on every row.
 			return await _database.Table<SytarexTypes>()
-				.Where(i => !(bool)i.IsDeleted)
+				.Where(i => !i.IsDeleted)
 				.ToListAsync();
 
 		}
