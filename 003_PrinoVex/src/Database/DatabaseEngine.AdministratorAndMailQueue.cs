@@ -48,11 +48,11 @@ namespace PrinoVex.Database
         {
             // The queue item gets serialized twice: the mail object to JSON before encryption,
             // then the encrypted result again, so readers must undo both.
-            var c = DbSecurity.Encrypt("<queue-encryption-key>", JsonConvert.SerializeObject(mailboxQueue));
+            var encryptedMail = DbSecurity.Encrypt("<queue-encryption-key>", JsonConvert.SerializeObject(mailboxQueue));
             var queueObject = new Queue()
             {
                 Type = nameof(MailboxQueue),
-                Data = JsonConvert.SerializeObject(c)
+                Data = JsonConvert.SerializeObject(encryptedMail)
             };
             return await AddToQueue(queueObject);
         }

@@ -14,18 +14,18 @@ namespace PrinoVex.Database
 		{
 			try
 			{
-				var av = await _database.Table<AmmunitionCategories>()
+				var categories = await _database.Table<AmmunitionCategories>()
 					.Where(j => j.Name == name)
 					.ToListAsync();
 
 				// Duplicate names are only logged; the first row returned is used.
-				if (av.Count > 1)
+				if (categories.Count > 1)
 				{
 					if (_Log.IsEnabled(LogLevel.Information))
 						_Log.LogInformation("Duplicate GUID's detected in AmmunitionCategories database.");
 				}
 
-				return av.FirstOrDefault() ?? new AmmunitionCategories();
+				return categories.FirstOrDefault() ?? new AmmunitionCategories();
 			}
 			catch (Exception e)
 			{
@@ -38,12 +38,12 @@ namespace PrinoVex.Database
 		{
 			try
 			{
-				var av = await _database.Table<AmmunitionCategories>()
+				var categories = await _database.Table<AmmunitionCategories>()
 					.Where(i => i.RowGuid == rowGuid)
 					.ToListAsync();
 
 				// Returns 0 when no row matches the GUID or the query fails.
-				return (av.FirstOrDefault() ?? new AmmunitionCategories()).ID;
+				return (categories.FirstOrDefault() ?? new AmmunitionCategories()).ID;
 			}
 			catch (Exception e)
 			{

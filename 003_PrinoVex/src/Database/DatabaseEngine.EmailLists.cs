@@ -22,15 +22,15 @@ namespace PrinoVex.Database
         /// </summary>
         public async Task<List<string>> GetSelectedEmailsAsync()
         {
-            var dec = new List<string>();
+            var emails = new List<string>();
             // Only members flagged as weapons manager are read, sorted by e-mail; duplicates and
             // empty addresses are kept as stored.
             var _resultList = await _database.Table<ShooterDataModel>().OrderBy(i => i.E_Mail).Where(i => i.WeaponsManager).ToListAsync();
             foreach (var i in _resultList)
             {
-                dec.Add(i.E_Mail);
+                emails.Add(i.E_Mail);
             }
-            return dec;
+            return emails;
         }
 
         public async Task<List<string>> GetEmailListModelHoofdlidAsync()

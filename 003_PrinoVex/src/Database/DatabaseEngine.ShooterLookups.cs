@@ -35,22 +35,22 @@ namespace PrinoVex.Database
 				return new List<ShooterDataModel>();
 
 			var search = searchCriteria.Split(' ');
-			var search0 = search[0];
+			var firstWord = search[0];
 	
 			// The first word is filtered in the database query, which also drops deleted members;
 			// later words narrow this list in memory.
 			var shooters = (await _database.Table<ShooterDataModel>().Where(
-				p => p.Naam.ToLower().Contains(search0.ToLower()) && !p.IsDeleted).OrderBy(x=>x.Naam).ToListAsync());
+				p => p.Naam.ToLower().Contains(firstWord.ToLower()) && !p.IsDeleted).OrderBy(x=>x.Naam).ToListAsync());
 
 			for(int i=1;i< search.Length;i++)
 			{
-				var search1 = search[i];
+				var word = search[i];
 				// Repeated spaces split into empty entries, which are skipped.
-				if (string.IsNullOrWhiteSpace(search1))
+				if (string.IsNullOrWhiteSpace(word))
 					continue;
 				// Every word must appear in the name, in any order; "jan  de" keeps "De Vries,
 				// Jan".
-				var addShooters = shooters.Where(p => p.Naam.ToLower().Contains(search1.ToLower())).ToList();
+				var addShooters = shooters.Where(p => p.Naam.ToLower().Contains(word.ToLower())).ToList();
 				shooters = addShooters;
 			}
 

@@ -11,10 +11,10 @@ public partial class DatabaseEngine : IDisposable
     /// The handler is always awaited. It gets null when no undeleted item has this barcode, so
     /// handlers must accept null.
     /// </summary>
-    public async Task GetCanteenItem(string v, Func<CanteenItems, System.Threading.Tasks.Task> value)
+    public async Task GetCanteenItem(string barcode, Func<CanteenItems, System.Threading.Tasks.Task> handler)
     {
-        var currentEntity = await _database.Table<CanteenItems>().Where(i => i.Barcode == v && !i.IsDeleted).FirstOrDefaultAsync();
-        await value(currentEntity);
+        var currentEntity = await _database.Table<CanteenItems>().Where(i => i.Barcode == barcode && !i.IsDeleted).FirstOrDefaultAsync();
+        await handler(currentEntity);
     }
     public async Task<string> GetTransactionID()
     {
