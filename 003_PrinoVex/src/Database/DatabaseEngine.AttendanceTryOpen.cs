@@ -12,7 +12,7 @@ namespace PrinoVex.Database
     {
         #region Attendance
 
-        public async Task<List<Models.Attendance>> getUserQuota(Guid status)
+        public async Task<List<Models.Attendance>> GetAttendancesByEntryDate(Guid status)
         {
             List<Models.Attendance> attendances = null;
 

@@ -12,7 +12,7 @@ namespace PrinoVex.Database
         /// stamping ExitDate with local time and saving it. Returns the passed attendance if one
         /// was closed, else a new blank Attendance.
         /// </summary>
-        public async Task<Attendance?> GetOpenAttendanceByProcessId(Attendance attendance)
+        public async Task<Attendance?> CloseOpenAttendance(Attendance attendance)
         {
             List<Attendance> attendances = await _database.Table<Attendance>().Where(j => j.RowGuid == attendance.RowGuid).ToListAsync();
 
