@@ -53,15 +53,13 @@ namespace PrinoVex.Database
         {
             // All five conditions must hold. Several cards can match, and an empty list is
             // returned when none do.
-            var result = await _database.Table<SytarexCards>()
+            return await _database.Table<SytarexCards>()
                 .Where(i => i.SytarexTypeRowGuid == sytarexTypeRowGuid &&
                            i.MemberRowGuid == memberRowGuid &&
                            i.CaliberRowGuid == sytarexCaliberRowGuid &&
                            i.SytarexYear == sytarexYear &&
                            !i.IsDeleted)
                 .ToListAsync();
-
-            return result;
         }
 
 

@@ -46,12 +46,10 @@ public partial class DatabaseEngine : IDisposable
 
             // Entries count from local midnight today onward; SQLite-net translates this filter
             // into the SQL query.
-            var signOns = await _database.Table<Attendance>()
+            return await _database.Table<Attendance>()
                 .Where(j => j.EntryDate >= DateTime.Now.Date)            
                 .Where(i => i.ExitDate == beginningOfTime)
                 .CountAsync();
-
-            return signOns;
         }
         catch (Exception ex) {
             _Log.LogError(ex, "");

@@ -37,11 +37,9 @@ namespace PrinoVex.Database
         public async Task<IntroduceeRegister> SaveIntroduceeRegisterAsync(IntroduceeRegister introduceeRegisterModel)
         {
             // FirstOrDefaultAsync yields null when no stored record has this RowGuid.
-            var existing = await _database.Table<IntroduceeRegister>()
+            return await _database.Table<IntroduceeRegister>()
                 .Where(p => p.RowGuid == introduceeRegisterModel.RowGuid)
                 .FirstOrDefaultAsync();
-
-            return existing;
         }
 
         public async Task<List<IntroduceeRegister>> GetIntroduceeRegister(MemberData memberData, DateTime date)

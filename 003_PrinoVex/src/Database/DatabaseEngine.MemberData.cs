@@ -15,11 +15,9 @@ public partial class DatabaseEngine : IDisposable
 	/// </summary>
 	public async Task<ShooterDataModel?> GetMemberData(int memberId, bool filterDeleted)
 	{
-	    var result = await _database.Table<ShooterDataModel>()
+	    return await _database.Table<ShooterDataModel>()
 	        .Where(i => i.Lid_NR == memberId)
 	        .FirstOrDefaultAsync();
-
-		return result;
 	}
 
 	
