@@ -13,10 +13,9 @@ public partial class DatabaseEngine : IDisposable
 
     public async Task<double> TotalSalesAmountOfToday_VP()
     {
-        var SystemRowGuid = _SystemRowGuid;
         // Every matching row is summed, so more than one opening-cash row adds up; with no rows
         // the sum is zero. The whole table is loaded before filtering.
-        return (await _database!.Table<SalesData>().ToListAsync()).Where(i => i.MemberRowGuid == SystemRowGuid && i.LineItemName == "Start - contant in kas").ToList().Sum(i => i.TotalPrice);
+        return (await _database!.Table<SalesData>().ToListAsync()).Where(i => i.MemberRowGuid == _SystemRowGuid && i.LineItemName == "Start - contant in kas").ToList().Sum(i => i.TotalPrice);
     }
 
     public async Task<double> GetStartingCashAmount()
