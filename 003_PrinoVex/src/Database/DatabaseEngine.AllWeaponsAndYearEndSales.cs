@@ -43,9 +43,8 @@ namespace PrinoVex.Database
                 // SUM over SQL NULL skips nulls, and with no matching rows SQLite still returns
                 // one row whose sums are NULL, so callers get a single-item list rather than an
                 // empty one.
-                var results = await _database.QueryAsync<YE_TotalSales>(
+                return await _database.QueryAsync<YE_TotalSales>(
                     @"SELECT SUM( Quantity ) as Quantity, SUM( TotalPrice ) as TotalPrice FROM SalesDataHistory where MemberRowGuid != 'ffffffff-ffff-ffff-ffff-ffffffffffff'" );
-                return results;
             }
             catch (Exception ex)
             {
@@ -58,9 +57,8 @@ namespace PrinoVex.Database
         {
             try
             {
-                var results = await _database.QueryAsync<YE_TotalSalesDetails>(
+                return await _database.QueryAsync<YE_TotalSalesDetails>(
                     @"SELECT LastChangeDate, LineItemName, PricePerItem, Quantity, TotalPrice FROM SalesDataHistory where MemberRowGuid != 'ffffffff-ffff-ffff-ffff-ffffffffffff'" );
-                return results;
             }
             catch (Exception ex)
             {

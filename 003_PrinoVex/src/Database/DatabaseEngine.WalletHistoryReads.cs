@@ -24,10 +24,8 @@ public partial class DatabaseEngine : IDisposable
 		try
 		{
 			// Haal het wallet record op basis van de memberRowGuid
-			var wallet = (await _database.Table<Wallet>().Where(i => i.MemberRowGuid == memberRowGuid).ToListAsync()).FirstOrDefault()
+			return (await _database.Table<Wallet>().Where(i => i.MemberRowGuid == memberRowGuid).ToListAsync()).FirstOrDefault()
 				?? new Wallet();
-
-			return wallet;
 		}
 		catch (Exception ex)
 		{

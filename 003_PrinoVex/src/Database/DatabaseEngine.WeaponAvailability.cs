@@ -40,8 +40,7 @@ public partial class DatabaseEngine : IDisposable
 
             filter.Count(P => !P.IsDeleted);
             // Sorting happens in memory after the query, ascending by WapenID.
-            var orderByList = filter.OrderBy(O => O.WapenID).ToList();
-            return orderByList;
+            return filter.OrderBy(O => O.WapenID).ToList();
         }
         catch (Exception ex)
         {
@@ -55,11 +54,10 @@ public partial class DatabaseEngine : IDisposable
     {
         try
         {
-            var i = (await _database.Table<WeaponsHandoutHistory>().
+            return (await _database.Table<WeaponsHandoutHistory>().
                 Where(g => g.RowGuid == rowGuid).ToListAsync()
                 ).Where(l => l.RowGuid == rowGuid)
                 .FirstOrDefault();
-            return i;
         }
         catch (Exception ex)
         {

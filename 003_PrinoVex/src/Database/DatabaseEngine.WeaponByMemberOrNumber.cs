@@ -11,8 +11,7 @@ namespace PrinoVex.Database
         {
             try
             {
-                List<Weapons> items = await _database.Table<Weapons>().Where(x => x.MemberRowGuid == memberRowGuid).ToListAsync();
-                return items;
+                return await _database.Table<Weapons>().Where(x => x.MemberRowGuid == memberRowGuid).ToListAsync();
             }
             catch (Exception ex)
             {
@@ -55,8 +54,7 @@ namespace PrinoVex.Database
 
             // When duplicates exist, the first row returned by the query is used, with no ordering
             // applied.
-            Weapons baseWeapons = importSettings.FirstOrDefault() ?? new Weapons();
-            return baseWeapons;
+            return importSettings.FirstOrDefault() ?? new Weapons();
         }
     }
 }

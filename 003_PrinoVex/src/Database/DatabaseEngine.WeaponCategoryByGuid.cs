@@ -19,8 +19,7 @@ public partial class DatabaseEngine : IDisposable
     {
         try
         {
-            var task = _database.Table<WeaponCategory>().Where(j => j.RowGuid == rowGuid).ToListAsync();
-            var results = await task;
+            var results = await _database.Table<WeaponCategory>().Where(j => j.RowGuid == rowGuid).ToListAsync();
             if(results.Count > 1)
                 if (_Log.IsEnabled(Microsoft.Extensions.Logging.LogLevel.Information))
                     _Log.LogInformation("Duplicate GUID's detected in WeaponCategory database.");
@@ -36,13 +35,11 @@ public partial class DatabaseEngine : IDisposable
     {
         try
         {
-            var task = _database.Table<WeaponCategory>().Where(j => j.RowGuid == rowGuid).ToListAsync();
-            var results = await task;
+            var results = await _database.Table<WeaponCategory>().Where(j => j.RowGuid == rowGuid).ToListAsync();
             if(results.Count > 1)
                 if (_Log.IsEnabled(Microsoft.Extensions.Logging.LogLevel.Information))
                     _Log.LogInformation("Duplicate GUID's detected in WeaponCategory database.");
-            var result = results.FirstOrDefault() ?? new WeaponCategory();
-            return result;
+            return results.FirstOrDefault() ?? new WeaponCategory();
         }
         catch (Exception e)
         {
@@ -54,9 +51,7 @@ public partial class DatabaseEngine : IDisposable
     {
         try
         {
-            var task = _database.Table<WeaponsHandoutHistory>().ToListAsync();
-            var results = await task;
-            return results;
+            return await _database.Table<WeaponsHandoutHistory>().ToListAsync();
         }
         catch (Exception e)
         {

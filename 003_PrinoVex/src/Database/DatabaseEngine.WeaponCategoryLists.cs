@@ -81,10 +81,8 @@ namespace PrinoVex.Database
 		{
 			try
 			{
-				var List = await _database!.Table<WeaponCategory>()
+				return await _database!.Table<WeaponCategory>()
 					.ToListAsync();
-
-				return List;
 			}
 			catch (Exception ex)
 			{

@@ -16,8 +16,7 @@ namespace PrinoVex.Database
         {
             try
             {
-                List<WeaponTypes> data = await _database.Table<WeaponTypes>().ToListAsync();
-                return data;
+                return await _database.Table<WeaponTypes>().ToListAsync();
             }
             catch (Exception ex)
             {
