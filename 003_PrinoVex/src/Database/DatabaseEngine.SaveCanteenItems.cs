@@ -14,7 +14,7 @@ namespace PrinoVex.Database
         /// then save the record locally if it is newer than the existing record
         /// and publish it to the network
         /// </summary>
-        public async Task<CanteenItems> SaveMemSaveCanteenItemsber(CanteenItems canteenItems, bool FromNetMQ = false)
+        public async Task<CanteenItems> SaveCanteenItems(CanteenItems canteenItems, bool FromNetMQ = false)
         {
 
             // A local save is stamped with the current time before the comparison; a record from

@@ -7,7 +7,7 @@ namespace PrinoVex.Database
     {
         #region Task Saves
 
-        public async Task<UserSettings> SaveUserSettingssAsync(UserSettings userSettings, bool FromNetMQ = false)
+        public async Task<UserSettings> SaveUserSettingsAsync(UserSettings userSettings, bool FromNetMQ = false)
         {
             bool locked = false;
             try

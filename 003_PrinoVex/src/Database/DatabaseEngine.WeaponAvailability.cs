@@ -9,7 +9,7 @@ public partial class DatabaseEngine : IDisposable
     /// and checked-out rows. Returns -1 on any failure, so callers must tell that apart from a real
     /// count of zero.
     /// </summary>
-    public async Task<int> CountAvailableWeapordsAsync(bool available = true)
+    public async Task<int> CountAvailableWeaponsAsync(bool available = true)
     {
         try
         {
