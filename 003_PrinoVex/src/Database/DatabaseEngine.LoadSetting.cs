@@ -14,18 +14,18 @@ namespace PrinoVex.Database
                 .Where(i => i.Key == key)
                 .FirstOrDefaultAsync();
 
-             var resultMarkUsed = setting ?? new Setting();
+             var result = setting ?? new Setting();
 
              // An ID of 0 means no row matched the key, so the default setting returns without
              // decryption.
-             if (resultMarkUsed.ID == 0)
+             if (result.ID == 0)
              {
-                 return resultMarkUsed;
+                 return result;
              }
 
              try
              {
-                 var jsonObject = JsonConvert.DeserializeObject<EncryptionResponse>(resultMarkUsed.Value);
+                 var jsonObject = JsonConvert.DeserializeObject<EncryptionResponse>(result.Value);
 
                  if (jsonObject != null)
                  {
@@ -35,7 +35,7 @@ namespace PrinoVex.Database
                      // unchanged.
                      if(decryptResult.Completed)
                      {
-                         resultMarkUsed.Value = decryptResult.Data;
+                         result.Value = decryptResult.Data;
                      }
                  }
              }
@@ -57,12 +57,12 @@ namespace PrinoVex.Database
 
              // This check runs after decryption, so it sees the plain value and not the stored
              // JSON. Any value containing this marker comes back as an empty setting.
-             if (resultMarkUsed.Value.Contains("123ABC456DEF"))
+             if (result.Value.Contains("123ABC456DEF"))
              {
                  return new Setting();
              }
 
-             return resultMarkUsed;
+             return result;
          }
     }
 }

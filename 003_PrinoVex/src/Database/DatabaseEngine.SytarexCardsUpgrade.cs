@@ -47,13 +47,13 @@ public partial class DatabaseEngine : IDisposable
                 var sytarexCard = new SytarexCards();
                 // Looked up before insert, so a member with several results gets one card per type
                 // and calibre rather than duplicates.
-                var nsvPart =
+                var existingCard =
                     await _database.Table<SytarexCards>()
                         .Where(i => i.CaliberRowGuid == caliberRowGuid &&
                                     i.SytarexTypeRowGuid == sytarexType.RowGuid &&
                                     i.MemberRowGuid == member.MemberRowGuid)
                         .FirstOrDefaultAsync();
-                if (nsvPart == null)
+                if (existingCard == null)
                 {
                     sytarexCard.CaliberRowGuid = caliberRowGuid;
                     sytarexCard.SytarexTypeRowGuid = sytarexType.RowGuid;

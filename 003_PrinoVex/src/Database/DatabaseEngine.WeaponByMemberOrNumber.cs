@@ -48,13 +48,13 @@ namespace PrinoVex.Database
         /// </summary>
         public async Task<Weapons> GetBaseWeapons(Guid rowGuid)
         {
-            List<Weapons> importSettings = await _database.Table<Weapons>().Where(i => i.RowGuid == rowGuid).ToListAsync();
-            if (importSettings.Count > 1 && _Log.IsEnabled(LogLevel.Information))
+            List<Weapons> weapons = await _database.Table<Weapons>().Where(i => i.RowGuid == rowGuid).ToListAsync();
+            if (weapons.Count > 1 && _Log.IsEnabled(LogLevel.Information))
                 _Log.LogInformation($"Duplicate GUID's detected in Weapons database.");
 
             // When duplicates exist, the first row returned by the query is used, with no ordering
             // applied.
-            return importSettings.FirstOrDefault() ?? new Weapons();
+            return weapons.FirstOrDefault() ?? new Weapons();
         }
     }
 }
