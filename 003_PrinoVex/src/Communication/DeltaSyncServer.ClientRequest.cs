@@ -14,16 +14,12 @@ namespace PrinoVex.Communication
             {
                 RequestID = "Response_" + request.Request
             };
-            // tran is the same object as response, so Data assigned below is included when tran is
-            // serialized.
-            var tran = response;
-
             var weapons = await App.Engine.Database.GetSytarexCards();
             response.Data = JsonConvert.SerializeObject(weapons);
 
             // The label passed here matches the RequestID set above, so both carry the same name
             // for this request.
-            Send(JsonConvert.SerializeObject(tran), $"Response_{request.Request}");
+            Send(JsonConvert.SerializeObject(response), $"Response_{request.Request}");
         }
     }
 }

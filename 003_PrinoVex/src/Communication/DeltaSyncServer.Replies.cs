@@ -20,8 +20,7 @@ namespace PrinoVex.Communication
 
         private void CloseDeltaSyncConnection(PrinoVex.Communication.Models.ClientServerRequest request)
         {
-            var message = string.Empty;
-            message = "Succesfully closed the delta sync connection";
+            var message = "Succesfully closed the delta sync connection";
             // The reply goes out before ConnectionClosed is reported, so the client still receives
             // the confirmation.
             Send(Newtonsoft.Json.JsonConvert.SerializeObject((object)new PrinoVex.Communication.Models.ClientServerRequestResponse(App.Engine.CommunicationsPassword){RequestID = "Response_" + request.Request, Data = message}), "Response_" + request.Request);

@@ -28,7 +28,6 @@ internal partial class LiveSyncServer
         App.Engine.LiveSyncSendCompleted();
         // A JSON "null" body yields an empty request with IPAddress.None addresses instead of
         // null, so callers always get an object.
-        Models.ClientServerRequest clientServerRequest = JsonConvert.DeserializeObject<Models.ClientServerRequest>(request) ?? new ClientServerRequest("", IPAddress.None, IPAddress.None);
-        return clientServerRequest;
+        return JsonConvert.DeserializeObject<Models.ClientServerRequest>(request) ?? new ClientServerRequest("", IPAddress.None, IPAddress.None);
     }
 }

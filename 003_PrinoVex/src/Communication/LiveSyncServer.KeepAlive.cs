@@ -22,8 +22,7 @@ namespace PrinoVex.Communication
 		/// </summary>
 		private void HandleKeepAlive(ClientServerRequest request)
 		{
-			string message = string.Empty;
-			message = "Receive a keepalive message( message date: " + request.Data + ")";
+			string message = "Receive a keepalive message( message date: " + request.Data + ")";
 			Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
 			{
 				RequestID = "Response_" + request.Request,

@@ -87,8 +87,7 @@ namespace PrinoVex.Core
                 await new PistolRangeReport(DateTime.Now.Date).GenerateFromForm(doc.Document, date.Date);
             }
             var ammo = await doc.SaveDocument("GunCageSalesReportLandscape", date);
-            var rotatedAmmoReport = this.RotatePages(ammo.FileFolderPath, "GunCageSalesReportRotated");
-            return rotatedAmmoReport;
+            return this.RotatePages(ammo.FileFolderPath, "GunCageSalesReportRotated");
 
         }
     }

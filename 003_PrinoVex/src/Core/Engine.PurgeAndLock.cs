@@ -31,9 +31,8 @@ namespace PrinoVex.Core
                         img.Delete();
                         continue;
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        Exception ex = ex2;
                         _Log?.LogError(ex, "Error deleting image file during purge.", Array.Empty<object>());
                         continue;
                     }
@@ -47,10 +46,9 @@ namespace PrinoVex.Core
                         temp.Delete();
                         continue;
                     }
-                    catch (Exception ex4)
+                    catch (Exception ex)
                     {
-                        Exception ex3 = ex4;
-                        _Log?.LogError(ex3, "Error deleting temp file during purge.", Array.Empty<object>());
+                        _Log?.LogError(ex, "Error deleting temp file during purge.", Array.Empty<object>());
                         continue;
                     }
                 }
@@ -64,19 +62,17 @@ namespace PrinoVex.Core
                         log.Delete();
                         continue;
                     }
-                    catch (Exception ex6)
+                    catch (Exception ex)
                     {
-                        Exception ex5 = ex6;
-                        _Log?.LogError(ex5, "Error deleting logging file during purge.", Array.Empty<object>());
+                        _Log?.LogError(ex, "Error deleting logging file during purge.", Array.Empty<object>());
                         continue;
                     }
                 }
                 _Log?.LogInformation("Purge before start completed.", Array.Empty<object>());
             }
-            catch (Exception ex8)
+            catch (Exception ex)
             {
-                Exception ex7 = ex8;
-                _Log?.LogError(ex7, "Error during purge before start.", Array.Empty<object>());
+                _Log?.LogError(ex, "Error during purge before start.", Array.Empty<object>());
             }
         }
         /// <summary>

@@ -61,18 +61,10 @@ internal partial class Engine
 
 	private async Task ShutdownClient()
 	{
-		ILogger<Engine> logger = this._Log;
-		if (logger != null)
-		{
-			LoggerExtensions.LogInformation(logger, "ShutdownClient requested through the message bus...");
-		}
+		this._Log?.LogInformation("ShutdownClient requested through the message bus...");
 		if (this.IsPaymentProcessor)
 		{
-			ILogger<Engine> logger3 = this._Log;
-			if (logger3 != null)
-			{
-				LoggerExtensions.LogInformation(logger3, "Remote shutdown requested, payment processors are never to be shutdown from remote.");
-			}
+			this._Log?.LogInformation("Remote shutdown requested, payment processors are never to be shutdown from remote.");
 			return;
 		}
 		// Stores DateTime.MinValue ticks as the last startup date before the other display types
@@ -84,32 +76,20 @@ internal partial class Engine
 		}, false);
 		if (this.IsCanteen)
 		{
-			ILogger<Engine> logger3 = this._Log;
-			if (logger3 != null)
-			{
-				LoggerExtensions.LogInformation(logger3, "Remote shutdown requested, canteen display will shutdown for power save mode...");
-			}
+			this._Log?.LogInformation("Remote shutdown requested, canteen display will shutdown for power save mode...");
 			await this.ShutdownApp(false, false, false);
 		}
 		else if (this.IsGunCageDisplay || this.IsAttendanceKiosk)
 		{
-			ILogger<Engine> logger2 = this._Log;
-			if (logger2 != null)
+			this._Log?.LogInformation("Remote shutdown requested for:{displaytype}, powering down...", new object[]
 			{
-				LoggerExtensions.LogInformation(logger2, "Remote shutdown requested for:{displaytype}, powering down...", new object[]
-				{
-					(this.IsAttendanceKiosk ? "AttendanceKiosk" : "") + (this.IsGunCageDisplay ? "GunCageDisplay" : "")
-				});
-			}
+				(this.IsAttendanceKiosk ? "AttendanceKiosk" : "") + (this.IsGunCageDisplay ? "GunCageDisplay" : "")
+			});
 			await this.ShutdownApp(false, false, false);
 		}
 		if (this.LoggedOnUser.CanteenManager)
 		{
-			ILogger<Engine> logger3 = this._Log;
-			if (logger3 != null)
-			{
-				LoggerExtensions.LogInformation(logger3, "Remote shutdown requested, though the workstation will remain operational.");
-			}
+			this._Log?.LogInformation("Remote shutdown requested, though the workstation will remain operational.");
 		}
 	}
 }
