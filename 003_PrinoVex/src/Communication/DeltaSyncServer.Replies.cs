@@ -10,7 +10,7 @@ namespace PrinoVex.Communication
         {
             // The list is serialized on its own into Data, so the client must deserialize the
             // envelope and then Data a second time.
-            Send(Newtonsoft.Json.JsonConvert.SerializeObject((object)new PrinoVex.Communication.Models.ClientServerRequestResponse(App.Engine.CommunicationsPassword){RequestID = "Response_" + request.Request, Data = Newtonsoft.Json.JsonConvert.SerializeObject((object)memberChangedDates)}), "Response_" + request.Request);
+            Send(Newtonsoft.Json.JsonConvert.SerializeObject(new PrinoVex.Communication.Models.ClientServerRequestResponse(App.Engine.CommunicationsPassword){RequestID = "Response_" + request.Request, Data = Newtonsoft.Json.JsonConvert.SerializeObject(memberChangedDates)}), "Response_" + request.Request);
         }
 
         private static bool IsWeaponHandoutHistoryRequest(string requestType)
@@ -23,7 +23,7 @@ namespace PrinoVex.Communication
             var message = "Succesfully closed the delta sync connection";
             // The reply goes out before ConnectionClosed is reported, so the client still receives
             // the confirmation.
-            Send(Newtonsoft.Json.JsonConvert.SerializeObject((object)new PrinoVex.Communication.Models.ClientServerRequestResponse(App.Engine.CommunicationsPassword){RequestID = "Response_" + request.Request, Data = message}), "Response_" + request.Request);
+            Send(Newtonsoft.Json.JsonConvert.SerializeObject(new PrinoVex.Communication.Models.ClientServerRequestResponse(App.Engine.CommunicationsPassword){RequestID = "Response_" + request.Request, Data = message}), "Response_" + request.Request);
             App.Engine.MessageQueue.ServerClientConnectionClosed(request, PrinoVex.Communication.Models.DnsResponderAnnounce.eMessageType.delta_sync_port);
         }
     }
