@@ -21,64 +21,64 @@ public partial class RestoreResultsArgs
     /// <summary>
     /// The type initializer runs once, before any accessor here is used.
     /// </summary>
-    static RestoreResultsArgs() => getExceptionFallbackReleaseComObject();
+    static RestoreResultsArgs() => InitializeMethodTable();
 
     /// <summary>The type's one-time set-up: its step table starts empty.</summary>
-    private static void getExceptionFallbackReleaseComObject() => methodTable = [];
+    private static void InitializeMethodTable() => methodTable = [];
 
-    private static bool GetThirdOption(ref int a, ref int b, ref int c, RestoreResultsArgs d)
+    private static bool GetThirdOption(ref int state, ref int exit, ref int reserved, RestoreResultsArgs model)
     {
-        bool result = d.thirdOption;
-        b = 0;
+        bool result = model.thirdOption;
+        exit = 0;
         return result;
     }
 
-    private static void SetSecondOption(ref int a, ref int b, ref int c, RestoreResultsArgs d, bool value)
+    private static void SetSecondOption(ref int state, ref int exit, ref int reserved, RestoreResultsArgs model, bool value)
     {
-        d.secondOption = value;
-        b = 0;
+        model.secondOption = value;
+        exit = 0;
     }
 
-    private static void SetFourthOption(ref int a, ref int b, ref int c, RestoreResultsArgs d, bool value)
+    private static void SetFourthOption(ref int state, ref int exit, ref int reserved, RestoreResultsArgs model, bool value)
     {
-        d.fourthOption = value;
-        b = 0;
+        model.fourthOption = value;
+        exit = 0;
     }
 
-    private static void SetFirstOption(ref int a, ref int b, ref int c, RestoreResultsArgs d, bool value)
+    private static void SetFirstOption(ref int state, ref int exit, ref int reserved, RestoreResultsArgs model, bool value)
     {
-        d.firstOption = value;
-        b = 0;
+        model.firstOption = value;
+        exit = 0;
     }
 
-    private static bool GetFourthOption(ref int a, ref int b, ref int c, RestoreResultsArgs d)
+    private static bool GetFourthOption(ref int state, ref int exit, ref int reserved, RestoreResultsArgs model)
     {
-        bool result = d.fourthOption;
-        b = 0;
+        bool result = model.fourthOption;
+        exit = 0;
         return result;
     }
 
-    private static bool GetSecondOption(ref int a, ref int b, ref int c, RestoreResultsArgs d)
+    private static bool GetSecondOption(ref int state, ref int exit, ref int reserved, RestoreResultsArgs model)
     {
-        bool result = d.secondOption;
-        b = 0;
+        bool result = model.secondOption;
+        exit = 0;
         return result;
     }
 
-    private static void SetThirdOption(ref int a, ref int b, ref int c, RestoreResultsArgs d, bool value)
+    private static void SetThirdOption(ref int state, ref int exit, ref int reserved, RestoreResultsArgs model, bool value)
     {
-        d.thirdOption = value;
-        b = 0;
+        model.thirdOption = value;
+        exit = 0;
     }
 
     /// <summary>
-    /// This is the only accessor in this class that leaves 2 in b. Every other one leaves 0, so a
-    /// caller reading b can tell this getter apart from the rest.
+    /// This is the only accessor in this class that leaves 2 in exit. Every other one leaves 0, so a
+    /// caller reading exit can tell this getter apart from the rest.
     /// </summary>
-    private static bool GetFirstOption(ref int a, ref int b, ref int c, RestoreResultsArgs d)
+    private static bool GetFirstOption(ref int state, ref int exit, ref int reserved, RestoreResultsArgs model)
     {
-        bool result = d.firstOption;
-        b = 2;
+        bool result = model.firstOption;
+        exit = 2;
         return result;
     }
 }

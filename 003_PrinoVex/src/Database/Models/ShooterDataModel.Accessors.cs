@@ -1210,8 +1210,8 @@ public partial class ShooterDataModel
 
     /// <summary>
     /// The static constructor runs once per app domain, before the first static member is used or
-    /// the first instance is created. If ResourceSetPacket throws, the type becomes unusable for
+    /// the first instance is created. If InitializeMethodOffsets throws, the type becomes unusable for
     /// the rest of the process and every later access fails with a TypeInitializationException.
     /// </summary>
-    static ShooterDataModel() => ResourceSetPacket();
+    static ShooterDataModel() => InitializeMethodOffsets();
 }

@@ -152,5 +152,5 @@ public partial class ShooterDataModel : DatabaseModelBase,
     [Ignore]
     public DateTime LastChange { get => LastChangeDate; set => LastChangeDate = value; }
 
-    private static void ResourceSetPacket() => methodOffsets = [];
+    private static void InitializeMethodOffsets() => methodOffsets = [];
 }

@@ -23,7 +23,7 @@ namespace PrinoVex.PdfReports.Models
             public double Tegoed { get; set; }
 
             /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
-            private static void PublisherIdentityPermissionAttributeIMPLTYPEFLAGS() { }
+            private static void InitializeType() { }
         }
     }
 }

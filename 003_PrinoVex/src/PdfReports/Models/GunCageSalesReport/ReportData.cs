@@ -29,7 +29,7 @@ namespace PrinoVex.PdfReports.Models
         /// The type initializer runs this call once, before the first accessor or instance use of
         /// this class.
         /// </summary>
-        static ReportData() => PublisherIdentityPermissionAttributeIMPLTYPEFLAGS();
+        static ReportData() => InitializeType();
         /// <summary>
         /// Every accessor takes the same three ref ints and the target row, so all of them share
         /// one call shape; only next is written here.
