@@ -232,12 +232,12 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveMember(memberData, true);
+                        var saved = await App.Engine.Database.SaveMember(memberData, true);
                         // When this instance is the hub, it forwards the record returned by the
                         // database save rather than the incoming copy, so clients receive what was
                         // actually stored.
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.MemberDataUpdated(result2);
+                            App.Engine.MessageQueue.MemberDataUpdated(saved);
                         // The change date is formatted as yyyyMMdd; for example, 5 March 2024
                         // reads as 20240305.
                         response = $"Succesfully updated / added: {memberData.Lid_NR} ( change date: {memberData.LastChangeDate:yyyyMMdd})";
@@ -266,8 +266,8 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.DeleteMemberData(data.RowGuid);
-                        if (result2)
+                        var deleted = await App.Engine.Database.DeleteMemberData(data.RowGuid);
+                        if (deleted)
                             response = $"Succesfully deleted: {data.Lid_NR}";
                         else
                             response = "failed";
@@ -290,8 +290,8 @@ internal partial class LiveSyncServer : IDisposable
                         var clientRequest = JsonConvert.DeserializeObject<RequestLiveSyncClientConnect>(request.Data) ?? new RequestLiveSyncClientConnect();
                         try
                         {
-                            var result3 = App.Engine.MessageQueue.ConnectBackRequest(clientRequest);
-                            response = result3 ? "success" : "failed";
+                            var connected = App.Engine.MessageQueue.ConnectBackRequest(clientRequest);
+                            response = connected ? "success" : "failed";
                         }
                         catch(Exception ex)
                         {
@@ -325,12 +325,12 @@ internal partial class LiveSyncServer : IDisposable
                         }
 
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAttendance(attendanceData, true);
+                        var saved = await App.Engine.Database.SaveAttendance(attendanceData, true);
                         // The reply shows the incoming record's RowGuid and change date, not those
                         // of the saved result.
                         response = $"Succesfully updated / added: {attendanceData.RowGuid} ( change date: {attendanceData.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.AttendanceDataUpdated(result2);
+                            App.Engine.MessageQueue.AttendanceDataUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -356,11 +356,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveWeaponCategory(weaponCat, true);
+                        var saved = await App.Engine.Database.SaveWeaponCategory(weaponCat, true);
 
                         response = $"Succesfully updated / added: {weaponCat.RowGuid} ( change date: {weaponCat.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.WeaponCategoryUpdated(result2);
+                            App.Engine.MessageQueue.WeaponCategoryUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -382,11 +382,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveCaliber(caliber, true);
+                        var saved = await App.Engine.Database.SaveCaliber(caliber, true);
 
                         response = $"Succesfully updated / added: {caliber.RowGuid} ( change date: {caliber.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.CaliberUpdated(result2);
+                            App.Engine.MessageQueue.CaliberUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -408,13 +408,13 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveWeapon(weapon, true);
+                        var saved = await App.Engine.Database.SaveWeapon(weapon, true);
 
                         response = $"Succesfully updated / added: {weapon.RowGuid} ( change date: {weapon.LastChangeDate:yyyyMMdd})";
                         // The weapon save returns a wrapper, and only its Weapon member is
                         // forwarded to clients.
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.WeaponUpdated(result2.Weapon);
+                            App.Engine.MessageQueue.WeaponUpdated(saved.Weapon);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -436,11 +436,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAmmunitionCategory(ammuCat, true);
+                        var saved = await App.Engine.Database.SaveAmmunitionCategory(ammuCat, true);
 
                         response = $"Succesfully updated / added: {ammuCat.RowGuid} ( change date: {ammuCat.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.AmmunitionCategoryUpdated(result2);
+                            App.Engine.MessageQueue.AmmunitionCategoryUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -462,11 +462,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAmmunition(ammo, true);
+                        var saved = await App.Engine.Database.SaveAmmunition(ammo, true);
 
                         response = $"Succesfully updated / added: {ammo.RowGuid} ( change date: {ammo.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.AmmunitionUpdated(result2);
+                            App.Engine.MessageQueue.AmmunitionUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -488,11 +488,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveTarget(target, true);
+                        var saved = await App.Engine.Database.SaveTarget(target, true);
 
                         response = $"Succesfully updated / added: {target.RowGuid} ( change date: {target.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.TargetUpdated(result2);
+                            App.Engine.MessageQueue.TargetUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -568,11 +568,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAttendanceHistory(history, true);
+                        var saved = await App.Engine.Database.SaveAttendanceHistory(history, true);
 
                         response = $"Succesfully updated / added: {history.RowGuid} ( change date: {history.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.AttendanceHistoryUpdated(result2);
+                            App.Engine.MessageQueue.AttendanceHistoryUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -594,11 +594,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveCaliberType(caliber, true);
+                        var saved = await App.Engine.Database.SaveCaliberType(caliber, true);
 
                         response = $"Succesfully updated / added: {caliber.RowGuid} ( change date: {caliber.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.CaliberTypesUpdated(result2);
+                            App.Engine.MessageQueue.CaliberTypesUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -620,11 +620,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result3 = await App.Engine.Database.SaveWeaponType(weaponType, true);
+                        var saved = await App.Engine.Database.SaveWeaponType(weaponType, true);
 
                         response = $"Succesfully updated / added: {weaponType.RowGuid} ( change date: {weaponType.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.WeaponTypesUpdated(result3);
+                            App.Engine.MessageQueue.WeaponTypesUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -646,11 +646,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveAttendanceStatusType(attendanceStatusType, true);
+                        var saved = await App.Engine.Database.SaveAttendanceStatusType(attendanceStatusType, true);
 
                         response = $"Succesfully updated / added: {attendanceStatusType.RowGuid} ( change date: {attendanceStatusType.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.AttendanceStatusTypeUpdate(result2);
+                            App.Engine.MessageQueue.AttendanceStatusTypeUpdate(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -672,11 +672,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveMemberCategories(memberCat, true);
+                        var saved = await App.Engine.Database.SaveMemberCategories(memberCat, true);
 
                         response = $"Succesfully updated / added: {memberCat.RowGuid} ( change date: {memberCat.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.MemberCategoryUpdated(result2);
+                            App.Engine.MessageQueue.MemberCategoryUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -698,11 +698,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveUserRole(userRole, true);
+                        var saved = await App.Engine.Database.SaveUserRole(userRole, true);
 
                         response = $"Succesfully updated / added: {userRole.RowGuid} ( change date: {userRole.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.UserRoleUpdate(result2);
+                            App.Engine.MessageQueue.UserRoleUpdate(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,
@@ -724,11 +724,11 @@ internal partial class LiveSyncServer : IDisposable
                             break;
                         }
                         // save changes
-                        var result2 = await App.Engine.Database.SaveCanteenItem(item, true);
+                        var saved = await App.Engine.Database.SaveCanteenItem(item, true);
 
                         response = $"Succesfully updated / added: {item.RowGuid} ( change date: {item.LastChangeDate:yyyyMMdd})";
                         if (App.Engine.IsHubProcessor)
-                            App.Engine.MessageQueue.CanteenItemsUpdated(result2);
+                            App.Engine.MessageQueue.CanteenItemsUpdated(saved);
                         Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                         {
                             RequestID = "Response_" + request.Request,

@@ -632,11 +632,11 @@ namespace PrinoVex.Core
         /// <summary>
         /// The number of workstation clients found during discovery.
         /// </summary>
-        private int tpw;
+        private int _PaymentProcessorClientDiscoveredCount;
         public int PaymentProcessorClientDiscoveredCount
         {
-            get => tpw;
-            set => tpw = value;
+            get => _PaymentProcessorClientDiscoveredCount;
+            set => _PaymentProcessorClientDiscoveredCount = value;
         }
         /// <summary>
         /// Get the password for the database

@@ -31,14 +31,14 @@ namespace PrinoVex.Core
             await App.Engine.Database.SaveSetting(_PmtSetting);
             _IsIdealEnabled =  1 == 1;
 
-            Setting s1 = await App.Engine.Database.LoadSetting("MollieApiKeyProduction");
-            _MollieKey = s1.Value;
+            Setting _ApiKeySetting = await App.Engine.Database.LoadSetting("MollieApiKeyProduction");
+            _MollieKey = _ApiKeySetting.Value;
 
             Setting _SuccessSetting = await App.Engine.Database.LoadSetting("MollieWebSuccess");
             _MollieWebSuccess = _SuccessSetting.Value;
 
-            Setting s2 = await App.Engine.Database.LoadSetting("MollieActivated");
-            _MollieEnabled = s2.Value == "1";
+            Setting _ActivatedSetting = await App.Engine.Database.LoadSetting("MollieActivated");
+            _MollieEnabled = _ActivatedSetting.Value == "1";
 
         }
 
