@@ -18,14 +18,14 @@ namespace PrinoVex.Core
             {
                 // CreateDirectory returns the existing directory or creates it, so GetFiles below
                 // never fails on a missing folder.
-                DirectoryInfo _withMemberTempDir = Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "images"));
+                DirectoryInfo _imagesDir = Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "images"));
                 DirectoryInfo _tempDir = Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "temp"));
                 DirectoryInfo _loggingDir = Directory.CreateDirectory(Path.Combine(GetBrivevioPath, "Logging"));
 
-                FileInfo[] files = _withMemberTempDir.GetFiles();
-                for (int i = 0; i < files.Length; i++)
+                FileInfo[] imageFiles = _imagesDir.GetFiles();
+                for (int i = 0; i < imageFiles.Length; i++)
                 {
-                    FileInfo img = files[i];
+                    FileInfo img = imageFiles[i];
                     try
                     {
                         img.Delete();
@@ -37,10 +37,10 @@ namespace PrinoVex.Core
                         continue;
                     }
                 }
-                FileInfo[] files2 = _tempDir.GetFiles();
-                for (int i = 0; i < files2.Length; i++)
+                FileInfo[] tempFiles = _tempDir.GetFiles();
+                for (int i = 0; i < tempFiles.Length; i++)
                 {
-                    FileInfo temp = files2[i];
+                    FileInfo temp = tempFiles[i];
                     try
                     {
                         temp.Delete();
@@ -53,10 +53,10 @@ namespace PrinoVex.Core
                     }
                 }
                 // Plain log files are kept. Only zipped archives are removed.
-                FileInfo[] files3 = _loggingDir.GetFiles("*.zip");
-                for (int i = 0; i < files3.Length; i++)
+                FileInfo[] logFiles = _loggingDir.GetFiles("*.zip");
+                for (int i = 0; i < logFiles.Length; i++)
                 {
-                    FileInfo log = files3[i];
+                    FileInfo log = logFiles[i];
                     try
                     {
                         log.Delete();
