@@ -15,7 +15,7 @@ internal partial class LiveSyncServer
     /// one server can tell them apart.
     /// </summary>
     public delegate void UpdateSytarexTypesHandler(LiveSyncServer source, SytarexTypes sytarexType);
-    public delegate void UpdateSytarexResultsHandler(LiveSyncServer source, SytarexResults sytarexType);
+    public delegate void UpdateSytarexResultsHandler(LiveSyncServer source, SytarexResults sytarexResults);
     public delegate void UpdateSytarexCardsHandler(LiveSyncServer source, SytarexCards sytarexCards);
     public delegate void UpdateUserTagTypeHandler(LiveSyncServer source, UserTagTypes userTagType);
     public delegate void UpdateUserTagHandler(LiveSyncServer source, UserTags userTag);
