@@ -528,7 +528,7 @@ namespace PrinoVex.Core
 
         #endregion Log Manager
     
-        #region Members of the pieces Engine.3, .5, .6 and .8 (those pieces repeat this file)
+        #region Settings keys, images, counters and the logged-on user
         public static List<string> GetMasterSettingKeys()
         {
             return
@@ -675,7 +675,7 @@ namespace PrinoVex.Core
         }
         #endregion
     
-        #region Start, stop and passwords (written from the callers: App, MainWindow, LoginPage, Engine.33)
+        #region Start, stop and passwords
         /// <summary>
         /// The folder that holds the database, settings, keys and logs: Documents/Brivevio.
         /// </summary>
@@ -835,7 +835,7 @@ namespace PrinoVex.Core
         }
         #endregion
     
-        #region Roles and startup steps (written from the callers: Engine.23, Engine.26, the startup queue)
+        #region Roles and startup steps
         private bool _showUserTags;
 
         public bool ShowUserTags => this._showUserTags;
