@@ -16,7 +16,7 @@ namespace PrinoVex.ViewModels
 
             var data = await App.Engine.Database.GetShooterData(searchCriteria);
 
-            // Step 1: Load all members into the UI immediately
+            // Load all members into the UI immediately
             foreach (var member in data)
             {
                 SearchResults.Add(member.RowGuid);
