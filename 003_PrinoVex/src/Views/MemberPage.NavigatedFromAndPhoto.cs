@@ -23,10 +23,10 @@ public partial class MemberPage : ContentPage
                 // discard unsaved edits.
                 await CheckForSave();
                 await _PageViewModel.ClearFilter();
-                if (hBBNVM != null)
+                if (headerBarViewModel != null)
                 {
-                    hBBNVM.HeaderTitle = string.Empty;
-                    hBBNVM.TitleBackground = Color.FromRgba("dddddd");
+                    headerBarViewModel.HeaderTitle = string.Empty;
+                    headerBarViewModel.TitleBackground = Color.FromRgba("dddddd");
                 }
             }
         }

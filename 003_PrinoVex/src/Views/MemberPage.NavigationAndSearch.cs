@@ -42,10 +42,10 @@ public partial class MemberPage : ContentPage
 
         await _PageViewModel.ClearFilter();
 
-        if (hBBNVM != null)
+        if (headerBarViewModel != null)
         {
-            hBBNVM.HeaderTitle = string.Empty;
-            hBBNVM.TitleBackground = Colors.Transparent;
+            headerBarViewModel.HeaderTitle = string.Empty;
+            headerBarViewModel.TitleBackground = Colors.Transparent;
         }
 
         // SearchID 0 searches by name and 1 by member number; any other value runs no search.
@@ -70,10 +70,10 @@ public partial class MemberPage : ContentPage
         }
 
         // This runs after every non-blank search, whichever branch was taken.
-        if (hBBNVM != null)
+        if (headerBarViewModel != null)
         {
-            hBBNVM.HeaderTitle = "filter";
-            hBBNVM.TitleBackground = Colors.Red;
+            headerBarViewModel.HeaderTitle = "filter";
+            headerBarViewModel.TitleBackground = Colors.Red;
         }
     }
 }

@@ -24,7 +24,7 @@ public partial class MemberPage : ContentPage
     private readonly MemberPageViewModel _PageViewModel;                        /// <summary>
     /// HeaderBar class member
     /// </summary>
-    private readonly HeaderBarMemberPageControlViewModel hBBNVM;                /// <summary>
+    private readonly HeaderBarMemberPageControlViewModel headerBarViewModel;                /// <summary>
     /// Constant for error messages
     /// </summary>
     private readonly string _errorMessage;
@@ -41,7 +41,7 @@ public partial class MemberPage : ContentPage
     {
         InitializeComponent();
         // Header bar
-        hBBNVM = new HeaderBarMemberPageControlViewModel()
+        headerBarViewModel = new HeaderBarMemberPageControlViewModel()
         {
             HeaderTitle = string.Empty,
             ButtonBackIsEnabled = true,
@@ -49,7 +49,7 @@ public partial class MemberPage : ContentPage
             ButtonNextIsEnabled = true,
             ButtonNextIsVisible = true
         };
-        headerBar.BindingContext = hBBNVM;
+        headerBar.BindingContext = headerBarViewModel;
         headerBar.AddMenuActionBack(OnPreviousClicked);
         headerBar.ButtonNextPressed(OnNextClicked);
         headerBar.AddSearchTextChanged(SearchTextEventHandler);

@@ -34,12 +34,12 @@ public partial class MemberPage : ContentPage
         _PageViewModel = (MemberPageViewModel)this.BindingContext;
         _PageViewModel.MemberData.PropertyChanged += MemberData_PropertyChanged;
         _PageViewModel.LoadData();
-        hBBNVM = headerBar.BindingContext as HeaderBarMemberPageControlViewModel;
-        hBBNVM.HeaderTitle = String.Empty;
-        hBBNVM.ButtonBackIsEnabled = true;
-        hBBNVM.ButtonBackIsVisible = true;
-        hBBNVM.ButtonNextIsEnabled = true;
-        hBBNVM.ButtonNextIsVisible = true;
+        headerBarViewModel = headerBar.BindingContext as HeaderBarMemberPageControlViewModel;
+        headerBarViewModel.HeaderTitle = String.Empty;
+        headerBarViewModel.ButtonBackIsEnabled = true;
+        headerBarViewModel.ButtonBackIsVisible = true;
+        headerBarViewModel.ButtonNextIsEnabled = true;
+        headerBarViewModel.ButtonNextIsVisible = true;
         App.Engine.MessageQueue.AttendanceDataChanged += MessageQueue_AttendanceDataChanged;
         // The birth date field uses the Dutch culture for its date format.
         BirthDate.Culture = new CultureInfo("nl-NL");

@@ -43,7 +43,7 @@ public partial class MemberPage : ContentPage
 			_PageViewModel.BusyIndicatorRunning = true;
 			var contributionSender = new Send.SendContribution();
 			// The handler is never detached; a fresh sender is created per confirmed send.
-			contributionSender.StatusUpdate += fix;
+			contributionSender.StatusUpdate += ContributionSender_StatusUpdate;
 
 			// The dialog warns that sending cannot be aborted once started, so no cancellation
 			// path exists here. If Send throws, the menu stays hidden and the busy indicator keeps

@@ -24,20 +24,20 @@ public partial class MemberPage : ContentPage
             {
                 await _PageViewModel.ClearFilter();
 
-                if (hBBNVM != null)
+                if (headerBarViewModel != null)
                 {
                     // HeaderTitle_Clicked compares against this exact "filter" text, so both
                     // strings must stay the same.
-                    hBBNVM.HeaderTitle = "filter";
-                    hBBNVM.TitleBackground = Colors.Red;
+                    headerBarViewModel.HeaderTitle = "filter";
+                    headerBarViewModel.TitleBackground = Colors.Red;
                 }
                 return;
             }
 
-            if (hBBNVM != null)
+            if (headerBarViewModel != null)
             {
-                hBBNVM.HeaderTitle = string.Empty;
-                hBBNVM.TitleBackground = Colors.Transparent;
+                headerBarViewModel.HeaderTitle = string.Empty;
+                headerBarViewModel.TitleBackground = Colors.Transparent;
             }
 
             switch (search.SearchID)
@@ -68,10 +68,10 @@ public partial class MemberPage : ContentPage
             await CheckForSave();
             await _PageViewModel.ClearFilter();
 
-            if (hBBNVM != null)
+            if (headerBarViewModel != null)
             {
-                hBBNVM.HeaderTitle = string.Empty;
-                hBBNVM.TitleBackground = Color.FromRgba("dddddd");
+                headerBarViewModel.HeaderTitle = string.Empty;
+                headerBarViewModel.TitleBackground = Color.FromRgba("dddddd");
             }
         }
     }

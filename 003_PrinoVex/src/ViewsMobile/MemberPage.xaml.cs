@@ -25,7 +25,7 @@ public partial class MemberPage : ContentPage
 
     private readonly ILogger<MemberPage> _Log;
     private readonly ViewModels.MemberPageViewModel _PageViewModel;
-    private readonly ControlsModels.HeaderBarMemberPageControlViewModel hBBNVM;
+    private readonly ControlsModels.HeaderBarMemberPageControlViewModel headerBarViewModel;
 
     private readonly string _errorMessage;
     private XlsReports.DynamicXlsGenerator dynamicXlsGenerator;
@@ -317,7 +317,7 @@ public partial class MemberPage : ContentPage
     public MemberPage()
     {
         InitializeComponent();
-        hBBNVM = new ControlsModels.HeaderBarMemberPageControlViewModel()
+        headerBarViewModel = new ControlsModels.HeaderBarMemberPageControlViewModel()
         {
             HeaderTitle = string.Empty,
             ButtonBackIsEnabled = true,
@@ -325,7 +325,7 @@ public partial class MemberPage : ContentPage
             ButtonNextIsEnabled = true,
             ButtonNextIsVisible = true
         };
-        headerBar.BindingContext = hBBNVM;
+        headerBar.BindingContext = headerBarViewModel;
         headerBar.AddMenuPressed(async (_, _) => await ToggleMenu());
         headerBar.AddMenuActionBack(async (_, _) => { await CheckForSave(); await _PageViewModel.PreviousRecord(); });
         headerBar.ButtonNextPressed(NextButton_Clicked);
@@ -347,7 +347,7 @@ public partial class MemberPage : ContentPage
 
     private Task CheckForSave() => _PageViewModel.CheckForSave(this);
 
-    private void fix(Send.SendContribution source, string status) => _PageViewModel.BusyIndicatorTitle = status;
+    private void ContributionSender_StatusUpdate(Send.SendContribution source, string status) => _PageViewModel.BusyIndicatorTitle = status;
 
     private void MemberData_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
