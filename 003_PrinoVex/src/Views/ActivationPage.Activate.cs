@@ -24,8 +24,8 @@ public partial class ActivationPage : ContentPage
             return;
 
         await License.SetLicense(this.pageViewModel.LicenseKey);
-        await this.ConfigureManagementClient(this.pageViewModel.CommunicationEncryptionKey);
-        await this.CreateGlobalFunctions(this.pageViewModel.DatabaseEncryptionKey);
+        await this.SetCommunicationsEncryption(this.pageViewModel.CommunicationEncryptionKey);
+        await this.SetDatabaseEncryption(this.pageViewModel.DatabaseEncryptionKey);
         // Must follow SetCommunicationsEncryption, because the refresh uses the newly set
         // encryption.
         await App.Engine.CommunicationsPasswordRefresh(); // want nieuw ingestelde encryptie
@@ -46,14 +46,14 @@ public partial class ActivationPage : ContentPage
 
         // Settings.json is read and rewritten so that only Name changes and the other stored
         // fields are kept; a missing file or JSON null gives a fresh Settings.
-        var tstPath = Path.Combine(Core.Engine.GetBrivevioPath, "Settings.json");
+        var settingsPath = Path.Combine(Core.Engine.GetBrivevioPath, "Settings.json");
 
         Models.Settings settings = new Models.Settings();
-        if (File.Exists(tstPath))
-            settings = JsonConvert.DeserializeObject<Models.Settings>(File.ReadAllText(tstPath)) ?? new Models.Settings();
+        if (File.Exists(settingsPath))
+            settings = JsonConvert.DeserializeObject<Models.Settings>(File.ReadAllText(settingsPath)) ?? new Models.Settings();
 
         settings.Name = this.pageViewModel.ClubName;
-        File.WriteAllText(tstPath, JsonConvert.SerializeObject(settings));
+        File.WriteAllText(settingsPath, JsonConvert.SerializeObject(settings));
 
         // Without a current application there is no window to return to, so the alert, navigation
         // and shutdown are skipped.

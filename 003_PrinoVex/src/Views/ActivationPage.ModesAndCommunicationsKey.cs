@@ -50,16 +50,16 @@ public partial class ActivationPage : ContentPage
     /// and the encrypted file together with its key description locally.
     /// Returns whether the configuration was saved successfully.
     /// </summary>
-    private async Task<bool> ConfigureManagementClient(string commsPassword)
+    private async Task<bool> SetCommunicationsEncryption(string commsPassword)
     {
         BrivevioSecurity security = new BrivevioSecurity();
-        StringEncryptionResponse machineHashStringEncryptionResponse = security.EncryptString(commsPassword, "STRING_ENCRYPTION_KEY_PLACEHOLDER");
+        StringEncryptionResponse stringEncryptionResponse = security.EncryptString(commsPassword, "STRING_ENCRYPTION_KEY_PLACEHOLDER");
 
         using (MemoryStream memoryStream = new MemoryStream())
-        using (StreamWriter disconnectionCauses = new StreamWriter(memoryStream))
+        using (StreamWriter dataWriter = new StreamWriter(memoryStream))
         {
-            disconnectionCauses.Write(machineHashStringEncryptionResponse.Data);
-            disconnectionCauses.Flush();
+            dataWriter.Write(stringEncryptionResponse.Data);
+            dataWriter.Flush();
 
             // The writer has been flushed, so the stream already holds the encrypted data;
             // rewinding to the start lets EncryptFile read it from the beginning instead of from
@@ -68,12 +68,12 @@ public partial class ActivationPage : ContentPage
 
             // The whole encryption response is serialized, so Communications.dec holds the
             // ciphertext together with the values needed to decrypt it.
-            string encryptionJson = JsonConvert.SerializeObject(machineHashStringEncryptionResponse);
+            string encryptionJson = JsonConvert.SerializeObject(stringEncryptionResponse);
 
-            using (StreamWriter aircraftStateMessageWriter = new StreamWriter(Path.Combine(Core.Engine.GetBrivevioPath, "Communications.dec")))
+            using (StreamWriter encryptionWriter = new StreamWriter(Path.Combine(Core.Engine.GetBrivevioPath, "Communications.dec")))
             {
-                aircraftStateMessageWriter.Write(encryptionJson);
-                aircraftStateMessageWriter.Flush();
+                encryptionWriter.Write(encryptionJson);
+                encryptionWriter.Flush();
             }
 
             // The file is encrypted with a different key from the one used for the password, and
@@ -86,10 +86,10 @@ public partial class ActivationPage : ContentPage
             fileEncryptionResponse.FileName = fileEncryptionResponse.FileName.Substring(Core.Engine.GetBrivevioPath.Length + 1);
             string jsonString = JsonConvert.SerializeObject(fileEncryptionResponse);
 
-            using (StreamWriter settingsStream = new StreamWriter(Path.Combine(Core.Engine.GetBrivevioPath, "Communications.key")))
+            using (StreamWriter keyFileWriter = new StreamWriter(Path.Combine(Core.Engine.GetBrivevioPath, "Communications.key")))
             {
-                settingsStream.Write(jsonString);
-                settingsStream.Flush();
+                keyFileWriter.Write(jsonString);
+                keyFileWriter.Flush();
             }
 
             // This only returns once every write has finished without throwing; a failure is
