@@ -470,10 +470,10 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             _PageViewModel.CameraImageName16 = IdCardHelper.PASSPORTHEADERIMAGE;
             _PageViewModel.CameraImageCroppedStreamName16 = IdCardHelper.PASSORTHEADERSTREAM;
 
-            var rdONE = _PageViewModel.ResultDataList.FirstOrDefault(e => e.IdTypeCode == "P-Type");
-            if (rdONE != null)
+            var resultData = _PageViewModel.ResultDataList.FirstOrDefault(e => e.IdTypeCode == "P-Type");
+            if (resultData != null)
             {
-                MemberOverviewCtrl.IDTitle = rdONE.IdentityCardType;
+                MemberOverviewCtrl.IDTitle = resultData.IdentityCardType;
             }
 
             if (_PageViewModel.ID_DetailsList.Count > 1)
@@ -512,11 +512,11 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             }
 
             // shortcircuite it
-            var rdONE = _PageViewModel.ResultDataList.FirstOrDefault(e => e.CountryCode == _IdCardDataModel.CountryCode);
-            if (rdONE != null)
+            var resultData = _PageViewModel.ResultDataList.FirstOrDefault(e => e.CountryCode == _IdCardDataModel.CountryCode);
+            if (resultData != null)
             {
-                LabelPassportData.Text = rdONE.IdentityCardType + " Data".ToUpperInvariant();
-                MemberOverviewCtrl.IDTitle = rdONE.IdentityCardType;
+                LabelPassportData.Text = resultData.IdentityCardType + " Data".ToUpperInvariant();
+                MemberOverviewCtrl.IDTitle = resultData.IdentityCardType;
             }
 
             _PageViewModel.CameraImageName14 = IdCardHelper.ANEWIDIMAGE;
