@@ -402,7 +402,7 @@ namespace Syncfusion.Maui.PdfViewer
                     {
                         Annotation signAnnotation;
                         if (signFormField.AssociatedSignature != null &&
-                                (signAnnotation = signFormField.AssociatedSignature as Annotation) != null &&
+                                (signAnnotation = signFormField.AssociatedSignature) != null &&
                                 signFormField.Widgets[0].Bounds.IntersectsWith(signAnnotation.BoundingBox))
                         {
                             if (Annotations.Contains(signAnnotation))
@@ -438,9 +438,9 @@ namespace Syncfusion.Maui.PdfViewer
             // Register Form field property changed
             if (e is FormFieldPropertyChangedEventArgs propertyChangedEventArgs && sender is FormField field)
             {
-                var oldValue = (propertyChangedEventArgs as FormFieldPropertyChangedEventArgs)?.OldValue;
-                var newValue = (propertyChangedEventArgs as FormFieldPropertyChangedEventArgs)?.NewValue;
-                var property = (propertyChangedEventArgs as FormFieldPropertyChangedEventArgs)?.PropertyName;
+                var oldValue = propertyChangedEventArgs.OldValue;
+                var newValue = propertyChangedEventArgs.NewValue;
+                var property = propertyChangedEventArgs.PropertyName;
                 // Track the change if not in bulk operation
                 if (changeTracker?.IsBulkFormChangeInProgress!=true && propertyChangedEventArgs.PropertyName != nameof(SignatureFormField.Signature))
                 {
@@ -459,9 +459,9 @@ namespace Syncfusion.Maui.PdfViewer
 
             if (e is FormFieldPropertyChangedEventArgs args && sender is Widget widgetField)
             {
-                var oldValue = (args as FormFieldPropertyChangedEventArgs)?.OldValue;
-                var newValue = (args as FormFieldPropertyChangedEventArgs)?.NewValue;
-                var property = (args as FormFieldPropertyChangedEventArgs)?.PropertyName;
+                var oldValue = args.OldValue;
+                var newValue = args.NewValue;
+                var property = args.PropertyName;
                 if (changeTracker == null && args.PropertyName != nameof(SignatureFormField.Signature))
                 {
                     CheckChangeTrackerReady();
