@@ -122,7 +122,7 @@ public partial class MemberPage : ContentPage
 
     private static void BranchOnSelectedSLid(ref int nextState, ref int exitState, ref int scratch, ref PrinoVex.Models.SearchType searchType, MemberPage page)
     {
-        PrinoVex.Models.SearchType selected = ((Syncfusion.Maui.Inputs.DropDownControls.DropDownListBase)page.ComboBoxSearchType_S_Lid).SelectedItem as PrinoVex.Models.SearchType;
+        PrinoVex.Models.SearchType selected = page.ComboBoxSearchType_S_Lid.SelectedItem as PrinoVex.Models.SearchType;
         searchType = selected;
         int hasSelection;
         if (searchType == null) hasSelection = 0;
@@ -216,7 +216,7 @@ public partial class MemberPage : ContentPage
     private static void BranchOnSelectedGender(ref int nextState, ref int exitState, ref int scratch, ref PrinoVex.Models.SearchType searchType, MemberPage page)
     {
         int hasSelection;
-        if (((Syncfusion.Maui.Inputs.DropDownControls.DropDownListBase)page.ComboBoxSearchType_Gender).SelectedItem == null) hasSelection = 0;
+        if (page.ComboBoxSearchType_Gender.SelectedItem == null) hasSelection = 0;
         else hasSelection = 1;
         nextState = hasSelection * 1 + 94;
     }
@@ -239,7 +239,7 @@ public partial class MemberPage : ContentPage
 
     private static void BranchOnSelectedCategory(ref int nextState, ref int exitState, ref int scratch, ref PrinoVex.Models.SearchType searchType, MemberPage page)
     {
-        PrinoVex.Models.SearchType selected = ((Syncfusion.Maui.Inputs.DropDownControls.DropDownListBase)page.ComboBoxSearchType_Member_Category).SelectedItem as PrinoVex.Models.SearchType;
+        PrinoVex.Models.SearchType selected = page.ComboBoxSearchType_Member_Category.SelectedItem as PrinoVex.Models.SearchType;
         searchType = selected;
         int hasSelection;
         if (searchType == null) hasSelection = 0;
@@ -267,7 +267,7 @@ public partial class MemberPage : ContentPage
     private static void BranchOnSelectedMemberId(ref int nextState, ref int exitState, ref int scratch, ref PrinoVex.Models.AvailableMemberID memberId, MemberPage page)
     {
         int hasSelection;
-        if (((Syncfusion.Maui.Inputs.DropDownControls.DropDownListBase)page.ComboMemberID).SelectedItem == null) hasSelection = 0;
+        if (page.ComboMemberID.SelectedItem == null) hasSelection = 0;
         else hasSelection = 1;
         nextState = hasSelection * 1 + 54;
     }
