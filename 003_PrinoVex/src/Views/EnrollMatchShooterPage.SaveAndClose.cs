@@ -80,8 +80,7 @@ public partial class EnrollMatchShooterPage : ContentPage
                     KNSA_NR = _PageViewModel.KnsaNumber
                 };
                 // The enrolment date is stored as text in day-month-year form, e.g. 07-03-2025.
-                var dt = DateTime.Now;
-                shooter.Datum_inschrijven = dt.ToString("dd-MM-yyyy");
+                shooter.Datum_inschrijven = DateTime.Now.ToString("dd-MM-yyyy");
                 shooter.Eigen_Wapen = false;
                 shooter.E_Mail = "guest@shootingclub.example";
                 // The birth date is set to the current moment, not to an entered date.

@@ -39,12 +39,10 @@ public partial class MemberPage : ContentPage
             else
                 _PageViewModel.PopupMemberData = memberData;
 
-            var vm = _PageViewModel;
-
             // Only attendance from midnight today onward, by local device time, is requested.
             var result = await App.Engine.Database.GetAttendanceByMemberGuid(attendance.MemberRowGuid, DateTime.Now.Date);
 
-            vm.PopupAttendanceData = result;
+            _PageViewModel.PopupAttendanceData = result;
 
             PopupAttendance.ShowRelativeToView(ScrollViewMemberPage, PopupRelativePosition.AlignBottomRight, double.NaN, double.NaN);
         });
