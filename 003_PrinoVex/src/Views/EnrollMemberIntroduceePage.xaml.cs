@@ -89,18 +89,18 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             // The builder already holds the padded digit; only the composite check input below
             // uses the trimmed one.
             dobCheckDigit = dobCheckDigit.TrimEnd('<');
-            string finalVal = IdCardHelper.GetCheckDigit(_PageViewModel.IDNummerLookupVal + dobCheckDigit + DateTimeFormatInfo.CurrentInfo.Calendar.ToFourDigitYear(_IdentityDataModel.Dob.Year));
+            string idCheckDigit = IdCardHelper.GetCheckDigit(_PageViewModel.IDNummerLookupVal + dobCheckDigit + DateTimeFormatInfo.CurrentInfo.Calendar.ToFourDigitYear(_IdentityDataModel.Dob.Year));
             // Index 9 is just after a nine-character ID number. GetString and GetBestCardMatch
             // expect the ID check digit there: number in 0-8, check digit in 9.
-            builder.Insert(9, finalVal);
+            builder.Insert(9, idCheckDigit);
             idRow2 = builder.ToString();
 
             // Validate the entire IdRow2
-            string allok = IdCardHelper.GetCheckDigit(idRow2, out bool allIsValid);
-            allok = allok.TrimEnd('<');
+            string rowCheckDigit = IdCardHelper.GetCheckDigit(idRow2, out bool allIsValid);
+            rowCheckDigit = rowCheckDigit.TrimEnd('<');
             // The computed digit is compared with the row's last character. On a mismatch the OCR
             // fixer reads ID_DetailsList[1], so the list must hold at least two entries here.
-            if (!allok.ToUpper().Equals(idRow2.Substring(idRow2.Length - 1, 1).ToUpper()))
+            if (!rowCheckDigit.ToUpper().Equals(idRow2.Substring(idRow2.Length - 1, 1).ToUpper()))
             {
                 // Custom OCR FIx
                 var fixerservice = new OCRFixers(_Log);
@@ -114,8 +114,8 @@ public partial class EnrollMemberIntroduceePage : ContentPage
                 {
                     // Without a fix, the row gets a check digit computed over its own content
                     // appended, so its last character agrees with its body.
-                    string finalVal2 = IdCardHelper.GetCheckDigit(idRow2);
-                    builder.Append(finalVal2);
+                    string appendedCheckDigit = IdCardHelper.GetCheckDigit(idRow2);
+                    builder.Append(appendedCheckDigit);
                     idRow2 = builder.ToString();
                 }
             }
