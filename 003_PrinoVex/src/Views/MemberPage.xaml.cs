@@ -137,8 +137,8 @@ public partial class MemberPage : ContentPage
     private void ComboBoxSearchType_Gender_SelectionChanged(object sender, Syncfusion.Maui.Inputs.SelectionChangedEventArgs e)
     {
         // Gender is stored as the entry's display name, not its ID.
-        if (ComboBoxSearchType_Gender.SelectedItem is SearchType swimBadgeLVL)
-            _PageViewModel.MemberData.Geslacht = swimBadgeLVL.Name;
+        if (ComboBoxSearchType_Gender.SelectedItem is SearchType selectedType)
+            _PageViewModel.MemberData.Geslacht = selectedType.Name;
     }
 
     /// <summary>
@@ -149,8 +149,8 @@ public partial class MemberPage : ContentPage
     private void ComboBoxSearchType_S_Lid_SelectionChanged(object sender, Syncfusion.Maui.Inputs.SelectionChangedEventArgs e)
     {
         // A null name is skipped so that S_Lid is never cleared by an empty selection.
-        if (ComboBoxSearchType_S_Lid.SelectedItem is SearchType swimBadgeLVL && swimBadgeLVL.Name != null)
-            _PageViewModel.MemberData.S_Lid = swimBadgeLVL.Name;
+        if (ComboBoxSearchType_S_Lid.SelectedItem is SearchType selectedType && selectedType.Name != null)
+            _PageViewModel.MemberData.S_Lid = selectedType.Name;
     }
 
     /// <summary>
@@ -160,15 +160,15 @@ public partial class MemberPage : ContentPage
     /// <param name="e"></param>
     private void ComboBoxSearchType_Member_Category_SelectionChanged(object sender, Syncfusion.Maui.Inputs.SelectionChangedEventArgs e)
     {
-        if (ComboBoxSearchType_Member_Category.SelectedItem is SearchType swimBadgeLVL)
+        if (ComboBoxSearchType_Member_Category.SelectedItem is SearchType selectedType)
         {
             // The lookup only confirms that the selected entry is still in the view model's list
             // before Lid_Cat is written. A selection that is not in the list leaves the member
             // record unchanged.
-            var mem = _PageViewModel.SearchTypes_Member_Category.FirstOrDefault(gt => gt.ID == swimBadgeLVL.ID);
-            if (mem != null)
+            var category = _PageViewModel.SearchTypes_Member_Category.FirstOrDefault(gt => gt.ID == selectedType.ID);
+            if (category != null)
             {
-                _PageViewModel.MemberData.Lid_Cat = mem.ID;
+                _PageViewModel.MemberData.Lid_Cat = category.ID;
             }
         }
     }
