@@ -408,16 +408,16 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             _PageViewModel.ID_Number = idRow2.Substring(0, 9).Replace("o", "0");
             _IdentityDataModel.ID_Number = idRow2.Substring(0, 9).Replace("o", "0");
             // change the row
-            string r = "";
-            r += idRow2.Substring(0, 9).Replace("o", "0");
-            r += newIdCheckDigit;
-            r += idRow2.Substring(10, 7).Replace("o", "0");
-            r += newDOBCheckDigit;
-            r += idRow2.Substring(18, 7).Replace("o", "0");
-            r += overallFinalCheckDigit;
+            string correctedRow = "";
+            correctedRow += idRow2.Substring(0, 9).Replace("o", "0");
+            correctedRow += newIdCheckDigit;
+            correctedRow += idRow2.Substring(10, 7).Replace("o", "0");
+            correctedRow += newDOBCheckDigit;
+            correctedRow += idRow2.Substring(18, 7).Replace("o", "0");
+            correctedRow += overallFinalCheckDigit;
 
             // return the new checksum
-            d = r;
+            d = correctedRow;
 
             // Return valid if the id check digit is correct
             if (newIdCheckDigit != extractedIdCheckDigit)
@@ -523,11 +523,11 @@ public partial class EnrollMemberIntroduceePage : ContentPage
             _PageViewModel.CameraImageCroppedStreamName14 = IdCardHelper.ANEWIDSTREAM;
         }
 
-        var rd = _PageViewModel.ResultDataList.FirstOrDefault(e => e.CountryCode == _IdCardDataModel.CountryCode);
-        if (rd != null)
+        var countryCardResult = _PageViewModel.ResultDataList.FirstOrDefault(e => e.CountryCode == _IdCardDataModel.CountryCode);
+        if (countryCardResult != null)
         {
-            MemberOverviewCtrl.Passport = rd.IdentityCardType;
-            MemberOverviewCtrl.PassportCountry = rd.Country;
+            MemberOverviewCtrl.Passport = countryCardResult.IdentityCardType;
+            MemberOverviewCtrl.PassportCountry = countryCardResult.Country;
         }
 
         // The ID number is checked in the last entry, and the repair reads and writes that same
