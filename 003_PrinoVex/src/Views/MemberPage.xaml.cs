@@ -421,17 +421,17 @@ public partial class MemberPage : ContentPage
 
     private async void RestoreFromBackup(object sender, EventArgs e)
     {
-        var pgvm = new RestoreFromBackupPage();
+        var restorePage = new RestoreFromBackupPage();
 
         // Subscribe before pushing the page so the completion message is not missed.
-        pgvm.OnRestoreCompleted += (s,ev) =>
+        restorePage.OnRestoreCompleted += (s,ev) =>
         {
             Error_Label.Text = "Data hersteld..!!";
             Error_Label.IsVisible = true;
             RestoreResultsArgs(ev);
         };
 
-        await Navigation.PushAsync(pgvm);
+        await Navigation.PushAsync(restorePage);
     }
 
     private async void DeleteMember(object sender, EventArgs e)
