@@ -47,12 +47,10 @@ namespace PrinoVex.PdfReports
             };
             row.Cells[0].Value = "IN KAS BIJ EINDE:";
             row.Cells[0].StringFormat = stringFormat;
-            var cell1 = row.Cells[1];
-            var converter1 = _c2d;
             var result = await FinanceHelper.GetTotalSalesCanteen(date);
             // The total is formatted with the current culture, so separators and currency follow
             // the device settings.
-            cell1.Value = converter1.Convert(result, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row.Cells[1].Value = _c2d.Convert(result, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
             row.Cells[1].StringFormat = stringFormat;
             // Drawing on the page, not a layout with pagination, so a yOffset near the bottom is
             // not moved to a new page.
@@ -98,16 +96,12 @@ namespace PrinoVex.PdfReports
             
             row.Cells[1].Value = "Ontvangen"; 
             row.Cells[1].StringFormat = stringFormat;
-            var cell2 = row.Cells[2];
-            var converter1 = _c2d;
             var result = await FinanceHelper.GetTotalSoldByDateRange(date, EnumPaymentType.cash);
-            cell2.Value = converter1.Convert(result, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row.Cells[2].Value = _c2d.Convert(result, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
             row.Cells[2].StringFormat = stringFormat;
 
-            var cell3 = row.Cells[3];
-            var converter2 = _c2d;
             var CashResult = await App.Engine.Database.GetTargetSalesTotal(date, EnumPaymentType.cash);
-            cell3.Value = converter2.Convert(CashResult, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row.Cells[3].Value = _c2d.Convert(CashResult, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
             row.Cells[3].StringFormat = stringFormat;
             PdfGridLayoutResult layoutResult = grid.Draw(page, new PointF(10, yOffset));
             return layoutResult.Bounds.Height + yOffset;

@@ -45,13 +45,12 @@ internal partial class CanteenSalesReport
         row.Cells[1].StringFormat = pdfStringFormatRightAligned;
 
         // Drawing at x 10 with the caller's yOffset stacks this grid directly under the previous
-        // section. The result is cast with "as", so it is null if Draw returns another type.
-        PdfLayoutResult result = grid.Draw(page, new PointF(10, yOffset)) as PdfLayoutResult;
+        // section.
+        PdfLayoutResult result = grid.Draw(page, new PointF(10, yOffset));
 
         // The new offset is the old one plus the drawn grid height. For example, 100 plus a
         // 14-point row gives 114, which is where the next section starts.
-        yOffset = result.Bounds.Height + yOffset;
-        return yOffset;
+        return result.Bounds.Height + yOffset;
     }
 
     /// <summary>
@@ -82,10 +81,9 @@ internal partial class CanteenSalesReport
         // layout as the filled subtotal lines.
         row.Cells[1].StringFormat = pdfStringFormatRightAligned;
 
-        PdfLayoutResult result = grid.Draw(page, new PointF(10, yOffset)) as PdfLayoutResult;
+        PdfLayoutResult result = grid.Draw(page, new PointF(10, yOffset));
 
-        yOffset = result.Bounds.Height + yOffset;
-        return yOffset;
+        return result.Bounds.Height + yOffset;
     }
 
     /// <summary>
@@ -117,26 +115,22 @@ internal partial class CanteenSalesReport
         row.Cells[0].Value = "SUBTOTAAL";
         row.Cells[0].StringFormat = pdfStringFormatRightAligned;
 
-        var idealCell = row.Cells[1];
         // Each total is awaited in turn, so the three database queries run one after another, not
         // in parallel.
         var idealTotal = await App.Engine.Database.GetTargetSalesTotal(date, EnumPaymentType.ideal);
-        idealCell.Value = _c2d.Convert(idealTotal, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+        row.Cells[1].Value = _c2d.Convert(idealTotal, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
         row.Cells[1].StringFormat = pdfStringFormatRightAligned;
 
-        var creditCell = row.Cells[2];
         var creditTotal = await App.Engine.Database.GetTargetSalesTotal(date, EnumPaymentType.credit);
-        creditCell.Value = _c2d.Convert(creditTotal, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+        row.Cells[2].Value = _c2d.Convert(creditTotal, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
         row.Cells[2].StringFormat = pdfStringFormatRightAligned;
 
-        var cashCell = row.Cells[3];
         var cashTotal = await App.Engine.Database.GetTargetSalesTotal(date, EnumPaymentType.cash);
-        cashCell.Value = _c2d.Convert(cashTotal, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+        row.Cells[3].Value = _c2d.Convert(cashTotal, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
         row.Cells[3].StringFormat = pdfStringFormatRightAligned;
 
-        PdfLayoutResult result = grid.Draw(page, new PointF(10, yOffset)) as PdfLayoutResult;
+        PdfLayoutResult result = grid.Draw(page, new PointF(10, yOffset));
 
-        yOffset = result.Bounds.Height + yOffset;
-        return yOffset;
+        return result.Bounds.Height + yOffset;
     }
 }

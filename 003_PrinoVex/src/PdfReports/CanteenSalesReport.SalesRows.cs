@@ -39,38 +39,25 @@ namespace PrinoVex.PdfReports
             headerRow.Cells[0].Value = "SUBTOTAAL";
             headerRow.Cells[0].StringFormat = format;
 
-            var cell = headerRow.Cells[1];
-            var valuteToDouble = _c2d;
             var csp = await App.Engine.Database.GetCanteenSalesTotal(date, PrinoVex.Models.EnumPaymentType.ideal);
             // Amounts go through the currency converter with the current culture, so the decimal
             // separator follows the device settings.
-            cell.Value = valuteToDouble.Convert(csp, typeof(string), null, CultureInfo.CurrentCulture);
+            headerRow.Cells[1].Value = _c2d.Convert(csp, typeof(string), null, CultureInfo.CurrentCulture);
 
-            cell = null;
-            valuteToDouble = null;
             headerRow.Cells[1].StringFormat = format;
 
-            cell = headerRow.Cells[2];
-            valuteToDouble = _c2d;
             csp = await App.Engine.Database.GetCanteenSalesTotal(date, PrinoVex.Models.EnumPaymentType.credit);
-            cell.Value = valuteToDouble.Convert(csp, typeof(string), null, CultureInfo.CurrentCulture);
-            cell = null;
-            valuteToDouble = null;
+            headerRow.Cells[2].Value = _c2d.Convert(csp, typeof(string), null, CultureInfo.CurrentCulture);
             headerRow.Cells[2].StringFormat = format;
 
-            cell = headerRow.Cells[3];
-            valuteToDouble = _c2d;
             csp = await App.Engine.Database.GetCanteenSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash);
-            cell.Value = valuteToDouble.Convert(csp, typeof(string), null, CultureInfo.CurrentCulture);
+            headerRow.Cells[3].Value = _c2d.Convert(csp, typeof(string), null, CultureInfo.CurrentCulture);
 
-            cell = null;
-            valuteToDouble = null;
             headerRow.Cells[3].StringFormat = format;
             // The grid starts 10 points from the left page edge, the same as the product table, so
             // the two blocks line up.
             Syncfusion.Pdf.Graphics.PdfLayoutResult result = grid.Draw(page, new Syncfusion.Drawing.PointF(10, yOffset));
-            var rectResult = result.Bounds;
-            return rectResult.Height + yOffset;
+            return result.Bounds.Height + yOffset;
             
         }
         
@@ -95,14 +82,13 @@ namespace PrinoVex.PdfReports
                 reportData.Eenheid = 1;
                 reportData.Prijs = item.PricePerItem;
                 reportData.Aantal = amountSell.ToString();
-                var list2 = list;
 
                 
                 // The turnover column holds only the iDEAL total for the item, so credit and cash
                 // sales of that product don't show in its row.
                 var totalIdeal = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(item.RowGuid, date, PrinoVex.Models.EnumPaymentType.ideal);
                 reportData.Tegoed = totalIdeal;
-                list2.Add(reportData);
+                list.Add(reportData);
             }
             // The last row has no product name, price or quantity; it only carries the day's cash
             // top-up total in the turnover column.
@@ -130,36 +116,23 @@ namespace PrinoVex.PdfReports
             headerRow.Cells[2].Value = "Aantal";
             headerRow.Cells[3].Value = "Omzet";
 
-            var list4 = list;
-            foreach (var item2 in list4)
+            foreach (var item2 in list)
             {
                 var dataRow = grid.Rows.Add();
                 dataRow.Cells[0].Value = item2.Soort;
                 // Quantity, price and turnover are right-aligned so the amounts line up; the name
                 // column keeps the grid's default alignment.
                 dataRow.Cells[2].StringFormat = format;
-                var cell = dataRow.Cells[1];
-                CurrencyToDouble valuteToDouble = _c2d;
-                var number7 = item2.Prijs;
-                cell.Value = valuteToDouble.Convert(number7, typeof(string), null, CultureInfo.CurrentCulture);
+                dataRow.Cells[1].Value = _c2d.Convert(item2.Prijs, typeof(string), null, CultureInfo.CurrentCulture);
 
-                cell = null;
-                valuteToDouble = null;
                 dataRow.Cells[2].Value = item2.Aantal.ToString();
-                cell = dataRow.Cells[3];
-                valuteToDouble = _c2d;
-                number7 = item2.Tegoed;
-                cell.Value = valuteToDouble.Convert(number7, typeof(string), null, CultureInfo.CurrentCulture);
+                dataRow.Cells[3].Value = _c2d.Convert(item2.Tegoed, typeof(string), null, CultureInfo.CurrentCulture);
 
-                cell = null;
-                valuteToDouble = null;
                 dataRow.Cells[1].StringFormat = format;
                 dataRow.Cells[3].StringFormat = format;
             }
 
-            var rect = grid.Draw(page, new Syncfusion.Drawing.PointF(10, yOffset)).Bounds;
-
-            return rect.Height + yOffset;
+            return grid.Draw(page, new Syncfusion.Drawing.PointF(10, yOffset)).Bounds.Height + yOffset;
         }
     }
 }

@@ -37,20 +37,14 @@ namespace PrinoVex.PdfReports
             row0.Cells[0].Value = "SUBTOTAAL";
             row0.Cells[0].StringFormat = stringformatRight;
 
-            var cell1 = row0.Cells[1];
-            var outherConvBy = _c2d;
             // The amount columns go in the order ideal, credit, cash.
-            cell1.Value = outherConvBy.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.ideal), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row0.Cells[1].Value = _c2d.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.ideal), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
 
             row0.Cells[1].StringFormat = stringformatRight;
-            var cell4 = row0.Cells[2];
-            outherConvBy = _c2d;
-            cell4.Value = outherConvBy.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.credit), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row0.Cells[2].Value = _c2d.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.credit), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
 
             row0.Cells[2].StringFormat = stringformatRight;
-            var cell2 = row0.Cells[3];
-            outherConvBy = _c2d;
-            cell2.Value = outherConvBy.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row0.Cells[3].Value = _c2d.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
 
             row0.Cells[3].StringFormat = stringformatRight;
             Syncfusion.Drawing.RectangleF result = table.Draw(page, new Syncfusion.Drawing.PointF(10, yOffset)).Bounds;
@@ -63,29 +57,22 @@ namespace PrinoVex.PdfReports
         /// </summary>
         public async Task<uint> GetAmmunitionAmountByCategoryId(Guid ammunitionRowGuid, DateTime date, string Filter1)
         {
-            var getCachedAmount = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.cash, Filter1);
-            var ammunitionAmount = getCachedAmount;
-            uint convUInt = ammunitionAmount;
+            uint convUInt = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.cash, Filter1);
             var ammunition = await App.Engine.Database.GetAmmunitionByGuid(ammunitionRowGuid);
             // Integer division drops partial units for each payment method on its own. If
             // AmountPerUnit is 0, this throws DivideByZeroException.
             convUInt = convUInt / ammunition.AmountPerUnit;
-            var getCachedAmountCredit = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.credit, Filter1);
-            var ammunitionAmountCredit = getCachedAmountCredit;
-            uint ammunitionAmountCreditIdeal = ammunitionAmountCredit;
+            uint ammunitionAmountCreditIdeal = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.credit, Filter1);
             ammunition = await App.Engine.Database.GetAmmunitionByGuid(ammunitionRowGuid);
             ammunitionAmountCreditIdeal = ammunitionAmountCreditIdeal / ammunition.AmountPerUnit;
-            var getCachedAmountIdeal = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.ideal, Filter1);
-            var ammunitionAmountIdeal = getCachedAmountIdeal;
-            uint ammunitionAmountCashIdeal = ammunitionAmountIdeal;
+            uint ammunitionAmountCashIdeal = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.ideal, Filter1);
             ammunition = await App.Engine.Database.GetAmmunitionByGuid(ammunitionRowGuid);
             ammunitionAmountCashIdeal = ammunitionAmountCashIdeal / ammunition.AmountPerUnit;
 
             // Each quotient is truncated before the sum. With AmountPerUnit 50, cash 30 and credit
             // 30 give 0 + 0 = 0, not 60 / 50 = 1. In the default unchecked context, this uint sum
             // wraps on overflow.
-            uint noAmmo = convUInt + ammunitionAmountCreditIdeal + ammunitionAmountCashIdeal;
-            return noAmmo;
+            return convUInt + ammunitionAmountCreditIdeal + ammunitionAmountCashIdeal;
         }
     }
 }

@@ -50,12 +50,11 @@ namespace PrinoVex.PdfReports
                 row.Cells[0].Value = "AFDRACHT AAN " + member.FullName + " DD: " + date.ToString("dd-MM-yyyy");
             }
             row.Cells[0].StringFormat = formatString;
-            var cell = row.Cells[1];
 
             var totalCashSkimmed = await App.Engine.Database.GetTotalCashSkimmed(date);
             // The amount is formatted with the current culture, so the decimal separator follows
             // the device settings.
-            cell.Value = _c2d.Convert(totalCashSkimmed, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row.Cells[1].Value = _c2d.Convert(totalCashSkimmed, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
             row.Cells[1].StringFormat = formatString;
             // The grid draws at the given offset; adding the drawn height to yOffset gives the
             // start of the next row, e.g. 120 + 14 = 134.
@@ -110,13 +109,12 @@ namespace PrinoVex.PdfReports
             };
             row.Cells[0].Value = "SUBTOTAAL";
             row.Cells[0].StringFormat = formatString;
-            var cell = row.Cells[1];
 
             var totalTargetSalesCash = await App.Engine.Database.GetTargetSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash);
             var totalAmmoCash = await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash);
             // Only cash payments count in this subtotal; target and ammunition cash are added
             // before formatting, e.g. 40 + 25.50 = 65.50.
-            cell.Value = _c2d.Convert(totalTargetSalesCash + totalAmmoCash, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            row.Cells[1].Value = _c2d.Convert(totalTargetSalesCash + totalAmmoCash, typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
             row.Cells[1].StringFormat = formatString;
             var result = grid.Draw(page, new PointF(10, yOffset));
             var bounds = result.Bounds;

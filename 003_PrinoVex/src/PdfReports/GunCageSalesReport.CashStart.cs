@@ -44,11 +44,10 @@ namespace PrinoVex.PdfReports
             headerRow.Cells[0].Value = "START BEDRAG VORIG RAPPORT";
             headerRow.Cells[0].StringFormat = headerFormat;
             
-            var headerCell = headerRow.Cells[1];
             var salesData = await App.Engine.Database.GetStartAmountPreviousReport(date);               
             // The amount is turned into a string with the current culture, so the currency format
             // follows the device settings, not a fixed locale.
-            headerCell.Value = _c2d.Convert(salesData, typeof(string), null, CultureInfo.CurrentCulture);
+            headerRow.Cells[1].Value = _c2d.Convert(salesData, typeof(string), null, CultureInfo.CurrentCulture);
             headerRow.Cells[1].StringFormat = headerFormat;
 
             PdfGridLayoutResult result = grid.Draw(page, new PointF(10, yOffset));
@@ -78,9 +77,8 @@ namespace PrinoVex.PdfReports
             headerRow.Cells[0].Value = "KAS CORRECTIE";
             headerRow.Cells[0].StringFormat = headerFormat;
             
-            headerCell = headerRow.Cells[1];
             var cashCorrection = await App.Engine.Database.CashCorrection(date);               
-            headerCell.Value = _c2d.Convert(cashCorrection, typeof(string), null, CultureInfo.CurrentCulture);
+            headerRow.Cells[1].Value = _c2d.Convert(cashCorrection, typeof(string), null, CultureInfo.CurrentCulture);
             headerRow.Cells[1].StringFormat = headerFormat;
 
             result = grid.Draw(page, new PointF(10, yOffset));
@@ -106,9 +104,8 @@ namespace PrinoVex.PdfReports
             headerRow.Cells[0].Value = "IN KAS BIJ AANVANG";
             headerRow.Cells[0].StringFormat = headerFormat;
             
-            headerCell = headerRow.Cells[1];
             var startAmount = await App.Engine.Database.GetSalesDataStartAmount(date);               
-            headerCell.Value = _c2d.Convert(startAmount, typeof(string), null, CultureInfo.CurrentCulture);
+            headerRow.Cells[1].Value = _c2d.Convert(startAmount, typeof(string), null, CultureInfo.CurrentCulture);
             headerRow.Cells[1].StringFormat = headerFormat;
 
             result = grid.Draw(page, new PointF(10, yOffset));

@@ -40,11 +40,9 @@ namespace PrinoVex.PdfReports
             PdfStringFormat format = new() { Alignment = PdfTextAlignment.Right };
             overviewRow.Cells[0].Value = "SUBTOTAAL";
             overviewRow.Cells[0].StringFormat = format;
-            var s = overviewRow.Cells[1];
             // Each total is turned into a string using the current culture, so separators follow
             // the device settings.
-            var c2d = _c2d;
-            s.Value = c2d.Convert(
+            overviewRow.Cells[1].Value = _c2d.Convert(
              await App.Engine.Database.GetTargetSalesTotal(date, EnumPaymentType.ideal),
              typeof(string),
              null,
@@ -52,9 +50,7 @@ namespace PrinoVex.PdfReports
          );
             overviewRow.Cells[1].StringFormat = format;
 
-            var cell = overviewRow.Cells[2];
-            c2d = _c2d;
-            cell.Value = c2d.Convert(
+            overviewRow.Cells[2].Value = _c2d.Convert(
              await App.Engine.Database.GetTargetSalesTotal(date, EnumPaymentType.credit),
              typeof(string),
              null,
@@ -62,9 +58,7 @@ namespace PrinoVex.PdfReports
          );
             overviewRow.Cells[2].StringFormat = format;
 
-            var o = overviewRow.Cells[3];
-            c2d = _c2d;
-            o.Value = c2d.Convert(
+            overviewRow.Cells[3].Value = _c2d.Convert(
              await App.Engine.Database.GetTargetSalesTotal(date, EnumPaymentType.cash),
              typeof(string),
              null,
@@ -114,32 +108,29 @@ namespace PrinoVex.PdfReports
 
             foreach (var target in targets)
             {
-                var reportD = reports;
-
                 var reportData = new ReportData();
                 reportData.Soort = target.TargetName;
                 reportData.Eenheid = 1;
                 reportData.Prijs = target.Price;
-                var reportObject = reportData;
 
                 uint targetsSold = await GetTargetsSold(target.RowGuid, date);
 
                 // Counts earlier lines with the same name and price, adding one unit per match.
                 // For example, a third identical target ends with Eenheid 3 and Totaal equal to
                 // Prijs times 3.
-                foreach (var item in reportD)
+                foreach (var item in reports)
                 {
-                    if (item.Soort == reportObject.Soort && item.Prijs == reportObject.Prijs)
+                    if (item.Soort == reportData.Soort && item.Prijs == reportData.Prijs)
                     {
-                        reportObject.Eenheid++;
-                        reportObject.Totaal = reportObject.Prijs * reportObject.Eenheid;
+                        reportData.Eenheid++;
+                        reportData.Totaal = reportData.Prijs * reportData.Eenheid;
                     }
                 }
 
                 // Set again after the loop so that a target with no earlier match still gets
                 // Totaal equal to Prijs times 1.
-                reportObject.Totaal = reportObject.Prijs * reportObject.Eenheid;
-                reports.Add(reportObject);
+                reportData.Totaal = reportData.Prijs * reportData.Eenheid;
+                reports.Add(reportData);
             }
 
             // Swaps neighbours once per target, but only when the left line costs more, is not

@@ -60,22 +60,17 @@ internal partial class GunCageSalesReport
         gridRow.Cells[0].StringFormat = gridStringFormat;
         gridRow.Cells[0].Value = string.IsNullOrEmpty(member.FullName) ? $"Kas opgenomen:" : $"Kas opgenomen ({member.FullName}):";
 
-        PdfGridCell? cell = gridRow.Cells[1];
-        CurrencyToDouble c2d = _c2d;
         double dubvalue = await App.Engine.Database.GetTotalCashSkimmed(date);
         // The amount is formatted as currency text in the current culture, so the output depends
         // on the machine's regional settings.
-        cell.Value = c2d.Convert(dubvalue, typeof(string), null, CultureInfo.CurrentCulture);
+        gridRow.Cells[1].Value = _c2d.Convert(dubvalue, typeof(string), null, CultureInfo.CurrentCulture);
 
-        cell = null;
-        c2d = null;
 
         gridRow.Cells[1].StringFormat = gridStringFormat;
         RectangleF result = grid.Draw(page, new PointF(10, yOffset)).Bounds;
         // The returned value is the y just below this row, so the caller can place the next row
         // there; e.g. yOffset 100 and a drawn height of 12 give 112.
-        float y = result.Height + yOffset;
-        return y;
+        return result.Height + yOffset;
     }
 
 
@@ -104,19 +99,14 @@ internal partial class GunCageSalesReport
         gridRow.Cells[0].StringFormat = gridStringFormat;
         gridRow.Cells[0].Value = $"EINDE DAG CORRECTIE:";
 
-        PdfGridCell cell = gridRow.Cells[1];
-        CurrencyToDouble c2d = _c2d;
         // The end-of-day correction amount for the given date, formatted like the skimmed total.
         double dubvalue = await App.Engine.Database.CashCorrectionEOD(date);
-        cell.Value = c2d.Convert(dubvalue, typeof(string), null, CultureInfo.CurrentCulture);
+        gridRow.Cells[1].Value = _c2d.Convert(dubvalue, typeof(string), null, CultureInfo.CurrentCulture);
 
-        cell = null;
-        c2d = null;
 
         gridRow.Cells[1].StringFormat = gridStringFormat;
         // Drawn at x 10 with the row's top at yOffset.
         RectangleF result = grid.Draw(page, new PointF(10, yOffset)).Bounds;
-        float y = result.Height + yOffset;
-        return y;
+        return result.Height + yOffset;
     }
 }
