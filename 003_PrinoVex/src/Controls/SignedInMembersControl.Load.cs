@@ -16,7 +16,7 @@ public partial class SignedInMembersControl : ContentView
     /// </summary>
     private static async void NotifyPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (bindable as SignedInMembersControl is SignedInMembersControl wc)
+        if (bindable is SignedInMembersControl wc)
         {
             // Switching to None only stops a reload; existing member views stay on screen.
             if ((GlobalDefaults.eMemberOverviewType)newValue != GlobalDefaults.eMemberOverviewType.None)

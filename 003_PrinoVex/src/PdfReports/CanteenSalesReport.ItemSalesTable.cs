@@ -82,8 +82,7 @@ namespace PrinoVex.PdfReports
             RectangleF gridBounds = grid.Draw(page, new PointF(10f, yOffset)).Bounds;
             // The next free vertical position is the table height added to the start offset. For
             // example, yOffset 100 and height 80 give 180.
-            float num = gridBounds.Height + yOffset;
-            return num;
+            return gridBounds.Height + yOffset;
         }
     }
 }
