@@ -101,26 +101,26 @@ public partial class CashCalculatorControl : ContentView
     /// </summary>
     private double CalculateCash(double EuroPCS, double BillsCount)
     {
-        double num = 0.0;
+        double cashValue = 0.0;
         switch (EuroPCS)
         {
         case 50:
             // Example: 3 notes of 50 give 150. No rounding is applied here, so a fractional
             // BillsCount carries through into the value.
-            num = BillsCount * 50.0;
+            cashValue = BillsCount * 50.0;
             break;
         case 20:
-            num = BillsCount * 20.0;
+            cashValue = BillsCount * 20.0;
             break;
         case 10:
-            num = BillsCount * 10.0;
+            cashValue = BillsCount * 10.0;
             break;
         case 5:
-            num = BillsCount * 5.0;
+            cashValue = BillsCount * 5.0;
             break;
         }
 
-        return num;
+        return cashValue;
     }
 
     /// <summary>
@@ -129,10 +129,10 @@ public partial class CashCalculatorControl : ContentView
     /// </summary>
     private double CalculateNumber(double CoinPCS, double CoinsCount)
     {
-        double num = 0.0;
+        double cashValue = 0.0;
         if (CoinPCS >= 1.0)
         {
-            num = Math.Round(CoinsCount * CoinPCS, 0);
+            cashValue = Math.Round(CoinsCount * CoinPCS, 0);
         }
         else if (CoinPCS < 1.0)
         {
@@ -140,10 +140,10 @@ public partial class CashCalculatorControl : ContentView
             // whole cents, and the result is divided back. Example: CoinPCS 0.2, CoinsCount 3
             // gives Math.Round(3 * 20, 0) / 100 = 0.6, which avoids a long fraction such as
             // 0.6000000000000001 from multiplying 3 * 0.2 directly.
-            num = Math.Round(CoinsCount * (CoinPCS * 100.0), 0) / 100.0;
+            cashValue = Math.Round(CoinsCount * (CoinPCS * 100.0), 0) / 100.0;
         }
 
-        return num;
+        return cashValue;
     }
 
     /// <summary>

@@ -16,12 +16,12 @@ public partial class SignedInMembersControl : ContentView
     /// </summary>
     private static async void NotifyPropertyChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (bindable is SignedInMembersControl wc)
+        if (bindable is SignedInMembersControl control)
         {
             // Switching to None only stops a reload; existing member views stay on screen.
             if ((GlobalDefaults.eMemberOverviewType)newValue != GlobalDefaults.eMemberOverviewType.None)
             {
-                await wc.Load();
+                await control.Load();
             }
         }
     }

@@ -39,19 +39,19 @@ namespace PrinoVex.PdfReports
             headerRow.Cells[0].Value = "SUBTOTAAL";
             headerRow.Cells[0].StringFormat = format;
 
-            var csp = await App.Engine.Database.GetCanteenSalesTotal(date, PrinoVex.Models.EnumPaymentType.ideal);
+            var salesTotal = await App.Engine.Database.GetCanteenSalesTotal(date, PrinoVex.Models.EnumPaymentType.ideal);
             // Amounts go through the currency converter with the current culture, so the decimal
             // separator follows the device settings.
-            headerRow.Cells[1].Value = _c2d.Convert(csp, typeof(string), null, CultureInfo.CurrentCulture);
+            headerRow.Cells[1].Value = _c2d.Convert(salesTotal, typeof(string), null, CultureInfo.CurrentCulture);
 
             headerRow.Cells[1].StringFormat = format;
 
-            csp = await App.Engine.Database.GetCanteenSalesTotal(date, PrinoVex.Models.EnumPaymentType.credit);
-            headerRow.Cells[2].Value = _c2d.Convert(csp, typeof(string), null, CultureInfo.CurrentCulture);
+            salesTotal = await App.Engine.Database.GetCanteenSalesTotal(date, PrinoVex.Models.EnumPaymentType.credit);
+            headerRow.Cells[2].Value = _c2d.Convert(salesTotal, typeof(string), null, CultureInfo.CurrentCulture);
             headerRow.Cells[2].StringFormat = format;
 
-            csp = await App.Engine.Database.GetCanteenSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash);
-            headerRow.Cells[3].Value = _c2d.Convert(csp, typeof(string), null, CultureInfo.CurrentCulture);
+            salesTotal = await App.Engine.Database.GetCanteenSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash);
+            headerRow.Cells[3].Value = _c2d.Convert(salesTotal, typeof(string), null, CultureInfo.CurrentCulture);
 
             headerRow.Cells[3].StringFormat = format;
             // The grid starts 10 points from the left page edge, the same as the product table, so
@@ -92,10 +92,10 @@ namespace PrinoVex.PdfReports
             }
             // The last row has no product name, price or quantity; it only carries the day's cash
             // top-up total in the turnover column.
-            var reportData2 = new Models.GunCageSalesReport.ReportData();
+            var topUpRow = new Models.GunCageSalesReport.ReportData();
             var totalCash = await App.Engine.Database.GetCashTopupTotalByMetaDataRowGuid(date, PrinoVex.Models.EnumPaymentType.cash);
-            reportData2.Tegoed = totalCash;
-            list.Add(reportData2);
+            topUpRow.Tegoed = totalCash;
+            list.Add(topUpRow);
 
             PdfGridStyle pdfGridStyle = new PdfGridStyle();
             pdfGridStyle.Font = _PdfHelper.GetFont(7f, PdfFontStyle.Regular);
@@ -116,17 +116,17 @@ namespace PrinoVex.PdfReports
             headerRow.Cells[2].Value = "Aantal";
             headerRow.Cells[3].Value = "Omzet";
 
-            foreach (var item2 in list)
+            foreach (var reportRow in list)
             {
                 var dataRow = grid.Rows.Add();
-                dataRow.Cells[0].Value = item2.Soort;
+                dataRow.Cells[0].Value = reportRow.Soort;
                 // Quantity, price and turnover are right-aligned so the amounts line up; the name
                 // column keeps the grid's default alignment.
                 dataRow.Cells[2].StringFormat = format;
-                dataRow.Cells[1].Value = _c2d.Convert(item2.Prijs, typeof(string), null, CultureInfo.CurrentCulture);
+                dataRow.Cells[1].Value = _c2d.Convert(reportRow.Prijs, typeof(string), null, CultureInfo.CurrentCulture);
 
-                dataRow.Cells[2].Value = item2.Aantal.ToString();
-                dataRow.Cells[3].Value = _c2d.Convert(item2.Tegoed, typeof(string), null, CultureInfo.CurrentCulture);
+                dataRow.Cells[2].Value = reportRow.Aantal.ToString();
+                dataRow.Cells[3].Value = _c2d.Convert(reportRow.Tegoed, typeof(string), null, CultureInfo.CurrentCulture);
 
                 dataRow.Cells[1].StringFormat = format;
                 dataRow.Cells[3].StringFormat = format;

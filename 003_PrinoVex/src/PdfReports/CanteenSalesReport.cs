@@ -311,12 +311,12 @@ namespace PrinoVex.PdfReports
             table.DataSourceType = PdfLightTableDataSourceType.TableDirect;
             // The first column is right-aligned; all other columns use the default left alignment.
             table.Columns[0].StringFormat = new PdfStringFormat(PdfTextAlignment.Right, PdfVerticalAlignment.Middle);
-            // The table starts at yOffset 0 on the page returned by GetInitialPage. r.Page is the
+            // The table starts at yOffset 0 on the page returned by GetInitialPage. layoutResult.Page is the
             // page where the table ended, which may be a later page.
-            PdfLayoutResult r = table.Draw(page, new PointF(0, yOffset));
+            PdfLayoutResult layoutResult = table.Draw(page, new PointF(0, yOffset));
 
-            page = r.Page;
-            await AddNextPageStrokesAsync(r.Page, r.Bounds);
+            page = layoutResult.Page;
+            await AddNextPageStrokesAsync(layoutResult.Page, layoutResult.Bounds);
             // Balances are stored every time a report is built, after drawing and before saving. A
             // failure while drawing means nothing is stored.
             await SaveSales(sales);

@@ -28,25 +28,25 @@ namespace PrinoVex.PdfReports
             table.Columns[2].Width = 72;
             table.Columns[3].Width = 72;
 
-            var row0 = table.Rows.Add();
+            var subtotalRow = table.Rows.Add();
             var stringformatRight = new PdfStringFormat
             {
                 Alignment = PdfTextAlignment.Right,
             };
 
-            row0.Cells[0].Value = "SUBTOTAAL";
-            row0.Cells[0].StringFormat = stringformatRight;
+            subtotalRow.Cells[0].Value = "SUBTOTAAL";
+            subtotalRow.Cells[0].StringFormat = stringformatRight;
 
             // The amount columns go in the order ideal, credit, cash.
-            row0.Cells[1].Value = _c2d.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.ideal), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            subtotalRow.Cells[1].Value = _c2d.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.ideal), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
 
-            row0.Cells[1].StringFormat = stringformatRight;
-            row0.Cells[2].Value = _c2d.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.credit), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            subtotalRow.Cells[1].StringFormat = stringformatRight;
+            subtotalRow.Cells[2].Value = _c2d.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.credit), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
 
-            row0.Cells[2].StringFormat = stringformatRight;
-            row0.Cells[3].Value = _c2d.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
+            subtotalRow.Cells[2].StringFormat = stringformatRight;
+            subtotalRow.Cells[3].Value = _c2d.Convert(await App.Engine.Database.GetAmmunitionSalesTotal(date, PrinoVex.Models.EnumPaymentType.cash), typeof(string), null, System.Globalization.CultureInfo.CurrentCulture);
 
-            row0.Cells[3].StringFormat = stringformatRight;
+            subtotalRow.Cells[3].StringFormat = stringformatRight;
             Syncfusion.Drawing.RectangleF result = table.Draw(page, new Syncfusion.Drawing.PointF(10, yOffset)).Bounds;
             return result.Height + yOffset;
         }
@@ -55,24 +55,24 @@ namespace PrinoVex.PdfReports
         /// Returns whole units sold for one ammunition item on the given date, summed over cash,
         /// credit and ideal.
         /// </summary>
-        public async Task<uint> GetAmmunitionAmountByCategoryId(Guid ammunitionRowGuid, DateTime date, string Filter1)
+        public async Task<uint> GetAmmunitionAmountByCategoryId(Guid ammunitionRowGuid, DateTime date, string filter)
         {
-            uint convUInt = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.cash, Filter1);
+            uint cashUnits = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.cash, filter);
             var ammunition = await App.Engine.Database.GetAmmunitionByGuid(ammunitionRowGuid);
             // Integer division drops partial units for each payment method on its own. If
             // AmountPerUnit is 0, this throws DivideByZeroException.
-            convUInt = convUInt / ammunition.AmountPerUnit;
-            uint ammunitionAmountCreditIdeal = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.credit, Filter1);
+            cashUnits = cashUnits / ammunition.AmountPerUnit;
+            uint creditUnits = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.credit, filter);
             ammunition = await App.Engine.Database.GetAmmunitionByGuid(ammunitionRowGuid);
-            ammunitionAmountCreditIdeal = ammunitionAmountCreditIdeal / ammunition.AmountPerUnit;
-            uint ammunitionAmountCashIdeal = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.ideal, Filter1);
+            creditUnits = creditUnits / ammunition.AmountPerUnit;
+            uint idealUnits = await App.Engine.Database.GetSoldQuantityByMetaDataRowGuid(ammunitionRowGuid, date, PrinoVex.Models.EnumPaymentType.ideal, filter);
             ammunition = await App.Engine.Database.GetAmmunitionByGuid(ammunitionRowGuid);
-            ammunitionAmountCashIdeal = ammunitionAmountCashIdeal / ammunition.AmountPerUnit;
+            idealUnits = idealUnits / ammunition.AmountPerUnit;
 
             // Each quotient is truncated before the sum. With AmountPerUnit 50, cash 30 and credit
             // 30 give 0 + 0 = 0, not 60 / 50 = 1. In the default unchecked context, this uint sum
             // wraps on overflow.
-            return convUInt + ammunitionAmountCreditIdeal + ammunitionAmountCashIdeal;
+            return cashUnits + creditUnits + idealUnits;
         }
     }
 }

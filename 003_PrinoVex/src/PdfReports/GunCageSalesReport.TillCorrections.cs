@@ -60,10 +60,10 @@ internal partial class GunCageSalesReport
         gridRow.Cells[0].StringFormat = gridStringFormat;
         gridRow.Cells[0].Value = string.IsNullOrEmpty(member.FullName) ? $"Kas opgenomen:" : $"Kas opgenomen ({member.FullName}):";
 
-        double dubvalue = await App.Engine.Database.GetTotalCashSkimmed(date);
+        double cashAmount = await App.Engine.Database.GetTotalCashSkimmed(date);
         // The amount is formatted as currency text in the current culture, so the output depends
         // on the machine's regional settings.
-        gridRow.Cells[1].Value = _c2d.Convert(dubvalue, typeof(string), null, CultureInfo.CurrentCulture);
+        gridRow.Cells[1].Value = _c2d.Convert(cashAmount, typeof(string), null, CultureInfo.CurrentCulture);
 
 
         gridRow.Cells[1].StringFormat = gridStringFormat;
@@ -100,8 +100,8 @@ internal partial class GunCageSalesReport
         gridRow.Cells[0].Value = $"EINDE DAG CORRECTIE:";
 
         // The end-of-day correction amount for the given date, formatted like the skimmed total.
-        double dubvalue = await App.Engine.Database.CashCorrectionEOD(date);
-        gridRow.Cells[1].Value = _c2d.Convert(dubvalue, typeof(string), null, CultureInfo.CurrentCulture);
+        double cashAmount = await App.Engine.Database.CashCorrectionEOD(date);
+        gridRow.Cells[1].Value = _c2d.Convert(cashAmount, typeof(string), null, CultureInfo.CurrentCulture);
 
 
         gridRow.Cells[1].StringFormat = gridStringFormat;

@@ -57,12 +57,12 @@ internal partial class MailTemplates
 
     // This flag stays true only when To is empty, because the loop clears it on any entry. So no
     // message is queued without at least one treasurer address.
-    bool iS_MAIL_OVERRIDE_1 = true;
+    bool noRecipients = true;
 
     foreach (string str in email.To)
-      iS_MAIL_OVERRIDE_1 = false;
+      noRecipients = false;
 
-    if (iS_MAIL_OVERRIDE_1 == false)
+    if (noRecipients == false)
     {
       QueueEmailMessageModel queueEmailMessage = new QueueEmailMessageModel()
       {
@@ -113,11 +113,11 @@ internal partial class MailTemplates
       BodyFormat = Microsoft.Maui.ApplicationModel.Communication.EmailBodyFormat.Html
     };
     // As above, nothing is queued when To holds no address.
-    bool iS_MAIL_OVERRIDE_1 = true;
+    bool noRecipients = true;
     foreach (string str in email.To)
-      iS_MAIL_OVERRIDE_1 = false;
+      noRecipients = false;
 
-    if (iS_MAIL_OVERRIDE_1 == false)
+    if (noRecipients == false)
     {
       QueueEmailMessageModel queueEmailMessage = new QueueEmailMessageModel()
       {

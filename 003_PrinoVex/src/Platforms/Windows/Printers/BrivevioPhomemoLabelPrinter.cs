@@ -221,11 +221,11 @@ namespace PrinoVex.Platforms.Windows.Printers
 
                     // Blocks on the async package-file read, because a PrintPage handler cannot
                     // await.
-                    var athead = Microsoft.Maui.Storage.FileSystem.OpenAppPackageFileAsync("phomeo_ar_15.png").Result;
-                    var mems = new MemoryStream();
-                    athead.CopyTo(mems);
-                    mems.Position = 0;
-                    var headerBitmap = new System.Drawing.Bitmap(mems);
+                    var headerAsset = Microsoft.Maui.Storage.FileSystem.OpenAppPackageFileAsync("phomeo_ar_15.png").Result;
+                    var headerStream = new MemoryStream();
+                    headerAsset.CopyTo(headerStream);
+                    headerStream.Position = 0;
+                    var headerBitmap = new System.Drawing.Bitmap(headerStream);
 
                     // 30 * 6.08 = 182.4, rounded to 182, which is also the x offset of the QR code
                     // drawn next to the header image.
