@@ -117,9 +117,9 @@ public partial class CanteenSalesControl : ContentView
         // the field is cleared, and focus returns to the barcode field after 250 ms.
         manualEntryData.OnTextEntryCompleted += async (sender, data) =>
         {
-            var rec = (CanteenShoppingBasketModel)BindingContext;
+            var shoppingBasket = (CanteenShoppingBasketModel)BindingContext;
 
-            rec.AddArticle = data;
+            shoppingBasket.AddArticle = data;
 
             EntrySearchProduct.Text = string.Empty;
 

@@ -252,11 +252,11 @@ public partial class CheckoutControl : ContentView
         // so a later press replaces the token that earlier timers read.
         _AlertMessageCTS = new CancellationTokenSource();
         //start notification polling
-        System.Timers.Timer t = new System.Timers.Timer() { Enabled = true, AutoReset = true, Interval = 3000.0 };
+        System.Timers.Timer pollingTimer = new System.Timers.Timer() { Enabled = true, AutoReset = true, Interval = 3000.0 };
         // The timer fires on a thread-pool thread every 3000 ms. UI work inside the handler must
         // be marshalled to the main thread.
-        t.Elapsed += T_Elapsed;
-        t.Start();
+        pollingTimer.Elapsed += PollingTimer_Elapsed;
+        pollingTimer.Start();
     }
 
     public void CheckStates()
@@ -362,7 +362,7 @@ public partial class CheckoutControl : ContentView
     /// Poll till 1) a payment id is received, or 2) the payment if finished. 
     /// </summary>
     /// <param name="sender">Source of the event.</param>
-    private void T_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+    private void PollingTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
         //if not canelled, the payment is still not processed
         if (_AlertMessageCTS.Token.IsCancellationRequested == false)
