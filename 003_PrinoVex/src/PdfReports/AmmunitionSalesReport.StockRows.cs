@@ -63,8 +63,7 @@ namespace PrinoVex.PdfReports
             RectangleF stock_row_rect = grid.Draw(page, new PointF(10, yOffset)).Bounds;
             // Height of the drawn grid is added to the offset, e.g. 100 + 12 = 112, so the caller
             // draws the next part below it.
-            yOffset = stock_row_rect.Height + yOffset;
-            return yOffset;
+            return stock_row_rect.Height + yOffset;
         }
 
         /// <summary>
@@ -106,8 +105,7 @@ namespace PrinoVex.PdfReports
 
             RectangleF header_row_rect = grid.Draw(page, new PointF(10, yOffset)).Bounds;
             // The next vertical position, just under the header row.
-            yOffset = header_row_rect.Height + yOffset;
-            return yOffset;
+            return header_row_rect.Height + yOffset;
         }
     }
 }
