@@ -196,11 +196,11 @@ namespace PrinoVex.Platforms.Windows.Printers
                 {
                     var barcode = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(labels.Uniqueidentifier, QRCoder.QRCodeGenerator.ECCLevel.Q)).GetGraphic(3);
 
-                    int TextLoc = (int)11;
+                    int TextLoc = 11;
                     Font titleFont = new Font("Arial", TextLoc + 2, FontStyle.Bold, GraphicsUnit.Pixel);
                     Font bodyFont = new Font("Arial", TextLoc, FontStyle.Regular, GraphicsUnit.Pixel);
 
-                    int yPosition = (int)0;
+                    int yPosition = 0;
 
                     ev.Graphics.DrawString(labels.ItemName, titleFont, Brushes.Black, new Point(0, yPosition));
                     // Lines advance by a fixed 12 pixels, one less than the 13 pixel title font.
@@ -212,7 +212,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                     ev.Graphics.DrawString(labels.Location, bodyFont, Brushes.Black, new Point(0, yPosition));
                     yPosition += 12;
 
-                    ev.Graphics.DrawImage(barcode, (int)0, yPosition);
+                    ev.Graphics.DrawImage(barcode, 0, yPosition);
                     break;
                 }
                 case 80:
@@ -231,7 +231,7 @@ namespace PrinoVex.Platforms.Windows.Printers
                     // drawn next to the header image.
                     int width = Convert.ToInt32(30 * 6.08);
 
-                    ev.Graphics.DrawImage(headerBitmap, (int)0, (int)0, width, 130);
+                    ev.Graphics.DrawImage(headerBitmap, 0, 0, width, 130);
 
                     ev.Graphics.DrawImage(barcode, 182, 85);
 
@@ -240,9 +240,9 @@ namespace PrinoVex.Platforms.Windows.Printers
                     Font footerFont = new Font("Arial", 16, FontStyle.Bold, GraphicsUnit.Pixel);
 
 
-                    ev.Graphics.DrawString(labels.ItemName, titleFont, Brushes.Black, new Point((int)0, 130));
+                    ev.Graphics.DrawString(labels.ItemName, titleFont, Brushes.Black, new Point(0, 130));
 
-                    ev.Graphics.DrawString(labels.ItemNumber, titleFont, Brushes.Black, new Point((int)0, 154));
+                    ev.Graphics.DrawString(labels.ItemNumber, titleFont, Brushes.Black, new Point(0, 154));
 
                     ev.Graphics.DrawString(labels.Location, bodyFont, Brushes.Black, new Point(80, 10));
 
@@ -255,27 +255,27 @@ namespace PrinoVex.Platforms.Windows.Printers
                 {
                     var barcode = new QRCoder.QRCode(new QRCoder.QRCodeGenerator().CreateQrCode(labels.Uniqueidentifier, QRCoder.QRCodeGenerator.ECCLevel.Q)).GetGraphic(4);
 
-                    int TextLoc = (int)11;
+                    int TextLoc = 11;
                     Font titleFont = new Font("Arial", TextLoc + 2, FontStyle.Bold, GraphicsUnit.Pixel);
                     Font bodyFont = new Font("Arial", TextLoc, FontStyle.Regular, GraphicsUnit.Pixel);
 
-                    int yPosition = (int)0;
+                    int yPosition = 0;
                     
 
-                    ev.Graphics.DrawString(labels.ItemName, titleFont, Brushes.Black, new Point((int)0,yPosition));
+                    ev.Graphics.DrawString(labels.ItemName, titleFont, Brushes.Black, new Point(0,yPosition));
                     // Lines advance by the title font size in pixels (13), not by the measured
                     // text height.
                     yPosition += Convert.ToInt32(titleFont.Size);
 
-                    ev.Graphics.DrawString(labels.ItemNumber, titleFont, Brushes.Black, new Point((int)0, yPosition));
+                    ev.Graphics.DrawString(labels.ItemNumber, titleFont, Brushes.Black, new Point(0, yPosition));
                     yPosition += Convert.ToInt32(titleFont.Size);
 
                     // The QR code is drawn half a title line below the current position, while the
                     // location and date text that follow are drawn at the same height on top of
                     // it; the date starts at x 80 to sit to its right.
-                    ev.Graphics.DrawImage(barcode, (int)0, yPosition + (Convert.ToInt32(titleFont.Size) / 2));
+                    ev.Graphics.DrawImage(barcode, 0, yPosition + (Convert.ToInt32(titleFont.Size) / 2));
 
-                    ev.Graphics.DrawString(labels.Location, titleFont, Brushes.Black, new Point((int)0, yPosition));
+                    ev.Graphics.DrawString(labels.Location, titleFont, Brushes.Black, new Point(0, yPosition));
                     yPosition += Convert.ToInt32(titleFont.Size);
 
                     ev.Graphics.DrawString(DateTime.Now.ToString("dd-MM-yyyy"), titleFont, Brushes.Black, new Point(80, yPosition));
