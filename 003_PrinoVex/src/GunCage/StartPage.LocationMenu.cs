@@ -107,13 +107,13 @@ public partial class StartPage
                 await Navigation.PushAsync(bCashManagementPage);
                 // The handler is attached after PushAsync has completed, so it only hears OnNext
                 // events raised after the page is shown.
-                bCashManagementPage.Next += mui;
+                bCashManagementPage.Next += LocationCashManagementPage_OnNext;
                 _PageViewModel.ActiveMenuItem = EnumTrainingMenuItems.cash_management;
                 break;
             case EnumTrainingMenuItems.ammo_management:
                 var bAmmunitionStockManagementPage = new AmmunitionStockManagementPage();
                 await Navigation.PushAsync(bAmmunitionStockManagementPage);
-                bAmmunitionStockManagementPage.Next += mtv;
+                bAmmunitionStockManagementPage.Next += AmmunitionStockManagementPage_OnNext;
                 _PageViewModel.ActiveMenuItem = EnumTrainingMenuItems.ammo_management;
                 break;
             case EnumTrainingMenuItems.sytarex_scores:
@@ -128,7 +128,7 @@ public partial class StartPage
                 }
                 var bSytarexScoresPage = new SytarexScoresPage();
                 // Unlike the other pages, the close handler is attached before the page is pushed.
-                bSytarexScoresPage.OnClose += mub;
+                bSytarexScoresPage.OnClose += SytarexScoresPage_OnClose;
                 await Navigation.PushAsync(bSytarexScoresPage);
                 _PageViewModel.ActiveMenuItem = EnumTrainingMenuItems.sytarex_scores;
                 break;

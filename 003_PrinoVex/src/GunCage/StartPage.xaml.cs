@@ -213,9 +213,9 @@ public partial class StartPage : ContentPage, IDisposable, IContentPageBusyIndic
     private void StartOfDayPage_OnFinished(StartOfDayPage source, EventArgs args) => OnRestartRequested();
     private void SalesOverviewPage_OnNext(SalesOverviewPage source, EventArgs args) => OnRestartRequested();
     private void CashManagementPage_OnNext(CashManagementPage source, EventArgs args) => OnRestartRequested();
-    private void mui(CashManagementPage source, EventArgs args) => OnRestartRequested();
-    private void mtv(AmmunitionStockManagementPage source, EventArgs args) => OnRestartRequested();
-    private void mub(SytarexScoresPage source, EventArgs args) => OnRestartRequested();
+    private void LocationCashManagementPage_OnNext(CashManagementPage source, EventArgs args) => OnRestartRequested();
+    private void AmmunitionStockManagementPage_OnNext(AmmunitionStockManagementPage source, EventArgs args) => OnRestartRequested();
+    private void SytarexScoresPage_OnClose(SytarexScoresPage source, EventArgs args) => OnRestartRequested();
 
     #endregion
 }
