@@ -11,9 +11,9 @@ public partial class SettingsSYTAREXPage : ContentPage, IDisposable
         // year are loaded.
         DateTime CurrentDate = DateTime.Now;
         List<SytarexCards> lstCards = await App.Engine.Database.GetSytarexCardByMemberRowGuid(_PageViewModel.MemberData.RowGuid, CurrentDate.Year);
-        foreach (SytarexCards ic in lstCards)
+        foreach (SytarexCards card in lstCards)
         {
-            ic.SytarexTypeRowGuid = _PageViewModel.NewSytarexType.RowGuid;
+            card.SytarexTypeRowGuid = _PageViewModel.NewSytarexType.RowGuid;
         }
 
         // The page closes even when no cards were found.
