@@ -15,7 +15,7 @@ namespace PrinoVex.Tests;
 /// engine's own database (a data folder of the test's own; these run with StartTests).
 /// </summary>
 [Collection(nameof(StartTests))]
-public sealed class ScreensTests : StartedProgramTest
+public sealed class AdministrationTests : StartedProgramTest
 {
     private static MemberPageViewModel NewViewModel() => new(NullLogger<MemberPageViewModel>.Instance);
 
