@@ -208,7 +208,7 @@ namespace Syncfusion.Maui.PdfViewer
                 // Setting position as 0 to read the converted stream.
                 result.Position = 0;
 
-                // #851932: Checking the validity of the cancellation to checking the converted
+                // Checking the validity of the cancellation to checking the converted
                 // stream is valid or not for rendering.
                 if (cancellationToken.IsCancellationRequested)
                 {
