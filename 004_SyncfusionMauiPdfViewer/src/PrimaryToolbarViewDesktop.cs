@@ -156,7 +156,7 @@ namespace Syncfusion.Maui.PdfViewer
 
         private void Pdfviewer_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            //UWP-95618 - When EnablePageNumberEntry is set to false, the page number value is not updated accordingly.
+            //When EnablePageNumberEntry is set to false, the page number value is not updated accordingly.
             if (pdfViewer != null && this.PageEntry != null && this.PageEntry.Text == "")
             {
                 DispatcherUtils.Dispatch(pdfViewer, () =>
@@ -536,7 +536,7 @@ namespace Syncfusion.Maui.PdfViewer
         {
             var isRTL = this.ScrollableToolbar != null && this.ScrollableToolbar.ToolbarLayout != null && this.ScrollableToolbar.ToolbarLayout.IsRTL;
 
-            // UWP-95754 - Update the position of the search dialog when the search toolbar is tapped.
+            // Update the position of the search dialog when the search toolbar is tapped.
             if (this.pdfViewer != null && this.pdfViewer.SearchDialog != null && this.pdfViewer.SearchDialog.IsVisible)
             {
                 var searchIcon = this.ScrollableToolbar?.Items?.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().FirstOrDefault((Syncfusion.Maui.Toolbar.SfToolbarItem i) => i.Name == searchText)?.View;
@@ -551,7 +551,7 @@ namespace Syncfusion.Maui.PdfViewer
                 }
             }
 
-            // UWP-95756 - Update the position of the PageSizeList when the ZoomMode toolbar is tapped.
+            // Update the position of the PageSizeList when the ZoomMode toolbar is tapped.
             if (this.pdfViewer != null && this.pdfViewer.PageSizeListViewLayout != null && this.pdfViewer.PageSizeListViewLayout.IsVisible)
             {
                 var zoomIcon = this.ScrollableToolbar?.Items?.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().FirstOrDefault((Syncfusion.Maui.Toolbar.SfToolbarItem i) => i.Name == zoomModeText)?.View;
@@ -566,7 +566,7 @@ namespace Syncfusion.Maui.PdfViewer
                 }
             }
 
-            // UWP-95758, 95284 - Update the position of the Viewmode toolbar when the ViewMode toolbar is tapped.
+            // Update the position of the Viewmode toolbar when the ViewMode toolbar is tapped.
             if (this.pdfViewer != null && this.pdfViewer.ViewModeOptionsLayout != null && this.pdfViewer.ViewModeOptionsLayout.IsVisible)
             {
                 var zoomIcon = this.ScrollableToolbar?.Items?.OfType<Syncfusion.Maui.Toolbar.SfToolbarItem>().FirstOrDefault((Syncfusion.Maui.Toolbar.SfToolbarItem i) => i.Name == pageLayoutModeText)?.View;
@@ -716,7 +716,7 @@ namespace Syncfusion.Maui.PdfViewer
             {
                 pageNumber = pageNumberEntry;
             }
-            //UWP-95530 - page entry value is changed by resetting the zoom view. so changed to else if condition.
+            //page entry value is changed by resetting the zoom view. so changed to else if condition.
             if (pdfViewer != null)
             {
                 if (pageNumber > 0 && pageNumber <= pdfViewer.PageCount)
@@ -735,7 +735,7 @@ namespace Syncfusion.Maui.PdfViewer
         {
             if (this.PageEntry != null)
             {
-                // UWP-97083 Restricted the alphabets range in the page number entry.
+                // Restricted the alphabets range in the page number entry.
                 if (!int.TryParse(this.PageEntry.Text, out _))
                 {
                     this.PageEntry.Text = new string(e.NewTextValue.Where(Char.IsDigit).ToArray());
@@ -806,7 +806,6 @@ namespace Syncfusion.Maui.PdfViewer
                 }
                 else if (this.iconView != null && this.iconView.IsEnabled && (e == null || e.PointerActions == ToolbarItemPointerActions.Hovered || (e != null && e.PointerActions == ToolbarItemPointerActions.None)))
                 {
-                    //UWP-99434-issue resolved.
                     if (this.iconView?.Style == null)
                     {
                         this.iconView.Background = pdfViewer.DesktopToolbarIconIsHoveredColor;
@@ -891,7 +890,7 @@ namespace Syncfusion.Maui.PdfViewer
                 if (name.Equals(pageLayoutModeText))
                 {
                     pdfViewer.AnnotationMode = AnnotationMode.None;
-                    pdfViewer.CloseCommentsPanel();//UWP-97249 The comments panel is closed when ViewMode option is selected.
+                    pdfViewer.CloseCommentsPanel();// The comments panel is closed when ViewMode option is selected.
 
                     double toolbarXValue = 0;
                     var toolbarYValue = ToolbarConstants.TopToolbarDesktopHeight;
@@ -908,7 +907,6 @@ namespace Syncfusion.Maui.PdfViewer
                     if (pdfViewer.ViewModeOptionsLayout == null)
                     {
                         pdfViewer.CloseOverlayToolbar(false);
-                        //UWP-90942,UWP-90943,UWP-90944
                         pdfViewer.ViewModeOptionsLayout = new MoreOptionToolbarLayout
                         {
                             Background = pdfViewer.ViewModeOptionBackgroundColor,
@@ -940,7 +938,6 @@ namespace Syncfusion.Maui.PdfViewer
                     }
                 }
 
-                // UWP-90181, 90137 - (900579)
                 if (name.Equals(printText))
                 {
                     pdfViewer.AnnotationMode = AnnotationMode.None;
@@ -949,7 +946,6 @@ namespace Syncfusion.Maui.PdfViewer
                     if (pdfViewer.SearchDialog != null)
                         pdfViewer.SearchDialog.IsVisible = false;
                     pdfViewer.IsOutlineViewVisible = false;
-                    // UWP-100060 - Issue resolved.
                     if (this.Print != null)
                     {
                         this.Print.IsEnabled = false;
@@ -974,12 +970,12 @@ namespace Syncfusion.Maui.PdfViewer
                         pdfViewer.FileOperationListView.Margin = new Thickness(left: 0, top: ToolbarConstants.TopToolbarDesktopHeight, right: 0, bottom: 0);
 
                 }
-                //XD-15119 Undo and redo processing
+                //Undo and redo processing
                 else if (name.Equals(undoText))
                 {
                     pdfViewer?.UndoCommand?.Execute(true);
                 }
-                //XD-15119 Undo and redo processing
+                //Undo and redo processing
                 else if (name.Equals(redoText))
                 {
                     pdfViewer?.RedoCommand?.Execute(true);
@@ -1293,7 +1289,7 @@ namespace Syncfusion.Maui.PdfViewer
 
         internal override void ChangeVisibility(bool isVisible)
         {
-            // UWP-99319 - (900521), (901448) Resolved the page navigation issue 
+            // Resolved the page navigation issue 
             if (this.pdfViewer != null && !this.pdfViewer.ShowToolbars)
             {
                 return;

@@ -606,7 +606,7 @@ namespace Syncfusion.Maui.PdfViewer
         /// <param name="positionInPixels">Defines positionIn element.</param>
         internal void SelectText(int pageNumber, Point positionInPixels, SelectionEnd selectionEnd)
         {
-            // PAV-14246 : Null check added before accessing loaded document 
+            // Null check added before accessing loaded document 
             if (this.documentManager != null && this.documentManager.LoadedDocument is not null && this.ContainsPageText(pageNumber))
             {
                 TextLineCollection? textLineCollection = this.GetPageText(pageNumber);
@@ -710,7 +710,7 @@ namespace Syncfusion.Maui.PdfViewer
         /// </summary>
         internal void AsssignPageColumnsInfo(Point positionInPixels, int pageNumber)
         {
-            // PAV-14246 : Null check added before accessing loaded document 
+            // Null check added before accessing loaded document 
             if (this.documentManager != null && this.documentManager.LoadedDocument is not null && this.ContainsPageText(pageNumber))
             {
                 TextLineCollection? textLineCollection = this.GetPageText(pageNumber);
