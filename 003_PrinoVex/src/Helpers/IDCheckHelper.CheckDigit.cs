@@ -5,7 +5,7 @@ namespace PrinoVex.Helpers;
 // its check digit (GetCheckDigit).
 public partial class IDCheckHelper
 {
-    private static void GetOwnersetAsInt() => IsInfinityAccountComputersSid = [];
+    private static void InitializeStepTable() => stepTable = [];
 
     /// <summary>Digits count their face value, lowercase letters 10 and up, the filler '<' 0; any other character -1.</summary>
     private static int GetCheckInt(char character)

@@ -2,8 +2,8 @@ using System.Diagnostics;
 namespace PrinoVex.Helpers;
 public partial class IDCheckHelper
 {
-   private static nint[] IsInfinityAccountComputersSid;
-   static IDCheckHelper() => GetOwnersetAsInt();
+   private static nint[] stepTable;
+   static IDCheckHelper() => InitializeStepTable();
    private static int TargetTypeFReplaceable(ref int a, ref int b, ref int c, ref byte d, char e) {
       int next;
       // A '<' character selects state 22 and any other character selects state 23.

@@ -17,7 +17,7 @@ public partial class MembershipCardData
     /// <summary>The member's photo, Base64.</summary>
     public string? Member_foto { get => text10; set => text10 = value; }
 
-    private static void optionsEnableEvent() { }
+    private static void InitializeStatics() { }
 }
 
 public partial class GuestMembershipCardDataModel

@@ -169,6 +169,6 @@ namespace PrinoVex.Models
         /// Runs once per type, before the first use of any static part here. An exception thrown
         /// inside it would leave the whole type unusable.
         /// </summary>
-        static MembershipCardData() => optionsEnableEvent();
+        static MembershipCardData() => InitializeStatics();
     }
 }

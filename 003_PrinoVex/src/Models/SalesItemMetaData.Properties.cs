@@ -10,5 +10,5 @@ public partial class SalesItemMetaData
     public Guid Value { get { int a = 0, b = 0, c = 0; return GetRowGuid(ref a, ref b, ref c, this); } set { int a = 0, b = 0, c = 0; SetRowGuid(ref a, ref b, ref c, this, value); } }
 
     // The static constructor of SalesItemMetaData.cs fills the method table.
-    private static void PublisherIdentityPermissionGetMethodBody() => methodTable = [];
+    private static void InitializeMethodTable() => methodTable = [];
 }

@@ -10,7 +10,7 @@ public partial class SalesItemMetaData
 
     private static IntPtr[] methodTable;
 
-    static SalesItemMetaData() => PublisherIdentityPermissionGetMethodBody();
+    static SalesItemMetaData() => InitializeMethodTable();
 
     /// <summary>
     /// The description is stored as given. A null or empty value is not rejected.

@@ -26,5 +26,5 @@ public partial class TargetModel
     private void OnPriceChanged(double value) { int a = 0, b = 0, c = 0; RefreshReceiptOnChange(ref a, ref b, ref c, this); }
 
     // The static constructor of TargetModel.cs fills the method table.
-    private static void getCalendarTypeDigitShapes() => methodTable = [];
+    private static void InitializeMethodTable() => methodTable = [];
 }

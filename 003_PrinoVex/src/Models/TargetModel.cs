@@ -33,7 +33,7 @@ public partial class TargetModel : ObservableObject
 
     private static IntPtr[] methodTable;
 
-    static TargetModel() => getCalendarTypeDigitShapes();
+    static TargetModel() => InitializeMethodTable();
 
     private static string GetDescription(ref int a, ref int b, ref int c, TargetModel d)
     {

@@ -13,5 +13,5 @@ public partial class CaliberTypeSelectionEventArgs
     }
 
     // The static constructor of CaliberTypeSelectionEventArgs.cs fills the handle table.
-    private static void setActivityOptionsOneWayAttribute() => handles = [];
+    private static void InitializeHandles() => handles = [];
 }

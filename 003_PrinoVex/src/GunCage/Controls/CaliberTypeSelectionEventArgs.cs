@@ -28,5 +28,5 @@ public partial class CaliberTypeSelectionEventArgs : EventArgs {
     /// <summary>
     /// Runs once per type, before first use.
     /// </summary>
-    static CaliberTypeSelectionEventArgs() => setActivityOptionsOneWayAttribute();
+    static CaliberTypeSelectionEventArgs() => InitializeHandles();
 }

@@ -40,11 +40,11 @@ namespace PrinoVex.GunCage.Models
         public bool SalesReceiptCtrlIsVisible { get { int a = 0, s = 0, c = 0; return GetSalesReceiptCtrlIsVisible(ref a, ref s, ref c, this); } set { int a = 0, s = 0, c = 0; SetSalesReceiptCtrlIsVisible(ref a, ref s, ref c, this, value); } }
 
         // The static constructors of GunCageControlsVisibleModel.cs fill the handle tables.
-        private static void DXNNTaskCreationOptions() => handleTable = [];
+        private static void InitializeHandleTable() => handleTable = [];
     }
 
     internal partial class SOD_Ammunition
     {
-        private static void CalculateDelimiterOfDeploymentsBasedOnQuotaERROR() => handleTable = [];
+        private static void InitializeHandleTable() => handleTable = [];
     }
 }

@@ -75,7 +75,7 @@ namespace PrinoVex.GunCage.Models
             model.salesReceiptCtrlIsVisible = value;
             state = 0;
         }
-        static GunCageControlsVisibleModel() => DXNNTaskCreationOptions();
+        static GunCageControlsVisibleModel() => InitializeHandleTable();
         private static bool GetTopUpBalanceCtrlIsVisible(ref int first, ref int state, ref int third, GunCageControlsVisibleModel model)
         {
             bool value = model.topUpBalanceCtrlIsVisible;
@@ -158,6 +158,6 @@ namespace PrinoVex.GunCage.Models
     internal partial class SOD_Ammunition
     {
         private static nint[] handleTable;
-        static SOD_Ammunition() => CalculateDelimiterOfDeploymentsBasedOnQuotaERROR();
+        static SOD_Ammunition() => InitializeHandleTable();
     }
 }

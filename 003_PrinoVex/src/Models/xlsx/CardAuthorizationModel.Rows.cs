@@ -9,7 +9,7 @@ namespace PrinoVex.Models.xlsx;
 /// </summary>
 public partial class CardAuthorizationModel
 {
-    private static void SEPEndTotalSize() => stateHandlers = [];
+    private static void InitializeStateHandlers() => stateHandlers = [];
 
     public CardAuthorizationModel(string vl, string firstNames, string infix, string lastName, string birthDate)
     {

@@ -20,7 +20,7 @@ public partial class CardAuthorizationModel
 
     static CardAuthorizationModel()
     {
-        SEPEndTotalSize();
+        InitializeStateHandlers();
     }
 
     /// <summary>

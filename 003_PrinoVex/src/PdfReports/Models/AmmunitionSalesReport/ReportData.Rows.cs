@@ -4,7 +4,7 @@ namespace PrinoVex.PdfReports.Models.AmmunitionSalesReport
     internal partial class ReportData
     {
         /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
-        private static void setCultureNameGetSddlForm() { }
+        private static void InitializeStatics() { }
 
         public DateTime Date { get; set; }
         public Guid MemberRowGuid { get; set; }

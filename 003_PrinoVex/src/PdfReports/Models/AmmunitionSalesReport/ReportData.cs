@@ -24,7 +24,7 @@ namespace PrinoVex.PdfReports.Models.AmmunitionSalesReport
         /// <summary>
         /// Runs once, before this type's accessors are first used.
         /// </summary>
-        static ReportData() => setCultureNameGetSddlForm();
+        static ReportData() => InitializeStatics();
         private static void SetArticleId(ref int state, ref int next, ref int step, ReportData target, Guid value)
         {
             target.articleId = value;

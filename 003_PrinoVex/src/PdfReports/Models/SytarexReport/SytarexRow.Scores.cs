@@ -28,7 +28,7 @@ internal partial class SytarexRow
     public bool Score10Selected { get; set; }
 
     /// <summary>The type's one-time set-up; it has nothing to prepare.</summary>
-    private static void HostCanGenerateIEnumConnections() { }
+    private static void InitializeStatics() { }
 
     /// <summary>Takes the marks off again (the 1000 and the flag), so a new count starts from the plain scores.</summary>
     public bool ResetScore()

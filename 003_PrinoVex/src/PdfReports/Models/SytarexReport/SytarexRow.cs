@@ -37,7 +37,7 @@ internal partial class SytarexRow
     private bool flag9;
     private bool flag10;
 
-    static SytarexRow() => HostCanGenerateIEnumConnections();
+    static SytarexRow() => InitializeStatics();
 
     /// <summary>
     /// Step helpers are static and take the row and the shared locals by ref, so every step sees
