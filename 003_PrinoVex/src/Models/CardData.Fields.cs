@@ -48,7 +48,7 @@ public partial class TraineeMembershipCardDataModel
     /// <summary>The member's photo, Base64.</summary>
     public string Member_foto { get => valueI; set => valueI = value; }
 
-    private static void StoreDeploymentMetadataEnumerationgetUsagePatterns() => methodTable = [];
+    private static void InitializeMethodTable() => methodTable = [];
 }
 
 internal partial class NewMemberChecklistDataModel
@@ -58,7 +58,7 @@ internal partial class NewMemberChecklistDataModel
     public string? Member_foto { get => text2; set => text2 = value; }
     public int MemberID { get => number1; set => number1 = value; }
 
-    private static void ByteRemoveOn() { }
+    private static void InitializeStatics() { }
 }
 
 internal partial class NewGuestMemberChecklistDataModel
@@ -68,7 +68,7 @@ internal partial class NewGuestMemberChecklistDataModel
     public string? Member_foto { get => text2; set => text2 = value; }
     public int MemberID { get => number1; set => number1 = value; }
 
-    private static void NextSinkgetMacCodePage() { }
+    private static void InitializeStatics() { }
 }
 
 public partial class CandidateTraineeCardDataModel

@@ -57,5 +57,5 @@ internal partial class NewGuestMemberChecklistDataModel
     /// <summary>
     /// Static initialiser, run once before the first use of the type.
     /// </summary>
-    static NewGuestMemberChecklistDataModel() => NextSinkgetMacCodePage();
+    static NewGuestMemberChecklistDataModel() => InitializeStatics();
 }

@@ -57,5 +57,5 @@ internal partial class NewMemberChecklistDataModel
     /// <summary>
     /// Runs once before the first use of the type.
     /// </summary>
-    static NewMemberChecklistDataModel() => ByteRemoveOn();
+    static NewMemberChecklistDataModel() => InitializeStatics();
 }

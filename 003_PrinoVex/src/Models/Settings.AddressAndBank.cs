@@ -6,17 +6,17 @@ namespace PrinoVex.Models;
 /// </summary>
 public partial class Settings
 {
-    public string Address { get => valueB; set => valueB = value; }
+    public string Address { get => _address; set => _address = value; }
 
-    public string ZipCode { get => valueC; set => valueC = value; }
+    public string ZipCode { get => _zipCode; set => _zipCode = value; }
 
-    public string City { get => valueD; set => valueD = value; }
+    public string City { get => _city; set => _city = value; }
 
-    public string BankAccountNumber { get => valueE; set => valueE = value; }
+    public string BankAccountNumber { get => _bankAccountNumber; set => _bankAccountNumber = value; }
 
-    public string BankAccountName { get => valueF; set => valueF = value; }
+    public string BankAccountName { get => _bankAccountName; set => _bankAccountName = value; }
 
-    public string ChamberOfCommerceNumber { get => valueG; set => valueG = value; }
+    public string ChamberOfCommerceNumber { get => _chamberOfCommerceNumber; set => _chamberOfCommerceNumber = value; }
 
-    public string KnsaNumber { get => valueH; set => valueH = value; }
+    public string KnsaNumber { get => _knsaNumber; set => _knsaNumber = value; }
 }

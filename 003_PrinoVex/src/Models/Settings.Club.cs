@@ -5,13 +5,13 @@ namespace PrinoVex.Models;
 /// </summary>
 public partial class Settings
 {
-    public string PhoneNumber { get => valueI; set => valueI = value; }
+    public string PhoneNumber { get => _phoneNumber; set => _phoneNumber = value; }
 
-    public string PostboxName { get => valueJ; set => valueJ = value; }
+    public string PostboxName { get => _postboxName; set => _postboxName = value; }
 
-    public string PostboxAddress { get => valueK; set => valueK = value; }
+    public string PostboxAddress { get => _postboxAddress; set => _postboxAddress = value; }
 
-    public string PostboxZipCode { get => valueL; set => valueL = value; }
+    public string PostboxZipCode { get => _postboxZipCode; set => _postboxZipCode = value; }
 
-    public string PostboxCity { get => valueM; set => valueM = value; }
+    public string PostboxCity { get => _postboxCity; set => _postboxCity = value; }
 }

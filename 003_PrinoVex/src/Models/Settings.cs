@@ -8,31 +8,31 @@ public partial class Settings
     /// The thirteen settings are all strings held as given. Nothing here parses, trims or checks
     /// them.
     /// </summary>
-    private string valueA;
+    private string _name;
 
-    private string valueB;
+    private string _address;
 
-    private string valueC;
+    private string _zipCode;
 
-    private string valueD;
+    private string _city;
 
-    private string valueE;
+    private string _bankAccountNumber;
 
-    private string valueF;
+    private string _bankAccountName;
 
-    private string valueG;
+    private string _chamberOfCommerceNumber;
 
-    private string valueH;
+    private string _knsaNumber;
 
-    private string valueI;
+    private string _phoneNumber;
 
-    private string valueJ;
+    private string _postboxName;
 
-    private string valueK;
+    private string _postboxAddress;
 
-    private string valueL;
+    private string _postboxZipCode;
 
-    private string valueM;
+    private string _postboxCity;
 
     /// <summary>
     /// Each getter and setter is a static method that takes the instance as the fourth argument and
@@ -40,32 +40,32 @@ public partial class Settings
     /// </summary>
     private static IntPtr[] methodTable;
 
-    static Settings() => ThrowOnEventWriteErrorsOnlyIfNeededForRegistration();
+    static Settings() => InitializeMethodTable();
 
-    private static void ThrowOnEventWriteErrorsOnlyIfNeededForRegistration() => methodTable = [];
+    private static void InitializeMethodTable() => methodTable = [];
 
     /// <summary>
     /// The club name, as Settings.json stores it.
     /// </summary>
-    public string Name { get => valueA; set => valueA = value; }
+    public string Name { get => _name; set => _name = value; }
 
-    private static string GetValueJ(ref int a, ref int b, ref int c, Settings d)
+    private static string GetPostboxName(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueJ;
+        string result = d._postboxName;
         b = 0;
         return result;
     }
 
-    private static string GetValueF(ref int a, ref int b, ref int c, Settings d)
+    private static string GetBankAccountName(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueF;
+        string result = d._bankAccountName;
         b = 0;
         return result;
     }
 
-    private static void SetValueK(ref int a, ref int b, ref int c, Settings d, string value)
+    private static void SetPostboxAddress(ref int a, ref int b, ref int c, Settings d, string value)
     {
-        d.valueK = value;
+        d._postboxAddress = value;
         b = 0;
     }
 
@@ -73,113 +73,113 @@ public partial class Settings
     /// This is the only accessor in Settings that writes 1 to b. All 25 other getters and setters
     /// write 0, so b identifies this read.
     /// </summary>
-    private static string GetValueA(ref int a, ref int b, ref int c, Settings d)
+    private static string GetName(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueA;
+        string result = d._name;
         b = 1;
         return result;
     }
 
-    private static string GetValueH(ref int a, ref int b, ref int c, Settings d)
+    private static string GetKnsaNumber(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueH;
+        string result = d._knsaNumber;
         b = 0;
         return result;
     }
 
-    private static string GetValueG(ref int a, ref int b, ref int c, Settings d)
+    private static string GetChamberOfCommerceNumber(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueG;
+        string result = d._chamberOfCommerceNumber;
         b = 0;
         return result;
     }
 
-    private static string GetValueC(ref int a, ref int b, ref int c, Settings d)
+    private static string GetZipCode(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueC;
+        string result = d._zipCode;
         b = 0;
         return result;
     }
 
-    private static string GetValueE(ref int a, ref int b, ref int c, Settings d)
+    private static string GetBankAccountNumber(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueE;
+        string result = d._bankAccountNumber;
         b = 0;
         return result;
     }
 
-    private static void SetValueF(ref int a, ref int b, ref int c, Settings d, string value)
+    private static void SetBankAccountName(ref int a, ref int b, ref int c, Settings d, string value)
     {
-        d.valueF = value;
+        d._bankAccountName = value;
         b = 0;
     }
 
-    private static void SetValueG(ref int a, ref int b, ref int c, Settings d, string value)
+    private static void SetChamberOfCommerceNumber(ref int a, ref int b, ref int c, Settings d, string value)
     {
-        d.valueG = value;
+        d._chamberOfCommerceNumber = value;
         b = 0;
     }
 
-    private static void SetValueB(ref int a, ref int b, ref int c, Settings d, string value)
+    private static void SetAddress(ref int a, ref int b, ref int c, Settings d, string value)
     {
-        d.valueB = value;
+        d._address = value;
         b = 0;
     }
 
-    private static string GetValueI(ref int a, ref int b, ref int c, Settings d)
+    private static string GetPhoneNumber(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueI;
-        b = 0;
-        return result;
-    }
-
-    private static void SetValueI(ref int a, ref int b, ref int c, Settings d, string value)
-    {
-        d.valueI = value;
-        b = 0;
-    }
-
-    private static void SetValueH(ref int a, ref int b, ref int c, Settings d, string value)
-    {
-        d.valueH = value;
-        b = 0;
-    }
-
-    private static void SetValueC(ref int a, ref int b, ref int c, Settings d, string value)
-    {
-        d.valueC = value;
-        b = 0;
-    }
-
-    private static void SetValueL(ref int a, ref int b, ref int c, Settings d, string value)
-    {
-        d.valueL = value;
-        b = 0;
-    }
-
-    private static void SetValueD(ref int a, ref int b, ref int c, Settings d, string value)
-    {
-        d.valueD = value;
-        b = 0;
-    }
-
-    private static string GetValueM(ref int a, ref int b, ref int c, Settings d)
-    {
-        string result = d.valueM;
+        string result = d._phoneNumber;
         b = 0;
         return result;
     }
 
-    private static string GetValueB(ref int a, ref int b, ref int c, Settings d)
+    private static void SetPhoneNumber(ref int a, ref int b, ref int c, Settings d, string value)
     {
-        string result = d.valueB;
+        d._phoneNumber = value;
+        b = 0;
+    }
+
+    private static void SetKnsaNumber(ref int a, ref int b, ref int c, Settings d, string value)
+    {
+        d._knsaNumber = value;
+        b = 0;
+    }
+
+    private static void SetZipCode(ref int a, ref int b, ref int c, Settings d, string value)
+    {
+        d._zipCode = value;
+        b = 0;
+    }
+
+    private static void SetPostboxZipCode(ref int a, ref int b, ref int c, Settings d, string value)
+    {
+        d._postboxZipCode = value;
+        b = 0;
+    }
+
+    private static void SetCity(ref int a, ref int b, ref int c, Settings d, string value)
+    {
+        d._city = value;
+        b = 0;
+    }
+
+    private static string GetPostboxCity(ref int a, ref int b, ref int c, Settings d)
+    {
+        string result = d._postboxCity;
         b = 0;
         return result;
     }
 
-    private static string GetValueK(ref int a, ref int b, ref int c, Settings d)
+    private static string GetAddress(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueK;
+        string result = d._address;
+        b = 0;
+        return result;
+    }
+
+    private static string GetPostboxAddress(ref int a, ref int b, ref int c, Settings d)
+    {
+        string result = d._postboxAddress;
         b = 0;
         return result;
     }
@@ -188,41 +188,41 @@ public partial class Settings
     /// Null and empty strings are stored unchanged. Any check on a value has to happen before this
     /// call.
     /// </summary>
-    private static void SetValueA(ref int a, ref int b, ref int c, Settings d, string value)
+    private static void SetName(ref int a, ref int b, ref int c, Settings d, string value)
     {
-        d.valueA = value;
+        d._name = value;
         b = 0;
     }
 
-    private static void SetValueM(ref int a, ref int b, ref int c, Settings d, string value)
+    private static void SetPostboxCity(ref int a, ref int b, ref int c, Settings d, string value)
     {
-        d.valueM = value;
+        d._postboxCity = value;
         b = 0;
     }
 
-    private static void SetValueE(ref int a, ref int b, ref int c, Settings d, string value)
+    private static void SetBankAccountNumber(ref int a, ref int b, ref int c, Settings d, string value)
     {
-        d.valueE = value;
+        d._bankAccountNumber = value;
         b = 0;
     }
 
-    private static string GetValueL(ref int a, ref int b, ref int c, Settings d)
+    private static string GetPostboxZipCode(ref int a, ref int b, ref int c, Settings d)
     {
-        string result = d.valueL;
-        b = 0;
-        return result;
-    }
-
-    private static string GetValueD(ref int a, ref int b, ref int c, Settings d)
-    {
-        string result = d.valueD;
+        string result = d._postboxZipCode;
         b = 0;
         return result;
     }
 
-    private static void SetValueJ(ref int a, ref int b, ref int c, Settings d, string value)
+    private static string GetCity(ref int a, ref int b, ref int c, Settings d)
     {
-        d.valueJ = value;
+        string result = d._city;
+        b = 0;
+        return result;
+    }
+
+    private static void SetPostboxName(ref int a, ref int b, ref int c, Settings d, string value)
+    {
+        d._postboxName = value;
         b = 0;
     }
 }

@@ -31,7 +31,7 @@ public partial class TraineeMembershipCardDataModel
     /// <summary>
     /// The type initializer runs once before any accessor in this class is used.
     /// </summary>
-    static TraineeMembershipCardDataModel() => StoreDeploymentMetadataEnumerationgetUsagePatterns();
+    static TraineeMembershipCardDataModel() => InitializeMethodTable();
 
     private static void SetValueH(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
