@@ -5,68 +5,68 @@ namespace PrinoVex.Models;
 
 public partial class MembershipCardData
 {
-    public string? Date_of_trainee_membership { get => text1; set => text1 = value; }
-    public string? Date_of_membership { get => text2; set => text2 = value; }
-    public string? Bloodtype { get => text3; set => text3 = value; }
-    public string? PermitNumber { get => text4; set => text4 = value; }
-    public string? Date_of_issue { get => text5; set => text5 = value; }
-    public string? Surname { get => text6; set => text6 = value; }
-    public string? Membership_number { get => text7; set => text7 = value; }
-    public string? KNSA_number { get => text8; set => text8 = value; }
-    public string? Dob { get => text9; set => text9 = value; }
+    public string? Date_of_trainee_membership { get => _dateOfTraineeMembership; set => _dateOfTraineeMembership = value; }
+    public string? Date_of_membership { get => _dateOfMembership; set => _dateOfMembership = value; }
+    public string? Bloodtype { get => _bloodtype; set => _bloodtype = value; }
+    public string? PermitNumber { get => _permitNumber; set => _permitNumber = value; }
+    public string? Date_of_issue { get => _dateOfIssue; set => _dateOfIssue = value; }
+    public string? Surname { get => _surname; set => _surname = value; }
+    public string? Membership_number { get => _membershipNumber; set => _membershipNumber = value; }
+    public string? KNSA_number { get => _knsaNumber; set => _knsaNumber = value; }
+    public string? Dob { get => _dob; set => _dob = value; }
     /// <summary>The member's photo, Base64.</summary>
-    public string? Member_foto { get => text10; set => text10 = value; }
+    public string? Member_foto { get => _memberFoto; set => _memberFoto = value; }
 
     private static void InitializeStatics() { }
 }
 
 public partial class GuestMembershipCardDataModel
 {
-    public string Surname { get => value1; set => value1 = value; }
-    public string Firstname { get => value2; set => value2 = value; }
-    public string DobAndPlace { get => value3; set => value3 = value; }
-    public string Adres { get => value4; set => value4 = value; }
-    public string Zipcode_City { get => value5; set => value5 = value; }
-    public string Membership_number { get => value6; set => value6 = value; }
-    public string KNSA_number { get => value7; set => value7 = value; }
+    public string Surname { get => _surname; set => _surname = value; }
+    public string Firstname { get => _firstname; set => _firstname = value; }
+    public string DobAndPlace { get => _dobAndPlace; set => _dobAndPlace = value; }
+    public string Adres { get => _adres; set => _adres = value; }
+    public string Zipcode_City { get => _zipcodeCity; set => _zipcodeCity = value; }
+    public string Membership_number { get => _membershipNumber; set => _membershipNumber = value; }
+    public string KNSA_number { get => _knsaNumber; set => _knsaNumber = value; }
     /// <summary>The member's photo, Base64.</summary>
-    public string Member_foto { get => value8; set => value8 = value; }
+    public string Member_foto { get => _memberFoto; set => _memberFoto = value; }
 
     private static void InitializeStatics() => staticMethodTable = [];
 }
 
 public partial class TraineeMembershipCardDataModel
 {
-    public string Surname { get => valueA; set => valueA = value; }
-    public string Firstname { get => valueB; set => valueB = value; }
-    public string DobAndPlace { get => valueC; set => valueC = value; }
-    public string Adres { get => valueD; set => valueD = value; }
-    public string Zipcode_City { get => valueE; set => valueE = value; }
-    public string Membership_number { get => valueF; set => valueF = value; }
-    public string KNSA_number { get => valueG; set => valueG = value; }
-    public string Date_of_membership { get => valueH; set => valueH = value; }
+    public string Surname { get => _surname; set => _surname = value; }
+    public string Firstname { get => _firstname; set => _firstname = value; }
+    public string DobAndPlace { get => _dobAndPlace; set => _dobAndPlace = value; }
+    public string Adres { get => _adres; set => _adres = value; }
+    public string Zipcode_City { get => _zipcodeCity; set => _zipcodeCity = value; }
+    public string Membership_number { get => _membershipNumber; set => _membershipNumber = value; }
+    public string KNSA_number { get => _knsaNumber; set => _knsaNumber = value; }
+    public string Date_of_membership { get => _dateOfMembership; set => _dateOfMembership = value; }
     /// <summary>The member's photo, Base64.</summary>
-    public string Member_foto { get => valueI; set => valueI = value; }
+    public string Member_foto { get => _memberFoto; set => _memberFoto = value; }
 
     private static void InitializeMethodTable() => methodTable = [];
 }
 
 internal partial class NewMemberChecklistDataModel
 {
-    public string? Surname { get => text1; set => text1 = value; }
+    public string? Surname { get => _surname; set => _surname = value; }
     /// <summary>The member's photo, Base64.</summary>
-    public string? Member_foto { get => text2; set => text2 = value; }
-    public int MemberID { get => number1; set => number1 = value; }
+    public string? Member_foto { get => _memberFoto; set => _memberFoto = value; }
+    public int MemberID { get => _memberID; set => _memberID = value; }
 
     private static void InitializeStatics() { }
 }
 
 internal partial class NewGuestMemberChecklistDataModel
 {
-    public string? Surname { get => text1; set => text1 = value; }
+    public string? Surname { get => _surname; set => _surname = value; }
     /// <summary>The member's photo, Base64.</summary>
-    public string? Member_foto { get => text2; set => text2 = value; }
-    public int MemberID { get => number1; set => number1 = value; }
+    public string? Member_foto { get => _memberFoto; set => _memberFoto = value; }
+    public int MemberID { get => _memberID; set => _memberID = value; }
 
     private static void InitializeStatics() { }
 }

@@ -5,28 +5,28 @@ public partial class GuestMembershipCardDataModel {
 	/// Eight independent text slots for the card; no setter validates, trims or rejects its value,
 	/// so null or empty strings are stored as given.
 	/// </summary>
-	private string value1;
-	private string value2;
-	private string value3;
-	private string value4;
-	private string value5;
-	private string value6;
-	private string value7;
-	private string value8;
+	private string _surname;
+	private string _firstname;
+	private string _dobAndPlace;
+	private string _adres;
+	private string _zipcodeCity;
+	private string _membershipNumber;
+	private string _knsaNumber;
+	private string _memberFoto;
 	private static nint[] staticMethodTable;
 
 	/// <summary>
 	/// Every accessor here is static and receives the model explicitly; state and flags are passed
 	/// by reference but never read or written in this class.
 	/// </summary>
-	private static string GetValue2(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
-		string result = model.value2;
+	private static string GetFirstname(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
+		string result = model._firstname;
 		next = 0;
 		return result;
 	}
 
-	private static string GetValue4(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
-		string result = model.value4;
+	private static string GetAdres(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
+		string result = model._adres;
 		next = 0;
 		return result;
 	}
@@ -35,81 +35,81 @@ public partial class GuestMembershipCardDataModel {
 	/// Setters only assign the field and reset next to 0; storing the same value twice has no
 	/// further effect.
 	/// </summary>
-	private static void SetValue4(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
-		model.value4 = value;
+	private static void SetAdres(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
+		model._adres = value;
 		next = 0;
 	}
 
-	private static string GetValue1(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
-		string result = model.value1;
+	private static string GetSurname(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
+		string result = model._surname;
 		// This is the only accessor in the class that writes 1 to next; every other getter and
 		// setter writes 0, so callers branching on next treat the first value differently.
 		next = 1;
 		return result;
 	}
 
-	private static void SetValue8(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
-		model.value8 = value;
+	private static void SetMemberFoto(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
+		model._memberFoto = value;
 		next = 0;
 	}
 
-	private static void SetValue5(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
-		model.value5 = value;
+	private static void SetZipcodeCity(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
+		model._zipcodeCity = value;
 		next = 0;
 	}
 
-	private static void SetValue3(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
-		model.value3 = value;
+	private static void SetDobAndPlace(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
+		model._dobAndPlace = value;
 		next = 0;
 	}
 
-	private static string GetValue6(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
-		string result = model.value6;
-		next = 0;
-		return result;
-	}
-
-	private static string GetValue3(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
-		string result = model.value3;
+	private static string GetMembershipNumber(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
+		string result = model._membershipNumber;
 		next = 0;
 		return result;
 	}
 
-	private static string GetValue5(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
-		string result = model.value5;
+	private static string GetDobAndPlace(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
+		string result = model._dobAndPlace;
 		next = 0;
 		return result;
 	}
 
-	private static string GetValue8(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
-		string result = model.value8;
+	private static string GetZipcodeCity(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
+		string result = model._zipcodeCity;
 		next = 0;
 		return result;
 	}
 
-	private static void SetValue2(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
-		model.value2 = value;
-		next = 0;
-	}
-
-	private static void SetValue7(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
-		model.value7 = value;
-		next = 0;
-	}
-
-	private static string GetValue7(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
-		string result = model.value7;
+	private static string GetMemberFoto(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
+		string result = model._memberFoto;
 		next = 0;
 		return result;
 	}
 
-	private static void SetValue1(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
-		model.value1 = value;
+	private static void SetFirstname(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
+		model._firstname = value;
 		next = 0;
 	}
 
-	private static void SetValue6(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
-		model.value6 = value;
+	private static void SetKnsaNumber(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
+		model._knsaNumber = value;
+		next = 0;
+	}
+
+	private static string GetKnsaNumber(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model) {
+		string result = model._knsaNumber;
+		next = 0;
+		return result;
+	}
+
+	private static void SetSurname(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
+		model._surname = value;
+		next = 0;
+	}
+
+	private static void SetMembershipNumber(ref int state, ref int next, ref int flags, GuestMembershipCardDataModel model, string value) {
+		model._membershipNumber = value;
 		next = 0;
 	}
 

@@ -6,23 +6,23 @@ namespace PrinoVex.Models
         /// Ten nullable text fields with no default, so each one reads as null until its setter
         /// part runs.
         /// </summary>
-        private string? text1;
-        private string? text2;
-        private string? text3;
-        private string? text4;
-        private string? text5;
-        private string? text6;
-        private string? text7;
-        private string? text8;
-        private string? text9;
-        private string? text10;
+        private string? _dateOfTraineeMembership;
+        private string? _dateOfMembership;
+        private string? _bloodtype;
+        private string? _permitNumber;
+        private string? _dateOfIssue;
+        private string? _surname;
+        private string? _membershipNumber;
+        private string? _knsaNumber;
+        private string? _dob;
+        private string? _memberFoto;
         /// <summary>
-        /// Reads text1. Unlike every other part in this class it leaves next at 2, so whatever
+        /// Reads _dateOfTraineeMembership. Unlike every other part in this class it leaves next at 2, so whatever
         /// follows this read in the chain takes a different path than after the other reads.
         /// </summary>
-        private static string? GetText1Part(ref int state, ref int next, ref int branch, MembershipCardData model)
+        private static string? GetDateOfTraineeMembershipPart(ref int state, ref int next, ref int branch, MembershipCardData model)
         {
-            string? value = model.text1;
+            string? value = model._dateOfTraineeMembership;
             next = 2;
             return value;
         }
@@ -31,119 +31,119 @@ namespace PrinoVex.Models
         /// Stores the value as given. A null or empty string is kept unchanged, and no change
         /// notification is raised.
         /// </summary>
-        private static void SetText1Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        private static void SetDateOfTraineeMembershipPart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
         {
-            model.text1 = value;
+            model._dateOfTraineeMembership = value;
             next = 0;
         }
 
         /// <summary>
-        /// The set and get parts for text2 to text10 follow one pattern: store or read the field,
+        /// The set and get parts for _dateOfMembership to _memberFoto follow one pattern: store or read the field,
         /// then reset next to 0.
         /// </summary>
-        private static void SetText2Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        private static void SetDateOfMembershipPart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
         {
-            model.text2 = value;
+            model._dateOfMembership = value;
             next = 0;
         }
 
         /// <summary>
-        /// Returns null if text2 was never set.
+        /// Returns null if _dateOfMembership was never set.
         /// </summary>
-        private static string? GetText2Part(ref int state, ref int next, ref int branch, MembershipCardData model)
+        private static string? GetDateOfMembershipPart(ref int state, ref int next, ref int branch, MembershipCardData model)
         {
-            string? value = model.text2;
+            string? value = model._dateOfMembership;
             next = 0;
             return value;
         }
 
-        private static void SetText3Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        private static void SetBloodtypePart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
         {
-            model.text3 = value;
+            model._bloodtype = value;
             next = 0;
         }
 
-        private static string? GetText3Part(ref int state, ref int next, ref int branch, MembershipCardData model)
+        private static string? GetBloodtypePart(ref int state, ref int next, ref int branch, MembershipCardData model)
         {
-            string? value = model.text3;
-            next = 0;
-            return value;
-        }
-
-        private static void SetText4Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
-        {
-            model.text4 = value;
-            next = 0;
-        }
-
-        private static string? GetText4Part(ref int state, ref int next, ref int branch, MembershipCardData model)
-        {
-            string? value = model.text4;
+            string? value = model._bloodtype;
             next = 0;
             return value;
         }
 
-        private static void SetText5Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        private static void SetPermitNumberPart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
         {
-            model.text5 = value;
+            model._permitNumber = value;
             next = 0;
         }
 
-        private static string? GetText5Part(ref int state, ref int next, ref int branch, MembershipCardData model)
+        private static string? GetPermitNumberPart(ref int state, ref int next, ref int branch, MembershipCardData model)
         {
-            string? value = model.text5;
-            next = 0;
-            return value;
-        }
-
-        private static void SetText6Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
-        {
-            model.text6 = value;
-            next = 0;
-        }
-
-        private static string? GetText6Part(ref int state, ref int next, ref int branch, MembershipCardData model)
-        {
-            string? value = model.text6;
+            string? value = model._permitNumber;
             next = 0;
             return value;
         }
 
-        private static void SetText7Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        private static void SetDateOfIssuePart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
         {
-            model.text7 = value;
+            model._dateOfIssue = value;
             next = 0;
         }
 
-        private static string? GetText7Part(ref int state, ref int next, ref int branch, MembershipCardData model)
+        private static string? GetDateOfIssuePart(ref int state, ref int next, ref int branch, MembershipCardData model)
         {
-            string? value = model.text7;
-            next = 0;
-            return value;
-        }
-
-        private static void SetText8Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
-        {
-            model.text8 = value;
-            next = 0;
-        }
-
-        private static string? GetText8Part(ref int state, ref int next, ref int branch, MembershipCardData model)
-        {
-            string? value = model.text8;
+            string? value = model._dateOfIssue;
             next = 0;
             return value;
         }
 
-        private static void SetText9Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        private static void SetSurnamePart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
         {
-            model.text9 = value;
+            model._surname = value;
             next = 0;
         }
 
-        private static string? GetText9Part(ref int state, ref int next, ref int branch, MembershipCardData model)
+        private static string? GetSurnamePart(ref int state, ref int next, ref int branch, MembershipCardData model)
         {
-            string? value = model.text9;
+            string? value = model._surname;
+            next = 0;
+            return value;
+        }
+
+        private static void SetMembershipNumberPart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        {
+            model._membershipNumber = value;
+            next = 0;
+        }
+
+        private static string? GetMembershipNumberPart(ref int state, ref int next, ref int branch, MembershipCardData model)
+        {
+            string? value = model._membershipNumber;
+            next = 0;
+            return value;
+        }
+
+        private static void SetKnsaNumberPart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        {
+            model._knsaNumber = value;
+            next = 0;
+        }
+
+        private static string? GetKnsaNumberPart(ref int state, ref int next, ref int branch, MembershipCardData model)
+        {
+            string? value = model._knsaNumber;
+            next = 0;
+            return value;
+        }
+
+        private static void SetDobPart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        {
+            model._dob = value;
+            next = 0;
+        }
+
+        private static string? GetDobPart(ref int state, ref int next, ref int branch, MembershipCardData model)
+        {
+            string? value = model._dob;
             next = 0;
             return value;
         }
@@ -152,15 +152,15 @@ namespace PrinoVex.Models
         /// Last setter part. Like the rest, it ends with next at 0, so a caller that checks next
         /// sees the same outcome for every setter.
         /// </summary>
-        private static void SetText10Part(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
+        private static void SetMemberFotoPart(ref int state, ref int next, ref int branch, MembershipCardData model, string? value)
         {
-            model.text10 = value;
+            model._memberFoto = value;
             next = 0;
         }
 
-        private static string? GetText10Part(ref int state, ref int next, ref int branch, MembershipCardData model)
+        private static string? GetMemberFotoPart(ref int state, ref int next, ref int branch, MembershipCardData model)
         {
-            string? value = model.text10;
+            string? value = model._memberFoto;
             next = 0;
             return value;
         }

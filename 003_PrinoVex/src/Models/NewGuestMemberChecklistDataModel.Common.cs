@@ -3,14 +3,14 @@ namespace PrinoVex.Models;
 internal partial class NewGuestMemberChecklistDataModel
 {
     /// <summary>
-    /// Two nullable text fields and one int. number1 starts at 0 until SetNumber1Part runs.
+    /// Two nullable text fields and one int. _memberID starts at 0 until SetMemberIDPart runs.
     /// </summary>
-    private string? text1;
-    private string? text2;
-    private int number1;
-    private static void SetText1Part(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model, string? value)
+    private string? _surname;
+    private string? _memberFoto;
+    private int _memberID;
+    private static void SetSurnamePart(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model, string? value)
     {
-        model.text1 = value;
+        model._surname = value;
         next = 0;
     }
 
@@ -18,38 +18,38 @@ internal partial class NewGuestMemberChecklistDataModel
     /// The only getter here that sets next to 2 instead of 0. Code that reads next after this call
     /// depends on that difference.
     /// </summary>
-    private static string? GetText1Part(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model)
+    private static string? GetSurnamePart(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model)
     {
-        string? value = model.text1;
+        string? value = model._surname;
         next = 2;
         return value;
     }
 
-    private static void SetNumber1Part(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model, int value)
+    private static void SetMemberIDPart(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model, int value)
     {
-        model.number1 = value;
+        model._memberID = value;
         next = 0;
     }
 
-    private static string? GetText2Part(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model)
+    private static string? GetMemberFotoPart(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model)
     {
-        string? value = model.text2;
+        string? value = model._memberFoto;
         next = 0;
         return value;
     }
 
-    private static void SetText2Part(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model, string? value)
+    private static void SetMemberFotoPart(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model, string? value)
     {
-        model.text2 = value;
+        model._memberFoto = value;
         next = 0;
     }
 
     /// <summary>
     /// Returns 0 for a model whose number has never been set.
     /// </summary>
-    private static int GetNumber1Part(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model)
+    private static int GetMemberIDPart(ref int state, ref int next, ref int branch, NewGuestMemberChecklistDataModel model)
     {
-        int value = model.number1;
+        int value = model._memberID;
         next = 0;
         return value;
     }

@@ -5,51 +5,51 @@ internal partial class NewMemberChecklistDataModel
     /// <summary>
     /// Same field layout as the guest checklist: two texts and one int.
     /// </summary>
-    private string? text1;
-    private string? text2;
-    private int number1;
+    private string? _surname;
+    private string? _memberFoto;
+    private int _memberID;
     /// <summary>
     /// Sets next to 1, where the guest checklist's matching getter sets 2. The two models are not
     /// interchangeable for callers that branch on next.
     /// </summary>
-    private static string? GetText1Part(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model)
+    private static string? GetSurnamePart(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model)
     {
-        string? value = model.text1;
+        string? value = model._surname;
         next = 1;
         return value;
     }
 
-    private static void SetNumber1Part(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model, int value)
+    private static void SetMemberIDPart(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model, int value)
     {
-        model.number1 = value;
+        model._memberID = value;
         next = 0;
     }
 
-    private static void SetText1Part(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model, string? value)
+    private static void SetSurnamePart(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model, string? value)
     {
-        model.text1 = value;
+        model._surname = value;
         next = 0;
     }
 
-    private static void SetText2Part(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model, string? value)
+    private static void SetMemberFotoPart(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model, string? value)
     {
-        model.text2 = value;
+        model._memberFoto = value;
         next = 0;
     }
 
-    private static string? GetText2Part(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model)
+    private static string? GetMemberFotoPart(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model)
     {
-        string? value = model.text2;
+        string? value = model._memberFoto;
         next = 0;
         return value;
     }
 
     /// <summary>
-    /// Returns 0 if number1 was never set.
+    /// Returns 0 if _memberID was never set.
     /// </summary>
-    private static int GetNumber1Part(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model)
+    private static int GetMemberIDPart(ref int state, ref int next, ref int branch, NewMemberChecklistDataModel model)
     {
-        int value = model.number1;
+        int value = model._memberID;
         next = 0;
         return value;
     }

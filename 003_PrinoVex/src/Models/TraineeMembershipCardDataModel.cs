@@ -8,23 +8,23 @@ public partial class TraineeMembershipCardDataModel
     /// These nine strings are held as given for the card. Nothing here limits their length or
     /// rejects null, so any length limit the card needs is the caller's responsibility.
     /// </summary>
-    private string valueA;
+    private string _surname;
 
-    private string valueB;
+    private string _firstname;
 
-    private string valueC;
+    private string _dobAndPlace;
 
-    private string valueD;
+    private string _adres;
 
-    private string valueE;
+    private string _zipcodeCity;
 
-    private string valueF;
+    private string _membershipNumber;
 
-    private string valueG;
+    private string _knsaNumber;
 
-    private string valueH;
+    private string _dateOfMembership;
 
-    private string valueI;
+    private string _memberFoto;
 
     private static IntPtr[] methodTable;
 
@@ -33,72 +33,72 @@ public partial class TraineeMembershipCardDataModel
     /// </summary>
     static TraineeMembershipCardDataModel() => InitializeMethodTable();
 
-    private static void SetValueH(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
+    private static void SetDateOfMembership(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
-        d.valueH = value;
+        d._dateOfMembership = value;
         b = 0;
     }
 
-    private static void SetValueI(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
+    private static void SetMemberFoto(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
-        d.valueI = value;
+        d._memberFoto = value;
         b = 0;
     }
 
-    private static void SetValueE(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
+    private static void SetZipcodeCity(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
-        d.valueE = value;
+        d._zipcodeCity = value;
         b = 0;
     }
 
-    private static void SetValueG(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
+    private static void SetKnsaNumber(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
-        d.valueG = value;
+        d._knsaNumber = value;
         b = 0;
     }
 
-    private static string GetValueG(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
+    private static string GetKnsaNumber(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
     {
-        string result = d.valueG;
-        b = 0;
-        return result;
-    }
-
-    private static string GetValueI(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
-    {
-        string result = d.valueI;
+        string result = d._knsaNumber;
         b = 0;
         return result;
     }
 
-    private static void SetValueC(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
+    private static string GetMemberFoto(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
     {
-        d.valueC = value;
-        b = 0;
-    }
-
-    private static void SetValueB(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
-    {
-        d.valueB = value;
-        b = 0;
-    }
-
-    private static string GetValueD(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
-    {
-        string result = d.valueD;
+        string result = d._memberFoto;
         b = 0;
         return result;
     }
 
-    private static void SetValueF(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
+    private static void SetDobAndPlace(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
-        d.valueF = value;
+        d._dobAndPlace = value;
         b = 0;
     }
 
-    private static string GetValueC(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
+    private static void SetFirstname(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
-        string result = d.valueC;
+        d._firstname = value;
+        b = 0;
+    }
+
+    private static string GetAdres(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
+    {
+        string result = d._adres;
+        b = 0;
+        return result;
+    }
+
+    private static void SetMembershipNumber(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
+    {
+        d._membershipNumber = value;
+        b = 0;
+    }
+
+    private static string GetDobAndPlace(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
+    {
+        string result = d._dobAndPlace;
         b = 0;
         return result;
     }
@@ -106,43 +106,43 @@ public partial class TraineeMembershipCardDataModel
     /// <summary>
     /// This is the only accessor in this class that leaves 2 in b. The other seventeen leave 0.
     /// </summary>
-    private static string GetValueA(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
+    private static string GetSurname(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
     {
-        string result = d.valueA;
+        string result = d._surname;
         b = 2;
         return result;
     }
 
-    private static string GetValueF(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
+    private static string GetMembershipNumber(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
     {
-        string result = d.valueF;
+        string result = d._membershipNumber;
         b = 0;
         return result;
     }
 
-    private static void SetValueD(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
+    private static void SetAdres(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
-        d.valueD = value;
+        d._adres = value;
         b = 0;
     }
 
-    private static string GetValueB(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
+    private static string GetFirstname(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
     {
-        string result = d.valueB;
-        b = 0;
-        return result;
-    }
-
-    private static string GetValueE(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
-    {
-        string result = d.valueE;
+        string result = d._firstname;
         b = 0;
         return result;
     }
 
-    private static string GetValueH(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
+    private static string GetZipcodeCity(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
     {
-        string result = d.valueH;
+        string result = d._zipcodeCity;
+        b = 0;
+        return result;
+    }
+
+    private static string GetDateOfMembership(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d)
+    {
+        string result = d._dateOfMembership;
         b = 0;
         return result;
     }
@@ -150,9 +150,9 @@ public partial class TraineeMembershipCardDataModel
     /// <summary>
     /// Setting a value overwrites the earlier one, and no notification is raised.
     /// </summary>
-    private static void SetValueA(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
+    private static void SetSurname(ref int a, ref int b, ref int c, TraineeMembershipCardDataModel d, string value)
     {
-        d.valueA = value;
+        d._surname = value;
         b = 0;
     }
 }
