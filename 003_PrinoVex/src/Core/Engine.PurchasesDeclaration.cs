@@ -1,6 +1,0 @@
-namespace PrinoVex.Core
-{
-    partial class Engine
-    {
-    }
-}

@@ -1,7 +1,0 @@
-namespace PrinoVex.Database
-{
-    public partial class DatabaseEngine : IDisposable
-    {
-
-    }
-}
