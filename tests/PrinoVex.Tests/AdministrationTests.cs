@@ -30,7 +30,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// Start-up (job 2): the login page opens the member administration by its route.
+    /// Start-up: the login page opens the member administration by its route.
     /// </summary>
     [Fact]
     public async Task LoginRoute_OpensTheMemberPage()
@@ -42,7 +42,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// Member administration (jobs 10, 11): a new member on the member page takes the first free
+    /// Member administration: a new member on the member page takes the first free
     /// member number and is saved through the page's view model.
     /// </summary>
     [Fact]
@@ -61,7 +61,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// Member administration (job 11): a birth date typed in another format is not saved over the
+    /// Member administration: a birth date typed in another format is not saved over the
     /// stored one.
     /// </summary>
     [Fact]
@@ -75,7 +75,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// Browsing and searching (job 9): next and previous walk the member numbers; a name search
+    /// Browsing and searching: next and previous walk the member numbers; a name search
     /// shows the first member found and next walks the found members only.
     /// </summary>
     [Fact]
@@ -103,7 +103,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// Undo (job 12) loads the stored member again; delete and reactivate (job 13) mark the row,
+    /// Undo loads the stored member again; delete and reactivate mark the row,
     /// and a deleted member is left out of browsing unless deleted members are shown.
     /// </summary>
     [Fact]
@@ -128,7 +128,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// The card-authorisation export (job 24): one row per authorised, not deleted member, by
+    /// The card-authorisation export: one row per authorised, not deleted member, by
     /// surname, with the columns in the export's order and the birth date as dd-MM-yyyy.
     /// </summary>
     [Fact]
@@ -150,7 +150,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// E-mail lists (job 69): choosing a group on the e-mail list page lists the addresses of that
+    /// E-mail lists: choosing a group on the e-mail list page lists the addresses of that
     /// group's members (here the guests: category gastlid), joined with ';' on Windows.
     /// </summary>
     [Fact]
@@ -174,7 +174,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// SMTP settings (job 73): the test mail on the SMTP settings control saves the settings and
+    /// SMTP settings: the test mail on the SMTP settings control saves the settings and
     /// sends through the mail engine's SMTP transport to the configured server (here one on this
     /// machine), and the control shows the result.
     /// </summary>
@@ -206,7 +206,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// The mail transport (job 72): the type saved on the mail type control is the "eMailType"
+    /// The mail transport: the type saved on the mail type control is the "eMailType"
     /// setting the mail engine routes by, and a control opened later shows it and tells its page.
     /// </summary>
     [Fact]
@@ -229,7 +229,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// E-mail (job 75): the BCC address the settings control saves is the one the contribution
+    /// E-mail: the BCC address the settings control saves is the one the contribution
     /// letters read (BccMailServicesSettings.BccAddress), and a new control loads it back.
     /// </summary>
     [Fact]
@@ -248,7 +248,7 @@ public sealed class AdministrationTests : StartedProgramTest
     }
 
     /// <summary>
-    /// PIN reset (job 7): the reset code is Base64 text; a code that is not Base64 decodes to
+    /// PIN reset: the reset code is Base64 text; a code that is not Base64 decodes to
     /// nothing rather than failing.
     /// </summary>
     [Fact]
@@ -278,7 +278,7 @@ public sealed class AdministrationTests : StartedProgramTest
     private static async Task WaitForStationTypeSaved() => await Task.Delay(1000);
 
     /// <summary>
-    /// Station type (settings, job 2): a role ticked on the station type control is saved as its
+    /// Station type (settings): a role ticked on the station type control is saved as its
     /// setting (that role alone) and applied to the engine; the roles changing makes a control
     /// already open load the saved types (App.StationTypeChangedEvent).
     /// </summary>
@@ -299,7 +299,7 @@ public sealed class AdministrationTests : StartedProgramTest
     });
 
     /// <summary>
-    /// Restore (job 14): a backup (the database zipped and encrypted, FileHelper.EncryptedZip) is
+    /// Restore: a backup (the database zipped and encrypted, FileHelper.EncryptedZip) is
     /// put back by the restore page from its passwords and CRC; the member saved after the
     /// backup is gone.
     /// </summary>
@@ -331,7 +331,7 @@ public sealed class AdministrationTests : StartedProgramTest
     });
 
     /// <summary>
-    /// Signed-in members (training register, job 4): the panel shows a card for each member
+    /// Signed-in members (training register): the panel shows a card for each member
     /// signed in today and adds the card of a member who signs in while it is open.
     /// </summary>
     [Fact]

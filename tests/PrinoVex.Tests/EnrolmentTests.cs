@@ -18,7 +18,7 @@ public sealed class EnrolmentTests : StartedProgramTest
 {
     /// <summary>
     /// The match shooter page pushed as the training register menu's handler pushes it
-    /// (MenuControl.Menu's WedstrijdSchutterInschrijvenClick), its camera running and seeing <paramref name="frame"/>.
+    /// (MenuControl.Buttons's WedstrijdSchutterInschrijvenClick), its camera running and seeing <paramref name="frame"/>.
     /// </summary>
     private async Task<EnrollMatchShooterPage> OpenMatchShooterPage(byte[] frame)
     {

@@ -4,7 +4,7 @@ namespace PrinoVex.Tests;
 
 /// <summary>
 /// The end of day on the WinUI platform runs the operating system's `shutdown`
-/// (Core/Engine.31.cs). Before any test runs, a `shutdown` of the test run's own, which only
+/// (Core/Engine.Shutdown.cs). Before any test runs, a `shutdown` of the test run's own, which only
 /// notes its arguments, stands first on PATH, so no test powers off the machine it runs on.
 /// </summary>
 internal static class HarmlessShutdown

@@ -6,7 +6,7 @@ using Syncfusion.Pdf;
 namespace PrinoVex.Core;
 
 /// <summary>
-/// Closing the day (Engine.13/.14, the one-minute cycle): the role's closing routine, the day's
+/// Closing the day (Engine.Init.cs and Engine.DaySecEnd.cs, the one-minute cycle): the role's closing routine, the day's
 /// data, the reports of the day in one file.
 /// </summary>
 internal partial class Engine
@@ -95,13 +95,13 @@ internal partial class Engine
     }
 
     /// <summary>
-    /// Signs out the members still signed in, with a reminder to each (Engine.33).
+    /// Signs out the members still signed in, with a reminder to each (Engine.Start.cs).
     /// </summary>
     public Task SignoutAllAttendees() => CheckEndOfDayAtAppStart();
 
     /// <summary>
     /// The gun cage's reports of the day in one file, the canteen's reports after them
-    /// (Engine.17); its path.
+    /// (Engine.LandscapeReports); its path.
     /// </summary>
     public Task<string> GenerateGunCagereportsAsync(DateTime reportingDate) => GenerateLandscapeCanteenReportsAsync(reportingDate);
 

@@ -718,7 +718,7 @@ namespace PrinoVex.Core
 
         /// <summary>
         /// Refreshes the communications and database passwords from their stored keys
-        /// (Engine.13); an empty key is only logged.
+        /// (Engine.Init); an empty key is only logged.
         /// </summary>
         public Task CommunicationsPasswordRefresh() => this.GetCommunicationsPassword();
 

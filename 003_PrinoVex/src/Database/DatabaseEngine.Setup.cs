@@ -38,7 +38,7 @@ public partial class DatabaseEngine
 
   /// <summary>
   /// Brings a database of an older version up to date (the tables, then the program's upgrade,
-  /// DatabaseEngine.229) and records the upgrade.
+  /// DatabaseEngine.IntroduceeRegisterUpgrade) and records the upgrade.
   /// </summary>
   public async Task<bool> UpgradeDb()
   {

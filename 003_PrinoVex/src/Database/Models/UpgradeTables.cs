@@ -2,7 +2,7 @@ using SQLite;
 
 namespace PrinoVex.Database.Models;
 
-// Tables that UpgradeDatabase (DatabaseEngine.16.cs) creates and no other code reads or writes:
+// Tables that UpgradeDatabase (DatabaseEngine.UpgradeTables.cs) creates and no other code reads or writes:
 // rows with only the base columns.
 
 [Table(nameof(User))]

@@ -7,7 +7,7 @@ namespace PrinoVex.TrainingRegister.Controls;
 
 /// <summary>
 /// The menu items that MenuControl.xaml.cs raised through its (left out) obfuscated blocks, and the
-/// members MenuControl.2 calls: each button raises its item through OnMenuClickded, or opens its page.
+/// members MenuControl.Events calls: each button raises its item through OnMenuClickded, or opens its page.
 /// </summary>
 public partial class MenuControl
 {
