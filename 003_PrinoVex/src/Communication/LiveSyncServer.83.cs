@@ -30,7 +30,8 @@ namespace PrinoVex.Communication
                     case "SynchronizeLocalBackup":
                         {
                             // 1) Send file size + ID
-                            var fileInfo = new System.IO.FileInfo(csRequest.Data);
+                            var backupFile = System.IO.Path.Combine(PrinoVex.Core.Engine.GetBackupPath, System.IO.Path.GetFileName(csRequest.Data));
+                            var fileInfo = new System.IO.FileInfo(backupFile);
 
                             var connectResponse = new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                             {
@@ -46,8 +47,8 @@ namespace PrinoVex.Communication
                             );
 
                             // 2) Stream file contents
-                            await Send(csRequest.Data);
-                            Helpers.FileAccessHelper.DeleteFilePath(csRequest.Data);
+                            await Send(backupFile);
+                            Helpers.FileAccessHelper.DeleteFilePath(backupFile);
 
                             break;
                         }
