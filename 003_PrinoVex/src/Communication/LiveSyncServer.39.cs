@@ -49,6 +49,15 @@ namespace PrinoVex.Communication
                             }));
                             continue;
                         }
+                        if (App.Engine.CommunicationsPassword.CompareTo(Request.AuthenticationToken) != 0)
+                        {
+                            _ResponseSocket.SendFrame(Newtonsoft.Json.JsonConvert.SerializeObject(new ClientServerRequestResponse(Request.AuthenticationToken)
+                            {
+                                RequestID = "Response_wrong_token",
+                                Data = "Request rejected; client is sending the wrong communications token."
+                            }));
+                            continue;
+                        }
                         switch (Request.Request)
                         {
                             case "Reset":
