@@ -61,6 +61,12 @@ namespace PrinoVex.Communication
                                     {
                                         xb.TroubleshootLogging("Server Request: " + wcr.Request, "Server", App.Engine.LastSelectedAttendanceHistoryYear, "Temp", App.Engine.LastSelectedAdminMember);
 
+                                        if (App.Engine.CommunicationsPassword.CompareTo(wcr.AuthenticationToken) != 0)
+                                        {
+                                            this.Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(wcr.AuthenticationToken) { RequestID = "Response_wrong_token", Data = "Request rejected; client is sending the wrong communications token." }), "Response_wrong_token");
+                                            continue;
+                                        }
+
                                         switch (wcr.Request)
                                         {
                                             case "DownloadYearlyLedger":
