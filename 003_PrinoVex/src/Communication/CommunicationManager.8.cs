@@ -59,10 +59,10 @@ internal partial class CommunicationManager
                 if (!Enum.TryParse(instance.UserTagType.ToUpper(), out eUserTagType peerType))
                 { peerType = eUserTagType.GUEST; }
 
-                // The client IP is IPAddress.None, and shooterCircleApiConnect returns straight
-                // away for such requests, so this call opens no connection.
+                // The client IP is this station's address: shooterCircleApiConnect returns
+                // straight away for a request whose client IP is IPAddress.None.
                 clientServer = new ClientServerRequest(peer,
-                    IPAddress.None, peerType, IPAddress.Parse(instance.ServerIP), instance.ServerPort ?? 0);
+                    App.Engine.LocalIP, peerType, IPAddress.Parse(instance.ServerIP), instance.ServerPort ?? 0);
             }
             else if (connections.Count > 0)
             {
@@ -71,7 +71,7 @@ internal partial class CommunicationManager
                     .Where(connection => connection.NetworkConnected)
                     .Where(connection => GetIdentity(connection).Contains(eUserTagType.STATIC.ToString()))
                     .Select(connection => new ClientServerRequest(connection.Password,
-                        IPAddress.None, IPAddress.Parse(connection.DiscoveredServer!.ServerIP), 0))
+                        App.Engine.LocalIP, IPAddress.Parse(connection.DiscoveredServer!.ServerIP), 0))
                             .FirstOrDefault();
 
                 // With no connected STATIC server, clientServer stays null and the method returns
@@ -119,7 +119,7 @@ internal partial class CommunicationManager
                 if (activeServers.Count.Equals(0))
                 {
                     // create a connection request
-                    ClientServerRequest specificClientServer = new(App.Engine.CommunicationsPassword, IPAddress.None,
+                    ClientServerRequest specificClientServer = new(App.Engine.CommunicationsPassword, App.Engine.LocalIP,
                         eUserTagType.GUEST, IPAddress.Parse(instance.ServerIP), instance.ServerPort ?? 0);
 
                     // connect and query the active servers for this weapon
