@@ -630,13 +630,13 @@ namespace PrinoVex.Communication
                                 wallettransactionhistory = task.Result;
                             });
 
-                            // The fetched ids are reported back to the server right after
-                            // download, before anything is stored locally. An empty or null reply
-                            // sends no request. If this call throws, the catch leaves
-                            // _wallettransactionhistoryServer empty even though the records were
-                            // received.
+                            // The fetched rows are saved locally first, then their ids are
+                            // reported back to the server. An empty or null reply sends no
+                            // request. If the save throws, the ids are not reported, so the
+                            // server offers the rows again next sync.
                             if (wallettransactionhistory != null && wallettransactionhistory.Count > 0)
                             {
+                                await db.SaveWalletTransactionHistory(wallettransactionhistory);
                                 await SendCommand_MarkForDownloadWalletTransactionHistory(port, wallettransactionhistory.Select(c => c.id).ToList(), false);
                             }
                             Console.WriteLine($">>> Successfully retrieved {wallettransactionhistory?.Count ?? 0} wallettransactionhistory records from server.");
@@ -669,9 +669,9 @@ namespace PrinoVex.Communication
 
                             if (salesdatahistory != null && salesdatahistory.Count > 0)
                             {
-                                // Same order as for wallet history: the ids are marked on the
-                                // server first, then the list is kept. A failure in the marking
-                                // discards the fetched rows for this run.
+                                // Same order as for wallet history: the rows are saved first,
+                                // then the ids are marked on the server.
+                                await db.SaveSalesDataHistory(salesdatahistory);
                                 await SendCommand_MarkForDownloadSalesDataHistory(port, salesdatahistory.Select(c => c.id).ToList(), false);
                             }
                             Console.WriteLine($">>> Successfully retrieved {salesdatahistory?.Count ?? 0} salesdatahistory records from server.");
@@ -703,8 +703,9 @@ namespace PrinoVex.Communication
 
                             if (attendancehistory != null && attendancehistory.Count > 0)
                             {
-                                // Same marking step as the other history tables. Only non-empty
-                                // replies are reported.
+                                // Same save and marking steps as the other history tables. Only
+                                // non-empty replies are reported.
+                                await db.SaveAttendanceHistory(attendancehistory);
                                 await SendCommand_MarkForDownloadAttendanceHistory(port, attendancehistory.Select(c => c.id).ToList(), false);
                             }
                             Console.WriteLine($">>> Successfully retrieved {attendancehistory?.Count ?? 0} attendancehistory records from server.");
