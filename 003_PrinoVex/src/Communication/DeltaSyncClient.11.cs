@@ -263,12 +263,35 @@ namespace PrinoVex.Communication
             var settings = await GetChangedSettings(date);
             var userSettings = await GetChangedUserSettings(date);
 
-            // Roles are saved one at a time. If a save throws, the roles saved before it stay
-            // stored and the date below is not written.
+            // Records are saved one at a time, in the order they were fetched. If a save throws,
+            // the records saved before it stay stored and the date below is not written.
+            foreach (var item in memberCategories) await App.Engine.Database.SaveMemberCategories(item, true);
+            foreach (var item in weaponTypes) await App.Engine.Database.SaveWeaponType(item, true);
+            foreach (var item in weaponCategories) await App.Engine.Database.SaveWeaponCategory(item, true);
+            foreach (var item in calibers) await App.Engine.Database.SaveCaliber(item, true);
+            foreach (var item in caliberTypes) await App.Engine.Database.SaveCaliberType(item, true);
+            foreach (var item in ammunitionCategories) await App.Engine.Database.SaveAmmunitionCategory(item, true);
+            foreach (var item in ammunitions) await App.Engine.Database.SaveAmmunition(item, true);
+            foreach (var item in attendanceStatusTypes) await App.Engine.Database.SaveAttendanceStatusType(item, true);
+            await App.Engine.PP_UpdateWalletTransactionHistory(walletTransactionHistory, true);
+            foreach (var item in salesDataHistory) await App.Engine.PP_UpdateSalesDataHistory(item, true);
+            foreach (var item in attendanceHistory) await App.Engine.Database.SaveAttendanceHistory(item, true);
+            foreach (var item in targets) await App.Engine.Database.SaveTarget(item, true);
             foreach (var userRole in userRoles)
             {
                 await App.Engine.Database.SaveUserRole(userRole, true);
             }
+            foreach (var item in userTagTypes) await App.Engine.Database.SaveUserTagTypes(item, true);
+            foreach (var item in userTags) await App.Engine.Database.SaveUserTags(item, true);
+            foreach (var item in weapons) await App.Engine.Database.SaveWeaponAsync(item, true);
+            foreach (var item in canteenItems) await App.Engine.Database.SaveCanteenItem(item, true);
+            foreach (var item in weaponsHandoutHistory) await App.Engine.Database.SaveWeaponsHandoutHistory(item, true);
+            foreach (var item in introduceeRegisters) await App.Engine.Database.SaveIntroduceeRegister(item, true);
+            foreach (var item in sytarexTypes) await App.Engine.Database.SaveSytarexTypes(item, true);
+            foreach (var item in sytarexCards) await App.Engine.Database.SaveSytarexCards(item, true);
+            foreach (var item in sytarexResults) await App.Engine.Database.SaveSytarexResults(item, true);
+            foreach (var item in settings) await App.Engine.Database.SaveSetting(item, true);
+            foreach (var item in userSettings) await App.Engine.Database.SaveUserSettings(item, true);
 
             // The date is written only after every fetch and save succeeded, so a failed run
             // leaves the old date in place and the next sync asks again from that point. It is
