@@ -16,9 +16,6 @@ internal class DeltaSyncClient : SyncClient, IClient
     {
         try
         {
-            // Introducees are cleared before the request is sent, so if the post or any later save
-            // fails, the local register stays empty until a later sync succeeds.
-            await _repo.Write(() => _repo.SyncDb.ExecuteAsync("DELETE FROM IntroduceeRegister"));
             var deltaData = await Post<SetDeltasDto?>("all/members/delta", syncPoint);
 
             // A null response or null list is read as nothing to apply, so an empty delta still
@@ -153,6 +150,10 @@ internal class DeltaSyncClient : SyncClient, IClient
             var introducees = deltaData?.Introducee ?? [];
             if (_Log.IsEnabled(LogLevel.Information))
                 _Log.LogInformation($"{introducees.Count} introducees to update.");
+            // Introducees are cleared only once a delta has arrived and every save above has
+            // succeeded, so a failed post or save leaves the local register as it was.
+            if (deltaData != null)
+                await _repo.Write(() => _repo.SyncDb.ExecuteAsync("DELETE FROM IntroduceeRegister"));
             foreach (var record in introducees) await _repo.Save(record);
 
             // An empty set stands in for missing competence card data, so types, cards and results
