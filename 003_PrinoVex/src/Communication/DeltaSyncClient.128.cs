@@ -19,7 +19,8 @@ namespace PrinoVex.Communication
         /// <summary>
         /// The passed-in lists are only used to tell known members apart from new ones. Everything
         /// else comes from the server or the local data layer. Returns null when any change check
-        /// fails, otherwise a success response after the repeat loop ends.
+        /// fails or a member fetch fails the same way twice, otherwise a success response after
+        /// the repeat loop ends.
         /// </summary>
         protected override async Task<Response_ReadLen?> readLen(List<Member> members, List<Import> imports, List<Prospective> prospective, List<Settings> settings,
             List<Location> locations, List<Lane> lanes, List<Red_Training> trainings, List<Function> functions, List<FunctionType> functionTypes, List<TrainingType> trainingtypes, List<User> users, List<UserRoles> userRoles)
@@ -85,8 +86,12 @@ namespace PrinoVex.Communication
             var introductionList = await getSyncIntroductions();
 
             bool do_more_work;
-            // This pass repeats while do_more_work is set. It is set when a member fetch fails, or
-            // when a changed member was found locally but the server did not list it yet.
+            // Member fetches that failed in an earlier pass, with their error. The same failure
+            // again ends the sync instead of repeating the pass.
+            HashSet<string> failedMemberFetches = new HashSet<string>();
+            // This pass repeats while do_more_work is set. It is set when a member fetch fails
+            // (once per member and error), or when a changed member was found locally but the
+            // server did not list it yet.
             do
             {
             do_more_work = false;
@@ -449,6 +454,10 @@ namespace PrinoVex.Communication
                         {
                             System.Diagnostics.Debug.WriteLine(ex.Message);
                             System.Diagnostics.Debug.WriteLine(ex.StackTrace);
+                            // A member that failed the same way in an earlier pass ends the sync
+                            // with a null result, as a failed change check does.
+                            if (!failedMemberFetches.Add(item.Id + ": " + ex.Message))
+                                return null;
                             // continue inside do-while jumps to the while condition. With
                             // do_more_work true, the whole pass, including all server downloads,
                             // runs again.
