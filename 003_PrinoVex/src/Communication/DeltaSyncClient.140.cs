@@ -64,7 +64,7 @@ namespace PrinoVex.Communication
             var attendanceResult = await GetAttendanceListAsync(dateClause, lstMembers, "");
             foreach (var item in attendanceResult)
             {
-                var isNewer = await this.IsNewerRecordAsync("Members", item.RelationNumber, item.ChangedDate, changedDate);
+                var isNewer = await this.IsNewerRecordAsync("Attendances", item.AttendanceId.ToString(), item.ChangedDate, changedDate);
                 if (isNewer)
                 {
                     var attendance = await DependencyService.Resolve<IClient>().DownloadAttendance(item.AttendanceId);
