@@ -229,7 +229,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 
         List<SalesDataHistory> walletHistory = await TransmitList<SalesDataHistory, SalesDataHistory>(
             performFullSync,
-            SyncHelpers.WalletHistorySync,
+            SyncHelpers.SalesHistorySync,
             async same => await manager.GetUnsyncedSalesDataHistory(same),
             getServerId: e => e.SalesId,
             getClientId: e => e.SalesId
