@@ -377,7 +377,7 @@ internal class DeltaSyncClient : SyncClient, IClient
 
         List<UserSettings> userSettings = await TransmitList<UserSettings, UserSettings>(
             performFullSync,
-            SyncHelpers.CanteenItemSync,
+            SyncHelpers.UserSettingSync,
             async same => await manager.GetUnsyncedUserSettings(same),
             getServerId: e => e.UserSettingId,
             getClientId: e => e.UserSettingId
