@@ -167,6 +167,30 @@ public sealed partial class CanteenTests
     }
 
     /// <summary>
+    /// Back on the canteen page with a customer chosen (from the petty cash page the menu opened),
+    /// the page works out its menu item again (member login) and highlights it on the main thread.
+    /// </summary>
+    [Fact]
+    public async Task Page_ShownAgain_HighlightsMemberLoginOnTheMainThread()
+    {
+        await App.Engine.Database.SaveMember(new ShooterDataModel { Lid_NR = 4718, Name = "Smit", RowGuid = Guid.NewGuid() }, false);
+        await _host.Invoke(() => Views.Routing.GoToAsync("CanteenPage"));
+        var page = Assert.IsType<CanteenPage>(_host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()));
+        var viewModel = _host.Invoke(() => (CanteenPageViewModel)page.BindingContext);
+        var menu = _host.Invoke(() => page.FindByName<MenuControl>("MenuCtrl"));
+        _host.Invoke(() => { page.FindByName<RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(4718); return true; });
+        await Until(() => viewModel.CanteenShoppingBasket.MemberRowGuid != Guid.Empty);
+        var onMainThread = new List<bool>();
+        _host.Invoke(() => { menu.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(MenuControl.MenuItemHighlight)) lock (onMainThread) onMainThread.Add(_host.IsMainThread); }; return true; });
+
+        _host.Invoke(() => { menu.FindByName<Button>("ButtonCashManagement").SendClicked(); return true; });
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.LastOrDefault()) is CashManagementPage);
+        _host.Invoke(() => { App.Page.Navigation.NavigationStack.Last().FindByName<Button>("ButtonClose").SendClicked(); return true; });
+        await Until(() => _host.Invoke(() => menu.MenuItemHighlight == Canteen.Models.EnumCanteenMenuItems.member_login));
+        lock (onMainThread) Assert.All(onMainThread, Assert.True);
+    }
+
+    /// <summary>
     /// Petty cash from the canteen's menu: the cash page opens, a member number shows the
     /// register, and cash skimmed off is booked as a negative cash line of the system member,
     /// after which the page reads the register's totals again.

@@ -77,9 +77,9 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
             _TriggerPopupHide.DelayCompleted += TriggerPopupHide_OnDelayCompleted;
 
             _Log.LogTrace(AppLogging.TraceCall());
-            // The active menu item is recomputed on a worker thread; it then sets view-model
-            // values and calls MenuCtrl and ApplyMenuItem from that thread.
-            _ = Task.Run(() => UpdateActiveMenuItemAsync());
+            // The active menu item is recomputed on the main thread, as it sets view-model values
+            // and calls MenuCtrl and ApplyMenuItem.
+            _ = MainThread.InvokeOnMainThreadAsync(() => UpdateActiveMenuItemAsync());
         }
         catch (Exception ex)
         {
@@ -211,7 +211,7 @@ public partial class CanteenPage : ContentPage, IContentPageBusyIndicator, IDisp
     {
         // The returned task is not awaited, so exceptions from the update are not seen by the
         // caller.
-        Task.Run(() => UpdateActiveMenuItemAsync());
+        MainThread.InvokeOnMainThreadAsync(() => UpdateActiveMenuItemAsync());
     }
 
     /// <summary>
