@@ -91,7 +91,7 @@ public partial class CheckoutControl : ContentView
         ButtonPaymentProcessedIsVisible = false;
         ButtonPaymentCash.IsEnabled = false;
         BusyIndicatorTitle = "Bezig met afrekenen...";
-        await FinishPayment(true, false, false);
+        await FinishPayment(isManagement: false, IsCashPayment: true, IsIDeal: false);
         BusyIndicatorTitle = "Betaling verwerkt.";
         ButtonPaymentCash.IsEnabled = true;
         ButtonPaymentProcessedIsVisible = paymentProcessedWasVisible;
