@@ -242,6 +242,20 @@ public sealed class EngineTests : StartedProgramTest
             Assert.Equal(["Wapenkluis", "Kantine"], pdf.GetPages().Select(p => p.Text));
         Assert.Equal(string.Empty, App.Engine.MergePdfDocuments(merged, Path.Combine(Engine.GetPdfPath, "ontbreekt.pdf"), "Dagrapport", DateTime.Now));
     }
+
+    /// <summary>
+    /// A logged-on member logs on again with the password stored in their user settings; another
+    /// password fails.
+    /// </summary>
+    [Fact]
+    public async Task CanLogOnLoggedOnUser_TakesTheMembersStoredPassword()
+    {
+        await App.Engine.Database.SaveUserSettings(new UserSettings { Lid_NR = 5122, UserName = "Jansen", PinCode = "geheim-5122", Active = true }, false);
+        App.Engine.LoggedOnUser = new MemberData { ID = 22, Lid_nr = 5122 };
+
+        Assert.True(App.Engine.CanLogOnLoggedOnUser(22, "Jansen", "geheim-5122"));
+        Assert.False(App.Engine.CanLogOnLoggedOnUser(22, "Jansen", "geheim-4711"));
+    }
 }
 
 /// <summary>

@@ -483,10 +483,8 @@ namespace PrinoVex.Core
             if (member != null)
             {
                 // Does password match?
-                byte[] encodedText = System.Text.Encoding.Unicode.GetBytes(username.ToUpper());
-                MD5CryptoServiceProvider provider = new MD5CryptoServiceProvider();
-                string hashedValue = Convert.ToBase64String(provider.ComputeHash(encodedText));
-                if (password.Equals(hashedValue))
+                string storedPassword = Task.Run(() => this._Database.GetUserSettingsAsync(member.Lid_nr)).GetAwaiter().GetResult().PinCode;
+                if (password.Equals(storedPassword))
                 {
                     return true;
                 }
