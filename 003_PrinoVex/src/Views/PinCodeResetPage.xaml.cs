@@ -69,6 +69,8 @@ namespace PrinoVex.Views
             {
                 var getTempCode = string.Empty;
                 getTempCode = Encryption.Decrypt(PageViewModel.PincodeResetBase64.TrimEnd(' ').TrimStart(' '));
+                // Decrypt gives an empty string for a code that does not decode.
+                if (string.IsNullOrEmpty(getTempCode)) { return false; }
             }
             catch (ApplicationException Ex)
             {
