@@ -46,10 +46,10 @@ internal class DeltaSyncClient : SyncClient, IClient
     {
         new TableInfo(nameof(Settings), Endpoints.SyncTypeDelta, SyncDataFormat
             .Entity),
-        new TableInfo(nameof(Caliber), Endpoints.SyncTypeDelta, SyncDataFormat
-            .Entity),
         new TableInfo(nameof(CaliberTypes), Endpoints.SyncTypeDelta, SyncDataFormat
             .List),
+        new TableInfo(nameof(Caliber), Endpoints.SyncTypeDelta, SyncDataFormat
+            .Entity),
         new TableInfo(nameof(UserSettings), Endpoints.SyncTypeDelta, SyncDataFormat
             .Entity),
         new TableInfo(nameof(WalletTransactionHistory), Endpoints.SyncTypeDelta, SyncDataFormat
