@@ -101,8 +101,8 @@ internal class DeltaSyncClient : SyncClient, IClient
             if (canliber == null)
                 continue;
 
-            // The lookup uses the caliber's own Id, not a type id, and keeps only the first match.
-            var caliberType = (await _MrSyncMessage.GetCaliberTypesById(canliber.Id)).FirstOrDefault();
+            // The lookup uses the caliber's type id and keeps only the first match.
+            var caliberType = (await _MrSyncMessage.GetCaliberTypesById(canliber.CaliberType)).FirstOrDefault();
             // Skips a missing type and any type whose Id is already collected, so each type
             // appears once.
             if (!result.Any(x => x.Id == caliberType?.Id) && caliberType != null)
