@@ -60,11 +60,10 @@ namespace PrinoVex.Communication
 
             if (CheckData.Attendance)
             {
-                // Count starts at 1. After this block it holds the number of attendance rows
-                // received, and every later "All:0:" request sends that number. For example, 40
-                // attendance rows make the later requests send "All:0:40". When the attendance
-                // flag is false, they send "All:0:1".
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetAttendance", Data = "All:0:" + Count, StatusMessage = "Aanwezigheid..." });
+                // Every "All:0:" request asks for up to MaxCount rows: half of MaxDataPointRecords,
+                // or 5000 when that is not set. After this block Count holds the number of
+                // attendance rows received.
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetAttendance", Data = "All:0:" + MaxCount, StatusMessage = "Aanwezigheid..." });
                 List<Attendance> attendance = Json.CheckForJson<List<Attendance>>( await ReceiveStringMessageFromTcpClient());
                 Count = attendance.Count;
                 await DmAttendance.UpdateAttendanceFromList(attendance);
@@ -80,7 +79,7 @@ namespace PrinoVex.Communication
             {
                 // Calibers are fetched before their categories. Ammunition and weapons fetch their
                 // categories and types first.
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetCaliber", Data = "All:0:" + Count, StatusMessage = "Kaliber..." });
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetCaliber", Data = "All:0:" + MaxCount, StatusMessage = "Kaliber..." });
                 List<Caliber> caliberList = Json.CheckForJson<List<Caliber>>( await ReceiveStringMessageFromTcpClient());
                 await DmCaliber.UpdateCaliberFromList(caliberList);
 
@@ -95,7 +94,7 @@ namespace PrinoVex.Communication
                 List<AmmunitionCategories> AmmunitionCategories = Json.CheckForJson<List<AmmunitionCategories>>( await ReceiveStringMessageFromTcpClient());
                 await DmAmmunitionCategories.UpdateAmmunitionCategoryFromList(AmmunitionCategories);
 
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetAmmunition", Data = "All:0:" + Count, StatusMessage = "Munitie..." });
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetAmmunition", Data = "All:0:" + MaxCount, StatusMessage = "Munitie..." });
                 List<Ammunition> AmmunitionList = Json.CheckForJson<List<Ammunition>>( await ReceiveStringMessageFromTcpClient());
               
                 await DmAmmunition.UpdateAmmunitionFromList(AmmunitionList);
@@ -116,7 +115,7 @@ namespace PrinoVex.Communication
 
             if (CheckData.Targets)
             {
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetTargets", Data = "All:0:" + Count, StatusMessage = "Schietschijf..." });
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetTargets", Data = "All:0:" + MaxCount, StatusMessage = "Schietschijf..." });
                 List<Target> TargetList = Json.CheckForJson<List<Target>>( await ReceiveStringMessageFromTcpClient()); 
                 await DmTarget.UpdateTargetFromList(TargetList);
             }
@@ -142,11 +141,11 @@ namespace PrinoVex.Communication
                 List<UserTagTypes> TagTypes = Json.CheckForJson<List<UserTagTypes>>( await ReceiveStringMessageFromTcpClient());
                 await DmUserTagType.UpdateUserTagTypeFromList(TagTypes);
 
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetUserTags", Data = "All:0:" + Count, StatusMessage = "Studie..." });
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetUserTags", Data = "All:0:" + MaxCount, StatusMessage = "Studie..." });
                 List<UserTags> Tags = Json.CheckForJson<List<UserTags>>( await ReceiveStringMessageFromTcpClient());
                 await DmUserTag.UpdateUserTagFromList(Tags);
 
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetWeapon", Data = "All:0:" + Count, StatusMessage = "Wapen..." });
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetWeapon", Data = "All:0:" + MaxCount, StatusMessage = "Wapen..." });
                 List<Weapons> Weapons = Json.CheckForJson<List<Weapons>>( await ReceiveStringMessageFromTcpClient());
                 foreach (var weapon in Weapons)
                 {
@@ -170,7 +169,7 @@ namespace PrinoVex.Communication
 
                 // Canteen items and weapon handout history are only fetched when the weapons flag
                 // is set, not under a flag of their own.
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetCanteenItems", Data = "All:0:" + Count, StatusMessage = "Kantine artikellen..." });
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetCanteenItems", Data = "All:0:" + MaxCount, StatusMessage = "Kantine artikellen..." });
                 List<CanteenItems> CanteenItems = Json.CheckForJson<List<CanteenItems>>( await ReceiveStringMessageFromTcpClient());
                 await DmCanteenItem.UpdateCanteenItemFromList(CanteenItems);
 
@@ -183,7 +182,7 @@ namespace PrinoVex.Communication
 
             if (CheckData.IntroducteeRegister)
             {
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetIntroduceeRegister", Data = "All:0:" + Count, StatusMessage = "Introducees status..." });
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetIntroduceeRegister", Data = "All:0:" + MaxCount, StatusMessage = "Introducees status..." });
                 List<IntroduceeRegister> IntroducteeRegister = Json.CheckForJson<List<IntroduceeRegister>>( await ReceiveStringMessageFromTcpClient());
                 await DmIntroduceeRegister.UpdateIntroduceeRegisterFromList(IntroducteeRegister);
             }
@@ -194,14 +193,14 @@ namespace PrinoVex.Communication
                 List<SytarexTypes> SytarexCardTypes = Json.CheckForJson<List<SytarexTypes>>( await ReceiveStringMessageFromTcpClient());
                 await DmSytarexCardType.UpdateSytarexCardTypeFromList(SytarexCardTypes);
 
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetSytarexCards", Data = "All:0:" + Count, StatusMessage = "Wedstrijdkaart..." });
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetSytarexCards", Data = "All:0:" + MaxCount, StatusMessage = "Wedstrijdkaart..." });
                 List<SytarexCards> SytarexCards = Json.CheckForJson<List<SytarexCards>>( await ReceiveStringMessageFromTcpClient());
                 await DmSytarexCard.UpdateSytarexCardFromList(SytarexCards);
             }
 
             if(CheckData.SytarexResults)
             {
-                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetSytarexResults", Data = "All:0:" + Count, StatusMessage = "Wedstrijd score..." });
+                AddToQueue(new ClientServerRequest(App.Engine.CommunicationsPassword, _RemoteIP, _LocalIP) { Request = "Response_GetSytarexResults", Data = "All:0:" + MaxCount, StatusMessage = "Wedstrijd score..." });
                 List<SytarexResults> SytarexResults = Json.CheckForJson<List<SytarexResults>>( await ReceiveStringMessageFromTcpClient());
                 await DmSytarexResult.UpdateSytarexResultFromList(SytarexResults);
             }
