@@ -66,13 +66,12 @@ namespace PrinoVex.Communication
                             if (bottom != null)
                             {
                                 App.Log.Info($"Leden: {string.Join(",", bottom.Select(lid => lid.MemberId))}");
-                                var tasks = new List<Task>();
+                                var tasks = new List<Task<bool>>();
 
                                 foreach (var item in bottom)
                                 {
-                                    // The results of these checks are awaited but not read. Every
-                                    // member in the batch is queued below whatever IsNewerRecord
-                                    // returns.
+                                    // Only the members for which IsNewerRecord returns true are
+                                    // queued below.
                                     var task2 = IsNewerRecord("Members", item.ModifiedDate, item.CreatedDate);
                                     tasks.Add(task2);
                                 }
@@ -81,7 +80,8 @@ namespace PrinoVex.Communication
                                 {
                                     if (tasks.Count > 0)
                                     {
-                                        await Task.WhenAll(tasks.ToArray());
+                                        var newer = await Task.WhenAll(tasks.ToArray());
+                                        bottom = bottom.Where((lid, n) => newer[n]).ToList();
                                         App.Log.Info($"Bezig met {bottom.Count} leden: {string.Join(",", bottom.Select(lid => lid.MemberId))}");
                                         tasks.Clear();
                                     }
