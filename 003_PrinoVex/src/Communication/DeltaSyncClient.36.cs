@@ -14,7 +14,7 @@ namespace PrinoVex.Communication
     internal partial class DeltaSyncClient : SyncClient, IClient
     {
         /// <summary>
-        /// Every record passed in is treated as old; an empty list logs nothing.
+        /// Every record passed in is treated as old and removed; an empty list logs nothing.
         /// </summary>
         private async Task SynchronizeAttendance(List<Attendance> attendances)
         {
@@ -27,6 +27,8 @@ namespace PrinoVex.Communication
                 _Log.LogInformation("({remote_ip}) This record is old and need to be removed: {member} - {entry_date}", _RemoteIP, attendance.MemberRowGuid, attendance.EntryDate);
                 removeAttendances.Add(attendance);
             }
+
+            await App.Engine.Database.DeleteAttendancesAfterSyncedStatusAsync(removeAttendances);
         }
     }
 }
