@@ -198,13 +198,12 @@ namespace PrinoVex.Communication
                     foreach (Weapons Record in Response.Weapons)
                     {
                         SaveWeaponResult = await App.Engine.Database.SaveWeapon(Record, true);
+                        // Each weapon's result is passed on as soon as it is saved, so the handout
+                        // history returned for every weapon in the batch is handled.
+                        await HandleWeaponHandoutHistory(SaveWeaponResult?.WeaponsHandoutHistory);
                     }
 
                     SetSyncDataActionText("Weapons");
-                    // Only the result of the last saved weapon is passed on, so any handout
-                    // history returned for earlier weapons in the same batch is not handled here.
-                    // With three weapons, only the third one's handout history reaches this call.
-                    await HandleWeaponHandoutHistory(SaveWeaponResult?.WeaponsHandoutHistory);
                 }
 
                 if(Response.CanteenItems != null && Response.CanteenItems.Count > 0)
