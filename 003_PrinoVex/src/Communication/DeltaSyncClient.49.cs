@@ -895,8 +895,8 @@ namespace PrinoVex.Communication
 
             try
             {
-                // Error = true is returned only when the SaveWeapons request gets a non-success
-                // status. Every other outcome, including exceptions, reports Error = false.
+                // Error = true is returned when a request gets a non-success status or throws.
+                // Only a successful request reports Error = false.
                 if (req != null && req.Count > 0)
                 {
                     StringContent httpContent = new StringContent(JsonConvert.SerializeObject(req), System.Text.Encoding.UTF8, "application/json");
@@ -907,8 +907,7 @@ namespace PrinoVex.Communication
                         var responseBody = await response.Content.ReadAsStringAsync();
                         var data = JsonConvert.DeserializeObject<ApiCall>(responseBody);
                         // The cast assumes the server put a SaveWeaponResponse in Response. A
-                        // different type throws and ends in the catch, which still yields Error =
-                        // false.
+                        // different type throws and ends in the catch, which yields Error = true.
                         return (SaveWeaponResponse)data.Response;
                     }
                     return new SaveWeaponResponse { Error = true, Msg = "Er is iets fout gegaan" };
@@ -928,8 +927,7 @@ namespace PrinoVex.Communication
                         var result = data.Action.InvokeInstruction(LocalDatabase, data.Response.Data, pr);
                         return new SaveWeaponResponse { Error = false, Msg = "Oké!" };
                     }
-                    // A non-success status on the history fetch is reported the same as success.
-                    return new SaveWeaponResponse { Error = false, Msg = "Oké!" };
+                    return new SaveWeaponResponse { Error = true, Msg = "Er is iets fout gegaan" };
                 }
             }
             catch (Exception e)
@@ -941,7 +939,7 @@ namespace PrinoVex.Communication
                 client.Dispose();
             }
 
-            return new SaveWeaponResponse { Error = false, Msg = "Oké!" };
+            return new SaveWeaponResponse { Error = true, Msg = "Er is iets fout gegaan" };
         }
         /// <summary>
         /// With a handout, this uploads it to SaveMiscellaneousData and returns the server's ok
@@ -970,13 +968,13 @@ namespace PrinoVex.Communication
                             var responseBody = await response.Content.ReadAsStringAsync();
                             var data = JsonConvert.DeserializeObject<ApiCall>(responseBody);
                             // The cast requires Response to be a SaveWeaponHandoutHistoryResponse.
-                            // Any other type throws, and the method then returns true through the
+                            // Any other type throws, and the method then returns false through the
                             // fallback below.
                             var result = (SaveWeaponHandoutHistoryResponse)data.Response;
-                            // Only this path can return false. A non-success status on the upload
-                            // falls through and returns true.
                             return result.ok;
                         }
+                        // A non-success status on the upload is reported as a failure.
+                        return false;
                     }
                 } else {
                     StringContent httpContent = new StringContent("{}");
@@ -1002,7 +1000,8 @@ namespace PrinoVex.Communication
                 client.Dispose();
             }
 
-            return true;
+            // A failed upload reports false; a failed history fetch still returns true.
+            return handout == null;
         }
         /// <summary>
         /// Same flow, posting to GetWeaponCategories. It returns true whether or not anything was
