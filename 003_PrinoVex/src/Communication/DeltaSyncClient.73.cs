@@ -789,6 +789,36 @@ internal partial class DeltaSyncClient : SyncClient, IClient
                     await PrepareAnonymisedDataHelper.CurrentDatabase<SetMemberHelper>().CurrentConnection.ExecuteAsync(query: new DatabaseQueryCommandArgs(method: DatabaseQueryMethod.Vacuum));
                 }
 
+                if (canteenItems.Count > 0)
+                {
+                    command.CommandText = $"DELETE FROM {nameof(CanteenItems)}";
+                    await command.ExecuteNonQueryAsync();
+
+                    command.CommandText =
+                            $"INSERT INTO {nameof(CanteenItems)} (ID, Name, SalesPrice, Supplier, ReferenceCode, LineItemName, PricePerItem, DisplayOrder, Favorite, KioskMode, Barcode) VALUES (@ID, @Name, @SalesPrice, @Supplier, @ReferenceCode, @LineItemName, @PricePerItem, @DisplayOrder, @Favorite, @KioskMode, @Barcode)";
+
+                    await command.PrepareAsync();
+
+                    foreach (CanteenItems canteenItem in canteenItems)
+                    {
+                        command.Parameters.Clear();
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@ID", value: canteenItem.ID == 0 ? null : canteenItem.ID));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@Name", value: canteenItem.Name));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@SalesPrice", value: canteenItem.SalesPrice));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@Supplier", value: canteenItem.Supplier));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@ReferenceCode", value: canteenItem.ReferenceCode));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@LineItemName", value: canteenItem.LineItemName));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@PricePerItem", value: canteenItem.PricePerItem));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@DisplayOrder", value: canteenItem.DisplayOrder));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@Favorite", value: canteenItem.Favorite));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@KioskMode", value: canteenItem.KioskMode));
+                        command.Parameters.Add(value: new SqliteParameter(parameterName: "@Barcode", value: canteenItem.Barcode));
+                        await command.ExecuteNonQueryAsync();
+                    }
+
+                    await PrepareAnonymisedDataHelper.CurrentDatabase<SetMemberHelper>().CurrentConnection.ExecuteAsync(query: new DatabaseQueryCommandArgs(method: DatabaseQueryMethod.Vacuum));
+                }
+
                 if (weaponsHandoutHistories.Count > 0)
                 {
                     command.CommandText = $"DELETE FROM {nameof(WeaponsHandoutHistory)}";
