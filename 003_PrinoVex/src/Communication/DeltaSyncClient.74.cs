@@ -50,12 +50,10 @@ namespace PrinoVex.Communication
                 {
 
 
-                    // A response with this Action string is never consumed: continue re-enters the
-                    // loop with the same Status, so the loop runs again on the same response and
-                    // does not reach the break below unless Status is changed elsewhere.
+                    // A response with this Action string is not consumed here; the loop ends on it.
                     if (response.Action == "Response_GetMemberCategories")
                     {
-                        continue;
+                        break;
                     }
 
 
@@ -79,9 +77,8 @@ namespace PrinoVex.Communication
 
                     else if (response.Action == "Response_Staff_GetApplicationUpdates")
                     {
-                        // Same as the member categories case above: continue re-runs the loop with
-                        // the status unchanged instead of finishing the request.
-                        continue;
+                        // Same as the member categories case above: the loop ends on it.
+                        break;
                     }
 
                     else if (response.Action == Library.NameOf(() => Response_Staff_AttendanceController.GetAttendances))
