@@ -16,9 +16,9 @@ namespace PrinoVex.Communication
             {
                 var response = JsonConvert.DeserializeObject<ClientServerRequest>(incomingData);
 
-                string aangevraagdeSoort = Encoding.UTF8.GetString(Convert.FromBase64String(response.BaseData));
+                string aangevraagdeSoort = response.Request;
 
-                RequestDeltaSyncClientConnect request = JsonConvert.DeserializeObject<RequestDeltaSyncClientConnect>(aangevraagdeSoort);
+                RequestDeltaSyncClientConnect request = JsonConvert.DeserializeObject<RequestDeltaSyncClientConnect>(Encoding.UTF8.GetString(Convert.FromBase64String(response.BaseData)));
 
                 string DeviceInfo = request.DeviceInfo;
 
