@@ -293,8 +293,8 @@ internal partial class DeltaSyncServer
 
         deltaSyncServer.Send(JsonConvert.SerializeObject(clientServerRequestResponse), $"Response_{clientServerRequest.Request}");
 
-        // The history tables (sales, weapon handouts, attendance history) come after all reference
-        // tables they can point to.
+        // The history tables (sales, wallet, weapon handouts, attendance history) come after all
+        // reference tables they can point to.
         clientServerRequestResponse = new ClientServerRequestResponse()
         {
             Member = clientServerRequest.Member,
@@ -302,6 +302,17 @@ internal partial class DeltaSyncServer
             OperationDate = clientServerRequest.OperationDate,
             ResponseStatus = (int)DeltaSyncServerResponse.SUCCESS,
             Data = JsonConvert.SerializeObject(sales)
+        };
+
+        deltaSyncServer.Send(JsonConvert.SerializeObject(clientServerRequestResponse), $"Response_{clientServerRequest.Request}");
+
+        clientServerRequestResponse = new ClientServerRequestResponse()
+        {
+            Member = clientServerRequest.Member,
+            Request = RequestType.GetWalletHistory,
+            OperationDate = clientServerRequest.OperationDate,
+            ResponseStatus = (int)DeltaSyncServerResponse.SUCCESS,
+            Data = JsonConvert.SerializeObject(walletTransactionHistory)
         };
 
         deltaSyncServer.Send(JsonConvert.SerializeObject(clientServerRequestResponse), $"Response_{clientServerRequest.Request}");
