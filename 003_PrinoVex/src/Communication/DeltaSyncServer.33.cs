@@ -243,7 +243,7 @@ internal partial class DeltaSyncServer
             MemberID = body.AttendanceHistoryMemberId,
             AttendanceStatusTypeID = body.AttendanceStatusTypeID,
             SessionType = body.AttendeeHistorySessionType,
-            SessionRecordID = body.AttendeeHistorySessionType,
+            SessionRecordID = body.SessionId,
             SessionStatusType = (int)body.AttendanceHistoryStatusType,
         };
 
