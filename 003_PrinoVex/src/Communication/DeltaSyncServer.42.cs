@@ -46,8 +46,8 @@ namespace PrinoVex.Communication
 
 					using (var ms = new MemoryStream())
 					{
-						// Each section below overwrites this string, so after the last section it
-						// holds only the final list that was serialized.
+						// Each section below serializes its list into this string and writes it to
+						// the stream before the next section overwrites it.
 						string listToJsonString = null;
 
 						#region case "shooters sync_client"
@@ -79,6 +79,7 @@ namespace PrinoVex.Communication
 						// Serializing the list after the loop means the picture bytes are included
 						// in the JSON as base64.
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listMembers.Cast<ShooterDataModel>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// MEMBERS sync_client
 
 						#region case "shooters changed sync_client"
@@ -87,6 +88,7 @@ namespace PrinoVex.Communication
 						List<MemberChangedDateResponse> listMembersHistory = await resultMembersHistory;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listMembersHistory.Cast<MemberChangedDateResponse>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// MEMBERS sync_client
 
 						#region case "attendances sync_client"
@@ -95,6 +97,7 @@ namespace PrinoVex.Communication
 						List<Attendance> list = await result;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(list.Cast<Attendance>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// ATTENDANCES sync_client
 
 						#region case "calibers sync_client"
@@ -103,6 +106,7 @@ namespace PrinoVex.Communication
 						List<Caliber> listCalibers = await resultCalibers;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listCalibers.Cast<Caliber>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// CALIBERS sync_client
 
 						#region case "calibertypes sync_client"
@@ -111,6 +115,7 @@ namespace PrinoVex.Communication
 						List<CaliberTypes> listCalibertypes = await resultCalibertype;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listCalibertypes.Cast<CaliberTypes>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// CALIBERTYPES sync_client
 
 						#region case "ammunitioncategories sync_client"
@@ -119,6 +124,7 @@ namespace PrinoVex.Communication
 						List<AmmunitionCategories> listAmmunitionCategories = await resultAmmunitionCategories;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listAmmunitionCategories.Cast<AmmunitionCategories>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// AMMUNITIONCATEGORIES sync_client
 
 						#region case "ammunition sync_client"
@@ -127,6 +133,7 @@ namespace PrinoVex.Communication
 						List<Ammunition> listAmmunition = await resultAmmunition;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listAmmunition.Cast<Ammunition>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// AMMUNITION sync_client
 
 						#region case "WalletTransactionHistory sync_client"
@@ -135,6 +142,7 @@ namespace PrinoVex.Communication
 						List<WalletTransactionHistory> listWalletTransactionHistory = await resultWalletTransactionHistory;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listWalletTransactionHistory.Cast<WalletTransactionHistory>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// Wallettransactionhistory sync_client
 
 						#region case "Salesdatahistory sync_client"
@@ -143,6 +151,7 @@ namespace PrinoVex.Communication
 						List<SalesDataHistory> listSalesdataHistory = await resultSalesdataHistory;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listSalesdataHistory.Cast<SalesDataHistory>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// Salesdatahistory sync_client
 
 						#region case "attendances history sync_client"
@@ -170,6 +179,7 @@ namespace PrinoVex.Communication
 						}
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listAttendanceHistory.Cast<AttendanceHistory>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// ATTENDANCES HISTORY sync_client
 
 						#region case "attendancestatustype sync_client"
@@ -178,6 +188,7 @@ namespace PrinoVex.Communication
 						List<AttendanceStatusType> listAttendancestatus = await resultAttendancestatus;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listAttendancestatus.Cast<AttendanceStatusType>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// ATTENDANCESTATUSTYPE sync_client
 
 						#region case "membercategories sync_client"
@@ -186,6 +197,7 @@ namespace PrinoVex.Communication
 						List<MemberCategories> listMemberCategories = await resultMemberCategories;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listMemberCategories.Cast<MemberCategories>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// MEMBERCATEGORIES sync_client
 
 						#region case "targets sync_client"
@@ -194,6 +206,7 @@ namespace PrinoVex.Communication
 						List<Target> listTarget = await resultTarget;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listTarget.Cast<Target>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// TARGETS sync_client
 
 						#region case "userroles sync_client"
@@ -202,6 +215,7 @@ namespace PrinoVex.Communication
 						List<UserRoles> listUserRoles = await resultUserRoles;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listUserRoles.Cast<UserRoles>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// USERROLES sync_client
 
 						#region case "weaponcategoies sync_client"
@@ -210,6 +224,7 @@ namespace PrinoVex.Communication
 						List<WeaponCategory> listWeaponCategory = await resultWeaponCategory;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listWeaponCategory.Cast<WeaponCategory>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// WEAPONCATEGORIES sync_client
 
 						#region case "iccresults sync_client"
@@ -218,6 +233,7 @@ namespace PrinoVex.Communication
 						List<SytarexResults> listIccresult = await resultIccresult;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listIccresult.Cast<SytarexResults>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// ICCRESULTS sync_client
 
 						#region case "weapontypes sync_client"
@@ -226,6 +242,7 @@ namespace PrinoVex.Communication
 						List<WeaponTypes> listWeaponTypes = await resultWeaponTypes;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listWeaponTypes.Cast<WeaponTypes>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// WEAPONTYPES sync_client
 
 						#region case "usertagtypes sync_client"
@@ -234,6 +251,7 @@ namespace PrinoVex.Communication
 						List<UserTagTypes> listUserTagTypes = await resultUserTagTypes;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listUserTagTypes.Cast<UserTagTypes>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// USERTAGTYPES sync_client
 
 						#region case "usertags sync_client"
@@ -242,6 +260,7 @@ namespace PrinoVex.Communication
 						List<UserTags> listUserTags = await resultUserTags;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listUserTags.Cast<UserTags>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// USERTAGS sync_client
 
 						#region case "weapons sync_client"
@@ -250,6 +269,7 @@ namespace PrinoVex.Communication
 						List<Weapons> listWeapons = await resultWeapons;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listWeapons.Cast<Weapons>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// WEAPONS sync_client
 
 						#region case "canteenitems sync_client"
@@ -258,6 +278,7 @@ namespace PrinoVex.Communication
 						List<CanteenItems> listCanteenItems = await resultCanteenItems;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listCanteenItems.Cast<CanteenItems>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// CANTEENITEMS sync_client
 
 						#region case "introduceeregister sync_client"
@@ -266,6 +287,7 @@ namespace PrinoVex.Communication
 						List<IntroduceeRegister> listIntroduceeRegister = await resultIntroduceeRegister;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listIntroduceeRegister.Cast<IntroduceeRegister>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// INTRODUCEEREGISTER sync_client
 
 						#region case "weaponshandouthistory sync_client"
@@ -274,6 +296,7 @@ namespace PrinoVex.Communication
 						List<WeaponsHandoutHistory> listWeaponsHandoutHistory = await resultWeaponsHandoutHistory;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listWeaponsHandoutHistory.Cast<WeaponsHandoutHistory>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// WEAPONSHANDOUTHISTORY sync_client
 
 						#region case "icctypes sync_client"
@@ -282,6 +305,7 @@ namespace PrinoVex.Communication
 						List<SytarexTypes> listSytarexTypes = await resultSytarexTypes;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listSytarexTypes.Cast<SytarexTypes>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// ICCTYPES sync_client
 
 						#region case "icccards sync_client"
@@ -290,6 +314,7 @@ namespace PrinoVex.Communication
 						List<SytarexCards> listSytarexCards = await resultSytarexCards;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listSytarexCards.Cast<SytarexCards>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// ICCCARDS sync_client
 
 						#region case "settings sync_client"
@@ -298,6 +323,7 @@ namespace PrinoVex.Communication
 						List<Setting> listSettings = await resultSettings;
 
 						listToJsonString = System.Text.Json.JsonSerializer.Serialize(listSettings.Cast<Setting>().ToList());
+						await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 						#endregion /// SETTINGS sync_client
 
 						#region case "validate sync_client"
@@ -325,6 +351,7 @@ namespace PrinoVex.Communication
 								List<UserSettings> listUsers = await resultUsers;
 
 								listToJsonString = System.Text.Json.JsonSerializer.Serialize(listUsers.Cast<UserSettings>().ToList());
+								await (App.Engine.Encrypt.EncryptMessage(listToJsonString, "BRIVEVIOProServer1_5_8")).WriteAsync(stream);
 							}
 						}
 
