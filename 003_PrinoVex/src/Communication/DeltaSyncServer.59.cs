@@ -98,15 +98,15 @@ namespace PrinoVex.Communication
 				}
 
 			// Every model below uses the same window rule. A record is included only when its
-			// CreatedDate is at or after that model's SyncStart and its UpdatedDate is at or
-			// before its SyncEnd, so both ends are inclusive. For example, with a window of 1 to
-			// 31 March, a record created 5 March and updated 31 March is sent, but one updated 1
-			// April is not. Each model reads its own entry from SyncData by exact, case-sensitive
+			// UpdatedDate is at or after that model's SyncStart and at or before its SyncEnd, so
+			// both ends are inclusive. For example, with a window of 1 to 31 March, a record
+			// created in February and updated 31 March is sent, but one updated 1 April is not.
+			// Each model reads its own entry from SyncData by exact, case-sensitive
 			// name, so the request must carry an entry for every name used here. The
 			// null-forgiving operator assumes the entry is found.
 			List<AttendanceHistory>? attendanceHistory = (await App.Engine.Database.GetAttendanceHistory())
 				.Where(o =>
-					       o.CreatedDate.CompareTo(
+					       o.UpdatedDate.CompareTo(
 						       connectData.SyncData.Find(s => s.Model == "AttendanceHistory")!
 							       .SyncStart) >= 0)
 				.Where(o => o.UpdatedDate.CompareTo(
@@ -121,7 +121,7 @@ namespace PrinoVex.Communication
 			// "AttendanceHistory" entry above.
 			List<Attendance>? attendance = (await App.Engine.Database.GetAttendance())
 				.Where(o =>
-					       o.CreatedDate.CompareTo(
+					       o.UpdatedDate.CompareTo(
 						       connectData.SyncData.Find(s => s.Model == "Attendance")!
 							       .SyncStart) >= 0)
 				.Where(o => o.UpdatedDate.CompareTo(
@@ -132,7 +132,7 @@ namespace PrinoVex.Communication
 			int maximumMemberNumber = await App.Engine.Database.MaximumMemberNumber();
 			List<Ammunition>? ammunition = (await App.Engine.Database.GetAmmunition())
 				.Where(o =>
-					       o.CreatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "Ammunition")!
+					       o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "Ammunition")!
 						                               .SyncStart) >= 0)
 				.Where(o => o.UpdatedDate.CompareTo(connectData.SyncData
 					                                    .Find(s => s.Model == "Ammunition")!
@@ -140,7 +140,7 @@ namespace PrinoVex.Communication
 				.Cast<Ammunition>().ToList();
 			List<WalletTransactionHistory>? walletTransactionHistory = (await App.Engine.Database.GetWalletTransactionHistory())
 				.Where(o =>
-					       o.CreatedDate.CompareTo(
+					       o.UpdatedDate.CompareTo(
 						       connectData.SyncData.Find(s => s.Model == "WalletTransactionHistory")!
 							       .SyncStart) >= 0)
 				.Where(o => o.UpdatedDate.CompareTo(
@@ -149,7 +149,7 @@ namespace PrinoVex.Communication
 			// Unlike most models, this list is not cast before ToList. It is assigned to both
 			// TargetHistories and Targets in the response.
 			List<Target>? target = (await App.Engine.Database.GetTargets()).Where(o =>
-				                       o.CreatedDate.CompareTo(connectData.SyncData
+				                       o.UpdatedDate.CompareTo(connectData.SyncData
 					                                               .Find(s => s.Model == "Target")!
 					                                               .SyncStart) >= 0)
 			                       .Where(o => o.UpdatedDate.CompareTo(connectData.SyncData
@@ -161,7 +161,7 @@ namespace PrinoVex.Communication
 			// This list is assigned to both WeaponsSpecifications and WeaponSpecification in the
 			// response.
 			List<Weapons>? weapons = (await App.Engine.Database.GetWeapons()).Where(o =>
-				                         o.CreatedDate.CompareTo(connectData.SyncData
+				                         o.UpdatedDate.CompareTo(connectData.SyncData
 					                                                 .Find(s =>
 						                                                 s.Model == "Weapons")!
 					                                                 .SyncStart) >= 0)
@@ -170,40 +170,40 @@ namespace PrinoVex.Communication
 				.ToList();
 			List<WeaponsHandoutHistory>? weaponsHandoutHistory =
 				(await App.Engine.Database.GetWeaponsHandoutHistory()).Where(o =>
-					o.CreatedDate.CompareTo(
+					o.UpdatedDate.CompareTo(
 						connectData.SyncData.Find(s => s.Model == "WeaponsHandoutHistory")!
 							.SyncStart) >= 0).Where(o => o.UpdatedDate.CompareTo(
 					connectData.SyncData.Find(s => s.Model == "WeaponsHandoutHistory")!.SyncEnd) <= 0).Cast<WeaponsHandoutHistory>().ToList();
 			List<SalesDataHistory>? salesDataHistory = (await App.Engine.Database.GetSalesDataHistory()).Where(o =>
-				                                           o.CreatedDate.CompareTo(
+				                                           o.UpdatedDate.CompareTo(
 					                                           connectData.SyncData.Find(s => s.Model == "SalesDataHistory")!
 						                                           .SyncStart) >= 0).Where(o =>
 				o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SalesDataHistory")!
 					                        .SyncEnd) <= 0).Cast<SalesDataHistory>().ToList();
 			// Settings are looked up under the model name "Settings". The list type is Setting.
 			List<Setting>? settings = (await App.Engine.Database.GetSettings()).Where(o =>
-				                          o.CreatedDate.CompareTo(connectData.SyncData
+				                          o.UpdatedDate.CompareTo(connectData.SyncData
 					                                                  .Find(s => s.Model == "Settings")!
 					                                                  .SyncStart) >= 0).Where(o =>
 				                          o.UpdatedDate.CompareTo(
 					                          connectData.SyncData.Find(s => s.Model == "Settings")!
 						                          .SyncEnd) <= 0).Cast<Setting>().ToList();
 			List<UserSettings>? userSettings = (await App.Engine.Database.GetUserSettings()).Where(o =>
-				                                   o.CreatedDate.CompareTo(
+				                                   o.UpdatedDate.CompareTo(
 					                                   connectData.SyncData.Find(s => s.Model == "UserSettings")!
 						                                   .SyncStart) >= 0).Where(o =>
 				o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "UserSettings")!
 					                        .SyncEnd) <= 0).Cast<UserSettings>().ToList();
 			List<MemberCategories>? memberCategories = (await App.Engine.Database
 				                                           .GetMemberCategories()).Where(o =>
-				                                           o.CreatedDate.CompareTo(
+				                                           o.UpdatedDate.CompareTo(
 					                                           connectData.SyncData.Find(s => s.Model == "MemberCategories")!
 						                                           .SyncStart) >= 0).Where(o =>
 				o.UpdatedDate.CompareTo(
 					connectData.SyncData.Find(s => s.Model == "MemberCategories")!
 						.SyncEnd) <= 0).Cast<MemberCategories>().ToList();
 			List<Caliber>? calibers = (await App.Engine.Database.GetCalibers()).Where(o =>
-				                          o.CreatedDate.CompareTo(
+				                          o.UpdatedDate.CompareTo(
 					                          connectData.SyncData.Find(s => s.Model == "Caliber")!
 						                          .SyncStart) >= 0).Where(o =>
 				                          o.UpdatedDate.CompareTo(
@@ -212,53 +212,53 @@ namespace PrinoVex.Communication
 			// Caliber types are sent in full and are not filtered by the sync window.
 			List<CaliberTypes>? caliberTypes = await App.Engine.Database.GetCaliberTypes();
 			List<UserTags>? userTags = (await App.Engine.Database.GetUserTags()).Where(o =>
-				                           o.CreatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "UserTags")!
+				                           o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "UserTags")!
 					                                                   .SyncStart) >= 0).Where(o =>
 				o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "UserTags")!.SyncEnd) <= 0).Cast<UserTags>().ToList();
 			// User tag types are sent in full and are not filtered by the sync window.
 			List<UserTagTypes>? userTagTypes = await App.Engine.Database.GetUserTagTypes();
 			List<UserRoles>? userRoles = (await App.Engine.Database.GetUserRoles()).Where(o =>
-				                             o.CreatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "UserRoles")!
+				                             o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "UserRoles")!
 					                                                     .SyncStart) >= 0).Where(o =>
 				o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "UserRoles")!.SyncEnd) <= 0).Cast<UserRoles>().ToList();
 			List<AmmunitionCategories>? ammunitionCategories = (await App.Engine.Database.GetAmmunitionCategories()).Where(o =>
-				                                                   o.CreatedDate.CompareTo(
+				                                                   o.UpdatedDate.CompareTo(
 					                                                   connectData.SyncData.Find(s => s.Model == "AmmunitionCategories")!
 						                                                   .SyncStart) >= 0).Where(o => o.UpdatedDate.CompareTo(connectData.SyncData
 				.Find(s => s.Model == "AmmunitionCategories")!.SyncEnd) <= 0).Cast<AmmunitionCategories>().ToList();
 			List<WeaponCategory>? weaponCategory = (await App.Engine.Database.GetWeaponCategories()).Where(o =>
-				                                       o.CreatedDate.CompareTo(
+				                                       o.UpdatedDate.CompareTo(
 					                                       connectData.SyncData.Find(s => s.Model == "WeaponCategory")!.SyncStart) >= 0).Where(o =>
 				o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "WeaponCategory")!.SyncEnd) <= 0).Cast<WeaponCategory>().ToList();
 			List<WeaponTypes>? weaponTypes = (await App.Engine.Database.GetWeaponTypes()).Where(o =>
-				                                 o.CreatedDate.CompareTo(
+				                                 o.UpdatedDate.CompareTo(
 					                                 connectData.SyncData.Find(s => s.Model == "WeaponTypes")!
 						                                 .SyncStart) >= 0).Where(o =>
 				o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "WeaponTypes")!
 					                        .SyncEnd) <= 0).Cast<WeaponTypes>().ToList();
 			List<AttendanceStatusType>? attendanceStatusType = (await App.Engine.Database.GetAttendanceStatusType()).Where(o =>
-				                                                   o.CreatedDate.CompareTo(
+				                                                   o.UpdatedDate.CompareTo(
 					                                                   connectData.SyncData.Find(s => s.Model == "AttendanceStatusType")!
 						                                                   .SyncStart) >= 0).Where(o => o.UpdatedDate.CompareTo(
 				connectData.SyncData.Find(s => s.Model == "AttendanceStatusType")!.SyncEnd) <= 0).Cast<AttendanceStatusType>().ToList();
 			List<CanteenItems>? canteenItems = (await App.Engine.Database.GetCanteenItems()).Where(o =>
-				                                   o.CreatedDate.CompareTo(
+				                                   o.UpdatedDate.CompareTo(
 					                                   connectData.SyncData.Find(s => s.Model == "CanteenItems")!
 						                                   .SyncStart) >= 0).Where(o =>
 				o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "CanteenItems")!
 					                        .SyncEnd) <= 0).Cast<CanteenItems>().ToList();
 			// This list is built without the Cast step that most of the other models use.
 			List<SytarexTypes>? sytarexTypes = (await App.Engine.Database.GetSytarexTypes()).Where(o =>
-				                           o.CreatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SytarexTypes")!
+				                           o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SytarexTypes")!
 					                                                   .SyncStart) >= 0).Where(o =>
 				                           o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SytarexTypes")!.SyncEnd) <= 0).ToList();
 
 			List<SytarexCards>? sytarexCards = (await App.Engine.Database.GetSytarexCards()).Where(o =>
-				                           o.CreatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SytarexCards")!
+				                           o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SytarexCards")!
 					                                                   .SyncStart) >= 0).Where(o =>
 				                           o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SytarexCards")!.SyncEnd) <= 0).Cast<SytarexCards>().ToList();
 			List<SytarexResults>? sytarexResults = (await App.Engine.Database.GetSytarexResults()).Where(o =>
-				                               o.CreatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SytarexResults")!
+				                               o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SytarexResults")!
 					                                                       .SyncStart) >= 0).Where(o =>
 				o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "SytarexResults")!.SyncEnd) <= 0).Cast<SytarexResults>().ToList();
 
@@ -266,7 +266,7 @@ namespace PrinoVex.Communication
 			// "IntroduceeRegister" entry.
 			List<IntroduceeRegister>? introduceeRegister =
 				(await App.Engine.Database.GetIntroduceeRegister()).Where(o =>
-					o.CreatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "IntroduceeRegister")!
+					o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "IntroduceeRegister")!
 						                        .SyncStart) >= 0).Where(o => o.UpdatedDate.CompareTo(connectData.SyncData.Find(s => s.Model == "IntroduceeRegister")!
 					                                                                                     .SyncEnd) <= 0).Cast<IntroduceeRegister>().ToList();
 
