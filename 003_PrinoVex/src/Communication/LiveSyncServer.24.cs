@@ -173,7 +173,7 @@ internal partial class LiveSyncServer
 
                         using (var db = App.Engine.Database.GetConnection())
                         {
-                            if (db.Execute(@$"SELECT * FROM [OnCheckPlatformEmailAddress] WHERE [UserName] = @1; ", request.Data))
+                            if (db.ExecuteScalar<int>(@$"SELECT COUNT(*) FROM [OnCheckPlatformEmailAddress] WHERE [UserName] = @1; ", request.Data) > 0)
                             {
                                 var doubleEntry = InformationPopup.FindInformationCategoryLanguage("004", Global.UserAccountInformationLanguage);
 
@@ -196,7 +196,7 @@ internal partial class LiveSyncServer
 
                         using (var db = App.Engine.Database.GetConnection())
                         {
-                            if (db.Execute(@$"SELECT * FROM [OnCheckPlatformMobileNumber] WHERE [UserName] = @1; ", request.Data))
+                            if (db.ExecuteScalar<int>(@$"SELECT COUNT(*) FROM [OnCheckPlatformMobileNumber] WHERE [UserName] = @1; ", request.Data) > 0)
                             {
                                 var doubleEntry = InformationPopup.FindInformationCategoryLanguage("005", Global.UserAccountInformationLanguage);
 
