@@ -26,7 +26,7 @@ namespace PrinoVex.Communication
                     case "UpdateAttendanceStatusType":
                         #region switch UpdateAttendanceStatusType
                         {
-                            var result = await RunningApp.Database.GetFieldAsync<AmmunitionCategories>(x => x.RowGuid, clientServerRequest.CrudId);
+                            var result = await RunningApp.Database.GetFieldAsync<AttendanceStatusType>(x => x.RowGuid, clientServerRequest.CrudId);
 
                             var res = clientServerRequest.RequestResult switch
                             {
@@ -35,7 +35,7 @@ namespace PrinoVex.Communication
                                 _ => ApiResponseMessage.FailureMessage("Publish Request UpdateItems: RequestResult out of range")
                             };
 
-                            var add = res.Content<AmmunitionCategories>();
+                            var add = res.Content<AttendanceStatusType>();
 
                             var arg = $"Succesfully updated / added: {result.RowGuid} ( change date: {result.LastChangeDate:yyyyMMdd})";
 
