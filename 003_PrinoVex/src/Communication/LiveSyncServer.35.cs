@@ -227,11 +227,8 @@ namespace PrinoVex.Communication
                     /// MemberCategories
                     case "GetMemberCategories":
                         {
-                            // This follows the same confirmation pattern as SaveAmmoCategory. It
-                            // deserializes Data as MemberCategories and replies only when running
-                            // as hub.
-                            var memberCategory = JsonConvert.DeserializeObject<MemberCategories>(CSRequest.Data);
-                            var message = "Succesfully updated / added: " + memberCategory.RowGuid.ToString() + " ( change date: " + memberCategory.LastChangeDate.ToString("yyyyMMdd") + ")";
+                            // Only the hub replies, with the member categories list from its
+                            // database.
                             if (App.Engine.IsHubProcessor)
                             {
                                 // Keep RequestID and the Send key identical here too, so the
@@ -239,7 +236,7 @@ namespace PrinoVex.Communication
                                 Send(JsonConvert.SerializeObject(new ClientServerRequestResponse(App.Engine.CommunicationsPassword)
                                 {
                                     RequestID = "Response_" + CSRequest.Request,
-                                    Data = message
+                                    Data = JsonConvert.SerializeObject(await App.Engine.Database.GetMemberCategories())
                                 }), "Response_" + CSRequest.Request);
                             }
                         }
