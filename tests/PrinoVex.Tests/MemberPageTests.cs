@@ -102,6 +102,21 @@ public sealed class MemberPageTests : StartedProgramTest
     }
 
     /// <summary>
+    /// Issue 59, find 51: the header's search button brings the search strip into view, and its
+    /// close button puts it back out of view.
+    /// </summary>
+    [Fact]
+    public async Task HeaderSearch_ShowsTheStrip_CloseHidesIt()
+    {
+        var (page, _) = await OpenAsSecretary();
+        var header = page.FindByName<ControlsMobile.HeaderBarMemberPageControl>("headerBar");
+        var strip = header.FindByName<Grid>("searchMenu");
+        double Tap(string button) => _host.Invoke(() => { header.FindByName<Button>(button).SendClicked(); return strip.TranslationY; });
+        Assert.Equal(0d, Tap("imageButtonSearch"));
+        Assert.Equal(-200d, Tap("imageButtonCloseSearch"));
+    }
+
+    /// <summary>
     /// Issue 26, point 1: the gender and member type boxes show the member shown (nothing for a
     /// value not in their list, which a save keeps), and what is chosen in them is stored.
     /// Issue 34, point 3: they still show it after the menu's deleted members reload the lists.

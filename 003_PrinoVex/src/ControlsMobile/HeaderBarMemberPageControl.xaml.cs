@@ -93,12 +93,12 @@ public partial class HeaderBarMemberPageControl : Grid
     }
 
     /// <summary>
-    /// The strip's position is compared against -200 in CloseSearchMenu, so this value and the XAML
-    /// TranslationY must stay equal.
+    /// Moves the strip into view; the close button puts it back at -200, the XAML's TranslationY,
+    /// which CloseSearchMenu compares against, so these must stay equal.
     /// </summary>
     private void ImageButtonSearch_Clicked(object? sender, EventArgs e)
     {
-        searchMenu.TranslationY = -200;
+        searchMenu.TranslationY = 0;
         SearchPressedEvent?.Invoke(this, new EventArgs());
     }
 
@@ -135,7 +135,7 @@ public partial class HeaderBarMemberPageControl : Grid
 
     private void ImageButtonCloseSearch_Clicked(object? sender, EventArgs e)
     {
-        searchMenu.TranslationY = 0;
+        searchMenu.TranslationY = -200;
     }
 
     /// <summary>
