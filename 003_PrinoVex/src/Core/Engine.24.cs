@@ -42,7 +42,7 @@ namespace PrinoVex.Core
             setting = await App.Engine.Database.LoadSetting("IsWorkstation");
             if (setting.RowGuid != Guid.Empty)
             {
-                App.Engine.SetAsGunCageDisplay(setting.Value == "1");
+                App.Engine.SetAsWorkstation(setting.Value == "1");
             }
             setting = await App.Engine.Database.LoadSetting("IdleHideTime");
             if (setting.RowGuid != Guid.Empty)
