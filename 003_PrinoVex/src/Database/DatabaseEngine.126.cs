@@ -13,8 +13,8 @@ namespace PrinoVex.Database
     {
         /// <summary>
         /// Rewrites the seed JSON so competition types point at caliber rows already in the
-        /// database, then stores each type. A caliber named ".30 M1" must already exist, or reading
-        /// its RowGuid throws.
+        /// database, then stores each type. Calibers named ".30 M1" and "45-70 GOVT" must already
+        /// exist, or reading a RowGuid throws.
         /// </summary>
         private async Task migrateData()
         {
@@ -25,7 +25,7 @@ namespace PrinoVex.Database
             // RowGuid before parsing.
             sytarexTypesJson = sytarexTypesJson.Replace("90c2bd10-5c41-4b61-99c1-9e140c0ff54e", Caliber.RowGuid.ToString());
 
-            Caliber = await _database.Table<Caliber>().Where(i => i.Name == ".30 M1").FirstOrDefaultAsync();
+            Caliber = await _database.Table<Caliber>().Where(i => i.Name == "45-70 GOVT").FirstOrDefaultAsync();
             sytarexTypesJson = sytarexTypesJson.Replace("15e264ae-55ca-414b-9b03-d4afaf1a3179", Caliber.RowGuid.ToString());
 
             // Null deserialization falls back to an empty list, so nothing is stored.
