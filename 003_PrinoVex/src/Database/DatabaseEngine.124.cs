@@ -110,8 +110,8 @@ namespace PrinoVex.Database
             {
                 await AddSystemAdministratorAccount(sysAdminPassword);
             }
-            await PopulateCaliberTypes();
             await PopulateWeaponTypes();
+            await PopulateCaliberTypes();
             await PopulateCanteen();
             await PopulateCanteenItems();
             await PopulateSytarexTypes();
