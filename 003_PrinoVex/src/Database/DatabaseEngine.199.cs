@@ -42,13 +42,13 @@ public partial class DatabaseEngine : IDisposable {
 		DatabaseShutdownHandler shutdownHandler = DatabaseShuttingDown;
 		if (shutdownHandler is not null) {
 			shutdownHandler(this, EventArgs.Empty);
-			// Listeners are notified before the lock is taken, and the connection closes only
-			// while the lock is held.
-			await LockDb("Shutdown event");
-			await _database.CloseAsync();
-			UnlockDb("Release event");
-			_Log.LogInformation("Database shutdown completed.");
 		}
+		// Listeners are notified before the lock is taken, and the connection closes only
+		// while the lock is held.
+		await LockDb("Shutdown event");
+		await _database.CloseAsync();
+		UnlockDb("Release event");
+		_Log.LogInformation("Database shutdown completed.");
 	}
 
 	/* Private */
