@@ -153,9 +153,9 @@ namespace PrinoVex.Database
 
                 #region PriceList1
                 await _database.CreateTableAsync<PrinoVex.Database.Models.PriceList1>();
-                // The price list is seeded only when the table holds exactly 7 rows; any other
-                // count, including zero, leaves it as it is.
-                if (await _database.Table<PrinoVex.Database.Models.PriceList1>().CountAsync() == 7)
+                // The price list is seeded when the table is empty or holds exactly 7 rows; any
+                // other count leaves it as it is.
+                if (await _database.Table<PrinoVex.Database.Models.PriceList1>().CountAsync() is 0 or 7)
                 {
                     await CreateLocalDataStoreFailIgnore<PriceList1>(DVLD.Helper.Invariant(), MyApp.DatabaseName, PrinoVex.Database.Models.PriceList1.GetPriceList1List());
                 }
