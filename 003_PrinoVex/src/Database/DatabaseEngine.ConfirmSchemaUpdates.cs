@@ -51,7 +51,7 @@ namespace PrinoVex.Database
                 }
 
                 // SYTAREX_Types migrations
-                result = await _database.CreateTableAsync<SytarexResults>();
+                result = await _database.CreateTableAsync<SytarexTypes>();
                 // The &= keeps an earlier failure sticky, so a later table that migrates fine
                 // never turns the overall result back to true.
                 success &= result == CreateTableResult.Created || result == CreateTableResult.Migrated;
