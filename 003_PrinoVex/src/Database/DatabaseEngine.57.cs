@@ -137,6 +137,15 @@ public partial class DatabaseEngine
                     break;
 
 
+                case nameof(ShooterDataModel.Trainingscommissie):
+
+                    if (shooter.Trainingscommissie)
+                    {
+                        tempListEmail.Add(shooter.E_Mail);
+                    }
+
+                    break;
+
                 case nameof(ShooterDataModel.Recreant):
 
                     if (shooter.Recreant)
