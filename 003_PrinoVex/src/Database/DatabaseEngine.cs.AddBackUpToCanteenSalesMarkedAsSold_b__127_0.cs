@@ -28,9 +28,9 @@ public partial class DatabaseEngine : IDisposable
                 if (_Log.IsEnabled(LogLevel.Information))
                 {
                     _Log.LogInformation("Canteen item with empty name detected. RowGuid: {rowguid}, Price: {price}", item.RowGuid, item.PricePerItem);
-                    message = message + "Kantine artikel met prijs: " + item.PricePerItem.ToString() + " heeft geen naam. Het artikel is verwijderd.\n";
-                    await _database.DeleteAsync(item);
                 }
+                message = message + "Kantine artikel met prijs: " + item.PricePerItem.ToString() + " heeft geen naam. Het artikel is verwijderd.\n";
+                await _database.DeleteAsync(item);
             }
 
             // Not awaited, so this method returns before the user sees the notice.
