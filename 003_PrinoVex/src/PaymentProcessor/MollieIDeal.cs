@@ -138,14 +138,18 @@ internal class MollieIDeal : IDisposable
         _Mollie_CTS.Cancel();
         _Mollie_CTS.Dispose();
 
-        _PaymentMonitor?.Dispose();
+        // The monitor runs on until its loop sees the cancel; only a finished task can be disposed.
+        if (_PaymentMonitor?.IsCompleted == true)
+        {
+            _PaymentMonitor.Dispose();
+        }
         _PaymentClient?.Dispose();
     }
 
     Task StartMonitoring(PaymentClient paymentClient, string id, CancellationToken token)
     {
         // This task will run asynchronously, monitoring the iDeal payment status.
-        var monitoringTask = new Task(async () =>
+        var monitoringTask = new Task<Task>(async () =>
         {
             bool finished = false;
             // Polling stops on a terminal status or when the token is cancelled, whichever comes
@@ -206,7 +210,7 @@ internal class MollieIDeal : IDisposable
         });
 
         monitoringTask.Start();
-        return monitoringTask;
+        return monitoringTask.Unwrap();
     }
     #endregion
 }
