@@ -202,6 +202,12 @@ internal class BrivevioDnsResponder
             
             // Restart so the advertised properties reflect the changed setting.
             Stop();
+
+            // Stop released the profile and the multicast services; they are made again as the
+            // constructor makes them, else Start finds no profile and nothing is announced.
+            _ServiceProfile = new ServiceProfile("sync", "_PrinoVex._tcp", (ushort) CommunicationPorts.DeltaSyncPort, new[] { App.Engine.LocalIP });
+            _MulticastService = new MulticastService();
+            _ServiceDiscovery = new ServiceDiscovery(_MulticastService);
             
             Start(CancellationToken.None);
         }
