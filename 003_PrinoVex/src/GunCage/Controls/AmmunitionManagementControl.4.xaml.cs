@@ -252,9 +252,9 @@ public partial class AmmunitionManagementControl : INotifyPropertyChanged
             this.AmmunitionStock.Grain = grain;
             this.AmmunitionStock.DisplayOrder = displayOrder;
             this.AmmunitionStock.Kaliber = caliber?.Description ?? "";
-            // The category's RowGuid is copied into the stock record's RowGuid, and OnSaveCaliber
-            // uses that value to choose between insert and update.
-            this.AmmunitionStock.RowGuid = ammunitionCategory.RowGuid;
+            // The category's RowGuid is stored as the record's category; the record keeps its own
+            // RowGuid, which OnSaveCaliber uses to choose between insert and update.
+            this.AmmunitionStock.AmmunitionCategoryRowGuid = ammunitionCategory.RowGuid;
 
             return true;
         }
