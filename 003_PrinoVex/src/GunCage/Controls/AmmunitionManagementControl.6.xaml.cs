@@ -38,7 +38,7 @@ public partial class AmmunitionManagementControl : ContentView
         }
 
         var category = ViewModel.AmmunitionCategories[(int)categoryId];
-        var caliber = ViewModel.Calibers[(int)amount];
+        var caliber = comboBoxCaliber.SelectedItem as CaliberModel ?? new CaliberModel();
 
         // A category with an empty RowGuid counts as not selected, so a placeholder entry at index
         // 0 still triggers the alert.
