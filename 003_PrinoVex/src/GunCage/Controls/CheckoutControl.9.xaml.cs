@@ -127,6 +127,8 @@ public partial class CheckoutControl : ContentView
             }
         }
 
+        await App.Engine.Database.InsertWalletTransactionHistorys(transactionHistory);
+
         MemberData finalMemberData = await App.Engine.Database.GetMemberData_ByRowGuid(GunCageShoppingBasket.MemberRowGuid, true);
         finalCredit = finalMemberData.Credit;
 
