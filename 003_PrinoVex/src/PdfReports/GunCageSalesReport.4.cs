@@ -59,9 +59,8 @@ namespace PrinoVex.PdfReports
                         dataKey = ammunition.RowGuid,
                         iDeal = iDeal
                     });
-                    // Contant is fetched with EnumPaymentType.credit, the same call used for iDeal
-                    // just above, so both fields hold that one total.
-                    double contant = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(ammunition.RowGuid, date, EnumPaymentType.credit);
+                    // Contant is the cash total of the ammunition.
+                    double contant = await App.Engine.Database.GetSoldTotalByMetaDataRowGuid(ammunition.RowGuid, date, EnumPaymentType.cash);
                     reportDatas.Contant = contant;
                     datas.Add(reportData);
                 }
