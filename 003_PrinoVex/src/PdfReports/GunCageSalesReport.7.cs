@@ -43,7 +43,7 @@ partial class GunCageSalesReport
                     {
                         Ammo = ammo,
                         Sold = sold,
-                        iDeal = await App.Engine.Database.GetSellTotal(EnumPaymentType.credit, date, ammo.Id),
+                        iDeal = await App.Engine.Database.GetSellTotal(EnumPaymentType.ideal, date, ammo.Id),
                         Contant = await App.Engine.Database.GetSellTotal(EnumPaymentType.cash, date, ammo.Id)
                     });
                 }
