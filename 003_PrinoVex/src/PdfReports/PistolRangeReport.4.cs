@@ -59,6 +59,7 @@ internal partial class PistolRangeReport
 
 		var shooter = await App.Engine.Database.GetMemberDataByMemberGuid(App.Engine.LoggedOnUser.RowGuid);
 		var _schutter = await MemberData.Convert(shooter);
+		sizeF = _PdfHelper.NormalTextRow(page, ref yOffset, columnWidth * 2, _schutter.FullName, true);
 
 		return yOffset;
 	}
