@@ -412,6 +412,34 @@ public sealed class ReportsTests(ReportsTests.Station station) : IClassFixture<R
         Assert.Contains($"Geld in kluis: {3:F2}", second);
     }
 
+    /// <summary>
+    /// A day with so many canteen items sold that their summary does not fit below the report's
+    /// headers: the summary starts on a new page, and the cash overview follows below it there,
+    /// not over it.
+    /// </summary>
+    [Fact]
+    public async Task CanteenSalesReport_WithASummaryMovedToANewPage_DrawsTheCashOverviewBelowIt()
+    {
+        DateTime day = DateTime.Today.AddYears(-3);
+        for (int i = 1; i <= 48; i++)
+        {
+            CanteenItems item = new() { RowGuid = Guid.NewGuid(), Name = $"Snack{i:D2}", SalesPrice = 1, PricePerItem = 1 };
+            await station.Db.Connection.InsertAsync(item);
+            await station.Db.Connection.InsertAsync(new SalesData { RowGuid = Guid.NewGuid(), LineItemName = item.Name, ItemType = ReceiptItem.eItemType.canteen_sales, PaymentType = EnumPaymentType.cash, PricePerItem = 1, Quantity = 1, TotalPrice = 1, MetaData = $"{{\"ItemGuid\":\"{item.RowGuid}\"}}", LastChangeDate = day.AddHours(12) });
+        }
+
+        PdfReports.MultiPageReport report = new();
+        await new PdfReports.CanteenSalesReport().GenerateFromForm(report.Document, day);
+        PdfResult result = await report.SaveDocument("CanteenChecklist", day);
+        // The report stores the balances of the day it was made on; put back those of a day without sales.
+        await new PdfReports.CanteenSalesReport().SaveSales([]);
+
+        using PdfDocument document = PdfDocument.Open(result.FileFolderPath!);
+        UglyToad.PdfPig.Content.Page page = document.GetPages().Single(p => p.GetWords().Any(w => w.Text == "geldlade:"));
+        double cashTop = page.GetWords().Single(w => w.Text == "geldlade:").BoundingBox.Top;
+        Assert.All(page.GetWords().Where(w => w.Text.StartsWith("Snack")), w => Assert.True(w.BoundingBox.Bottom >= cashTop, $"{w.Text} is drawn under the cash overview"));
+    }
+
     [Fact]
     public void CanteenSales_SplitsTheVatPerRate_AndTellsCashFromOtherPayments()
     {

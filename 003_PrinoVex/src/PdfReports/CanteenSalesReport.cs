@@ -121,6 +121,7 @@ namespace PrinoVex.PdfReports
             if (height > pagedHeight)
             {
                 page = document.Pages.Add();
+                numberOfPages = document.Pages.Count;
                 yOffset = 0;
             }
             yOffset = await GetCanteenSalesSalesSummary(page, yOffset, date);
@@ -154,6 +155,7 @@ namespace PrinoVex.PdfReports
             if (height > pagedHeight)
             {
                 page = document.Pages.Add();
+                numberOfPages = document.Pages.Count;
                 yOffset = 0;
             }
             yOffset = await GetCashWithdrawl(page, yOffset, date);
@@ -184,6 +186,7 @@ namespace PrinoVex.PdfReports
             if (height > pagedHeight)
             {
                 page = document.Pages.Add();
+                numberOfPages = document.Pages.Count;
                 yOffset = 0;
             }
             yOffset = await GetCashCorrectionEOD(page, yOffset, date);
