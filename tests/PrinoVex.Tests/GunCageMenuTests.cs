@@ -300,7 +300,8 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
     /// <summary>
     /// Points 7 and 8: Munitie beheer refuses a member without the ammunition role; an ammunition
     /// manager gets the calibres, and the 9mm's transfer from the stock to the ammunition for sale
-    /// moves 100 rounds and queues its mail, with no BCC setting ever saved.
+    /// moves 100 rounds and queues its mail, with no BCC setting ever saved; a transfer of more than
+    /// the stock holds moves nothing and queues no mail.
     /// </summary>
     [Fact]
     public async Task AmmunitionManagement_ManagerOnly_TransferMovesAndMails()
@@ -343,5 +344,14 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
         Assert.Equal(900, (await App.Engine.Database.GetAmmunitionByGuid(stock.RowGuid)).Amount);
         Assert.Equal(150, (await App.Engine.Database.GetAmmunitionByGuid(forSale.RowGuid)).Amount);
         Assert.NotEqual(Guid.Empty, (await App.Engine.Database.GetFirstFromQueue(nameof(MailboxQueue))).RowGuid);
+
+        // More than the stock holds: nothing is moved, and no second mail reports a move.
+        Click(transfer, "pickerButton");
+        _host.Invoke(() => transfer.FindByName<Syncfusion.Maui.Picker.SfPicker>("picker").Columns[0].SelectedIndex = 27);
+        Click(transfer, "OK");
+        await Answer("Wilt u 10000 stuks Voorraad overzetten naar Verkoop?", true);
+        await Answer("10000", true);
+        Assert.Equal(900, (await App.Engine.Database.GetAmmunitionByGuid(stock.RowGuid)).Amount);
+        Assert.Equal(1, await App.Engine.Database.GetTotalInQueue(nameof(MailboxQueue)));
     }
 }

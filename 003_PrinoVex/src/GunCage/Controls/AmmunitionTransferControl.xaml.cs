@@ -285,8 +285,12 @@ public partial class AmmunitionTransferControl : ContentView
 
 		if (fConfirm)
 		{
-			// The correction mail is sent before the move and does not depend on its outcome.
-			await MailTemplates.SendAmmunitionCorrection(AmmunitionSource.RowGuid, AmmunitionDestination.RowGuid, Amount);
+			// The correction mail reads the stock as it is before the move, so it is sent first, and
+			// only when the stock holds the amount, which the move needs to succeed.
+			if (AmmunitionSource.Amount >= Amount)
+			{
+				await MailTemplates.SendAmmunitionCorrection(AmmunitionSource.RowGuid, AmmunitionDestination.RowGuid, Amount);
+			}
 
 			bool fSuccess = await App.Engine.Database.MoveAmmunitionStockToForSale(AmmunitionSource.RowGuid, AmmunitionDestination.RowGuid, Amount);
 
