@@ -301,7 +301,8 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
     /// Points 7 and 8: Munitie beheer refuses a member without the ammunition role; an ammunition
     /// manager gets the calibres, and the 9mm's transfer from the stock to the ammunition for sale
     /// moves 100 rounds and queues its mail, with no BCC setting ever saved; a transfer of more than
-    /// the stock holds moves nothing and queues no mail.
+    /// the stock holds moves nothing and queues no mail; the refused member was never logged on, so
+    /// Afsluiten logs the manager off.
     /// </summary>
     [Fact]
     public async Task AmmunitionManagement_ManagerOnly_TransferMovesAndMails()
@@ -319,7 +320,7 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
         }
         Ammunition stock = await Stock("Voorraad", 2, false, 1000), forSale = await Stock("Verkoop", 1, true, 50);
         await Member(4905);
-        await Member(4906, "AmmunitionManager");
+        ShooterDataModel manager = await Member(4906, "AmmunitionManager");
         var (page, _) = await OpenStartPage();
 
         Menu(page, "ButtonAddAmmo");
@@ -353,5 +354,9 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
         await Answer("10000", true);
         Assert.Equal(900, (await App.Engine.Database.GetAmmunitionByGuid(stock.RowGuid)).Amount);
         Assert.Equal(1, await App.Engine.Database.GetTotalInQueue(nameof(MailboxQueue)));
+
+        Click(ammoPage, "Afsluiten");
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) == page);
+        Assert.NotEqual(manager.RowGuid, App.Engine.LoggedOnUser.RowGuid);
     }
 }

@@ -26,11 +26,13 @@ public partial class AmmunitionStockManagementPage : ContentPage {
   private void RegisterMemberCtrl_OnMemberIdSubmitted(int memberId) => LoadMemberData(memberId);
 
   public async void LoadMemberData(int MemberID) {
+    var AccessRefused = false;
     await MainThread.InvokeOnMainThreadAsync(async () => {
       var ShooterData = await App.Engine.Database.GetMemberDataByMemberID(MemberID, true);
 
       if (!ShooterData.AmmunitionManager && !ShooterData.SystemAdministrator) {
         await DisplayAlertAsync("Geen toegang", "Deze gebruiker heeft geen toegang tot de munitie administratie.", "Okay");
+        AccessRefused = true;
         return;
       }
 
@@ -72,9 +74,9 @@ public partial class AmmunitionStockManagementPage : ContentPage {
       _TriggerOnDelayCompleted.SetDelay(2000);
     });
 
-    // Runs even when the access check or the attendance save returned early inside the main-thread
-    // block, so the logged-on user is set to whatever MemberData holds, which may be cleared or
-    // belong to a previous member.
+    // A refused member is not logged on. Runs even when the attendance save returned early inside
+    // the main-thread block; MemberData then holds the member just loaded.
+    if (AccessRefused) return;
     App.Engine.LoggedOnUser = _PageViewModel.MemberData;
     await Load();
   }
