@@ -203,6 +203,25 @@ public sealed class GunCageMenuTests : StartedProgramTest, IDisposable
     }
 
     /// <summary>
+    /// Point 6 again: Kasbeheer's sales overview lists today's sale; the sale chosen shows its member.
+    /// </summary>
+    [Fact]
+    public async Task CashManagement_SalesOverviewListsTodaysSale_ChosenShowsItsMember()
+    {
+        var (page, _) = await OpenStartPage();
+        ShooterDataModel buyer = await Member(4907);
+        await App.Engine.Database.SaveSalesData(new SalesData { LineItemName = "9mm", Quantity = 1, PricePerItem = 5, TotalPrice = 5, PaymentType = EnumPaymentType.cash, ItemType = ReceiptItem.eItemType.ammunition, MemberRowGuid = buyer.RowGuid }, false);
+        Menu(page, "ButtonCashManagement");
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is GunCage.CashManagementPage);
+        var overview = _host.Invoke(() => App.Page.Navigation.NavigationStack.Last().GetVisualTreeDescendants().OfType<SalesOverviewCompactControl>().Single());
+        var sales = overview.FindByName<Syncfusion.Maui.ListView.SfListView>("listViewReceipt");
+        await Until(() => _host.Invoke(() => sales.ItemsSource!.Cast<ReceiptItem>().Any(r => r.MemberRowGuid == buyer.RowGuid)));
+
+        _host.Invoke(() => sales.SelectedItem = sales.ItemsSource!.Cast<ReceiptItem>().First(r => r.MemberRowGuid == buyer.RowGuid));
+        await Until(() => _host.Invoke(() => overview.FindByName<PrinoVex.Controls.MemberOverviewControl>("MemberOverviewCtrl").IsVisible && overview.MemberData.Lid_nr == 4907));
+    }
+
+    /// <summary>
     /// Point 9: the start page's ammunition count lists the ammunition for sale; a row's change
     /// puts the keypad on that ammunition; a count of 20 at Gereed answered Nee books nothing and
     /// the page stays; answered Ja, the count is booked and the page closes.

@@ -10,7 +10,7 @@ namespace PrinoVex.GunCage.Controls;
 
 public partial class SalesOverviewCompactControl : ContentView
 {
-    private readonly ILogger<SalesOverviewCompactControl> _Log = null!;
+    private readonly ILogger<SalesOverviewCompactControl> _Log = App.Logger.CreateLogger<SalesOverviewCompactControl>();
     /// <summary>
     /// The default collection is created once here, so every control that never sets
     /// ReceiptItemList shares that same instance.
@@ -39,12 +39,12 @@ public partial class SalesOverviewCompactControl : ContentView
     }
 
     /// <summary>
-    /// A null Parent is taken as the control being attached: handlers are registered and a fresh
-    /// load starts. Any other handler change unregisters this instance from the database events.
+    /// A new handler means the control is being attached: handlers are registered and a fresh
+    /// load starts. A handler removed unregisters this instance from the database events.
     /// </summary>
     protected override void OnHandlerChanging(HandlerChangingEventArgs args)
     {
-        if(Parent is null)
+        if(args.NewHandler is not null)
         {
             // A load still running gets cancelled, and its token is replaced so the new load does
             // not start already cancelled.
