@@ -173,7 +173,7 @@ namespace PrinoVex.PdfReports
             // Returning the bottom of each grid lets the next grid stack directly underneath it.
             yOffset = memberResult.Bounds.Height + yOffset;
 
-            List<IntroduceeRegister> introducees = await App.Engine.Database.GetIntroduceeRegister(memberGuestData.MemberData, default(DateTime));
+            List<IntroduceeRegister> introducees = await App.Engine.Database.GetIntroduceeRegister(memberGuestData.MemberData, date);
             List<object> guestRows = new List<object>();
 
             if (introducees.Count == 0 && _Log.IsEnabled(LogLevel.Information))
