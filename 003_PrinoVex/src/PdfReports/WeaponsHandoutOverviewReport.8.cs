@@ -16,9 +16,8 @@ namespace PrinoVex.PdfReports
     internal partial class WeaponsHandoutOverviewReport
     {
         /// <summary>
-        /// Builds a one-page-start A4 report of weapon handouts from the last ten days; the
-        /// document is closed at the end and the method always returns null, so callers get no rows
-        /// back.
+        /// Builds a one-page-start A4 report of weapon handouts from the last ten days, saves it in
+        /// the PDF folder as Uitlenen_yyyyMMdd.pdf and returns the handouts it lists.
         /// </summary>
         public async System.Threading.Tasks.Task<List<WeaponsHandoutHistory>> AttendanceOverviewPDF()
         {
@@ -211,8 +210,12 @@ namespace PrinoVex.PdfReports
             // Grid auf die Seite zeichnen
             resultLeftTop = grid.Draw(page, new RectangleF(0, 50, graphics.ClientSize.Width, graphics.ClientSize.Height - 100))!;
 
+            using (FileStream fileStream = File.Open(Path.Combine(PrinoVex.Core.Engine.GetPdfPath, "Uitlenen_" + DateTime.Now.ToString("yyyyMMdd") + ".pdf"), FileMode.Create))
+            {
+                eReportDoc.Save(fileStream);
+            }
             eReportDoc.Close(true);
-            return null;
+            return allAttendances;
         }
     }
 }
