@@ -68,6 +68,8 @@ internal partial class BrivevioBrotherLabelPrinter : BrivevioPrinterDriverInterf
                         // does on an empty list.
                         ReleasePrintQueue();
                     }
+
+                    await PrintDocument(label);
                 }
 
                 if (copies is not null)
