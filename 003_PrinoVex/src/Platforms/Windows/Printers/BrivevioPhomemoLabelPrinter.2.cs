@@ -430,6 +430,7 @@ internal partial class BrivevioPhomemoLabelPrinter : IDisposable, BrivevioPrinte
             // Create print document
             PrintDocument _doc = new PrintDocument();
             _doc.DocumentName = _label.Description;
+            _doc.PrinterSettings.PrinterName = _printQueue.FullName;
 
             // Assign print On PrintQueue Event
             _doc.BeginPrint += (_sender, _e) =>
