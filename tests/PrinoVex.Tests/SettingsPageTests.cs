@@ -154,6 +154,18 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
         await Until(() => _host.Invoke(() => ((SfListView)assignment.FindByName("LstViewCanteenItems")).ItemsSource is IList<UserTagModel> { Count: 2 }));
     }
 
+    /// <summary>The user tag types' cancel reloads their list on the main thread, to which the list is bound.</summary>
+    [Fact]
+    public async Task UserTagTypes_CancelReloadsTheListOnTheMainThread()
+    {
+        var control = Panel<UserTagTypesControl>(await OpenSettings(), "UserTagTypesCtrl");
+        var onMainThread = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+        _host.Invoke(() => { control.UserTagTypeList.CollectionChanged += (_, _) => onMainThread.Enqueue(_host.IsMainThread); return true; });
+        Click(control, "ButtonCancel");
+        await Until(() => !onMainThread.IsEmpty);
+        Assert.All(onMainThread, Assert.True);
+    }
+
     /// <summary>
     /// Weapon categories: two are added and listed, the chosen one is changed in place and then
     /// deleted; a level that is not a number stores nothing.

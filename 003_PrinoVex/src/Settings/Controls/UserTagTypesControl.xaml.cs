@@ -124,9 +124,9 @@ namespace PrinoVex.Settings.Controls
 
         private void Load()
         {
-            // Runs in the background and is not awaited, so callers return before the list is
-            // refilled.
-            Task.Run(async () =>
+            // Runs on the main thread, as the list and the checkbox are bound, and is not awaited,
+            // so callers return before the list is refilled.
+            MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 await this.LockLoad();
 
