@@ -167,6 +167,40 @@ public sealed class SettingsPageTests : StartedProgramTest, IDisposable
     }
 
     /// <summary>
+    /// On the SYTAREX settings page, a type chosen while the calibres of the type chosen just
+    /// before are still loading lists only its own calibre (the member's card of that type).
+    /// </summary>
+    [Fact]
+    public async Task SytarexSettings_TypeChosenTwice_ListsTheLastTypesCalibre()
+    {
+        var page = await OpenSettings();
+        ShooterDataModel member = await App.Engine.Database.GetMemberDataByMemberID(4901);
+        foreach (string name in new[] { "Pistool", "Geweer" })
+        {
+            SytarexTypes type = await App.Engine.Database.SaveSytarexTypes(new SytarexTypes { Name = name, RowGuid = Guid.NewGuid() }, false);
+            Caliber caliber = await App.Engine.Database.SaveCaliber(new Caliber { Name = name, RowGuid = Guid.NewGuid() });
+            await App.Engine.Database.SaveSytarexCards(new SytarexCards { RowGuid = Guid.NewGuid(), MemberRowGuid = member.RowGuid, SytarexTypeRowGuid = type.RowGuid, CaliberRowGuid = caliber.RowGuid, SytarexYear = DateTime.Now.Year });
+        }
+        Click(Panel<SytarexTypesManagementControl>(page, "SytarexTypesManagementCtrl"), "ButtonChangeSYTAREX");
+        await Until(() => _host.Invoke(() => App.Page.Navigation.NavigationStack.Last()) is Settings.SettingsSYTAREXPage);
+        var sytarex = (Settings.SettingsSYTAREXPage)_host.Invoke(() => App.Page.Navigation.NavigationStack.Last());
+        _host.Invoke(() => { UiTestPlatform.Attach(sytarex); return true; });
+        var viewModel = _host.Invoke(() => (Settings.ViewModels.SettingsSYTAREXPageViewModel)sytarex.BindingContext);
+        Click(Panel<PrinoVex.SYTAREX.Controls.MenuControl>(sytarex, "MenuCtrl"), "ButtonMemberLogin");
+        await Until(() => viewModel.RegisterMemberCtrlIsVisible);
+        _host.Invoke(() => { sytarex.FindByName<TrainingRegister.Controls.RegisterMemberControl>("RegisterMemberCtrl").SetMemberID(4901); return true; });
+        await Until(() => viewModel.MemberData.Lid_nr == 4901);
+        var picker = _host.Invoke(() => sytarex.FindByName<SytarexTypeSelectionControl>("SytarexTypeSelectionCtrl").SytarexTypePicker);
+        await Until(() => _host.Invoke(() => picker.ItemsSource?.Count == 2));
+
+        string last = _host.Invoke(() => { picker.SelectedIndex = 0; picker.SelectedIndex = 1; return ((SYTAREX.Models.SytarexTypeModel)picker.SelectedItem).Name; });
+        var calibres = Panel<SytarexCalibersSelectionControl>(sytarex, "SytarexCalibersSelectionCtrl");
+        await Until(() => _host.Invoke(() => calibres.SytarexCaliberModelList.Count > 0));
+        await Task.Delay(300);
+        Assert.Equal([last], _host.Invoke(() => calibres.SytarexCaliberModelList.Select(c => c.Name).ToArray()));
+    }
+
+    /// <summary>
     /// Weapon categories: two are added and listed, the chosen one is changed in place and then
     /// deleted; a level that is not a number stores nothing.
     /// </summary>

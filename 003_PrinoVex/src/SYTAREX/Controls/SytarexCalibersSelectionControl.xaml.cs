@@ -223,6 +223,9 @@ public partial class SytarexCalibersSelectionControl : ContentView
         // Empties the list and the selection before anything is added, so a reload never mixes
         // items from an earlier type or member with the new ones.
         await MainThread.InvokeOnMainThreadAsync(() => Clear());
+        // This load fills the list its own Clear put in place: a load started after it replaces
+        // the list, so this load's items and choice no longer reach the combo box.
+        var sytarexCaliberModelList = SytarexCaliberModelList;
 
         // With no type chosen, the list stays empty and nothing is selected.
         if (System.Guid.Empty == SytarexTypeRowGuid)
@@ -245,7 +248,7 @@ public partial class SytarexCalibersSelectionControl : ContentView
                 foreach (var item in caliberList)
                 {
                     // Allows multiple, show all calibers
-                    SytarexCaliberModelList.Add(await SytarexCaliberModel.FromSytarexCard(
+                    sytarexCaliberModelList.Add(await SytarexCaliberModel.FromSytarexCard(
                         new SytarexCards()
                         {
                             SytarexTypeRowGuid = sytarexType.RowGuid,
@@ -257,7 +260,7 @@ public partial class SytarexCalibersSelectionControl : ContentView
             {
                 // A single-caliber type offers exactly one entry, built from the type's default
                 // caliber.
-                SytarexCaliberModelList.Add(await SytarexCaliberModel.FromSytarexCard(
+                sytarexCaliberModelList.Add(await SytarexCaliberModel.FromSytarexCard(
                     new SytarexCards()
                     {
                         SytarexTypeRowGuid = sytarexType.RowGuid,
@@ -267,9 +270,9 @@ public partial class SytarexCalibersSelectionControl : ContentView
 
             // A single choice is selected for the user. Setting the combo box selection raises its
             // SelectionChanged, so SytarexCaliberChanged also fires for this automatic choice.
-            if (SytarexCaliberModelList.Count == 1)
+            if (sytarexCaliberModelList.Count == 1 && sytarexCaliberModelList == SytarexCaliberModelList)
             {
-                comboBoxSytarexCaliber.SelectedItem = SytarexCaliberModelList[0];
+                comboBoxSytarexCaliber.SelectedItem = sytarexCaliberModelList[0];
             }
         }
         else
@@ -282,13 +285,13 @@ public partial class SytarexCalibersSelectionControl : ContentView
             {
                 foreach (var sytarexCard in items)
                 {
-                    SytarexCaliberModelList.Add(await SytarexCaliberModel.FromSytarexCard(sytarexCard));
+                    sytarexCaliberModelList.Add(await SytarexCaliberModel.FromSytarexCard(sytarexCard));
                 }
 
                 // With zero or several cards nothing is preselected, and the user must choose.
-                if (SytarexCaliberModelList.Count == 1)
+                if (sytarexCaliberModelList.Count == 1 && sytarexCaliberModelList == SytarexCaliberModelList)
                 {
-                    comboBoxSytarexCaliber.SelectedItem = SytarexCaliberModelList[0];
+                    comboBoxSytarexCaliber.SelectedItem = sytarexCaliberModelList[0];
                 }
             });
         }
