@@ -228,6 +228,7 @@ public sealed class MemberPageTests : StartedProgramTest
         using XLWorkbook overview = await Workbook("AttendanceOverview_");
         Assert.Equal(new Dictionary<string, string> { ["4901"] = "2" }, Rows(overview.Worksheet(1), "A", "E"));
         Assert.False(_host.Invoke(() => popup.IsOpen));
+        Assert.Equal(_host.Invoke(() => ((MemberCategories)choice.SelectedItem!).RowGuid), popup.MemberCategoriesRowGuid);
     }
 
     /// <summary>

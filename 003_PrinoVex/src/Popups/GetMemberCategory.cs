@@ -37,6 +37,7 @@ namespace PrinoVex.Popups
                     }
 
                     ItemSelected = true;
+                    MemberCategoriesRowGuid = (popupContent.SelectedItem as MemberCategories)?.RowGuid ?? Guid.Empty;
                     // Reaching here means a category is selected, so the empty-object fallback
                     // applies only if the item is not a MemberCategories.
                     OnMemberCategorySelected?.Invoke(this, popupContent.SelectedItem as MemberCategories ?? new MemberCategories());
