@@ -9,15 +9,15 @@ public partial class SytarexScoresPage : ContentPage
 	/// </summary>
 	private void SetBusyState(string title)
 		{
-		_PageViewModel.BusyIndicatorIsBusy = false; _PageViewModel.BusyIndicatorTitle = title;
+		_PageViewModel.BusyIndicatorIsBusy = true; _PageViewModel.BusyIndicatorTitle = title;
 		}
 
 	/// <summary>
-	/// To visualize the busy indicator
+	/// To hide the busy indicator
 	/// </summary>
 	private void SetFreeState(string title)
 		{
-		_PageViewModel.BusyIndicatorIsBusy = true; _PageViewModel.BusyIndicatorTitle = title;
+		_PageViewModel.BusyIndicatorIsBusy = false; _PageViewModel.BusyIndicatorTitle = title;
 		}
 
 	private async void ShowMemberOverview(Database.Models.Attendance attendance)
