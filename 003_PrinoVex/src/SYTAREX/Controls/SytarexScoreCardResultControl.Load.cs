@@ -21,7 +21,7 @@ namespace PrinoVex.SYTAREX.Controls
             }
             catch (Exception ex)
             {
-
+                UnlockLoad();
             }
         }
 
