@@ -20,7 +20,7 @@ public partial class LoginPage : CustomControls.BrivevioContentPage, IContentPag
                     await Navigation.PushAsync(new GunCage.StartPage());
                     break;
                 case EnumLoginDestination.Canteen:
-                    await Navigation.PushAsync(new SYTAREX.SytarexScoresPage());
+                    await Navigation.PushAsync(new Canteen.CanteenPage());
                     break;
                 case EnumLoginDestination.Settings:
                     await Navigation.PushAsync(new Settings.SettingsPage());
