@@ -54,9 +54,9 @@ public partial class MenuControl : ContentView
         }
     }
 
-    static async Task<bool> HasColdWeaponsAsync()
+    static async Task<int> CountColdWeaponsAsync()
     {
-        return (await App.Engine.Database.GetWeapons()).Where(x => x.Type == "Koud").Any();
+        return (await App.Engine.Database.GetWeapons()).Count(x => x.Type == "Koud");
     }
 
     async Task ColdWeaponOutOfDateAsync()
@@ -65,8 +65,8 @@ public partial class MenuControl : ContentView
         // before the dialog is shown.
         await MainThread.InvokeOnMainThreadAsync(async() => 
         {
-            var ColdWeapons = await HasColdWeaponsAsync();
-            if(ColdWeapons)
+            var ColdWeapons = await CountColdWeaponsAsync();
+            if(ColdWeapons > 0)
             {
                 await App.Page.DisplayAlertAsync("Let op", "Koude wapens in het register die de blokkaart niet meer geldig hebben gevonden. Dit zijn er " + ColdWeapons, "Ok");
             }
