@@ -67,7 +67,7 @@ public partial class EnrollMemberIntroduceePage
         }
         else if (country == "prt")
         {
-            confident = ConfidenceFactorItalianPassport(out confidence);
+            confident = ConfidenceFactorPortugalPassport(out confidence);
         }
         else if (country == "svn")
         {
