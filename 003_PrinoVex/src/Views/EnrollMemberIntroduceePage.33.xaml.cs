@@ -126,11 +126,12 @@ public partial class EnrollMemberIntroduceePage : ContentPage
 
                 try
                 {
-                    await vision.AnalyzeAsync(
+                    var result = await vision.AnalyzeAsync(
                         BinaryData.FromStream(memoryStream),
                         VisualFeatures.Tags | VisualFeatures.Caption | VisualFeatures.Objects | VisualFeatures.Read | VisualFeatures.SmartCrops | VisualFeatures.People,
                         cancellationToken: cts.Token
                     );
+                    await DumpResultData(result);
                 }
                 catch (OperationCanceledException)
                 {
