@@ -113,9 +113,7 @@ toolbar?.InvokeTouchEvent(hoverToolbarItem, action);
 }
 else if (hoverToolbarItem != null && toolbarItem == null)
 {
-// The field is set to null before the event so Exited is raised with a null item, then cleared
-// again for the next Entered.
-hoverToolbarItem = toolbarItem;
+// Exited is raised with the item that was left, then the field is cleared for the next Entered.
 action = ToolbarItemPointerActions.Exited;
 toolbar?.InvokeTouchEvent(hoverToolbarItem, action);
 hoverToolbarItem = null;

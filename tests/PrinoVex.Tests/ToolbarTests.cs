@@ -1,4 +1,6 @@
+using Syncfusion.Maui.Core.Internals;
 using Syncfusion.Maui.Toolbar;
+using PointerEventArgs = Syncfusion.Maui.Core.Internals.PointerEventArgs;
 
 namespace PrinoVex.Tests;
 
@@ -50,6 +52,21 @@ public class ToolbarTests
         Tap(print);
         Assert.Same(save, tapped?.PreviousToolbarItem);
         Assert.Equal([print], changed?.NewToolbarItems);
+    }
+
+    [Fact]
+    public void AMouseLeavingAnItemForEmptySpaceRaisesExitedWithThatItem()
+    {
+        var open = new SfToolbarItem { Text = "Open" };
+        var toolbar = Toolbar(400, open);
+        var events = new List<(SfToolbarItem?, ToolbarItemPointerActions)>();
+        toolbar.ItemTouchInteraction += (s, e) => events.Add((e.ToolbarItem, e.PointerActions));
+        var layout = (IView)open.DefaultView!.Parent;
+
+        layout.RaiseTouch(new PointerEventArgs(1, PointerActions.Moved, PointerDeviceType.Mouse, open.DefaultView.Bounds.Center));
+        layout.RaiseTouch(new PointerEventArgs(1, PointerActions.Moved, PointerDeviceType.Mouse, new Point(390, 28)));
+
+        Assert.Equal([(open, ToolbarItemPointerActions.Entered), (open, ToolbarItemPointerActions.Exited)], events);
     }
 
     [Fact]
