@@ -269,9 +269,9 @@ namespace Syncfusion.Maui.PdfViewer
                         pdfViewer.OnCustomStampModalViewAppearing(args);
                         if (!pdfViewer.CustomStampViewDialog.IsAddedInView)
                         {
-                            // Set even when Cancel is true. A cancelled first open therefore never
-                            // adds the dialog, and later taps take the toggle branch instead.
-                            pdfViewer.CustomStampViewDialog.IsAddedInView = true;
+                            // Set only when the dialog is added. A cancelled first open leaves it
+                            // unset, so the next tap adds the dialog.
+                            pdfViewer.CustomStampViewDialog.IsAddedInView = !args.Cancel;
                             if (!args.Cancel)
                             {
                                 pdfViewer.Children.Add(pdfViewer.CustomStampViewDialog);
