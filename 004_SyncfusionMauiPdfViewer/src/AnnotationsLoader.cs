@@ -1240,15 +1240,15 @@ namespace Syncfusion.Maui.PdfViewer
         /// <param name="cancellationToken">The cancellationToken.</param>
         internal void LoadAnnotations(PdfPageBase page, int pageNumber, CancellationToken cancellationToken = default)
         {
-            // A page is parsed at most once. A call for a page already parsed, or being parsed on
-            // another thread, returns without waiting.
-            if ((this.parsedAnnotationPageNumbers != null && this.parsedAnnotationPageNumbers.Contains(pageNumber)) || (this.parsingAnnotationPageNumbers != null && this.parsingAnnotationPageNumbers.Contains(pageNumber)))
-            {
-                return;
-            }
-
             lock (this.loackForAnnotationParsing)
             {
+                // A page is parsed at most once. A call for a page already parsed, or being parsed on
+                // another thread, returns without waiting.
+                if ((this.parsedAnnotationPageNumbers != null && this.parsedAnnotationPageNumbers.Contains(pageNumber)) || (this.parsingAnnotationPageNumbers != null && this.parsingAnnotationPageNumbers.Contains(pageNumber)))
+                {
+                    return;
+                }
+
                 this.parsingAnnotationPageNumbers?.Add(pageNumber);
             }
 
@@ -1360,9 +1360,9 @@ namespace Syncfusion.Maui.PdfViewer
 
             // A page is added to the parsed list before it leaves the parsing list, so a
             // concurrent check never sees the page in neither list.
-            this.parsedAnnotationPageNumbers?.Add(pageNumber);
             lock (this.loackForAnnotationParsing)
             {
+                this.parsedAnnotationPageNumbers?.Add(pageNumber);
                 this.parsingAnnotationPageNumbers?.Remove(pageNumber);
             }
 
