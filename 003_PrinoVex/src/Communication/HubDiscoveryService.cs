@@ -91,8 +91,14 @@ internal partial class CommunicationManager
 
       // Remove raises CollectionChanged synchronously while the semaphore is held.
       _listSemaphore.WaitOne();
-      _hostAddresses.Remove(connection);
-      _listSemaphore.Release();
+      try
+      {
+        _hostAddresses.Remove(connection);
+      }
+      finally
+      {
+        _listSemaphore.Release();
+      }
       _Log.LogInformation("Connection removed: " + JsonConvert.SerializeObject(connection));
 
       switch (connection.MessageType)
@@ -342,38 +348,43 @@ internal partial class CommunicationManager
       return;
     }
 
-    // Every return path below must release the semaphore, or all later list access blocks.
+    // The semaphore is released in finally on every path, also when a line below throws, or all
+    // later list access blocks.
     _listSemaphore.WaitOne();
-    foreach (var item in _hostAddresses
-               .Where(x => x.ClientIP!.Equals(connectionDetails.ClientIP) &&
-                                   x.MessageType.Equals(connectionDetails.MessageType))
-               .ToList())
+    try
     {
-      // The same IP, type and fingerprint means the same peer, so only its LastSeen is refreshed
-      // and no new client is started.
-      if (item.FingerPrint.CompareTo(connectionDetails.FingerPrint) == 0)
+      foreach (var item in _hostAddresses
+                 .Where(x => x.ClientIP!.Equals(connectionDetails.ClientIP) &&
+                                     x.MessageType.Equals(connectionDetails.MessageType))
+                 .ToList())
       {
-        item.LastSeen = DateTime.Now;
-        _Log.LogInformation("Connection updated: " + item.HostName + "( " + item.ClientIP!.ToString() + " ).");
-        _listSemaphore.Release();
+        // The same IP, type and fingerprint means the same peer, so only its LastSeen is refreshed
+        // and no new client is started.
+        if (item.FingerPrint.CompareTo(connectionDetails.FingerPrint) == 0)
+        {
+          item.LastSeen = DateTime.Now;
+          _Log.LogInformation("Connection updated: " + item.HostName + "( " + item.ClientIP!.ToString() + " ).");
+          return;
+        }
+      }
+
+      // Entries with the same IP and type but another fingerprint are aged by 2 minutes. That is
+      // past the 1 minute threshold, so the next purge tick, at most 15 s away, removes them.
+      PurgeStaleConnections(connectionDetails);
+
+      // Peers outside every local subnet are ignored.
+      if (!MatchLocalAddress(connectionDetails))
+      {
         return;
       }
+      // Adding an entry fires CollectionChanged on this thread while the semaphore is still held,
+      // and that starts the matching client.
+      _hostAddresses.Add(connectionDetails);
     }
-
-    // Entries with the same IP and type but another fingerprint are aged by 2 minutes. That is
-    // past the 1 minute threshold, so the next purge tick, at most 15 s away, removes them.
-    PurgeStaleConnections(connectionDetails);
-
-    // Peers outside every local subnet are ignored.
-    if (!MatchLocalAddress(connectionDetails))
+    finally
     {
       _listSemaphore.Release();
-      return;
     }
-    // Adding an entry fires CollectionChanged on this thread while the semaphore is still held,
-    // and that starts the matching client.
-    _hostAddresses.Add(connectionDetails);
-    _listSemaphore.Release();
 
     _Log.LogInformation(
         "New host detected: " + connectionDetails.HostName + " - IP: " + connectionDetails.ClientIP?.ToString() + " - Port: " + connectionDetails.Port.ToString() + " - MessageType: " + connectionDetails.MessageType.ToString());
