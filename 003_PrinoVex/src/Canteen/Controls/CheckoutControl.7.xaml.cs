@@ -18,9 +18,9 @@ public partial class CheckoutControl : ContentView
         ButtonPaymentManagement.IsEnabled = false;
         BusyIndicatorTitle = "Bezig met afrekenen...";
 
-        await FinishPayment(false, false, true);
+        bool processed = await FinishPayment(false, false, true);
 
-        BusyIndicatorTitle = "Betaling verwerkt.";
+        BusyIndicatorTitle = processed ? "Betaling verwerkt." : "Betaling niet verwerkt !";
 
         ButtonPaymentManagement.IsEnabled = isEnabled;
         ButtonPaymentProcessed.IsEnabled = true;
@@ -39,17 +39,18 @@ public partial class CheckoutControl : ContentView
         ButtonCashPaymentIsVisible = false;
         BusyIndicatorTitle = "Bezig met afrekenen...";
 
-        await FinishPayment(false, true, false);
+        bool processed = await FinishPayment(false, true, false);
 
-        BusyIndicatorTitle = "Betaling verwerkt.";
+        BusyIndicatorTitle = processed ? "Betaling verwerkt." : "Betaling niet verwerkt !";
 
         ButtonCashPaymentIsVisible = visibility;
         ButtonPaymentProcessed.IsEnabled = true;
         BusyIndicatorRunning = false;
     }
 
-    internal async Task FinishPayment(bool isManagement, bool IsCashPayment, bool IsIDeal = false)
+    internal async Task<bool> FinishPayment(bool isManagement, bool IsCashPayment, bool IsIDeal = false)
     {
+        bool processed = false;
         try
         {
             List<SalesData> itemList = new List<SalesData>();
@@ -199,6 +200,8 @@ public partial class CheckoutControl : ContentView
                 PrinoVex.Models.EnumPaymentType.credit.SavePaymentType(itemList.Select(item => item.ID).ToList());
             else
                 PrinoVex.Models.EnumPaymentType.manual_transfer.SavePaymentType(itemList.Select(item => item.ID).ToList());
+
+            processed = true;
         }
         catch (Exception ex)
         {
@@ -214,7 +217,7 @@ public partial class CheckoutControl : ContentView
             {
                 if (IsCashPayment == true)
                 {
-                    BusyIndicatorTitle = "Betaling verwerkt.";
+                    BusyIndicatorTitle = processed ? "Betaling verwerkt." : "Betaling niet verwerkt !";
                     ButtonCashPaymentIsVisible = false;
                     await Task.Delay(1500);
                     ButtonCashPaymentIsVisible = true;
@@ -228,7 +231,8 @@ public partial class CheckoutControl : ContentView
 
                     ClearingHouseTransactionStatus status = ClearingHouseTransactionStatus.EXCEPTION;
                     
-                    status = ClearingHouseTransactionStatus.SUCCEEDED;
+                    if (processed)
+                        status = ClearingHouseTransactionStatus.SUCCEEDED;
 
                     if(status == ClearingHouseTransactionStatus.SUCCEEDED)
                     {
@@ -249,5 +253,7 @@ public partial class CheckoutControl : ContentView
                 }
             }
         }
+
+        return processed;
     }
 }
