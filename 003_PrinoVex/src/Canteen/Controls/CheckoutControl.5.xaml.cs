@@ -91,8 +91,8 @@ public partial class CheckoutControl : ContentView
         ButtonPaymentProcessedIsVisible = false;
         ButtonPaymentCash.IsEnabled = false;
         BusyIndicatorTitle = "Bezig met afrekenen...";
-        await FinishPayment(isManagement: false, IsCashPayment: true, IsIDeal: false);
-        BusyIndicatorTitle = "Betaling verwerkt.";
+        bool processed = await FinishPayment(isManagement: false, IsCashPayment: true, IsIDeal: false);
+        BusyIndicatorTitle = processed ? "Betaling verwerkt." : "Betaling niet verwerkt !";
         ButtonPaymentCash.IsEnabled = true;
         ButtonPaymentProcessedIsVisible = paymentProcessedWasVisible;
         BusyIndicatorRunning = false;
